@@ -1,0 +1,14 @@
+namespace JaldeMex.SymbolSharing
+{
+	/// <summary>
+	/// Classifies where a data type definition comes from.
+	/// </summary>
+	public enum OriginOfDataType
+	{
+		PreDefinedStructure,
+		PreDefinedArray,
+		UserDefined,
+		ModuleDefined,
+		AddOnInstructionDefined
+	}
+}

@@ -1,0 +1,1669 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Bellero.Shared.Extensions;
+using Domain.Core.BindingSystem;
+using Domain.Core.ProjectManagement;
+
+namespace Domain.Core.Common.Compatibility.VersionMigration
+{
+	/// <summary>
+	/// Upgrades the screen, content and script files under the project cache. Each step rewrites a
+	/// file only when it changed something, except the full-name step, which rewrites every file it
+	/// can read.
+	/// </summary>
+	internal class ScreenMigrator_To_3_1_100_27 : LegacyMigrationItemBase
+	{
+		/// <summary>
+		/// These four patterns are anchored at the start and need two numeric groups, so
+		/// "Constant_3_7" matches, but "Constant_3" and "MyConstant_3_7" do not.
+		/// </summary>
+		private static readonly Regex ConditionTriggerRegex = new Regex("^(ConditionTrigger_)(\\d{1,})(_)(\\d{1,})", RegexOptions.Compiled);
+
+		private static readonly Regex ConstantOptionRegex = new Regex("^(Option_)(\\d{1,})(_)(\\d{1,})", RegexOptions.Compiled);
+
+		private static readonly Regex ConstantRegex = new Regex("^(Constant_)(\\d{1,})(_)(\\d{1,})", RegexOptions.Compiled);
+
+		private static readonly Regex DataLoggingRegex = new Regex("^(DataLoggingVariable_)(\\d{1,})(_)(\\d{1,})", RegexOptions.Compiled);
+
+		private readonly string _currentProjectCachePath;
+
+		/// <summary>
+		/// Maps each control type that has a font to where its font number is stored. A null state
+		/// array means the font sits directly on the object's properties. Otherwise there is one
+		/// nested property list per state name, matched case-insensitively. "N-StateLamp" has one
+		/// more list level under "States".
+		/// </summary>
+		private readonly IDictionary<string, Tuple<FontTypeEnumName, string[]>> _fontSupportedDict = new Dictionary<string, Tuple<FontTypeEnumName, string[]>>
+		{
+			{
+				"TextBox",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, null)
+			},
+			{
+				"WebBrowser",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.FontType, null)
+			},
+			{
+				"ToggleSwitch",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, new[]
+				{
+					"on",
+					"off"
+				})
+			},
+			{
+				"Switch",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, new[]
+				{
+					"press",
+					"release"
+				})
+			},
+			{
+				"StringDisplay",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, null)
+			},
+			{
+				"NumericDisplay",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, null)
+			},
+			{
+				"RecipeDropdownList",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, null)
+			},
+			{
+				"N-StateLamp",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, new[] { "States" })
+			},
+			{
+				"IngredientViewer",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.FontType, null)
+			},
+			{
+				"FileManager",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.FontType, null)
+			},
+			{
+				"DropdownList",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.Type, null)
+			},
+			{
+				"AlarmSummary",
+				new Tuple<FontTypeEnumName, string[]>(FontTypeEnumName.FontType, null)
+			}
+		};
+
+		/// <summary>
+		/// The member names are compared, through ToString(), with property "Name" values, so
+		/// renaming a member changes what gets matched.
+		/// </summary>
+		private enum FontTypeEnumName
+		{
+			Type,
+			FontType
+		}
+
+		public override string ProgressKey { get; protected set; } = "MSG_CONVERTING_SCREEN";
+
+		public override ObjectType ObjectType => ObjectType.Screen;
+
+		private const int IndexValue = 2;
+
+		public const string ActiveDate = "Active Date";
+
+		public const string Date = "Date";
+
+		public const string Title = "Title";
+
+		public ScreenMigrator_To_3_1_100_27(IMigrationDependency migrationDependency)
+			: base(migrationDependency)
+		{
+			_currentProjectCachePath = migrationDependency.CurrentProjectCachePath;
+		}
+
+		/// <summary>
+		/// The order matters. The orphan cleanup runs before new binding files are built, so only
+		/// bindings of surviving screens receive tokens. The font step reads the binding files that
+		/// the token step may just have created.
+		/// </summary>
+		protected override Task MigrateAsync()
+		{
+			Compatibility_HMIIMG_2444();
+			Compatibility_HMIIMG_121();
+			Compatibility_HMIIMG_1642();
+			Compatibility_HMIIMG_2333();
+			Compatibility_HMIIMG_3162();
+			Compatibility_HMIIMG_766();
+			return Task.CompletedTask;
+		}
+
+		private void Compatibility_HMIIMG_2444()
+		{
+			CorrectProjectCorruptedPanelFile(GetScreenPath());
+			CorrectProjectCorruptedPanelFile(GetContentsPath());
+		}
+
+		private void Compatibility_HMIIMG_121()
+		{
+			WriteBindingInFile_HMIIMG_121(GetScreenPath());
+			WriteBindingInFile_HMIIMG_121(GetContentsPath());
+			WriteBindingInFile_HMIIMG_121(GetScriptsPath());
+		}
+
+		private void Compatibility_HMIIMG_766()
+		{
+			// The channel renumbering stays gated here; while the gate is false, none of the four
+			// calls below run.
+			if (!CanUpdateChannelsIndex())
+			{
+				return;
+			}
+			UpdateChannelsNoInScreenBinding(GetScreenPath());
+			UpdateChannelsNoInScreenBinding(GetContentsPath());
+			UpdateChannelsNoInScriptBinding(GetScreenPath());
+			UpdateChannelsNoInScriptBinding(GetContentsPath());
+		}
+
+		private void Compatibility_HMIIMG_1642()
+		{
+			WriteBindingInFile_HMIIMG_1642(GetScreenPath());
+			WriteBindingInFile_HMIIMG_1642(GetContentsPath());
+		}
+
+		private void Compatibility_HMIIMG_2333()
+		{
+			UpdateAlarmSummarySortColumnName(GetScreenPath());
+			UpdateAlarmSummarySortColumnName(GetContentsPath());
+		}
+
+		private void Compatibility_HMIIMG_3162()
+		{
+			AddFullNameScreenObjectProperties(GetScreenPath());
+			AddFullNameScreenObjectProperties(GetContentsPath());
+		}
+
+		private string GetScreenPath()
+		{
+			// The literal holds two backslashes, so the path gets a doubled separator, for example
+			// "cache\\Screens". Windows accepts this.
+			return _currentProjectCachePath + "\\\\Screens";
+		}
+
+		private string GetContentsPath()
+		{
+			return _currentProjectCachePath + "\\\\Contents";
+		}
+
+		private string GetScriptsPath()
+		{
+			return _currentProjectCachePath + "\\\\Scripts";
+		}
+
+		/// <summary>
+		/// Deletes each "panelN.binding.dat" whose "panelN.dat" no longer exists, so bindings of
+		/// removed screens do not stay behind.
+		/// </summary>
+		private static void CorrectProjectCorruptedPanelFile(string directory)
+		{
+			if (!Directory.Exists(directory))
+			{
+				return;
+			}
+			string[] array = Directory.GetFiles(directory, "*.binding.dat").ToArray();
+			if (!array.Any())
+			{
+				return;
+			}
+			string[] array2 = array;
+			foreach (string item in array2)
+			{
+				// GetFiles already returns full paths, and Path.Combine with a rooted second
+				// argument returns that argument, so this gives the same path back.
+				string text = Path.Combine(directory, item);
+				// For "panel5.binding.dat" the extension-less name is "panel5.binding", and the
+				// first part, "panel5", is the owning screen file's stem.
+				string[] array3 = Path.GetFileNameWithoutExtension(text).Split('.');
+				// Split always returns at least one element, so this break is never reached.
+				if (array3.Length == 0)
+				{
+					break;
+				}
+				if (!File.Exists(Path.Combine(directory, array3[0] + ".dat")))
+				{
+					File.Delete(text);
+				}
+			}
+		}
+
+		/// <summary>
+		/// For each screen, content or script file, collects the binding tokens found in its script
+		/// blocks and appends them to "panelN.binding.dat". The binding file is created when it is
+		/// missing. Constant and logging type renames, found during the same walk, are saved back
+		/// into the source file.
+		/// </summary>
+		private void WriteBindingInFile_HMIIMG_121(string directory)
+		{
+			if (!Directory.Exists(directory))
+			{
+				return;
+			}
+			// Leaves out binding files by a substring test on the whole path, so a directory path
+			// containing "binding" would leave out every file.
+			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+				where !f.Contains("binding")
+				select f).ToArray();
+			foreach (string item in array)
+			{
+				IDictionary<string, object> tokenSavedData = LegacyFileMigrator.Read(item);
+				string fileNameWithoutMultipleExtension = CompatibilityHelper.GetFileNameWithoutMultipleExtension(item);
+				// The panel id is the text after the first "panel", found case-insensitively:
+				// "Panel12" gives 12. If "panel" is missing, IndexOf returns -1, the start becomes
+				// 4, and the number parse fails for most names, throwing out of the migration.
+				int num = fileNameWithoutMultipleExtension.IndexOf("panel", StringComparison.OrdinalIgnoreCase) + "panel".Length;
+				int panelId = Convert.ToInt32(fileNameWithoutMultipleExtension.Substring(num), CultureInfo.InvariantCulture);
+				string text = directory + "\\panel" + panelId + ".binding.dat";
+				bool isModified;
+				string panelType;
+				// The source file is saved first, even when no tokens come back, so type renames
+				// are kept for files that yield no bindings.
+				List<TokenInfo> tokenInfo = GetTokenInfo(tokenSavedData, panelId, out panelType, out isModified);
+				if (isModified)
+				{
+					LegacyFileMigrator.Write(item, tokenSavedData, IsLastStep);
+				}
+				// Null means the file lacks "Type", "Name" or "ListOperations". An empty list
+				// still goes on and writes an empty binding file for a new panel.
+				if (tokenInfo == null)
+				{
+					continue;
+				}
+				if (File.Exists(text))
+				{
+					IDictionary<string, object> collections = null;
+					IDictionary<string, object> deserializeBindingFile = LegacyFileMigrator.Read(text);
+					if (deserializeBindingFile != null)
+					{
+						// New entries are appended to existing "Bindings" without a duplicate
+						// check, so running this step twice on the same file would add each token
+						// twice.
+						collections = AddBindingToCollection(tokenInfo, ref deserializeBindingFile);
+					}
+					if (collections != null)
+					{
+						LegacyFileMigrator.Write(text, collections, IsLastStep);
+					}
+					continue;
+				}
+				List<object> list = new List<object>();
+				// This is the skeleton of a new binding file. "Resource" starts as null, so the
+				// font step later finds no resource children in it.
+				Dictionary<string, object> dictionary = new Dictionary<string, object>
+				{
+					{
+						"ScreenId",
+						panelId
+					},
+					{
+						"ScreenType",
+						panelType
+					},
+					{ "Resource", null },
+					{ "Bindings", list }
+				};
+				IDictionary<string, object> deserializeBindingFile2 = new Dictionary<string, object>
+				{
+					{ "Screen", dictionary }
+				};
+				IDictionary<string, object> collections2 = AddBindingToCollection(tokenInfo, ref deserializeBindingFile2);
+				if (collections2 != null)
+				{
+					LegacyFileMigrator.Write(text, collections2, IsLastStep);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Appends one binding entry per token to Screen.Bindings. The dictionary passed in is
+		/// always returned unchanged in identity, even when "Screen" or "Bindings" is missing, so
+		/// callers always write it.
+		/// </summary>
+		private IDictionary<string, object> AddBindingToCollection(IList<TokenInfo> tokenInfos, ref IDictionary<string, object> deserializeBindingFile)
+		{
+			object value;
+			if (deserializeBindingFile.TryGetValue("Screen", out value) && value is IDictionary<string, object> dictionary)
+			{
+				object value2;
+				if (dictionary.TryGetValue("Bindings", out value2) && value2 is List<object> bindings)
+				{
+					foreach (TokenInfo tokenInfo in tokenInfos)
+					{
+						// An alarm-binding token whose SourceType is "OperationLog" takes the
+						// operation-log shape here. A token with BindingType "OperationLog" would
+						// take it too, although none of the token builders below produce that
+						// binding type.
+						if (tokenInfo.BindingType == "GraphicObject")
+						{
+							GraphicObjectBindingDataToAdd(tokenInfo, bindings);
+						}
+						if (tokenInfo.BindingType == "Alarm")
+						{
+							if (tokenInfo.SourceType == "Alarm")
+							{
+								AlarmBindingDataToAdd(tokenInfo, bindings);
+							}
+							else if (tokenInfo.SourceType == "OperationLog")
+							{
+								OperationLogBindingDataToAdd(tokenInfo, bindings);
+							}
+						}
+						if (tokenInfo.BindingType == "Recipe")
+						{
+							RecipeBindingDataToAdd(tokenInfo, bindings);
+						}
+						if (tokenInfo.BindingType == "OperationLog")
+						{
+							OperationLogBindingDataToAdd(tokenInfo, bindings);
+						}
+					}
+				}
+			}
+			return deserializeBindingFile;
+		}
+
+		private static void AlarmBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
+		{
+			// The group, level and variable fields are left empty, and the ids are set to -1 as
+			// placeholders for the alarm source.
+			Dictionary<string, object> value = new Dictionary<string, object>
+			{
+				{ "Name", tokenInfo.SourceName },
+				{
+					"AlarmGroupName",
+					string.Empty
+				},
+				{
+					"Level",
+					string.Empty
+				},
+				{
+					"VariableName",
+					string.Empty
+				},
+				{ "AlarmGroupId", -1 },
+				{ "Expression", -1 },
+				{ "Property", tokenInfo.Property },
+				{
+					"AlarmBindObjectType",
+					BindingType.Channels.ToString()
+				}
+			};
+			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			{
+				{ "Type", tokenInfo.Type },
+				{ "BindingType", tokenInfo.BindingType },
+				{ "Source", value },
+				{ "FallbackValue", tokenInfo.FallbackValue },
+				{ "Mode", tokenInfo.Mode },
+				{ "Converter", tokenInfo.FallbackValue },
+				{
+					"AlarmBindObjectType",
+					BindingType.Channels.ToString()
+				}
+			};
+			Dictionary<string, object> value2 = new Dictionary<string, object>
+			{
+				{ "Value", dictionary },
+				{ "Name", tokenInfo.SourceName },
+				{ "Script", tokenInfo.PropertyScript },
+				{ "TokenId", tokenInfo.PropertyTokenId }
+			};
+			Dictionary<string, object> item = new Dictionary<string, object>
+			{
+				{ "Name", tokenInfo.Name },
+				{
+					"Properties",
+					new List<object> { value2 }
+				}
+			};
+			bindings.Add(item);
+		}
+
+		private static void GraphicObjectBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
+		{
+			Dictionary<string, object> value = new Dictionary<string, object>
+			{
+				{ "Type", tokenInfo.SourceType },
+				{ "PanelId", tokenInfo.SourcePanelId },
+				{ "PanelName", tokenInfo.SourcePanelName },
+				{ "IsExpression", tokenInfo.SourceIsExpression },
+				{ "Name", tokenInfo.SourceName },
+				{ "Property", tokenInfo.Property }
+			};
+			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			{
+				{ "Type", tokenInfo.Type },
+				{ "BindingType", tokenInfo.BindingType },
+				{ "Source", value },
+				{ "FallbackValue", tokenInfo.FallbackValue },
+				{ "Mode", tokenInfo.Mode },
+				{ "Converter", tokenInfo.FallbackValue }
+			};
+			Dictionary<string, object> value2 = new Dictionary<string, object>
+			{
+				{ "Value", dictionary },
+				{ "Name", tokenInfo.SourceName },
+				{ "Script", tokenInfo.PropertyScript },
+				{ "TokenId", tokenInfo.PropertyTokenId }
+			};
+			Dictionary<string, object> item = new Dictionary<string, object>
+			{
+				{ "Name", tokenInfo.Name },
+				{
+					"Properties",
+					new List<object> { value2 }
+				}
+			};
+			bindings.Add(item);
+		}
+
+		private static void OperationLogBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
+		{
+			Dictionary<string, object> value = new Dictionary<string, object>
+			{
+				{ "Name", tokenInfo.SourceName },
+				{ "Expression", -1 },
+				{ "Property", tokenInfo.Property },
+				{ "AlarmBindObjectType", "OperationLog" }
+			};
+			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			{
+				{ "Type", tokenInfo.Type },
+				{ "BindingType", tokenInfo.BindingType },
+				{ "Source", value },
+				{ "FallbackValue", tokenInfo.FallbackValue },
+				{ "Mode", tokenInfo.Mode },
+				{ "Converter", tokenInfo.FallbackValue },
+				{
+					"AlarmBindObjectType",
+					BindingType.Channels.ToString()
+				}
+			};
+			Dictionary<string, object> value2 = new Dictionary<string, object>
+			{
+				{ "Value", dictionary },
+				{ "Name", tokenInfo.SourceName },
+				{ "Script", tokenInfo.PropertyScript },
+				{ "TokenId", tokenInfo.PropertyTokenId }
+			};
+			Dictionary<string, object> item = new Dictionary<string, object>
+			{
+				{ "Name", tokenInfo.Name },
+				{
+					"Properties",
+					new List<object> { value2 }
+				}
+			};
+			bindings.Add(item);
+		}
+
+		private static void RecipeBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
+		{
+			Dictionary<string, object> value = new Dictionary<string, object>
+			{
+				{ "Name", tokenInfo.SourceName },
+				{ "Expression", 1 },
+				{ "Property", tokenInfo.Property },
+				{ "RecipeBindingIdentifier", "RecipeControl" }
+			};
+			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			{
+				{ "Type", tokenInfo.Type },
+				{ "BindingType", tokenInfo.BindingType },
+				{ "Source", value },
+				{ "FallbackValue", tokenInfo.FallbackValue },
+				{ "Mode", tokenInfo.Mode },
+				{ "Converter", null }
+			};
+			Dictionary<string, object> value2 = new Dictionary<string, object>
+			{
+				{ "Value", dictionary },
+				{ "Name", tokenInfo.SourceName },
+				{ "Script", tokenInfo.PropertyScript },
+				{ "TokenId", tokenInfo.PropertyTokenId }
+			};
+			Dictionary<string, object> item = new Dictionary<string, object>
+			{
+				{ "Name", tokenInfo.Name },
+				{
+					"Properties",
+					new List<object> { value2 }
+				}
+			};
+			bindings.Add(item);
+		}
+
+		/// <summary>
+		/// Alarm tokens are added even when the object name or property is missing; only a TokenId
+		/// is required. The other three kinds need all three values.
+		/// </summary>
+		private void AddAlarmObjectInfos(ref List<TokenInfo> tokenInfos, string validationId, IDictionary<string, object> destination)
+		{
+			if (Regex.IsMatch(validationId, "^(AlarmVariable_)(\\d{1,})(_)(\\d{1,})"))
+			{
+				destination.TryGetValue("SelectedObjectName", out var value);
+				destination.TryGetValue("Property", out var value2);
+				destination.TryGetValue("TokenId", out var value3);
+				if (value3 != null)
+				{
+					// This cast unboxes, so it throws unless the stored TokenId is boxed as a
+					// long. The same applies in the other three helpers.
+					tokenInfos.Add(CreateAlarmToken(validationId, value?.ToString(), value2?.ToString(), (long)value3));
+				}
+			}
+		}
+
+		private void AddOperationLogObjectInfos(ref List<TokenInfo> tokenInfos, string validationId, IDictionary<string, object> destination)
+		{
+			if (Regex.IsMatch(validationId, "^(OperationLogVariable_)(\\d{1,})(_)(\\d{1,})"))
+			{
+				destination.TryGetValue("SelectedObjectName", out var value);
+				destination.TryGetValue("Property", out var value2);
+				destination.TryGetValue("TokenId", out var value3);
+				if (value != null && value2 != null && value3 != null)
+				{
+					tokenInfos.Add(CreateOperationLogToken(validationId, value.ToString(), value2.ToString(), (long)value3));
+				}
+			}
+		}
+
+		private void AddRecipeInfos(ref List<TokenInfo> tokenInfos, string validationId, IDictionary<string, object> destination)
+		{
+			if (Regex.IsMatch(validationId, "^(RecipeControlVariable_)(\\d{1,})(_)(\\d{1,})"))
+			{
+				destination.TryGetValue("SelectedObjectName", out var value);
+				destination.TryGetValue("Property", out var value2);
+				destination.TryGetValue("TokenId", out var value3);
+				if (value != null && value2 != null && value3 != null)
+				{
+					tokenInfos.Add(CreateRecipeToken(validationId, value.ToString(), value2.ToString(), (long)value3));
+				}
+			}
+		}
+
+		private void AddScreenObjectInfos(ref List<TokenInfo> tokenInfos, int panelId, string validationId, IDictionary<string, object> destination, string screenName)
+		{
+			if (Regex.IsMatch(validationId, "^(ScreenObjectVariable_)(\\d{1,})(_)(\\d{1,})"))
+			{
+				destination.TryGetValue("SelectedObjectName", out var value);
+				destination.TryGetValue("Property", out var value2);
+				destination.TryGetValue("TokenId", out var value3);
+				if (value != null && value2 != null && value3 != null)
+				{
+					tokenInfos.Add(CreateScreenObjectToken(validationId, panelId, screenName, value.ToString(), value2.ToString(), (long)value3));
+				}
+			}
+		}
+
+		private TokenInfo CreateAlarmToken(string name, string sourceName, string property, long propertyTokenId)
+		{
+			TokenInfo obj = new TokenInfo
+			{
+				Name = name,
+				Type = "Binding",
+				BindingType = "Alarm",
+				SourceType = "Alarm",
+				SourceIsExpression = true,
+				SourceName = sourceName,
+				Property = GetProperty(property?.Split('.')),
+				FallbackValue = null,
+				Mode = "TwoWay",
+				Converter = null,
+				PropertyTokenId = propertyTokenId,
+				PropertyScript = true
+			};
+			return obj;
+		}
+
+		private TokenInfo CreateOperationLogToken(string name, string sourceName, string property, long propertyTokenId)
+		{
+			TokenInfo obj = new TokenInfo
+			{
+				Name = name,
+				Type = "Binding",
+				BindingType = "Alarm",
+				SourceType = "OperationLog",
+				SourceIsExpression = true,
+				SourceName = sourceName,
+				Property = GetProperty(property?.Split('.')),
+				FallbackValue = "0.0",
+				Mode = "OneWay",
+				Converter = null,
+				PropertyTokenId = propertyTokenId,
+				PropertyScript = true
+			};
+			return obj;
+		}
+
+		private TokenInfo CreateRecipeToken(string name, string sourceName, string property, long propertyTokenId)
+		{
+			TokenInfo obj = new TokenInfo
+			{
+				Name = name,
+				Type = "Binding",
+				BindingType = "Recipe",
+				SourceType = "Screen",
+				SourceIsExpression = true,
+				SourceName = sourceName,
+				Property = GetProperty(property?.Split('.')),
+				FallbackValue = null,
+				Mode = "OneWay",
+				Converter = null,
+				PropertyTokenId = propertyTokenId,
+				PropertyScript = true
+			};
+			return obj;
+		}
+
+		private TokenInfo CreateScreenObjectToken(string name, int sourcePanelId, string sourcePanelName, string sourceName, string property, long propertyTokenId)
+		{
+			TokenInfo obj = new TokenInfo
+			{
+				Name = name,
+				Type = "Binding",
+				BindingType = "GraphicObject",
+				SourcePanelId = sourcePanelId,
+				SourcePanelName = sourcePanelName,
+				SourceType = "Screen",
+				SourceIsExpression = true,
+				SourceName = sourceName,
+				Property = GetProperty(property?.Split('.')),
+				FallbackValue = null,
+				Mode = "OneWay",
+				Converter = null,
+				PropertyTokenId = propertyTokenId,
+				PropertyScript = true
+			};
+			return obj;
+		}
+
+		/// <summary>
+		/// Turns a dotted path into nested Name/Property dictionaries with the outermost segment on
+		/// top. For example "A.B.C" gives {Name:A, Property:{Name:B, Property:{Name:C}}}. A null
+		/// input gives an empty dictionary.
+		/// </summary>
+		private IDictionary<string, object> GetProperty(IList<string> properties)
+		{
+			Dictionary<string, object> dictionary = new Dictionary<string, object>();
+			if (properties == null)
+			{
+				return dictionary;
+			}
+			for (int num = properties.Count - 1; num >= 0; num--)
+			{
+				string item = properties[num];
+				if (dictionary.Count == 0)
+				{
+					dictionary.Add("Name", item);
+					continue;
+				}
+				Dictionary<string, object> value = dictionary;
+				dictionary = new Dictionary<string, object>
+				{
+					{ "Name", item },
+					{ "Property", value }
+				};
+			}
+			return dictionary;
+		}
+
+		/// <summary>
+		/// Walks ListOperations → Children → Actions and the optional Trigger of each child. It
+		/// collects binding tokens and sets isModified when a constant or logging type was
+		/// rewritten in place. Triggers are only examined on children that also have "Actions".
+		/// </summary>
+		private List<TokenInfo> GetTokenInfo(IDictionary<string, object> tokenSavedData, int panelId, out string panelType, out bool isModified)
+		{
+			isModified = false;
+			List<TokenInfo> result = new List<TokenInfo>();
+			panelType = "";
+			if (!tokenSavedData.TryGetValue("Type", out object value))
+			{
+				return null;
+			}
+			// This throws when "Type" is present with a null value.
+			panelType = value.ToString();
+			if (!tokenSavedData.TryGetValue("Name", out object value2))
+			{
+				return null;
+			}
+			if (!tokenSavedData.TryGetValue("ListOperations", out object value3))
+			{
+				return null;
+			}
+			if (value3 is List<object> list)
+			{
+				foreach (object item in list)
+				{
+					if (item is IDictionary<string, object> dictionary && dictionary.TryGetValue("Children", out var value4) && value4 is List<object> list2)
+					{
+						foreach (object item2 in list2)
+						{
+							if (!(item2 is IDictionary<string, object> dictionary2))
+							{
+								continue;
+							}
+							if (dictionary2.TryGetValue("Actions", out var value5) )
+							{
+								// A null or non-dictionary "Actions" value becomes null here, and
+								// UpdateActionsInfo would then throw on it.
+								result = UpdateActionsInfo(panelId, ref isModified, value5 as IDictionary<string, object>, result, value2.ToString());
+								if (dictionary2.TryGetValue("Trigger", out var value6))
+								{
+									UpdateTriggerInfo(ref isModified, value6 as IDictionary<string, object>);
+								}
+							}
+						}
+					}
+				}
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Recurses through every nested list and dictionary value. Each dictionary is first
+		/// checked as a block and then searched for deeper blocks.
+		/// </summary>
+		private void UpdateActionsDictInfo(IDictionary<string, object> dictItems, int panelId, ref bool isModified, List<TokenInfo> tokenInfos, string screenName)
+		{
+			foreach (object item in from x in dictItems
+				select x.Value)
+			{
+				if (item is List<object> scriptRows)
+				{
+					UpdateActionsListInfo(scriptRows, panelId, ref isModified, tokenInfos, screenName);
+				}
+				else
+				{
+					if (!(item is IDictionary<string, object> subDictItem))
+					{
+						continue;
+					}
+					UpdateBlockValue(panelId, ref tokenInfos, screenName, subDictItem, ref isModified);
+					UpdateActionsDictInfo(subDictItem, panelId, ref isModified, tokenInfos, screenName);
+				}
+			}
+		}
+
+		private List<TokenInfo> UpdateActionsInfo(int panelId, ref bool isModified, IDictionary<string, object> actions, List<TokenInfo> tokenInfos, string screenName)
+		{
+			if (actions.TryGetValue("Children", out object value))
+			{
+				// A "Children" value that is not a List<object> becomes null, and iterating it
+				// throws.
+				UpdateActionsListInfo(value as List<object>, panelId, ref isModified, tokenInfos, screenName);
+			}
+			return tokenInfos;
+		}
+
+		private void UpdateActionsListInfo(List<object> scriptRows, int panelId, ref bool isModified, List<TokenInfo> tokenInfos, string screenName)
+		{
+			// This cast throws if a row is not a dictionary.
+			foreach (IDictionary<string, object> scriptRow in scriptRows)
+			{
+				foreach (object item in from x in scriptRow
+					select x.Value)
+				{
+					if (item is List<object> scriptRows2)
+					{
+						UpdateActionsListInfo(scriptRows2, panelId, ref isModified, tokenInfos, screenName);
+					}
+					else
+					{
+						if (!(item is IDictionary<string, object> subDictItem))
+						{
+							continue;
+						}
+						UpdateBlockValue(panelId, ref tokenInfos, screenName, subDictItem, ref isModified);
+						UpdateActionsDictInfo(subDictItem, panelId, ref isModified, tokenInfos, screenName);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// One block can add a token of each kind. Only the constant and logging rewrites mark the
+		/// source file as modified; token collection alone does not.
+		/// </summary>
+		private void UpdateBlockValue(int panelId, ref List<TokenInfo> tokenInfos, string screenName, IDictionary<string, object> subDictItem, ref bool isModified)
+		{
+			if (subDictItem.TryGetValue("ValidationID", out var value))
+			{
+				string text = PrimitiveValueConverter.ConvertToString(value);
+				AddScreenObjectInfos(ref tokenInfos, panelId, text, subDictItem, screenName);
+				AddAlarmObjectInfos(ref tokenInfos, text, subDictItem);
+				AddRecipeInfos(ref tokenInfos, text, subDictItem);
+				AddOperationLogObjectInfos(ref tokenInfos, text, subDictItem);
+				// The short-circuit is harmless, because a ValidationID matches at most one of the
+				// constant or logging patterns.
+				if (UpdateConstantType(text, subDictItem) || UpdateDataLoggingType(text, subDictItem))
+				{
+					isModified = true;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Widens constant types in place: Int becomes Long and Float becomes Double. It returns
+		/// true only when a value was changed.
+		/// </summary>
+		private bool UpdateConstantType(string validationId, IDictionary<string, object> destination)
+		{
+			if (ConstantRegex.IsMatch(validationId) || ConstantOptionRegex.IsMatch(validationId))
+			{
+				if (destination.TryGetValue("Type", out object value) )
+				{
+					// Equals on the object compares with a string, so a "Type" stored as a
+					// non-string never matches. A null value throws.
+					if (value.Equals("Int"))
+					{
+						destination["Type"] = "Long";
+						return true;
+					}
+					if (value.Equals("Float"))
+					{
+						destination["Type"] = "Double";
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		private bool UpdateDataLoggingType(string validationId, IDictionary<string, object> destination)
+		{
+			if (DataLoggingRegex.IsMatch(validationId) && destination.TryGetValue("Property", out var value) && value.ToString().Contains("OutputFileName"))
+			{
+				destination["Property"] = value.ToString().Replace("OutputFileName", "FileName");
+				return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Condition triggers can hold constants on either side, so both operands are checked
+		/// independently.
+		/// </summary>
+		private void UpdateTriggerInfo(ref bool isModified, IDictionary<string, object> trigger)
+		{
+			if (trigger.TryGetValue("ValidationID", out var value) && ConditionTriggerRegex.IsMatch(value.ToString()))
+			{
+				if (trigger.TryGetValue("LeftValue", out var value2) && value2 is IDictionary<string, object> dictionary && dictionary.TryGetValue("ValidationID", out var value3) && UpdateConstantType(value3.ToString(), dictionary))
+				{
+					isModified = true;
+				}
+				if (trigger.TryGetValue("RightValue", out var value4) && value4 is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("ValidationID", out var value5) && UpdateConstantType(value5.ToString(), dictionary2))
+				{
+					isModified = true;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Increments the number after "Channels" in binding property names and in graphic-object
+		/// binding sources. Two layouts are handled: files with GraphicalObjects and binding files
+		/// with Screen.Bindings.
+		/// </summary>
+		public void UpdateChannelsNoInScreenBinding(string directory)
+		{
+			if (!Directory.Exists(directory))
+			{
+				return;
+			}
+			string[] array = Directory.GetFiles(directory, "*.binding.dat").ToArray();
+			foreach (string text in array)
+			{
+				bool isModified = false;
+				if (!File.Exists(text))
+				{
+					continue;
+				}
+				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
+				if (dictionary == null)
+				{
+					continue;
+				}
+				if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+				{
+					foreach (IDictionary<string, object> item in list)
+					{
+						IterateChannelsProperties(item, ref isModified);
+					}
+				}
+				else if (dictionary.TryGetValue("Screen", out var value3) && value3 is IDictionary<string, object> dictionary3 && dictionary3.TryGetValue("Bindings", out var value4) && value4 is List<object> list2)
+				{
+					foreach (IDictionary<string, object> item2 in list2)
+					{
+						IterateChannelChildrenRecursive(item2, ref isModified);
+					}
+				}
+				if (isModified)
+				{
+					LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Applies the same channel increment to element-access expressions inside script
+		/// statements.
+		/// </summary>
+		public void UpdateChannelsNoInScriptBinding(string directory)
+		{
+			if (!Directory.Exists(directory))
+			{
+				return;
+			}
+			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+				where !f.Contains("binding")
+				select f).ToArray();
+			foreach (string text in array)
+			{
+				bool isModified = false;
+				if (!File.Exists(text))
+				{
+					continue;
+				}
+				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
+				if (dictionary != null)
+				{
+					IterateListOperations(dictionary, ref isModified);
+					if (isModified)
+					{
+						LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The gate for the channel renumbering step.
+		/// </summary>
+		private bool CanUpdateChannelsIndex()
+		{
+			return false; 
+		}
+
+		private void IterateChannelsProperties(IDictionary<string, object> child, ref bool isModified)
+		{
+			if (!child.TryGetValue("Properties", out var value) || !(value is IList<object> list))
+			{
+				return;
+			}
+			foreach (IDictionary<string, object> item in list)
+			{
+				UpdateChannelPropertyName(item, ref isModified);
+				if (item.TryGetValue("Value", out var value2) && value2 is IList<object> propValue)
+				{
+					UpdateValueProp(propValue, ref isModified);
+				}
+				else if (item.TryGetValue("Value", out var value3) && value3 is IDictionary<string, object> dictionary && dictionary.TryGetValue("BindingType", out var value4) && value4.Equals("GraphicObject") && dictionary.TryGetValue("Source", out var value5) && value5 is IDictionary<string, object> source)
+				{
+					UpdateChannelsBindingValue(source, ref isModified);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Turns "Channels.N.rest" into "Channels.N+1.rest", for example "Channels.0.Value" into
+		/// "Channels.1.Value". It needs at least three segments and a numeric second one.
+		/// </summary>
+		private static void UpdateChannelPropertyName(IDictionary<string, object> prop, ref bool isModified)
+		{
+			if (prop.TryGetValue("Name", out var value))
+			{
+				string[] array = value.ToString().Split('.');
+				if (array.Length >= 3 && array[0].Equals("Channels") && array[1].TryParseToInt32(out var num))
+				{
+					prop["Name"] = array[0] + "." + (num + 1) + "." + string.Join(".", array.Skip(2));
+					isModified = true;
+				}
+			}
+		}
+
+		private void IterateChannelChildrenRecursive(IDictionary<string, object> bindingValue, ref bool isModified)
+		{
+			if (bindingValue.TryGetValue("Children", out var value) && value is IList<object> list)
+			{
+				foreach (IDictionary<string, object> item in list)
+				{
+					if (item.TryGetValue("Children", out var _))
+					{
+						IterateChannelChildrenRecursive(item, ref isModified);
+					}
+					else
+					{
+						IterateChannelsProperties(item, ref isModified);
+					}
+				}
+			}
+			else
+			{
+				IterateChannelsProperties(bindingValue, ref isModified);
+			}
+		}
+
+		private void IterateListOperations(IDictionary<string, object> deserializeBindingFile, ref bool isModified)
+		{
+			if (!deserializeBindingFile.TryGetValue("ListOperations", out var value) || !(value is IList<object> list))
+			{
+				return;
+			}
+			foreach (object item in list)
+			{
+				if (((IDictionary<string, object>)item).TryGetValue("Children", out var value2) && value2 is IList<object> list2)
+				{
+					foreach (object item2 in list2)
+					{
+						if (((IDictionary<string, object>)item2).TryGetValue("Actions", out var value3) && value3 is IDictionary<string, object> dictionary && dictionary.TryGetValue("Children", out var value4) && value4 is IList<object> list3)
+						{
+							foreach (object item3 in list3)
+							{
+								if (((IDictionary<string, object>)item3).TryGetValue("Statements", out var value5) && value5 is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Expression", out var value6) && value6 is IList<object> expression)
+								{
+									UpdateChannelsBindingValueInScript(expression, ref isModified);
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Turns "Channels[N]..." into "Channels[N+1]...". Only the single character after '[' is
+		/// parsed, so "Channels[3]" becomes "Channels[4]". With "Channels[12]" the digit 1 is read,
+		/// and the rest from ']' is kept, which gives "Channels[2]".
+		/// </summary>
+		private static void UpdateChannelsBindingValue(IDictionary<string, object> source, ref bool isModified)
+		{
+			if (!source.TryGetValue("Property", out var value))
+			{
+				return;
+			}
+			if (value is IDictionary<string, object> dictionary && dictionary.TryGetValue("Name", out var value2))
+			{
+				string text = value2.ToString();
+				if (text.Contains('['))
+				{
+					string text2 = text.Substring(0, text.IndexOf('['));
+					if (text2.Equals("Channels") && text.Substring(text.IndexOf('[') + 1, 1).TryParseToInt32(out var num))
+					{
+						string text3 = text.Substring(text.IndexOf(']'));
+						dictionary["Name"] = text2 + "[" + (num + 1) + text3;
+						isModified = true;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Walks nested "Expression" lists. Only ElementAccessExpression nodes get renumbered;
+		/// other nodes are descended into.
+		/// </summary>
+		private void UpdateChannelsBindingValueInScript(IList<object> expression, ref bool isModified)
+		{
+			foreach (IDictionary<string, object> item in expression.Cast<IDictionary<string, object>>())
+			{
+				if (item.TryGetValue("Type", out var value) && value.Equals("ElementAccessExpression"))
+				{
+					if (item.TryGetValue("Expression", out var value2) && value2 is IList<object> exp)
+					{
+						UpdateElementAccessExpressionValue(exp, ref isModified);
+					}
+				}
+				else if (item.TryGetValue("Expression", out var value3) && value3 is IList<object> expression2)
+				{
+					UpdateChannelsBindingValueInScript(expression2, ref isModified);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Expects [SimpleMemberAccessExpression containing "Channels", ...,
+		/// BracketedArgumentList]. Each integer literal in the argument list is incremented, and it
+		/// is written back as a string using the current culture.
+		/// </summary>
+		private void UpdateElementAccessExpressionValue(IList<object> exp, ref bool isModified)
+		{
+			if (exp.Count < 2 || !(exp.FirstOrDefault() is IDictionary<string, object> dictionary) || !dictionary.TryGetValue("Type", out var value) || !value.Equals("SimpleMemberAccessExpression") || !dictionary.TryGetValue("Expression", out var value2) || !(value2 is IList<object> list))
+			{
+				return;
+			}
+			foreach (object item in list)
+			{
+				if (!((IDictionary<string, object>)item).TryGetValue("Expression", out var value3) || !value3.Equals("Channels"))
+				{
+					continue;
+				}
+				if (!(exp.LastOrDefault() is IDictionary<string, object> dictionary2) || !dictionary2.TryGetValue("Type", out var value4) || !value4.Equals("BracketedArgumentList") || !dictionary2.TryGetValue("Expression", out var value5) || !(value5 is IList<object> list2))
+				{
+					continue;
+				}
+				foreach (object item2 in list2)
+				{
+					if (((IDictionary<string, object>)item2).TryGetValue("Expression", out var value6) && value6 is IList<object> list3)
+					{
+						foreach (IDictionary<string, object> item3 in list3.Cast<IDictionary<string, object>>())
+						{
+							if (item3.TryGetValue("Expression", out var value7) && PrimitiveValueConverter.TryConvert<int>(value7, out var result))
+							{
+								item3["Expression"] = (result + 1).ToString(CultureInfo.CurrentCulture);
+								isModified = true;
+							}
+						}
+					}
+				}
+			}
+		}
+
+		private void UpdateValueProp(IList<object> propValue, ref bool isModified)
+		{
+			foreach (IDictionary<string, object> item in propValue.Cast<IDictionary<string, object>>())
+			{
+				if (item.TryGetValue("Value", out var value) && value is IList<object> propValue2)
+				{
+					UpdateValueProp(propValue2, ref isModified);
+				}
+				else if (item.TryGetValue("Value", out var value2) && value2 is IDictionary<string, object> dictionary && dictionary.TryGetValue("BindingType", out var value3) && value3.Equals("GraphicObject") && dictionary.TryGetValue("Source", out var value4) && value4 is IDictionary<string, object> source)
+				{
+					UpdateChannelsBindingValue(source, ref isModified);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Replaces raw font numbers on supported controls with font resource references, and
+		/// records each font in the matching binding file's resources.
+		/// </summary>
+		public void WriteBindingInFile_HMIIMG_1642(string directory)
+		{
+			if (!Directory.Exists(directory))
+			{
+				return;
+			}
+			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+				where !f.Contains("binding")
+				select f).ToArray();
+			foreach (string file in array)
+			{
+				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
+				if (dictionary != null && dictionary.TryGetValue("GraphicalObjects", out var value))
+				{
+					// UpdateBinding drives the lazy iterator. The property values are rewritten
+					// only while it enumerates, so the screen file is saved only if the binding
+					// file had resource children to enumerate against.
+					if (value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> children && UpdateBinding(CheckForEachChildrenInGraphicaObject(children), file))
+					{
+						LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// This is a lazy iterator that yields (object name, font number) and rewrites the font
+		/// value in place as it goes. It must be enumerated exactly once; a second pass finds no
+		/// long values left and yields nothing.
+		/// </summary>
+		private IEnumerable<KeyValuePair<string, int>> CheckForEachChildrenInGraphicaObject(List<object> children)
+		{
+			foreach (IDictionary<string, object> item in children)
+			{
+				if (!item.TryGetValue("Type", out var objectType) || !_fontSupportedDict.ContainsKey(objectType.ToString()) || !item.TryGetValue("Properties", out var value) || !(value is List<object> properties))
+				{
+					continue;
+				}
+				string objectName = GetPropertyNameValue(item);
+				if (_fontSupportedDict[objectType.ToString()].Item2 == null)
+				{
+					KeyValuePair<string, int>? keyValuePair = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties, objectName);
+					if (keyValuePair.HasValue)
+					{
+						yield return keyValuePair.Value;
+					}
+					continue;
+				}
+				foreach (List<object> item2 in GeEachLevelProperties(_fontSupportedDict[objectType.ToString()].Item2, properties))
+				{
+					// A lamp's "States" value holds one entry per state, and each entry's own
+					// Value list carries the font.
+					if ((string)objectType == "N-StateLamp")
+					{
+						foreach (object item3 in item2)
+						{
+							if ((item3 as IDictionary<string, object>).TryGetValue("Value", out var value2) && value2 is List<object> properties2)
+							{
+								KeyValuePair<string, int>? keyValuePair2 = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties2, objectName);
+								if (keyValuePair2.HasValue)
+								{
+									yield return keyValuePair2.Value;
+								}
+							}
+						}
+						continue;
+					}
+					KeyValuePair<string, int>? keyValuePair3 = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, item2, objectName);
+					if (keyValuePair3.HasValue)
+					{
+						yield return keyValuePair3.Value;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Returns, in the order of the given state names, the value list of each matching state
+		/// property. Missing states are skipped.
+		/// </summary>
+		private IEnumerable<List<object>> GeEachLevelProperties(string[] stateNames, List<object> properties)
+		{
+			List<List<object>> list = new List<List<object>>();
+			foreach (string stateName in stateNames)
+			{
+				IDictionary<string, object> stateProperty = properties.OfType<IDictionary<string, object>>().Where(delegate(IDictionary<string, object> property)
+				{
+					string propertyName = GetPropertyNameValue(property);
+					return string.Compare(propertyName, stateName, StringComparison.OrdinalIgnoreCase) == 0;
+				}).FirstOrDefault();
+				if (stateProperty != null && stateProperty.TryGetValue("Value", out var value) && value is List<object> item)
+				{
+					list.Add(item);
+				}
+			}
+			return list;
+		}
+
+		/// <summary>
+		/// With Type, the font number is in Font → Type. With FontType, it is in a top-level
+		/// "FontType" property. Only a boxed long is converted, so values already migrated are left
+		/// alone.
+		/// </summary>
+		private KeyValuePair<string, int>? ExtractFontTypeAndUpdate(FontTypeEnumName fontStructureType, List<object> properties, string objectName)
+		{
+			List<object> list = null;
+			if (fontStructureType == FontTypeEnumName.Type)
+			{
+				IDictionary<string, object> fontProperty = properties.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == "Font").FirstOrDefault();
+				if (fontProperty != null && fontProperty.TryGetValue("Value", out var value) && value is List<object> list2)
+				{
+					list = list2;
+				}
+			}
+			else
+			{
+				list = properties;
+			}
+			IDictionary<string, object> fontTypeProperty = list?.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == fontStructureType.ToString()).FirstOrDefault();
+			if (fontTypeProperty != null && fontTypeProperty.TryGetValue("Value", out var value2) && value2 is long font)
+			{
+				Dictionary<string, object> fontValuePropertyDictionary = GetFontValuePropertyDictionary(font);
+				fontTypeProperty["Value"] = fontValuePropertyDictionary;
+				// The long is narrowed to int for the binding record; numbers above int range
+				// would wrap.
+				return new KeyValuePair<string, int>(objectName, (int)font);
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Derives the binding path by replacing ".dat", so "panel5.dat" becomes
+		/// "panel5.binding.dat". Any earlier ".dat" in the path is replaced as well.
+		/// </summary>
+		private bool UpdateBinding(IEnumerable<KeyValuePair<string, int>> objectAndFont, string file)
+		{
+			file = file.Replace(".dat", ".binding.dat");
+			bool result = false;
+			IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
+			if (dictionary != null)
+			{
+				if (dictionary.TryGetValue("Screen", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Resource", out var value2) && value2 is IDictionary<string, object> dictionary3 && dictionary3.TryGetValue("Children", out var value3) && value3 is List<object> list)
+				{
+					foreach (KeyValuePair<string, int> child in objectAndFont)
+					{
+						// The result is true as soon as one font was enumerated, and it is what
+						// makes the caller save the screen file.
+						result = true;
+						IDictionary<string, object> dictionary4 = list.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault();
+						Dictionary<string, object> item = new Dictionary<string, object>
+						{
+							{ "Name", "Type" },
+							{
+								"Value",
+								GetFontValuePropertyDictionary(child.Value)
+							}
+						};
+						if (dictionary4 == null)
+						{
+							Dictionary<string, object> item2 = new Dictionary<string, object>
+							{
+								{ "Name", child.Key },
+								{
+									"Properties",
+									new List<object> { item }
+								}
+							};
+							list.Add(item2);
+						}
+						else if (dictionary4.TryGetValue("Properties", out var value4) && value4 is List<object> list2 && list2.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault() == null)
+						{
+							list2.Add(item);
+						}
+					}
+				}
+				if (result)
+				{
+					LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+				}
+			}
+			return result;
+		}
+
+		private string GetPropertyNameValue(IDictionary<string, object> property)
+		{
+			if (!property.TryGetValue("Name", out var value))
+			{
+				return string.Empty;
+			}
+			return value.ToString();
+		}
+
+		/// <summary>
+		/// Builds {Type:Resource, ResourceType:FontType, Source:{FontType:n, Type:FontType}}. The
+		/// same shape goes into the screen property and the binding resource.
+		/// </summary>
+		private Dictionary<string, object> GetFontValuePropertyDictionary(long font)
+		{
+			Dictionary<string, object> property = new Dictionary<string, object>
+			{
+				{ "FontType", font },
+				{ "Type", "FontType" }
+			};
+			return new Dictionary<string, object>
+			{
+				{ "Type", "Resource" },
+				{ "ResourceType", "FontType" },
+				{ "Source", property }
+			};
+		}
+
+		/// <summary>
+		/// Adjusts alarm summary controls: non-numeric column widths become "*", and in
+		/// active-alarm mode "Date" is renamed to "Active Date" in sort and column settings.
+		/// </summary>
+		private void UpdateAlarmSummarySortColumnName(string directory)
+		{
+			if (!Directory.Exists(directory))
+			{
+				return;
+			}
+			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+				where !f.Contains("binding")
+				select f).ToArray();
+			foreach (string file in array)
+			{
+				bool isModified = false;
+				if (!File.Exists(file))
+				{
+					continue;
+				}
+				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
+				if (dictionary == null)
+				{
+					continue;
+				}
+				if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+				{
+					foreach (IDictionary<string, object> item in list)
+					{
+						IterateAlarmSummaryChildrenRecursive(item, ref isModified);
+					}
+				}
+				if (isModified)
+				{
+					LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+				}
+			}
+		}
+
+		private void IterateAlarmSummaryChildrenRecursive(IDictionary<string, object> alarmSummaryProp, ref bool isModified)
+		{
+			if (alarmSummaryProp.TryGetValue("Children", out var value) && value is IList<object> list)
+			{
+				foreach (IDictionary<string, object> item in list)
+				{
+					if (item.TryGetValue("Children", out var _))
+					{
+						IterateAlarmSummaryChildrenRecursive(item, ref isModified);
+					}
+					else
+					{
+						IterateAlarmSummaryProperties(item, ref isModified);
+					}
+				}
+			}
+			else
+			{
+				IterateAlarmSummaryProperties(alarmSummaryProp, ref isModified);
+			}
+		}
+
+		private void IterateAlarmSummaryProperties(IDictionary<string, object> childProp, ref bool isModified)
+		{
+			if (!childProp.TryGetValue("Type", out var value) || !value.Equals("AlarmSummary") || !childProp.TryGetValue("Properties", out var value2) || !(value2 is IList<object> list))
+			{
+				return;
+			}
+			// Properties are examined in stored order. The Date renames only apply to Sort and
+			// Columns entries that come after "AlarmMode" equal to 1.
+			bool isActiveAlarmMode = false;
+			foreach (IDictionary<string, object> item in list)
+			{
+				if (item.TryGetValue("Name", out var value3) && value3.Equals("AlarmMode") && item.TryGetValue("Value", out var value4) && (long)value4 == 1L)
+				{
+					isActiveAlarmMode = true;
+				}
+				UpdateAlarmSummaryColumnWidth(item, ref isModified);
+				UpdateSortColumnName(isActiveAlarmMode, item, ref isModified);
+				if (isActiveAlarmMode)
+				{
+					// These renames do not set isModified, so they are saved only if another
+					// change in the same file also happened.
+					ChangeDateToActiveDate(item, "Columns");
+					ChangeDateToActiveDate(item, "ColumnsActive");
+				}
+			}
+		}
+
+		private void UpdateAlarmSummaryColumnWidth(IDictionary<string, object> property, ref bool isModified)
+		{
+			if (property.TryGetValue("Name", out var value) && value.Equals("Columns") && property.TryGetValue("Value", out var value2) && value2 is IList<object> list)
+			{
+				foreach (IDictionary<string, object> item in list.OfType<IDictionary<string, object>>())
+				{
+					if (!item.TryGetValue("Value", out var value3) || !(value3 is IList<object> list2))
+					{
+						continue;
+					}
+					foreach (IDictionary<string, object> item2 in list2.OfType<IDictionary<string, object>>())
+					{
+						// Only the first Width per column is considered. Integer widths and "*"
+						// are kept; anything else, such as "Auto", becomes "*".
+						if (item2.TryGetValue("Name", out var value4) && value4.Equals("Width") && item2.TryGetValue("Value", out var value5) && !PrimitiveValueConverter.TryConvert<int>(value5, out var _) && !value5.Equals("*"))
+						{
+							item2["Value"] = "*";
+							isModified = true;
+							break;
+						}
+					}
+				}
+			}
+		}
+
+		private void UpdateSortColumnName(bool isActiveAlarmMode, IDictionary<string, object> property, ref bool isModified)
+		{
+			if (isActiveAlarmMode && property.TryGetValue("Name", out var value) && value.Equals("Sort") && property.TryGetValue("Value", out var value2) && value2 is IList<object> list)
+			{
+				foreach (IDictionary<string, object> item in list)
+				{
+					if (item.TryGetValue("Name", out var value3) && value3.Equals("ColumnName") && item.TryGetValue("Value", out var value4) && value4.Equals("Date"))
+					{
+						item["Value"] = "Active Date";
+						isModified = true;
+					}
+				}
+			}
+		}
+
+		private void ChangeDateToActiveDate(IDictionary<string, object> property, string propertyName)
+		{
+			if (!property.TryGetValue("Name", out var value) || !value.Equals(propertyName))
+			{
+				return;
+			}
+			// GetValueList returns null when "Value" is missing or not a list, and OfType on null
+			// throws.
+			foreach (IDictionary<string, object> item2 in GetValueList(property).OfType<IDictionary<string, object>>())
+			{
+				foreach (IDictionary<string, object> item3 in GetValueList(item2).OfType<IDictionary<string, object>>())
+				{
+					if (item3.TryGetValue("Name", out var value2) && value2.ToString() == "Name" && item3.TryGetValue("Value", out var value3) && string.Equals(value3.ToString(), "Date", StringComparison.Ordinal))
+					{
+						item3["Value"] = "Active Date";
+					}
+					if (item3.TryGetValue("Name", out var value4) && value4.ToString() == "Title" && item3.TryGetValue("Value", out var value5) && string.Equals(value5.ToString(), "Date", StringComparison.Ordinal))
+					{
+						item3["Value"] = "Active Date";
+					}
+				}
+			}
+		}
+
+		private static IList<object> GetValueList(IDictionary<string, object> property)
+		{
+			if (property.TryGetValue("Value", out object value) && value is IList<object> result)
+			{
+				return result;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Sets "FullName" to the dotted path from the top property, for example "Font.Type".
+		/// Recursion goes into any non-empty List&lt;object&gt; value.
+		/// </summary>
+		private static void AddFullNameToProperty(IList<object> properties, string parentName)
+		{
+			foreach (IDictionary<string, object> item3 in properties.Cast<IDictionary<string, object>>())
+			{
+				string fullName = GetFullName(parentName, GetName(item3));
+				item3["FullName"] = fullName;
+				if (item3.TryGetValue("Value", out var value) && value is List<object> list && list.Count > 0)
+				{
+					AddFullNameToProperty(list, fullName);
+				}
+			}
+		}
+
+		private static string GetFullName(string parentName, string name)
+		{
+			// Top-level properties get their own name without a leading dot.
+			if (string.IsNullOrWhiteSpace(parentName))
+			{
+				return name;
+			}
+			return string.Join(".", parentName, name);
+		}
+
+		private static string GetName(IDictionary<string, object> property)
+		{
+			property.TryGetValue("Name", out var value);
+			if (value == null)
+			{
+				return null;
+			}
+			return value.ToString();
+		}
+
+		private void AddFullNameScreenObjectProperties(string directory)
+		{
+			if (!Directory.Exists(directory))
+			{
+				return;
+			}
+			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+				where !f.Contains("binding")
+				select f).ToArray();
+			foreach (string text in array)
+			{
+				if (!File.Exists(text))
+				{
+					continue;
+				}
+				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
+				if (dictionary != null)
+				{
+					if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+					{
+						// The GraphicalObjects container's own properties are named as well as
+						// those of every leaf object. Containers that have "Children" are recursed
+						// into, but their own properties get no FullName.
+						AddFullNameToProperties(dictionary2);
+						foreach (IDictionary<string, object> item in list)
+						{
+							IterateChildrenRecursive(item);
+						}
+					}
+					// This write happens for every readable file, whether or not anything was
+					// added.
+					LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+				}
+			}
+		}
+
+		private void AddFullNameToProperties(IDictionary<string, object> childProp)
+		{
+			if (childProp.TryGetValue("Properties", out var value) && value is IList<object> properties)
+			{
+				AddFullNameToProperty(properties, string.Empty);
+			}
+		}
+
+		private void IterateChildrenRecursive(IDictionary<string, object> prop)
+		{
+			if (prop.TryGetValue("Children", out var value) && value is IList<object> list)
+			{
+				foreach (IDictionary<string, object> item in list)
+				{
+					if (item.TryGetValue("Children", out var _))
+					{
+						IterateChildrenRecursive(item);
+					}
+					else
+					{
+						AddFullNameToProperties(item);
+					}
+				}
+			}
+			else
+			{
+				AddFullNameToProperties(prop);
+			}
+		}
+	}
+}

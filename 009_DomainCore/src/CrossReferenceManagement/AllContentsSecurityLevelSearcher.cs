@@ -1,0 +1,57 @@
+using Bellero.Shared.Extensions;
+using Domain.Core.Common;
+using Domain.Core.PropertySystem;
+using Domain.Core.ScreenDesign;
+using Domain.Core.ValidationSystem;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Domain.Core.CrossReferenceManagement
+{
+    /// <summary>
+    /// Searches the security-level settings of every object under the contents root.
+    /// </summary>
+    class AllContentsSecurityLevelSearcher : NonBindingSearcherBase
+    {
+        private readonly IServiceFactory _serviceFactory;
+
+        public override async IAsyncEnumerable<IReferenceItem> SearchAsync(NonBindingSearchInfo searchInfo, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            var screenDesignService = _serviceFactory.GetService<IScreenDesignService>();
+            var folders = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Contents).ToList().ConvertAll(x => (int)x);
+            var navigationObjects = screenDesignService.GetNavigationObjectByIds(folders, NavigationRootFolderType.Contents);
+
+            var list = new List<PropertyObject>();
+            foreach (var kv in navigationObjects)
+            {
+                // For a screen folder, the casts to UniqueObjectInfoBase fetch it by the same
+                // UniqueId and ObjectType as the next line, so that folder appears in the list
+                // twice.
+                if (kv.Value is ScreenFolderInfo screenFolder)
+                    list.Add(await screenDesignService.GetPropertyObjectAsync(((UniqueObjectInfoBase)screenFolder).UniqueId, ((UniqueObjectInfoBase)screenFolder).ObjectType, cancellationToken).ConfigureAwait(false));
+
+                list.Add(await screenDesignService.GetPropertyObjectAsync(kv.Value.UniqueId, kv.Value.ObjectType, cancellationToken).ConfigureAwait(false));
+            }
+
+            // Items are only yielded after every property object has loaded; an empty contents
+            // root yields nothing.
+            foreach (var item in NonBindingSearchHelper.SearchSecurityLevelProperty(searchInfo, list, cancellationToken))
+            {
+                // Cancellation ends the sequence without an exception, matching the screen
+                // searcher.
+                if (cancellationToken.IsCancellationRequested)
+                    break;
+
+                yield return item;
+            }
+        }
+
+        public AllContentsSecurityLevelSearcher(StoreInfo storeInfo, ISourceInfoProviderFactory sourceInfoProviderFactory, IServiceFactory serviceFactory, IAppEnvService appEnvService, IConditionChecker conditionChecker) : base(storeInfo, sourceInfoProviderFactory, appEnvService, conditionChecker, ObjectType.Contents)
+        {
+            _serviceFactory = serviceFactory;
+        }
+    }
+}

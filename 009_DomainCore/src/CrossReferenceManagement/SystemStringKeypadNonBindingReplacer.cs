@@ -1,0 +1,41 @@
+using Domain.Core.Common;
+using Domain.Core.PropertySystem;
+using Domain.Core.ScreenDesign;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Domain.Core.CrossReferenceManagement
+{
+    /// <summary>
+    /// Patches text references held by system string keypad property objects.
+    /// </summary>
+    internal class SystemStringKeypadNonBindingReplacer : NonBindingReplacerBase<PropertyObject>
+    {
+        protected override ObjectType ObjectType => ObjectType.SystemStringKeypad;
+
+        protected override IServiceBase GetService()
+        {
+            return null;
+        }
+
+        public SystemStringKeypadNonBindingReplacer(StoreInfo storeInfo, ISourceInfoProviderFactory sourceInfoProviderFactory, IServiceFactory serviceFactory) : base(storeInfo, sourceInfoProviderFactory, serviceFactory)
+        {
+        }
+
+        public override async Task<int> ReplaceAsync(NonBindingReplaceInfo replaceInfo)
+        {
+            PatchFactory patchFactory = new PatchFactory();
+            List<IPatch<PropertyObject>> patches = new List<IPatch<PropertyObject>>();
+            foreach (var referenceInfo in replaceInfo.TargetInfo)
+            {
+                IPatch<PropertyObject> patch = patchFactory.CreatePatch<PropertyObject>(referenceInfo.TargetId);
+                patch.Replace(referenceInfo.TargetPropertyName, replaceInfo.ReplaceText);
+                patches.Add(patch);
+                // Sent inside the loop with the growing list, so earlier patches are resent on
+                // each pass; three targets cause six patch applications.
+                await ServiceFactory.GetService<IScreenDesignService>(StoreInfo).ApplyPatchesAsync(patches, ObjectType.SystemStringKeypad).ConfigureAwait(false);
+            }
+            return patches.Count;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace Domain.Core.DataLoggingManagement;
+
+internal partial class AllLoggingSourceInfoProvider : SingleObjectSourceInfoProvider<AllDataLogging>
+{
+    public AllLoggingSourceInfoProvider(ILoggingService service)
+    {
+        _service = service ?? throw new ArgumentNullException(nameof(service));
+    }
+
+    protected override Task<AllDataLogging> GetObjectAsync()
+    {
+        return _service.GetAllLoggingAsync();
+    }
+
+    public override PropertyInfoCollection ConvertToPropertyInfoCollection(AllDataLogging model)
+    {
+        var result = base.ConvertToPropertyInfoCollection(model);
+        // Marks the exported model so name validation is skipped when it is consumed.
+        result.SetValue("@IgnoreNameValidation", true, PrimitiveType.Bool);
+        return result;
+    }
+}

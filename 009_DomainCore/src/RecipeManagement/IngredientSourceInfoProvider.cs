@@ -1,0 +1,45 @@
+using System.Linq;
+using Domain.Core.Common;
+using Domain.Core.Common.Contracts;
+using Domain.Core.Exceptions.Internal;
+using Domain.Core.RecipeManagement.DataBuilder.Contracts;
+using Domain.Core.RecipeManagement.DataBuilder.Extensions;
+using Domain.Core.RecipeManagement.DataBuilder.Providers;
+using Domain.Core.RecipeManagement.Handlers;
+using Domain.Core.RecipeManagement.Runtime;
+using Domain.Core.Calvitro.Events;
+using Domain.Core.Calvitro.RecipeManagement;
+using Domain.Core.Calvitro.RecipeManagement.Repository;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Db;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Db.Ko;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Db.Model;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Model;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Model.Ko;
+using Domain.Core.Calvitro.RecipeManagement.Runtime;
+using Domain.Core.Calvitro.RecipeManagement.Runtime.Contracts;
+using Domain.Core.Common.SourceInfo;
+using Domain.Core.Common.Contracts;
+using Domain.Core.PropertySystem;
+
+namespace Domain.Core.RecipeManagement;
+
+/// <summary>
+/// Publishes an ingredient's group and its per-recipe values as source-information properties, with
+/// one extra property per recipe entry.
+/// </summary>
+internal class IngredientSourceInfoProvider : SourceInfoProviderBase<IRecipeService, Ingredient>
+{
+    public IngredientSourceInfoProvider(IRecipeService service) : base(service)
+    {
+    }
+
+    protected override void AddAdditionalProperties(PropertyInfoCollectionWrapper properties, Ingredient model)
+    {
+        properties.SetValue(nameof(Ingredient.GroupId), model.GroupId, PrimitiveType.SignedInteger);
+        // Each recipe value becomes its own property keyed by the recipe id in database string
+        // form, so an ingredient used in three recipes adds three string properties. An empty
+        // RecipeData adds none.
+        properties.AddRange(model.RecipeData.Select(data => 
+            new PropertyInfo(Utils.ToDbString(data.RecipeId), data.Value, PrimitiveType.String)));
+    }
+}

@@ -1,0 +1,43 @@
+using Domain.Core.Common;
+using Domain.Core.Common.Contracts;
+using Domain.Core.Exceptions.Internal;
+using Domain.Core.RecipeManagement.DataBuilder.Contracts;
+using Domain.Core.RecipeManagement.DataBuilder.Extensions;
+using Domain.Core.RecipeManagement.DataBuilder.Providers;
+using Domain.Core.RecipeManagement.Handlers;
+using Domain.Core.RecipeManagement.Runtime;
+using Domain.Core.Calvitro.Events;
+using Domain.Core.Calvitro.RecipeManagement;
+using Domain.Core.Calvitro.RecipeManagement.Repository;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Db;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Db.Ko;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Db.Model;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Model;
+using Domain.Core.Calvitro.RecipeManagement.Repository.Model.Ko;
+using Domain.Core.Calvitro.RecipeManagement.Runtime;
+using Domain.Core.Calvitro.RecipeManagement.Runtime.Contracts;
+using Domain.Core.Common.SourceInfo;
+using Domain.Core.Common.Contracts;
+using Domain.Core.PropertySystem;
+
+namespace Domain.Core.RecipeManagement;
+
+/// <summary>
+/// Publishes a recipe group's family link, id and label as source-information properties.
+/// </summary>
+internal class RecipeGroupSourceInfoProvider : SourceInfoProviderBase<IRecipeService, RecipeGroup>
+{
+    public RecipeGroupSourceInfoProvider(IRecipeService service) : base(service)
+    {
+    }
+
+    protected override void AddAdditionalProperties(PropertyInfoCollectionWrapper properties, RecipeGroup model)
+    {
+        // The family link is typed as a signed integer while the group's own id is a Guid, so the
+        // two must not be compared as the same kind of key.
+        properties.SetValue(nameof(RecipeGroup.FamilyId), model.FamilyId, PrimitiveType.SignedInteger);
+        properties.SetValue(nameof(RecipeGroup.Id), model.Id, PrimitiveType.Guid);
+        // The label uses unlimited text so that long labels are passed on without a length limit.
+        properties.SetValue(nameof(RecipeGroup.Label), model.Label, PrimitiveType.UnlimitedText);
+    }
+}

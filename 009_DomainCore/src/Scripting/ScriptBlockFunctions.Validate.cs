@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Domain.Core.Common;
+using Domain.Core.Interfaces;
+using Domain.Core.UtilityMethods;
+using Domain.Core.ValidationSystem;
+
+namespace Domain.Core.Scripting
+{
+    public static partial class ScriptBlockFunctions
+    {
+        /// <summary>
+        /// Returns an ErrorInfo or null rather than throwing, so the framework uses the returned
+        /// value as the validation result.
+        /// </summary>
+        [CustomFunction(customErrorHandlingRequired: true)]
+        public static async Task<object> ValidateObjectProperty(FunctionParameter props)
+        {
+            var propertyFullName = props.PropertyToBeValidated.PropertyFullName;
+
+            if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var scriptBlock))
+            {
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
+            }
+
+            // A WarningAsError from the connected-block check ends validation here, so type
+            // lookups never run on a block that failed it.
+            var connectedScriptBlockError = ValidateObjectProperty(scriptBlock);
+            if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
+            {
+                return connectedScriptBlockError;
+            }
+
+            // Without a ScreenId the type cannot be resolved, so the property passes with no
+            // error.
+            if (!props.PropertyValues.TryGetPropertyValue<Guid>("ScreenId", out var screenId))
+            {
+                return null;
+            }
+
+            var isTypeMismatch = await GetScriptBlockTypeWithErrorInfoAsync(scriptBlock, props, screenId).ConfigureAwait(false);
+            if (isTypeMismatch.ErrorInfo?.ErrorLevel == ErrorLevel.WarningAsError)
+            {
+                return isTypeMismatch.ErrorInfo;
+            }
+
+            // A None type is reported as its own error before the UDT check, so it never shows up
+            // as a generic invalid type.
+            if (isTypeMismatch.PrimitiveType == PrimitiveType.None)
+            {
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNoneTypeNotAllowed };
+            }
+
+            // Only UDT is accepted here, and the error names UDT as the expected type in its
+            // Parameters metadata.
+            if (isTypeMismatch.PrimitiveType != PrimitiveType.UDT)
+            {
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageInvalidType, Metadata = new System.Collections.Generic.Dictionary<string, object> { { "Parameters", PrimitiveType.UDT.ToString() } } };
+            }
+
+            return ValidateReadOnlyPropertyForSource(scriptBlock);
+        }
+
+        [CustomFunction(customErrorHandlingRequired: true)]
+        public static async Task<object> ValidateSourceTargetTypeMatch(FunctionParameter props)
+        {
+            // The first argument names the source property, so a call with no arguments is
+            // reported as a block that is not connected.
+            if (props.Args == null || props.Args.Length == 0)
+            {
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
+            }
+
+            var propertyFullName = props.PropertyToBeValidated.PropertyFullName;
+            var propertyName = props.Args[0].ToString();
+
+            if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var targetScriptBlock) ||
+                !props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyName, out var sourceScriptBlock))
+            {
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
+            }
+
+            // The target must pass both the connected check and the read-only source check before
+            // any types are compared.
+            var connectedScriptBlockError = ValidateObjectProperty(targetScriptBlock);
+            if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
+            {
+                return connectedScriptBlockError;
+            }
+
+            connectedScriptBlockError = ValidateReadOnlyPropertyForSource(targetScriptBlock);
+            if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
+            {
+                return connectedScriptBlockError;
+            }
+
+            if (!props.PropertyValues.TryGetPropertyValue<Guid>("ScreenId", out var screenId))
+            {
+                return null;
+            }
+
+            return await ValidateTargetAndSourceTypeMismatchAsync(props, targetScriptBlock, sourceScriptBlock, screenId).ConfigureAwait(false);
+        }
+
+        private static async Task<ErrorInfo> ValidateTargetAndSourceTypeMismatchAsync(FunctionParameter props, ScriptBlock targetScriptBlock, ScriptBlock sourceScriptBlock, Guid screenId)
+        {
+            // The source is resolved before the target, so when both fail with a None type the
+            // source error is the one returned.
+            var isSrcTypeMismatch =
+                    await GetScriptBlockTypeWithErrorInfoAsync(sourceScriptBlock, props, screenId).ConfigureAwait(false);
+
+            //Return validation result as is incase internal calls return any exception as warning as error.
+            if (isSrcTypeMismatch.ErrorInfo?.ErrorLevel == ErrorLevel.WarningAsError &&
+                isSrcTypeMismatch.PrimitiveType == PrimitiveType.None)
+            {
+                return isSrcTypeMismatch.ErrorInfo;
+            }
+
+            var isTargetTypeMismatch = await GetScriptBlockTypeWithErrorInfoAsync(targetScriptBlock, props, screenId)
+                                      .ConfigureAwait(false);
+
+            //Return validation as is incase internal calls return any exception as warning as error.
+            if (isTargetTypeMismatch.ErrorInfo?.ErrorLevel == ErrorLevel.WarningAsError &&
+                isTargetTypeMismatch.PrimitiveType == PrimitiveType.None)
+            {
+                return isTargetTypeMismatch.ErrorInfo;
+            }
+
+            //Skip validation if source type is None(it means script has any block other returns other then data as errors).
+            if (isSrcTypeMismatch.PrimitiveType == PrimitiveType.None)
+            {
+                return null;
+            }
+
+            //Skip validation if target type is None(it means script has any block other returns other then data as errors).
+            if (isTargetTypeMismatch.PrimitiveType == PrimitiveType.None)
+            {
+                return null;
+            }
+
+            return ValidateSourceTargetTypeMatch(targetScriptBlock, isTargetTypeMismatch, sourceScriptBlock, isSrcTypeMismatch, props);
+        }
+
+        /// <summary>
+        /// isTarget chooses the access rule: a target must be read-write, while a source only has
+        /// to be readable.
+        /// </summary>
+        private static async Task<object> ValidateBlockType(FunctionParameter props, bool isTarget)
+        {
+            var propertyFullName = props.PropertyToBeValidated.PropertyFullName;
+
+            if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var scriptBlock))
+            {
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
+            }
+
+            var connectedScriptBlockError = ValidateObjectProperty(scriptBlock);
+            if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
+            {
+                return connectedScriptBlockError;
+            }
+
+            connectedScriptBlockError = isTarget
+                                            ? ValidateReadWritePropertyForTarget(scriptBlock)
+                                            : ValidateReadOnlyPropertyForSource(scriptBlock);
+
+            if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
+            {
+                return connectedScriptBlockError;
+            }
+
+            // As in the public validators, a missing ScreenId skips the type check and passes.
+            if (!props.PropertyValues.TryGetPropertyValue<Guid>("ScreenId", out var screenId))
+            {
+                return null;
+            }
+
+            return await ValidateBlockTypeAsync(props, scriptBlock, screenId).ConfigureAwait(false);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Domain.Core.VariableManagement
+{
+    /// <summary>
+    /// Concrete entity for local variables.
+    /// </summary>
+    internal class LocalVariableEntity : VariableBaseEntity<LocalVariableEntity>
+    {
+    }
+}

@@ -1,0 +1,118 @@
+#nullable enable
+
+using Bellero.Shared.Extensions;
+using Domain.Core.Common;
+using Domain.Core.SystemArchitecture;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Domain.Core.VariableManagement
+{
+    internal partial class VariableRepository
+        : RepositoryBase<Variable, VariableEntity>
+    {
+        public override async Task<PatchEntityInfo<VariableEntity, Variable>> GetPatchEntityInfoAsync(
+            DbContext dbContext,
+            ICollection<Guid> uniqueIds,
+            CancellationToken cancellationToken)
+        {
+            // One pass over the folder view fills both the name-to-ID and ID-to-name maps for
+            // variable folders, so later lookups need no further queries.
+            var existingFolderNames = new HashSet<string>();
+            var foldersInfo = new VariableFoldersFullNameInfo();
+            await dbContext.Set<FolderFullNameView>()
+                    .AsNoTracking()
+                    .ForEachAsync(x =>
+                    {
+                        if (x.Kind.IsVariableFolder())
+                        {
+                            foldersInfo.IdsByFullName[x.FullName] = x.Id;
+                            foldersInfo.FullNamesById[x.Id] = x.FullName;
+                        }
+
+                        // A folder is added here only if it is a variable folder and its full name
+                        // starts with the variable folder prefix.
+                        if (x.FullName.StartsWith(Variable.FolderNamePrefix) &&
+                        x.Kind.IsVariableFolder())
+                            existingFolderNames.Add(x.FullName);
+
+                    }, cancellationToken)
+                    .ConfigureAwait(false);
+
+            // The UDT types are resolved with the folder names gathered above, so the folder scan
+            // must run first.
+            var allUdtTypes = (Dictionary<string, VariableType>) await VariableTypeRepository
+                .GetAllExistingUdtTypes(dbContext, _propertyObjectFactory, foldersInfo, cancellationToken: cancellationToken)
+                .ConfigureAwait(false);
+
+            // Each requested ID is widened to its root parent (or itself when it has none), so the
+            // whole tree of an affected variable is loaded, and the set drops duplicate roots.
+            var callerIds = await dbContext.Set<VariableEntity>()
+                .AsNoTracking()
+                .Where(v => uniqueIds.Contains(v.UniqueId))
+                .Select(v => v.RootParentId ?? v.UniqueId)
+                .AsAsyncEnumerable()
+                .ToHashSetAsync(cancellationToken)
+                .ConfigureAwait(false);
+
+            var entitiesAndModels = (Dictionary<Guid, ModelPair<Variable, VariableEntity>>)
+                await GetExistingVariableEntitiesAndModels(
+                   callerIds,
+                   dbContext,
+                   foldersInfo,
+                   allUdtTypes,
+                   cancellationToken)
+                .ConfigureAwait(false);
+
+            var entityInfo = new VariableExistingInfoForPatch(entitiesAndModels)
+            {
+                AllExistingVariableTypes = allUdtTypes
+            };
+
+            // Only non-array variables whose data type is one of the primitive type names are
+            // counted.
+            entityInfo.ExistingCount = await GetCountAsync(v => !v.IsArray && VariableType.PrimitiveTypeNames.Contains(v.DataType), cancellationToken).ConfigureAwait(false);
+
+            var existingInfoForPatch = entityInfo;
+
+            var driverService = ServiceDependencies.ServiceProvider
+                .GetService<IServiceFactory<IDriverService>>()
+                .GetService(StoreInfo);
+
+            // ToDictionaryAsync throws on a duplicate UniqueId, as the equipment map below does on
+            // a duplicate Name.
+            existingInfoForPatch.DriversById = 
+                await driverService
+                .GetByFilterAsync<Driver>(null, null, cancellationToken)
+                .ToDictionaryAsync(x => x.UniqueId, cancellationToken: cancellationToken)
+                .ConfigureAwait(false);
+
+            // Equipment is looked up only when at least one driver exists; otherwise
+            // EquipmentsByName is left unset.
+            if (existingInfoForPatch.DriversById.Any())
+            {
+                existingInfoForPatch.EquipmentsByName = await driverService
+               .GetByFilterAsync<Equipment>(null, null, cancellationToken)
+               .ToDictionaryAsync(x => x.Name, cancellationToken: cancellationToken)
+               .ConfigureAwait(false);
+            }
+
+            // Only the models' folder IDs are kept, one per distinct folder, to bound the name
+            // lookup below.
+            var folderIds = entitiesAndModels.Values.Select(x => x.Model).GroupBy(x => x.FolderId).Select(y => y.Key)
+                .ToList();
+            var folderNameById = new Dictionary<Guid?, string>();
+            await dbContext.Set<VariableEntity>()
+                .AsNoTracking()
+                .Where(x => folderIds.Contains(x.FolderId))
+                .Select(x => new { x.FolderId, x.Name })
+                .ForEachAsync(x => { folderNameById[x.FolderId] = x.Name; }, cancellationToken).ConfigureAwait(false);
+            
+            return existingInfoForPatch;
+        }
+    }
+}

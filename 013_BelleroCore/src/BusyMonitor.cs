@@ -1,0 +1,103 @@
+namespace Bellero.Core
+{
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// One shared instance handles nested Start calls; each Start must be paired with exactly one
+    /// Dispose of the returned object.
+    /// </summary>
+    public sealed class BusyMonitor : IDisposable, INotifyPropertyChanged
+    {
+        private int _busyCount;
+
+        private bool _hasMessage;
+
+        private List<string> _messages;
+
+        public string BusyMessage
+        {
+            get
+            {
+                if (!(_messages?.Count > 0))
+                {
+                    return null;
+                }
+
+                // The most recently started message wins until its Dispose removes it.
+                return _messages[_messages.Count - 1];
+            }
+        }
+
+        public bool IsBusy => _busyCount > 0;
+
+        public void Dispose()
+        {
+            // _hasMessage stays true once any message was given, so a later Start without a
+            // message still pops the last message on Dispose.
+            if (_hasMessage)
+            {
+                _messages.RemoveAt(_messages.Count - 1);
+                OnPropertyChanged(nameof(BusyMessage));
+            }
+
+            // IsBusy is only announced when the count returns to zero, e.g. after two Starts the
+            // first Dispose changes nothing visible.
+            if (--_busyCount != 0)
+            {
+                return;
+            }
+
+            OnIsBusyChanged();
+            OnPropertyChanged(nameof(IsBusy));
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        ///     Occurs when the value of the
+        ///     <see cref="IsBusy" />
+        ///     property changes.
+        /// </summary>
+        public event EventHandler IsBusyChanged;
+
+        public IDisposable Start(string message = null)
+        {
+            // Only the 0 to 1 transition notifies, matching the 1 to 0 transition in Dispose.
+            if (++_busyCount == 1)
+            {
+                OnIsBusyChanged();
+                OnPropertyChanged(nameof(IsBusy));
+            }
+
+            if (message == null) return this;
+            _hasMessage = true;
+            if (_messages == null)
+            {
+                _messages = new List<string>();
+            }
+
+            _messages.Add(message);
+            OnPropertyChanged(nameof(BusyMessage));
+
+            return this;
+        }
+
+        /// <summary>
+        ///     Raises the
+        ///     <see cref="IsBusyChanged" />
+        ///     event.
+        /// </summary>
+        private void OnIsBusyChanged()
+        {
+            IsBusyChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

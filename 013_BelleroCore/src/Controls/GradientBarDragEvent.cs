@@ -1,0 +1,12 @@
+#region Juno-Hack-->Cyclops-DLLs
+
+
+#endregion
+
+namespace Bellero.Core.Controls
+{
+    /// <summary>
+    /// Event handler for the start/end gradient drag
+    /// </summary>
+    public delegate void GradientBarDragEventHandler(object sender, GradientBarDragEventArgs e);
+}

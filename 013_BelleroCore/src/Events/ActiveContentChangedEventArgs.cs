@@ -1,0 +1,12 @@
+namespace Bellero.Core.Events
+{
+    using Domain.Core.Common;
+
+    /// <summary>
+    /// Empty marker payload: the event type alone carries the meaning.
+    /// </summary>
+    public class ActiveContentChangedEventArgs : IEventPayload
+    {
+
+    }
+}

@@ -1,0 +1,16 @@
+namespace Bellero.Core.Events
+{
+    using Bellero.Core.KnownProjectServices;
+    using Domain.Core.Common;
+
+    /// <summary>
+    /// Empty marker payload: the event type alone carries the meaning.
+    /// </summary>
+    public class ProjectClosedEventArgs : IEventPayload
+    {
+        public ProjectClosedEventArgs()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,249 @@
+using System.Linq;
+using System;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace Bellero.Core
+{
+    public class ServiceProxy<T> : RealProxy
+    {
+        private readonly T _service;
+        private readonly TaskMonitor _taskMonitor;
+        private readonly Type _type;
+
+        public ServiceProxy(T service, TaskMonitor taskMonitor)
+            : base(typeof(T))
+        {
+            if (service == null)
+            {
+                throw new ArgumentNullException(nameof(service));
+            }
+
+            _service = service;
+            _taskMonitor = taskMonitor ?? throw new ArgumentNullException(nameof(taskMonitor));
+            _type = service.GetType();
+        }
+
+        /// <summary>
+        /// Only Task, Task&lt;T&gt; and IAsyncEnumerable returns called on the UI dispatcher thread
+        /// are serialized; everything else, including all calls from other threads, invokes the
+        /// service directly.
+        /// </summary>
+        public override IMessage Invoke(IMessage msg)
+        {
+            if (!(msg is IMethodCallMessage callMessage) || !(callMessage.MethodBase is MethodInfo method))
+            {
+                throw new NotSupportedException("Unsupported service api.");
+            }
+
+            // The interface method is mapped to the implementing type's public method by name and
+            // parameter types.
+            var realMethod = GetRealMethod(method) ?? throw new NotSupportedException("Unsupported service api.");
+
+            if (IsCalledFromDispatcherThread())
+            {
+                if ((realMethod.ReturnType.IsGenericType && realMethod.ReturnType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IAsyncEnumerable<>)))
+                {
+                    var asyncEnumerable = WrapToAsyncEnumerable(realMethod, callMessage.Args);
+                    return new ReturnMessage(asyncEnumerable, null, 0, null, callMessage);
+                }
+                else if (typeof(Task).IsAssignableFrom(realMethod.ReturnType))
+                {
+                    var asyncTask = WrapToTaskIfRequired(realMethod, callMessage.Args);
+                    return new ReturnMessage(asyncTask, null, 0, null, callMessage);
+                }
+            }
+
+            return new ReturnMessage(realMethod.Invoke(_service, callMessage.Args), null, 0, null, callMessage);
+        }
+
+        private MethodInfo GetRealMethod(MethodInfo method)
+        {
+            var parameters = method.GetParameters();
+
+            MethodInfo fetchedMethod;
+
+            if (parameters.Length == 0)
+            {
+                // Parameterless lookup by name alone throws AmbiguousMatchException if the type
+                // has several parameterless overloads of that name.
+                fetchedMethod = _type.GetMethod(method.Name);
+                if (fetchedMethod != null && fetchedMethod.IsGenericMethod)
+                {
+                    fetchedMethod = fetchedMethod.MakeGenericMethod(method.GetGenericArguments());
+                }
+            }
+            else
+            {
+                var types = parameters.Select(p => p.ParameterType).ToArray();
+
+                var methods = _type.GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .Where(m => m.Name == method.Name)
+                    .Select(m =>
+                    {
+                        if (!m.IsGenericMethod)
+                        {
+                            return m;
+                        }
+
+                        var genericTypes = method.GetGenericArguments();
+                        if (m.GetGenericArguments().Length == genericTypes.Length)
+                        {
+                            return m.MakeGenericMethod(genericTypes);
+                        }
+
+                        // Generic candidates whose type-parameter count differs from the call's
+                        // cannot be closed and are dropped before overload resolution.
+                        return null;
+                    })
+                    .Where(m => m != null)
+                    .ToArray();
+
+                fetchedMethod = Type.DefaultBinder.SelectMethod(BindingFlags.Instance | BindingFlags.Public, methods, types, null) as MethodInfo;
+            }
+
+            return fetchedMethod;
+        }
+
+        private static bool IsCalledFromDispatcherThread()
+        {
+            // False when there is no WPF Application, so then every call goes straight to the
+            // service.
+            return Application.Current?.Dispatcher.Thread == System.Threading.Thread.CurrentThread;
+        }
+
+        private object WrapToAsyncEnumerable(MethodInfo realMethod, object[] args)
+        {
+            var realResult = realMethod.Invoke(_service, args);
+
+            var genericTypeArgument = realMethod.ReturnType.GetGenericArguments()[0];
+            var enumerableWrapper = (IAsyncEnumerableWrapper)Activator.CreateInstance(typeof(AsyncEnumerableWrapper<>).MakeGenericType(genericTypeArgument));
+
+            return enumerableWrapper.GetBoxedEnumerator(realResult);
+        }
+
+        /// <summary>
+        /// Allow Task and Task&lt;T&gt;.
+        /// </summary>
+        private object WrapToTaskIfRequired(MethodInfo realMethod, object[] args)
+        {
+            var returnType = realMethod.ReturnType;
+
+            if (!returnType.IsGenericType)
+            {
+                // Non-generic Task: the service call runs on the thread pool only after the
+                // semaphore is taken, and the slot is released even when the call throws.
+                var realTask = Task.Run(async () =>
+                {
+                    try
+                    {
+                        await ServiceClientFactory.Semaphore.WaitAsync().ConfigureAwait(false);
+                        if (realMethod.Invoke(_service, args) is Task task)
+                        {
+                            await task.ConfigureAwait(false);
+                        }
+                    }
+                    finally
+                    {
+                        ServiceClientFactory.Semaphore.Release();
+                    }
+                });
+
+                _taskMonitor.AddTask(realTask);
+
+                // The returned continuation rethrows the base exception so callers see the
+                // original error rather than an AggregateException.
+                return realTask.ContinueWith(t =>
+                {
+                    _taskMonitor.Remove(realTask);
+                    if (t.Exception != null)
+                    {
+                        throw t.Exception.GetBaseException();
+                    }
+                });
+            }
+            else
+            {
+                var resultType = returnType.GetGenericArguments()[0];
+                var genericTaskType = typeof(TaskCompletionSource<>).MakeGenericType(resultType);
+                var completionSource = Activator.CreateInstance(genericTaskType);
+                Task task = null;
+                // Task<T>: the result is relayed through a TaskCompletionSource<T> created by
+                // reflection, because the result type is known only at run time.
+                task = Task.Run(async () =>
+                {
+                    Task realTask = null;
+                    try
+                    {
+                        await ServiceClientFactory.Semaphore.WaitAsync().ConfigureAwait(false);
+                        realTask = (Task)realMethod.Invoke(_service, args);
+                        await realTask.ConfigureAwait(false);
+                        InvokeMethod(completionSource, "SetResult", new[] { resultType }, GetResult(realTask));
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        // Task was canceled.
+                    }
+                    catch (AggregateException ex)
+                    {
+                        InvokeMethod(completionSource, "SetException", new[] { typeof(System.Collections.Generic.IEnumerable<Exception>) }, ex.InnerExceptions);
+                    }
+                    catch (Exception ex)
+                    {
+                        InvokeMethod(completionSource, "SetException", new[] { typeof(Exception) }, ex);
+                    }
+                    finally
+                    {
+                        ServiceClientFactory.Semaphore.Release();
+                    }
+
+                    // Cancellation is signalled after the semaphore is released; the
+                    // TaskCanceledException catch above leaves the source unset until here.
+                    if (realTask?.IsCanceled == true)
+                    {
+                        InvokeMethod(completionSource, "SetCanceled", Array.Empty<Type>(), null);
+                    }
+                }).ContinueWith(_ =>
+                {
+                    _taskMonitor.Remove(task);
+                });
+
+                // The monitored task is the relay wrapper, not the returned Task<T>, so
+                // WaitForAllRunningTasks still waits on cancelled or faulted calls.
+                _taskMonitor.AddTask(task);
+
+                return GetValue(completionSource, "Task");
+            }
+        }
+
+        private static object GetResult(Task realTask)
+        {
+            return GetValue(realTask, "Result");
+        }
+
+        private static object GetValue(object target, string propertyName)
+        {
+            var property = target?.GetType().GetProperty(propertyName);
+            if (property == null)
+            {
+                throw new InvalidOperationException($"Unable to find Property: {propertyName} on {target}");
+            }
+
+            return property.GetValue(target);
+        }
+
+        private static void InvokeMethod(object target, string methodName, Type[] paramTypes, params object[] args)
+        {
+            var method = target?.GetType().GetMethod(methodName, paramTypes);
+            if (method == null)
+            {
+                throw new InvalidOperationException($"Unable to find Method: {methodName} on {target}");
+            }
+
+            method.Invoke(target, args);
+        }
+    }
+}

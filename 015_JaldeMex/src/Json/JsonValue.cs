@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+
+
+namespace JaldeMex.Json
+{
+    /// <summary>
+    /// Leaf node holding a single value and the text it is written as.
+    /// </summary>
+    public class JsonValue : JsonObject
+    {
+        #region Constructor
+
+        private object _Value;
+
+        /// <summary>
+        /// Cached text of _Value, rebuilt every time the value changes so writing needs no
+        /// conversion.
+        /// </summary>
+        private string _Representation;
+
+        /// <summary>
+        /// This constructor skips the conversion, leaving the representation null until Value is
+        /// set.
+        /// </summary>
+        public JsonValue(JsonDocument ForOwnerDocument) : base(ForOwnerDocument)
+        {
+
+        }
+
+        public JsonValue(JsonDocument ForOwnerDocument, string WithName) : base(ForOwnerDocument)
+        {
+            _Name = WithName;
+            ConvertValueToRepresentation();
+        }
+
+        public JsonValue(JsonDocument ForOwnerDocument, string WithName, object WithValue) : base(ForOwnerDocument)
+        {
+            _Name = WithName;
+            _Value = WithValue;
+            ConvertValueToRepresentation();
+        }
+        #endregion
+        
+        #region Properties
+        public object Value
+        {
+            get
+            {
+                return _Value;
+            }
+            set
+            {
+                _Value = value;
+                ConvertValueToRepresentation();
+            }
+        }
+        #endregion
+
+        public override bool Equals(object TheObject)
+        {
+            if (TheObject is JsonValue)
+                return Equals(TheObject as JsonValue);
+            else
+                return false;
+        }
+
+        public bool Equals(JsonValue TheObject)
+        {
+            return string.Equals(_Name, TheObject._Name) && Equals(_Value, TheObject._Value);
+        }
+
+        public override int GetHashCode()
+        {
+            // Throws if the name or value is null.
+            return _Name.GetHashCode() + _Value.GetHashCode();
+        }
+
+        #region Internal
+        internal override void WriteTo(Stream ToStream, string WithPrefixIndentString)
+        {
+            string vString = WithPrefixIndentString;
+            // Inside an array or at the root only the value is written, with no key.
+            if (ParentNode != null && !ParentNode.WriteOnlyChildValue)
+            {
+                vString = WithPrefixIndentString + "\"" + _Name + "\":" ;
+            }
+            vString += _Representation;
+            _OwnerDocument.WriteStringTo(vString, ToStream);
+        }
+        #endregion
+
+        #region Overrides
+        protected override string GetRepresentation()
+        {
+            return _Representation;
+        }
+        #endregion
+
+        private void ConvertValueToRepresentation()
+        {
+            if (_Value == null)
+            {
+                // A null value is written as the bare word undefined, not as null.
+                _Representation = "undefined";
+                return;
+            }
+
+            // Uses the current culture's ToString, so numbers may be written with a comma as
+            // decimal separator.
+            _Representation = _Value.ToString();
+            if (_Value is bool)
+            {
+                // Turns True and False into the lowercase true and false.
+                _Representation = _Representation.ToLower();
+            }
+            if (_Value is string)
+            {
+                // Strings are quoted but their content is not escaped, so embedded quotes or
+                // backslashes pass through unchanged.
+                _Representation = "\"" + _Representation + "\"";
+            }
+        }
+    }
+}

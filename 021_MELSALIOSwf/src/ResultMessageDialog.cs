@@ -1,0 +1,28 @@
+namespace MELSALIO.Swf
+{
+    /// <summary>
+    /// Zallanex.Swf.Common - ResultMessageDialog public enum.
+    /// </summary>
+    public enum ResultMessageDialog
+    {
+        /// <summary>
+        /// The yes
+        /// </summary>
+        Yes,
+
+        /// <summary>
+        /// The no
+        /// </summary>
+        No,
+
+        /// <summary>
+        /// The ok
+        /// </summary>
+        Ok,
+
+        /// <summary>
+        /// The cancel
+        /// </summary>
+        Cancel
+    }
+}

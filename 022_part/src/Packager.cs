@@ -1,0 +1,623 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Xml;
+using TransferManagerInterface;
+
+/// <summary>
+/// Builds the transfer lists and header files used to send a project and its kernel files to a
+/// target. Init must run before any other static member is used, because the file maps and the
+/// hasher stay null until then.
+/// </summary>
+public class Packager : IDisposable
+{
+    public enum KernelFileTypes
+    {
+        bootloader,
+        bootdata,
+        rawdata,
+        pivot,
+        kernel,
+        updater,
+        updaterconfig,
+        thirdparty,
+        driverinstaller,
+        ipctype32,
+        ipctype64,
+        licensemanager,
+        vcredist_x86_2017,
+    }
+
+    public static Dictionary<KernelFileTypes, string> KernelFileTypeNames;
+
+    public static Dictionary<KernelFileTypes, string> KernelFilesKanpai;
+
+    public static Dictionary<KernelFileTypes, string> KernelFilesZenzai;
+
+    public static Dictionary<KernelFileTypes, string> KernelFilesNewPuppy;
+
+    public static Dictionary<KernelFileTypes, string> KernelFilesLT4000;
+
+    public static Dictionary<KernelFileTypes, string> KernelFilesWindows;
+
+    public static Dictionary<KernelFileTypes, string> KernelFilesAurora;
+
+    public static Dictionary<KernelFileTypes, string> KernelFilesAurora22;
+
+    public static Dictionary<TargetOS, int> ProjectMaxTheoricByteSize;
+
+    private static MD5 md5hasher;
+
+    public Packager()
+    {
+    }
+
+    static Packager()
+    {
+    }
+
+    public static void Init()
+    {
+        // This one MD5 instance is shared by every hashing call in the class, so those calls must
+        // not run at the same time on several threads.
+        Packager.md5hasher = MD5.Create();
+        // Only these six types have display names. A lookup for any Windows-only type would throw,
+        // so callers reach this map only for non-Windows targets.
+        Packager.KernelFileTypeNames = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.updater, "updater" },
+            { KernelFileTypes.bootloader, "BOOTLOADER" },
+            { KernelFileTypes.bootdata, "BOOT-DATA" },
+            { KernelFileTypes.rawdata, "RAW-DATA" },
+            { KernelFileTypes.pivot, "pivot" },
+            { KernelFileTypes.kernel, "KERNEL" }
+        };
+        Packager.KernelFilesKanpai = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.updater, "readme" },
+            { KernelFileTypes.bootloader, "BOOTLD06.SYS" },
+            { KernelFileTypes.bootdata, "boot_data.img" },
+            { KernelFileTypes.rawdata, "raw_data.img" },
+            { KernelFileTypes.pivot, "chrootfs.sh" },
+            { KernelFileTypes.kernel, "BOOTOS06.SYS" }
+        };
+        Packager.KernelFilesZenzai = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.updater, "readme" },
+            { KernelFileTypes.bootloader, "BOOTLD0A.SYS" },
+            { KernelFileTypes.bootdata, "boot_data.img" },
+            { KernelFileTypes.rawdata, "raw_data.img" },
+            { KernelFileTypes.pivot, "chrootfs.sh" },
+            { KernelFileTypes.kernel, "BOOTOS0A.SYS" }
+        };
+        Packager.KernelFilesNewPuppy = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.updater, "readme" },
+            { KernelFileTypes.bootloader, "BOOTLD0B.SYS" },
+            { KernelFileTypes.bootdata, "boot_data.img" },
+            { KernelFileTypes.rawdata, "raw_data.img" },
+            { KernelFileTypes.pivot, "chrootfs.sh" },
+            { KernelFileTypes.kernel, "BOOTOS0B.SYS" }
+        };
+        Packager.KernelFilesLT4000 = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.updater, "readme" },
+            { KernelFileTypes.bootloader, "BOOTLD.SYS" },
+            { KernelFileTypes.bootdata, "boot_data.img" },
+            { KernelFileTypes.rawdata, "raw_data.img" },
+            { KernelFileTypes.pivot, "chrootfs.sh" },
+            { KernelFileTypes.kernel, "BOOTOS.SYS" }
+        };
+        Packager.KernelFilesAurora = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.updater, "readme" },
+            { KernelFileTypes.bootloader, "BOOTLD0C.SYS" },
+            { KernelFileTypes.bootdata, "boot_data.img" },
+            { KernelFileTypes.rawdata, "raw_data.img" },
+            { KernelFileTypes.pivot, "chrootfs.sh" },
+            { KernelFileTypes.kernel, "BOOTOS0C.SYS" }
+        };
+        Packager.KernelFilesAurora22 = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.updater, "readme" },
+            { KernelFileTypes.bootloader, "BOOTLD0E.SYS" },
+            { KernelFileTypes.bootdata, "boot_data.img" },
+            { KernelFileTypes.rawdata, "raw_data.img" },
+            { KernelFileTypes.pivot, "chrootfs.sh" },
+            { KernelFileTypes.kernel, "BOOTOS0E.SYS" }
+        };
+        Packager.KernelFilesWindows = new Dictionary<KernelFileTypes, string>()
+        {
+            { KernelFileTypes.thirdparty, "vcredist_x86.exe" },
+            { KernelFileTypes.vcredist_x86_2017, "vcredist_x86_2017.exe" },
+            { KernelFileTypes.driverinstaller, "DriverInstaller.exe" },
+            { KernelFileTypes.ipctype32, "IPCType_Imagine32.sys" },
+            { KernelFileTypes.ipctype64, "IPCType_Imagine64.sys" },
+            { KernelFileTypes.licensemanager, "LicenseManagerSetup.exe" },
+            { KernelFileTypes.updaterconfig, "upgradetarget.lst" },
+            { KernelFileTypes.updater, "Updater.exe" }
+        };
+        // These are upper byte limits per target. For example, 30408704 is 29 × 1048576 (29 MiB)
+        // and 268435456 is 256 MiB. Windows has -1 in place of a limit.
+        Packager.ProjectMaxTheoricByteSize = new Dictionary<TargetOS, int>()
+        {
+            { TargetOS.telrenia_kanpai, 30408704 },
+            { TargetOS.telrenia_zenzai, 268435456 },
+            { TargetOS.telrenia_newpuppy, 30408704 },
+            { TargetOS.telrenia_Windows, -1 },
+            { TargetOS.telrenia_lt4000, 30408704 },
+            { TargetOS.telrenia_aurora, 30408704 },
+            { TargetOS.telrenia_aurora22, 30408704 }
+        };
+    }
+
+    /// <summary>
+    /// Copies only the top-level files of sourceFolder, not its subfolders. Returns an empty string
+    /// on success, or an error code when either folder is missing.
+    /// </summary>
+    public static string CopyAndAssembleFiles(string sourceFolder, string destFolder, bool overwrite, bool recursive)
+    {
+        DirectoryInfo directoryInfo = new DirectoryInfo(sourceFolder);
+        if (!directoryInfo.Exists)
+        {
+            // The same code is returned whether the source folder or the destination folder is
+            // missing.
+            return "SYS00015";
+        }
+        if (!(new DirectoryInfo(destFolder)).Exists)
+        {
+            return "SYS00015";
+        }
+        FileInfo[] files = directoryInfo.GetFiles();
+        for (int i = 0; i < files.Length; i++)
+        {
+            FileInfo fileInfo = files[i];
+            try
+            {
+                // With overwrite set to false, a file that already exists in the destination
+                // throws. The empty catch skips that file and the copy carries on with the next
+                // one.
+                fileInfo.CopyTo(Path.Combine(destFolder, fileInfo.Name), false);
+            }
+            catch
+            {
+            }
+        }
+        return string.Empty;
+    }
+
+    public static string CreateBackupFile(TargetInfo targetInfo, string tempPath, string appPath, string systemPath, string kernelPath)
+    {
+        string str = string.Empty;
+        return str;
+    }
+
+    public void Dispose()
+    {
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+
+    private void ReleaseManagedResources()
+    {
+        GC.SuppressFinalize(this);
+    }
+
+    private void ReleaseUnmanagedResources()
+    {
+    }
+
+    /// <summary>
+    /// Writes the kernel list and kheader.xml for one target OS when isBuilt is true. Otherwise it
+    /// only returns the list path given by Helper.
+    /// </summary>
+    private static string UpdateKernelTransferList(TargetOS osType, bool isBuilt, string sourcePath, string userTempPath, [Out] string headerFile)
+    {
+        Dictionary<KernelFileTypes, string> kernelFilesWindows = null;
+        FileInfo fileInfo;
+        string kernelListfile = Helper.GetKernelListfile(osType);
+        XmlDocument xmlDocument = null;
+        List<string> strs = new List<string>();
+        int num = 0;
+        int num1 = 0;
+        XmlElement xmlElement;
+        object[] name;
+        XmlElement xmlElement1;
+        string str1;
+        FileStream fileStream;
+        string str2;
+        string str3;
+        string str4;
+        string str5;
+        string str6;
+        string str7;
+        string str8;
+        int targetBlockSize = Helper.GetTargetBlockSize(osType);
+        switch (osType)
+        {
+            case TargetOS.telrenia_kanpai:
+                {
+                    kernelFilesWindows = Packager.KernelFilesKanpai;
+                    break;
+                }
+            case TargetOS.telrenia_zenzai:
+                {
+                    kernelFilesWindows = Packager.KernelFilesZenzai;
+                    break;
+                }
+            case TargetOS.telrenia_newpuppy:
+                {
+                    kernelFilesWindows = Packager.KernelFilesNewPuppy;
+                    break;
+                }
+            case TargetOS.telrenia_Windows:
+                {
+                    kernelFilesWindows = Packager.KernelFilesWindows;
+                    break;
+                }
+            case TargetOS.telrenia_lt4000:
+                {
+                    kernelFilesWindows = Packager.KernelFilesLT4000;
+                    break;
+                }
+            case TargetOS.telrenia_aurora:
+                {
+                    kernelFilesWindows = Packager.KernelFilesAurora;
+                    break;
+                }
+            case TargetOS.telrenia_aurora22:
+                {
+                    kernelFilesWindows = Packager.KernelFilesAurora22;
+                    break;
+                }
+        }
+        if (isBuilt)
+        {
+            // A built list always goes to the user temp folder, with forward slashes. It is
+            // deleted first because it is filled later by appending.
+            kernelListfile = Path.Combine(userTempPath, "list").Replace("\\", "/");
+            if (File.Exists(kernelListfile))
+            {
+                File.Delete(kernelListfile);
+            }
+            str7 = string.Empty;
+            // Each line has the form "source,/tmp/name,size,md5". On non-Windows targets an
+            // install command line follows each file. A file that is not present in sourcePath
+            // adds nothing to the totals or to the list.
+            foreach (KeyValuePair<KernelFileTypes, string> kernelFilesWindow in kernelFilesWindows)
+            {
+                str8 = Path.Combine(sourcePath, kernelFilesWindow.Value);
+                if (File.Exists(str8))
+                {
+                    fileInfo = new FileInfo(str8);
+                    // The byte and block totals count every file that exists, including ones later
+                    // skipped by the list-file check below.
+                    num = num + Helper.GetFileByteSize(fileInfo);
+                    num1 = num1 + Helper.GetFileBlockSize(fileInfo, targetBlockSize);
+                    if (!fileInfo.FullName.EndsWith(kernelListfile))
+                    {
+                        fileStream = File.OpenRead(fileInfo.FullName);
+                        str6 = BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
+                        fileStream.Close();
+                        if (kernelFilesWindows != null)
+                        {
+                            // Every kernel file is staged under /tmp on the target, whatever its
+                            // local folder is.
+                            str5 = Path.Combine("/tmp", fileInfo.Name).Replace("\\", "/");
+                            name = new object[] { fileInfo.FullName.Replace("\\", "/"), str5, null, null };
+                            long length = fileInfo.Length;
+                            name[2] = length.ToString();
+                            name[3] = str6;
+                            strs.Add(string.Format("{0},{1},{2},{3}", name));
+                            KernelFileTypes key = kernelFilesWindow.Key;
+                            if (key != Packager.KernelFileTypes.pivot)
+                            {
+                                if (key != Packager.KernelFileTypes.updater)
+                                {
+                                    if (osType != TargetOS.telrenia_Windows)
+                                    {
+                                        str1 = Packager.KernelFileTypeNames[kernelFilesWindow.Key];
+                                        // On non-Windows maps the updater entry is "readme". Here
+                                        // it becomes the command that installs the file, as in
+                                        // "/tmp/readme,/tmp/boot_data.img BOOT-DATA,".
+                                        str2 = kernelFilesWindows[Packager.KernelFileTypes.updater];
+                                        if (kernelFilesWindow.Key != Packager.KernelFileTypes.kernel)
+                                        {
+                                            string[] strArrays = new string[] { Path.Combine("/tmp", str2).Replace("\\", "/"), string.Concat(str5, " ", str1), string.Empty };
+                                            strs.Add(string.Format("{0},{1},{2}", strArrays));
+                                        }
+                                        else
+                                        {
+                                            // The kernel's command line is the one built earlier
+                                            // from the pivot entry. This relies on pivot being
+                                            // enumerated before kernel, which holds because each
+                                            // map adds pivot before kernel. If pivot were missing
+                                            // or came later, an empty line would be written here.
+                                            strs.Add(str7);
+                                        }
+                                    }
+                                }
+                                else if (osType == TargetOS.telrenia_Windows)
+                                {
+                                    str3 = kernelFilesWindows[Packager.KernelFileTypes.updater];
+                                    string[] strArrays1 = new string[] { str3.Replace("\\", "/"), string.Empty, "150" };
+                                    // Only Windows gets an updater run line. Its third field is
+                                    // "150", in the same position as the "240" used for the pivot
+                                    // lines.
+                                    strs.Add(string.Format("{0},{1},{2}", strArrays1));
+                                }
+                            }
+                            else
+                            {
+                                // The pivot script is not installed on its own. Its line is held
+                                // until the kernel entry and then written with the kernel's name.
+                                str7 = string.Format("{0},{1},{2}", str5, Packager.KernelFileTypeNames[Packager.KernelFileTypes.kernel], "240");
+                                if (osType == TargetOS.telrenia_zenzai)
+                                {
+                                    // Zenzai alone gets an extra remount line, written straight
+                                    // after the pivot file's own entry.
+                                    str4 = string.Format("{0},{1},{2}", str5, "remount", "240");
+                                    strs.Add(str4);
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            xmlDocument = new XmlDocument();
+            xmlElement = xmlDocument.CreateElement("header");
+            xmlElement1 = xmlDocument.CreateElement("byte");
+            int num2 = num;
+            xmlElement1.InnerText = num2.ToString();
+            xmlElement.AppendChild(xmlElement1);
+            xmlElement1 = xmlDocument.CreateElement("block");
+            num2 = num1;
+            xmlElement1.InnerText = num2.ToString();
+            xmlElement.AppendChild(xmlElement1);
+            xmlElement1 = xmlDocument.CreateElement("file");
+            xmlElement1.InnerText = kernelListfile.Replace("\\", "/");
+            xmlElement.AppendChild(xmlElement1);
+            xmlDocument.AppendChild(xmlElement);
+            headerFile = Path.Combine(userTempPath, "kheader.xml");
+            // The temp folder is created only when no old header was found. An existing header
+            // means the folder already exists.
+            if (File.Exists(headerFile))
+            {
+                File.Delete(headerFile);
+            }
+            else if (!Directory.Exists(userTempPath))
+            {
+                Directory.CreateDirectory(userTempPath);
+            }
+            xmlDocument.Save(headerFile);
+            // Lines are appended after the header is saved. Because the list was deleted above,
+            // the list holds only this run's lines.
+            File.AppendAllLines(kernelListfile, strs);
+        }
+        return kernelListfile;
+
+    }
+
+    private static string UpdateSystemTransferListWithTML(TargetOS osType, bool isBuilt, string sourcePath, string userTempPath, [Out] string headerFile)
+    {
+        return "";
+    }
+
+    /// <summary>
+    /// Writes two lists: "list" in outputPath, which includes source paths, and "xfile" in
+    /// sourcePath, whose lines start with a comma. Both begin with a five-row summary, and xfile is
+    /// itself listed in "list".
+    /// </summary>
+    private static string UpdateProjectTransferList(TargetOS osType, string sourcePath, string outputPath, string userTempPath, bool includeSystem, bool includeKernel, string systemList, string kernelList, string systemHeader, string kernelHeader, string addedDataPath)
+    {
+        FileInfo fileInfo;
+        string str;
+        string str1;
+        string[] strArrays;
+        object[] fullName;
+        string empty;
+        List<string> strs;
+        string str5;
+        int num;
+        int num1;
+        string str6;
+        string str7;
+        string str8;
+        string str9;
+        string str10;
+        string str11;
+        string str12;
+        string str13;
+        string[] strArrays1;
+        string str14;
+        string str15;
+        string str16;
+        int num2;
+        string str17;
+        string str18;
+        string str19;
+        string str20;
+        List<string> strs3;
+        List<string> strs4;
+        List<string> strs5 = new List<string>();
+        strs4 = new List<string>();
+        strs3 = new List<string>();
+        strs = new List<string>();
+        str1 = Path.Combine(outputPath, "list").Replace("\\", "/");
+        str20 = Path.Combine(sourcePath, "xfile");
+        num2 = Helper.GetTargetBlockSize(osType);
+        str11 = string.Empty;
+        str7 = string.Empty;
+        str18 = string.Empty;
+        str9 = string.Empty;
+        // Each "0,0,\r\n" is an empty summary row with zero bytes and zero blocks. A row stays
+        // like this when the matching part is not included.
+        string str21 = str19 = str17 = "0,0,\r\n";
+        str10 = str8 = str6 = str21;
+        Helper.GetExternalStoragePath(osType, sourcePath, out str11, out str7);
+        if (File.Exists(str1))
+        {
+            File.Delete(str1);
+        }
+        if (File.Exists(str20))
+        {
+            File.Delete(str20);
+        }
+        // This root row has the form "bytes,blocks,./" and covers the whole source folder.
+        str12 = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(sourcePath), Helper.GetFolderBlockSize(sourcePath, num2), "./"), "\r\n");
+        str10 = Path.Combine(Directory.GetParent(sourcePath).ToString(), "external\\usb");
+        // A USB or SD summary row is written only when that folder has at least one file or
+        // subfolder.
+        if (Directory.Exists(str10) && (Directory.GetFiles(str10).Length != 0 || Directory.GetDirectories(str10).Length != 0))
+        {
+            str18 = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(str10), Helper.GetFolderBlockSize(str10, num2), str11.Replace("\\", "/")), "\r\n");
+            strs4.Add(str11);
+        }
+        str8 = Path.Combine(Directory.GetParent(sourcePath).ToString(), "external\\sd");
+        if (Directory.Exists(str8) && (Directory.GetFiles(str8).Length != 0 || Directory.GetDirectories(str8).Length != 0))
+        {
+            str9 = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(str8), Helper.GetFolderBlockSize(str8, num2), str7.Replace("\\", "/")), "\r\n");
+            strs3.Add(str7);
+        }
+        if (includeSystem)
+        {
+            str19 = Helper.GetHeader(systemHeader, out num1, out num);
+            str19 = string.Concat(string.Format("{0},{1},{2}", num1, num, str19), "\r\n");
+        }
+        if (includeKernel)
+        {
+            str6 = Helper.GetHeader(kernelHeader, out num1, out num);
+            str6 = string.Concat(string.Format("{0},{1},{2}", num1, num, str6), "\r\n");
+        }
+        string str22 = "./";
+        string str23 = str22;
+        strs5.Add(str23);
+        str21 = string.Empty;
+        // Every sibling folder of sourcePath is walked recursively, so the external USB and SD
+        // content is picked up by the same loop.
+        var dirs = Directory.GetDirectories(Directory.GetParent(sourcePath).ToString());
+
+        str15 = "";
+        for (int i = 0; i < dirs.Length; i++)
+        {
+            str15 = dirs[i];
+            var files = Directory.GetFiles(str15, "*.*", SearchOption.AllDirectories);
+            for (int j = 0; j < files.Length; j++)
+            {
+                fileInfo = new FileInfo(files[j]);
+                // Skips the "list" file being built, so it is not hashed into itself.
+                if (!fileInfo.FullName.EndsWith(str1))
+                {
+                    FileStream fileStream = File.OpenRead(fileInfo.FullName);
+                    str14 = (BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream)).Replace("-", string.Empty)).ToLower();
+                    fileStream.Close();
+                    Uri uri = new Uri(fileInfo.FullName);
+                    if (!str15.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    {
+                        sourcePath = string.Concat(sourcePath, Path.DirectorySeparatorChar);
+                    }
+                    // The relative path is taken from the top-level folder being walked. It uses
+                    // forward slashes, which is why the external prefixes below are converted
+                    // before they are removed.
+                    str13 = Uri.UnescapeDataString((new Uri(str15)).MakeRelativeUri(uri).ToString());
+                    // These checks use backslashes, so they match only Windows full paths.
+                    if (!fileInfo.FullName.Contains("external\\usb"))
+                    {
+                        if (!fileInfo.FullName.Contains("external\\sd"))
+                        {
+                            if (str13.StartsWith("data"))
+                            {
+                                str13 = str13.Replace("data", addedDataPath).Replace("\\", "/");
+                            }
+                            long length = fileInfo.Length;
+                            str = string.Format("{0},{1},{2}", str13, length.ToString(), str14);
+                            strs.Add(string.Concat(",", str));
+                            str = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", str);
+                            // level.conf is held back and added after all other project files. If
+                            // none is found, an empty line takes its place.
+                            if (!fileInfo.FullName.EndsWith("level.conf"))
+                            {
+                                strs5.Add(str);
+                            }
+                            else
+                            {
+                                str21 = str;
+                            }
+                        }
+                        else
+                        {
+                            string str24 = "external\\sd";
+                            str13 = str13.Replace(str24.Replace("\\", "/"), string.Empty);
+                            // A leftover root is stripped so that Path.Combine keeps the storage
+                            // path instead of discarding it.
+                            if (Path.IsPathRooted(str13))
+                            {
+                                str13 = str13.Substring((Path.GetPathRoot(str13)).Length);
+                            }
+                            str13 = Path.Combine(str7, "external", str13).Replace("\\", "/");
+                            long num3 = fileInfo.Length;
+                            str16 = string.Format("{0},{1},{2}", str13, num3.ToString(), str14);
+                            strs.Add(string.Concat(",", str16));
+                            str16 = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", str16);
+                            strs3.Add(str16);
+                        }
+                    }
+                    else
+                    {
+                        string str25 = "external\\usb";
+                        str13 = str13.Replace(str25.Replace("\\", "/"), string.Empty);
+                        if (Path.IsPathRooted(str13))
+                        {
+                            str13 = str13.Substring((Path.GetPathRoot(str13)).Length);
+                        }
+                        str13 = Path.Combine(str11, "external", str13).Replace("\\", "/");
+                        long length1 = fileInfo.Length;
+                        str16 = string.Format("{0},{1},{2}", str13, length1.ToString(), str14);
+                        strs.Add(string.Concat(",", str16));
+                        str16 = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", str16);
+                        strs4.Add(str16);
+                    }
+                }
+            }
+        }
+        strs5.Add(str21);
+        empty = (new DirectoryInfo(str20)).FullName.Replace("\\", "/");
+        // In xfile, the system and kernel rows are always zero. Only "list" gets the real header
+        // totals.
+        strArrays = new string[] { str12, str17, str17, str18, str9 };
+        strs.Insert(0, string.Concat(strArrays));
+        // xfile must be complete before it is hashed, because its size and MD5 are listed as
+        // application/xfile.
+        File.WriteAllLines(empty, strs);
+        FileStream fileStream1 = File.OpenRead(empty);
+        str5 = (BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream1)).Replace("-", string.Empty)).ToLower();
+        fileStream1.Close();
+        fileInfo = new FileInfo(empty);
+        fullName = new object[] { empty, Path.Combine("application", fileInfo.Name).Replace("\\", "/"), null, null };
+        long num4 = fileInfo.Length;
+        fullName[2] = num4.ToString();
+        fullName[3] = str5;
+        strs5.Add(string.Format("{0},{1},{2},{3}", fullName));
+        // The order of the summary rows is root, system, kernel, USB, SD. The file lines then
+        // follow in the order project, USB, SD.
+        strArrays1 = new string[] { str12, str19, str6, str18, str9 };
+        File.AppendAllText(str1, string.Concat(strArrays1));
+        File.AppendAllLines(str1, strs5);
+        File.AppendAllLines(str1, strs4);
+        File.AppendAllLines(str1, strs3);
+
+        return str1;
+    }
+
+    [HandleProcessCorruptedStateExceptions]
+    protected virtual void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Domain.Core.AccessoryManagement;
+
+public enum AccessoryType
+{
+    USBBarcodeReader
+}

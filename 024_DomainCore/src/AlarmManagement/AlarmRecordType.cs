@@ -1,0 +1,7 @@
+namespace Domain.Core.AlarmManagement;
+
+public enum AlarmRecordType
+{
+    BoolAlarm = 1,
+    LevelAlarm = 2
+}

@@ -1,0 +1,7 @@
+namespace Domain.Core.AlarmManagement;
+
+public enum SystemErrorLevel
+{
+    Error = 1,
+    Warning = 2
+}

@@ -1,0 +1,23 @@
+namespace Domain.Core.BindingSystem;
+
+/// <summary>
+/// Prefixes that open a binding text path. Each ends with a dot, so a prefix match also fixes where
+/// the member name starts.
+/// </summary>
+public static class BindingConstants
+{
+    public static readonly string AllAlarmKey = "$AllAlarm.";
+    public static readonly string AlarmGroupKey = "$AlarmGroup.";
+    public static readonly string AlarmKey = "$Alarm.";
+    public static readonly string SystemErrorGroupKey = "$SystemErrorGroup.";
+    public static readonly string OperationLogKey = "$OperationLog.";
+    public static readonly string RecipeControlKey = "$RecipeControl.";
+    public static readonly string IngredientKey = "$Ingredient.";
+    public static readonly string LocalVariableKey = "$Local.";
+    public static readonly string GraphicObjectKey = "$GraphicObject.";
+    public static readonly string ScreenKey = "$Screen.";
+    public static readonly string TargetKey = "$Target.";
+    public static readonly string DataLoggingKey = "$DataLogging.";
+    public static readonly string DeviceKey = "$Device.";
+    public static readonly string GlobalKey = "$Global.";
+}

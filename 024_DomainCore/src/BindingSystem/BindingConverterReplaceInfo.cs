@@ -1,0 +1,8 @@
+namespace Domain.Core.BindingSystem;
+
+/// <summary>
+/// Replace request for converters; adds nothing to the base.
+/// </summary>
+public class BindingConverterReplaceInfo : BindingReplaceInfoBase
+{
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Runtime.Serialization;
+using Domain.Core.Common;
+
+namespace Domain.Core.BindingSystem;
+
+/// <summary>
+/// Values are explicit and may be persisted, so do not renumber them. Add new members at the end.
+/// </summary>
+public enum BindingType
+{
+    None = 0,
+    Alarm = 1,
+    Variable = 2,
+    GraphicObject = 3,
+    Target = 4,
+    Recipe = 5,
+    Expression = 6,
+    LanguageTableId = 7,
+    LanguageTableText = 8,
+    LocalVariable = 9,
+    Equipment = 10,
+    ScanRate = 11,
+    Logging = 12,
+    LanguageTableLocalId = 13,
+    AlarmGroups = 14
+}
+
+[Serializable]
+public class BindingTypeCollection : FreezableCollection<BindingType>
+{
+    /// <summary>
+    /// Default allowed types. The variant below adds only LocalVariable.
+    /// </summary>
+    public static readonly IReadOnlyCollection<BindingType> DefaultBindingTypes = new ReadOnlyCollection<BindingType>(new[]
+    {
+        BindingType.Alarm,
+        BindingType.Variable,
+        BindingType.GraphicObject,
+        BindingType.Target,
+        BindingType.Equipment,
+        BindingType.Recipe
+    });
+
+    public static readonly IReadOnlyCollection<BindingType> DefaultWithLocalVariableBindingTypes = new ReadOnlyCollection<BindingType>(new[]
+    {
+        BindingType.Alarm,
+        BindingType.Variable,
+        BindingType.LocalVariable,
+        BindingType.GraphicObject,
+        BindingType.Target,
+        BindingType.Equipment,
+        BindingType.Recipe
+    });
+
+    private bool _isOverriden;
+
+    /// <summary>
+    /// Throws once frozen, like the collection's items.
+    /// </summary>
+    public bool IsOverriden
+    {
+        get => _isOverriden;
+        set
+        {
+            CheckFrozen();
+            _isOverriden = value;
+        }
+    }
+
+    public BindingTypeCollection()
+    {
+    }
+
+    public BindingTypeCollection(IEnumerable<BindingType> items) : base(items)
+    {
+    }
+
+    protected BindingTypeCollection(SerializationInfo info, StreamingContext context)
+        : base(info, context)
+    {
+    }
+}

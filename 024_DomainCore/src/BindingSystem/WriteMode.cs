@@ -1,0 +1,16 @@
+using System;
+
+namespace Domain.Core.BindingSystem
+{
+    /// <summary>
+    /// Flags enum: All is Constant | Binding, so test bits with HasFlag or a mask.
+    /// </summary>
+    [Flags]
+    public enum WriteMode
+    {
+        None = 0x00, 
+        Constant = 0x01,  // Assign constant value
+        Binding = 0x02,   // Write back to binding source
+        All   = 0x03
+    }
+}

@@ -1,0 +1,11 @@
+namespace Domain.Core.CodeGeneration
+{
+    /// <summary>
+    /// Internal, so these names are usable only inside this assembly.
+    /// </summary>
+    internal static class TrendGraphConstants
+    {
+        internal const string Variable = "Variable";
+        internal const string TrendGraph = "TrendGraph";
+    }
+}

@@ -1,0 +1,14 @@
+namespace Domain.Core.Common
+{
+    /// <summary>
+    /// Alarm related object types that a binding may refer to.
+    /// </summary>
+    public enum AlarmBindObjectType
+    {
+        Alarm,
+        AlarmGroup,
+        AlarmGroupObjects,
+        AlarmRecord,
+        OperationLog,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Domain.Core.Common
+{
+    /// <summary>
+    /// Kind of change made to a binding.
+    /// </summary>
+    public enum BindingChangeType
+    {
+        None,
+        Set,
+        Unset,
+        Rename
+    }
+}

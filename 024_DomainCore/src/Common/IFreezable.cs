@@ -1,0 +1,11 @@
+namespace Domain.Core.Common
+{
+    /// <summary>
+    /// Once frozen, an object is expected to reject further changes.
+    /// </summary>
+    public interface IFreezable
+    {
+        bool IsFrozen { get; }
+        void Freeze();
+    }
+}

@@ -1,0 +1,17 @@
+namespace Domain.Core.Common
+{
+	/// <summary>
+	/// Resource Type: "File"    Type: File
+	/// Resource Type: "Folder"  Type: Directory
+	/// Resource Type: "Font"    Type: File
+	/// </summary>
+	public enum ResourceType
+	{
+		/// <summary>
+		/// Values are implicit, so any stored number depends on this order.
+		/// </summary>
+		File,
+		Folder,
+		Font
+	}
+}

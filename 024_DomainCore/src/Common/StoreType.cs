@@ -1,0 +1,23 @@
+namespace Domain.Core.Common
+{
+	/// <summary>
+	/// Enum to identify which context the data needs to stored in project, ACO or PCO.
+	/// </summary>
+	public enum StoreType
+	{
+		/// <summary>
+		/// To store in project context.
+		/// </summary>
+		Project,
+
+		/// <summary>
+		/// To store in ACO context.
+		/// </summary>
+		ACO,
+
+		/// <summary>
+		/// To store in PCO context.
+		/// </summary>
+		PCO
+	}
+}

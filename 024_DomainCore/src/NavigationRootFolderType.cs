@@ -1,0 +1,8 @@
+namespace Domain.Core;
+
+public enum NavigationRootFolderType
+{
+    Others,
+    Contents,
+    Screens
+}

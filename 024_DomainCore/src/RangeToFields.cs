@@ -1,0 +1,12 @@
+namespace Domain.Core;
+
+public enum RangeToFields
+{
+    Boolean,
+    Numeric,
+    String,
+    DateTime,
+    ColorID,
+    ColorCode,
+    LanguageText
+}

@@ -1,0 +1,7 @@
+namespace Domain.Core;
+
+public enum ScriptMode
+{
+    BlocklyBased,
+    TextBased
+}

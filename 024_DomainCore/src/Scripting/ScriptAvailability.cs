@@ -1,0 +1,8 @@
+namespace Domain.Core.Scripting
+{
+    public enum ScriptAvailability
+    {
+        All = 0,
+        LocalOnly = 1
+    }
+}

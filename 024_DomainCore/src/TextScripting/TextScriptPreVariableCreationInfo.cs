@@ -1,0 +1,6 @@
+namespace Domain.Core.TextScripting;
+
+public class TextScriptPreVariableCreationInfo
+{
+    public string Type { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Domain.Core.TextScripting;
+
+public class TextScriptShortcutMessage
+{
+    public string Shortcut { get; set; }
+}

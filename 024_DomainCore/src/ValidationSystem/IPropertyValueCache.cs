@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+using Domain.Core.BindingSystem;
+using Domain.Core.Common;
+
+namespace Domain.Core.ValidationSystem
+{
+	/// <summary>
+	/// Property cache per object type, narrowed by object id or name and a nullable screen id.
+	/// </summary>
+	internal interface IPropertyValueCache
+    {
+        Task<PropertyInfoCollection> GetGlobalPropertiesAsync(ObjectType objectType);
+
+        Task<PropertyInfoCollection> GetPropertiesAsync(ObjectType objectType, Guid objectId, Guid? screenId);
+
+        Task<PropertyInfoCollection> GetPropertiesByNameAsync(ObjectType objectType, string objectFullName, Guid? screenId);
+
+        Task<ICollection<PropertyInfoCollection>> GetAllObjectPropertiesAsync(ObjectType objectType, Guid? screenId);
+
+        Task<IReadOnlyCollection<string>> GetAvailablePropertyNamesAsync(ObjectType objectType, string subType, Guid objectId, Guid? screenId);
+
+        Task<IDictionary<string, PropertyStatusInfo>> GetPropertiesWithStatusAsync(ObjectType objectType, string subType, Guid objectId, Guid? screenId);
+
+        Task<IDictionary<string, ObjectMetadata>> GetObjectMetadataByNameAsync(ObjectType objectType, ICollection<string> objectFullNames, Guid? screenId);
+
+        Task<int> GetAllCountAsync(ObjectType objectType, Guid? screenId);
+
+        /// <summary>
+        /// isRemove chooses between removing and adding the given bindings.
+        /// </summary>
+        void UpdateBindings(ICollection<Binding> bindings, bool isRemove);
+
+        /// <summary>
+        /// Overloads request a single object, or a whole object type through
+        /// RequestToCache(ObjectType).
+        /// </summary>
+        void RequestToCache(Guid objectId, ObjectType objectType, Guid? screenId);
+
+        void RequestToCache(ObjectType objectType);
+
+        void RequestToCacheChangedObjects(ChangeInfoCollection changes);
+
+        /// <summary>
+        /// Takes one property collection; the overload below takes many.
+        /// </summary>
+        void AddToCache(PropertyInfoCollection objectProperties, ObjectType objectType, Guid? screenUniqueId);
+
+        void AddToCache(IEnumerable<PropertyInfoCollection> objectProperties, ObjectType objectType, Guid? screenUniqueId);
+    }
+}

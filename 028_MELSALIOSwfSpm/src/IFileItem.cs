@@ -1,0 +1,10 @@
+namespace MELSALIO.Swf.Spm
+{
+    /// <summary>
+    /// Project item that carries a file name of its own.
+    /// </summary>
+    public interface IFileItem : IProjectItem
+    {
+        string FileName { get; set; }
+    }
+}

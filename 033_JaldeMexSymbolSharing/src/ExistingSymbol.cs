@@ -1,0 +1,11 @@
+namespace JaldeMex.SymbolSharing
+{
+    /// <summary>
+    /// Pairs a target project symbol with whether this import changed it.
+    /// </summary>
+    internal class ExistingSymbol
+    {
+        public SymbolsListItem TheSymbol; ///< Contain the DataType added to the target project
+        public bool HasBeenUpdated; ///< Indicate if the data type encountered in the project has been updated because of source project.
+    }
+}

@@ -1,0 +1,14 @@
+namespace JaldeMex.SymbolSharing
+{
+    /// <summary>
+    /// FieldsDependent is 0, the default of an unset direction.
+    /// </summary>
+    public enum FieldListDirection
+    {
+        FieldsDependent = 0,
+        FieldsIn = 1,
+        FieldsOut = 2,
+        FieldsInOut = 3,
+        Parameters = 4,
+    }
+}

@@ -1,0 +1,93 @@
+namespace JaldeMex.SymbolSharing
+{
+    /// <summary>
+    /// Internal used specialization
+    /// </summary>
+    internal class SubValueModificationRate : ValueModificationRate
+    {
+        /// <summary>
+        /// These fields shadow the base class fields, so values set here are never seen by
+        /// base.RateType or base.TimeBase.
+        /// </summary>
+        private ValueModificationRateType _RateType;
+        private uint _TimeBase;
+        private Symbol _TopSymbolOwner;
+        private bool TopOwnerOnly;
+        private bool _LocalSetting;
+
+        internal SubValueModificationRate(Symbol TopSymbolOwner)
+        {
+            _IsRelative = true;
+            _TopSymbolOwner = TopSymbolOwner;
+            _TopSymbolOwner.OnSynchronousChanged += TopSymbolOwner_OnSynchronousChanged;
+            // Passing null leaves TopOwnerOnly false until the owner raises the event with a real
+            // Symbol.
+            TopSymbolOwner_OnSynchronousChanged(null);
+        }
+
+        public override ValueModificationRateType RateType
+        {
+            get
+            {
+                // While the owner is synchronous, or nothing has been set locally, the rate
+                // mirrors the top owner's rate.
+                if (TopOwnerOnly || !_LocalSetting)
+                {
+                    return _TopSymbolOwner.ValueModificationRate.RateType;
+                }
+                else
+                {
+                    _LocalSetting = true;
+                    // This returns the base field, not the _RateType assigned by this class's
+                    // setter.
+                    return base.RateType;
+                }
+            }
+            set
+            {
+                if (!TopOwnerOnly)
+                {
+                    if (_RateType != value)
+                    {
+                        _RateType = value;
+                        if (_RateType == ValueModificationRateType.Constant)
+                            TimeBase = 0;
+                    }
+                }
+            }
+        }
+
+        public override uint TimeBase
+        {
+            get
+            {
+                if (TopOwnerOnly || !_LocalSetting)
+                {
+                    return _TopSymbolOwner.ValueModificationRate.TimeBase;
+                }
+                else
+                {
+                    _LocalSetting = true;
+                    return base.TimeBase;
+                }
+            }
+            set
+            {
+                // Setting a TimeBase switches the instance to local values for both RateType and
+                // TimeBase; no change event is raised here.
+                if (_TimeBase != value)
+                {
+                    _LocalSetting = true;
+                    _TimeBase = value;
+                }
+            }
+        }
+        private void TopSymbolOwner_OnSynchronousChanged(IItemCommonProperties TheItem)
+        {
+            // The cast assumes the sender is a Symbol; any other item type would make this throw a
+            // NullReferenceException.
+            if (TheItem != null)
+                this.TopOwnerOnly = (TheItem as Symbol).Synchronous;
+        }
+    }
+}

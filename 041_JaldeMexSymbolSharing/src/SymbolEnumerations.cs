@@ -1,0 +1,98 @@
+namespace JaldeMex.SymbolSharing
+{
+    /// <summary>
+    /// Kind of indirection used to access an element
+    /// </summary>
+    public enum IndirectAccessMode
+    {
+        /// <summary>
+        /// Direct access
+        /// </summary>
+        Direct,
+        /// <summary>
+        /// Access through an IEC pointer
+        /// </summary>
+        IECPointer,
+        /// <summary>
+        /// Access through an indirect address
+        /// </summary>
+        IndirectAddress,
+        /// <summary>
+        /// The parent element has an indirection
+        /// </summary>
+        ParentHasIndirection,
+        /// <summary>
+        /// The parent element has an indirection and the element itself is an indirect address
+        /// </summary>
+        ParentHasIndirectionAndLocalIsIndirectAddress
+    }
+
+    /// <summary>
+    /// Locating kind of an element
+    /// </summary>
+    public enum LocatingType
+    {
+        /// <summary>
+        /// Located elements
+        /// </summary>
+        Located,
+        /// <summary>
+        /// Unlocated elements
+        /// </summary>
+        UnLocated,
+        /// <summary>
+        /// Located and unlocated elements
+        /// </summary>
+        Both
+    }
+
+    /// <summary>
+    /// Bounds inclusion of a range
+    /// </summary>
+    public enum RangeSetType
+    {
+        /// <summary>
+        /// Minimum and maximum included
+        /// </summary>
+        MinInclusiveMaxInclusive,
+        /// <summary>
+        /// Minimum included, maximum excluded
+        /// </summary>
+        MinInclusiveMaxExclusive,
+        /// <summary>
+        /// Minimum excluded, maximum included
+        /// </summary>
+        MinExclusiveMaxInclusive,
+        /// <summary>
+        /// Minimum and maximum excluded
+        /// </summary>
+        MinExclusiveMaxExclusive
+    }
+
+    /// <summary>
+    /// How often a value is modified
+    /// </summary>
+    public enum ValueModificationRateType
+    {
+        /// <summary>
+        /// Rate not defined
+        /// </summary>
+        NotDefined,
+        /// <summary>
+        /// The value is constant
+        /// </summary>
+        Constant,
+        /// <summary>
+        /// The value is modified on event
+        /// </summary>
+        OnEvent,
+        /// <summary>
+        /// The value is modified on IO scan
+        /// </summary>
+        IOScan,
+        /// <summary>
+        /// The value is modified cyclically
+        /// </summary>
+        Cyclic
+    }
+}
