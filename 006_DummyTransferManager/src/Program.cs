@@ -360,7 +360,9 @@ namespace DummyTransferManager
         }
 
         public void CheckEvents()
-        { }
+        {
+            OnEvent();
+        }
 
         public void Release()
         { }

@@ -1,5 +1,8 @@
 #nullable disable
 
+using MELSALIO.Swf.TopologyManagement;
+using MELSALIO.Swf.VariableManagement;
+
 namespace MELSALIO.Swf.DataExchangeBrick
 {
     /// <summary>
@@ -8,6 +11,10 @@ namespace MELSALIO.Swf.DataExchangeBrick
     public interface IDataExchangeService
     {
         IDataExchangeUtilities Utilities { get; }
+
+        ITopologyManagementService TopologyService { get; }
+
+        IVariableManagementService VariableService { get; }
     }
 
 

@@ -1,5 +1,3 @@
-using MELSALIO.Swf.Common.Interfaces.UI;
-
 namespace MELSALIO.Swf.UI;
 
 /// <summary>

@@ -34,6 +34,19 @@ namespace TransferManagerInterface {
         Ethernet2,
         KeepLocalStorage,
         VersionIncompatible,
-        ClearRuntimeData
+        ClearRuntimeData,
+        AlreadyConnected,
+        BadConfiguration,
+        Connected,
+        CouldNotCreateTarget,
+        FileNotFound,
+        MachineIDNotDetected,
+        MissingLogin,
+        MissingPassword,
+        NoRuntimeDataOnPlc,
+        NotEnoughMemoryOnPlc,
+        TargetFound,
+        TargetProtected,
+        WrongProject
     }
 }

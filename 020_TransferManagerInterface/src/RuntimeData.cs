@@ -14,6 +14,12 @@ namespace TransferManagerInterface {
         OperationLog,
         Ethernet1,
         Ethernet2,
-        KeepLocalStorage
+        KeepLocalStorage,
+        AlarmHistory,
+        CommunicationSetting,
+        FullBackup,
+        NodeTPPKGRunTime,
+        SystemLog,
+        TPPKGRunTime
     }
 }

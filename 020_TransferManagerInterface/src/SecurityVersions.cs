@@ -9,5 +9,6 @@ namespace TransferManagerInterface {
         KeepUserManagementNotSupport,
         KeepUserManagementSupport,
         TargetHasNoData,
+        NotSupported
     }
 }

@@ -10,5 +10,13 @@ namespace TransferManagerInterface {
         LT4000,
         AURORA,
         AURORA22,
+        FileSystem,
+        telrenia_kanpai,
+        telrenia_zenzai,
+        telrenia_newpuppy,
+        telrenia_Windows,
+        telrenia_lt4000,
+        telrenia_aurora,
+        telrenia_aurora22
     }
 }

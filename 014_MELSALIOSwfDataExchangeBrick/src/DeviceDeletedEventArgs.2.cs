@@ -1,0 +1,11 @@
+using MELSALIO.Swf.TopologyManagement;
+
+namespace MELSALIO.Swf.DataExchangeBrick
+{
+    public partial class DeviceDeletedEventArgs
+    {
+        public DeviceId DeviceId { get; }
+
+        public IParticipantProjectReference ParticipantProjectReference { get; }
+    }
+}
