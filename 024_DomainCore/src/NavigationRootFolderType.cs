@@ -4,5 +4,17 @@ public enum NavigationRootFolderType
 {
     Others,
     Contents,
-    Screens
+    Screens,
+    Content,
+    ContentTemplate,
+    Layout,
+    Left,
+    Master,
+    ProcessStudio,
+    RootFolder,
+    Screen,
+    ScreenContent,
+    ScreenRoot,
+    ScreenTypeFolders,
+    SharedScripts
 }

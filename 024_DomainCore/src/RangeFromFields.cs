@@ -11,5 +11,6 @@ public enum RangeFromFields
     Boolean,
     Numeric,
     String,
-    Datetime
+    Datetime,
+    FromRange
 }

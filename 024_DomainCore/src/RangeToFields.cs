@@ -8,5 +8,6 @@ public enum RangeToFields
     DateTime,
     ColorID,
     ColorCode,
-    LanguageText
+    LanguageText,
+    ToRange
 }

@@ -3,5 +3,10 @@ namespace Domain.Core;
 public enum ScriptMode
 {
     BlocklyBased,
-    TextBased
+    TextBased,
+    Block,
+    Classic,
+    Standard,
+    Text,
+    TextMode
 }

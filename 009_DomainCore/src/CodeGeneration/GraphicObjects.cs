@@ -143,7 +143,12 @@ namespace Domain.Core.CodeGeneration
     public enum GenerationType
     {
         Simulation,
-        Download
+        Download,
+        Code,
+        FactoryUpgrade,
+        Runtime,
+        SIP,
+        SystemScripts
     }
 
     internal static class GraphicObjects

@@ -100,6 +100,7 @@ namespace Domain.Core.CodeGeneration
     {
         LowBit,
         HighBit,
+        Lower
     }
 
     internal static class NavigationConst

@@ -2,5 +2,7 @@ namespace Domain.Core.AccessoryManagement;
 
 public enum AccessoryType
 {
-    USBBarcodeReader
+    USBBarcodeReader,
+    Invalid,
+    UsbBarCode
 }

@@ -3,5 +3,13 @@ namespace Domain.Core.AlarmManagement;
 public enum AlarmRecordType
 {
     BoolAlarm = 1,
-    LevelAlarm = 2
+    LevelAlarm = 2,
+    AlarmObject,
+    Analog,
+    AnalogLevel1,
+    Boolean,
+    Change,
+    Digital,
+    Limit,
+    Threshold
 }

@@ -17,5 +17,11 @@ public enum AlarmType
     Lo = 3,
 
     [Description("PI_LOLO")]
-    LoLo = 4
+    LoLo = 4,
+    Bit,
+    HiHiThreshold,
+    HiThreshold,
+    LoLoThreshold,
+    LoThreshold,
+    Lolo
 }

@@ -7,5 +7,15 @@ public enum BindingMode
 {
     None = 0,
     OneWay = 1,
-    TwoWay = 2
+    TwoWay = 2,
+    Both,
+    Default,
+    LegacyId,
+    OneTime,
+    OneWayToSource,
+    PropertyValue,
+    Read,
+    ReadOnly,
+    TwoWays,
+    Write
 }

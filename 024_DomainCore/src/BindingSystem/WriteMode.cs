@@ -11,6 +11,13 @@ namespace Domain.Core.BindingSystem
         None = 0x00, 
         Constant = 0x01,  // Assign constant value
         Binding = 0x02,   // Write back to binding source
-        All   = 0x03
+        All   = 0x03,
+        Actual = 4,
+        Disabled = 8,
+        FeedbackZone = 16,
+        LocalAndLocalReadOnlyBindable = 32,
+        LocalBindable = 64,
+        NotApplicable = 128,
+        Set = 256
     }
 }

@@ -6,6 +6,32 @@ namespace Domain.Core.Common
     public enum AddOperationOption
     {
         AssignNewNameIfEmpty,
-        AssignNewNameIfConflicted
+        AssignNewNameIfConflicted,
+        AddAndReplace,
+        AddCopy,
+        AddDuplicate,
+        AddIfFolderContainsName,
+        AddOrUpdate,
+        AllowNew,
+        CopyPaste,
+        DoNothing,
+        Empty,
+        Force,
+        ForceAdd,
+        ForceAddWithNewIds,
+        ForceAssignNewGuid,
+        GenerateNewId,
+        GenerateNewUniqueId,
+        Import,
+        Insert,
+        LastInList,
+        NextGenerationOperation,
+        Override,
+        Overwrite,
+        OverwriteExisting,
+        Paste,
+        RenameIfExists,
+        ThrowErrorIfAlreadyExits,
+        WithNewUniqueId
     }
 }

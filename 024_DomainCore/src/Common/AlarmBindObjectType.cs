@@ -10,5 +10,15 @@ namespace Domain.Core.Common
         AlarmGroupObjects,
         AlarmRecord,
         OperationLog,
+        All,
+        DataAlarm,
+        Event,
+        EventError,
+        EventLog,
+        Group,
+        Logging,
+        Multiple,
+        SystemError,
+        TargetAlarm
     }
 }

@@ -8,6 +8,13 @@ namespace Domain.Core.Common
         None,
         Set,
         Unset,
-        Rename
+        Rename,
+        Create,
+        Moved,
+        ObjectRename,
+        Register,
+        Remove,
+        Unregister,
+        Update
     }
 }

@@ -9,6 +9,10 @@ namespace Domain.Core.Common
         /// </summary>
         UnsavedChanges,
         Simulation,
-        Download
+        Download,
+        DrvCodeChanges,
+        DrvConfigChanges,
+        ScreenPropertyChanges,
+        ScreenScriptChanges
     }
 }

@@ -12,6 +12,7 @@ namespace Domain.Core.Common
         /// Value 1 pairs with the HiLoStatusBehavior setting.
         /// </summary>
         [SuppressMessage("StyleCop.CSharp.NamingRules", "SA1300:ElementMustBeginWithUpperCaseLetter", Justification = "Case of the case name reflects the case of the key from the xml file.")]
-        HiLoStatusBehavior = 1
+        HiLoStatusBehavior = 1,
+        Is3_3_120OrLess
     }
 }

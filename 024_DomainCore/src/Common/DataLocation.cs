@@ -12,6 +12,20 @@ namespace Domain.Core.Common
         [Description("PI_SAVEIN_SDCARD")]
         SDCard,
         [Description("PI_SAVEIN_USB")]
-        USBStorage
+        USBStorage,
+        Application,
+        D1,
+        DataDir,
+        Database,
+        Default,
+        Embedded,
+        ExternalStorage,
+        Hmi,
+        Local,
+        LocalFolder,
+        SD,
+        Sd,
+        USB,
+        Usb
     }
 }

@@ -9,6 +9,9 @@ namespace Domain.Core.Common
         Inherit = 0,
         IgnoreDefault = 2,
         Always = 1,
+        Ignore,
+        Never,
+        Output
     }
 
     /// <summary>

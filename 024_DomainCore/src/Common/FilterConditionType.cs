@@ -10,6 +10,8 @@ namespace Domain.Core.Common
         IsNotNull,
         Equals,
         NotEquals,
-        In
+        In,
+        Default,
+        NotIn
     }
 }

@@ -6,6 +6,7 @@ namespace Domain.Core.Common
         /// Values are explicit because they are stored as numbers.
         /// </summary>
         ChangeRtn = 0,
-        KeepActive = 1
+        KeepActive = 1,
+        Persistent
     }
 }

@@ -43,6 +43,15 @@ namespace Domain.Core.Common
 		In,
 		NotIn,
 		IsEmpty,
-		IsNotEmpty
+		IsNotEmpty,
+		Empty,
+		Equal,
+		EqualTo,
+		Exists,
+		NotEmpty,
+		NotEqual,
+		NotEqualTo,
+		NotOneOf,
+		OneOf
 	}
 }

@@ -11,6 +11,7 @@ namespace Domain.Core.Common
 		Add,
 		Remove,
 		Replace,
-		Move
+		Move,
+		Update
 	}
 }

@@ -12,6 +12,15 @@ namespace Domain.Core.Common
 		/// </summary>
 		File,
 		Folder,
-		Font
+		Font,
+		Image,
+		Library,
+		Local,
+		Packaged,
+		Packaging,
+		ProjectLevel,
+		SystemSound,
+		Text,
+		Value
 	}
 }

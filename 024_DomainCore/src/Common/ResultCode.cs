@@ -15,5 +15,7 @@ namespace Domain.Core.Common
 		InvalidDataTypeError = 4,
 		UnsupportedDataTypeError = 5,
 		MismatchDataTypeError = 6,
+		InvalidAddress,
+		SUCCESS
 	}
 }

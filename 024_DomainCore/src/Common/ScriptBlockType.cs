@@ -13,5 +13,21 @@ namespace Domain.Core.Common
 		Value = 2,
 		Logic = 3,
 		Expression = 4,
+		Action,
+		Awake,
+		BindingBlock,
+		Condition,
+		ControlFlow,
+		ExpressionBlock,
+		FunctionBlock,
+		IfElseBlock,
+		LogicBlock,
+		Object,
+		OperatorBlock,
+		Property,
+		Statement,
+		UIEvent,
+		ValueBlock,
+		VariableBlock
 	}
 }

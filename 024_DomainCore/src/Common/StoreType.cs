@@ -18,6 +18,29 @@ namespace Domain.Core.Common
 		/// <summary>
 		/// To store in PCO context.
 		/// </summary>
-		PCO
+		PCO,
+		ACOFile,
+		Aco,
+		AdditionalCollectionsStoreType,
+		ApplicationDb,
+		ArtifactsCenterOfExcellence,
+		AssessmentStoreType,
+		Cache,
+		Core,
+		DesignTime,
+		Imported,
+		Library,
+		Normal,
+		Offline,
+		ProjectConfiguration,
+		ProjectConverters,
+		ProjectStore,
+		ProjectStoreType,
+		Snapshot,
+		Sqlite,
+		State,
+		Store,
+		Work,
+		WpfStore
 	}
 }

@@ -10,6 +10,8 @@ namespace Domain.Core.Common
 		/// OverwriteOldData is zero and so is the default.
 		/// </summary>
 		OverwriteOldData,
-		StopLogging
+		StopLogging,
+		Overwrite,
+		OverwriteOldest
 	}
 }

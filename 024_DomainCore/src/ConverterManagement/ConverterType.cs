@@ -11,6 +11,11 @@ namespace Domain.Core.ConverterManagement
 		Unit = 0,
 		Scale = 1,
 		Range = 2,
-		Expression = 3
+		Expression = 3,
+		BiState,
+		Generic,
+		Normal,
+		RangeList,
+		ThreeState
 	}
 }

@@ -14,6 +14,12 @@ namespace Domain.Core.ConverterManagement
 		Datetime = 3,
 		ColorId = 4,
 		ColorCode = 5,
-		LanguageText = 6
+		LanguageText = 6,
+		Int32,
+		Int64,
+		Number,
+		Percent,
+		Text,
+		Time
 	}
 }

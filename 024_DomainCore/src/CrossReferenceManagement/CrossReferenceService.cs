@@ -55,5 +55,6 @@ public enum NonBindingSourceType
     /// Values are implicit, so any stored number depends on this order.
     /// </summary>
     DirectText,
-    SecurityLevel
+    SecurityLevel,
+    TargetSecurityLevel
 }

@@ -16,6 +16,10 @@ namespace Domain.Core.DataLoggingManagement
 		/// <summary>
 		/// When the script section expression evaluated TRUE.
 		/// </summary>
-		Script
+		Script,
+		None,
+		OnValueChange,
+		PeriodicTrigger,
+		ValueChangeTrigger
 	}
 }

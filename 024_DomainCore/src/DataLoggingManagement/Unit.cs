@@ -9,5 +9,9 @@ public enum Unit
     Seconds = 0,
     Minutes = 1,
     Hours = 2,
-    HundredMillSeconds = 3
+    HundredMillSeconds = 3,
+    Hour,
+    Millisecond,
+    Minute,
+    Second
 }

@@ -7,5 +7,8 @@ public enum ImportFileType
 {
     Csv = 0,
     Database = 1,
-    SymbolType = 2
+    SymbolType = 2,
+    CompactSymbol,
+    File,
+    Symbol
 }

@@ -11,4 +11,8 @@ public enum ImportOption
     ReplaceExisting = 0,
     AddToExisting = 1,
     Create = 2,
+    MergeImport = 4,
+    PreserveUniqueIDsInSystem = 8,
+    RemoveObjectReferencesAndGenerateNewIds = 16,
+    ReplaceImport = 32
 }

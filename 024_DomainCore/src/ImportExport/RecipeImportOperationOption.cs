@@ -9,5 +9,15 @@ public enum RecipeImportOperationOption
     ImportGroupsWithCreate,
     ImportGroupsWithReplace,
     ImportRecipesWithAdd,
-    ImportRecipesWithReplace
+    ImportRecipesWithReplace,
+    AddAndCreateRecipeGroups,
+    AddRecipeGroups,
+    AddRecipes,
+    CreateOnly,
+    CreateWithDuplicateName,
+    ReplaceRecipeGroups,
+    ReplaceRecipes,
+    UpdateAndCreate,
+    UpdateAndCreateWithDuplicateName,
+    UpdateOnly
 }

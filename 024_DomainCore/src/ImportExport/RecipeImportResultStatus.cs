@@ -24,5 +24,19 @@ public enum RecipeImportResultStatus
     InvalidRecipeData = 512,
     OverRecipeCount = 1024,
     OverRecipeDataCount = 2048,
-    OverIngredientCount = 4096
+    OverIngredientCount = 4096,
+    EmptyIngredient = 8192,
+    EmptyRecipe = 16384,
+    FileNotFound = 32768,
+    GroupNotExistsInProject = 65536,
+    InvalidData = 131072,
+    InvalidFile = 262144,
+    InvalidRecipeGroupId = 524288,
+    InvalidRecipeId = 1048576,
+    MaxIngredientCountInAGroupReached = 2097152,
+    MaxRecipeCountInAGroupReached = 4194304,
+    MaxRecipeDataCountReached = 8388608,
+    NoIngredientsFound = 16777216,
+    NoRecipesFound = 33554432,
+    Successful = Success
 }

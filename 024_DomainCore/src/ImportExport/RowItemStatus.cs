@@ -9,4 +9,8 @@ public enum RowItemStatus
     Ignore = 1,
     Error = 2,
     Critical = 3,
+    Empty,
+    Failed,
+    Ignored,
+    Skipped
 }

@@ -9,5 +9,9 @@ public enum UserImportResultStatus
     PasswordComplexity,
     InvalidDbInfo,
     InvalidDbVersion,
-    InValidPassword
+    InValidPassword,
+    ComplexPasswordFailed,
+    DbInvalid,
+    DbReadFailed,
+    WrongDbVersion
 }

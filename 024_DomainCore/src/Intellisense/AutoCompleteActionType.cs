@@ -8,5 +8,7 @@ namespace Domain.Core.Intellisense;
 public enum AutoCompleteActionType
 {
     Append,
-    ReplaceWholeExpression
+    ReplaceWholeExpression,
+    Insert,
+    InsertText
 }

@@ -12,5 +12,12 @@ public enum Kind
 
     Object = 1,
 
-    Property = 2
+    Property = 2,
+    Class,
+    Device,
+    Information,
+    Obj,
+    Text,
+    Value,
+    Variable
 }

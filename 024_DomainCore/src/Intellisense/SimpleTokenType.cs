@@ -23,5 +23,9 @@ public enum SimpleTokenType
 
     IdentifierToken = 8,
 
-    MemberAccessToken = 9
+    MemberAccessToken = 9,
+    BoolLiteral,
+    Keyword,
+    NumberLiteral,
+    TypeSpecifier
 }

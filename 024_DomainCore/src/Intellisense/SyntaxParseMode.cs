@@ -28,6 +28,12 @@ namespace Domain.Core.Intellisense
         /// <summary>
         /// Same as AdvSyntaxHighlighting but only gets top level tokens, blocks and expressions are not parsed.
         /// </summary>
-        Block = 4
+        Block = 4,
+        AllowFullDotNetExpressions,
+        Highlight,
+        Reduced,
+        Script,
+        Simplify,
+        Validation
     }
 }

@@ -10,5 +10,10 @@ public enum ProjectOpenState
     FileAlreadyOpen,
     UserCancelled,
     ConversionFailed,
-    UnsupportedSpecificVersion
+    UnsupportedSpecificVersion,
+    CorruptedTargetPackage,
+    FileInUse,
+    IncompatibleTargetVersion,
+    Opened,
+    PasswordNotGiven
 }

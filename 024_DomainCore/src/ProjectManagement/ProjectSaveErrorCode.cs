@@ -43,5 +43,10 @@ public enum ProjectSaveErrorCode
     /// <summary>
     /// Error due to disk full.
     /// </summary>
-    DiskFull = 7
+    DiskFull = 7,
+    FileInUse,
+    FileNameInvalid,
+    FilePathInvalid,
+    FileReadOnly,
+    FolderReadOnly
 }

@@ -21,5 +21,13 @@ public enum ConditionActionType
 
     HideAndAllowBinding,
 
-    SetPropertyAttributeValue
+    SetPropertyAttributeValue,
+    AllowedValue,
+    ChangeChoiceRange,
+    Choice,
+    DefaultValue,
+    ReadOnly,
+    SetPropertyValueFromExpression,
+    ShowOnlyValue,
+    ValueToSet
 }

@@ -16,5 +16,6 @@ public enum FirstLevelCategory
 
     Advanced = 0b00000100,
 
-    Shape = 0b_10000
+    Shape = 0b_10000,
+    Settings = 32
 }

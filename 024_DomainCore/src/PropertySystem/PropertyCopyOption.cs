@@ -8,6 +8,12 @@ namespace Domain.Core.PropertySystem
     {
         Default,
         CopyFromLast,
-        CopyFromDefinition
+        CopyFromDefinition,
+        CopyFromFirst,
+        CopyName,
+        CreateNew,
+        Defaults,
+        KeepPropertyId,
+        RemoveMissingProperties
     }
 }

@@ -31,6 +31,13 @@ namespace Domain.Core.PropertySystem
 
         NotEquals,
 
-        MultiRange
+        MultiRange,
+        DirectoryPath,
+        Eq,
+        FilePath,
+        Length,
+        MultipleRanges,
+        Ne,
+        RegEx
     }
 }

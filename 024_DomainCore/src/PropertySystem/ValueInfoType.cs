@@ -12,5 +12,8 @@ namespace Domain.Core.PropertySystem
         Constant, //     Constant type     - anything except for script object and data binding, where you can enter something directly and the value itself produced (like an RGB, numeric, or Boolean constants)
         Property, //     Data binding         - special type of wiring, which connects the value of one property with another (like Touch Area object behind Push Button)
         Expression, //     Script object         - where you can use values passed as input and produce an output (data actions script blocks)
+        DefaultValue,
+        None,
+        Value
     }
 }

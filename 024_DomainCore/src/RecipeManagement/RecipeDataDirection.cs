@@ -11,6 +11,12 @@ namespace Domain.Core.RecipeManagement
         Ingredient_Recipe,
 
         [Description("PI_RECIPE_INGREDIENT")]
-        Recipe_Ingredient
+        Recipe_Ingredient,
+        ColumnIsIngredient,
+        ColumnIsRecipe,
+        Horizontal,
+        IngredientsAsColumn,
+        RecipeAsColumn,
+        Vertical
     }
 }

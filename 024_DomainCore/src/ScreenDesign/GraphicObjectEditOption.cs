@@ -18,6 +18,10 @@ namespace Domain.Core.ScreenDesign
         CanUserAddChildren = 1 << 5,
         ArePropertiesEditable = 1 << 6,
         IsRemovable = 1 << 7,
-        Default = IsRotatable | IsMovable | IsResizable | IsVisible | CanUserAddChildren | ArePropertiesEditable | IsRemovable
+        Default = IsRotatable | IsMovable | IsResizable | IsVisible | CanUserAddChildren | ArePropertiesEditable | IsRemovable,
+        CanDragOver = 1 << 8,
+        CanEditProperties = ArePropertiesEditable,
+        CanMove = IsMovable,
+        CanResize = IsResizable
     }
 }

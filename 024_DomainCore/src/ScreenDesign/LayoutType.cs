@@ -15,6 +15,24 @@ namespace Domain.Core.ScreenDesign
         DockPanel,
         StackPanel,
         ViewBox,
-        GroupObject
+        GroupObject,
+        AlarmBanner,
+        Canvas2,
+        ConnectCanvas,
+        ExtendedGrid,
+        FixedSizeLayout,
+        GridLayout,
+        ListItemLayout,
+        ListViewLayout,
+        Menu,
+        NotificationBar,
+        Popup,
+        PopupContainer,
+        ResizableLayout,
+        RowLayout,
+        StatusBar,
+        TableLayout,
+        UniformGridPanel,
+        VirtualGridLayout
     }
 }

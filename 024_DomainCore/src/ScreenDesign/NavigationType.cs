@@ -8,6 +8,18 @@ namespace Domain.Core.ScreenDesign
         Left,
         Icon,
         Slide,
-        Blank
+        Blank,
+        FloatingGraphicManagement,
+        IconNavigation,
+        LeftExpander,
+        LeftIcon,
+        MainMasterToSubMaster,
+        Modal,
+        Normal,
+        SingleSceen,
+        SlideLeft,
+        SlideNavigation,
+        StayNavigation,
+        SubMasterToMainMaster
     }
 }

@@ -8,6 +8,13 @@ namespace Domain.Core.Scripting
         Left,
         Top,
         Right,
-        Bottom
+        Bottom,
+        Body,
+        End,
+        Inner,
+        NextBlock,
+        Outer,
+        PreviousBlock,
+        Unknown
     }
 }

@@ -13,6 +13,9 @@ namespace Domain.Core.SystemArchitecture
         Ethernet = 2,
         USB = 4,
         Profibus = 8,
-        CanOpen = 16
+        CanOpen = 16,
+        ComPort = 32,
+        Serial = 64,
+        UsbPort = 128
     }
 }

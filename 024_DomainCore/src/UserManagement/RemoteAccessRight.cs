@@ -7,6 +7,7 @@ namespace Domain.Core.UserManagement
     {
         None,
         Monitor,
-        MonitorOperation
+        MonitorOperation,
+        ReadWrite
     }
 }

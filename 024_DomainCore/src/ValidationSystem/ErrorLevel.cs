@@ -10,6 +10,27 @@ namespace Domain.Core.ValidationSystem
         Warning,
         Error,
         WarningButErrorInDownload,
-        SecurityWarning
+        SecurityWarning,
+        CouldNotContinue,
+        Critical,
+        ERROR,
+        IGNORE,
+        Info,
+        Informational,
+        Mandatory,
+        Message,
+        MustCorrect,
+        NONE,
+        NoError,
+        Normal,
+        Ok,
+        PassAsInformation,
+        Security,
+        Success,
+        Valid,
+        ValidationError,
+        ValidationWarning,
+        WARNING,
+        WarningAsError
     }
 }

@@ -8,6 +8,13 @@ namespace Domain.Core.ValidationSystem
         Available,
         Disabled,
         ShowInstanceSetToFalse,
-        Hidden
+        Hidden,
+        Default,
+        Enabled,
+        Inherited,
+        None,
+        Own,
+        ReadOnly,
+        Unavailable
     }
 }

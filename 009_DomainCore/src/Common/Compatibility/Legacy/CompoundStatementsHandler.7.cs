@@ -511,6 +511,10 @@ namespace Domain.Core.Common.Compatibility.Legacy
             PastDataPoint,
             NewTime,
             PastTime,
+            SetDataPointSize,
+            SetMaxDataPoints,
+            SetRefreshFrequency,
+            SetSampleFrequency
         }
         
         internal enum BlockTrendOperations
