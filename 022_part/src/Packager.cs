@@ -189,6 +189,31 @@ public class Packager : IDisposable
         return string.Empty;
     }
 
+    /// <summary>
+    /// Builds the transfer list of the project in sourcePath into outputPath ("list", with "xfile" in sourcePath)
+    /// and gives its path in listFile. When kernelPath is given, the kernel files there are listed first, with their
+    /// kheader.xml, in userTempPath. A project over the target's byte limit is refused with ProjectSizeExceedMax and
+    /// nothing is written.
+    /// </summary>
+    public static CommunicationStatus CreateTransferList(TargetOS osType, string sourcePath, string kernelPath, string outputPath, string userTempPath, out string listFile)
+    {
+        int maxByteSize;
+        listFile = null;
+        if (Packager.ProjectMaxTheoricByteSize.TryGetValue(osType, out maxByteSize) && maxByteSize >= 0 && Helper.GetFolderByteSize(sourcePath) > maxByteSize)
+        {
+            return CommunicationStatus.ProjectSizeExceedMax;
+        }
+        string kernelList = string.Empty;
+        string kernelHeader = string.Empty;
+        if (!string.IsNullOrEmpty(kernelPath))
+        {
+            kernelList = UpdateKernelTransferList(osType, true, kernelPath, userTempPath, out kernelHeader);
+        }
+        Directory.CreateDirectory(outputPath);
+        listFile = UpdateProjectTransferList(osType, sourcePath, outputPath, userTempPath, false, !string.IsNullOrEmpty(kernelPath), string.Empty, kernelList, string.Empty, kernelHeader, "data");
+        return CommunicationStatus.Successful;
+    }
+
     public static string CreateBackupFile(TargetInfo targetInfo, string tempPath, string appPath, string systemPath, string kernelPath)
     {
         string str = string.Empty;
@@ -214,8 +239,9 @@ public class Packager : IDisposable
     /// Writes the kernel list and kheader.xml for one target OS when isBuilt is true. Otherwise it
     /// only returns the list path given by Helper.
     /// </summary>
-    private static string UpdateKernelTransferList(TargetOS osType, bool isBuilt, string sourcePath, string userTempPath, [Out] string headerFile)
+    private static string UpdateKernelTransferList(TargetOS osType, bool isBuilt, string sourcePath, string userTempPath, out string headerFile)
     {
+        headerFile = string.Empty;
         Dictionary<KernelFileTypes, string> kernelFilesWindows = null;
         FileInfo fileInfo;
         string kernelListfile = Helper.GetKernelListfile(osType);
@@ -401,8 +427,9 @@ public class Packager : IDisposable
 
     }
 
-    private static string UpdateSystemTransferListWithTML(TargetOS osType, bool isBuilt, string sourcePath, string userTempPath, [Out] string headerFile)
+    private static string UpdateSystemTransferListWithTML(TargetOS osType, bool isBuilt, string sourcePath, string userTempPath, out string headerFile)
     {
+        headerFile = string.Empty;
         return "";
     }
 
