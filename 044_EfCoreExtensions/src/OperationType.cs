@@ -1,0 +1,12 @@
+namespace EfCore.Extensions
+{
+    /// <summary>
+    /// The statement a bulk operation runs for each entity.
+    /// </summary>
+    internal enum OperationType
+    {
+        Insert,
+        InsertOrUpdate,
+        Update
+    }
+}
