@@ -94,7 +94,7 @@ namespace Bellero.Shared
             }
         }
 
-        public static IEnumerable<byte> ToEnumerable(SecureString secureString)
+        public static IEnumerable<byte> ToEnumerable(this SecureString secureString)
         {
 
             var bStr = IntPtr.Zero;

@@ -19,6 +19,19 @@ namespace Bellero.Shared
         /// </summary>
         public HashSet<string> UsedNames => _usedNames ??= new HashSet<string>();
 
+        public UniqueNameGenerator()
+        {
+        }
+
+        /// <summary>
+        /// Starts with the given names taken; the set itself is used, so later names are added to
+        /// it.
+        /// </summary>
+        public UniqueNameGenerator(HashSet<string> usedNames)
+        {
+            SetUsedNames(usedNames);
+        }
+
         /// <summary>
         /// Sets used names.
         /// </summary>

@@ -30,14 +30,14 @@ namespace Bellero.Shared
         /// </summary>
         /// <param name="dateTime"></param>
         /// <returns></returns>
-        public static uint ToUnixTime(DateTime dateTime) => (uint)dateTime.Subtract(UnixEpoch).TotalSeconds;
+        public static uint ToUnixTime(this DateTime dateTime) => (uint)dateTime.Subtract(UnixEpoch).TotalSeconds;
 
         /// <summary>
         /// Converts a DateTime to it's corresponding UTC unix time. Unix time is seconds since 1/1/1970. 
         /// </summary>
         /// <param name="date">DateTime to convert to unix time</param>
         /// <returns>Unix time</returns>
-        public static uint ToUtcUnixTime(DateTime date)
+        public static uint ToUtcUnixTime(this DateTime date)
         {
             // The long from ToUnixTimeSeconds is narrowed to uint, so only dates from 1970 up to
             // early 2106 fit.

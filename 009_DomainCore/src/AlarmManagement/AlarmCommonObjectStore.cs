@@ -42,7 +42,7 @@ internal class AlarmCommonObjectStore
         }
 
         // One result collects the changes of every patch in the collection.
-        var patchResult = new ChangeResult<TModel>(_storeInfo);
+        var patchResult = new ChangeResult<TModel>(_storeInfo, null);
         await patches.ForEachAsync(async p =>
         {
             // Every patch is recorded as an update, even when its model type matches no data set
@@ -83,7 +83,7 @@ internal class AlarmCommonObjectStore
     {
         ChangeInfo changeInfo = await ApplyPatchAsyncInternal(patch, patchResult, cancellationToken)
             .ConfigureAwait(false);
-        return new ChangeInfoCollection(_storeInfo)
+        return new ChangeInfoCollection(_storeInfo, null)
         {
             {ChangeType.Update, changeInfo},
         };
@@ -139,7 +139,7 @@ internal class AlarmCommonObjectStore
     private async Task<TModel> GetPropertyObjectAsync<TModel>(ObjectType objectType, string filePath, CancellationToken cancellationToken = default)
         where TModel : class
     {
-        return await _storeFactory.GetStore(_storeInfo).GetOrAddAsync(objectType, filePath, async obj =>
+        return await _storeFactory.GetStore(_storeInfo).GetOrAddAsync<TModel>(objectType, filePath, async obj =>
         {
             // Bound values are filled only for property objects; other loaded objects are returned
             // as they are.

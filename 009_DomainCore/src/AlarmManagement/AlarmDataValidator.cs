@@ -188,7 +188,7 @@ namespace Domain.Core.AlarmManagement
                     : "ERROR_ALARM_ALREADY_ASSIGN_BOOL",
                 ObjectFullName = info.AlarmGroupName + "." + info.Name,
                 ObjectUniqueId = info.UniqueId,
-                ObjectType = ObjectType.AlarmObject,
+                ObjectType = ObjectType.Alarm,
                 Subtype = info.SubType.ToString(),
                 ParentIds = new[] { info.AlarmGroupId },
                 PropertyFullName = nameof(AlarmObject.VariableName)
@@ -201,7 +201,7 @@ namespace Domain.Core.AlarmManagement
                 ErrorMessageKey = "ERROR_ALARM_LEVEL_SEQUENCES",
                 ObjectFullName = info.AlarmGroupName + "." + info.Name,
                 ObjectUniqueId = info.UniqueId,
-                ObjectType = ObjectType.AlarmObject,
+                ObjectType = ObjectType.Alarm,
                 Subtype = info.SubType.ToString(),
                 ParentIds = new[] { info.AlarmGroupId },
                 PropertyFullName = nameof(AlarmObject.Value)

@@ -38,7 +38,7 @@ namespace Domain.Core.AlarmManagement
                     }
                     break;
                 case AlarmRecordType.Analog:
-                    if (!sourceType.Value.IsNumeric())
+                    if (!PropertyTypes.IsNumeric(sourceType.Value))
                         return props.CreateErrorWithDefaultParams(nameof(PropertySystem.Properties.Resources.ERROR_MESSAGE_TYPE_MISMATCH), ErrorLevel.Error);
                     break;
                 default:
@@ -64,8 +64,8 @@ namespace Domain.Core.AlarmManagement
 
             // If the data type name does not parse, variableType keeps its default enum value.
             Enum.TryParse(dataTypeAndArrayInfos.DataType, out VariableTypes variableType);
-            if (!(value.Between(Utils.GetMinValue(dataTypeAndArrayInfos.DataType),
-                Utils.GetMaxValue(dataTypeAndArrayInfos.DataType), variableType.ToPrimitiveType())))
+            if (!(OperatorEvaluator.Between(value, Utils.GetMinValue(dataTypeAndArrayInfos.DataType),
+                Utils.GetMaxValue(dataTypeAndArrayInfos.DataType), variableType.ToPrimitiveType(), false)))
             {
                 return new List<ErrorInfo>
                 {

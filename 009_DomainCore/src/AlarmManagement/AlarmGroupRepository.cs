@@ -1,6 +1,5 @@
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Primitives;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.Internals;
@@ -128,9 +127,9 @@ namespace Domain.Core.AlarmManagement
                 {
                     ServiceHelper.FillBindingValues(o, bindings);
                     alarmIdMapping[o.UniqueId] = o;
-                    // Only an object-property binding on VariableName contributes a variable id,
-                    // and only from its first binding source.
-                    if (o.VariableName is { BindingType: BindingType.ObjectProperty } value)
+                    // Only a variable binding on VariableName contributes a variable id, and only
+                    // from its first binding source.
+                    if (o.VariableName is { BindingType: BindingType.Variable } value)
                     {
                         if (value.BindingSources.FirstOrDefault()?.ObjectId is { } objectId)
                         {
@@ -170,7 +169,7 @@ namespace Domain.Core.AlarmManagement
             // or abandons iterating.
             var dbContext = CreateDbContext();
             await using var configuredDbContext = dbContext.ConfigureAwait(false);
-            var results = dbContext.Set<AlarmGroupEntity>()
+            var results = dbContext.Set<AlarmGroupEntity>().AsQueryable()
                 .Where(e => groupIds.Contains(e.UniqueId))
                 .Select(e => new ChildrenCountInfo(e.UniqueId, e.Name, e.Alarms.Count));
             await foreach (var result in results.AsAsyncEnumerable().ConfigureAwait(false))

@@ -25,10 +25,10 @@ namespace Domain.Core.AlarmManagement
             // Alarms are updated in place through the dictionary values.
             foreach (var item in models.Values)
             {
-                // Only database bindings are resolved, and only through their first binding
+                // Only variable bindings are resolved, and only through their first binding
                 // source; alarms with another binding type, no sources, a non-Guid object id or an
                 // id missing from the lookup keep their current VariableType.
-                if (item.VariableName?.BindingType is BindingSystem.BindingType.Database && item.VariableName.BindingSources.FirstOrDefault()?.ObjectId is Guid variableId &&
+                if (item.VariableName?.BindingType is BindingSystem.BindingType.Variable && item.VariableName.BindingSources.FirstOrDefault()?.ObjectId is Guid variableId &&
                    variablesTyps.TryGetValue(variableId, out var variable))
                     item.VariableType = variable.DataType;
             }

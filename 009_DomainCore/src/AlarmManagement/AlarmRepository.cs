@@ -2,7 +2,6 @@ using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using System.Data.Common;
 using System.Threading.Tasks;
-using Domain.Contracts.Interfaces;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.Internals;

@@ -1,10 +1,6 @@
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.CoreSystemLogging;
-using Domain.Core.ErrorLogging;
-using Domain.Core.MeasurementSystem;
-using Domain.Core.OperatingLogging;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 using System;
@@ -20,8 +16,10 @@ namespace Domain.Core.AlarmManagement
     /// Provides operations for managing Alarms within a specific resource context.
     /// Handles retrieval, patching, deletion and limit validation for Alarm objects.
     /// </summary>
-    internal partial class AlarmService : VirtualizedServiceBase, IBindingListener
+    internal partial class AlarmService : VirtualizedServiceBase, IAlarmService, IBindingListener
     {
+        private const string ApplicationLimitAlarmGroupKey = "APPLICATION_LIMIT_ALARM_GROUP";
+        private const string ApplicationLimitAlarmKey = "APPLICATION_LIMIT_ALARM";
         private readonly IInMemoryObjectStoreFactory _objectStoreFactory;
 
         public AlarmService(IServiceDependencies serviceDependencies, IInMemoryObjectStoreFactory objectStoreFactory)

@@ -57,10 +57,10 @@ namespace Domain.Core.AlarmManagement
             {
                 if (lv.AlarmBehavior == (int)AlarmGroupBehavior.KEEPACTIVE)
                 {
-                    // An entry is added for each keep-active group either way: Valid when status
-                    // tracks alarm logic, Warn otherwise, so a previous warning can be replaced by
-                    // a pass.
-                    errors.Add(CreateError(hiLoStatusBehavior == HiLoStatusBehavior.TracksAlarmLogic ? ErrorLevel.Valid : ErrorLevel.Warn, lv.FullName, lv.UniqueId));
+                    // An entry is added for each keep-active group either way: Valid when the HiLo
+                    // status is Persistent, Warn otherwise, so a previous warning can be replaced
+                    // by a pass.
+                    errors.Add(CreateError(hiLoStatusBehavior == HiLoStatusBehavior.Persistent ? ErrorLevel.Valid : ErrorLevel.Warn, lv.FullName, lv.UniqueId));
                 }
             }, false, CancellationToken.None).ConfigureAwait(false);
             return errors;

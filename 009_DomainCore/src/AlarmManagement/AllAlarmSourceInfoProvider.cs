@@ -7,6 +7,8 @@ namespace Domain.Core.AlarmManagement
 {
     internal partial class AllAlarmSourceInfoProvider : SingleObjectSourceInfoProvider<AllAlarm>
     {
+        private readonly IAlarmService _service;
+
         public AllAlarmSourceInfoProvider(IAlarmService service)
         {
             // A null service is rejected here, so later calls can use it without checking.

@@ -7,6 +7,8 @@ namespace Domain.Core.AlarmManagement
 {
     internal partial class OperationLogSourceInfoProvider : SingleObjectSourceInfoProvider<OperationLog>
     {
+        private readonly IAlarmService _service;
+
         public OperationLogSourceInfoProvider(IAlarmService service)
         {
             // A null service is rejected at construction, so GetObjectAsync can use the field

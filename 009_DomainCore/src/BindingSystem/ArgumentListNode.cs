@@ -8,7 +8,7 @@ namespace Domain.Core.BindingSystem
 {
     internal class ArgumentListNode : IntermediateNode
     {
-        public ArgumentListNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, acceptEmptyConstructor: true)
+        public ArgumentListNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, isLineCommentAvailable: true)
         {
         }
 

@@ -6,7 +6,7 @@ namespace Domain.Core.BindingSystem
 {
     internal class ArgumentNode : IntermediateNode
     {
-        public ArgumentNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, acceptEmptyConstructor: true)
+        public ArgumentNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, isLineCommentAvailable: true)
         {
         }
 

@@ -280,8 +280,8 @@ namespace Domain.Core.BindingSystem
 			foreach(var bindingInfoByScreen in bindingInfoByScreenCollection)
 			{
 				var sourceNames = new MultiValueDictionary<ObjectType, string>(
-											keyComparer: EqualityComparer<ObjectType>.Default,
-											valueComparerCreator: () => new HashSet<string>(StringComparer.Ordinal));
+											collectionFactory: () => new HashSet<string>(StringComparer.Ordinal),
+											equalityComparer: EqualityComparer<ObjectType>.Default);
 				var bindingTextSources = new List<BindingInfoAndSource>();
 
 				foreach(var kvPair in bindingInfoByScreen.BindingInfoGrouped)

@@ -1,11 +1,7 @@
 using Bellero.Shared;
-using Bellero.Shared.Collections;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Logging;
 using Domain.Core.BindingSystem.Internal;
-using Domain.Core.BindingSystem.Internal.QueryExpressions;
 using Domain.Core.Common;
-using Domain.Core.Common.RenameOperation;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 using System;
@@ -1661,7 +1657,7 @@ namespace Domain.Core.BindingSystem
                     replaceInfo.SearchedObjectType,
                     replaceInfo.ReplaceText,
                     screenId: binding.BindingTarget.ScreenId,
-                    isCalledViaReplace: false,
+                    ignoreBindingTypeValidation: false,
                     validationContext,
                     cancellationToken)
                 .FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
@@ -1871,7 +1867,7 @@ namespace Domain.Core.BindingSystem
             try
             {
                 IValidationContext context = _dependencies.ValidationContextFactory.CreateDefault(_storeInfo);
-                await foreach ((BindingSourceInfo sourceInfo, Domain.Core.Common.ObjectMetadata objectMetadata) in _dependencies.BindingFactory.ParseTextAndGetSourceInfo(bindingType, bindingText, screenId, isCalledViaReplace: true, context, cancellationToken).ConfigureAwait(false))
+                await foreach ((BindingSourceInfo sourceInfo, Domain.Core.Common.ObjectMetadata objectMetadata) in _dependencies.BindingFactory.ParseTextAndGetSourceInfo(bindingType, bindingText, screenId, ignoreBindingTypeValidation: true, context, cancellationToken).ConfigureAwait(false))
                 {
                     if (sourceInfo.IsPrimarySource)
                     {

@@ -8,7 +8,6 @@ using Domain.Core.Scripting;
 using Microsoft.CodeAnalysis;
 using PropertyExtensions = Domain.Core.PropertySystem.PropertyExtensions;
 using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser;
-using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.ExpressionNodes;
 using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
 
 namespace Domain.Core.BindingSystem

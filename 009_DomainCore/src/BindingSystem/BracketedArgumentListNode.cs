@@ -7,7 +7,7 @@ namespace Domain.Core.BindingSystem
 {
     internal class BracketedArgumentListNode : IntermediateNode, IBracketedArgumentListNode
     {
-        public BracketedArgumentListNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, acceptEmptyConstructor: true)
+        public BracketedArgumentListNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, isLineCommentAvailable: true)
         {
         }
 

@@ -7,7 +7,7 @@ namespace Domain.Core.BindingSystem
 {
     internal sealed class CastExpressionNode : IntermediateNode
     {
-        public CastExpressionNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, acceptEmptyConstructor: true)
+        public CastExpressionNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, isLineCommentAvailable: true)
         {
             if (node is Microsoft.CodeAnalysis.CSharp.Syntax.CastExpressionSyntax castExpression)
             {

@@ -6,7 +6,7 @@ namespace Domain.Core.BindingSystem
 {
     internal class ElementAccessExpressionNode : IntermediateNode, IElementAccessExpressionNode
     {
-        public ElementAccessExpressionNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, acceptEmptyConstructor: true)
+        public ElementAccessExpressionNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, isLineCommentAvailable: true)
         {
             Expression = node.ToString();
         }

@@ -1,6 +1,7 @@
 using Microsoft.CodeAnalysis;
 using System.Collections.Generic;
 using System.Linq;
+using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
 
 namespace Domain.Core.BindingSystem
 {

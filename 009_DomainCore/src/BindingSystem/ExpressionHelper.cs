@@ -14,6 +14,7 @@ using Domain.Core.Intellisense;
 using Domain.Core.Intellisense.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
+using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
 
 namespace Domain.Core.BindingSystem
 {
@@ -888,7 +889,7 @@ namespace Domain.Core.BindingSystem
             // the property path.
             if (splitPropertyNames.Length > 2)
             {
-                bindingObjectName = PropertyObjectExtensions.CombineObjectNames(splitPropertyNames[0], splitPropertyNames[1]);
+                bindingObjectName = PropertyObjectExtensions.CombineObjectNames(new[] { splitPropertyNames[0], splitPropertyNames[1] });
                 // The property is cut from the original text rather than rejoined, so any brackets
                 // or separators inside it are kept as written.
                 bindingPropertyName = expression[(bindingObjectName.Length + 1)..];

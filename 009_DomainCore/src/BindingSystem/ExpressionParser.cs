@@ -21,7 +21,7 @@ namespace Domain.Core.BindingSystem
             return new SingleLineExpressionParser();
         }
 
-        public static IExpressionParser CreateSingleLineParser(bool skipIdentifierResolve)
+        public static IExpressionParser CreateSingleLineParser(bool skipIdentifierResolve = false)
         {
             return new SingleLineExpressionParser(skipIdentifierResolve);
         }
@@ -98,7 +98,7 @@ namespace Domain.Core.BindingSystem
 
             // Data without a Type entry is not a node, so null is returned rather than an empty
             // node.
-            if (!data.TryGetValue(nameof(TreeNodeBase<ScriptNode>.Type), out object typeValue))
+            if (!data.TryGetValue(nameof(ScriptNode.Type), out object typeValue))
             {
                 return null;
             }

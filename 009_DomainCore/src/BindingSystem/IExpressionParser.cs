@@ -45,14 +45,14 @@ namespace Domain.Core.BindingSystem
         /// </summary>
         /// <param name="script">KEScript.</param>
         /// <returns>KeScript tree.</returns>
-        Task<ScriptNode> ParseAsync(string script, SyntaxParseOptions? syntaxParseOptions = null);
+        Task<ScriptNode> ParseAsync(string script, SyntaxParseOptions syntaxParseOptions = default);
 
         /// <remarks>
         /// Parses the specified KEScript. Throws <see cref="Exception"/> on parse error.
         /// </remarks>
         /// <param name="script">KEScript.</param>
         /// <returns>KeScript tree.</returns>
-        Task<(ScriptNode root, SyntaxParseResult? syntaxParseResult)> ParseWithResultAsync(string script, SyntaxParseOptions? syntaxParseOptions = null);
+        Task<(ScriptNode RootNode, SyntaxParseResult SyntaxParseResult)> ParseWithResultAsync(string script, SyntaxParseOptions syntaxParseOptions = default);
 
         /// <remarks>
         /// Parses the specified KEScript. Throws <see cref="Exception"/> on parse error.

@@ -89,7 +89,7 @@ namespace Domain.Core.BindingSystem
             };
         }
 
-        public InvocationExpressionNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, acceptEmptyConstructor: true)
+        public InvocationExpressionNode(SyntaxNode node, IExpressionParser parser) : base(node, parser, isLineCommentAvailable: true)
         {
         }
 

@@ -8,6 +8,7 @@ using Microsoft.CodeAnalysis.CSharp;
 namespace Domain.Core.BindingSystem
 {
     using MemberAccessExpressionSyntax = Microsoft.CodeAnalysis.CSharp.Syntax.MemberAccessExpressionSyntax;
+    using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
 
     /// <summary>
     /// Builds script nodes from two sources: live Roslyn syntax nodes and dictionaries of saved

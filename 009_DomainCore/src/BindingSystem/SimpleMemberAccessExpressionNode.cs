@@ -1,7 +1,7 @@
 using Microsoft.CodeAnalysis;
 using System.Collections.Generic;
-using Domain.Core.BindingSystem.EventBinding;
 using System.Linq;
+using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
 
 namespace Domain.Core.BindingSystem
 {

@@ -12,7 +12,7 @@ public static class TokenNodeHelper
     /// <summary>
     /// A null node yields an empty string; otherwise the node's ToString text is stripped.
     /// </summary>
-    public static string GetNameWithoutNamespace(ScriptNode? node)
+    public static string GetNameWithoutNamespace(this ScriptNode? node)
     {
         if(node is not null)
         {

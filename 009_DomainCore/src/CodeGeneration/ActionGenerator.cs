@@ -63,7 +63,7 @@ namespace Domain.Core.CodeGeneration
             }
 
             // is action type none ?
-            if ((ScreenComponentTriggerActionType)clickTriggerValue.GetValue("OperationType") == ScreenComponentTriggerActionType.None)
+            if ((ClickTriggerOperationType)clickTriggerValue.GetValue("OperationType") == ClickTriggerOperationType.None)
             {
                 return null;
             }

@@ -17,7 +17,7 @@ namespace Domain.Core.CodeGeneration
         {
         }
 
-        protected override Task<(bool IsProcessed, bool IsDefaultOverride, string PropertyName, object? Value)> GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
+        protected override Task<(bool, bool, string, object?)> GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
         {
             bool isPropProcessed;
             object? propValue = null;
@@ -28,7 +28,7 @@ namespace Domain.Core.CodeGeneration
                     isPropProcessed = true;
                     // A value that converts to uint is used as is; otherwise a string address is
                     // converted to an integer. Any other value leaves null.
-                    if (TryConvert(property.GetValue(), out uint intValue))
+                    if (property.GetValue().TryConvert(out uint intValue))
                         propValue = intValue;
                     else if (property.GetValue() is string value)
                         propValue = IpAddressHelper.ConvertAddressToInteger(value);

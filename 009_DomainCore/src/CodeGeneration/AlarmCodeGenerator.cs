@@ -75,7 +75,7 @@ namespace Domain.Core.CodeGeneration
         /// Picks the database location from the DataLocation setting and decides whether it is
         /// encrypted.
         /// </summary>
-        protected override async Task<(string outputDbName, bool isEncrypted)> GetOutputPathAndEncryptionInfoAsync(CodeGenerationContext context)
+        protected override async Task<(string, bool)> GetOutputPathAndEncryptionInfoAsync(CodeGenerationContext context)
         {
             var allAlarmInstrument = (await (ServiceFactory.GetService<IAlarmService>() ?? throw Exceptions.InvalidOperation("Alarm service is not initialized", null)).GetAllAlarmAsync(CancellationToken.None).ConfigureAwait(false)) ?? throw new ArgumentException("All Alarm should not be null");
             if (!allAlarmInstrument.TryGetValue("DataLocation", out DataLocation dataLocation))

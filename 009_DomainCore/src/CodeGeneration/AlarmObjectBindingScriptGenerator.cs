@@ -65,7 +65,7 @@ namespace Domain.Core.CodeGeneration
             await PopulateVariableSectionAsync(
                                                sourceVariableName.ObjectId.Value,
                                                variableName.BindingText,
-                                               bindingContext.Context.ObjectType,
+                                               sourceVariableName.ObjectType,
                                                bindingContext.Context,
                                                bindingContext.ScreenId,
                                                screenOutput).ConfigureAwait(false);

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Bellero.Shared;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.LegacySystem;
 using Domain.Core.PropertySystem;
 using Bellero.Shared.Extensions;
 
@@ -30,7 +29,7 @@ namespace Domain.Core.CodeGeneration
         /// Returns isHandled=false to leave a property to the base generator; ignore=true drops it
         /// from the output entirely.
         /// </summary>
-        protected override async Task<(bool isHandled, bool ignore, string propertyName, object value)>
+        protected override async Task<(bool, bool, string, object)>
             GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
         {
             var isHandled = false;

@@ -3,8 +3,6 @@ namespace Domain.Core.CodeGeneration
     using System;
     using System.Linq;
     using System.Threading.Tasks;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Action;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Script;
     using Domain.Core.Common;
     using Domain.Core.PropertySystem;
     using Domain.Core.Scripting;

@@ -37,7 +37,7 @@ namespace Domain.Core.CodeGeneration
         /// Argument checks run eagerly here, so a null property or output throws at the call rather
         /// than inside the returned task.
         /// </summary>
-        internal Task<BindingPointItem> AddBindingToScreenOutputAsync(IProperty property, PropertyObject targetPropertyObject, ScreenOutput screenOutput, Guid? screenId)
+        internal Task<BindingPointItem> AddBindingToScreenOutputAsync(IProperty property, PropertyObject targetPropertyObject, ScreenOutput screenOutput, Guid? screenId = null)
         {
             if (property == null)
             {
@@ -206,7 +206,7 @@ namespace Domain.Core.CodeGeneration
 
                 var context = BindingGeneratorHelper.GetBindingGeneratorContext(_serviceFactory, binding, _codeGenerationContext, objectType);
 
-                var bindingValue = binding.ToBindingValue();
+                var bindingValue = binding.ToBindingValue(null);
 
                 //Set false as populate should be called ignoring filter condition.
                 await PopulateBindingAndDependentAttributesAsync(screenOutput, context, bindingValue, filter?.Invoke(binding) ?? false).ConfigureAwait(false);
@@ -236,7 +236,7 @@ namespace Domain.Core.CodeGeneration
         {
             IBindingServiceInternal bindingService = GetBindingServiceInternal();
             var bindings = bindingService.GetBindingsByTargetTypeAsync(ObjectType.Variable,
-                new List<string> { nameof(Variable.Source), nameof(Variable.ScanRate) });
+                new List<string> { nameof(VariableManagement.Variable.Source), nameof(VariableManagement.Variable.ScanRate) });
 
             await IterateAndPopulateBindingAsync(screenOutput, bindings, ObjectType.Variable).ConfigureAwait(true);
         }
@@ -294,7 +294,7 @@ namespace Domain.Core.CodeGeneration
         {
             var value = await _bindingScriptGeneratorFactory.GetBindingGenerator(context.TargetObjectType).GetTargetScriptAsync(context, screenOutput).ConfigureAwait(false);
 
-            var primarySource = bindingValue.TryGetPrimarySource(out _);
+            var primarySource = bindingValue.TryGetPrimarySource();
             var sourceObjectType = primarySource?.ObjectType;
 
             if (null == sourceObjectType)

@@ -48,7 +48,7 @@ namespace Domain.Core.CodeGeneration
         /// <returns>returns task</returns>
         public static async Task PopulateLocalVariableSectionAndGetVariableIdAsync(ScreenOutput screenOutput, Guid bindingSourceObjectId, string objectFullName, string propertyFullName, ILocalVariableService localVariableService, CodeGenerationContext codeGenerationContext, Guid? ScreenId)
         {
-            LocalVariable localVariable = await localVariableService.GetByFilterAsync(r => r.UniqueId == bindingSourceObjectId, new GetOptions { IncludeChildren = true }).FirstOrDefaultAsync().ConfigureAwait(false);
+            LocalVariable localVariable = await localVariableService.GetByFilterAsync<LocalVariable>(r => r.UniqueId == bindingSourceObjectId, new GetOptions { IncludeChildren = true }).FirstOrDefaultAsync().ConfigureAwait(false);
             if (localVariable is null)
             {
                 throw CodeGenerationExceptionHelper.CreateException("Invalid binding source guid for Local Variable", screenOutput);
@@ -76,7 +76,7 @@ namespace Domain.Core.CodeGeneration
                 // index path.
                 if (localVariable.ParentId.HasValue)
                 {
-                    var parentVariable = await localVariableService.GetByIdAsync(localVariable.ParentId.Value, new GetOptions { IncludeChildren = true }).ConfigureAwait(false);
+                    var parentVariable = await localVariableService.GetByIdAsync<LocalVariable>(localVariable.ParentId.Value, new GetOptions { IncludeChildren = true }).ConfigureAwait(false);
                     if (parentVariable is null)
                     {
                         throw new ObjectNotFoundException(localVariable.ParentId.Value, ObjectType.LocalVariable);
@@ -156,7 +156,7 @@ namespace Domain.Core.CodeGeneration
             ILocalVariableService localVariableService,
             IList<object> list)
         {
-            var localVariable = await localVariableService.GetByIdAsync(bindingSourceObjectId, new GetOptions { IncludeChildren = true }).ConfigureAwait(false);
+            var localVariable = await localVariableService.GetByIdAsync<LocalVariable>(bindingSourceObjectId, new GetOptions { IncludeChildren = true }).ConfigureAwait(false);
             if (localVariable is null)
             {
                 throw CodeGenerationExceptionHelper.CreateException("Invalid binding source guid for Local Variable", screenOutput);
@@ -182,7 +182,7 @@ namespace Domain.Core.CodeGeneration
             {
                 if (localVariable.ParentId.HasValue)
                 {
-                    var parentLocalVariable = await localVariableService.GetByIdAsync(localVariable.ParentId.Value, new GetOptions { IncludeChildren = true }).ConfigureAwait(false);
+                    var parentLocalVariable = await localVariableService.GetByIdAsync<LocalVariable>(localVariable.ParentId.Value, new GetOptions { IncludeChildren = true }).ConfigureAwait(false);
                     if (parentLocalVariable is null)
                     {
                         throw CodeGenerationExceptionHelper.CreateException("Invalid binding source guid for Local Variable", screenOutput);
@@ -410,7 +410,7 @@ namespace Domain.Core.CodeGeneration
         /// <param name="objectName"> The Object name corresponding to the Generating item</param>
         /// <param name="isPropertyHidden"> The boolean flag which indicates the Element generation status</param>
         /// <returns> Returns the boolean flag</returns>
-        public static bool IsGenerate(string objectName, bool isPropertyHidden)
+        public static bool IsGenerate(string objectName, bool isPropertyHidden = false)
         {
             // This is true only for a NumericDisplay whose property is hidden. Every other element
             // returns false.

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Domain.Core.PropertySystem;
 using Domain.Core.Common;
-using Domain.Core.LegacySystem;
 
 namespace Domain.Core.CodeGeneration
 {
@@ -19,7 +18,7 @@ namespace Domain.Core.CodeGeneration
         {
         }
 
-        protected override Task<(bool isHandled, bool ignore, string propertyName, object value)>
+        protected override Task<(bool, bool, string, object)>
             GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
         {
             bool isHandled = true;

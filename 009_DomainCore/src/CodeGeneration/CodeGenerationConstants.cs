@@ -256,6 +256,7 @@ namespace Domain.Core.CodeGeneration
             internal const string Frame = "Frame";
             internal const string Width = "Width";
             internal const string Height = "Height";
+            internal const string GroupObject = "GroupObject";
             internal const string IsBlockTrend = "IsBlockTrend";
             internal const string ArrayVarId = "ArrayVarId";
             internal const string TopVarId = "TopVarId";

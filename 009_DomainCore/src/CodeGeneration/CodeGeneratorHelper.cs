@@ -13,44 +13,44 @@ using Domain.Core.Scripting;
 using Domain.Core.ValidationSystem;
 using Newtonsoft.Json.Linq;
 using System.Collections;
-using Domain.Core.Translation;
+using JetBrains.Annotations;
 
 
 namespace Domain.Core.CodeGeneration
 {
-    public static class CodeGeneratorHelper
+    public static partial class CodeGeneratorHelper
     {
         #region Variables
 
         /// <summary>
         /// Keys are VariableTypes names plus ARRAY and STRUCTURE, the strings
-        /// GetVariableTypeInHexValue looks up; several types share one code, for example Byte and
-        /// Int both map to 0x4.
+        /// GetVariableTypeInHexValue looks up; several types share one code, for example BYTE and
+        /// INT both map to 0x4.
         /// </summary>
         internal static readonly Dictionary<string, uint> VariableTypeHexValueMapper = new Dictionary<string, uint>
         {
-            {VariableTypes.Bit.ToString(), 0x0},
-            {VariableTypes.Sint.ToString(), 0x1},
-            {VariableTypes.USint.ToString(), 0x2},
-            {VariableTypes.Byte.ToString(), 0x4},
-            {VariableTypes.Int.ToString(), 0x4},
-            {VariableTypes.UInt.ToString(), 0x8},
-            {VariableTypes.Word.ToString(), 0x10},
+            {VariableTypes.BOOL.ToString(), 0x0},
+            {VariableTypes.SINT.ToString(), 0x1},
+            {VariableTypes.USINT.ToString(), 0x2},
+            {VariableTypes.BYTE.ToString(), 0x4},
+            {VariableTypes.INT.ToString(), 0x4},
+            {VariableTypes.UINT.ToString(), 0x8},
+            {VariableTypes.WORD.ToString(), 0x10},
             {VariableTypes.WVariableMax.ToString(), 0x10},
-            {VariableTypes.Dint.ToString(), 0x20},
-            {VariableTypes.DByte.ToString(), 0x40},
+            {VariableTypes.DINT.ToString(), 0x20},
+            {VariableTypes.UDINT.ToString(), 0x40},
             {VariableTypes.DVariableMax.ToString(), 0x40},
-            {VariableTypes.Dword.ToString(), 0x80},
-            {VariableTypes.Lint.ToString(), 0x100},
-            {VariableTypes.LVariableMax.ToString(), 0x100},
-            {VariableTypes.Lword.ToString(), 0x200},
-            {VariableTypes.Real.ToString(), 0x400},
-            {VariableTypes.Lreal.ToString(), 0x800},
-            {VariableTypes.String.ToString(), 0x1000},
-            {VariableTypes.Date.ToString(), 0x2000},
-            {VariableTypes.TimeOfDay.ToString(), 0x4000},
-            {VariableTypes.DateAndTime.ToString(), 0x8000},
-            {VariableTypes.Time.ToString(), 0x10000},
+            {VariableTypes.DWORD.ToString(), 0x80},
+            {VariableTypes.LINT.ToString(), 0x100},
+            {VariableTypes.ULINT.ToString(), 0x100},
+            {VariableTypes.LWORD.ToString(), 0x200},
+            {VariableTypes.REAL.ToString(), 0x400},
+            {VariableTypes.LREAL.ToString(), 0x800},
+            {VariableTypes.STRING.ToString(), 0x1000},
+            {VariableTypes.DATE.ToString(), 0x2000},
+            {VariableTypes.TIME_OF_DAY.ToString(), 0x4000},
+            {VariableTypes.DATE_AND_TIME.ToString(), 0x8000},
+            {VariableTypes.TIME.ToString(), 0x10000},
             {"ARRAY", 0x80000001},
             {"STRUCTURE", 0x80000002}
         };
@@ -431,11 +431,11 @@ namespace Domain.Core.CodeGeneration
 
         internal static async Task<long> PopulateVariableSectionAndGetVariableIdAsync(ScreenOutput screenOutput, IPropertyValueCache propertyValueCache, Guid bindingSourceObjectId, string objectFullName)
         {
-            var propertyValues = await propertyValueCache.GetPropertiesAsync(ObjectType.Variable, bindingSourceObjectId).ConfigureAwait(false);
+            var propertyValues = await propertyValueCache.GetPropertiesAsync(Common.ObjectType.Variable, bindingSourceObjectId).ConfigureAwait(false);
 
             if (propertyValues == null)
             {
-                throw new ObjectNotFoundException(bindingSourceObjectId, ObjectType.Variable);
+                throw new ObjectNotFoundException(bindingSourceObjectId, Common.ObjectType.Variable);
             }
 
             // The object ID read here is the ID stored with the variable in the screen output and

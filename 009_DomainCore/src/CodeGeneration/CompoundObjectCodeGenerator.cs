@@ -1,10 +1,12 @@
+using System.Collections.Generic;
 using Domain.Core.Common;
 
 namespace Domain.Core.CodeGeneration
 {
 	/// <summary>
-	/// Adds nothing to its base; it passes the app environment, change tracker and generator
-	/// factory through.
+	/// Passes the app environment, change tracker and generator factory through to its base. A
+	/// compound object store has no runtime output of its own (its objects are generated with the
+	/// screens that place them), so it contributes no component generators.
 	/// </summary>
 	internal class CompoundObjectCodeGenerator : CodeGeneratorBase
 	{
@@ -12,6 +14,11 @@ namespace Domain.Core.CodeGeneration
 			: base(appEnvService, dataChangeTracker, componentCodeGeneratorFactory)
 		{
 
+		}
+
+		protected override IList<ComponentCodeGenerator> GetComponentGenerators()
+		{
+			return new List<ComponentCodeGenerator>();
 		}
 	}
 }

@@ -6,6 +6,17 @@ namespace Domain.Core.CodeGeneration
     internal static class ContainerConstants
     {
         /// <summary>
+        /// Property names read from variables, ingredients and screen objects: the numeric id
+        /// VariableDbCodeGenerator stores with each variable, its data type and array flag, an
+        /// ingredient's variable type and a fill level's back colour.
+        /// </summary>
+        internal const string PropertyNameObjectId = CodeGeneratorHelper.Id;
+        internal const string PropertyNameDataType = "DataType";
+        internal const string PropertyNameIsArray = "IsArray";
+        internal const string PropertyNameVariableType = "VariableType";
+        internal const string PropertyNameBackColor = "BackColor";
+
+        /// <summary>
         /// Object type names whose image properties get special handling.
         /// </summary>
         internal static readonly HashSet<string> ImagePropertyObjects = new HashSet<string>

@@ -226,11 +226,11 @@ namespace Domain.Core.CodeGeneration
                 // Color results are stored under fixed property names that do not depend on
                 // direction.
                 case "ColorID":
-                    result = PropertyExtensions.JoinPropertyNames("Range", range.ConvertToString(), Constants.ColorIdValue);
+                    result = PropertyExtensions.JoinPropertyNames("Range", range.ConvertToString(), ConverterManagement.Constants.ColorIdValue);
                     break;
 
                 case "ColorCode":
-                    result = PropertyExtensions.JoinPropertyNames("Range", range.ConvertToString(), Constants.ColorCodeValue);
+                    result = PropertyExtensions.JoinPropertyNames("Range", range.ConvertToString(), ConverterManagement.Constants.ColorCodeValue);
                     break;
 
                 default:

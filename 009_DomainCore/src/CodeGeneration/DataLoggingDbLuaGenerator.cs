@@ -18,6 +18,8 @@ namespace Domain.Core.CodeGeneration
     // ReSharper disable ClassNeverInstantiated.Global
     internal partial class DataLoggingDbLuaGenerator : LuaCodeGenerator
     {
+        private readonly ILoggingService _loggingService;
+
         public DataLoggingDbLuaGenerator(IServiceFactory serviceFactory, CodeGenerationContext context)
             : base(serviceFactory, context)
         {

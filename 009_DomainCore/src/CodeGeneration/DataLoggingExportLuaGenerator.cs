@@ -17,6 +17,8 @@ namespace Domain.Core.CodeGeneration
 	/// </summary>
 	internal class DataLoggingExportLuaGenerator : LuaCodeGenerator
 	{
+		private readonly ILoggingService _loggingService;
+
 		public DataLoggingExportLuaGenerator(IServiceFactory serviceFactory, CodeGenerationContext context)
 			: base(serviceFactory, context)
 		{

@@ -12,6 +12,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using static Domain.Core.CodeGeneration.CodeGeneratorHelper;
+using Condition = Domain.Core.DataLoggingManagement.Condition;
+using ObjectType = Domain.Core.Common.ObjectType;
 
 namespace Domain.Core.CodeGeneration
 {
@@ -21,6 +23,8 @@ namespace Domain.Core.CodeGeneration
 	/// </summary>
 	internal class DataLoggingLuaGenerator : LuaCodeGenerator
 	{
+		private readonly ILoggingService _loggingService;
+
 		public DataLoggingLuaGenerator(IServiceFactory serviceFactory, CodeGenerationContext context)
 			: base(serviceFactory, context)
 		{
@@ -206,7 +210,7 @@ namespace Domain.Core.CodeGeneration
 			var objectName = singleBindingSource.ObjectFullName;
 			var propertyFullName = singleBindingSource.PropertyFullName ?? "Value";
 
-			var variable = await this.CodeGenerationContext.PropertyValueCache.GetPropertiesAsync(propertyOwnerType: ObjectType.Variable, propertyOwnerId: singleBindingSource.ObjectId.Value).ConfigureAwait(false) ?? throw new ObjectNotFoundException(singleBindingSource.ObjectId.Value, singleBindingSource.ObjectType);
+			var variable = await this.CodeGenerationContext.PropertyValueCache.GetPropertiesAsync(objectType: ObjectType.Variable, objectId: singleBindingSource.ObjectId.Value).ConfigureAwait(false) ?? throw new ObjectNotFoundException(singleBindingSource.ObjectId.Value, singleBindingSource.ObjectType);
 
 			if (!variable.TryGetPropertyValue("Id", out long variableIdFromProperties))
 			{
@@ -275,8 +279,8 @@ namespace Domain.Core.CodeGeneration
 
 		private static readonly IDictionary<Condition, string> ConditionNameMapping = new Dictionary<Condition, string>()
 		{
-			{ Condition.ON, "ON" },
-			{ Condition.OFF, "OFF" },
+			{ Condition.On, "ON" },
+			{ Condition.Off, "OFF" },
 			{ Condition.OnChange, "OnChange" },
 		};
 		private async Task UpdateBindingDataAsync(string luaLoggingGroupName, PropertyObject loggingGroup, ScreenOutput screenOutput)

@@ -394,7 +394,7 @@ namespace Domain.Core.CodeGeneration
                 return new LuaData(data);
             }
 
-            public static LuaData CreateMultiData(object[] data)
+            public static LuaData CreateMultiData(params object[] data)
             {
                 return new MultiLuaData(data);
             }
@@ -648,7 +648,7 @@ namespace Domain.Core.CodeGeneration
 
             var storeInfo = new StoreInfo
             {
-                StoreType = StoreType.Work, StoreId = projectId.Value
+                StoreType = StoreType.Project, StoreId = projectId.Value
             };
 
             var codeGeneratorManager = DomainServiceProvider.GetService<ICodeGeneratorFactory>();

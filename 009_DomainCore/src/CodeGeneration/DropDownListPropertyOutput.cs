@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Domain.Core.BindingSystem;
 using Domain.Core.PropertySystem;
 using Domain.Core.Common;
-using Domain.Core.LegacySystem;
 
 namespace Domain.Core.CodeGeneration
 {
@@ -26,7 +25,7 @@ namespace Domain.Core.CodeGeneration
         {
         }
 
-        protected override Task<(bool isHandled, bool ignore, string propertyName, object value)>
+        protected override Task<(bool, bool, string, object)>
             GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
         {
             if (property.Name == "Shadow")

@@ -14,6 +14,7 @@ using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 using Bellero.Shared.Extensions;
 using Domain.Core.VariableManagement;
+using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
 
 namespace Domain.Core.CodeGeneration
 {
@@ -28,6 +29,7 @@ namespace Domain.Core.CodeGeneration
         private readonly IServiceFactory _serviceFactory;
         private readonly IPropertyValueCache _propertyValueCache;
         private readonly ScreenOutput _screenOutput;
+        private ILocalVariableService _localVariableService;
 
         private bool _containsStringOperand;
         private static readonly string[] RangeSeparator = new[] { ".." };
@@ -757,7 +759,7 @@ namespace Domain.Core.CodeGeneration
                     // Local arrays are looked up under their index-0 path with the local prefix
                     // removed, so the binding source lookup matches either that path or any path
                     // that starts with it followed by "[".
-                    string defaultPath = scriptNode.Children.First().As<ScriptNode>().ToExpressionString().GetDefaultArrayPath("0");
+                    string defaultPath = ExpressionHelper.GetDefaultArrayPath(scriptNode.Children.First().As<ScriptNode>().ToExpressionString(), "0");
                     defaultPath = RemoveLocalVariablePrefix(defaultPath);
                     await UpdateLocalVariableIndirectDictionaryAsync(indirectValues, bracketedElements.ToArray(), defaultPath).ConfigureAwait(false);
                 }
@@ -1078,10 +1080,10 @@ namespace Domain.Core.CodeGeneration
 
         private async Task<IDictionary<string, object>> GetLuaDictionaryForScriptNodeAsync(ScriptNode scriptNode, ICollection<BindingSource> bindingSources)
         {
-            var scriptNodeBindingType = scriptNode.Expression.GetBindingTypeFromExpressionPrefix();
+            var scriptNodeBindingType = ConverterFunctions.GetBindingTypeFromExpressionPrefix(scriptNode.Expression);
             // Indexed paths with non-constant indices go through the element-access path, which
             // also registers the variable section.
-            if (scriptNode.Expression.IsArrayIndirect())
+            if (BindingHelper.IsArrayIndirect(scriptNode.Expression))
             {
                 return await GetArrayIndirectInfoForSimpleMemberAccessNode(scriptNode, bindingSources, scriptNodeBindingType).ConfigureAwait(false);
             }
@@ -1185,7 +1187,7 @@ namespace Domain.Core.CodeGeneration
 
             string bindingSourceInfoObjectFullName = string.IsNullOrEmpty(bindingSourceInfo.PropertyFullName)
                                                          ? bindingSourceInfo.ObjectFullName
-                                                         : new[] { bindingSourceInfo.ObjectFullName, bindingSourceInfo.PropertyFullName }.JoinPropertyNames();
+                                                         : PropertyExtensions.JoinPropertyNames(bindingSourceInfo.ObjectFullName, bindingSourceInfo.PropertyFullName);
             // A source matches either on the same object type, object name and property, or on the
             // object and property joined into one name whose own property is Value or null.
             return bindingSources.FirstOrDefault(source => AreObjectTypesMatching(source, bindingSourceInfo) && source.ObjectFullName == bindingSourceInfo.ObjectFullName &&

@@ -4,8 +4,6 @@ namespace Domain.Core.CodeGeneration
     using System.Collections.Generic;
     using System.Globalization;
     using System.Threading.Tasks;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Action;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Script.Expression;
     using Domain.Core.Common;
     using Domain.Core.Scripting;
     using Bellero.Shared.Extensions;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Bellero.Shared;
 using Domain.Core.PropertySystem;
 using Domain.Core.Common;
-using Domain.Core.LegacySystem;
 
 namespace Domain.Core.CodeGeneration
 {
@@ -23,7 +22,7 @@ namespace Domain.Core.CodeGeneration
         {
         }
 
-        protected override Task<(bool isHandled, bool ignore, string propertyName, object value)>
+        protected override Task<(bool, bool, string, object)>
             GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
         {
             var isHandled = true;

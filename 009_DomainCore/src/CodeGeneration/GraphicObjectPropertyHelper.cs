@@ -49,7 +49,7 @@ namespace Domain.Core.CodeGeneration
         /// Returns the property names to leave out of output for a graphic subtype, or an empty set
         /// when the subtype has no entry. Lookup is case-sensitive and throws on a null subtype.
         /// </summary>
-        public static HashSet<string> GetExcludePropertyNames(string subtype)
+        public static HashSet<string> GetExcludePropertyNames(this string subtype)
         {
             if (!ExcludePropertyNames.TryGetValue(subtype, out var results))
             {

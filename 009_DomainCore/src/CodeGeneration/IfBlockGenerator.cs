@@ -3,8 +3,6 @@ namespace Domain.Core.CodeGeneration
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Action;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Script;
     using Domain.Core.Scripting;
 
     /// <summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Bellero.Shared.BindingSystem;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.VariableManagement;

@@ -164,68 +164,68 @@ namespace Domain.Core.CodeGeneration
             object value;
             switch (variableType)
             {
-                case VariableTypes.Bool:
+                case VariableTypes.BOOL:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "BOOL");
                     break;
-                case VariableTypes.SByte:
+                case VariableTypes.SINT:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "SBYTE");
                     break;
-                case VariableTypes.Byte:
+                case VariableTypes.USINT:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "BYTE");
                     break;
-                case VariableTypes.Unsigned8BitInt:
+                case VariableTypes.BYTE:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "BYTE");
                     break;
-                case VariableTypes.Short:
+                case VariableTypes.INT:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "INT");
                     break;
-                case VariableTypes.UShort:
+                case VariableTypes.UINT:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "UINT");
                     break;
-                case VariableTypes.Unsigned16BitIt:
+                case VariableTypes.WORD:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "UINT");
                     break;
-                case VariableTypes.Int:
+                case VariableTypes.DINT:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "INT");
                     break;
-                case VariableTypes.UInt:
+                case VariableTypes.UDINT:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "UINT");
                     break;
-                case VariableTypes.Unsigned32BitInt:
+                case VariableTypes.DWORD:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "UINT");
                     break;
                 // 64-bit types stay as the raw string, without conversion.
-                case VariableTypes.Int64:
+                case VariableTypes.LINT:
                     value = stringValue;
                     break;
-                case VariableTypes.UInt64:
+                case VariableTypes.ULINT:
                     value = stringValue;
                     break;
-                case VariableTypes.Unsigned64BitIt:
+                case VariableTypes.LWORD:
                     value = stringValue;
                     break;
-                case VariableTypes.Float:
+                case VariableTypes.REAL:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "Float");
                     break;
-                case VariableTypes.Double:
+                case VariableTypes.LREAL:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "DOUBLE");
                     break;
-                case VariableTypes.String:
+                case VariableTypes.STRING:
                     value = stringValue;
                     break;
-                case VariableTypes.Bytes:
+                case VariableTypes.WSTRING:
                     value = stringValue;
                     break;
-                case VariableTypes.Time:
+                case VariableTypes.TIME:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "TIME");
                     break;
-                case VariableTypes.Date:
+                case VariableTypes.DATE:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "DATE");
                     break;
-                case VariableTypes.TimeOfDay:
+                case VariableTypes.TIME_OF_DAY:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "TIME_OF_DAY");
                     break;
-                case VariableTypes.DateAndTime:
+                case VariableTypes.DATE_AND_TIME:
                     value = VariableHelper.ConvertStringValueToVariableType(stringValue, "DATE_AND_TIME");
                     break;
                 default:
@@ -276,10 +276,10 @@ namespace Domain.Core.CodeGeneration
         {
             return variableType switch
             {
-                VariableTypes.Time => value.ConvertVariableValueToString(variableType.ToString()) == VariableHelper.GetDefaultInitialValue(variableType.ToString()),
-                VariableTypes.Date => false,
-                VariableTypes.TimeOfDay => value.ConvertToString() == VariableHelper.GetDefaultInitialValue(variableType.ToString()),
-                VariableTypes.DateAndTime => false,
+                VariableTypes.TIME => value.ConvertVariableValueToString(variableType.ToString()) == VariableHelper.GetDefaultInitialValue(variableType.ToString()),
+                VariableTypes.DATE => false,
+                VariableTypes.TIME_OF_DAY => value.ConvertToString() == VariableHelper.GetDefaultInitialValue(variableType.ToString()),
+                VariableTypes.DATE_AND_TIME => false,
                 _ => value.ConvertToString() == VariableHelper.GetDefaultInitialValue(variableType.ToString()),
             };
         }

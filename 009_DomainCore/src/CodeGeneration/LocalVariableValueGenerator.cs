@@ -21,6 +21,7 @@ namespace Domain.Core.CodeGeneration
         private readonly Guid _screenGuid;
         private readonly CodeGenerationContext _codeGenerationContext;
         private readonly IServiceFactory _serviceFactory;
+        private readonly ILocalVariableService _localVariableService;
 
         public LocalVariableValueGenerator(IServiceFactory serviceFactory, CodeGenerationContext codeGenerationContext,
             Guid screenId)

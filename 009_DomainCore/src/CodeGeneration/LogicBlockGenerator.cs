@@ -3,9 +3,6 @@ namespace Domain.Core.CodeGeneration
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Action;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Script.Action;
-    using Domain.Core.CodeGeneration.JsonSchemaDto.Script.Expression;
     using Domain.Core.Common;
     using Domain.Core.Scripting;
     using Domain.Core.ValidationSystem;

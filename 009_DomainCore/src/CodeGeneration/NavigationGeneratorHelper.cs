@@ -5,6 +5,7 @@ using Bellero.Shared;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Bellero.Shared.Extensions;
+using Condition = Domain.Core.ScreenDesign.Condition;
 
 namespace Domain.Core.CodeGeneration
 {
@@ -84,7 +85,7 @@ namespace Domain.Core.CodeGeneration
         /// changes: the parent gets 2 and the child gets 0. If no switch targets folderId, nothing
         /// is added.
         /// </summary>
-        internal static void ChangeOperationOfFolderNavigationSwitch(MasterScreen parent, int folderId, string parentOperationObjectName, string childOperationObjectName)
+        internal static void ChangeOperationOfFolderNavigationSwitch(this MasterScreen parent, int folderId, string parentOperationObjectName, string childOperationObjectName)
         {
             var screenContentDesign = parent.SystemOperation;
             var navigationSwitchName = RemoveTargetNavigationAndGetSwitchName(folderId, screenContentDesign);
@@ -106,7 +107,7 @@ namespace Domain.Core.CodeGeneration
         /// Appends an expression that is true when the container's current ScreenId equals childId,
         /// creating the list on first use.
         /// </summary>
-        internal static void AddConditionalExpressions(MasterScreen parent, int childId)
+        internal static void AddConditionalExpressions(this MasterScreen parent, int childId)
         {
             if (parent.ConditionalExpressions == null)
             {
@@ -364,7 +365,7 @@ namespace Domain.Core.CodeGeneration
         /// right 2) and the row picks the margin (top 32, centre 128, bottom 64). For example,
         /// RightBottom gives (2, 64).
         /// </summary>
-        public static (int shadowType, int shadowMargin) GetShadowPresetValues(int shadowPreset)
+        public static (int shadowType, int shadowMargin) GetShadowPresetValues(this int shadowPreset)
         {
             var shadowLocation = (ShadowLocation)shadowPreset;
             switch (shadowLocation)
@@ -382,7 +383,7 @@ namespace Domain.Core.CodeGeneration
             }
         }
 
-        public static PropertyOutput GenerateBrushOutput(Domain.Core.PropertySystem.IStructProperty propertyCollection)
+        public static PropertyOutput GenerateBrushOutput(this Domain.Core.PropertySystem.IStructProperty propertyCollection)
         {
             var brushOutputCollection = new PropertyOutput();
             var infoType = propertyCollection.GetValue("Type");
@@ -462,7 +463,7 @@ namespace Domain.Core.CodeGeneration
             return outputList;
         }
 
-        internal static PropertyOutput GenerateColorOutput(Domain.Core.PropertySystem.IStructProperty propertyCollection, string parentPropertyName)
+        internal static PropertyOutput GenerateColorOutput(this Domain.Core.PropertySystem.IStructProperty propertyCollection, string parentPropertyName)
         {
             var output = new PropertyOutput()
             {

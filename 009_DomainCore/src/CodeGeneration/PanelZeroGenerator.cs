@@ -30,7 +30,7 @@ namespace Domain.Core.CodeGeneration
             // The progress message labels the screen as "[0] MasterScreen", matching folder id 0
             // used below.
             this._codeGenerationContext.ProgressReporter.ReportProgress(
-                ProgressEventArgs.CreateFromParameters("MSG_GENERATE_SCREEN_ARG", $"[0] {MasterScreen}"));
+                ProgressEventArgs.CreateFromParameters("MSG_GENERATE_SCREEN_ARG", new object[] { $"[0] {MasterScreen}" }));
 
             MasterScreen masterScreen = await this.GetMasterScreenAsync().ConfigureAwait(false);
             // The name is overwritten on the newly created screen so output file names do not

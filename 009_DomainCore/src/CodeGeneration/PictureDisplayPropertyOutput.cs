@@ -18,7 +18,7 @@ namespace Domain.Core.CodeGeneration
         {
         }
 
-        protected override Task<(bool Handled, bool Ignore, string name, object value)> GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
+        protected override Task<(bool, bool, string, object)> GeneratePropertyOutputOverride(IProperty property, ScreenOutput screenOutput)
         {
             var handled = false;
             object value = null;

@@ -244,7 +244,7 @@ namespace Domain.Core.CodeGeneration
     private async Task<IList<IComponentCodeGenerator>> GetComponentGenerators(CodeGenerationContext codeGenerationContext, CancellationToken cancellationToken)
     {
       var generators = new List<IComponentCodeGenerator>();
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.File,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.Target,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
@@ -254,31 +254,31 @@ namespace Domain.Core.CodeGeneration
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
 
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.ErrorMessage,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.Alarm,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.EventLog,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.UserCredentials,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.HMValreDexTag,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.Driver,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.ParameterGroup,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.LanguageTable,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.DataLogger,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.DataLogging,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.SimpleScope,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.ScreenDesign,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));
-      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.UserDefinedFault,
+      generators.AddRange(await _componentCodeGeneratorFactory.GetCodeGeneratorsAsync(ObjectType.Accessory,
                                                                                     codeGenerationContext,
                                                                                     cancellationToken)
                                                               .ConfigureAwait(false));

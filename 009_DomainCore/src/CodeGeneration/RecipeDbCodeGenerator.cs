@@ -35,7 +35,7 @@ namespace Domain.Core.CodeGeneration
         /// Reads the single recipe control's settings; First throws if no RecipeControl exists,
         /// unlike the Lua generator, which tolerates that case.
         /// </summary>
-        protected override async Task<(string OutputDbPath, bool EncryptDb)> GetOutputPathAndEncryptionInfoAsync(CodeGenerationContext context)
+        protected override async Task<(string, bool)> GetOutputPathAndEncryptionInfoAsync(CodeGenerationContext context)
         {
             var recipeService = ServiceFactory.GetService<IRecipeService>() ?? throw Exceptions.InvalidOperation("Recipe service is not initialized");
             var recipeControlItems = await recipeService.GetByFilterAsync<RecipeControl>().ToListAsync().ConfigureAwait(false);

@@ -1,6 +1,7 @@
 using Domain.Core.Common;
 using Domain.Core.Internals;
 using System.Data.Common;
+using Microsoft.EntityFrameworkCore;
 
 namespace Domain.Core.CodeGeneration
 {

@@ -63,7 +63,7 @@ namespace Domain.Core.CodeGeneration
 
             String generationMsg = po.Type == ObjectType.Framework ? "MSG_GENERATE_CONTENT_ARG" : "MSG_GENERATE_SCREEN_ARG";
             CodeGenerationContext.ProgressReporter.ReportProgress(
-                ProgressEventArgs.CreateFromParameters(generationMsg, $"[{ScreenId}] {po.Name}"));
+                ProgressEventArgs.CreateFromParameters(generationMsg, new object[] { $"[{ScreenId}] {po.Name}" }));
 
             var screenOutput = new ScreenOutput
                                {

@@ -38,7 +38,7 @@ namespace Domain.Core.CodeGeneration
         protected override async Task<LuaData> GenerateLuaDataAsync()
         {
             var result = GenerateOutput();
-            var template = new LuaString(ScreenContentCreatorTemplate, escapeString: false);
+            var template = new LuaString(ScreenContentCreatorTemplate, wrapInQuotes: false);
             return await Task.FromResult(LuaData.CreateMultiData(template, result).ExcludeReturnStatement()).ConfigureAwait(false);
         }
 

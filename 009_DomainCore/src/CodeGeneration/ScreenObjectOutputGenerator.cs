@@ -37,7 +37,7 @@ namespace Domain.Core.CodeGeneration
             var propertyOutput = new PropertyOutput
             {
                 { "Name", _propertyObject.Name },
-                { CodeGeneratorBase.Type, OutputTypeToLua(_propertyObject.SubType) }
+                { CodeGenerationConstants.ScreenDesignConstants.Type, OutputTypeToLua(_propertyObject.SubType) }
             };
 
             // Properties from the property generator are added after Name and Type; Add would
@@ -51,20 +51,20 @@ namespace Domain.Core.CodeGeneration
             {
                 // Children are generated before this object's actions are gathered, so child
                 // actions land in screenOutput.Actions ahead of the parent's.
-                propertyOutput[CodeGeneratorBase.Objects] = await GenerateChildrenAsync(_propertyObject, screenOutput).ConfigureAwait(false);
+                propertyOutput[CodeGenerationConstants.ScreenDesignConstants.Objects] = await GenerateChildrenAsync(_propertyObject, screenOutput).ConfigureAwait(false);
 
                 // A group only gets its designed size when the property generator emitted no Width
                 // or Height, so explicit values always win.
-                if (_propertyObject.SubType == CodeGeneratorBase.GroupObject && _propertyObject is GraphicObject graphicObject)
+                if (_propertyObject.SubType == CodeGenerationConstants.ScreenDesignConstants.GroupObject && _propertyObject is GraphicObject graphicObject)
                 {
-                    if (!propertyOutput.ContainsKey(CodeGeneratorBase.Width))
+                    if (!propertyOutput.ContainsKey(CodeGenerationConstants.ScreenDesignConstants.Width))
                     {
-                        propertyOutput[CodeGeneratorBase.Width] = graphicObject.DesiredWidth;
+                        propertyOutput[CodeGenerationConstants.ScreenDesignConstants.Width] = graphicObject.DesiredWidth;
                     }
 
-                    if (!propertyOutput.ContainsKey(CodeGeneratorBase.Height))
+                    if (!propertyOutput.ContainsKey(CodeGenerationConstants.ScreenDesignConstants.Height))
                     {
-                        propertyOutput[CodeGeneratorBase.Height] = graphicObject.DesiredHeight;
+                        propertyOutput[CodeGenerationConstants.ScreenDesignConstants.Height] = graphicObject.DesiredHeight;
                     }
                 }
             }
@@ -86,10 +86,10 @@ namespace Domain.Core.CodeGeneration
         {
             switch (subtype)
             {
-                case CodeGeneratorBase.SlideContentDisplay:
-                    return CodeGeneratorBase.Slider;
-                case CodeGeneratorBase.ContentDisplay:
-                    return CodeGeneratorBase.Frame;
+                case CodeGenerationConstants.ScreenDesignConstants.SlideContentDisplay:
+                    return CodeGenerationConstants.ScreenDesignConstants.Slider;
+                case CodeGenerationConstants.ScreenDesignConstants.ContentDisplay:
+                    return CodeGenerationConstants.ScreenDesignConstants.Frame;
                 default:
                     return subtype;
             }
@@ -117,16 +117,16 @@ namespace Domain.Core.CodeGeneration
 
                 // Direct children of a group get the same Width/Height fallback as the group
                 // itself, filling only keys the child generator left out.
-                if (_propertyObject.SubType == CodeGeneratorBase.GroupObject && child is GraphicObject graphicObject)
+                if (_propertyObject.SubType == CodeGenerationConstants.ScreenDesignConstants.GroupObject && child is GraphicObject graphicObject)
                 {
-                    if (!output.ContainsKey(CodeGeneratorBase.Width))
+                    if (!output.ContainsKey(CodeGenerationConstants.ScreenDesignConstants.Width))
                     {
-                        output[CodeGeneratorBase.Width] = graphicObject.DesiredWidth;
+                        output[CodeGenerationConstants.ScreenDesignConstants.Width] = graphicObject.DesiredWidth;
                     }
 
-                    if (!output.ContainsKey(CodeGeneratorBase.Height))
+                    if (!output.ContainsKey(CodeGenerationConstants.ScreenDesignConstants.Height))
                     {
-                        output[CodeGeneratorBase.Height] = graphicObject.DesiredHeight;
+                        output[CodeGenerationConstants.ScreenDesignConstants.Height] = graphicObject.DesiredHeight;
                     }
                 }
                 

@@ -5,9 +5,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.GenerationWrappers;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
+using Domain.Core.ConverterManagement;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.SystemArchitecture;
@@ -15,6 +15,7 @@ using Domain.Core.TargetManagement;
 using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
 using static Domain.Core.CodeGeneration.CodeGeneratorHelper;
+using ObjectType = Domain.Core.Common.ObjectType;
 using static Domain.Core.CodeGeneration.ContainerConstants;
 using static Domain.Core.CodeGeneration.NumericDisplayConstants;
 using static Domain.Core.CodeGeneration.PropertyOutputHelper;
@@ -32,6 +33,8 @@ namespace Domain.Core.CodeGeneration
         private readonly IResourceProviderFactory _resourceProviderFactory;
         private readonly HashSet<string> _excludedProperties;
         private readonly ITargetService _targetService;
+        private readonly IVariableService _variableService;
+        private readonly Lazy<ILocalVariableService> _localVariableService;
 
         public ScreenObjectPropertyGenerator(PropertyObject propertyObject, IServiceFactory serviceFactory, CodeGenerationContext codeGenerationContext, Guid? screenId)
         {
@@ -250,10 +253,10 @@ namespace Domain.Core.CodeGeneration
                 switch (singleValueProperty.FullName)
                 {
                     case "ObjectAlignment.Horizontal":
-                        result.Add(singleValueProperty.Name, HorizontalAlignment.Stretch);
+                        result.Add(singleValueProperty.Name, ScreenDesign.Internals.ObjectAlignmentH.Stretch);
                         return;
                     case "ObjectAlignment.Vertical":
-                        result.Add(singleValueProperty.Name, VerticalAlignment.Stretch);
+                        result.Add(singleValueProperty.Name, ScreenDesign.Internals.ObjectAlignmentV.Stretch);
                         return;
                 }
             }
@@ -355,7 +358,7 @@ namespace Domain.Core.CodeGeneration
             }
 
             // A missing Id property gives the default for int, so the output becomes "ID0".
-            var id = properties.GetPropertyValueOrDefault<int>(nameof(VariableBase.Id));
+            var id = properties.GetPropertyValueOrDefault<int>(Id);
 
             return $"ID{id}";
         }
@@ -988,7 +991,7 @@ namespace Domain.Core.CodeGeneration
                 ScaleType => false,
                 UnitType => false,
                 ExpressionType => false,
-                RangeType => properties.TryGetPropertyValue($"{nameof(RangeConverter.ToType)}", out int toType) && toType == (int)ConverterDataType.Text,
+                RangeType => properties.TryGetPropertyValue($"{nameof(RangeConverter.ToType)}", out int toType) && toType == (int)RangeDataType.LanguageText,
                 _ => throw new NotSupportedException("Unsupported converter type")
             };
         }

@@ -9,6 +9,11 @@ namespace Domain.Core.CodeGeneration
     /// </summary>
     public class ScreenOutput
     {
+        /// <summary>
+        /// Key under which an expression record lists the operands its formula reads as Values[n].
+        /// </summary>
+        public const string Values = "Values";
+
         public int Id { get; set; }
 
         public string Name { get; set; }

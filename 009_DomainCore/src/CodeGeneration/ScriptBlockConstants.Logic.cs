@@ -8,9 +8,8 @@ namespace Domain.Core.CodeGeneration
         Concatenate
     }
 
-    internal static class TrendGraphConstants
+    internal static partial class TrendGraphConstants
     {
-        internal const string Variable = nameof(Variable);
         internal const string GroupName = nameof(GroupName);
     }
 

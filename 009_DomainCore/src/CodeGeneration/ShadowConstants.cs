@@ -4,7 +4,7 @@ namespace Domain.Core.CodeGeneration;
 /// Property paths for the shadow settings; the full names are the short name prefixed with
 /// "Shadow.".
 /// </summary>
-internal static class ShadowConstants
+internal static class ShadowSystemPropertyNames
 {
     internal const string Shadow = "Shadow";
     internal const string EnabledFullName = "Shadow.Enabled";

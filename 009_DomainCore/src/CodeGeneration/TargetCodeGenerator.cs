@@ -5,11 +5,10 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 
-using Bellero.Shared.Exceptions;
+using Bellero.Shared;
 
 using Domain.Core.Common;
 using Domain.Core.CommonCodeGeneration;
-using Domain.Core.DirectoryData;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
 using Domain.Core.TargetManagement;

@@ -139,7 +139,7 @@ internal class TargetLuaCodeGenerator : LuaCodeGenerator
 #pragma warning restore CA1849
         // A missing flag reads as false here, so OPC settings are only emitted when the flag is
         // explicitly on.
-        if (currentTarget.GetValueOrDefault<bool>("OPCSettings.EnableOPCSetting") == false)
+        if (currentTarget.GetValueOrDefault("OPCSettings.EnableOPCSetting", false) == false)
         {
             return null;
         }

@@ -28,7 +28,7 @@ internal class UserGroupTableWriter : StaticTableWriterBase<UserGroupGenEntity>
         // User ids are numbered across the whole database, not per group: groups of 2 and 3 users
         // get ids 1-2 and 3-5.
         var userId = 1;
-        await userManagement.GetByFilterAsync<UserGroup>(getOptions: new() { IncludeChildren = true },
+        await userManagement.GetByFilterAsync<UserGroup>(options: new() { IncludeChildren = true },
             cancellationToken: cancellationToken).ForEachAsync(group =>
         {
             var userGroupGenEntity = CreateUserGroupGenEntity(group, userGroupEntities.Count + 1, userId);

@@ -5,9 +5,9 @@ namespace Domain.Core.CodeGeneration;
 
 internal static class Utility
 {
-    internal static StringBuilder TabAndAppendLine(this StringBuilder builder, string text, int indent = 1)
+    internal static StringBuilder TabAndAppendLine(this StringBuilder builder, string text, int tabCount = 1)
     {
-        for (var i = 0; i < indent; i++)
+        for (var i = 0; i < tabCount; i++)
         {
             builder.Append("\t");
         }
@@ -38,7 +38,7 @@ internal static class Utility
     /// <summary>
     /// Returns null when the value is not a defined member of enumType.
     /// </summary>
-    internal static string? GetEnumString(object writeDataTo, Type enumType)
+    internal static string? GetEnumString(this object writeDataTo, Type enumType)
     {
         return Enum.GetName(enumType, writeDataTo);
     }

@@ -26,14 +26,14 @@ internal class VariableDbCodeGenerator : ComponentCodeGenerator
     private string? _dbOutputPath;
     private readonly IAppEnvService? _appEnvService;
     private readonly IDriverService? _driverService;
+    private readonly IVariableService? _variableService;
 
     private static string? _schema;
 
     private const string Internal = "Internal";
     private const int MaxPercentage = 100;
 
-    public VariableDbCodeGenerator(IServiceFactory serviceFactory, CodeGenerationContext context) : base(
-        serviceFactory)
+    public VariableDbCodeGenerator(IServiceFactory serviceFactory, CodeGenerationContext context)
     {
         _codeGenerationContext = context ?? throw new ArgumentNullException(nameof(context));
         _codeGenerationContext.ValidateContext();
@@ -306,7 +306,7 @@ internal class VariableDbCodeGenerator : ComponentCodeGenerator
         // Structure members are taken from the children of every Structure type. Each row is named
         // after the member's parent type.
         var udtChildTypes = variableTypeCollection
-            .Where(x => x.ElementTypeName == nameof(VariableDataType.Structure))
+            .Where(x => x.ElementTypeName == nameof(VariableTypes.Structure))
             .SelectMany(x => x.Children)
             .ToList();
         var structEntities = udtChildTypes

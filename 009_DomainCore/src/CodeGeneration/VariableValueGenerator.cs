@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Bellero.Shared.Exceptions;
+using Bellero.Shared;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.Scripting;
 using Domain.Core.ValidationSystem;
 using Bellero.Shared.Extensions;
-using Domain.Core.Variable;
 
 namespace Domain.Core.CodeGeneration
 {

@@ -106,6 +106,7 @@ namespace Domain.Core.Common
 
 		public int LocalVariablesPerScreen { get; set; } = 600;
 		public int MaxArrayElements { get; } = 4096;
+		public int MaxFolderDepth { get; } = 8;
 
 		public virtual UserDefinedLimits UserDefinedLimits { get; set; }
 		public int LocalVariablesInProjectMin { get; set; }

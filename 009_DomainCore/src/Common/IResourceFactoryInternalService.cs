@@ -1,6 +1,5 @@
 using Domain.Core.BindingSystem;
 using Domain.Core.ScreenDesign;
-using Domain.Core.ScreenDesign.ImportExport;
 
 namespace Domain.Core.Common
 {

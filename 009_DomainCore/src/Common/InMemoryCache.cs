@@ -31,7 +31,7 @@ namespace Domain.Core.Common
         private readonly Dictionary<object, CacheEntry> _cacheEntries = new();
 
         private readonly int _sizeLimit;
-        private readonly ValreDexClock _systemClock = new SystemClock();
+        private readonly ISystemClock _systemClock = new SystemClock();
 
         /// <summary>
         /// Eviction starts only once the count reaches sizeLimit + 50, and then trims back to

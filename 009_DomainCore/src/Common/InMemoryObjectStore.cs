@@ -45,7 +45,7 @@ namespace Domain.Core.Common
         {
             return GetOrAddAsync(objectType, (ObjectType type, string f) =>
             {
-                var obj = (TObject) _propertyObjectFactory.CreatePropertyObject(type);
+                var obj = (TObject)(object) _propertyObjectFactory.CreatePropertyObject(type);
                 return Task.FromResult(obj);
             }, filePath, objectCreatedCallback, cancellationToken);
         }

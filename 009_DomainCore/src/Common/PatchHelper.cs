@@ -215,7 +215,7 @@ namespace Domain.Core.Common
                 );
                 changeResult.ResourcesToRemove.AddRange(
                     listProperty[i].EnumerateAllResourceProperties()
-                        .Select(r => r.resource)
+                        .Select(r => r.resourceValue)
                 );
             }
 

@@ -35,7 +35,7 @@ namespace Domain.Core.Common
 
             var builder = new PaginationQueryBuilder<TEntity>(dbContext)
                 .WithPageRequest(pageRequest)
-                .IncludeProperties(nameof(IUniqueEntity.UniqueId));
+                .IncludeProperties(nameof(IEntity.UniqueId));
 
             // Hierarchical entities are ordered by parent and child, so the index matches the
             // position shown in a tree.
@@ -83,7 +83,7 @@ namespace Domain.Core.Common
 
             var builder = new PaginationQueryBuilder<TEntity>(dbContext)
                 .WithPageRequest(pageRequest)
-                .IncludeProperties(nameof(IUniqueEntity.UniqueId));
+                .IncludeProperties(nameof(IEntity.UniqueId));
 
             if (IsHierarchicalEntity())
             {
@@ -711,10 +711,9 @@ namespace Domain.Core.Common
             DbContext dbContext,
             CancellationToken cancellationToken)
         {
-            var array = await EnumerateModelsAsync(uniqueIds, dbContext,
-                null, cancellationToken).ToArrayAsync(cancellationToken).ConfigureAwait(false);
-
-            return new PatchEntityInfo<TEntity, TModel>(array);
+            // The models come with the names already in use, so a rename can be checked against
+            // them in ValidatePatchOverride.
+            return await GetPatchEntityInfo(uniqueIds, dbContext, cancellationToken).ConfigureAwait(false);
         }
 
         protected Task<Dictionary<Guid, ModelPair<TModel, TEntity>>> GetEntitiesAndModels(
@@ -723,7 +722,7 @@ namespace Domain.Core.Common
             CancellationToken cancellationToken)
         {
             return EnumerateModelsAsync(uniqueIds, dbContext,
-                null, cancellationToken).ToDictionaryAsync(m => m.Model.UniqueId, null, cancellationToken);
+                null, cancellationToken).ToDictionaryAsync(m => m.Model.UniqueId, null, cancellationToken).AsTask();
         }
 
         protected async IAsyncEnumerable<ModelPair<TModel, TEntity>> EnumerateModelsAsync(ICollection<Guid> uniqueIds,
@@ -741,7 +740,7 @@ namespace Domain.Core.Common
             await queryable.ForEachAsync(e =>
             {
                 prepareEntityCallback?.Invoke(e);
-                var model = TypeAdapter.Adapt<TModel>(e);
+                var model = ConvertToModel(e);
                 var modelExt = new ModelPair<TModel, TEntity>(model, e);
                 // Dictionary.Add throws if two entities adapt to the same UniqueId.
                 dictionary.Add(model.UniqueId, modelExt);

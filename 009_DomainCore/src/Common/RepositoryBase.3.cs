@@ -12,8 +12,7 @@ using Domain.Core.Extensions;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.PropertySystem.Properties;
-using Domain.Core.ScreenData;
-using KeyedFreezableCollection = Bellero.Shared.Collections.KeyedFreezableCollection<string, Domain.Core.BindingSystem.Binding>;
+using JetBrains.Annotations;
 
 namespace Domain.Core.Common
 {
@@ -209,6 +208,61 @@ namespace Domain.Core.Common
             }
 
             return onlyParents ? resultsIndexes.Distinct().ToList() : resultsIndexes;
+        }
+
+        /// <summary>
+        /// Builds an entity from the current row: each mapped property is read from its column
+        /// (when the row has it) and converted back from the stored form.
+        /// </summary>
+        private static TEntity GetMapper(DbContext dbContext, System.Data.Common.DbDataReader reader)
+        {
+            var entity = (TEntity)Activator.CreateInstance(typeof(TEntity), true);
+            var entityType = dbContext.Model.FindEntityType(typeof(TEntity));
+            if (entityType == null)
+            {
+                return entity;
+            }
+
+            var ordinals = Enumerable.Range(0, reader.FieldCount).ToDictionary(reader.GetName, i => i, StringComparer.OrdinalIgnoreCase);
+            foreach (var property in entityType.GetProperties())
+            {
+                if (property.PropertyInfo == null || !property.PropertyInfo.CanWrite || !ordinals.TryGetValue(property.GetColumnName(), out var ordinal))
+                {
+                    continue;
+                }
+
+                var value = reader.IsDBNull(ordinal) ? null : reader.GetValue(ordinal);
+                var converter = property.GetValueConverter() ?? property.GetTypeMapping().Converter;
+                if (value != null && converter != null)
+                {
+                    value = converter.ConvertFromProvider(value);
+                }
+
+                property.PropertyInfo.SetValue(entity, ConvertStoredValue(value, property.ClrType));
+            }
+
+            return entity;
+        }
+
+        private static object ConvertStoredValue(object value, Type type)
+        {
+            var targetType = Nullable.GetUnderlyingType(type) ?? type;
+            if (value == null || targetType.IsInstanceOfType(value))
+            {
+                return value;
+            }
+
+            if (targetType.IsEnum)
+            {
+                return value is string name ? Enum.Parse(targetType, name) : Enum.ToObject(targetType, value);
+            }
+
+            if (targetType == typeof(Guid))
+            {
+                return value is byte[] bytes ? new Guid(bytes) : Guid.Parse(PrimitiveValueConverter.ConvertToString(value));
+            }
+
+            return Convert.ChangeType(value, targetType, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static Range GetMinMaxRange(RangeCollection ranges)

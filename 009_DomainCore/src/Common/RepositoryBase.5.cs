@@ -13,7 +13,6 @@ using Bellero.Shared.Extensions;
 using Microsoft.EntityFrameworkCore;
 
 using Domain.Core.Internals;
-using Domain.Core.Models;
 
 #endregion
 
@@ -67,7 +66,7 @@ namespace Domain.Core.Common
 
             var queryBuilder = new PaginationQueryBuilder<TEntity>(context)
                 .WithPageRequest(request)
-                .IncludeProperties(nameof(IUnique.UniqueId));
+                .IncludeProperties(nameof(IEntity.UniqueId));
 
             // Tree records are ordered by parent first, so the position counts children under
             // their parents rather than in flat sort order.

@@ -5,9 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared.Extensions;
-using Domain.Core.Exceptions;
-using Domain.Core.Interfaces;
-using Domain.Core.Interfaces.QueryTools;
 using Domain.Core.Internals;
 using Microsoft.EntityFrameworkCore;
 
@@ -24,7 +21,7 @@ internal abstract partial class RepositoryBase<TModel, TEntity> : IRepositoryBas
     /// </summary>
     /// <param name="pageRequest"><see cref="PageRequest"/></param>
     /// <param name="cancellationToken"></param>
-    internal async IAsyncEnumerable<TModel> GetByPageAsync(PageRequest pageRequest,
+    private async IAsyncEnumerable<TModel> GetByPageCoreAsync(PageRequest pageRequest,
         [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         var dbContext = CreatePagingDbContext();

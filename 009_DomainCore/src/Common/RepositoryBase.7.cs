@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared;
 using Domain.Core.Extensions;
-using Domain.Core.Interfaces;
 using Domain.Core.Internals;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;

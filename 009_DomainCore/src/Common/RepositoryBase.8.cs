@@ -96,7 +96,7 @@ namespace Domain.Core.Common
             var orderProperty = InternalUtils.GetOrderPropertyName(dbEntity);
             // Falls back to the raw property name when no mapped column is found, so the value is
             // read by that name as given.
-            var dbColumn = GetColumnName<TEntity>(propertyName) ?? propertyName;
+            var dbColumn = viewDbContext.GetColumnName<TEntity>(propertyName) ?? propertyName;
 
             // Distinct values are taken under the same filters as the page, so the options match
             // what the list can show.

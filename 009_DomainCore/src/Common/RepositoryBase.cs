@@ -98,7 +98,7 @@ namespace Domain.Core.Common
 			// reads the plain context. The same choice is repeated in both GetByFilter paths.
 			await using DbContextBase dbContext = StoreInfo.Storage != Storage.Sql ? CreateViewDbContext() : CreateDbContext();
 
-			IAsyncEnumerable<TModel> enumerable = GetByIdsOverrideAsync(ids, dbContext, options, cancellationToken).ConfigureAwait(false);
+			var enumerable = GetByIdsOverrideAsync(ids, dbContext, options, cancellationToken).ConfigureAwait(false);
 
 			await foreach (TModel item in enumerable)
 			{
@@ -194,7 +194,7 @@ namespace Domain.Core.Common
 		{
 			await using DbContextBase dbContext = CreateViewDbContext();
 
-			IAsyncEnumerable<TModel> enumerable = GetByNamesOverrideAsync(fullNames, dbContext, options, cancellationToken).ConfigureAwait(false);
+			var enumerable = GetByNamesOverrideAsync(fullNames, dbContext, options, cancellationToken).ConfigureAwait(false);
 
 			await foreach (TModel model in enumerable)
 			{
@@ -221,7 +221,7 @@ namespace Domain.Core.Common
 		{
 			await using DbContextBase dbContext = StoreInfo.Storage != Storage.Sql ? CreateViewDbContext() : CreateDbContext();
 
-			IAsyncEnumerable<TModel> enumerable = GetByFilterOverrideAsync(predicate, dbContext, options, cancellationToken).ConfigureAwait(false);
+			var enumerable = GetByFilterOverrideAsync(predicate, dbContext, options, cancellationToken).ConfigureAwait(false);
 
 			await foreach (TModel model in enumerable)
 			{
@@ -274,7 +274,7 @@ namespace Domain.Core.Common
 		{
 			await using DbContextBase dbContext = StoreInfo.Storage != Storage.Sql ? CreateViewDbContext() : CreateDbContext();
 
-			IAsyncEnumerable<TResult> enumerable = GetByFilterOverrideAsync(predicate, selector, dbContext, cancellationToken).ConfigureAwait(false);
+			var enumerable = GetByFilterOverrideAsync(predicate, selector, dbContext, cancellationToken).ConfigureAwait(false);
 
 			await foreach (TResult model in enumerable)
 			{
@@ -317,7 +317,7 @@ namespace Domain.Core.Common
 		{
 			await using DbContextBase dbContext = CreateViewDbContext();
 
-			IAsyncEnumerable<NameIdPair> enumerable = GetNamesAndIdsOverrideAsync(dbContext, predicate: e => names.Contains(e.Name), cancellationToken).ConfigureAwait(false);
+			var enumerable = GetNamesAndIdsOverrideAsync(dbContext, predicate: e => names.Contains(e.Name), cancellationToken).ConfigureAwait(false);
 
 			await foreach (NameIdPair nameId in enumerable)
 			{
@@ -336,12 +336,46 @@ namespace Domain.Core.Common
 		{
 			await using DbContextBase dbContext = CreateViewDbContext();
 
-			IAsyncEnumerable<NameIdPair> enumerable = GetNamesAndIdsOverrideAsync(dbContext, predicate, cancellationToken).ConfigureAwait(false);
+			var enumerable = GetNamesAndIdsOverrideAsync(dbContext, predicate, cancellationToken).ConfigureAwait(false);
 
 			await foreach (NameIdPair nameId in enumerable)
 			{
 				yield return nameId;
 			}
+		}
+
+		/// <summary>
+		/// Names and ids of the entities matching the model predicate, in entity order; a null
+		/// predicate lists every entity. TEntity must implement INamedEntity.
+		/// </summary>
+		protected virtual async IAsyncEnumerable<NameIdPair> GetNamesAndIdsOverrideAsync(DbContext dbContext, Expression<Func<TModel, bool>>? predicate, [EnumeratorCancellation] CancellationToken cancellationToken)
+		{
+			IQueryable<TEntity> query = BuildSelectQuery(dbContext, predicate);
+
+			await foreach (NameIdPair nameId in SelectNamesAndIds(query).AsAsyncEnumerable().WithCancellation(cancellationToken).ConfigureAwait(false))
+			{
+				yield return nameId;
+			}
+		}
+
+		/// <summary>
+		/// Names and ids of the entities matching a predicate over their name, in entity order.
+		/// </summary>
+		protected virtual async IAsyncEnumerable<NameIdPair> GetNamesAndIdsOverrideAsync(DbContext dbContext, Expression<Func<INamedEntity, bool>> predicate, [EnumeratorCancellation] CancellationToken cancellationToken)
+		{
+			IQueryable<TEntity> query = dbContext.Set<TEntity>().AsNoTracking().Where(predicate.Translate<INamedEntity, TEntity, bool>());
+
+			await foreach (NameIdPair nameId in SelectNamesAndIds(query).AsAsyncEnumerable().WithCancellation(cancellationToken).ConfigureAwait(false))
+			{
+				yield return nameId;
+			}
+		}
+
+		private static IQueryable<NameIdPair> SelectNamesAndIds(IQueryable<TEntity> query)
+		{
+			return query
+				.OrderBy(e => e.Order)
+				.Select(e => new NameIdPair { UniqueId = e.UniqueId, Name = ((INamedEntity)e).Name });
 		}
 
 		#endregion
@@ -475,20 +509,6 @@ namespace Domain.Core.Common
 			if (pageRequest == null) throw Exceptions.ArgumentNull(nameof(pageRequest));
 
 			return GetByPageCoreAsync(pageRequest, cancellationToken);
-		}
-
-		private async IAsyncEnumerable<TModel> GetByPageCoreAsync(PageRequest pageRequest, [EnumeratorCancellation] CancellationToken cancellationToken)
-		{
-			// The raw page SQL is generated from the same paging context that then runs it.
-			await using DbContextBase dbContext = CreatePagingDbContext();
-			PaginationQueryString paginationQueryString = new PaginationQueryBuilder<TEntity>(dbContext).GetSql(pageRequest);
-
-			IAsyncEnumerable<TModel> enumerable = GetByPageOverrideAsync(pageRequest, dbContext, paginationQueryString, cancellationToken).ConfigureAwait(false);
-
-			await foreach (TModel pageModel in enumerable)
-			{
-				yield return pageModel;
-			}
 		}
 
 		protected virtual IAsyncEnumerable<TModel> GetByPageOverrideAsync(PageRequest pageRequest, DbContext dbContext, PaginationQueryString paginationQueryString, CancellationToken cancellationToken)

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared;
 using Domain.Core.Extensions;
-using Domain.Core.Interfaces;
 using Domain.Core.Internals;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -54,5 +53,28 @@ internal abstract partial class RepositoryBase<TModel, TEntity> : IRepositoryBas
 
             yield return indexIdPair;
         }
+    }
+
+    /// <summary>
+    /// The query of the whole sorted and filtered list (no paging), narrowed to the rows of the
+    /// given ids, so the rows come back in list order.
+    /// </summary>
+    private PaginationQueryString CreateStringInPagingQuery(PageRequest pageRequest, ICollection<Guid> ids, DbContext dbContext)
+    {
+        var filters = new PageFilters(pageRequest.Filters)
+        {
+            new PageFilterItem(nameof(IEntity.UniqueId), ids.ToList(), FilterConditionType.In)
+        };
+        var builder = new PaginationQueryBuilder<TEntity>(dbContext)
+            .WithPageRequest(new PageRequest(0, 0, pageRequest.SortDescriptions, filters));
+
+        if (IsHierarchicalEntity())
+        {
+            builder = builder
+                .WithParentOrder(ParentOrderColumnName)
+                .WithHierarchy(ParentIdColumnName);
+        }
+
+        return builder.BuildPaginationQuery();
     }
 }

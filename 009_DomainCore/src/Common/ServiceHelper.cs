@@ -89,6 +89,18 @@ namespace Domain.Core.Common
             });
         }
 
+        /// <summary>
+        /// Puts the binding values onto a model that is a property object; models of other kinds
+        /// carry no bound properties and are left as they are.
+        /// </summary>
+        public static void ApplyBindings(this object model, IEnumerable<Binding> bindings)
+        {
+            if (model is PropertyObject propertyObject)
+            {
+                FillBindingValues(propertyObject, bindings);
+            }
+        }
+
         private static void FillBindingValuesCore(PropertyObject @object, IEnumerable<Binding> bindings, CancellationToken cancellationToken)
         {
             // Cancellation is checked before each binding, so a cancelled fill may leave some

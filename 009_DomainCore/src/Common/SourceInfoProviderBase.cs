@@ -96,5 +96,10 @@ namespace Domain.Core.Common
             return Service.GetSourceMetadataAsync<TModel>(objectIds);
         }
 
+        public virtual Task<int> GetAllCountAsync()
+        {
+            return Service.GetAllCountAsync<TModel>();
+        }
+
     }
 }

@@ -29,6 +29,14 @@ namespace Domain.Core.Common
         where TEntity : class
         where TModel : class
     {
+        /// <summary>
+        /// Starts with no names in use; callers may add the names that a rename must avoid.
+        /// </summary>
+        public PatchEntityInfo(IDictionary<Guid, ModelPair<TModel, TEntity>> models)
+            : this(models, new HashSet<string>())
+        {
+        }
+
         public PatchEntityInfo(IDictionary<Guid, ModelPair<TModel, TEntity>> models, ICollection<string> existingNames)
         {
             // A null name collection becomes an empty array so lookups need no null check. That

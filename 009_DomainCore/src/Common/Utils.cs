@@ -52,7 +52,7 @@ namespace Domain.Core.Common
             return sb.ToString();
         }
 
-        public static IList<Guid> ConvertStringToIds(string ids)
+        public static IList<Guid> ConvertStringToIds(this string ids)
         {
             if (string.IsNullOrEmpty(ids))
             {
@@ -85,7 +85,7 @@ namespace Domain.Core.Common
         /// </summary>
         /// <param name="ids">List of ids to be converted</param>
         /// <returns>Comma seperated string</returns>
-        public static string ToDbDelimitedStringWrappedInQuotes(IEnumerable<Guid> ids)
+        public static string ToDbDelimitedStringWrappedInQuotes(this IEnumerable<Guid> ids)
         {
             if (ids == null)
             {
@@ -111,7 +111,7 @@ namespace Domain.Core.Common
         /// </summary>
         /// <param name="input">Original string</param>
         /// <returns>A formatted string that can be inserted in SqLite</returns>
-        public static string EscapeSqLiteSpecialCharacters(string input)
+        public static string EscapeSqLiteSpecialCharacters(this string input)
         {
             // Doubles braces, e.g. "{a}" becomes "{{a}}". A null input gives an empty string.
             return input?.Replace("{", "{{").Replace("}", "}}") ?? string.Empty;
@@ -122,7 +122,7 @@ namespace Domain.Core.Common
         /// </summary>
         /// <param name="strings">List of strings to be converted</param>
         /// <returns>Comma seperated string</returns>
-        public static string ToDbDelimitedStringWrappedInQuotes(IEnumerable<string> strings)
+        public static string ToDbDelimitedStringWrappedInQuotes(this IEnumerable<string> strings)
         {
             if (strings == null)
             {
@@ -210,7 +210,7 @@ namespace Domain.Core.Common
             return changes.Select(c => c.ObjectId).ToHashedSet();
         }
         
-        internal static string ReplaceDollar(string input)
+        internal static string ReplaceDollar(this string input)
         {
             if (string.IsNullOrEmpty(input))
             {
@@ -235,7 +235,7 @@ namespace Domain.Core.Common
             return ReplaceChar(input, array, replaced, '$', '@');
         }
 
-        internal static string ReplaceAtTheRate(string input)
+        internal static string ReplaceAtTheRate(this string input)
         {
             if (string.IsNullOrEmpty(input))
             {

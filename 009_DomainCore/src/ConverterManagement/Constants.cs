@@ -61,6 +61,7 @@ namespace Domain.Core.ConverterManagement
         public static readonly string ToMin = nameof(Range.ToMin);
         public static readonly string ToMax = nameof(Range.ToMax);
         public static readonly string Expression = "Expression";
+        public static readonly string Value = nameof(Value);
 
         public static class CastType
         {

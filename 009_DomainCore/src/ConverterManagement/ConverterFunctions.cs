@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.Common.CacheServices;
 using Domain.Core.Intellisense.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
+using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -170,8 +170,8 @@ namespace Domain.Core.ConverterManagement
         {
             // A converter with no stored properties or no Expression property has an Undefined
             // output type.
-            var properties = await validationContext.Cache.GetPropertiesAsync(ObjectType.ExtendedProcedure, converterId).ConfigureAwait(false);
-            var expression = properties != null && properties.TryGetPropertyValue(nameof(ExtendedProcedure.Expression), out var value) ? value : null;
+            var properties = await validationContext.Cache.GetPropertiesAsync(ObjectType.Converter, converterId).ConfigureAwait(false);
+            var expression = properties != null && properties.TryGetPropertyValue(Constants.Expression, out var value) ? value : null;
             if (expression == null)
                 return PrimitiveType.Undefined;
 
@@ -195,7 +195,7 @@ namespace Domain.Core.ConverterManagement
                 validationContext,
                 expressionValue,
                 expressionText,
-                nameof(ExtendedProcedure.Expression),
+                Constants.Expression,
                 false).ConfigureAwait(false)).Item2;
         }
 
@@ -209,7 +209,7 @@ namespace Domain.Core.ConverterManagement
             try
             {
                 var scriptNode = ExpressionHelper.GetScriptNodeByExpression(bindingText, out _);
-                var expressionStatement = scriptNode.GetItemizedExpression(BindingType.Value);
+                var expressionStatement = ExpressionHelper.GetItemizedExpression(scriptNode, BindingType.Value);
                 // The parsed tree is printed back and compared with the input, ignoring spaces and
                 // case. If the parser dropped or rewrote any part of the text, the expression is
                 // rejected. For example, "A + 1" and "a+1" match, but trailing text the parser
@@ -566,7 +566,7 @@ namespace Domain.Core.ConverterManagement
                     source.PropertyFullName == bindingSourceInfo.PropertyFullName ||
                     source.ObjectFullName ==
                     bindingSourceInfo.ObjectFullName + bindingSourceInfo.PropertyFullName &&
-                    (source.PropertyFullName == nameof(GenericProperty.Value) || source.PropertyFullName == null));
+                    (source.PropertyFullName == Constants.Value || source.PropertyFullName == null));
             }
 
             // A reference with no matching binding source counts as a type mismatch, not as a

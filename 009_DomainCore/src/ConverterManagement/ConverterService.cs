@@ -1,17 +1,8 @@
 using System;
 using Domain.Core.Common;
 using Domain.Core.ConverterManagement;
-using Domain.Core.ConverterManagement.Result;
-using Domain.Core.Converters.Common;
 using Domain.Core.CrossReferenceManagement;
 using Domain.Core.DataLoggingManagement;
-using Domain.Core.DTS;
-using Domain.Core.Interfaces.Data;
-using Domain.Core.ReverseIndexManagement;
-using Domain.Core.SessionManagement;
-using Domain.Core.TFS;
-using Domain.Core.XSAPI;
-using Domain.Core.Report;
 
 namespace Domain.Core.ConverterManagement
 {

@@ -2,7 +2,6 @@ using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.LanguageManagement;
-using Domain.Core.MethodSystem;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;

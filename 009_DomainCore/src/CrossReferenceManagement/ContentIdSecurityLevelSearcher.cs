@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Domain.Core.Common;
-using Domain.Core.NavigationSystem;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.ValidationSystem;

@@ -1,11 +1,8 @@
-using Bellero.Shared.Base;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.ConverterManagement;
-using Domain.Core.ProductTypeFormatManagement;
 using Domain.Core.PropertySystem;
-using Domain.Core.SchemaManagement;
 using Domain.Core.ValidationSystem;
 using System.Collections.Generic;
 using System.Globalization;

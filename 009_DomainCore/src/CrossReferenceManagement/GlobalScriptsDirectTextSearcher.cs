@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.Extensions;
 using Domain.Core.Scripting;
 using Domain.Core.ValidationSystem;
 

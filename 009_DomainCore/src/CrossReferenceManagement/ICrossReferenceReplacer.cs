@@ -35,4 +35,12 @@ namespace Domain.Core.CrossReferenceManagement
             ReplaceInfoBase replaceInfo,
             BindingType sourceBindingType);
     }
+
+    /// <summary>
+    /// Replacer registered for the replace info kind <typeparamref name="TReplaceInfo"/>.
+    /// </summary>
+    internal interface ICrossReferenceReplacer<TReplaceInfo> : ICrossReferenceReplacer
+        where TReplaceInfo : ReplaceInfoBase
+    {
+    }
 }

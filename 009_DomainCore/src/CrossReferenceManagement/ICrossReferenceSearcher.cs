@@ -17,4 +17,12 @@ namespace Domain.Core.CrossReferenceManagement
             SearchInfoBase searchInfo,
             CancellationToken cancellationToken = default);
     }
+
+    /// <summary>
+    /// Searcher registered for the search info kind <typeparamref name="TSearchInfo"/>.
+    /// </summary>
+    internal interface ICrossReferenceSearcher<TSearchInfo> : ICrossReferenceSearcher
+        where TSearchInfo : SearchInfoBase
+    {
+    }
 }

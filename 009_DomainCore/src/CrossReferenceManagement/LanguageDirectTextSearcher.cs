@@ -4,7 +4,6 @@ using System.Threading;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.Extensions;
 using Domain.Core.LanguageManagement;
 using Domain.Core.ValidationSystem;
 

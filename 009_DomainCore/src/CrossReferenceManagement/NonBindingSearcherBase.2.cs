@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.Extensions;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 using Microsoft.EntityFrameworkCore;

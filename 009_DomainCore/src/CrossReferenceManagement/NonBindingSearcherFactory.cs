@@ -115,9 +115,9 @@ namespace Domain.Core.CrossReferenceManagement
                 TargetScope.SystemDialogObject => new NonBindingSearcherBase[]
                 {
                      new SystemPadDirectTextSearcher(storeInfo , _sourceInfoProviderFactory,
-                        _appEnvService, _serviceFactory, type: ObjectType.SystemString),
+                        _appEnvService, _serviceFactory, _conditionChecker, ObjectType.SystemString),
                      new SystemPadDirectTextSearcher(storeInfo , _sourceInfoProviderFactory,
-                        _appEnvService, _serviceFactory, type: ObjectType.SystemNumeric),
+                        _appEnvService, _serviceFactory, _conditionChecker, ObjectType.SystemNumeric),
                 },
                 TargetScope.RecipeAll => new NonBindingSearcherBase[]
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using Domain.Core.Common;
-using Domain.Core.TFS;
 
 
 namespace Domain.Core.CrossReferenceManagement

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.ModelDesign;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;

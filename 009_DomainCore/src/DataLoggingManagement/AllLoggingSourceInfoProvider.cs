@@ -1,7 +1,11 @@
+using Domain.Core.Common;
+
 namespace Domain.Core.DataLoggingManagement;
 
 internal partial class AllLoggingSourceInfoProvider : SingleObjectSourceInfoProvider<AllDataLogging>
 {
+    private readonly ILoggingService _service;
+
     public AllLoggingSourceInfoProvider(ILoggingService service)
     {
         _service = service ?? throw new ArgumentNullException(nameof(service));

@@ -53,7 +53,7 @@ namespace Domain.Core.DataLoggingManagement
 				throw Exceptions.ArgumentNull(nameof(patches));
 			}
 
-			var patchResult = new ChangeResult<TModel>(_storeInfo);
+			var patchResult = new ChangeResult<TModel>(_storeInfo, null);
 
 			// Every patch adds one Modified entry to the result, in the order that ForEachAsync
 			// completes them.
@@ -75,7 +75,7 @@ namespace Domain.Core.DataLoggingManagement
 			// The store is fetched for each patch, so each patch is applied to the model as the
 			// patches before it left it.
 			var model = await store.GetOrAddAsync<AllDataLogging>(ObjectType.AllDataLogging, AllLoggingFileName, cancellationToken: cancellationToken).ConfigureAwait(false) ?? throw new InvalidOperationException();
-			_ = PatchHelper.PreparePatchesForBindings(model, patch, patchResults);
+			PatchHelper.PreparePatchesForBindings(model, patch, patchResults);
 
 			// Bindings are prepared before the patch is applied, and the store is marked dirty
 			// afterwards so the change is saved.

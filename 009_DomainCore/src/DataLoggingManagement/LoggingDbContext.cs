@@ -1,3 +1,9 @@
+using System.Data.Common;
+using Bellero.Shared.Helpers;
+using Domain.Core.Common;
+using Domain.Core.Internals;
+using Microsoft.EntityFrameworkCore;
+
 namespace Domain.Core.DataLoggingManagement;
 
 /// <summary>

@@ -49,7 +49,7 @@ internal class LoggingGroupRepository : RepositoryBase<LoggingGroup, LoggingGrou
     protected override void PushToCache(ICollection<LoggingGroup> objects)
     {
         base.PushToCache(objects);
-        PushToCache(objects.SelectMany(c => c.LoggingRecords), ObjectType.DataLoggingSource);
+        PushToCache(objects.SelectMany(c => c.LoggingRecords), ObjectType.LoggingRecord);
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ internal class LoggingGroupRepository : RepositoryBase<LoggingGroup, LoggingGrou
                 loggingRecord.Order = ++loggingGroupExistingEntityInfo.RecordMaxOrder;
             }
 
-            this.PrepareBindingInfos(loggingRecord, results);
+            this.PrepareBindingInfos(loggingRecord, results, false);
 
             results.Changes.Add(ChangeType.Added, ChangeInfo.FromPropertyObject(loggingRecord));
         }
@@ -183,7 +183,7 @@ internal class LoggingGroupRepository : RepositoryBase<LoggingGroup, LoggingGrou
                 // stored group name.
                 await patchResult.AdditionalChanges.AddRangeAsync(ChangeType.Modified, dbContext.Set<LoggingRecordEntity>().AsNoTracking()
                     .Where(entity => renamedLoggingGroupIds.Contains(entity.LoggingGroupId))
-                    .Select(entity => new ChangeInfo(ObjectType.LoggingGroup, null, entity.UniqueId, entity.LoggingGroupName + "." + entity.VariableName,
+                    .Select(entity => new ChangeInfo(ObjectType.LoggingRecord, null, entity.UniqueId, entity.LoggingGroupName + "." + entity.VariableName,
                         entity.LoggingGroupId)).AsAsyncEnumerable()).ConfigureAwait(false);
             }
         }
@@ -296,7 +296,7 @@ internal class LoggingGroupRepository : RepositoryBase<LoggingGroup, LoggingGrou
         var dbContext = this.CreateDbContext();
         await using (dbContext.ConfigureAwait(false))
         {
-            await foreach (var countInfo in dbContext.Set<LoggingGroupEntity>().Where(e => groupIds.Contains(e.UniqueId))
+            await foreach (var countInfo in dbContext.Set<LoggingGroupEntity>().AsQueryable().Where(e => groupIds.Contains(e.UniqueId))
                                .Select(e => new ChildrenCountInfo(e.UniqueId, e.Name, e.LoggingRecords.Count)).AsAsyncEnumerable()
                                .ConfigureAwait(false))
             {

@@ -1,3 +1,9 @@
+using Bellero.Shared.Extensions;
+using Domain.Core.BindingSystem;
+using Domain.Core.Common;
+using Domain.Core.ValidationSystem;
+using static Bellero.Shared.Exceptions;
+
 namespace Domain.Core.DataLoggingManagement;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using Domain.Core.Common;
+using static Bellero.Shared.Exceptions;
+
 namespace Domain.Core.DataLoggingManagement;
 
 internal class LoggingRepositoryFactory : ProjectRepositoryFactoryBase

@@ -19,8 +19,10 @@ namespace Domain.Core.DataLoggingManagement
     /// <summary>
     /// Service for managing <see cref="AllDataLogging" />.
     /// </summary>
-    internal partial class LoggingService : VirtualizedServiceBase, IBindingListener
+    internal partial class LoggingService : VirtualizedServiceBase, ILoggingService, IBindingListener
     {
+        private readonly IInMemoryObjectStoreFactory _objectStoreFactory;
+
         #region Constructor
 
         /// <summary>

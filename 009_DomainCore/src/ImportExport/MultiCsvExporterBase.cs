@@ -6,11 +6,12 @@ using System.Threading.Tasks;
 using Bellero.Shared;
 
 using Domain.Core.Common;
-using Domain.Core.ImportExport.DataEnumerationStrategy;
-using Domain.Core.Properties;
 
 namespace Domain.Core.ImportExport
 {
+    // Declared inside the namespace so that it is found before the Domain.Core.Resources namespace.
+    using Resources = Domain.Core.Properties.Resources;
+
     /// <summary>
     /// Exports one CSV file per entry of the multi-export parameters, each with its own path and
     /// separator, into a shared export folder.

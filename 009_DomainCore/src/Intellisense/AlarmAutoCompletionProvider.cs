@@ -8,9 +8,7 @@ using System.Threading.Tasks;
 using Bellero.Shared.Extensions;
 using Domain.Core.AlarmManagement;
 using Domain.Core.Common;
-using Domain.Core.Extensions;
 using Domain.Core.Internals;
-using ObjectExtensions = Bellero.Shared.Extensions.ObjectExtensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Intellisense.Internals;
 using Domain.Core.PropertySystem;
@@ -63,6 +61,8 @@ namespace Domain.Core.Intellisense
             /// begins at "X".
             /// </summary>
             private const int StartIndex = 2;
+
+            private readonly IAlarmService _alarmService;
 
             public AlarmAutoCompletionProviderCore(IServiceFactory serviceFactory, AutoCompletionRequest autoCompletionRequest, AutoCompletionInfo autoCompletionInfo)
                 : base(serviceFactory, autoCompletionRequest, autoCompletionInfo)
@@ -328,7 +328,7 @@ namespace Domain.Core.Intellisense
                 // source are returned; the first binding source's full name is the name matched
                 // against the typed text.
                 return await bindingService.GetByTargetFilterAsync(t => t.ObjectType == ObjectType.Alarm && t.ParentIds.Contains(groupId),
-                    b => b.Type == BindingSourceType.Property && b.TargetProperty == "VariableName",
+                    b => b.Type == BindingType.Property && b.TargetProperty == "VariableName",
                     b => new BindingSourceSearchResult(b.BindingTarget.ObjectId, b.BindingSources[0].ObjectFullName));
             }
 

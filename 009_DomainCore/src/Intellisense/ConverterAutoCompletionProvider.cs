@@ -101,7 +101,7 @@ namespace Domain.Core.Intellisense
             {
                 var typeName = ObjectType.Converter.ToString();
                 return await _service
-                    .GetByFilterAsync(
+                    .GetByFilterAsync<Converter, string>(
                         c => EF.Functions.LikeEx(c.Name, searchText + '%'),
                         c => c.Name,
                         cancellationToken)

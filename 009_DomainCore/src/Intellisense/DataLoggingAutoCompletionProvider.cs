@@ -169,7 +169,7 @@ namespace Domain.Core.Intellisense
             {
                 var typeName = ObjectType.DataLogging.ToString();
                 return await _service
-                    .GetByFilterAsync(
+                    .GetByFilterAsync<LoggingGroup, string>(
                         a => EF.Functions.LikeEx(a.Name, parseResult.SearchText + '%'),
                         a => a.Name,
                         cancellationToken)
@@ -183,7 +183,7 @@ namespace Domain.Core.Intellisense
                 // Properties are offered only when a group with exactly this name exists; an
                 // unknown group returns null instead of the generic DataLogging property list.
                 var itemNameExist = await _service
-                    .GetByFilterAsync(
+                    .GetByFilterAsync<LoggingGroup, bool>(
                         g => g.Name == parseResult.GroupName,
                         g => true,
                         cancellationToken)

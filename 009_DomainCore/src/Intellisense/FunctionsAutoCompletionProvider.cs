@@ -1,5 +1,4 @@
 using Domain.Core.BindingSystem;
-using Domain.Core.ExpressionManagement.DataInfo;
 using System;
 using System.Collections.Generic;
 using Domain.Core.Common;

@@ -54,6 +54,8 @@ namespace Domain.Core.Intellisense
 
         private sealed partial class LanguageAutoCompletionProviderCore : AutoCompletionProviderCore
         {
+            private readonly ILanguageService _service;
+
             public LanguageAutoCompletionProviderCore(IServiceFactory serviceFactory, AutoCompletionRequest autoCompletionRequest, AutoCompletionInfo autoCompletionInfo) : base(serviceFactory, autoCompletionRequest, autoCompletionInfo)
             {
                 // The language service is resolved per request from the request's store, so

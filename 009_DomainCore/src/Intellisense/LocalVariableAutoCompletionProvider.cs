@@ -72,6 +72,7 @@ namespace Domain.Core.Intellisense
 		{
 			#region Fields
 
+			private readonly ILocalVariableService _service;
 			private readonly IConditionChecker _conditionChecker;
 			private readonly Guid _screenId;
 
@@ -141,7 +142,7 @@ namespace Domain.Core.Intellisense
 
 			private async Task<ICollection<AutoCompletionItem>> GetPropertyItems(LocalVariableParseResult parseResult, CancellationToken cancellationToken)
 			{
-				var variable = await _service.GetByFilterAsync(e => e.Name == parseResult.VariableName, cancellationToken: cancellationToken).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
+				var variable = await _service.GetByFilterAsync<LocalVariable>(e => e.Name == parseResult.VariableName, cancellationToken: cancellationToken).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
 				// Properties are offered only for a single non-array variable; an unknown name or
 				// an array gives null.
 				if (variable == null || variable.IsArray)
@@ -158,7 +159,7 @@ namespace Domain.Core.Intellisense
 				// Only top-level variables whose names start with the typed text are listed; array
 				// ids are collected while streaming so their items can be fetched in a second
 				// query.
-				await foreach (var info in _service.GetByFilterAsync(e => e.ParentId == null && EF.Functions.LikeEx(e.Name, parseResult.SearchText + "%"), e => new VInfo { Id = e.UniqueId, IsArray = e.IsArray, Name = e.Name }, cancellationToken: cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
+				await foreach (var info in _service.GetByFilterAsync<LocalVariable, VInfo>(e => e.ParentId == null && EF.Functions.LikeEx(e.Name, parseResult.SearchText + "%"), e => new VInfo { Id = e.UniqueId, IsArray = e.IsArray, Name = e.Name }, cancellationToken: cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
 				{
 					yield return new AutoCompletionItem(info.Name, type);
 					if (info.IsArray)
@@ -171,7 +172,7 @@ namespace Domain.Core.Intellisense
 				var ids = listOfArrays.Keys;
 				// Here Id holds the parent array id, so the dictionary lookup below always finds
 				// an entry; items are grouped under their array's name and ordered by Order.
-				await foreach (var info in _service.GetByFilterAsync(e => e.ParentId != null && ids.Contains(e.ParentId.Value), e => new VInfo {Id = e.ParentId.Value, Name = e.Name, Order = e.Order }, cancellationToken: cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
+				await foreach (var info in _service.GetByFilterAsync<LocalVariable, VInfo>(e => e.ParentId != null && ids.Contains(e.ParentId.Value), e => new VInfo {Id = e.ParentId.Value, Name = e.Name, Order = e.Order }, cancellationToken: cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
 					yield return new AutoCompletionItem(info.Name, type) { PrimaryOrderKey = listOfArrays[info.Id], SecondaryOrder = info.Order };
 			}
 

@@ -77,6 +77,8 @@ namespace Domain.Core.Intellisense
 
         private sealed partial class RecipeAutoCompletionProviderCore : AutoCompletionProviderCore
         {
+            private readonly IRecipeService _recipeService;
+
             #region Constructors
 
             public RecipeAutoCompletionProviderCore(IServiceFactory serviceFactory, AutoCompletionRequest autoCompletionRequest, AutoCompletionInfo autoCompletionInfo)

@@ -102,7 +102,7 @@ namespace Domain.Core.Intellisense
 
                 // Only name and interval are projected, so the query reads just those two columns
                 // for each match.
-                var task = _service.GetByFilterAsync(
+                var task = _service.GetByFilterAsync<ScanRate, ScanRateInfo>(
                     c => EF.Functions.LikeEx(c.Name, searchText + '%'),
                     c => new ScanRateInfo { ScanRateName = c.Name, Interval = c.Interval }, cancellationToken).
                     Select(sInfo => new AutoCompletionItem(sInfo.ScanRateName, typeName, Kind.Information,

@@ -14,7 +14,6 @@ using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
-using Bellero.Shared.Collections;
 using Microsoft.EntityFrameworkCore;
 
 namespace Domain.Core.Intellisense
@@ -91,6 +90,7 @@ namespace Domain.Core.Intellisense
         /// </summary>
         private sealed class VariableAutoCompletionProviderCore : AutoCompletionProviderCore
         {
+            private readonly IVariableService _variableService;
             private readonly IConditionChecker _conditionChecker;
 
             public VariableAutoCompletionProviderCore(IServiceFactory serviceFactory,
@@ -203,7 +203,7 @@ namespace Domain.Core.Intellisense
                 }
 
                 // 如果不是基本类型，那就带上父级对象名
-                varName = new[] {parentInfo.VariableName, varName}.JoinPropertyNames();
+                varName = PropertySystem.PropertyExtensions.JoinPropertyNames(parentInfo.VariableName, varName);
 
                 return await GetChildVariables(varName, parentInfo.FolderId, parentInfo.VariableId.Value,
                     dataTypes, cancellationToken).ConfigureAwait(false);
@@ -311,7 +311,7 @@ namespace Domain.Core.Intellisense
                 var secondCollection = new Dictionary<Guid, string>();
                 var thirdCollection = new Dictionary<Guid, string>();
                 var l = parentIds.Keys;
-                await foreach (var item in _variableService.GetByFilterAsync(
+                await foreach (var item in _variableService.GetByFilterAsync<Variable, VInfo>(
                         v => v.ParentId != null && l.Contains(v.ParentId.Value),
                         v => new VInfo
                         {
@@ -349,7 +349,7 @@ namespace Domain.Core.Intellisense
                     var parentIds1 = parentIds;
                     secondCollection = new();
                     thirdCollection = new();
-                    await foreach (var item in _variableService.GetByFilterAsync(
+                    await foreach (var item in _variableService.GetByFilterAsync<Variable, VInfo>(
                             v => v.ParentId != null && parentIds1.Keys.Contains(v.ParentId.Value),
                             v => new VInfo
                             {
@@ -474,7 +474,7 @@ namespace Domain.Core.Intellisense
                 CancellationToken cancellationToken)
             {
                 var folderId = folderInfo?.Id;
-                var vInfo = await _variableService.GetByFilterAsync(
+                var vInfo = await _variableService.GetByFilterAsync<Variable, VInfo>(
                         v => v.FolderId == folderId && v.Name == name,
                         v => new VInfo
                         {

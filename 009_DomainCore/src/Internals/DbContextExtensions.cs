@@ -45,6 +45,17 @@ namespace Domain.Core.Internals
         public String DbType { get; }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="ColumnMetadata" /> class for a column known
+        /// only by its name and property type.
+        /// </summary>
+        /// <param name="columnName">The column name.</param>
+        /// <param name="clrType">The property' clr type.</param>
+        public ColumnMetadata(string columnName, Type clrType)
+            : this(columnName, clrType, null, null)
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of the <see cref="ColumnMetadata" /> class.
         /// </summary>
         /// <param name="columnName">The column name.</param>
@@ -87,7 +98,7 @@ namespace Domain.Core.Internals
         /// Validates if the type is a numeric type or not
         /// </summary>
         /// <param name="type">The colum type as string.</param>
-        public static bool IsNumericType(string type) => !string.IsNullOrEmpty(type) && DbNumberTypes.Contains(type);
+        public static bool IsNumericType(this string type) => !string.IsNullOrEmpty(type) && DbNumberTypes.Contains(type);
 
         /// <summary>
         /// Returns the id property based on entity

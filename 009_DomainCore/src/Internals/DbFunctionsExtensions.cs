@@ -76,7 +76,7 @@ namespace Domain.Core.Internals
         /// Returns the thread id, which must be passed to ResetCurrentStore after the query.
         /// Calling this again on the same thread replaces the earlier store.
         /// </summary>
-        public static Int32 SetCurrentStore(StoreInfo storeInfo)
+        public static Int32 SetCurrentStore(this StoreInfo storeInfo)
         {
             var sessionId = Environment.CurrentManagedThreadId;
             CurrentStorePerThread[sessionId] = storeInfo ?? throw new ArgumentNullException(nameof(storeInfo));

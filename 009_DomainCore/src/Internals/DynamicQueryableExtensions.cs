@@ -150,6 +150,40 @@ namespace Domain.Core.Internals
         }
 
         /// <summary>
+        /// Translates a LINQ lambda whose delegate type is only known at run time; the result is the
+        /// same lambda over TTarget.
+        /// </summary>
+        /// <typeparam name="TSource">The source type.</typeparam>
+        /// <typeparam name="TTarget">The target type.</typeparam>
+        /// <param name="root">The LINQ expression.</param>
+        /// <returns>The translated expression.</returns>
+        public static Expression Translate<TSource, TTarget>(this LambdaExpression root)
+        {
+            return new TranslatorVisitor<TSource, TTarget>().Visit(root);
+        }
+
+        /// <summary>
+        /// Projects each element through a selector whose result type is only known at run time;
+        /// the values come back boxed as object.
+        /// </summary>
+        public static IQueryable<object> Select<T>(this IQueryable<T> source, LambdaExpression selector)
+        {
+            if (source == null)
+            {
+                throw Exceptions.ArgumentNull(nameof(source));
+            }
+
+            if (selector == null)
+            {
+                throw Exceptions.ArgumentNull(nameof(selector));
+            }
+
+            var expression = Expression.Lambda<Func<T, object>>(Expression.Convert(selector.Body, typeof(object)), selector.Parameters);
+
+            return Queryable.Select(source, expression);
+        }
+
+        /// <summary>
         /// Rewrites a lambda over TSource into one over TTarget with the same result type.
         /// Parameters of type TSource become new TTarget parameters of the same name, and members
         /// declared on TSource or a base of it are looked up again by name on the rewritten object,

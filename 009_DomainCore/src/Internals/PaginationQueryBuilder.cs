@@ -59,6 +59,9 @@ namespace Domain.Core.Internals
         /// <summary> Page Request to be applied on query. </summary>
         public PageRequest PageRequest { get; private set; }
 
+        /// <summary> Property whose values the rows are made distinct by (one row per value). </summary>
+        public string DistinctValueProperty { get; private set; }
+
         /// <summary> Properties considered for textual search. </summary>
         public ICollection<QuerySelectParameter> SearchTextProperties => _propertiesForSearch ?? _defaultPropertiesForSearch;
 
@@ -183,6 +186,14 @@ namespace Domain.Core.Internals
             return this;
         }
 
+        /// <summary> Returns one row for each value of the property instead of every row. </summary>
+        [NotNull]
+        public PaginationQueryBuilder<TEntity> WithDistinctValueOf([NotNull] string propertyName)
+        {
+            DistinctValueProperty = propertyName ?? throw ArgumentNull(nameof(propertyName));
+            return this;
+        }
+
         /// <summary> Builds query for fetching count of items. </summary>
         public PaginationQueryString BuildCountQuery()
         {
@@ -288,6 +299,11 @@ UNION ALL
             var sqlBuilder = new StringBuilder("SELECT ")
                 .AppendLine(columnNamesToSelect)
                 .AppendLine($"FROM [{TableName}] {whereClause}");
+
+            if (!IsNullOrEmpty(DistinctValueProperty))
+            {
+                sqlBuilder.AppendLine($"GROUP BY [{GetColumnName(DistinctValueProperty)}]");
+            }
 
             AppendOrderClause(sqlBuilder, sortInfo);
 
@@ -633,7 +649,7 @@ UNION ALL
 
         private ColumnMetadata CreateColumnMetadataFromType(string propertyName)
         {
-            PropertyInfo propertyInfo = EntityType.GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
+            var propertyInfo = EntityType.GetProperty(propertyName, BindingFlags.Instance | BindingFlags.Public);
             return new ColumnMetadata(propertyName, propertyInfo?.PropertyType ?? typeof(string));
         }
 

@@ -15,6 +15,7 @@ namespace Domain.Core.LanguageManagement
 {
     internal class LanguageExporter : CsvExporterBase
     {
+        private readonly ILanguageService _languageService;
         private readonly IAppEnvService _appEnvService;
 
         protected override string FileVersion { get; set; } = "2.0";
@@ -29,8 +30,8 @@ namespace Domain.Core.LanguageManagement
 
             // Both queries start before either is awaited, so tables and texts are fetched
             // concurrently; Result is read only after WhenAll completes.
-            var tableTask = _languageService.GetByFilterAsync<LanguageTable>(null, null, cancellationToken).ToListAsync(cancellationToken);
-            var textTask = _languageService.GetByFilterAsync<LanguageText>(null, null, cancellationToken).ToListAsync(cancellationToken);
+            var tableTask = _languageService.GetByFilterAsync<LanguageTable>(null, null, cancellationToken).ToListAsync(cancellationToken).AsTask();
+            var textTask = _languageService.GetByFilterAsync<LanguageText>(null, null, cancellationToken).ToListAsync(cancellationToken).AsTask();
             await Task.WhenAll(tableTask, textTask).ConfigureAwait(false);
             var itr = 0;
             foreach (var line in PrepareCsvLines(tableTask.Result, textTask.Result))

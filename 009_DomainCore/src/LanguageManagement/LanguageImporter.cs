@@ -59,7 +59,7 @@ namespace Domain.Core.LanguageManagement
 
             // Only Id and UniqueId are read for existing texts, which is enough to match imported
             // texts to stored ones.
-            await foreach (var pair in languageService.GetByFilterAsync<LanguageText, IdUniqueIdPair>(selector: l => new IdUniqueIdPair { UniqueId = l.UniqueId, Id = l.Id },
+            await foreach (var pair in languageService.GetByFilterAsync<LanguageText, IdUniqueIdPair>(predicate: null, selector: l => new IdUniqueIdPair { UniqueId = l.UniqueId, Id = l.Id },
                 cancellationToken:cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
             {
                 data.ExistingTextsIdMap.Add(pair.Id, pair.UniqueId);
@@ -195,8 +195,8 @@ namespace Domain.Core.LanguageManagement
             foreach (var table in data.Tables)
             {
                 table.UniqueId = Guid.NewGuid();
-                table.Name = nameGenerator.GetNextName(table.Name, "Table");
-                table.Id = idGenerator.GetNextId(table.Id);
+                table.Name = nameGenerator.GetNextName(table.Name, "Table", AddOperationOption.ThrowErrorIfAlreadyExits);
+                table.Id = idGenerator.GetNextId(table.Id, AddOperationOption.ThrowErrorIfAlreadyExits);
                 tablesToAdd.Add(table);
             }
 

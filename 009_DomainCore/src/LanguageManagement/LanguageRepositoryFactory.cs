@@ -38,7 +38,7 @@ namespace Domain.Core.LanguageManagement
         private object GetDbPath(StoreInfo storeInfo)
         {
             var appEnvService = _serviceProvider.GetService<IAppEnvService>();
-            if (storeInfo.StoreType == StoreType.Cache) return Path.Combine(appEnvService.SELVEDEXTempPath, storeInfo.StoreId.ToString(), "Language.db");
+            if (storeInfo.StoreType == StoreType.Cache) return Path.Combine(appEnvService.ACOTempPath, storeInfo.StoreId.ToString(), "Language.db");
 
             if (appEnvService.ProjectTempPath == null) throw Exceptions.InvalidOperation("Project path not set.");
             if (storeInfo.StoreType == StoreType.Store) return Path.Combine(appEnvService.ProjectTempPath, "Language.db");

@@ -7,12 +7,12 @@ using System.Threading.Tasks;
 using Domain.Core.Common;
 using Domain.Core.ImportExport;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Tracing;
 using Bellero.Shared;
+using static Domain.Core.LanguageManagement.LanguageUtilityConstants;
 
 namespace Domain.Core.LanguageManagement
 {
-    internal class LanguageService : VirtualizedServiceBase, IServiceBase
+    internal class LanguageService : VirtualizedServiceBase, ILanguageService
     {
         public LanguageService(StoreInfo storeInfo, IServiceDependencies serviceDependencies)
             : base(storeInfo, new LanguageRepositoryFactory(serviceDependencies.ServiceProvider), serviceDependencies)
@@ -27,7 +27,7 @@ namespace Domain.Core.LanguageManagement
             CancellationToken cancellationToken = default)
         {
             var repository = this.CreateRepository<LanguageText>().Cast<LanguageTextRepository>();
-            return repository.GetByIdsAsync(new[] { id }, cancellationToken).FirstOrDefaultAsync(cancellationToken);
+            return repository.GetByIdsAsync(new[] { id }, cancellationToken).FirstOrDefaultAsync(cancellationToken).AsTask();
         }
 
         public Task<ChangeInfoCollection> AddOrUpdateTextAsync(LanguageText text, CancellationToken cancellationToken = default)

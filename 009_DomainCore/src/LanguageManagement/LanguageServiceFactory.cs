@@ -4,7 +4,7 @@ using Domain.Core.Common;
 
 namespace Domain.Core.LanguageManagement
 {
-    internal class LanguageServiceFactory
+    internal class LanguageServiceFactory : IServiceFactory<ILanguageService>
     {
         private readonly IDomainServiceProvider _serviceProvider;
 

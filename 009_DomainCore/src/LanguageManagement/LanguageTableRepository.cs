@@ -488,7 +488,7 @@ namespace Domain.Core.LanguageManagement
             // the texts stay and are reported as Updated, since they have only lost a column.
             var deleteAllTexts = await dbContext.Set<LanguageTableEntity>().AsNoTracking().CountAsync(cancellationToken).ConfigureAwait(false) == 0;
 
-            await languageEntitySet.Select(t => new ChangeInfo(ObjectType.LanguageText, t.UniqueId, t.Id.ToString(NumberFormatInfo.InvariantInfo)))
+            await languageEntitySet.AsQueryable().Select(t => new ChangeInfo(ObjectType.LanguageText, t.UniqueId, t.Id.ToString(NumberFormatInfo.InvariantInfo)))
                 .ForEachAsync(c => results.Changes.Add(deleteAllTexts ? ChangeType.Deleted : ChangeType.Updated, c), cancellationToken)
                 .ConfigureAwait(false);
 
@@ -537,7 +537,7 @@ namespace Domain.Core.LanguageManagement
         {
             using var dbContext = this.CreateViewDbContext();
             var results = new HashSet<int>();
-            await dbContext.Set<LanguageTableEntity>().Select(t => t.FontType)
+            await dbContext.Set<LanguageTableEntity>().AsQueryable().Select(t => t.FontType)
                 .ForEachAsync(ft => results.Add(ft), cancellationToken)
                 .ConfigureAwait(false);
             return results;

@@ -24,7 +24,7 @@ namespace Domain.Core.LanguageManagement
                 new PropertyInfo(nameof(LanguageTable.Order), model.Order, PrimitiveType.Int32)
             };
 
-            var metadata = new ObjectMetadata(ObjectType.LanguageTable, objectUniqueIdentifier:model.UniqueId, objectExternalIdentifier:model.Name);
+            var metadata = new ObjectMetadata(ObjectType.LanguageTable, null, model.UniqueId, model.Name);
             res.Add(new PropertyInfo("@ObjectMetadata", metadata, PrimitiveType.String));
 
             return res;

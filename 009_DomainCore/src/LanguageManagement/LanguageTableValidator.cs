@@ -26,7 +26,7 @@ namespace Domain.Core.LanguageManagement
         /// <param name="targetLimits">The object which provides access to the target limits for the validator instantiated.
         /// Target limits are definied based on the type <see cref="StoreObject"/> to be processed by the current validator instance.
         /// Object target limits will be used for validation if they are available; otherwise, <see cref="IApplicationLimits.DefaultLimits"/> will be applicable.</param>
-        public LanguageTableValidator(IValidationContext validationContext, ITargetLimits targetLimits) : base(ObjectType.Table, validationContext, targetLimits)
+        public LanguageTableValidator(IValidationContext validationContext, ITargetLimits targetLimits) : base(ObjectType.LanguageTable, validationContext, targetLimits)
         {
             // The service is resolved once here, so later changes to the registered limits object
             // are only seen if the same instance is mutated.

@@ -484,7 +484,7 @@ namespace Domain.Core.LanguageManagement
 				{
 					cancellationToken.ThrowIfCancellationRequested();
 
-					var patchResults = new ChangeResult<LanguageText>(StoreInfo);
+					var patchResults = new ChangeResult<LanguageText>(StoreInfo, null);
 
 					foreach (var patch in patches)
 					{

@@ -19,7 +19,7 @@ namespace Domain.Core.LanguageManagement
 
             string name = PrimitiveValueConverter.ConvertToString(model.Id);
 
-            var metadata = new ObjectMetadata(ObjectType.LanguageText, objectUniqueIdentifier:model.UniqueId, objectExternalIdentifier:name);
+            var metadata = new ObjectMetadata(ObjectType.LanguageText, null, model.UniqueId, name);
 
             PropertyInfoCollection res = new PropertyInfoCollection
             {

@@ -31,7 +31,7 @@ namespace Domain.Core.LanguageManagement
         /// <param name="targetLimits">The object which provides access to the target limits for the validator instantiated.
         /// Target limits are definied based on the type <see cref="StoreObject"/> to be processed by the current validator instance.
         /// Object target limits will be used for validation if they are available; otherwise, <see cref="IApplicationLimits.DefaultLimits"/> will be applicable.</param>
-        public LanguageTextValidator(IValidationContext validationContext, ITargetLimits targetLimits) : base(ObjectType.Text, validationContext, targetLimits)
+        public LanguageTextValidator(IValidationContext validationContext, ITargetLimits targetLimits) : base(ObjectType.LanguageText, validationContext, targetLimits)
         {
             // The limits service is fetched once at construction and kept for every later call of
             // GetMaxLimit.

@@ -1,7 +1,7 @@
-using Bellero.Shared.Common;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
+using Domain.Core.SystemArchitecture;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -8,7 +8,6 @@ using Domain.Core;
 using Domain.Core.Common;
 using Domain.Core.ScreenDesign;
 using Bellero.Shared;
-using Bellero.Shared.Identifiers;
 
 namespace Domain.Core.PropertySystem
 {

@@ -10,7 +10,7 @@ using Domain.Core.Common;
 
 namespace Domain.Core.PropertySystem
 {
-    internal sealed class ListProperty : CollectionPropertyBase, IListProperty
+    internal sealed class ListProperty : CollectionPropertyBase, IListProperty, IPropertyInternal, INotifyCollectionChanged, INotifyPropertyChanged
     {
         #region Fields
         

@@ -243,7 +243,7 @@ namespace Domain.Core.PropertySystem
 		{
 			var collection = GetPropertyDefinitionsImpl(objectType, subTypeName, storeInfo);
 			if (collection is null)
-				throw new PropertyDefinitionNotFoundException(objectType, subTypeName);
+				throw new PropertyDefinitionNotFoundException(objectType, subTypeName, string.Empty);
 			return collection;
 		}
 		/// <summary>

@@ -330,7 +330,7 @@ namespace Domain.Core.PropertySystem
             }
 
             var children = isSingleValueType
-                ? CreateSingleValueElements(propertyObject, propertyDefinition.PropertyType, defaultCount)
+                ? CreateSingleValueElements(propertyObject, propertyDefinition.PropertyType, defaultCount, propertyDefinition.ListStartIndex)
                 : CreatePropertiesFromDefinitions(propertyObject, propertyDefinition.Children, true, defaultCount, propertyDefinition.ListStartIndex);
             return CreateListProperty(propertyObject, propertyName, propertyDefinition.PropertyType, children, defaultCount, propertyDefinition.ListStartIndex);
         }
@@ -343,9 +343,9 @@ namespace Domain.Core.PropertySystem
             return string.IsNullOrEmpty(columnNames) ? null : columnNames.Split(',');
         }
 
-        private static IEnumerable<IProperty> CreateSingleValueElements(PropertyObject propertyObject, string propertyType, int count)
+        private static IEnumerable<IProperty> CreateSingleValueElements(PropertyObject propertyObject, string propertyType, int count, int startIndex)
         {
-            return Enumerable.Range(0, count).Select(i => CreateSingleValueProperty(propertyObject, i.ToString(NumberFormatInfo.InvariantInfo), propertyType));
+            return Enumerable.Range(startIndex, count).Select(i => CreateSingleValueProperty(propertyObject, i.ToString(NumberFormatInfo.InvariantInfo), propertyType));
         }
 
         public IProperty CreateFromProperty(PropertyObject propertyObject, IProperty property, string name = null)
@@ -368,9 +368,9 @@ namespace Domain.Core.PropertySystem
 
         private IProperty CloneListProperty(PropertyObject propertyObject, IListProperty listProperty, string name)
         {
-            // List elements are renamed to their zero-based position. ListStartIndex is passed
-            // through separately and is not applied to these names.
-            var clonedChildren = listProperty.Select((p, i) => CreateFromProperty(propertyObject, p, i.ToString(NumberFormatInfo.InvariantInfo)));
+            // List elements are renamed to their position offset by ListStartIndex, the names the
+            // new list property accepts for its elements.
+            var clonedChildren = listProperty.Select((p, i) => CreateFromProperty(propertyObject, p, (i + listProperty.ListStartIndex).ToString(NumberFormatInfo.InvariantInfo)));
             return CreateListProperty(propertyObject, name, listProperty.Type, clonedChildren, listProperty.GetDefaultElementCount(), listProperty.ListStartIndex);
         }
 

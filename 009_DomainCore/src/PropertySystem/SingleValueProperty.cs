@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using Bellero.Shared.Helpers;
-using Bellero.Shared.Localization;
 using Domain.Core.Common;
 
 namespace Domain.Core.PropertySystem
@@ -13,7 +12,7 @@ namespace Domain.Core.PropertySystem
   /// Implementaion of IProperty
   /// </summary>
   [DebuggerDisplay("Name: {FullName}, Value: {Value}")]
-  internal sealed class SingleValueProperty : ISingleValueProperty
+  internal sealed class SingleValueProperty : ISingleValueProperty, INotifyPropertyChanged, IPropertyInternal
   {
     /// <summary>
     /// Default value of the enabled state.

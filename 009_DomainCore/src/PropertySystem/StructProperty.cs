@@ -14,7 +14,7 @@ namespace Domain.Core.PropertySystem
   /// Alpha.Hideen.Current --> HiddenMask.Sector
   /// HiddenMask.Current ----> Alpha.Hideen.Current
   /// </summary>
-  internal sealed class StructProperty : CollectionPropertyBase, IStructProperty
+  internal sealed class StructProperty : CollectionPropertyBase, IStructProperty, IPropertyInternal
   {
     /// <summary>
     /// Initializes a new instance of the <see cref="StructProperty"/> class.

@@ -1,4 +1,5 @@
 using Bellero.Shared;
+using Domain.Core.Common;
 
 namespace Domain.Core.PropertySystem
 {

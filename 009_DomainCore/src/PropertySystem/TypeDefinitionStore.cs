@@ -542,7 +542,7 @@ namespace Domain.Core.PropertySystem {
                 if (rootProperty == null) { throw new PropertyDefinitionNotFoundException(conditionPropertyName); }
                 builder.Append('.').Append(rootProperty.PropertyName);
             }
-            return builder.GetStringAndRelease();
+            return StringBuilderCache.GetStringAndRelease(builder);
         }
 
         private static bool IsLocalPropertyName(string propertyName, out string localPropertyName) {

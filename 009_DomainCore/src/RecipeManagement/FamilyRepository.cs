@@ -290,7 +290,7 @@ namespace Domain.Core.RecipeManagement
         {
             var dbContext = CreateDbContext();
             await using var disposable = dbContext.ConfigureAwait(false);
-            return await dbContext.Set<RecipeDataEntity>().CountAsync(cancellationToken).ConfigureAwait(false);
+            return await dbContext.Set<RecipeDataEntity>().AsQueryable().CountAsync(cancellationToken).ConfigureAwait(false);
         }
 
         protected override IAsyncEnumerable<RecipeFamily> GetByIdsOverrideAsync(ICollection<Guid> ids, DbContext dbContext, GetOptions options, CancellationToken cancellationToken)

@@ -196,7 +196,7 @@ namespace Domain.Core.RecipeManagement
             var models = new Dictionary<Guid, ModelPair<RecipeGroup, GroupEntity>>();
             var familyIds = new HashSet<Guid>();
 
-            await EnumerateModelsAsync(uniqueIds, dbContext, cancellationToken: cancellationToken).ForEachAsync(m => {
+            await EnumerateModelsAsync(uniqueIds, dbContext, null, cancellationToken).ForEachAsync(m => {
                 models.Add(m.Entity.UniqueId, m);
                 familyIds.Add(m.Entity.FamilyId);
 

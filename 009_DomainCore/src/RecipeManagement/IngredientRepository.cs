@@ -2,8 +2,6 @@ using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
 using Domain.Core.Internals;
-using Domain.Core.RecipeManagement.Entities;
-using Domain.Core.RecipeManagement.Models;
 using Domain.Core.VariableManagement;
 using EfCore.Extensions;
 using Microsoft.EntityFrameworkCore;
@@ -210,7 +208,7 @@ namespace Domain.Core.RecipeManagement
         protected override async Task<PatchEntityInfo<IngredientEntity, Ingredient>> GetExistingEntityInfoForPatchAsync(ICollection<Guid> uniqueIds, DbContext dbContext, CancellationToken cancellationToken)
         {
             var recipeData = new MultiValueDictionary<Guid, RecipeDataEntity>();
-            await dbContext.Set<RecipeDataEntity>().Where(e => uniqueIds.Contains(e.IngredientId))
+            await dbContext.Set<RecipeDataEntity>().AsQueryable().Where(e => uniqueIds.Contains(e.IngredientId))
                 .ForEachAsync(e => recipeData.Add(e.IngredientId, e), cancellationToken).ConfigureAwait(false);
 
             var models = new Dictionary<Guid, ModelPair<Ingredient, IngredientEntity>>();
@@ -379,15 +377,15 @@ UPDATE ingredients SET [Order] = -[Order] WHERE [Order] <= -1;";
         private async Task<ChangeInfoCollection> SwapOrderCoreAsync(Guid ingredient1UniqueId, Guid ingredient2UniqueId, Guid groupId, DbContext dbContext, CancellationToken cancellationToken)
         {
             var changes = CreateChangeCollection();
-            var groupInfo = await dbContext.Set<GroupEntity>().Where(e => e.UniqueId == groupId).Select(e => new { e.Name, e.FamilyId, FamilyName = e.RecipeFamily.Name }).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
-            var ingredient1 = await dbContext.Set<IngredientEntity>().Where(e => e.GroupId == groupId && e.UniqueId == ingredient1UniqueId).Select(e => new { e.Name, e.Order })
+            var groupInfo = await dbContext.Set<GroupEntity>().AsQueryable().Where(e => e.UniqueId == groupId).Select(e => new { e.Name, e.FamilyId, FamilyName = e.RecipeFamily.Name }).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
+            var ingredient1 = await dbContext.Set<IngredientEntity>().AsQueryable().Where(e => e.GroupId == groupId && e.UniqueId == ingredient1UniqueId).Select(e => new { e.Name, e.Order })
                 .FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
             // If either ingredient is not in the given group, no SQL runs and an empty change
             // collection is returned.
             if (ingredient1 == null)
                 return changes;
 
-            var ingredient2 = await dbContext.Set<IngredientEntity>().Where(e => e.GroupId == groupId && e.UniqueId == ingredient2UniqueId).Select(e => new { e.Name, e.Order })
+            var ingredient2 = await dbContext.Set<IngredientEntity>().AsQueryable().Where(e => e.GroupId == groupId && e.UniqueId == ingredient2UniqueId).Select(e => new { e.Name, e.Order })
                 .FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
             if (ingredient2 == null)
                 return changes;

@@ -30,7 +30,7 @@ namespace Domain.Core.RecipeManagement
         {
             // Only the first binding source is used; an undefined or missing value leaves the
             // variable id null, so no variable lookup happens.
-            var propertyValue = allPropertyValues.GetPropertyValueOrDefault<BindingValue>(nameof(IIngredient.Value));
+            var propertyValue = allPropertyValues.GetPropertyValueOrDefault<BindingValue>(nameof(Ingredient.Value));
             var variableId = propertyValue?.IsUndefined == false
                          ? propertyValue.BindingSources.FirstOrDefault()?.ObjectId
                          : default;
@@ -223,10 +223,10 @@ namespace Domain.Core.RecipeManagement
 
             // Only bindings on recipe group properties under one of the changed groups are
             // fetched.
-            Expression<Func<IBindingTargetFilter, bool>> standardBindingSourceFilter = t => (int)t.ObjectType == (int)ObjectType.RecipeGroupProperty
+            Expression<Func<IBindingTargetFilter, bool>> standardBindingSourceFilter = t => (int)t.ObjectType == (int)ObjectType.Ingredient
                                                                          && t.ParentIds.Any(groupIdsSet.Contains);
 
-            Expression<Func<IBindingFilter, bool>> bindingFilter = b => b.Type == BindingType.SourceUnderMachine && b.TargetProperty == nameof(IIngredient.Value);
+            Expression<Func<IBindingFilter, bool>> bindingFilter = b => b.Type == BindingType.Variable && b.TargetProperty == nameof(Ingredient.Value);
             var bindings = await bindingManager.GetByTargetFilterAsync<Binding>(standardBindingSourceFilter, bindingFilter, null, default).ConfigureAwait(false);
 
             // Key is family id plus binding text, so the same variable bound twice in one family
@@ -286,7 +286,7 @@ namespace Domain.Core.RecipeManagement
                 ErrorMessageKey = "ERROR_MESSAGE_VARIABLENAMEMATCH_RECIPE_GROUP",
                 ObjectFullName = binding.BindingTarget.ObjectFullName,
                 ObjectUniqueId = binding.BindingTarget.ObjectId,
-                ObjectType = ObjectType.RecipeGroupProperty,
+                ObjectType = ObjectType.Ingredient,
                 ParentIds = binding.BindingTarget.ParentIds,
                 PropertyFullName = binding.BindingTarget.PropertyFullName
             };

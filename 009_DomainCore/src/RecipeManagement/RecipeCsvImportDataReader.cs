@@ -8,7 +8,7 @@ namespace Domain.Core.RecipeManagement {
 
         protected override string FileVersion => "2.0";
 
-        protected override (IDictionary<string, int> validColumns, RawData errorRawData) ValidateAndPrepareColumns(IList<string> fields, int rowIndex) {
+        protected override (IDictionary<string, int> indexByField, RawData errorData) ValidateAndPrepareColumns(IList<string> fields, int rowIndex) {
             // Ordinal comparison makes column names case-sensitive, so "Name" and "name" are
             // distinct columns.
             var validColumns = new Dictionary<string, int>(fields.Count, System.StringComparer.Ordinal);

@@ -1,5 +1,4 @@
 using Domain.Core.Common;
-using Domain.Core.IO;
 using Domain.Core.Internals;
 using EfCore.Extensions;
 using Microsoft.EntityFrameworkCore;

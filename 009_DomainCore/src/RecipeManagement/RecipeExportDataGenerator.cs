@@ -36,7 +36,7 @@ namespace Domain.Core.RecipeManagement
 			// anything is fetched.
 			if (exportParams is not RecipeExportParams recipeExportParams)
 			{
-				throw Exceptions.ArgumentInvalid(paramName: nameof(exportParams), message: $"{nameof(ExportParams)} should be type of {nameof(RecipeExportParams)}");
+				throw Exceptions.ArgumentInvalid(argumentName: nameof(exportParams), message: $"{nameof(ExportParams)} should be type of {nameof(RecipeExportParams)}");
 			}
 
 			// Children and additional data are requested because Ingredients, Recipes and each
@@ -72,9 +72,9 @@ namespace Domain.Core.RecipeManagement
 			while (lineEnumerator.MoveNext())
 			{
 				var line = lineEnumerator.Current;
-				progressReporter?.ReportProgress(value: ++progressCount, maxValue: progressMax, message: "TXT_IMPORT_EXPORTING");
+				progressReporter?.ReportProgress(value: ++progressCount, count: progressMax, message: "TXT_IMPORT_EXPORTING");
 				cancellationToken.ThrowIfCancellationRequested();
-				yield return new RawData(index: 0, dataLine: line, Domain.Core.ImportExport.ImportColumnData.Default);
+				yield return new RawData(rowIndex: 0, values: line, Domain.Core.ImportExport.ImportColumnData.Default);
 			}
 		}
 

@@ -8,6 +8,9 @@ namespace Domain.Core.RecipeManagement;
 
 internal partial class RecipeExporter : CsvExporterBase
 {
+    private readonly IRecipeService _recipeService;
+    private readonly IVariableService _variableService;
+
     /// <summary>
     /// Version string written into exported files.
     /// </summary>

@@ -273,8 +273,8 @@ namespace Domain.Core.RecipeManagement
 
             // A variable's own Min or Max only counts when it lies inside the data type's absolute
             // range; a missing (null) or out-of-range value falls back to the type limit.
-            bool isMinValueVariableValid = OperatorEvaluator.Between(variableMinValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType));
-            bool isMaxValueVariableValid = OperatorEvaluator.Between(variableMaxValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType));
+            bool isMinValueVariableValid = OperatorEvaluator.Between(variableMinValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType), false);
+            bool isMaxValueVariableValid = OperatorEvaluator.Between(variableMaxValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType), false);
 
             // when missing input max, take max value to be variable's max value
             if (string.IsNullOrEmpty(inputMax))
@@ -285,7 +285,7 @@ namespace Domain.Core.RecipeManagement
             }
 
             // skip if input min is between variable min (or datatype's min) and input max
-            if (OperatorEvaluator.Between(inputMin, GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue), inputMax, PropertyTypeMapper.ToPrimitiveType(varDataType)))
+            if (OperatorEvaluator.Between(inputMin, GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue), inputMax, PropertyTypeMapper.ToPrimitiveType(varDataType), false))
             {
                 return null;
             }
@@ -293,7 +293,7 @@ namespace Domain.Core.RecipeManagement
             // The reported upper bound is InputMax when it lies inside the effective variable
             // range, otherwise the effective max. E.g. range 0..100, InputMax 500 reports 0..100,
             // not 0..500.
-            object maxValue = OperatorEvaluator.Between(inputMax, GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue), GetVariableValueOrDataTypeValue(isMaxValueVariableValid, variableMaxValue, absMaxValue), PropertyTypeMapper.ToPrimitiveType(varDataType)) ? inputMax : GetVariableValueOrDataTypeValue(isMaxValueVariableValid, variableMaxValue, absMaxValue);
+            object maxValue = OperatorEvaluator.Between(inputMax, GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue), GetVariableValueOrDataTypeValue(isMaxValueVariableValid, variableMaxValue, absMaxValue), PropertyTypeMapper.ToPrimitiveType(varDataType), false) ? inputMax : GetVariableValueOrDataTypeValue(isMaxValueVariableValid, variableMaxValue, absMaxValue);
 
             // param 0 is the name of the property being validated and param 1 and param 2 are for min and max values
             var @params = new List<object>() { "InputMin", GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue), maxValue };
@@ -348,8 +348,8 @@ namespace Domain.Core.RecipeManagement
             var absMaxValue = Utils.GetMaxValue(varDataType.ToString());
             var absMinValue = Utils.GetMinValue(varDataType.ToString());
 
-            bool isMinValueVariableValid = OperatorEvaluator.Between(variableMinValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType));
-            bool isMaxValueVariableValid = OperatorEvaluator.Between(variableMaxValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType));
+            bool isMinValueVariableValid = OperatorEvaluator.Between(variableMinValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType), false);
+            bool isMaxValueVariableValid = OperatorEvaluator.Between(variableMaxValue, absMinValue, absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType), false);
 
             // when missing input min, take min value to be variable's min value
             if (string.IsNullOrEmpty(inputMin))
@@ -360,14 +360,14 @@ namespace Domain.Core.RecipeManagement
             }
 
             // skip if input max is between input min and datatype's max or input min and variable max
-            if (OperatorEvaluator.Between(inputMax, inputMin, GetVariableValueOrDataTypeValue(isMaxValueVariableValid, variableMaxValue, absMaxValue), PropertyTypeMapper.ToPrimitiveType(varDataType)))
+            if (OperatorEvaluator.Between(inputMax, inputMin, GetVariableValueOrDataTypeValue(isMaxValueVariableValid, variableMaxValue, absMaxValue), PropertyTypeMapper.ToPrimitiveType(varDataType), false))
             {
                 return null;
             }
 
             // Unlike the min path, the upper bound here checks isMaxValueVariableValid directly;
             // the result equals GetVariableValueOrDataTypeValue for the max.
-            object minValue = OperatorEvaluator.Between(inputMin, GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue), isMaxValueVariableValid ? variableMaxValue : absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType)) ? inputMin : GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue);
+            object minValue = OperatorEvaluator.Between(inputMin, GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue), isMaxValueVariableValid ? variableMaxValue : absMaxValue, PropertyTypeMapper.ToPrimitiveType(varDataType), false) ? inputMin : GetVariableValueOrDataTypeValue(isMinValueVariableValid, variableMinValue, absMinValue);
 
             // param 0 is the name of the property being validated and param 1 and param 2 are for min and max values
             var @params = new List<object>() { "InputMax", minValue, GetVariableValueOrDataTypeValue(isMaxValueVariableValid, variableMaxValue, absMaxValue) };

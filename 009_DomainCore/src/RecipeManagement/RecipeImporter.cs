@@ -12,7 +12,7 @@ using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.ImportExport;
 using Domain.Core.PropertySystem;
-using Domain.Core.PropertySystem.PropertyHelper;
+using static Domain.Core.PropertySystem.PropertyHelper;
 using Domain.Core.ValidationSystem;
 
 #endregion
@@ -24,6 +24,7 @@ namespace Domain.Core.RecipeManagement
     /// </summary>
     internal class RecipeImporter : ImporterBase
     {
+        readonly IRecipeService _recipeService;
         readonly IApplicationLimits _applicationLimits;
         const int CountTwo = 2;
         private const int ValueHundred = 100;
@@ -225,7 +226,7 @@ namespace Domain.Core.RecipeManagement
             }
             else
             {
-                ingredient.Value = new BindingValue(BindingType.Binding, rawData[rowIndex]);
+                ingredient.Value = new BindingValue(BindingType.Variable, rawData[rowIndex]);
             }
 
             rowIndex += CountTwo; //skip description and DBtype 

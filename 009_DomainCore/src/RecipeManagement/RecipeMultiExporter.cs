@@ -9,6 +9,9 @@ namespace Domain.Core.RecipeManagement
 {
     internal partial class RecipeMultiExporter : MultiCsvExporterBase
     {
+        private readonly IRecipeService _recipeService;
+        private readonly IVariableService _variableService;
+
         public RecipeMultiExporter(IRecipeService recipeService, IVariableService variableService)
         {
             // Switched off so the exported CSV files do not start with a separator keyword line.

@@ -9,7 +9,7 @@ namespace Domain.Core.RecipeManagement;
 /// </summary>
 internal sealed class RecipePatchResult<T> : ChangeResult<T> where T : class
 {
-    public RecipePatchResult(StoreInfo storeInfo) : base(storeInfo)
+    public RecipePatchResult(StoreInfo storeInfo) : base(storeInfo, null)
     {
     }
 

@@ -257,7 +257,7 @@ namespace Domain.Core.RecipeManagement
 
             // One query fetches only the id and data type of every requested variable, keyed by
             // UniqueId for the lookups below.
-            var allVariables = await variableService.GetByFilterAsync(
+            var allVariables = await variableService.GetByFilterAsync<Variable, VariableDataTypeInfo>(
                     v => variableIds.Contains(v.UniqueId),
                     v => new VariableDataTypeInfo(v.UniqueId, v.DataType),
                     cancellationToken
@@ -306,8 +306,8 @@ namespace Domain.Core.RecipeManagement
             // Non-numeric types, and data types that do not parse, continue to the switch below.
             if (Enum.TryParse<VariableTypes>(variableInfo.DataType, out var variableType) && variableType.IsNumericVariableType())
             {
-                var minValue = PrimitiveValueConverter.ConvertToString(variableInfo.InputRangeEnabled ? variableInfo.Min : variableType.GetMinValue());
-                var maxValue = PrimitiveValueConverter.ConvertToString(variableInfo.InputRangeEnabled ? variableInfo.Max : variableType.GetMaxValue());
+                var minValue = PrimitiveValueConverter.ConvertToString(variableInfo.InputRangeEnabled ? variableInfo.Min : VariableHelper.GetMinValue(variableType));
+                var maxValue = PrimitiveValueConverter.ConvertToString(variableInfo.InputRangeEnabled ? variableInfo.Max : VariableHelper.GetMaxValue(variableType));
                 // The boundaries are compared as strings converted to the variable's primitive
                 // type.
                 var isValueInRange = OperatorEvaluator.Between(variableInfo.InitialValue, minValue, maxValue, variableType.ToPrimitiveType(), false, true, true);

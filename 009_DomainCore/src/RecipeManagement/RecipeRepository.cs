@@ -13,6 +13,7 @@ using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
+using EfCore.Extensions;
 using Microsoft.EntityFrameworkCore;
 
 namespace Domain.Core.RecipeManagement
@@ -363,12 +364,12 @@ namespace Domain.Core.RecipeManagement
             var existingInfo = (RecipeExistingInfo)existingEntityInfo;
             var ingredients = new List<Ingredient>();
             var variableIds = new HashSet<Guid>();
-            // Ingredients bound internally have their first binding source collected as a variable
-            // id; other binding types add nothing.
+            // Ingredients bound to a variable have their first binding source collected as a
+            // variable id; other binding types add nothing.
             foreach (var ingredient in existingInfo.IngredientsByGroupId.SelectMany(i => i.Value))
             {
                 ingredients.Add(ingredient);
-                if (ingredient.Value is BindingValue bindingValue && bindingValue.BindingType == BindingType.Internal)
+                if (ingredient.Value is BindingValue bindingValue && bindingValue.BindingType == BindingType.Variable)
                 {
                     var id = bindingValue.BindingSources.FirstOrDefault()?.ObjectId;
                     if (id.HasValue)
@@ -573,7 +574,7 @@ namespace Domain.Core.RecipeManagement
                         ingredient.Value = binding.ToBindingValue(null);
                     }
 
-                    if (ingredient.Value is BindingValue bindingValue && bindingValue.BindingType == BindingType.Internal)
+                    if (ingredient.Value is BindingValue bindingValue && bindingValue.BindingType == BindingType.Variable)
                     {
                         var id = bindingValue.BindingSources.FirstOrDefault()?.ObjectId;
                         if (id.HasValue)

@@ -13,14 +13,10 @@ using System.Threading.Tasks;
 using Bellero.Shared.Extensions;
 using Domain.Core.VariableManagement;
 using Domain.Core.PropertySystem;
-using EFCore.Extensions;
-using Domain.Core.Common.DomainEvent;
-using Domain.Core.FileSystemPlugins;
-using Domain.Core.PropertyManagementModule.PropertyLookup;
 
 namespace Domain.Core.RecipeManagement
 {
-    internal sealed class RecipeService : VirtualizedServiceBase, IServiceBase
+    internal sealed class RecipeService : VirtualizedServiceBase, IRecipeService, IServiceBase
     {
         public RecipeService(IServiceDependencies serviceDependencies)
             : base(null, new RecipeRepositoryFactory(serviceDependencies.ServiceProvider), serviceDependencies)
@@ -161,7 +157,7 @@ namespace Domain.Core.RecipeManagement
         public async Task<ExportResult> ExportGroupAsync(ExportGroupInfo exportGroupInfo, CancellationToken cancellationToken = default)
         {
             var result = await CreateRepository<RecipeControl>().
-                                GetPropertyValuesAsync("RecipeDataDirection", cancellationToken: cancellationToken).
+                                GetPropertyValuesAsync("RecipeDataDirection", null, cancellationToken).
                                 FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
             // Export needs the recipe data direction from the Recipe Control; if it is missing or
             // of another type, the export fails before any file is written.
@@ -181,7 +177,7 @@ namespace Domain.Core.RecipeManagement
         public async Task<ExportResult> ExportFamilyAsync(ExportFamilyInfo exportFamilyInfo, CancellationToken cancellationToken = default)
         {
             var result = await CreateRepository<RecipeControl>().
-                                GetPropertyValuesAsync("RecipeDataDirection", cancellationToken: cancellationToken).
+                                GetPropertyValuesAsync("RecipeDataDirection", null, cancellationToken).
                                 FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
             if (result is not RecipeDataDirection dataDirection)
             {

@@ -46,7 +46,7 @@ namespace Domain.Core.ScreenDesign
                 // Rooms are counted together with screens against the same screen limit.
                 case ObjectType.Screen:
                 case ObjectType.Room:
-                    var screensCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Screen).ConfigureAwait(false);
+                    var screensCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Screens).ConfigureAwait(false);
                     return new[]
                     {
                         new ErrorInfo
@@ -55,13 +55,13 @@ namespace Domain.Core.ScreenDesign
                             // error. An entry is returned even when there is no error, with level
                             // None.
                             ErrorLevel = screensCount > _targetLimits.Screens ? ErrorLevel.Error : ErrorLevel.None,
-                            ObjectType = ObjectType.ScreenRootFolder,
-                            ErrorMessageKey = Constants.ScreensCountError,
+                            ObjectType = ObjectType.ScreensFolder,
+                            ErrorMessageKey = Internals.Constants.ScreensCountError,
                             Metadata = new Dictionary<string, object> { { "Parameters", new object[] { _targetLimits.Screens } } }
                         }
                     };
                 case ObjectType.Content:
-                    var contentsCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Content).ConfigureAwait(false);
+                    var contentsCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Contents).ConfigureAwait(false);
                     return new[]
                     {
                         new ErrorInfo
@@ -69,7 +69,7 @@ namespace Domain.Core.ScreenDesign
                             // Content pages follow the same rule as screens: only a count above
                             // the limit is an error.
                             ErrorLevel = contentsCount > _targetLimits.Contents ? ErrorLevel.Error : ErrorLevel.None,
-                            ErrorMessageKey = Constants.ContentCountError,
+                            ErrorMessageKey = Internals.Constants.ContentCountError,
                             ObjectType = ObjectType.ContentFolder,
                             Metadata = new Dictionary<string, object> { { "Parameters", new object[] { _targetLimits.Contents } } }
                         }

@@ -57,7 +57,7 @@ namespace Domain.Core.ScreenDesign
                     content.ContentID = screenId;
                     return content;
                 default:
-                    throw Exceptions.ArgumentOutOfRange(nameof(objectType), objectType);
+                    throw Exceptions.ArgumentOutOfRange(nameof(objectType), objectType, $"Object type '{objectType}' is not supported.");
             }
         }
 

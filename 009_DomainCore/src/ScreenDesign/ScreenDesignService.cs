@@ -6,17 +6,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Domain.Core.BindingSystem;
-using Domain.Core.BindingSystem.Internals;
 using Domain.Core.Common;
 using Domain.Core.Extensions;
-using Domain.Core.ResourceSystem;
 using Domain.Core.ScreenDesign.Internals;
 using Domain.Core.Serialization;
 using Domain.Core.VariableManagement;
-using Domain.Core.VariableManagement.Internals;
 using Domain.Core.Scripting;
-using Domain.Core.ModeDependentBehavior;
-using Domain.Core.ModeDependentBehavior.Internals;
 using static Bellero.Shared.Exceptions;
 using Domain.Core.PropertySystem;
 using RestoreOptions = Domain.Core.VariableManagement.LocalVariableRestoreOptions;
@@ -134,9 +129,9 @@ namespace Domain.Core.ScreenDesign
             foreach (var item in addedObjectsInfo)
             {
                 ScreenObjectPatcher.UpdateResourceValue(resourceProvider, ChangeType.Add, item);
-                // Layers are not navigation items. They get resource handling but no folder and no
-                // saved file of their own.
-                if (item.Type != ObjectType.Layer)
+                // Graphic objects (such as navigation switches) are not navigation items. They get
+                // resource handling but no folder and no saved file of their own.
+                if (item.Type != ObjectType.GraphicObject)
                 {
                     navigationAddedObjects.Add(item);
                     if (changes.ScreenUniqueId == item.UniqueId)
@@ -147,7 +142,7 @@ namespace Domain.Core.ScreenDesign
             }
             foreach (var item in removedObjects)
             {
-                ScreenObjectPatcher.UpdateResourceValue(resourceProvider, ChangeType.Remove, item);
+                ScreenObjectPatcher.UpdateResourceValue(resourceProvider, ChangeType.Delete, item);
                 if (changes.ScreenUniqueId == item.UniqueId)
                 {
                     isScreenModified = false;
@@ -196,7 +191,7 @@ namespace Domain.Core.ScreenDesign
             // Only screens, contents and masters carry text scripts. An empty index array stands
             // for the whole object, not a chosen set of sections.
             foreach (var info in addedObjectInfo.Where(x => x.ObjectType is ObjectType.Screen
-                                                        or ObjectType.Content or ObjectType.Master))
+                                                        or ObjectType.Content or ObjectType.MasterScreen))
             {
                 sections.AddSectionIndices(info.UniqueId, Array.Empty<int>());
             }
@@ -259,7 +254,7 @@ namespace Domain.Core.ScreenDesign
             if (navigationAddedObjects.Count > 0)
             {
                 // Local variables and scripts are restored only when a navigation item (not just a
-                // layer) was added, the changes name a screen, and a backup path was recorded.
+                // graphic object) was added, the changes name a screen, and a backup path was recorded.
                 // With no backup path, a new screen starts without restored variables or scripts.
                 if (changes.ScreenUniqueId.HasValue && !string.IsNullOrEmpty(changes.BackUpPathForLocalVariableAndScriptRestore))
                 {
@@ -335,12 +330,12 @@ namespace Domain.Core.ScreenDesign
                 addedObjectsInfo = newAddedChildObjects;
             }
 
-            var removedItems = changeInfoCollection.GetChanges(ChangeType.Remove);
+            var removedItems = changeInfoCollection.GetChanges(ChangeType.Delete);
             if (removedItems is not null)
             {
-                var (newRemovedChangeInfoList, newRemovedChildObjects) = GetChangeInfoAndPropertyObjects(ChangeType.Remove,
+                var (newRemovedChangeInfoList, newRemovedChildObjects) = GetChangeInfoAndPropertyObjects(ChangeType.Delete,
                     removedItems, changeInfoCollection.GetRemovedObjects(), changeInfoCollection);
-                changeInfoCollection.AddRange(ChangeType.Remove, newRemovedChangeInfoList);
+                changeInfoCollection.AddRange(ChangeType.Delete, newRemovedChangeInfoList);
                 removedObjects = newRemovedChildObjects;
             }
 
@@ -367,14 +362,14 @@ namespace Domain.Core.ScreenDesign
                 objectList.Add(propertyObject);
                 foreach (var (newChangeInfo, childPropertyObject) in CreateChangeInfoAndGetChildrenObject(
                            propertyObject,
-                           item.ObjectType == ObjectType.Layer ? changeInfoCollection.ScreenUniqueId
+                           item.ObjectType == ObjectType.GraphicObject ? changeInfoCollection.ScreenUniqueId
                            : propertyObject.UniqueId))
                 {
-                    // For removals, child change entries are kept only under a removed layer.
+                    // For removals, child change entries are kept only under a removed graphic object.
                     // Removing a folder or screen already removes its subtree, but objects nested
-                    // in a layer need their own entries. Child objects are still added to the
+                    // in a graphic object need their own entries. Child objects are still added to the
                     // returned list in both cases, so their resources are released.
-                    if (changeType != ChangeType.Remove || item.ObjectType == ObjectType.Layer)
+                    if (changeType != ChangeType.Delete || item.ObjectType == ObjectType.GraphicObject)
                     {
                         changeInfoList.Add(newChangeInfo);
                     }
@@ -675,7 +670,7 @@ namespace Domain.Core.ScreenDesign
                 {
                     // The cast assumes every child folder's master screen ID resolves to an
                     // existing master screen.
-                    MasterScreen masterScreen = (MasterScreen?)await GetPropertyObjectAsync(childFolder.MasterScreenId, ObjectType.Master, cancellationToken).ConfigureAwait(false);
+                    MasterScreen masterScreen = (MasterScreen?)await GetPropertyObjectAsync(childFolder.MasterScreenId, ObjectType.MasterScreen, cancellationToken).ConfigureAwait(false);
                     var screenModifier = _screenModifierFactory.GetMasterScreenModifier(childFolder.NavigationType, StoreInfo, masterScreen);
                     // A child with the same navigation type as the replaced parent gets a
                     // child-style master screen. A child with a different type is converted to act
@@ -790,7 +785,7 @@ namespace Domain.Core.ScreenDesign
                                                CancellationToken cancellationToken = default)
         {
             // Change tracking for the Screens type is recorded before the content move is awaited.
-            ServiceDependencies.DataChangeTracker.TrackChanges(ObjectType.Screens, StoreInfo);
+            ServiceDependencies.DataChangeTracker.TrackChanges(ObjectType.ScreensFolder, StoreInfo);
             return _screenDesignRepository.MoveContentItemAsync(sourceId, targetId, isMoveAfterTarget, provideSpecificOrder, cancellationToken);
         }
 
@@ -847,7 +842,7 @@ namespace Domain.Core.ScreenDesign
 
             // Screen and content backups go to separate subfolders of the root. For example, with
             // root "B", screens go to "B/Screens/<uniqueId>".
-            string objectRootFolder = Path.Combine(backupRootFolderPath, rootFolderType == NavigationRootFolderType.Screen ? "Screens" : "Contents");
+            string objectRootFolder = Path.Combine(backupRootFolderPath, rootFolderType == NavigationRootFolderType.Screens ? "Screens" : "Contents");
             foreach (var unqiueId in objectIds)
             {
                 var objectInfo = await TakeBackUpAtBackUpLocationAsync(unqiueId, objectRootFolder, resourceProviderService,
@@ -906,7 +901,7 @@ namespace Domain.Core.ScreenDesign
                 // the folder's layout needs it. Screens and sub-folders are left out.
                 if (!includeChildren)
                 {
-                    if (child.ObjectType == ObjectType.Master)
+                    if (child.ObjectType == ObjectType.MasterScreen)
                     {
                         await TakeBackUpAtBackUpLocationAsync(child.UniqueId, backupRootFolderPath, resourceProviderService, false, cancellationToken).ConfigureAwait(false);
                     }
@@ -929,7 +924,7 @@ namespace Domain.Core.ScreenDesign
             var objectData = await GetPropertyObjectAsync(objectInfo.UniqueId, objectInfo.ObjectType, cancellationToken).ConfigureAwait(false);
 
             var objectInfoPath = Path.Combine(backupRootFolderPath, objectInfo.UniqueId.ToString());
-            if (objectInfo.ObjectType == ObjectType.Master)
+            if (objectInfo.ObjectType == ObjectType.MasterScreen)
             {
                 // A master screen is backed up into the backup folder of its parent folder.
                 objectInfoPath = Path.Combine(backupRootFolderPath, objectInfo.GetParentFolder().UniqueId.ToString());
@@ -939,7 +934,7 @@ namespace Domain.Core.ScreenDesign
             await CreateDirectoryAndSaveObjectFileAsync(objectData, objectInfoPath, includeBinding: true).ConfigureAwait(false);
             // Local variables and scripts exist only for screens, contents and masters. Folders
             // get just the object file, resources and metadata.
-            if (objectInfo.ObjectType is ObjectType.Screen or ObjectType.Content or ObjectType.Master)
+            if (objectInfo.ObjectType is ObjectType.Screen or ObjectType.Content or ObjectType.MasterScreen)
             {
                 await ServiceDependencies
                    .ServiceFactory
@@ -981,7 +976,7 @@ namespace Domain.Core.ScreenDesign
 
                     propertyResourceFileMap.Add(graphicObject.UniqueId, propertyNameMapping);
 
-                    var pathToSave = Path.Combine(objectInfoPath, Constants.ResourceValueFolder, propertyNameMapping.FileName);
+                    var pathToSave = Path.Combine(objectInfoPath, Internals.Constants.ResourceValueFolder, propertyNameMapping.FileName);
                     resourceProvider.CopyFile(propertyNameMapping.ResourceValue, pathToSave);
                 });
             }
@@ -990,7 +985,7 @@ namespace Domain.Core.ScreenDesign
             {
                 // Folders use a separate resource map path from screens, because a master screen's
                 // map is written into the same folder.
-                var resourceFilePath = Path.Combine(objectInfoPath, objectData.Type != ObjectType.Folder ? Constants.ResourceValueFilePath : Constants.FolderResourceValueFilePath);
+                var resourceFilePath = Path.Combine(objectInfoPath, objectData.Type != ObjectType.Folder ? Internals.Constants.ResourceValueFilePath : Internals.Constants.FolderResourceValueFilePath);
                 Serializer.SerializeToFile(propertyResourceFileMap, resourceFilePath);
             }
             // Metadata is written last, after the object, variables, scripts and resources are all
@@ -1041,7 +1036,7 @@ namespace Domain.Core.ScreenDesign
             // The rename is recorded as its own Rename change. Property updates go into a separate
             // Update change that is built up below.
             existingFolder.Name = sourceFolder.Name;
-            ChangeResult<PropertyObject> results = new ChangeResult<PropertyObject>(StoreInfo);
+            ChangeResult<PropertyObject> results = new ChangeResult<PropertyObject>(StoreInfo, null);
             ChangeInfo infoRenamed = ChangeInfo.FromPropertyObject(existingFolder);
             results.Changes.Add(ChangeType.Rename, infoRenamed);
 
@@ -1136,7 +1131,7 @@ namespace Domain.Core.ScreenDesign
             // Only screens, masters and contents own bindings as a screen. For folders the screen
             // ID stays null.
             var screenId = propertyObject.Type == ObjectType.Screen ||
-                           propertyObject.Type == ObjectType.Master ||
+                           propertyObject.Type == ObjectType.MasterScreen ||
                            propertyObject.Type == ObjectType.Content
                                ? propertyObject.UniqueId
                                : default(Guid?);
@@ -1242,7 +1237,7 @@ namespace Domain.Core.ScreenDesign
                         // The switch binding is recorded against the master screen that holds the
                         // switch.
                         var objectInfo = new ObjectInfoBase(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, masterScreenId);
-                        var newBindingInfo = NavigationSwitchHelper.CreateBindingInfo(bindingValue, objectInfo, navigationSwitch.Name, navigationPropertyFullName, masterScreenId);
+                        var newBindingInfo = NavigationSwitchHelper.CreateBindingInfo(bindingValue, objectInfo, navigationSwitch.Name, navigationPropertyFullName, new[] { masterScreenId });
                         await bindingService.SetBindingAsync(newBindingInfo, cancellationToken).ConfigureAwait(false);
                     }
                     catch (BindingException) { }
@@ -1385,7 +1380,7 @@ namespace Domain.Core.ScreenDesign
                         }
 
                         break;
-                    case ObjectType.Screens:
+                    case ObjectType.ScreensFolder:
                         // Only these three paths on the Screens root need the repository to re-lay
                         // out the tree. Other root property changes are covered by the patch
                         // alone.
@@ -1395,7 +1390,7 @@ namespace Domain.Core.ScreenDesign
                             await _screenDesignRepository.ModifyOnScreensFolderPropertyChangeAsync(screensRootPatch.Path, cancellationToken).ConfigureAwait(false);
                         }
                         break;
-                    case ObjectType.Master:
+                    case ObjectType.MasterScreen:
                         // Turning a master screen's header or footer on or off also needs
                         // repository-side work; other master properties do not.
                         var masterPatch = patch.Operations.FirstOrDefault(x => x.Path == "EnableHeader" || x.Path == "EnableFooter");

@@ -15,6 +15,8 @@ using Domain.Core.ScreenDesign.Internals;
 using Domain.Core.ScreenDesign.System.Enums;
 using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
+using Domain.Core.Widgets;
+using Objects = Domain.Core.Widgets;
 using StringExtensions = Bellero.Shared.Extensions.StringExtensions;
 
 namespace Domain.Core.ScreenDesign
@@ -712,7 +714,7 @@ namespace Domain.Core.ScreenDesign
                 return null;
             }
 
-            var count = props.PropertyValues.GetPropertyValueOrDefault<int>(nameof(TrendGraph.Channels));
+            var count = props.PropertyValues.GetPropertyValueOrDefault(nameof(TrendGraph.Channels), 0);
             if (count < 1)
             {
                 return null;
@@ -737,8 +739,8 @@ namespace Domain.Core.ScreenDesign
             // Get all variables for the logging group
             var bindingService = props.ValidationContext.ServiceFactory.GetService<IBindingServiceInternal>(props.ValidationContext.StoreInfo);
             var allVariableNames = await bindingService.GetByTargetFilterAsync(
-                                                           t => t.ObjectType == (int)ObjectType.LoggingGroupVariable && t.ParentIds.Contains(loggingGroupSource.ObjectId!.Value),
-                                                           predicate: null,
+                                                           t => t.ObjectType == ObjectType.LoggingRecord && t.ParentIds.Contains(loggingGroupSource.ObjectId!.Value),
+                                                           bindingPredicate: null,
                                                            b => b.BindingText)
                                                        .ConfigureAwait(false);
 
@@ -795,13 +797,13 @@ namespace Domain.Core.ScreenDesign
             }
 
             var screenDesignService = props.ValidationContext.ServiceFactory.GetService<IScreenDesignService>(props.ValidationContext.StoreInfo);
-            var screenDesignBaseChildren = screenDesignService.GetRootChildren(NavigationRootFolderType.Left).OfType<ScreenFolderInfo>();
+            var screenDesignBaseChildren = screenDesignService.GetRootChildren(NavigationRootFolderType.Screens).OfType<ScreenFolderInfo>();
 
             var failedParentList = new List<string>();
             foreach (var parentFolder in screenDesignBaseChildren)
             {
                 // First level
-                if (parentFolder.NavigationType == NavigationType.SingleSceen
+                if (parentFolder.NavigationType == NavigationType.Left
                     && ScrollHeightThreshold < CalculateLeftNavigationSwitchesHeight(leftSwitchesHeight, parentFolder.Children.Count() - 1))
                 {
                     failedParentList.Add(parentFolder.Name);
@@ -809,7 +811,7 @@ namespace Domain.Core.ScreenDesign
 
                 // Second level
                 failedParentList.AddRange(
-                                          from childrenFolder in parentFolder.Children.OfType<ScreenFolderInfo>().Where(x => x.NavigationType == NavigationType.SingleSceen)
+                                          from childrenFolder in parentFolder.Children.OfType<ScreenFolderInfo>().Where(x => x.NavigationType == NavigationType.Left)
                                           where ScrollHeightThreshold < CalculateLeftNavigationSwitchesHeight(leftSwitchesHeight, childrenFolder.Children.Count())
                                           select childrenFolder.Name);
             }
@@ -863,12 +865,12 @@ namespace Domain.Core.ScreenDesign
             var screenDesignService = props.ValidationContext.ServiceFactory.GetService<IScreenDesignService>(props.ValidationContext.StoreInfo);
             // Integer division: a height of 1080 with 7 rows gives 154 per row.
             var heightOfEachRow = (int)PropertyHelper.CurrentTargetResolution.ResolutionY / iconNumberOfRows;
-            var screenDesignBaseChildren = screenDesignService.GetRootChildren(NavigationRootFolderType.Left).OfType<ScreenFolderInfo>();
+            var screenDesignBaseChildren = screenDesignService.GetRootChildren(NavigationRootFolderType.Screens).OfType<ScreenFolderInfo>();
             var failedParentList = new List<string>();
             foreach (var parentFolder in screenDesignBaseChildren)
             {
                 // First level
-                if (parentFolder.NavigationType == NavigationType.FloatingGraphicManagement)
+                if (parentFolder.NavigationType == NavigationType.Icon)
                 {
                     // The first child is left out of the icon count, as in the left-navigation
                     // rule.
@@ -881,7 +883,7 @@ namespace Domain.Core.ScreenDesign
 
                 // Second level
                 failedParentList.AddRange(
-                                          from childrenFolder in parentFolder.Children.OfType<ScreenFolderInfo>().Where(x => x.NavigationType == NavigationType.FloatingGraphicManagement)
+                                          from childrenFolder in parentFolder.Children.OfType<ScreenFolderInfo>().Where(x => x.NavigationType == NavigationType.Icon)
                                           let scrollHeight = heightOfEachRow * IconModifier.CalculateNumberOfRows(childrenFolder.Children.Count() - 1, iconNumberOfColumns)
                                           where ScrollHeightThreshold < scrollHeight
                                           select childrenFolder.Name);

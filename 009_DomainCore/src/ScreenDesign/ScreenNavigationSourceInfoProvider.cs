@@ -73,12 +73,12 @@ namespace Domain.Core.ScreenDesign
         [ItemCanBeNull]
         private Task<PropertyObject?> TryGetSingleObjectAsync()
         {
-            // Only screen navigation and the two keypad types have a singleton object; every other
+            // Only the screens folder and the two keypad types have a singleton object; every other
             // type yields null so the caller falls back to listing all objects.
             return _objectType switch
             {
-                ObjectType.ScreenNavigation => _screenDesignRepository.GetScreensFolderAsync(),
-                ObjectType.Keypad or ObjectType.KeypadOverlay => _screenDesignRepository.GetSystemKeypadAsync(_objectType),
+                ObjectType.ScreensFolder => _screenDesignRepository.GetScreensFolderAsync(),
+                ObjectType.SystemNumericKeypad or ObjectType.SystemStringKeypad => _screenDesignRepository.GetSystemKeypadAsync(_objectType),
                 _ => Task.FromResult<PropertyObject?>(null)
             };
         }
@@ -103,13 +103,13 @@ namespace Domain.Core.ScreenDesign
             foreach (var info in objectInfos)
             {
                 PropertyObject model;
-                // Screen, category and hotspot names are matched only for the screen this provider
+                // Screen, content and master screen names are matched only for the screen this provider
                 // was created with; all other names must belong to this provider's object type.
                 switch (info.ObjectType)
                 {
                     case ObjectType.Screen:
-                    case ObjectType.Category:
-                    case ObjectType.CategoryHotspot:
+                    case ObjectType.Content:
+                    case ObjectType.MasterScreen:
                         if (info.UniqueId != _screenId)
                         {
                             continue;
@@ -148,9 +148,9 @@ namespace Domain.Core.ScreenDesign
 
             var propertyCollection = new PropertyInfoCollectionWrapper(model);
             // Singleton types are flagged so their names are not validated when edited.
-            if (model.Type == ObjectType.ScreenNavigation ||
-                model.Type == ObjectType.Keypad ||
-                model.Type == ObjectType.KeypadOverlay)
+            if (model.Type == ObjectType.ScreensFolder ||
+                model.Type == ObjectType.SystemNumericKeypad ||
+                model.Type == ObjectType.SystemStringKeypad)
             {
                 propertyCollection.Add(new PropertyInfo(
                     "@IgnoreNameValidation",

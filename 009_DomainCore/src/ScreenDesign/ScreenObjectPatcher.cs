@@ -456,7 +456,7 @@ namespace Domain.Core.ScreenDesign
                       .Where(p => !p.property.IsDefault())
                       .Select(p =>
                       {
-                          BindingInfo bindingInfo = p.binding.CreateBindingInfo(po.Type, po.SubType, po.UniqueId, po.FullName, p.property.FullName, po.ParentIds, screenId);
+                          BindingInfo bindingInfo = p.boundValue.CreateBindingInfo(po.Type, po.SubType, po.UniqueId, po.FullName, p.property.FullName, po.ParentIds, screenId);
                           // This overrides the full name passed just above with the short Name.
                           bindingInfo.TargetObjectFullName = po.Name;
                           return bindingInfo;

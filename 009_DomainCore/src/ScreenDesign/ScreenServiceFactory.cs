@@ -1,6 +1,6 @@
 namespace Domain.Core.ScreenDesign
 {
-    using System;
+    using global::System;
     using Common;
     using Domain.Core.ScreenDesign.Internals;
 

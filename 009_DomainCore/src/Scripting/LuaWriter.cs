@@ -12,6 +12,7 @@ using Bellero.Shared.Extensions;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.Serialization;
+using PropertyInfo = System.Reflection.PropertyInfo;
 
 namespace Domain.Core.Scripting
 {

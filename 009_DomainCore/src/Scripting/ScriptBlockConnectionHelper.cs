@@ -1,6 +1,5 @@
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,7 +92,7 @@ namespace Domain.Core.Scripting
 			return collection;
 		}
 
-		static ConnectionPointCollection CreatePropertyPoints() => CreatePointCollection(new ConnectionPoint(ConnectionPointPosition.Bottom));
+		static ConnectionPointCollection CreatePropertyPoints() => CreatePointCollection(Point(ConnectionPointPosition.Bottom));
 
 		// --- PUBLIC ---
 

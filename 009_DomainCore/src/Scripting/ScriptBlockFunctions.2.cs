@@ -535,7 +535,7 @@ namespace Domain.Core.Scripting
                 return null;
             }
 
-            var bindingSource = scriptBlock.ScriptTypeName.GetValueBlockSourcePropertyName();
+            var bindingSource = CodeGeneratorHelper.GetValueBlockSourcePropertyName(scriptBlock.ScriptTypeName);
 
             // Missing or undefined bindings are not reported by this check.
             if (!scriptBlock.TryGetValue<BindingValue>(bindingSource, out var bindingValue) || bindingValue.IsUndefined)
@@ -543,7 +543,7 @@ namespace Domain.Core.Scripting
                 return null;
             }
 
-            var primaryBindingSource = bindingValue.TryGetPrimarySource(out var nestedExecBinding);
+            var primaryBindingSource = BindingValidationHelper.TryGetPrimarySource(bindingValue, out var nestedExecBinding);
             if (primaryBindingSource == null)
             {
                 // could be an empty binding or undefined
@@ -615,13 +615,13 @@ namespace Domain.Core.Scripting
                 return null;
             }
 
-            var bindingSource = scriptBlock.ScriptTypeName.GetValueBlockSourcePropertyName();
+            var bindingSource = CodeGeneratorHelper.GetValueBlockSourcePropertyName(scriptBlock.ScriptTypeName);
             if (!scriptBlock.TryGetValue(bindingSource, out BindingValue bindingValue))
             {
                 return null;
             }
 
-            var primaryBindingSource = bindingValue.TryGetPrimarySource(out var nestedExecBinding);
+            var primaryBindingSource = BindingValidationHelper.TryGetPrimarySource(bindingValue, out var nestedExecBinding);
             // Only DataItem sources whose subtype is in UnsupportedTouchTriggerObjectList are
             // rejected. The parameter is the object full name, not a list.
             if (primaryBindingSource != null && primaryBindingSource.ObjectType == ObjectType.DataItem && UnsupportedTouchTriggerObjectList.Contains(primaryBindingSource.SubType))
@@ -697,14 +697,14 @@ namespace Domain.Core.Scripting
                 return null;
             }
 
-            var bindingSource = scriptBlock.ScriptTypeName.GetValueBlockSourcePropertyName();
+            var bindingSource = CodeGeneratorHelper.GetValueBlockSourcePropertyName(scriptBlock.ScriptTypeName);
             if (!scriptBlock.TryGetValue(bindingSource, out BindingValue bindingValue) ||
                 bindingValue.IsUndefined)
             {
                 return null;
             }
 
-            return bindingValue.TryGetPrimarySource(out var nestedExecBinding);
+            return BindingValidationHelper.TryGetPrimarySource(bindingValue, out var nestedExecBinding);
         }
 
         private static object ValidateScheduleTriggerProperty(FunctionParameter props, string errorMessageKey)

@@ -1,9 +1,8 @@
 using Domain.Core.BindingSystem;
+using Domain.Core.CodeGeneration;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
-using Domain.Core.Services.EntityFrameWorkCore;
 using Domain.Core.ValidationSystem;
-using Domain.Core.VariableTypeSystem;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -11,8 +10,6 @@ using System.Linq;
 using System.Resources;
 using System.Threading;
 using System.Threading.Tasks;
-using static Domain.Core.HelperStaticMethods;
-using static Domain.Core.ValidationSystem.ValidationErrorException;
 
 namespace Domain.Core.Scripting
 {
@@ -56,8 +53,8 @@ namespace Domain.Core.Scripting
             // Both sides are resolved through their binding source. Only the property collection
             // (Item2) is used here, and either side may come back null when no binding source can
             // be built.
-            PropertyInfoCollection sourceProperties = (await GetVariablePropertiesFromBindingSource(props, scriptBlock).ConfigureAwait(false)).Item2,
-                        destProperties = (await GetVariablePropertiesFromBindingSource(props, targetScriptBlock).ConfigureAwait(false)).Item2;
+            PropertyInfoCollection sourceProperties = (await GetPropertyInfoCollection(scriptBlock, props).ConfigureAwait(false)).Item2,
+                        destProperties = (await GetPropertyInfoCollection(targetScriptBlock, props).ConfigureAwait(false)).Item2;
 
             // Without target properties there is nothing to compare against, so no error is
             // reported.
@@ -67,10 +64,10 @@ namespace Domain.Core.Scripting
             // isPrimitiveSource starts false and is set to true only when the source type comes
             // from a non-variable block, which is how the implicit numeric cast rule below is
             // limited to those blocks.
-            bool isPrimitiveSource = false, isPrimitiveTarget = destProperties.GetPropertyValueOrDefault<bool>(TypeConstants.IsPrimitiveType);
+            bool isPrimitiveSource = false, isPrimitiveTarget = destProperties.GetPropertyValueOrDefault<bool>(TypeConstants.IsPrimitiveType, false);
 
             //If the source and the target are both primitives, we don't throw error, irrespective of the data type
-            if (isPrimitiveTarget && sourceProperties != null && sourceProperties.GetPropertyValueOrDefault<bool>(TypeConstants.IsPrimitiveType))
+            if (isPrimitiveTarget && sourceProperties != null && sourceProperties.GetPropertyValueOrDefault<bool>(TypeConstants.IsPrimitiveType, false))
                 return null;
 
             // The TryGet results are ignored. A missing DataType leaves targetDataType null, and a
@@ -361,7 +358,7 @@ namespace Domain.Core.Scripting
             // absent.
             errors.AddRange(await ValidateConditionObject(props, props.PropertyValues["OperandBlock"].Value as ScriptBlock
                                             , sourceConditionTypeValidationResult, operatorString, null, null
-                                            , ScriptBlockValidationErrorMessageKeys.BUILD_ERROR_INVALIDTYPE_PARAMETERBLOCK, screenId).ConfigureAwait(false));
+                                            , ErrorMessageConstants.BUILD_ERROR_INVALIDTYPE_PARAMETERBLOCK, screenId).ConfigureAwait(false));
 
             // Findings from both passes are combined, and the first non-null one wins, so the
             // source/target findings take priority.
@@ -480,31 +477,29 @@ namespace Domain.Core.Scripting
             if (!props.PropertyValues.TryGetPropertyValue(PropertyNames.ScreenId, out Guid screenId))
                 return null;
 
-            // The argument order here is (target, source), but the method parameters are named
-            // (source, target). The blocks therefore arrive swapped relative to those parameter
-            // names.
             return await ValidateTargetAndSourceTypeMismatchAsync(props, targetScriptBlock, sourceScriptBlock, screenId).ConfigureAwait(false);
         }
 
-        /// <param name="FunctionParameter"></param>
-        /// <param name="scriptBlock"></param>
-        /// <param name="targetScriptBlock"></param>
+        /// <summary>
+        /// Same lookups as ValidateTypeMismatchInternalAsync, but the blocks are compared with the
+        /// UDT-aware check, so two differing UDTs of one primitive type are reported as well.
+        /// </summary>
+        /// <param name="props"></param>
         /// <returns></returns>
-        private static async Task<ErrorInfo> ValidateTargetAndSourceTypeMismatchAsync(FunctionParameter props, ScriptBlock sourceScriptBlock
-                                                                , ScriptBlock targetScriptBlock, Guid screenId)
+        private static async Task<object> ValidateUdtTypeMismatchInternalAsync(FunctionParameter props)
         {
-            // Both types are resolved with the same screen id, so that screen-scoped variables
-            // resolve against one screen.
-            TypeValidationResult targetTypeValidationResult = await GetScriptBlockTypeWithErrorInfoAsync(targetScriptBlock, props
-                , screenId).ConfigureAwait(false);
+            if (props.Args == null || props.Args.Length == 0)
+                return null;
 
-            TypeValidationResult sourceTypeValidationResult = await GetScriptBlockTypeWithErrorInfoAsync(sourceScriptBlock, props
-                , screenId).ConfigureAwait(false);
+            string propName = props.Args[0].ToString(), propertyName = props.PropertyToBeValidated.PropertyFullName;
+            if (!props.PropertyValues.TryGetPropertyValue(propertyName, out ScriptBlock targetScriptBlock)
+                || !props.PropertyValues.TryGetPropertyValue(propName, out ScriptBlock sourceScriptBlock))
+                return null;
 
-            // Results are passed on in the order the decision method expects: target block and
-            // result first, then source block and result.
-            return ValidateSourceTargetTypeMatch(targetScriptBlock, targetTypeValidationResult
-                                        , sourceScriptBlock, sourceTypeValidationResult, props);
+            if (!props.PropertyValues.TryGetPropertyValue(PropertyNames.ScreenId, out Guid screenId))
+                return null;
+
+            return await ValidateStructTypeMismatchAsync(props, sourceScriptBlock, targetScriptBlock, screenId).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -611,8 +606,8 @@ namespace Domain.Core.Scripting
             if (subType.Value.ToString().Equals(ScriptSubBlockTypes.ComparisonCondition, StringComparison.OrdinalIgnoreCase)
                             && targetTypeValidationResult.PrimitiveType == PrimitiveType.InvalidUserType
                         && sourceTypeValidationResult.PrimitiveType == PrimitiveType.InvalidUserType
-                        && !operands.Value.ToString().Equals(XrdOperator.Equality, StringComparison.OrdinalIgnoreCase)
-                        && !operands.Value.ToString().Equals(XrdOperator.InEquality, StringComparison.OrdinalIgnoreCase))
+                        && !operands.Value.ToString().Equals(ScriptBlockConstants.Expression.EqualsOperator, StringComparison.OrdinalIgnoreCase)
+                        && !operands.Value.ToString().Equals(ScriptBlockConstants.Expression.NotEqualsOperator, StringComparison.OrdinalIgnoreCase))
             {
                 // The allowed operators are passed as one literal parameter so the message can
                 // list them.
@@ -648,7 +643,7 @@ namespace Domain.Core.Scripting
             if (!props.PropertyValues.TryGetPropertyValue("All", out bool isAll))
                 return null;
 
-            PropertyInfoCollection variableProperties = (await GetVariablePropertiesFromBindingSource(props, scriptBlock)
+            PropertyInfoCollection variableProperties = (await GetPropertyInfoCollection(scriptBlock, props)
                                 .ConfigureAwait(false)).Item2;
 
             if (variableProperties == null)
@@ -682,63 +677,6 @@ namespace Domain.Core.Scripting
         }
 
         /// <summary>
-        /// The property validated(Target , Except color/color) can have either a variable ref or a loop. 
-        /// Here we return the property values of the source based on the data type id/ for Loop.Iteration
-        /// commong/deviceusers reference, we just call back the same function.
-        /// Alternatively , we can also have the latest value as the data type and should be updated externally
-        /// This is required because a screen with variable will always have a global variable context, 
-        /// including the loop iteration that was recently referenced to!
-        /// If the variable reference is local variable, then we need to get the corresponding type id from the UDTs created by the user
-        /// </summary>
-        /// <param name="scriptBlock"></param>
-        /// <param name="props"></param>
-        /// <returns></returns>
-        private static async Task<(BindingSource, PropertyInfoCollection)> GetVariablePropertiesFromBindingSource(
-                                                        FunctionParameter props, PropertyObject scriptBlock)
-        {
-
-            // The same validation context and property values are reused, so the binding source
-            // resolves against the block being validated.
-            var secondaryContext = new ReturnTypeContext() {
-                ValidationContext = props.ValidationContext,
-                PropertyValues = props.PropertyValues
-            };
-
-            // Child blocks are excluded when reading the current properties.
-            List<string> excludeObjects = new() { ScriptSubBlockTypes.ChildBlocks };
-            // A local variable has no binding string, so a binding source is built from its
-            // VariableId.
-            if (scriptBlock.ObjectMetadata.ObjectType == ObjectType.LocalVariable)
-            {
-                // If VariableId is absent, the Guid stays empty and lookups are made with that id.
-                scriptBlock.TryGetPropertyValue(PropertyNames.VariableId, out Guid variableScriptBlockId);
-                BindingSource bindingSource = new() {
-                    BindingSourceObjectId = variableScriptBlockId,
-                    ObjectFullName = BindingSource.LOCALVARIABLE,
-                    ObjectId = variableScriptBlockId
-                };
-                PropertyInfoCollection properties = await bindingSource.GetCurrentPropertiesAsync(secondaryContext, excludeObjects)
-                                                                        .ConfigureAwait(false);
-                return (bindingSource, properties);
-            }
-            else
-            {
-                // Other blocks resolve their binding source from the string value of the block. A
-                // value that is not a string gives null here.
-                BindingSource bindingSource = GetBindingSourceFromScriptBlock(scriptBlock.Value as string);
-                // When no binding source can be resolved, the caller gets (null, null) and skips
-                // validation.
-                if (bindingSource == null)
-                    return (null, null);
-
-
-                PropertyInfoCollection properties = await bindingSource.GetCurrentPropertiesAsync(secondaryContext, excludeObjects)
-                                                                            .ConfigureAwait(false);
-                return (bindingSource, properties);
-            }
-        }
-
-        /// <summary>
         /// For conditions like list/search string, we validate appropriately
         /// </summary>
         /// <param name="props"></param>
@@ -758,7 +696,7 @@ namespace Domain.Core.Scripting
                 //for logical blocks, we give warning only for integer type[assigned by the block (true or false)]
                 //which are operator agnostic
                 if (conditionObjectTypeValidationResult.PrimitiveType == PrimitiveType.Integer)
-                    toReturn.Add(operatorString is XrdOperator.LogicalOr or XrdOperator.LogicalAnd ?
+                    toReturn.Add(operatorString is ScriptBlockConstants.Expression.LogicalOrOperator or ScriptBlockConstants.Expression.LogicalAndOperator ?
                                                                         new ErrorInfo() {
                                                                             ErrorLevel = ErrorLevel.WARNING,
                                                                             ErrorMessageKey = WarningMessageConstants.BUILD_WARNING_INTEGER
@@ -804,7 +742,7 @@ namespace Domain.Core.Scripting
             // primitive type accepts any operator. A null operator counts as invalid for these two
             // types.
             return (conditionObjectPrimitiveType == PrimitiveType.Dictionary || conditionObjectPrimitiveType == PrimitiveType.InvalidUserType)
-                && objectType != XrdOperator.Equality && objectType != XrdOperator.InEquality ?
+                && objectType != ScriptBlockConstants.Expression.EqualsOperator && objectType != ScriptBlockConstants.Expression.NotEqualsOperator ?
                         new ErrorInfo() {
                             ErrorLevel = ErrorLevel.ERROR,
                             ErrorMessageKey = messageKey
@@ -826,7 +764,7 @@ namespace Domain.Core.Scripting
                  && !isLocalVariableBlock)
                 return new ErrorInfo() {
                     ErrorLevel = ErrorLevel.ERROR,
-                    ErrorMessageKey = ArrayPropertyValidationErrorMessageKeys.BUILD_ERROR_MESSAGE_INVALID_CHILDBLOCK
+                    ErrorMessageKey = LocalizationTexts.InvalidChildBlockMessage
                 };
 
             // Missing All or Operator properties skip validation.
@@ -836,8 +774,7 @@ namespace Domain.Core.Scripting
             if (!props.PropertyValues.TryGetPropertyValue(PropertyNames.Operator, out string arrayOperator))
                 return null;
 
-            var (bindingSource, properties) = await GetVariablePropertiesFromBindingSource(props
-                                                                                , scriptBlock).ConfigureAwait(false);
+            var (bindingSource, properties) = await GetPropertyInfoCollection(scriptBlock, props).ConfigureAwait(false);
             // A block whose binding source or properties cannot be resolved is not checked.
             if (bindingSource == null || properties == null)
                 return null;
@@ -860,18 +797,18 @@ namespace Domain.Core.Scripting
                 case OperatorsAndSubTypes.SetTo:
                     //Either the entire array or a single array element can be set
                     if (!isAll && !IsArrayElement(parentId, bindingSource, isUdtArray))
-                        return new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_ENABLEALL };
+                        return new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = LocalizationTexts.EnableAllMessage };
                     // With "All", the source must be a whole array.
                     return isAll && !isArray ?
-                            new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE, Metadata = new() { ["Parameters"] = XrdTextConstants.ArrayParent } }
+                            new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = ErrorMessageConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE, Metadata = new() { ["Parameters"] = ValidationConstants.ArrayParent } }
                             : null;
                 case OperatorsAndSubTypes.CopyTo:
                     // CopyTo without "All" rejects whole arrays as well as anything that is not an
                     // array element.
                     if (!isAll && (isArray || !IsArrayElement(parentId, bindingSource, isUdtArray)))
-                        return new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_ENABLEALL };
+                        return new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = LocalizationTexts.EnableAllMessage };
                     return isAll && !isArray ?
-                            new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE, Metadata = new() { ["Parameters"] = XrdTextConstants.ArrayParent } }
+                            new ErrorInfo { ErrorLevel = ErrorLevel.ERROR, ErrorMessageKey = ErrorMessageConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE, Metadata = new() { ["Parameters"] = ValidationConstants.ArrayParent } }
                             : null;
 
                 default:
@@ -891,136 +828,6 @@ namespace Domain.Core.Scripting
         {
             //the second condition checks if the blocks refers to an array element and not the array itself
             return (parentId.Value != null && !isUdtArray && bindingSource.ObjectFullName.EndsWith(DataTypeConstants.RightBracket, StringComparison.OrdinalIgnoreCase));
-        }
-
-        /// <summary>
-        /// Checks for "Search String" ListBlock validator which allows search string to be added 
-        /// only on variables whose properties IsArray=true and DataType="STRING"
-        /// or if it is a UDTArray
-        /// </summary>
-        /// <param name="props"></param>
-        /// <returns></returns>
-        private static async Task<ErrorInfo> ValidateSearchStringArrayTypeAsync(FunctionParameter props
-            , ScriptBlock scriptBlock)
-        {
-            // As with list operations, only Variable and LocalVariable blocks are accepted.
-            bool isLocalVariableBlock = scriptBlock.ScriptTypeName.Equals(PropertyNames.LocalVariable, StringComparison.OrdinalIgnoreCase);
-            if (!scriptBlock.ScriptTypeName.Equals(PropertyNames.Variable, StringComparison.OrdinalIgnoreCase)
-                 && !isLocalVariableBlock)
-                return new ErrorInfo() {
-                    ErrorLevel = ErrorLevel.ERROR,
-                    ErrorMessageKey = ArrayPropertyValidationErrorMessageKeys.BUILD_ERROR_MESSAGE_INVALID_CHILDBLOCK
-                };
-
-            if (!props.PropertyValues.TryGetPropertyValue(PropertyNames.All, out bool isAll))
-                return null;
-
-            if (!props.PropertyValues.TryGetPropertyValue(PropertyNames.Operator, out string searchStringOperator))
-                return null;
-
-            var (bindingSource, properties) = await GetVariablePropertiesFromBindingSource(props
-                                                                    , scriptBlock).ConfigureAwait(false);
-            if (bindingSource == null || properties == null)
-                return null;
-
-            if (!properties.TryGetPropertyValue<bool>(TypeConstants.IsArray, out bool isArray))
-                return null;
-
-            if (!properties.TryGetPropertyValue<bool>(TypeConstants.IsUdtArray, out bool isUdtArray) && !isLocalVariableBlock)
-                return null;
-
-            //blocks such as loop, loopiteration, filesearch returns are still size 1 list, but fails the search
-            //node render property blocks
-            if (bindingSource.GetRefObjectId().ToString() == XrdObjectConstants.LoopBlockGuid
-                || bindingSource.GetRefObjectId().ToString() == XrdObjectConstants.LoopInfo
-                || bindingSource.GetRefObjectId().ToString() == XrdObjectConstants.FileSearchObject
-                || !properties.TryGetValue(TypeConstants.ParentId, out PropertyInfo parentId))
-                return null;
-
-            ErrorInfo critiqueToReturn;
-            switch (searchStringOperator)
-            {
-                case OperatorsAndSubTypes.Contains:
-                    //For string contains, allow only variables and loop
-                    //isarray and data type "string" is only validated here
-                    if (properties.TryGetPropertyValue<String>(TypeConstants.DataType, out string dataType))
-                    {
-                        // Contains compares the data type exactly and case-sensitively, while
-                        // Matches uses a case-insensitive comparison.
-                        if (dataType != PrimitiveDataTypes.String)
-                        {
-                            critiqueToReturn = new ErrorInfo {
-                                ErrorLevel = ErrorLevel.ERROR,
-                                ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE,
-                                Metadata = new() { ["Parameters"] = XrdTextConstants.StringParent }
-                            };
-                            break;
-                        }
-
-                        //can be either the entire array or the array element
-                        if ((!isAll && (!isArray || IsArrayElement(parentId, bindingSource, isUdtArray)))
-                                || (isAll && !isArray))
-                        {
-                            critiqueToReturn = new ErrorInfo {
-                                ErrorLevel = ErrorLevel.ERROR,
-                                ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE,
-                                Metadata = new() { ["Parameters"] = XrdTextConstants.StringParent }
-                            };
-
-                        }
-                        else
-                            critiqueToReturn = null;
-                    }
-                    else
-                    {
-                        critiqueToReturn = null;
-                    }
-                    break;
-                case OperatorsAndSubTypes.Matches:
-                    //Allowed types - string, signatures, fingerprints
-                    //For string contains, allow only variables and loop
-                    if (properties.TryGetPropertyValue<String>(TypeConstants.DataType, out string dataType1))
-                    {
-                        // Matches accepts string, signature and fingerprint data types, compared
-                        // case-insensitively.
-                        if (!dataType1.Equals(PrimitiveDataTypes.String, StringComparison.OrdinalIgnoreCase)
-                            && !dataType1.Equals(SignatureConstants.Signature, StringComparison.OrdinalIgnoreCase)
-                            && !dataType1.Equals(SignatureConstants.Fingerprint, StringComparison.OrdinalIgnoreCase))
-                        {
-                            critiqueToReturn = new ErrorInfo {
-                                ErrorLevel = ErrorLevel.ERROR,
-                                ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE,
-                                Metadata = new() { ["Parameters"] = XrdTextConstants.StringSignatureFingerPrintParent }
-                            };
-                            break;
-                        }
-
-                        //For string matches, allow only variables and loop
-                        //can be either the entire array or the array element                            
-                        if ((!isAll && (!isArray || IsArrayElement(parentId, bindingSource, isUdtArray)))
-                                || (isAll && !isArray))
-                        {
-                            critiqueToReturn = new ErrorInfo {
-                                ErrorLevel = ErrorLevel.ERROR,
-                                ErrorMessageKey = ModuleConstants.BUILD_ERROR_MESSAGE_INVALIDTYPE,
-                                Metadata = new() { ["Parameters"] = XrdTextConstants.StringSignatureFingerPrintParent }
-                            };
-
-                        }
-                        else
-                            critiqueToReturn = null;
-                    }
-                    else
-                    {
-                        critiqueToReturn = null;
-                    }
-                    break;
-                default:
-                    critiqueToReturn = null;
-                    break;
-            }
-
-            return critiqueToReturn;
         }
     }
 }

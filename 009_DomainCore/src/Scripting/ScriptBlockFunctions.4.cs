@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Domain.Core.BindingSystem;
 using Domain.Core.CodeGeneration;
 using Domain.Core.Common;
-using Domain.Core.ExpressionEditingSystem.Validation;
 using Domain.Core.Intellisense;
 using Domain.Core.Intellisense.Internals;
 using Domain.Core.LanguageSystem;
@@ -16,8 +15,6 @@ using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
 using BindingValue = Domain.Core.PropertySystem.BindingValue;
-using ColumnTypeOfVariable = Domain.Core.Common.ColumnTypeOfVariable;
-using static Domain.Core.LanguageSystem.MultiLingualHelper;
 
 
 #endregion
@@ -271,13 +268,17 @@ namespace Domain.Core.Scripting
 
 			// Type resolution may call the script service, and ConfigureAwait(false) avoids
 			// capturing the editor's synchronization context.
-			TypeValidationResult dataTypeError = await GetScriptBlockTypeWithErrorInfoAsync( block, props, props.ValidationContext.ScreenId ).ConfigureAwait( false );
-			if( dataTypeError?.ErrorInformation != null )
+			if( !props.PropertyValues.TryGetPropertyValue( "ScreenId", out Guid screenId ) )
 			{
-				return dataTypeError.ErrorInformation;
+				return null;
+			}
+			TypeValidationResult dataTypeError = await GetScriptBlockTypeWithErrorInfoAsync( block, props, screenId ).ConfigureAwait( false );
+			if( dataTypeError?.ErrorInfo != null )
+			{
+				return dataTypeError.ErrorInfo;
 			}
 
-			bool isValidDataType = dataTypeError?.DataType?.Equals( VariableTypes.Any.ToString(), StringComparison.OrdinalIgnoreCase ) == true;
+			bool isValidDataType = dataTypeError?.DisplayName?.Equals( VariableTypes.Any.ToString(), StringComparison.OrdinalIgnoreCase ) == true;
 			if( isValidDataType )
 			{
 				// No error will be returned for any type
@@ -460,11 +461,11 @@ namespace Domain.Core.Scripting
 				case "Constant":
 					return GetConstantTypeWithErrorInfo( scriptBlock );
 				case "Variable":
-					return await GetVariableOrLocalVariableTypeWithErrorInfoAsync( scriptBlock, props, "DataType" ).ConfigureAwait( false );
+					return await ValidatePropertyInfoType( scriptBlock, props, "DataType" ).ConfigureAwait( false );
 				case "LocalVariable":
-					return await GetVariableOrLocalVariableTypeWithErrorInfoAsync( scriptBlock, props, "DataType" ).ConfigureAwait( false );
+					return await ValidatePropertyInfoType( scriptBlock, props, "DataType" ).ConfigureAwait( false );
 				case "Recipe":
-					return await GetRecipeTypeWithErrorInfoAsync( scriptBlock, props, "VariableType" ).ConfigureAwait( false );
+					return await ValidatePropertyInfoType( scriptBlock, props, "VariableType" ).ConfigureAwait( false );
 				case "LanguageTextId":
 					return new( VariableTypes.String.ToString(), PrimitiveType.UserDefinedString, null );
 				default:
@@ -529,112 +530,6 @@ namespace Domain.Core.Scripting
 			return new( PropertyTypeMapper.ToDisplayName( primitiveType ), primitiveType, null );
 		}
 
-		private static async Task<TypeValidationResult> GetVariableOrLocalVariableTypeWithErrorInfoAsync( ScriptBlock scriptBlock, FunctionParameter props, string objectPropertyName )
-		{
-			if( !scriptBlock.TryGetValue<BindingValue>( "VariableName", out BindingValue bind ) || bind.IsUndefined )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-			BindingSource variableBindingSource = BindingValidationHelper.TryGetPrimarySource( bind, out bool isValid );
-
-			if( variableBindingSource == null )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-
-			// A LocalVariable block bound to a global Variable is the only case in this method
-			// that raises an error.
-			if( scriptBlock.ScriptTypeName == "LocalVariable" && variableBindingSource.ObjectType == ObjectType.Variable)
-			{
-				return new( null, PrimitiveType.Undefined, new ErrorInfo()
-				{
-					ErrorLevel = ErrorLevel.Error,
-					ErrorMessageKey = "BUILD_ERROR_MESSAGE_INVALID_LOCAL_VARIABLE"
-				} );
-			}
-
-			PropertyInfoCollection propertyInfos = await props.ValidationContext.ServiceFactory
-				.GetService<IScriptService>( props.ValidationContext.StoreInfo, props.ValidationContext.ScreenId )
-				.GetScriptObjectDefaultPropertyValuesAsync( variableBindingSource.ObjectId, ObjectType.Variable, CancellationToken.None ).ConfigureAwait( false );
-
-			if( propertyInfos == null || !propertyInfos.TryGetValue( objectPropertyName, out PropertyInfo dataTypeProperty ) )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-
-			// Guid.Parse throws when the stored DataType value is not a GUID, and Value.ToString
-			// throws when the value is null. Only a missing key is guarded above.
-			var variable = await props.ValidationContext.ServiceFactory.GetService<IScriptService>( props.ValidationContext.StoreInfo, props.ValidationContext.ScreenId )
-				.GetVariableTypeAsync( Guid.Parse( dataTypeProperty.Value.ToString() ), CancellationToken.None ).ConfigureAwait( false );
-
-			if( variable == null )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-
-			string typeName = variable.DataType;
-			// Non-UDT arrays are reported under the Array type name, while the primitive type
-			// still comes from the variable itself.
-			if( variable.IsArray && variable.ColumnType == ColumnTypeOfVariable.NonUDT )
-			{
-				typeName = VariableTypes.Array.ToString();
-			}
-
-			PrimitiveType varPrimitiveType = PropertyTypeMapper.ToPrimitiveType( variable );
-
-			return new( typeName, varPrimitiveType, null );
-		}
-
-		private static async Task<TypeValidationResult> GetRecipeTypeWithErrorInfoAsync( ScriptBlock scriptBlock, FunctionParameter props, string objectPropertyName )
-		{
-			if( !scriptBlock.TryGetValue<BindingValue>( "RecipeColumn", out BindingValue bind ) || bind.IsUndefined )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-			BindingSource recipeColumnBindingSource = BindingValidationHelper.TryGetPrimarySource( bind, out bool isValid );
-
-			// The recipe column is identified by a GUID stored as the source's property path. Any
-			// other text yields Undefined.
-			if( recipeColumnBindingSource == null || !Guid.TryParse( recipeColumnBindingSource.PropertyFullName, out Guid columnId ) )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-
-			PropertyInfoCollection propertyInfos = await props.ValidationContext.ServiceFactory
-				.GetService<IScriptService>( props.ValidationContext.StoreInfo, props.ValidationContext.ScreenId )
-				.GetScriptObjectDefaultPropertyValuesAsync( recipeColumnBindingSource.ObjectId, ObjectType.Recipe, CancellationToken.None ).ConfigureAwait( false );
-
-			if( propertyInfos == null || !propertyInfos.TryGetValue( objectPropertyName, out PropertyInfo dataTypeProperty ) )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-
-			var variable = await props.ValidationContext.ServiceFactory.GetService<IScriptService>( props.ValidationContext.StoreInfo, props.ValidationContext.ScreenId )
-				.GetVariableTypeAsync( Guid.Parse( dataTypeProperty.Value.ToString() ), CancellationToken.None )
-				.ConfigureAwait( false );
-
-			if( variable == null )
-			{
-				return new( null, PrimitiveType.Undefined, null );
-			}
-
-			// The per-column setting is looked up under a key of the form
-			// "Column_{id}.VariableType", with an empty string as the default.
-			var icolumnPropertyInfo = propertyInfos.GetValue( $"Column_{columnId}.{objectPropertyName}", string.Empty );
-
-			if( !icolumnPropertyInfo.IsRowHeader() && variable.IsArray && variable.ColumnType == ColumnTypeOfVariable.NonUDT )
-			{
-				// This sets DataType on the returned variable object itself, and only the
-				// row-header flag stops a non-UDT array from being treated as Array.
-				variable.DataType = VariableTypes.Array.ToString();
-			}
-			PrimitiveType varPrimitiveType = PropertyTypeMapper.ToPrimitiveType( variable, icolumnPropertyInfo.IsRowHeader() );
-			string name = PropertyTypeMapper.ToDisplayName( varPrimitiveType );
-
-			return new( name, varPrimitiveType, null );
-
-		}
-
 		private static async Task<TypeValidationResult> GetLogicBlockTypeAsync( ScriptBlock scriptBlock, FunctionParameter props, IScriptService scriptService, Guid screenId )
 		{
 			return scriptBlock.ScriptTypeName switch
@@ -681,13 +576,13 @@ namespace Domain.Core.Scripting
 
 			var leftOperandType = await GetScriptBlockTypeWithErrorInfoAsync( leftOperandBlock, props, screenId ).ConfigureAwait( false );
 
-			if( leftOperandType?.ErrorInformation != null )
+			if( leftOperandType?.ErrorInfo != null )
 			{
 				return leftOperandType;
 			}
 
 			var rightOperandType = await GetScriptBlockTypeWithErrorInfoAsync( rightOperandBlock, props, screenId ).ConfigureAwait( false );
-			if( rightOperandType?.ErrorInformation != null )
+			if( rightOperandType?.ErrorInfo != null )
 			{
 				return rightOperandType;
 			}
@@ -704,15 +599,15 @@ namespace Domain.Core.Scripting
 			// with Float gives Float.
 			if( leftOperandType.PrimitiveType == PrimitiveType.Undefined )
 			{
-				blockType = rightOperandType.DataType;
+				blockType = rightOperandType.DisplayName;
 			}
 			else if( rightOperandType.PrimitiveType == PrimitiveType.Undefined )
 			{
-				blockType = leftOperandType.DataType;
+				blockType = leftOperandType.DisplayName;
 			}
 			else
 			{
-				blockType = PropertyTypeMapper.ToPrimitiveType( leftOperandType.DataType ) < PropertyTypeMapper.ToPrimitiveType( rightOperandType.DataType ) ? rightOperandType.DataType : leftOperandType.DataType;
+				blockType = PropertyTypeMapper.ConvertVariableTypeToPrimitiveType( leftOperandType.DisplayName ) < PropertyTypeMapper.ConvertVariableTypeToPrimitiveType( rightOperandType.DisplayName ) ? rightOperandType.DisplayName : leftOperandType.DisplayName;
 			}
 
 			switch( blockType )
@@ -745,10 +640,44 @@ namespace Domain.Core.Scripting
 				ErrorMessageKey = "BUILD_ERROR_MESSAGE_INVALID_MATH_OPERATION",
 				Metadata = new Dictionary<string, object>()
 				{
-					{  "LeftOperandType", MultiLingualHelper.GetMultiLingualText(leftOperandType.DataType) },
-					{ "RightOperandType", MultiLingualHelper.GetMultiLingualText(rightOperandType.DataType) }
+					{  "LeftOperandType", MultiLingualHelper.GetMultiLingualText(leftOperandType.DisplayName) },
+					{ "RightOperandType", MultiLingualHelper.GetMultiLingualText(rightOperandType.DisplayName) }
 				}
 			} );
+		}
+
+		/// <summary>
+		/// Type names an operand accepts in a math block. An operand of type Any, or one whose type
+		/// cannot be worked out yet, accepts every type; a numeric operand accepts every numeric
+		/// type, so integers and floats mix; any other operand accepts only its own type.
+		/// </summary>
+		private static async Task<List<string>> GetPrimitiveTypesToVerifyAnyTypeAsync( ScriptBlock operandBlock, FunctionParameter props, IScriptService scriptService, Guid screenId )
+		{
+			var operandType = await GetScriptBlockTypeWithErrorInfoAsync( operandBlock, props, screenId ).ConfigureAwait( false );
+			string[] allTypeNames = Enum.GetNames( typeof( VariableTypes ) );
+
+			if( operandType?.DisplayName == null || operandType.DisplayName.Equals( VariableTypes.Any.ToString(), StringComparison.OrdinalIgnoreCase ) )
+			{
+				return allTypeNames.ToList();
+			}
+
+			if( IsNumericTypeName( operandType.DisplayName ) )
+			{
+				return allTypeNames.Where( IsNumericTypeName ).ToList();
+			}
+
+			return new List<string> { operandType.DisplayName };
+		}
+
+		/// <summary>
+		/// Type names are matched case-insensitively, so "Int" and "INT" are both numeric.
+		/// </summary>
+		private static bool IsNumericTypeName( string typeName )
+		{
+			string upperName = typeName.ToUpperInvariant();
+			return PropertyTypeMapper.IsNumericType( upperName )
+				|| upperName == PropertyTypeMapper.Float
+				|| upperName == nameof( VariableTypes.Double ).ToUpperInvariant();
 		}
 
 		/// <summary>

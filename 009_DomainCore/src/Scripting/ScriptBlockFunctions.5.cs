@@ -142,7 +142,7 @@ namespace Domain.Core.Scripting
 
         private sealed class TypeValidationResult
         {
-            internal TypeValidationResult(string displayName, PrimitiveType primitiveType, ErrorInfo errorInfo)
+            internal TypeValidationResult(string displayName = null, PrimitiveType primitiveType = PrimitiveType.Undefined, ErrorInfo errorInfo = null)
             {
                 DisplayName = displayName;
                 PrimitiveType = primitiveType;
@@ -266,14 +266,13 @@ namespace Domain.Core.Scripting
         /// </summary>
         private static async Task<TypeValidationResult> GetGlobalVariableBlockType(ScriptBlock scriptBlock, FunctionParameter props, string objectPropertyName)
         {
-            var scriptBlockSourcePropertyName = scriptBlock.ScriptTypeName.GetValueBlockSourcePropertyName();
+            var scriptBlockSourcePropertyName = CodeGeneratorHelper.GetValueBlockSourcePropertyName(scriptBlock.ScriptTypeName);
             if (!scriptBlock.TryGetValue(scriptBlockSourcePropertyName, out BindingValue dataBindingValue) || dataBindingValue.IsUndefined)
             {
                 return new TypeValidationResult(null, PrimitiveType.NONETYPE, null);
             }
 
-            var primaryBindingSource = dataBindingValue.TryGetPrimarySource(
-                out bool _);
+            var primaryBindingSource = BindingValidationHelper.TryGetPrimarySource(dataBindingValue, out bool _);
             if (primaryBindingSource?.ObjectId == null)
             {
                 return new TypeValidationResult(null, PrimitiveType.NONETYPE, null);
@@ -302,7 +301,7 @@ namespace Domain.Core.Scripting
                 {
                     return new TypeValidationResult(null, PrimitiveType.NONETYPE, null);
                 }
-                var primitiveTypeInner = (variableType.ConvertVariableTypeToPrimitiveType());
+                var primitiveTypeInner = PropertyTypeMapper.ConvertVariableTypeToPrimitiveType(variableType);
                 return new TypeValidationResult(variableType, primitiveTypeInner, null);
             }
 

@@ -4,20 +4,10 @@ using Domain.Core.CodeGeneration;
 using Domain.Core.BindingSystem;
 using Domain.Core.ValidationSystem;
 using Domain.Core.PropertySystem;
-using Domain.Core.ValidationSystem.BindingParticipantValidation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Domain.Core.ValidationSystem.ArrayValidation;
-using Domain.Core.ValidationSystem.StringValidation;
-using Domain.Core.ValidationSystem.TimeSpanValidation;
-using Domain.Core.ValidationSystem.TimeValueValidation;
-using Domain.Core.ValidationSystem.AssignVariableValidation;
-using Domain.Core.ValidationSystem.SwitchValidation;
-using Domain.Core.ValidationSystem.BrushValidation;
-using Domain.Core.ValidationSystem.ConvertValidation;
-using Domain.Core.ValidationSystem.BindingValueValidation;
 namespace Domain.Core.Scripting
 {
     public static partial class ScriptBlockFunctions
@@ -172,20 +162,6 @@ namespace Domain.Core.Scripting
             }
         }
 
-        private class TypeValidationResult
-        {
-            public string Type { get; set; }
-            public PrimitiveType PrimitiveType { get; set; }
-            public ErrorInfo ErrorInfo { get; set; }
-
-            public TypeValidationResult(string type = null, PrimitiveType primitiveType = PrimitiveType.Undefined, ErrorInfo errorInfo = null)
-            {
-                Type = type;
-                PrimitiveType = primitiveType;
-                ErrorInfo = errorInfo;
-            }
-        }
-
         /// <summary>
         /// Both the validated source and the Target connector must be script blocks; array and
         /// object property failures short-circuit, while struct and type mismatches are collected
@@ -196,7 +172,7 @@ namespace Domain.Core.Scripting
             var sourcePropertyName = props.PropertyToBeValidated.PropertyFullName;
 
             if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(sourcePropertyName, out var source)
-                || !props.PropertyValues.TryGetPropertyValue<ScriptBlock>(nameof(BindingValuePropertyConnector.Target), out var target))
+                || !props.PropertyValues.TryGetPropertyValue<ScriptBlock>("Target", out var target))
             {
                 return new ErrorInfo
                 {
@@ -222,7 +198,7 @@ namespace Domain.Core.Scripting
             var validationErrorMessages = new List<ErrorInfo>();
             // Without a ScreenId the mismatch checks cannot resolve types, so validation ends
             // without errors.
-            if (!props.PropertyValues.TryGetPropertyValue(nameof(BindingValuePropertyConnector.ScreenId), out Guid screenId))
+            if (!props.PropertyValues.TryGetPropertyValue("ScreenId", out Guid screenId))
             {
                 return null;
             }
@@ -230,7 +206,7 @@ namespace Domain.Core.Scripting
             var structMismatchInfo = await ValidateStructTypeMismatchAsync(
                 props: props,
                 scriptBlock: source,
-                targetBlock: target,
+                targetScriptBlock: target,
                 screenId).ConfigureAwait(false);
 
             if (structMismatchInfo != null)
@@ -240,8 +216,8 @@ namespace Domain.Core.Scripting
 
             var typeMismatchInfo = await ValidateTargetAndSourceTypeMismatchAsync(
                 props: props,
-                scriptBlock: source,
-                targetBlock: target,
+                targetScriptBlock: target,
+                sourceScriptBlock: source,
                 screenId).ConfigureAwait(false);
 
             if (typeMismatchInfo != null)
@@ -323,7 +299,7 @@ namespace Domain.Core.Scripting
 
             // A missing brush Type is reported as not Solid.
             if (!propCollection.TryGetPropertyValue<int>($"{color2PrimarySource.PropertyFullName}.Type", out var brushType)
-                || brushType != (int)BrushTypeEnum.Solid)
+                || brushType != (int)BrushType.Solid)
             {
                 return new ErrorInfo
                 {

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.MetadataManagementSystem;
-using Domain.Core.ParameterisationSystem;
 using Domain.Core.ValidationSystem;
 
 namespace Domain.Core.Scripting;
@@ -173,7 +171,7 @@ public static partial class ScriptBlockFunctions
         // reported in that case.
         if (conditionBlockFull && rightOperatorString != "==")
         {
-            var warningErrorInfos = await ValidateConditionObject(
+            var warningErrorInfos = await ValidateConditionSide(
                     props,
                     conditionScriptBlock,
                     conditionObjectTypeValidationResult,
@@ -196,7 +194,7 @@ public static partial class ScriptBlockFunctions
 
 
 
-        var rightErrorInfos = await ValidateConditionObject(props, conditionScriptBlock,
+        var rightErrorInfos = await ValidateConditionSide(props, conditionScriptBlock,
                 conditionObjectTypeValidationResult, rightOperatorString,
                 rightObjectBlock, ErrorMessageKey.BUILD_WARNING_MESSAGE_RIGHTOPERATOR_BLANK,
                 ErrorMessageKey.BUILD_ERROR_MESSAGE_INVALID_RIGHTOPERATORTYPE, screenId)
@@ -213,7 +211,7 @@ public static partial class ScriptBlockFunctions
     /// Checks one side of a condition: operator, then operand type, then type match. The message
     /// keys come from the caller so that left and right report their own side.
     /// </summary>
-    private static async Task<List<ErrorInfo>> ValidateConditionObject(FunctionParameter props,
+    private static async Task<List<ErrorInfo>> ValidateConditionSide(FunctionParameter props,
         ScriptBlock conditionScriptBlock, TypeValidationResult conditionObjectTypeValidationResult,
         string operatorString, ScriptBlock operandBlock, string warningMessageKey, string errorMessageKey, Guid screenId)
     {
@@ -275,7 +273,7 @@ public static partial class ScriptBlockFunctions
             return null;
         }
 
-        if (bindingSource.ObjectType != ObjectType.IfBlock)
+        if (bindingSource.ObjectType != ObjectType.GraphicObject)
         {
             return new ErrorInfo
             {
@@ -316,7 +314,7 @@ public static partial class ScriptBlockFunctions
             return null;
         }
 
-        if (bindingSource.ObjectType != ObjectType.IfBlock)
+        if (bindingSource.ObjectType != ObjectType.GraphicObject)
         {
             return new ErrorInfo
             {

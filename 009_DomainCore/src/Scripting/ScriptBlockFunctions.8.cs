@@ -6,7 +6,6 @@ using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
-using Domain.Core.WorkSpaceSystem;
 using Newtonsoft.Json;
 
 namespace Domain.Core.Scripting
@@ -14,7 +13,6 @@ namespace Domain.Core.Scripting
     /// <summary>
     /// ScriptBlock validation functions for Rapid Blocks
     /// </summary>
-    [CustomFunctionProvider(false)]
     public static partial class ScriptBlockFunctions
     {
         /// <summary>

@@ -2,66 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Domain.Core.Common;
-using Domain.Core.Interfaces;
-using Domain.Core.UtilityMethods;
 using Domain.Core.ValidationSystem;
 
 namespace Domain.Core.Scripting
 {
     public static partial class ScriptBlockFunctions
     {
-        /// <summary>
-        /// Returns an ErrorInfo or null rather than throwing, so the framework uses the returned
-        /// value as the validation result.
-        /// </summary>
-        [CustomFunction(customErrorHandlingRequired: true)]
-        public static async Task<object> ValidateObjectProperty(FunctionParameter props)
-        {
-            var propertyFullName = props.PropertyToBeValidated.PropertyFullName;
-
-            if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var scriptBlock))
-            {
-                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
-            }
-
-            // A WarningAsError from the connected-block check ends validation here, so type
-            // lookups never run on a block that failed it.
-            var connectedScriptBlockError = ValidateObjectProperty(scriptBlock);
-            if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
-            {
-                return connectedScriptBlockError;
-            }
-
-            // Without a ScreenId the type cannot be resolved, so the property passes with no
-            // error.
-            if (!props.PropertyValues.TryGetPropertyValue<Guid>("ScreenId", out var screenId))
-            {
-                return null;
-            }
-
-            var isTypeMismatch = await GetScriptBlockTypeWithErrorInfoAsync(scriptBlock, props, screenId).ConfigureAwait(false);
-            if (isTypeMismatch.ErrorInfo?.ErrorLevel == ErrorLevel.WarningAsError)
-            {
-                return isTypeMismatch.ErrorInfo;
-            }
-
-            // A None type is reported as its own error before the UDT check, so it never shows up
-            // as a generic invalid type.
-            if (isTypeMismatch.PrimitiveType == PrimitiveType.None)
-            {
-                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNoneTypeNotAllowed };
-            }
-
-            // Only UDT is accepted here, and the error names UDT as the expected type in its
-            // Parameters metadata.
-            if (isTypeMismatch.PrimitiveType != PrimitiveType.UDT)
-            {
-                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageInvalidType, Metadata = new System.Collections.Generic.Dictionary<string, object> { { "Parameters", PrimitiveType.UDT.ToString() } } };
-            }
-
-            return ValidateReadOnlyPropertyForSource(scriptBlock);
-        }
-
         [CustomFunction(customErrorHandlingRequired: true)]
         public static async Task<object> ValidateSourceTargetTypeMatch(FunctionParameter props)
         {
@@ -69,7 +15,7 @@ namespace Domain.Core.Scripting
             // reported as a block that is not connected.
             if (props.Args == null || props.Args.Length == 0)
             {
-                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = LocalizationTexts.ChildBlockNotConnectedError };
             }
 
             var propertyFullName = props.PropertyToBeValidated.PropertyFullName;
@@ -78,7 +24,7 @@ namespace Domain.Core.Scripting
             if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var targetScriptBlock) ||
                 !props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyName, out var sourceScriptBlock))
             {
-                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = LocalizationTexts.ChildBlockNotConnectedError };
             }
 
             // The target must pass both the connected check and the read-only source check before
@@ -152,7 +98,7 @@ namespace Domain.Core.Scripting
 
             if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var scriptBlock))
             {
-                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = ErrorMessageKeys.BuildErrorMessageNotConnectedChild };
+                return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = LocalizationTexts.ChildBlockNotConnectedError };
             }
 
             var connectedScriptBlockError = ValidateObjectProperty(scriptBlock);

@@ -4,14 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.ConfigurationSystem;
-using Domain.Core.ConfigurationSystem.System;
-using Domain.Core.Diagram;
 using Domain.Core.PropertySystem;
-using Domain.Core.ScriptingSystem;
 using Domain.Core.ValidationSystem;
-using Domain.Core.ValidationSystem.Functions;
-using Domain.Core.ValidationSystem.Utility;
 
 namespace Domain.Core.Scripting
 {
@@ -103,7 +97,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateIfObjectSupportsHoverInternalAsync(props);
+            return ValidateIfBlockUsedInCondition(props);
         }
 
         /// <summary>
@@ -120,7 +114,7 @@ namespace Domain.Core.Scripting
 
             // The trigger-connection check runs only when the object is supported, so at most one
             // error is reported.
-            var result = await ValidateIfObjectSupportedAsync(props).ConfigureAwait(false);
+            var result = await ValidateIfBlockNotSupported(props).ConfigureAwait(false);
 
             if (result != null)
             {
@@ -193,7 +187,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateConditionTriggerInternalAsync(props);
+            return ValidateConditionTrigger(props);
         }
 
         /// <summary>
@@ -243,7 +237,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateSourceAssignmentBlockInternalAsync(props);
+            return ValidateBlockType(props, false);
         }
 
 
@@ -290,7 +284,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateSearchStringPropertyInternalAsync(props);
+            return ValidateCondition_1(props);
         }
 
         /// <summary>
@@ -305,7 +299,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateSearchResultPropertyInternalAsync(props);
+            return ValidateExpression_2(props);
         }
 
         /// <summary>
@@ -321,7 +315,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateSearchStringArrayPropertyInternalAsync(props);
+            return ValidateExpression_1(props);
         }
 
         /// <summary>
@@ -337,7 +331,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateArrayOperatorTargetPropertyInternalAsync(props);
+            return ValidateArrayOperatorArrayType(props);
         }
 
         /// <summary>
@@ -385,7 +379,7 @@ namespace Domain.Core.Scripting
             {
                 var errorMetadata = new Dictionary<string, object>
                 {
-                    { nameof(BindingParticipant.Parameters), new List<string> { subType } }
+                    { ValidationConstants.MetadataParameters, new List<string> { subType } }
                 };
                 return new ErrorInfo
                 {
@@ -503,7 +497,7 @@ namespace Domain.Core.Scripting
             {
                 var errorMetadata = new Dictionary<string, object>
                 {
-                    { nameof(BindingParticipant.Parameters), new List<string> { subType } }
+                    { ValidationConstants.MetadataParameters, new List<string> { subType } }
                 };
                 return new ErrorInfo
                 {
@@ -591,7 +585,7 @@ namespace Domain.Core.Scripting
 
             // The equipment's properties come from the validation cache. A missing entry or a
             // missing InternalName leaves the block unflagged instead of raising an error.
-            var properties = await props.ValidationContext.Cache.GetPropertiesAsync(Common.ObjectType.Equipment, objectId.Value)
+            var properties = await props.ValidationContext.Cache.GetPropertiesAsync(Common.ObjectType.Equipment, objectId.Value, primarySource.ScreenId)
                 .ConfigureAwait(false);
 
             if (properties == null)
@@ -743,7 +737,7 @@ namespace Domain.Core.Scripting
                     ErrorMessageKey = "BUILD_WARNING_MESSAGE_LAUNCH_APPLICATION",
                     Metadata = new Dictionary<string, object>
                     {
-                        { nameof(BindingParticipant.Parameters), new List<string>() { commandLineParams, objectExePath } }
+                        { ValidationConstants.MetadataParameters, new List<string>() { commandLineParams, objectExePath } }
                     }
                 };
             }

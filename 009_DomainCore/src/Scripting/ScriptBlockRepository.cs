@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
+using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.ScreenDesign.Internals;
 using Domain.Core.Serialization;

@@ -92,6 +92,7 @@ namespace Domain.Core.Scripting
                 block.SubType,
                 block.UniqueId,
                 block.GetDisplayName(),
+                parentIds: null,
                 screenId: _screenId);
         }
 
@@ -126,6 +127,7 @@ namespace Domain.Core.Scripting
                     block.SubType,
                     block.UniqueId,
                     block.GetDisplayName(),
+                    parentIds: null,
                     screenId: ScreenId);
             }
 

@@ -63,7 +63,7 @@ namespace Domain.Core.Scripting
             if (!ValidateIfBlockConnected(allPropertyValues))
             {
                 bool isRootBlock = allPropertyValues.GetPropertyValueOrDefault<bool>("IsRootBlock", false);
-                return isRootBlock ? new[] { new ErrorInfo { ErrorLevel = ErrorLevel.Warning, ErrorMessageKey = ErrorMessageKeys.BuildWarningMessageNotConnected } } : Array.Empty<ErrorInfo>();
+                return isRootBlock ? new[] { new ErrorInfo { ErrorLevel = ErrorLevel.Warning, ErrorMessageKey = LocalizationTexts.BlockNotConnectedToActionWarning } } : Array.Empty<ErrorInfo>();
             }
 
             // A connected block must carry a SubType, and a missing one throws instead of passing.
@@ -81,12 +81,12 @@ namespace Domain.Core.Scripting
                     return ValidateBasedOnTargetOsType(targetPropertyInfoCollection, "MouseOver", "Linux", _unsupportedTriggerErrorKey);
                 case "MouseRightClick":
                     return ValidateBasedOnTargetOsType(targetPropertyInfoCollection, "MouseRightClick", "Linux", _unsupportedTriggerErrorKey);
-                case ScriptConstants.Talviza:
+                case BlockNames.Operation.Talviza:
                     // This operation is blocked on the "Window" OS, which includes an iPC target
                     // with an empty OS value.
-                    return ValidateBasedOnTargetOsType(targetPropertyInfoCollection, ScriptConstants.Talviza, "Window", _unsupportedOperationErrorKey);
-                case ScriptConstants.PerformLocalStorageOperation:
-                    return ValidateBasedOnTargetType(targetPropertyInfoCollection, ScriptConstants.PerformLocalStorageOperation, _unsupportedOperationErrorKey);
+                    return ValidateBasedOnTargetOsType(targetPropertyInfoCollection, BlockNames.Operation.Talviza, "Window", _unsupportedOperationErrorKey);
+                case BlockNames.Operation.PerformLocalStorageOperation:
+                    return ValidateBasedOnTargetType(targetPropertyInfoCollection, BlockNames.Operation.PerformLocalStorageOperation, _unsupportedOperationErrorKey);
             }
 
             return Array.Empty<ErrorInfo>();

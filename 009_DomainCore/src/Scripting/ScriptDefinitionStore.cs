@@ -124,7 +124,7 @@ namespace Domain.Core.Scripting
             // Property definitions are looked up under the joined type and name, for example
             // Trigger and the file name, so they follow the same key as the dictionary.
             definition.Properties = _propertyDefinitionStore.GetPropertyDefinitions(ObjectType.ScriptBlockDefinition,
-                new[] { scriptType.ToString(), name }.JoinPropertyNames());
+                PropertyExtensions.JoinPropertyNames(scriptType.ToString(), name));
             // Freezing happens last, after Properties is assigned.
             definition.Freeze();
             return definition;
@@ -179,15 +179,15 @@ namespace Domain.Core.Scripting
                     switch (position)
                     {
                         case ConnectionPointPosition.Left:
-                            existingValue.Add(new ConnectionPoint(position, isSource: true));
+                            existingValue.Add(new ConnectionPoint(position, inward: true));
                             break;
 
                         case ConnectionPointPosition.Top:
                         case ConnectionPointPosition.Unknown:
-                            existingValue.Add(new ConnectionPoint(position, isSource: false));
+                            existingValue.Add(new ConnectionPoint(position, inward: false));
                             break;
                         default:
-                            existingValue.Add(new ConnectionPoint(position, isSource: true));
+                            existingValue.Add(new ConnectionPoint(position, inward: true));
                             break;
                     }
                     continue;

@@ -27,9 +27,9 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
     {
         var converterOptions = new PropertyObjectConverterOptions();
         var scriptBlockConverter = new ScriptBlockValueDeserializationConverter();
-        converterOptions.RegisterPropertyTypeDeserializationConverter(PropertyTypeNames.ScriptBlockType, scriptBlockConverter);
-        converterOptions.RegisterPropertyTypeDeserializationConverter(PropertyTypeNames.AttachedScriptBlockType, scriptBlockConverter);
-        converterOptions.RegisterPropertyTypeDeserializationConverter(PropertyTypeNames.AttachedActionScriptBlockType, scriptBlockConverter);
+        converterOptions.RegisterPropertyTypeDeserializationConverter(PropertyTypes.ScriptBlockType, scriptBlockConverter);
+        converterOptions.RegisterPropertyTypeDeserializationConverter(PropertyTypes.AttachedScriptBlockType, scriptBlockConverter);
+        converterOptions.RegisterPropertyTypeDeserializationConverter(PropertyTypes.AttachedActionScriptBlockType, scriptBlockConverter);
 
         _converter = new DictionaryToPropertyObjectConverter(factory, enumDefinitionStore, converterOptions);
     }
@@ -426,7 +426,7 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
             {
                 if (previousBlock is not null)
                 {
-                    previousBlock.SetValue(BlockTypePropertyNames.ActionsName, convertedBlock.UniqueId);
+                    previousBlock.SetValue(BlockProperties.Actions, convertedBlock.UniqueId);
                 }
 
                 previousBlock = convertedBlock;
@@ -468,11 +468,11 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
         {
             switch (singleValueProperty.Type)
             {
-                case PropertyTypeNames.ScriptBlockType:
-                case PropertyTypeNames.AttachedScriptBlockType:
+                case PropertyTypes.ScriptBlockType:
+                case PropertyTypes.AttachedScriptBlockType:
                     AddBlockAndConnectToParent(section, singleValueProperty, objInfo, options);
                     break;
-                case PropertyTypeNames.AttachedActionScriptBlockType:
+                case PropertyTypes.AttachedActionScriptBlockType:
                     AddActionsAndConnectToParent(section, singleValueProperty, objInfo, options);
                     break;
             }
@@ -523,14 +523,14 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
     {
         // Type and SubType fall back to the option values only when the JSON leaves them empty.
         // This writes into the caller's dictionary.
-        if (!string.IsNullOrEmpty(options.TypeName) && string.IsNullOrEmpty(GetString(objectInfo, PropertyObjectPropertyNames.Type)))
+        if (!string.IsNullOrEmpty(options.TypeName) && string.IsNullOrEmpty(GetString(objectInfo, KnownProperties.TypeProperty)))
         {
-            objectInfo[PropertyObjectPropertyNames.Type] = options.TypeName!;
+            objectInfo[KnownProperties.TypeProperty] = options.TypeName!;
         }
 
-        if (!string.IsNullOrEmpty(options.SubTypeName) && string.IsNullOrEmpty(GetString(objectInfo, PropertyObjectPropertyNames.SubType)))
+        if (!string.IsNullOrEmpty(options.SubTypeName) && string.IsNullOrEmpty(GetString(objectInfo, KnownProperties.SubTypeProperty)))
         {
-            objectInfo[PropertyObjectPropertyNames.SubType] = options.SubTypeName!;
+            objectInfo[KnownProperties.SubTypeProperty] = options.SubTypeName!;
         }
 
         var block = (ScriptBlock)_converter.ConvertToPropertyObject(objectInfo, options, false);
@@ -552,9 +552,9 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
     {
         public bool CanCovert(string typeName)
         {
-            return PropertyTypeNames.ScriptBlockType.Equals(typeName, StringComparison.Ordinal)
-                || PropertyTypeNames.AttachedScriptBlockType.Equals(typeName, StringComparison.Ordinal)
-                || PropertyTypeNames.AttachedActionScriptBlockType.Equals(typeName, StringComparison.Ordinal);
+            return PropertyTypes.ScriptBlockType.Equals(typeName, StringComparison.Ordinal)
+                || PropertyTypes.AttachedScriptBlockType.Equals(typeName, StringComparison.Ordinal)
+                || PropertyTypes.AttachedActionScriptBlockType.Equals(typeName, StringComparison.Ordinal);
         }
 
         public object? Covert(string typeName, object? value)
@@ -596,9 +596,9 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
 
             return propertyType switch
             {
-                PropertyTypeNames.ScriptBlockType => CreateBlockResult(value),
-                PropertyTypeNames.AttachedScriptBlockType => CreateBlockResult(value),
-                PropertyTypeNames.AttachedActionScriptBlockType => CreateActionsResult(propertyObject, propertyName, value),
+                PropertyTypes.ScriptBlockType => CreateBlockResult(value),
+                PropertyTypes.AttachedScriptBlockType => CreateBlockResult(value),
+                PropertyTypes.AttachedActionScriptBlockType => CreateActionsResult(propertyObject, propertyName, value),
                 _ => TransformOtherPropertyValue(propertyObject, propertyName)
             };
         }
@@ -610,7 +610,7 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
             // In text-script mode, indirect bindings on variable blocks are written through a
             // cast-expression conversion. A clone is changed so the block's own value stays
             // untouched.
-            if (scriptTypeName is BlockTypeNames.Variable or BlockTypeNames.LocalVariable && _isTextScriptTransform)
+            if (scriptTypeName is BlockNames.Value.Variable or BlockNames.Value.LocalVariable && _isTextScriptTransform)
             {
                 if (propertyObject.GetValue(propertyName) is BindingValue value && ExpressionHelper.IsIndirectBinding(value))
                 {
@@ -629,7 +629,7 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
                 return null;
             }
 
-            if (block.IsRootBlock())
+            if (block.IsRootBlock)
             {
                 return null;
             }
@@ -665,7 +665,7 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
             var block = (ScriptBlock)propertyObject;
             // The OperationName of SetOperationResult refers to a single block, not a chain, so it
             // is written as that block and not as an action list.
-            if (block.ScriptObjectType == ScriptBlockType.Action && block.ScriptTypeName == BlockTypeNames.SetOperationResult && propertyName == BlockTypePropertyNames.OperationName)
+            if (block.ScriptObjectType == ScriptBlockType.Action && block.ScriptTypeName == BlockNames.Operation.SetOperationResult && propertyName == BlockProperties.Operation)
             {
                 return CreateSetOperationResult(value);
             }
@@ -692,12 +692,12 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
             static bool IsIfOrIfElse(ScriptBlock block)
             {
                 return block.ScriptObjectType == ScriptBlockType.ControlFlow
-                       && (block.ScriptTypeName == BlockTypeNames.If || block.ScriptTypeName == BlockTypeNames.IfElse);
+                       && (block.ScriptTypeName == BlockNames.Logic.If || block.ScriptTypeName == BlockNames.Logic.IfElse);
             }
 
             static bool IsIfOrIfElseStatement(string propertyName)
             {
-                return propertyName == BlockTypePropertyNames.IfActionsName || propertyName == BlockTypePropertyNames.ElseActionsName;
+                return propertyName == BlockProperties.IfActions || propertyName == BlockProperties.ElseActions;
             }
 
             // Statement blocks always expand their attached actions. Other block types only do so

@@ -1818,13 +1818,13 @@ namespace Domain.Core.Scripting
             if (block1.ScriptTypeName == "SetOperationResult" && connectionData.Block1PartName == "Operation")
             {
                 var pointIndex = GetPointIndex(block2, null);
-                return !block2.Connections.HasConnection(pointIndex);
+                return !block2.Connections.HasConnection(pointIndex, null);
             }
 
             if (block2.ScriptTypeName == "SetOperationResult" && connectionData.Block2PartName == "Operation")
             {
                 var pointIndex = GetPointIndex(block1, null);
-                return !block1.Connections.HasConnection(pointIndex);
+                return !block1.Connections.HasConnection(pointIndex, null);
             }
 
             var isConnected = await IsConnectedToSetOperationResultAsync(block1, block2, connectionData).ConfigureAwait(false);
@@ -1999,12 +1999,12 @@ namespace Domain.Core.Scripting
         {
             var sections = (await GetSectionsInternalAsync().ConfigureAwait(false));
             // Sections without a trigger are not checked, so they do not stop the switch.
-            return sections.Select(x => x.Trigger).Where(sectionTrigger => sectionTrigger != null).All(sectionTrigger => ValidateConnectionAndBindings(sections, sectionTrigger, _dependencies.DefinitionStore));
+            return sections.OfType<ScriptSection>().Select(x => x.Trigger).Where(sectionTrigger => sectionTrigger != null).All(sectionTrigger => ValidateConnectionAndBindings(sections, sectionTrigger, _dependencies.DefinitionStore));
         }
 
         public async Task<bool> CanSwitchToBlockModeAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            return (await GetSectionsInternalAsync().ConfigureAwait(false)).All(x =>
+            return (await GetSectionsInternalAsync().ConfigureAwait(false)).OfType<ScriptSection>().All(x =>
                {
                    var extraInfo = x.ExtraInfo;
                    return extraInfo == null || !extraInfo.HasError;

@@ -28,6 +28,9 @@ namespace Domain.Core.SimulationManagement
         private IResourceProviderService _resourceProviderService;
         private readonly IApplicationLanguageState _languageState;
         private readonly IAppEnvService _appEnvService;
+        private readonly IAlarmService _alarmService;
+        private readonly ILoggingService _loggingService;
+        private readonly IRecipeService _recipeService;
 
         private const string SplashDirectionHorizontal = "0";
         private const string SplashDirectionVerticalCounterclockwise = "270";
@@ -224,7 +227,7 @@ namespace Domain.Core.SimulationManagement
 
             // First() throws InvalidOperationException when no RecipeControl exists, so the
             // project must contain at least one.
-            var recipe = (await _recipeService.GetByFilterAsync<RecipeControl>(cancellation: cancellation).ToListAsync(cancellation).ConfigureAwait(false)).First();
+            var recipe = (await _recipeService.GetByFilterAsync<RecipeControl>(cancellationToken: cancellation).ToListAsync(cancellation).ConfigureAwait(false)).First();
 
             var dataLocationsParent = doc.CreateElement("DataLocations");
             allAlarm.TryGetValue<DataLocation>("DataLocation", out var alarmDataLocation);

@@ -13,7 +13,7 @@ namespace Domain.Core.SimulationManagement
         }
 
         /// <summary>
-        /// Only SQLite stores get a simulation service; every other store type yields null, so
+        /// Only project stores get a simulation service; every other store type yields null, so
         /// callers must check the result. The screen id is ignored.
         /// </summary>
         public ISimulationService GetService(StoreInfo storeInfo = null, Guid? screenId = null)
@@ -26,7 +26,7 @@ namespace Domain.Core.SimulationManagement
 
             switch (storeInfo.StoreType)
             {
-                case StoreType.Sqlite:
+                case StoreType.Project:
                     {
                         return this._domainServiceProvider.CreateInstance<SimulationService>();
                     }

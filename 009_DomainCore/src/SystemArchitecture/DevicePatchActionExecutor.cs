@@ -77,7 +77,7 @@ namespace Domain.Core.SystemArchitecture
             // The provider for the object's type must also convert models to property collections;
             // the cast assumes this.
             var provider =
-                _sourceInfoProviderFactory.GetSourceInfoProvider(propertyObject.Type, _storeInfo)
+                _sourceInfoProviderFactory.GetSourceInfoProvider(propertyObject.Type, _storeInfo, null)
                                           .Cast<IModelToPropertyCollectionConverter>();
             var propertyInfoCollection = provider.ConvertToPropertyInfoCollection(propertyObject);
             // The condition checker judges a snapshot of the object's properties taken once here;

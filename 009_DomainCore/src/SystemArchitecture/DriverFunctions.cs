@@ -10,7 +10,7 @@ using Domain.Core.ValidationSystem;
 
 namespace Domain.Core.SystemArchitecture;
 
-[CustomFunctionProvider(useResourceKey: false)]
+[CustomFunctionProvider(false)]
 internal static class DriverFunctions
 {
     [Function(nameof(DriverFunctions), nameof(IsValidSerialType))]

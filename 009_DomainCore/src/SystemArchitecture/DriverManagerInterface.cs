@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using Bellero.Shared.Helpers;
-using Bellero.Shared.Logging.Core;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.VariableManagement;

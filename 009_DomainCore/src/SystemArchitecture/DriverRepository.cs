@@ -91,7 +91,7 @@ namespace Domain.Core.SystemArchitecture
         protected override async Task<ExistingEntityInfo> GetExistingEntityInfoForAddAsync(DbContext dbContext, IList<Driver> models, CancellationToken cancellationToken)
         {
             // Only id, name and order are projected, so the scan does not load full driver rows.
-            var nameRows = dbContext.Set<DriverEntity>().Select(e => new { e.Id, e.Name, e.Order }).AsAsyncEnumerable();
+            var nameRows = dbContext.Set<DriverEntity>().AsQueryable().Select(e => new { e.Id, e.Name, e.Order }).AsAsyncEnumerable();
             var equipmentExistingEntityInfo = await _equipmentRepository.GetExistingEntityInfoForAddPublicAsync(dbContext, cancellationToken).ConfigureAwait(false);
             var driverExistingEntityInfo = new DriverExistingEntityInfo(equipmentExistingEntityInfo);
             await foreach (var entity in nameRows.WithCancellation(cancellationToken).ConfigureAwait(false))

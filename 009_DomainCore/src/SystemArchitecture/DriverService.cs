@@ -433,7 +433,7 @@ namespace Domain.Core.SystemArchitecture
             // All equipment is loaded into memory first, then scanned property by property.
             var equipments = await GetByFilterAsync<Equipment>(x => true).ToListAsync().ConfigureAwait(false);
             // The result is a set, so an address used by several equipments appears once.
-            return await equipments.SelectMany(GetAvailableIpAddressPropertiesAsync).ToHashSetAsync().ConfigureAwait(false);
+            return await equipments.ToAsyncEnumerable().SelectMany(GetAvailableIpAddressPropertiesAsync).ToHashSetAsync().ConfigureAwait(false);
         }
         
         private async IAsyncEnumerable<string> GetAvailableIpAddressPropertiesAsync(Equipment equipment)

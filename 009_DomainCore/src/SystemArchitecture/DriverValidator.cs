@@ -115,7 +115,7 @@ namespace Domain.Core.SystemArchitecture
             {
                 // Falls back to the internal name when no display name is set.
                 string driverDisplayName = allPropertyValues.TryGetPropertyValue("DisplayName", out string driverName) ? driverName : driverInternalName;
-                ErrorInfo driverSupportedPorts = _validationContext.CreateError("ERRORS_NOT_SUPPORT_SPECIFC_DRIVERS", ErrorLevel.Critical, allPropertyValues[nameof(Driver.InternalName)], driverDisplayName);
+                ErrorInfo driverSupportedPorts = _validationContext.CreateError("ERRORS_NOT_SUPPORT_SPECIFC_DRIVERS", ErrorLevel.Critical, allPropertyValues[nameof(Driver.InternalName)], new object[] { driverDisplayName });
                 errors.Add(driverSupportedPorts);
             }
 
@@ -135,7 +135,7 @@ namespace Domain.Core.SystemArchitecture
 
             //Add error
             PropertyInfo propertyInfo = allPropertyValues["PortName"];
-            ErrorInfo unsupportedPortError = _validationContext.CreateError("ERROR_TARGET_NOT_SUPPORT_PORT", ErrorLevel.Critical, propertyInfo, driverPortName);
+            ErrorInfo unsupportedPortError = _validationContext.CreateError("ERROR_TARGET_NOT_SUPPORT_PORT", ErrorLevel.Critical, propertyInfo, new object[] { driverPortName });
             errors.Add(unsupportedPortError);
             return errors;
         }

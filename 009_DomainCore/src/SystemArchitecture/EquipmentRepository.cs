@@ -95,7 +95,7 @@ namespace Domain.Core.SystemArchitecture
                 driverNames = new Dictionary<Guid, string>();
             }
 
-            var existingEntities = dbContext.Set<EquipmentEntity>()
+            var existingEntities = dbContext.Set<EquipmentEntity>().AsQueryable()
                 .Select(e => new { e.Id, e.Name, e.Order })
                 .AsAsyncEnumerable();
             

@@ -48,7 +48,7 @@ namespace Domain.Core.SystemArchitecture
         /// </summary>
         /// <param name="propertyFullName">propertyFullName</param>
         /// <returns>Replaced attribute propertyName</returns>
-        public static string FormatEquipmentPropertyNames(string propertyFullName)
+        public static string FormatEquipmentPropertyNames(this string propertyFullName)
         {
             if (propertyFullName == null)
             {

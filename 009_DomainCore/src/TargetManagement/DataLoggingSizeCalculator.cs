@@ -5,13 +5,11 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared;
-using Bellero.Shared.Constants;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.DataLoggingManagement;
 using Domain.Core.PropertySystem;
-using Domain.Core.Properties.PropertyNames;
 using Domain.Core.VariableManagement;
 
 namespace Domain.Core.TargetManagement

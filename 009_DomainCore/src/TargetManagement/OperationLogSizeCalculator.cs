@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared;
-using Bellero.Shared.AlarmManagement;
-using Bellero.Shared.Constants;
 using Domain.Core.AlarmManagement;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;

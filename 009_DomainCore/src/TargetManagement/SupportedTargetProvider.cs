@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Bellero.Shared;
-using Bellero.Shared.Services;
 
 namespace Domain.Core.TargetManagement;
 

@@ -257,6 +257,16 @@ namespace Domain.Core.TargetManagement
             }
         }
 
+        private static List<string> GetSioType(XNode modelElement, string portName)
+        {
+            // Each feature of the port's module that is marked available gives its serial type,
+            // e.g. "RS232C"; features without IsAvailable, such as Flow and Speed, give none.
+            return modelElement.XPathSelectElements(string.Format(CultureInfo.InvariantCulture, @"Modules/Module[@Name='{0}']/Feature", portName))
+                               .Select(GetSioFeature)
+                               .Where(x => !string.IsNullOrEmpty(x))
+                               .ToList();
+        }
+
         private static IList<string> GetSpeed(XNode modelElement, string portName)
         {
             return GetLimitValues(modelElement.XPathSelectElement(string.Format(CultureInfo.CurrentCulture, @"Modules/Module[@Name='{0}']/Feature[@Name='Speed']", portName)));

@@ -126,7 +126,7 @@ namespace Domain.Core.TargetManagement
             // object's empty series and model, so the runtime defaults apply.
             var target =
                 await
-                    store.GetOrAddAsync(ObjectType.Target,
+                    store.GetOrAddAsync<Target>(ObjectType.Target,
                                   TargetFileName,
                                   obj =>
                                   {
@@ -141,7 +141,7 @@ namespace Domain.Core.TargetManagement
             // outside the store factory callback.
             if (isCreated)
             {
-                await this.GetBindingService().FillBindingValuesAsync(target).ConfigureAwait(false);
+                await ServiceHelper.FillBindingValuesAsync(this.GetBindingService(), target).ConfigureAwait(false);
                 await this.FinalizeTargetCreationAsync(target, true).ConfigureAwait(false);
             }
 
@@ -307,7 +307,7 @@ namespace Domain.Core.TargetManagement
                 await this.UpdateBindingsAndValidateThenPublishAsync(
                               bindingService,
                               new ChangeResult<PropertyObject>(changes),
-                              sharedContext: sharedContext.Current)
+                              null, null, sharedContext.Current, ServiceOperationType.Update)
                           .ConfigureAwait(false);
             }
         }
@@ -319,7 +319,7 @@ namespace Domain.Core.TargetManagement
             // Only a projection of each driver is loaded; each one is added as a modified change
             // so its validation reruns.
             await foreach (var driver in driverService.GetByFilterAsync<Driver, ChangeInfo>(
-                                projection: d => new ChangeInfo(ObjectType.Driver,
+                                null, d => new ChangeInfo(ObjectType.Driver,
                                                                 d.InternalName,
                                                                 d.UniqueId,
                                                                 d.Name))
@@ -372,7 +372,7 @@ namespace Domain.Core.TargetManagement
             // The patch is cloned, so applying it leaves the caller's instance unchanged.
             patch = patch.Clone();
             var target = await this.GetCurrentTargetCoreAsync(true).ConfigureAwait(false);
-            var patchResults = new ChangeResult<Target>(this.StoreInfo);
+            var patchResults = new ChangeResult<Target>(this.StoreInfo, null);
 
             PatchHelper.ApplyPatches(target, patch, () => ChangeInfo.FromPropertyObject(target), patchResults);
             patchResults.Models.Add(target.UniqueId, target);

@@ -306,7 +306,7 @@ namespace Domain.Core.TextScripting
         private static async Task<TextScriptGraphicObjectInfo> GetTextScriptGraphicObjectInfoAsync(BindingSourceInfo bindingSourceInfo, ObjectMetadata sourceMetadata, IValidationContext validationContext)
         {
             var properties = await validationContext.Cache.GetPropertiesAsync(bindingSourceInfo.ObjectType, sourceMetadata.UniqueId, sourceMetadata.ScreenUniqueId).ConfigureAwait(false) ?? PropertyInfoCollection.Empty;
-            if (sourceMetadata.SubType == GraphicSubType.BlockTrend)
+            if (sourceMetadata.SubType == CodeGeneration.GraphicObjects.BlockTrend)
             {
                 // A missing channel count is treated as zero, which gives an empty channel name
                 // list.
@@ -326,7 +326,7 @@ namespace Domain.Core.TextScripting
                 ObjectType = bindingSourceInfo.ObjectType.ToString(),
                 ObjectFullName = bindingSourceInfo.ObjectFullName,
                 ObjectSubType = sourceMetadata.SubType,
-                IsSystem = properties.TryGetPropertyValue(nameof(GraphicObject.IsSystem), out bool isSystem) && isSystem,
+                IsSystem = properties.TryGetPropertyValue(nameof(ScreenDesign.GraphicObject.IsSystem), out bool isSystem) && isSystem,
             };
         }
 
@@ -438,7 +438,7 @@ namespace Domain.Core.TextScripting
             var properties = await validationContext.Cache.GetPropertiesAsync(bindingSourceInfo.ObjectType, sourceMetadata.UniqueId, sourceMetadata.ScreenUniqueId).ConfigureAwait(false) ?? PropertyInfoCollection.Empty;
             // Only a brush Type value of 1 counts as solid; a missing value counts as not solid.
             bool isSolidBrush = properties.TryGetPropertyValue(bindingSourceInfo.PropertyFullName + ".Type", out int type) && type == 1;
-            bool isColorIndex = properties.TryGetPropertyValue(bindingSourceInfo.PropertyFullName + "." + nameof(Domain.Core.PropertySystem.Type.Color) + "." + nameof(ITypeData.ColorIndexEnabled),  out bool colorIndexEnabled) && colorIndexEnabled;
+            bool isColorIndex = properties.TryGetPropertyValue(bindingSourceInfo.PropertyFullName + ".Color.ColorIndexEnabled",  out bool colorIndexEnabled) && colorIndexEnabled;
             return (isSolidBrush, isColorIndex);
         }
 

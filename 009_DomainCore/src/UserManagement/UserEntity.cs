@@ -1,6 +1,4 @@
 using Domain.Core.Internals;
-using Domain.Security;
-using Domain.Security.Enums;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

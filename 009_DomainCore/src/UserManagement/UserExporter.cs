@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared;
-using Bellero.Shared.Exceptions;
+using ExceptionEx = Bellero.Shared.Exceptions;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
 using Domain.Core.ImportExport;
@@ -19,6 +19,7 @@ namespace Domain.Core.UserManagement
 {
     internal class UserExporter : DatabaseExporterBase, IUserExporter
     {
+        private readonly IUserManagementService _userManagementService;
         private readonly ITargetService _targetService;
         private readonly IDbWriterFactory _dbWriterFactory;
 
@@ -68,7 +69,7 @@ namespace Domain.Core.UserManagement
             await writer.WriteAsync(tableName, rowData, token).ConfigureAwait(false);
         }
 
-        protected override async IAsyncEnumerable<(ObjectType type, RawData data)> EnumerateData(ExportParams exportParams, [EnumeratorCancellation]CancellationToken cancellationToken)
+        protected override async IAsyncEnumerable<(ObjectType objectType, RawData data)> EnumerateData(ExportParams exportParams, [EnumeratorCancellation]CancellationToken cancellationToken)
         {
             // One map shared by both enumerations; it only gets entries while groups are
             // enumerated, so users must come second.
@@ -110,7 +111,7 @@ namespace Domain.Core.UserManagement
 
                 cancellationToken.ThrowIfCancellationRequested();
 
-                yield return (ObjectType.UserGroup, new RawData(data: GetDbStringValues(userGroup, userGroupUltimateId)));
+                yield return (ObjectType.UserGroup, new RawData(default, GetDbStringValues(userGroup, userGroupUltimateId), ImportColumnData.Default));
             }
         }
 
@@ -126,7 +127,7 @@ namespace Domain.Core.UserManagement
 
                 // User ids restart at 1 independently of group ids; both are only positions in
                 // this export, not the stored unique ids.
-                yield return (ObjectType.User, new RawData(data: GetDbStringValues(user, ++userUltimateId, idMapper)));
+                yield return (ObjectType.User, new RawData(default, GetDbStringValues(user, ++userUltimateId, idMapper), ImportColumnData.Default));
             }
         }
 
@@ -199,7 +200,7 @@ namespace Domain.Core.UserManagement
                 dataList.Add(new List<string>(2) { "ComplexPassword", PrimitiveValueConverter.ConvertToString(value) });
             }
 
-            await writer.WriteRangeAsync("db_information", dataList, token: cancellationToken).ConfigureAwait(false);
+            await writer.WriteRangeAsync("db_information", dataList, cancellationToken).ConfigureAwait(false);
         }
 
         private async Task CreateDbInformationTableAsync(IDbWriter writer, CancellationToken cancellationToken)

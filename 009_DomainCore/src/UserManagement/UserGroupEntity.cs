@@ -4,10 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Domain.Core.Common;
 using Domain.Core.Internals;
-using Domain.Core.Services.Internals;
-using Domain.Security;
-using Domain.Security.Abstractions;
-using Domain.Security.Enums;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Domain.Core.UserManagement

@@ -1,11 +1,8 @@
 using Bellero.Shared.Extensions;
 using Bellero.Shared;
 using Domain.Core.Common;
-using Domain.Core.BinaryData;
-using Domain.Core.Searching;
 using Domain.Core.TargetManagement;
 using Domain.Core.Internals;
-using Domain.Core.Internals.Services;
 using Domain.Core.PropertySystem;
 using EfCore.Extensions;
 using Microsoft.EntityFrameworkCore;

@@ -9,7 +9,7 @@ using Bellero.Shared.Extensions;
 using Domain.Core.Common;
 using Domain.Core.ImportExport;
 using Domain.Core.PropertySystem;
-using Domain.Core.PropertySystem.PropertyHelper;
+using static Domain.Core.PropertySystem.PropertyHelper;
 using Domain.Core.ValidationSystem;
 
 namespace Domain.Core.UserManagement
@@ -36,6 +36,7 @@ namespace Domain.Core.UserManagement
         }
 
         private const int DbInfoLength = 3;
+        private readonly IUserManagementService _userManagementService;
         private readonly IDbReaderFactory _dbReaderFactory;
         private readonly IValidationContextFactory _validationContextFactory;
 
@@ -83,7 +84,7 @@ namespace Domain.Core.UserManagement
             UserImportResultStatus? exitStatus = await ValidateConfigTableDataAsync((UserImportParams) args, cancellationToken).ConfigureAwait(false);
             if (exitStatus != null)
             {
-                return new ImportResult(ImportSummary, (int) exitStatus, false, HasErrors, HasWarnings);
+                return new ImportResult(ImportSummary, (int) exitStatus, false, HasErrors, HasWarnings, null);
             }
 
             var (newUserGroups, updatedUserGroups, newUsers, updatedUsers) = await PrepareDataAsync(data, args, cancellationToken).ConfigureAwait(false);
@@ -113,7 +114,7 @@ namespace Domain.Core.UserManagement
                 await _userManagementService.UpdateRangeAsync(updatedUsers, cancellationToken: cancellationToken).ConfigureAwait(false);
             }
 
-            return new ImportResult(ImportSummary, 0, true, HasErrors, HasWarnings);
+            return new ImportResult(ImportSummary, 0, true, HasErrors, HasWarnings, null);
         }
 
         private static async Task<(IList<UserGroup> NewUserGroups, IList<UserGroup> UpdatedUserGroups, IList<User> NewUsers, IList<User> UpdatedUsers)> PrepareDataAsync(

@@ -22,9 +22,9 @@ namespace Domain.Core.UserManagement
 			var globalProperties = await props.ValidationContext.Cache.GetGlobalPropertiesAsync(ObjectType.UserManagement).ConfigureAwait(false);
 			// Only the value 1 turns on the strict rule; a missing property defaults to 0, which
 			// means the basic check.
-			var passwordComplexity = globalProperties.GetPropertyValueOrDefault(nameof(UserDirectory.PasswordComplexity), 0);
+			var passwordComplexity = globalProperties.GetPropertyValueOrDefault(nameof(UserSettings.PasswordComplexity), 0);
 			// A missing password is checked as an empty string rather than skipped.
-			return props.GetValueOrDefault(string.Empty).IsValidPassword(passwordComplexity == 1)
+			return ValidatorHelper.IsValidPassword(props.GetValueOrDefault(string.Empty), passwordComplexity == 1)
 				? null
 				: props.CreateError("ERROR_MESSAGE_PASSWORD_COMPLEXITY", ErrorLevel.Error);
 		}

@@ -1,6 +1,5 @@
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Threading;
 using Domain.Core.Common;
 
 namespace Domain.Core.UserManagement;
@@ -16,6 +15,7 @@ internal partial class UserManagementObjectStore
 
     private readonly IInMemoryObjectStoreFactory _storeFactory;
     private readonly StoreInfo _storeInfo;
+    private readonly IUserManagementService _userManagementService;
     #endregion
 
     #region Constructors

@@ -1,5 +1,4 @@
 using Bellero.Shared;
-using Bellero.Shared.Cache;
 using Domain.Core.Common;
 
 namespace Domain.Core.UserManagement;

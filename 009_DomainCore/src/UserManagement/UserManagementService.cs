@@ -17,7 +17,7 @@ using static Bellero.Shared.Exceptions;
 
 namespace Domain.Core.UserManagement;
 
-internal sealed class UserManagementService : VirtualizedServiceBase, IServiceBase // Should not inherit IUserManagementService since this is an virtual service.
+internal sealed class UserManagementService : VirtualizedServiceBase, IUserManagementService
 {
     private readonly IInMemoryObjectStoreFactory _objectStoreFactory;
 

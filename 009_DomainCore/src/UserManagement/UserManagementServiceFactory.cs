@@ -2,7 +2,7 @@ using Domain.Core.Common;
 
 namespace Domain.Core.UserManagement;
 
-internal sealed class UserManagementServiceFactory
+internal sealed class UserManagementServiceFactory : IServiceFactory<IUserManagementService>
 {
     #region Fields
 

@@ -1,7 +1,7 @@
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.PropertySystem.PropertyHelper;
+using static Domain.Core.PropertySystem.PropertyHelper;
 
 namespace Domain.Core.UserManagement;
 

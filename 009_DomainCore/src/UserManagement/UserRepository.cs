@@ -8,7 +8,6 @@ using Bellero.Shared;
 using static Bellero.Shared.Exceptions;
 using Domain.Core.Common;
 using Domain.Core.Internals;
-using MC.EntityFramework;
 using Microsoft.EntityFrameworkCore;
 
 namespace Domain.Core.UserManagement

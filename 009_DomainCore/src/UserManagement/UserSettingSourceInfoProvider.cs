@@ -9,6 +9,8 @@ namespace Domain.Core.UserManagement
 {
     internal partial class UserSettingSourceInfoProvider : SingleObjectSourceInfoProvider<UserSettings>
     {
+        private readonly IUserManagementService _service;
+
         /// <summary>
         /// A null service is rejected at construction, so GetObjectAsync can call it without a
         /// check.

@@ -13,7 +13,7 @@ namespace Domain.Core.ValidationSystem
     /// tables. The instance constructor is private, so no code outside this class can create or
     /// fill a table of its own.
     /// </summary>
-    internal class BindingTypeErrorMapCollection : KeyedFreezableCollection<BindingTypeErrorMapKey, BindingTypeErrorMap>
+    internal class BindingTypeErrorMapCollection : KeyedFreezableCollection<BindingTypeErrorMapKey, BindingTypeErrorMap>, IBindingTypeErrorMap
     {
         /// <summary>
         /// 변수에서 변수로의 바인딩에서 오류가 발생하는 타입을 정의합니다.(One-Way 바인딩)

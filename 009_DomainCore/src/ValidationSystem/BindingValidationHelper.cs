@@ -2,10 +2,12 @@ using Bellero.Shared;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
+using Domain.Core.RecipeManagement;
 using Domain.Core.ScreenDesign.Internals;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using VariableController = Domain.Core.VariableManagement.VariableBase;
 
 namespace Domain.Core.ValidationSystem
 {
@@ -112,7 +114,7 @@ namespace Domain.Core.ValidationSystem
         /// Returns null when the property is missing, is not a binding, is undefined, or resolves
         /// to no source with an object id.
         /// </summary>
-        internal static async Task<VariableSourceInfo> GetVariableSourceInfoAsync(FunctionParameter props, string variableProperty)
+        internal static async Task<VariableSourceInfo> GetVariableSourceInfoAsync(this FunctionParameter props, string variableProperty)
         {
             var bindingText = props.PropertyValues.TryGetValue(variableProperty, out var propertyInfo) ? propertyInfo.Value as BindingValue : null;
 

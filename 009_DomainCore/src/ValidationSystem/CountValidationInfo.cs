@@ -10,7 +10,7 @@ namespace Domain.Core.ValidationSystem
     /// </summary>
     public class CountValidationInfo
     {
-        public CountValidationInfo(ObjectType objectType, string subType, ICollection<Guid> parentIds, Guid? screenUniqueId = null)
+        public CountValidationInfo(ObjectType objectType, string subType = null, ICollection<Guid> parentIds = null, Guid? screenUniqueId = null)
         {
             ObjectType = objectType;
             SubType = subType;

@@ -75,7 +75,7 @@ namespace Domain.Core.ValidationSystem
         {
             // A null filter selects every LoggingGroup. Only UniqueId is projected.
             var allDataLogging = this.ValidationContext.ServiceFactory.GetService<ILoggingService>(this.ValidationContext.StoreInfo).GetByFilterAsync<LoggingGroup, Guid>(null, g => g.UniqueId, cancellationToken);
-            return allDataLogging.ToListAsync(cancellationToken);
+            return allDataLogging.ToListAsync(cancellationToken).AsTask();
         }
     }
 }

@@ -3,7 +3,6 @@ using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.ConverterManagement;
-using Domain.Core.EntityLookupService;
 using Domain.Core.Intellisense.Internals;
 using Domain.Core.PropertySystem;
 using System;
@@ -12,6 +11,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using IngredientProperty = Domain.Core.RecipeManagement.Ingredient;
+using VariableProperty = Domain.Core.VariableManagement.VariableBase;
 
 namespace Domain.Core.ValidationSystem
 {

@@ -1,7 +1,6 @@
 using Bellero.Shared.Extensions;
 
 using Domain.Core.Common;
-using Domain.Core.EntityFrameworkCore;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
 
@@ -113,7 +112,7 @@ namespace Domain.Core.ValidationSystem {
                 Name = d.Name,
                 InternalName = d.InternalName,
                 PortName = d.PortName
-            }, cancellationToken).ToListAsync(cancellationToken);
+            }, cancellationToken).ToListAsync(cancellationToken).AsTask();
         }
 
         private sealed class DriverInfo {

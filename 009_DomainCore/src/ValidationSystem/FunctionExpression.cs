@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using Domain.Core.Common;
 
 using static Bellero.Shared.Exceptions;
 using static Domain.Core.Common.PrimitiveValueConverter;
@@ -52,7 +53,7 @@ namespace Domain.Core.ValidationSystem
 				// null is written as the literal null, which parsing also maps back to null.
 				var parameterString = parameter is string stringParameter
 										? "'" + stringParameter + "'"
-										: parameter == null ? "null" : ConvertToString(parameter);
+										: parameter == null ? "null" : PrimitiveValueConverter.ConvertToString(parameter);
 				_stringBuilder = _stringBuilder?.Append(ParameterSeparator) ?? new StringBuilder();
 				_stringBuilder.Append(parameterString);
 			}
@@ -277,19 +278,19 @@ namespace Domain.Core.ValidationSystem
 		{
 			// The smallest type that accepts the text wins: "5" becomes a byte, "300" an Int32,
 			// "3000000000" an Int64 and "1.5" a double.
-			result = TryConvert(PrimitiveType.Byte, parameter);
+			result = PrimitiveValueConverter.TryConvert(PrimitiveType.Byte, parameter);
 			if (result != null)
 				return true;
 
-			result = TryConvert(PrimitiveType.Int32, parameter);
+			result = PrimitiveValueConverter.TryConvert(PrimitiveType.Int32, parameter);
 			if (result != null)
 				return true;
 
-			result = TryConvert(PrimitiveType.Int64, parameter);
+			result = PrimitiveValueConverter.TryConvert(PrimitiveType.Int64, parameter);
 			if (result != null)
 				return true;
 
-			result = TryConvert(PrimitiveType.Double, parameter);
+			result = PrimitiveValueConverter.TryConvert(PrimitiveType.Double, parameter);
 			if (result != null)
 				return true;
 
@@ -298,7 +299,7 @@ namespace Domain.Core.ValidationSystem
 
 		private static bool TryConvertToBool(string parameter, out object result)
 		{
-			result = TryConvert(PrimitiveType.Boolean, parameter);
+			result = PrimitiveValueConverter.TryConvert(PrimitiveType.Boolean, parameter);
 			return result != null;
 		}
 

@@ -11,6 +11,7 @@ using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.Scripting;
 using Domain.Core.ValidationSystem.GenericValidators;
+using PresentationType = Domain.Core.PropertySystem.PresentationTypes;
 
 namespace Domain.Core.ValidationSystem
 {

@@ -1,8 +1,6 @@
 using Bellero.Shared.Extensions;
 
 using Domain.Core.Common;
-using Domain.Core.EntityFrameworkCore;
-using Domain.Core.LanguageSystem;
 using Domain.Core.PropertySystem;
 
 using System;

@@ -1,7 +1,6 @@
 using Bellero.Shared.Extensions;
 
 using Domain.Core.Common;
-using Domain.Core.EntityFrameworkCore;
 using Domain.Core.RecipeManagement;
 using Domain.Core.SystemArchitecture;
 using Domain.Core.PropertySystem;

@@ -1,6 +1,5 @@
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.Extensions;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;
 using System;

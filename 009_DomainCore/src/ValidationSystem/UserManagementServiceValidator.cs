@@ -1,8 +1,5 @@
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Services.Extensions;
-using Domain.Core.Attributes;
 using Domain.Core.Common;
-using Domain.Core.Extensions;
 using Domain.Core.UserManagement;
 using System;
 using System.Collections.Generic;

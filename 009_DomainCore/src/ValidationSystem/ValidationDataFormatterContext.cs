@@ -82,7 +82,7 @@ namespace Domain.Core.ValidationSystem
             // grouped by required type. The hash sets drop duplicate ids.
             var objectIdsForMetadata = new MultiValueDictionary<ObjectType, Guid>(() => new HashSet<Guid>());
 
-            await dbContext.Validations
+            await dbContext.Validations.AsQueryable()
                            .Select(v => new
                                         {
                                             v.ObjectType,
@@ -285,7 +285,7 @@ namespace Domain.Core.ValidationSystem
 
                 default:
                 {
-                    return string.IsNullOrEmpty(objectName) ? screenName : PropertyExtensions.JoinPropertyNames(screenName, objectName);
+                    return string.IsNullOrEmpty(objectName) ? screenName : PropertySystem.PropertyExtensions.JoinPropertyNames(screenName, objectName);
                 }
             }
         }

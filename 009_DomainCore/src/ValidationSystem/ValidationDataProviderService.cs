@@ -19,7 +19,7 @@ namespace Domain.Core.ValidationSystem
     /// Validation data provider service implementation.
     /// </summary>
     /// <seealso cref="IValidationDataProviderService" />
-    internal sealed class ValidationDataProviderService : IValidationDataProviderService
+    internal sealed class ValidationDataProviderService : IValidationDataProviderService, IPagedDataProviderService
     {
         private const string ValidationDbName = "Validations.db";
 

@@ -1,7 +1,6 @@
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.Interfaces;
 using Domain.Core.Internals;
 using Domain.Core.TextScripting;
 using EfCore.Extensions;
@@ -317,7 +316,7 @@ AND [{objIdColumn}] in ({ids});");
             }
             else
             {
-                await dbContext.Validations
+                await dbContext.Validations.AsQueryable()
                     .Where(b => b.ObjectType == ObjectType.Block
                                 && b.ParentIds != null
                                 && b.ParentIds.Contains(strScreenId)
@@ -499,7 +498,7 @@ OR ([{parentIdColumn}] IS NOT NULL AND ContainsAnyId({sessionId},[{parentIdColum
 
             foreach (var entry in validatedProperties)
             {
-                await dbContext.Validations
+                await dbContext.Validations.AsQueryable()
                     .Where(b => b.ObjectUniqueId == entry.Key
                                 && b.PropertyFullName != null
                                 && entry.Value.Contains(b.PropertyFullName))

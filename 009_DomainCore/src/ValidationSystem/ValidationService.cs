@@ -1,10 +1,5 @@
 using Bellero.Shared;
 using Domain.Core.Common;
-using Domain.Core.Common.Validations;
-using Domain.Core.ValidationServices.ValidationFactories;
-using Domain.Core.ValidationServices.ValidationRepository;
-using Domain.Core.ValidationServicesInterfaces;
-using Domain.Core.ValidationServicesInterfaces.ValidationFactories;
 using Bellero.Shared.Extensions;
 using System;
 using System.Collections.Generic;

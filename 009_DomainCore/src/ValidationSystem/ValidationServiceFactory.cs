@@ -1,7 +1,5 @@
 using Bellero.Shared;
 using Domain.Core.Common;
-using Domain.Core.ValidationServicesInterfaces;
-using Domain.Core.ValidationServicesInterfaces.ValidationFactories;
 
 namespace Domain.Core.ValidationSystem
 {

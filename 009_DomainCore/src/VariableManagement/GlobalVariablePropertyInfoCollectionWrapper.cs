@@ -1,6 +1,5 @@
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.DMO.SymbolManagement;
 using Domain.Core.PropertySystem;
 
 namespace Domain.Core.VariableManagement

@@ -7,7 +7,6 @@ namespace Domain.Core.VariableManagement
     using Bellero.Shared.Extensions;
     using Domain.Core.BindingSystem;
     using Domain.Core.Common;
-    using Domain.Core.Extensions;
     using Domain.Core.PropertySystem;
     using static Bellero.Shared.Exceptions;
 

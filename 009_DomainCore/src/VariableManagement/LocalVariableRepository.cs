@@ -303,7 +303,7 @@ namespace Domain.Core.VariableManagement
         private void ThrowIfExceedsTheLimit(long newItemsToAdd, int existingCount)
         {
             // User-defined limits replace the defaults as a whole when they are set.
-            ApplicationLimits limits = ServiceDependencies.Limits.UserDefinedLimits ?? ServiceDependencies.Limits.DefaultLimits;
+            UserDefinedLimits limits = ServiceDependencies.Limits.UserDefinedLimits ?? ServiceDependencies.Limits.DefaultLimits;
             var maxAllowed = limits.LocalVariablesPerScreen;
             // The sum is a long so that a large array element count cannot overflow. Reaching the
             // limit exactly is allowed.

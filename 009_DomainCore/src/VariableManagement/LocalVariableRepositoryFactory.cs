@@ -5,7 +5,6 @@ using Domain.Core.Common;
 using Domain.Core.ScreenDesign;
 using Domain.Core.ScreenDesign.Internals;
 using Domain.Core.VariableManagement;
-using Domain.Core.VariableManagement.Internals;
 
 namespace Domain.Core.VariableManagement
 {

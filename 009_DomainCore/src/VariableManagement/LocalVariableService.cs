@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace Domain.Core.VariableManagement
 {
-    internal partial class LocalVariableService : VirtualizedServiceBase, IServiceBase
+    internal partial class LocalVariableService : VirtualizedServiceBase, ILocalVariableService
     {
         #region Constructor
         public LocalVariableService(Guid screenId, StoreInfo storeInfo, IServiceDependencies serviceDependencies)
@@ -30,6 +30,11 @@ namespace Domain.Core.VariableManagement
                 : throw Exceptions.ArgumentCannotBeEmpty(nameof(screenId));
         }
         #endregion //Constructor
+
+        /// <summary>
+        /// The screen whose local variables this service handles.
+        /// </summary>
+        public Guid ScreenId { get; }
 
         #region Methods
         protected override Guid? GetScreenId() => ScreenId;

@@ -8,7 +8,7 @@ namespace Domain.Core.VariableManagement
   /// <summary>
   /// Builds a local variable service bound to one screen and store.
   /// </summary>
-  class LocalVariableServiceFactory
+  class LocalVariableServiceFactory : IServiceFactory<ILocalVariableService>
   {
     readonly IDomainServiceProvider _serviceProvider;
 

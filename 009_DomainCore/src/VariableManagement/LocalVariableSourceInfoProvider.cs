@@ -6,6 +6,8 @@ namespace Domain.Core.VariableManagement
 {
     internal partial class LocalVariableSourceInfoProvider : SourceInfoProviderBase<ILocalVariableService, LocalVariable>
     {
+        private readonly Guid _screenId;
+
         public LocalVariableSourceInfoProvider(Guid screenId, ILocalVariableService service) : base(service) => _screenId = screenId;
 
         public override PropertyInfoCollection ConvertToPropertyInfoCollection(LocalVariable model)

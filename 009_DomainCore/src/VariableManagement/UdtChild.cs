@@ -3,7 +3,6 @@ using System.Diagnostics;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
-using EfCore.Database.Models;
 
 namespace Domain.Core.VariableManagement
 {

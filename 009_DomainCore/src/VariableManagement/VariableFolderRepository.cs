@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared.Extensions;
-using Domain.Core.BaseObjects;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.Internals;
@@ -39,7 +38,8 @@ namespace Domain.Core.VariableManagement
             if (patches.Any(p => p.Operations.Any(o => o.Path == nameof(VariableFolder.Name))))
             {
                 var ids = patches.Select(patch => patch.ObjectId).ToHashedSet();
-                await UpdateDependentItemsAsync(ids, DbContext, patchResult.Changes).ConfigureAwait(false);
+                await using var dbContext = CreateDbContext();
+                await UpdateDependentItemsAsync(ids, dbContext, patchResult.Changes).ConfigureAwait(false);
             }
         }
 

@@ -84,7 +84,7 @@ namespace Domain.Core.VariableManagement
             object bindingValue = props.PropertyToBeValidated.Value;
             if (!(bindingValue is BindingValue))
             {
-                return props.CreateError(VariableErrorMessagesKey.InvalidFormat);
+                return props.CreateError(LocalizationKeys.InvalidInputFormat);
             }
 
             return null;
@@ -110,12 +110,12 @@ namespace Domain.Core.VariableManagement
             // A String is size-limited whenever it is not internal, and also when internal with
             // variable length off; a StringEx is size-limited only when its source is not
             // internal.
-            if (strVariableType == VariableTypes.String.ToString() && (source == VariableModifierSource.Internal && !enableVariableLength || source != VariableModifierSource.Internal))
+            if (strVariableType == VariableTypes.String.ToString() && (source == VariableExtensions.InternalSource && !enableVariableLength || source != VariableExtensions.InternalSource))
             {
                 return true;
             }
 
-            if (strVariableType == VariableTypes.StringEx.ToString() && source != VariableModifierSource.Internal)
+            if (strVariableType == VariableTypes.StringEx.ToString() && source != VariableExtensions.InternalSource)
             {
                 return true;
             }
@@ -171,7 +171,7 @@ namespace Domain.Core.VariableManagement
                     ? new ErrorInfo
                     {
                         ErrorLevel = ErrorLevel.MustCorrect,
-                        ErrorMessageKey = VariableErrorMessagesKey.InvalidDeviceAddress,
+                        ErrorMessageKey = LocalizationKeys.ErrorMessageInvalidDeviceAddress,
                         PropertyFullName = VariablePropertyName.DeviceAddress
                     }
                     : null;
@@ -267,12 +267,12 @@ namespace Domain.Core.VariableManagement
             // Definitions are always requested in en-US, so only property names are relied on,
             // never display text.
             PropertyDefinitionCollection propertyDefinitionCollection = props.ValidationContext.ServiceFactory.GetService<IDeviceAddressPropertyDefinitionReader>().GetDeviceAddressPropertyDefinition(
-                             moduleName: driver.ModuleName,
+                             driverModuleName: driver.ModuleName,
                              driver.Id,
                              equipment.Id,
                              equipment.UniqueId,
                              variableType.ToString(),
-                      cultureCode: "en-US");
+                      currentLanguage: "en-US");
 
             return propertyDefinitionCollection;
         }
@@ -290,7 +290,7 @@ namespace Domain.Core.VariableManagement
                     return new ErrorInfo
                     {
                         ErrorLevel = ErrorLevel.MustCorrect,
-                        ErrorMessageKey = VariableErrorMessagesKey.InvalidDeviceAddress,
+                        ErrorMessageKey = LocalizationKeys.ErrorMessageInvalidDeviceAddress,
                         PropertyFullName = VariablePropertyName.DeviceAddress
                     };
                 }
@@ -300,7 +300,7 @@ namespace Domain.Core.VariableManagement
                 return new ErrorInfo
                 {
                     ErrorLevel = ErrorLevel.MustCorrect,
-                    ErrorMessageKey = VariableErrorMessagesKey.InvalidDeviceAddress,
+                    ErrorMessageKey = LocalizationKeys.ErrorMessageInvalidDeviceAddress,
                     PropertyFullName = VariablePropertyName.DeviceAddress
                 };
             }
@@ -335,7 +335,7 @@ namespace Domain.Core.VariableManagement
             return resultCode != ResultCode.SUCCESS ? new ErrorInfo
             {
                 ErrorLevel = ErrorLevel.MustCorrect,
-                ErrorMessageKey = iecAddress != null && isSymbolVariable ? VariableErrorMessagesKey.InvalidDeviceAddressIecAddress : VariableErrorMessagesKey.InvalidDeviceAddress,
+                ErrorMessageKey = iecAddress != null && isSymbolVariable ? LocalizationKeys.ErrorMessageInvalidDeviceAddressForIecAddress : LocalizationKeys.ErrorMessageInvalidDeviceAddress,
                 PropertyFullName = VariablePropertyName.DeviceAddress
             } : null;
         }
@@ -553,7 +553,7 @@ namespace Domain.Core.VariableManagement
                     return new ErrorInfo
                     {
                         ErrorLevel = ErrorLevel.MustCorrect,
-                        ErrorMessageKey = VariableErrorMessagesKey.InvalidFormat,
+                        ErrorMessageKey = LocalizationKeys.InvalidInputFormat,
                         PropertyFullName = propertyName
                     };
                 }
@@ -637,7 +637,7 @@ namespace Domain.Core.VariableManagement
                     {
                         ErrorLevel = ErrorLevel.MustCorrect,
                         PropertyFullName = propertyFullName,
-                        ErrorMessageKey = VariableErrorMessagesKey.InvalidDataType,
+                        ErrorMessageKey = LocalizationKeys.ErrorMessageInvalidDataType,
                     };
                 }
             }

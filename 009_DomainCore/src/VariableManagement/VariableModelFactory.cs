@@ -354,7 +354,7 @@ namespace Domain.Core.VariableManagement
             childVariable.IsSymbolVariable = parent.IsSymbolVariable;
             // A STRING or WSTRING with no size, or a size of zero or less, gets the type's default
             // size.
-            if (childVariable.DataType is DataTypeName.STRING or DataTypeName.WSTRING &&
+            if (childVariable.DataType is PropertyTypeMapper.String or PropertyTypeMapper.WString &&
                 (!childVariable.Size.HasValue || childVariable.Size.Value <= 0))
             {
                 childVariable.Size = VariableHelper.GetDefaultSize(dataType);
@@ -406,7 +406,7 @@ namespace Domain.Core.VariableManagement
 
             // Here the default size is written to the model, not the entity, so the entity keeps
             // whatever Size it got above; variable-length strings are left without a size.
-            if (model.DataType is DataTypeName.STRING or DataTypeName.WSTRING &&
+            if (model.DataType is PropertyTypeMapper.String or PropertyTypeMapper.WString &&
                     !model.Size.HasValue &&
                     !entity.EnableVariableLength)
             {

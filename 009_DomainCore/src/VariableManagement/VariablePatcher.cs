@@ -205,7 +205,7 @@ namespace Domain.Core.VariableManagement
                     existingChildVariable.Dimension = eachChildName.Dimension;
                     // A child is an array exactly when its UdtChild carries a non-empty dimension.
                     existingChildVariable.IsArray = !string.IsNullOrEmpty(eachChildName.Dimension);
-                    if (existingChildVariable.DataType == DataTypes.STRING || existingChildVariable.DataType == DataTypes.WSTRING)
+                    if (existingChildVariable.DataType == PropertyTypeMapper.String || existingChildVariable.DataType == PropertyTypeMapper.WString)
                     {
                         // A size of zero or less from the type means "not given", so the string
                         // type's default size is used.
@@ -288,7 +288,7 @@ namespace Domain.Core.VariableManagement
                 SetDataTypeAndMinMax(udtChild.DataType, child);
                 child.InitialValue = VariableHelper.GetDefaultInitialValue(udtChild.DataType);
                 // Only STRING and WSTRING keep a size. Other types get 0.
-                child.Size = (child.DataType == DataTypes.STRING || child.DataType == DataTypes.WSTRING) ? VariableHelper.GetDefaultSize(child.DataType) : (int?)0;
+                child.Size = (child.DataType == PropertyTypeMapper.String || child.DataType == PropertyTypeMapper.WString) ? VariableHelper.GetDefaultSize(child.DataType) : (int?)0;
                 child.UdtType = udtChild.ElementTypeName;
                 childChangeInfo.PropertyFullNames.Add(nameof(Variable.DataType));
                 childChangeInfo.PropertyFullNames.Add(nameof(Variable.InitialValue));
@@ -682,7 +682,7 @@ namespace Domain.Core.VariableManagement
 
                     // A string variable takes the element's size, or the default when that is
                     // null. Other types get a null size.
-                    variable.Size = variable.DataType == DataTypes.STRING || variable.DataType == DataTypes.WSTRING ? oldChild.Size ?? VariableHelper.GetDefaultSize(variable.DataType) : (int?)null;
+                    variable.Size = variable.DataType == PropertyTypeMapper.String || variable.DataType == PropertyTypeMapper.WString ? oldChild.Size ?? VariableHelper.GetDefaultSize(variable.DataType) : (int?)null;
                 }
             }
             else
@@ -1175,7 +1175,7 @@ namespace Domain.Core.VariableManagement
             model.IsArray = variableType.IsUdtArray;
             model.Dimension = variableType.Dimension;
             // Only string types take the type's length, and only when no size is set already.
-            model.Size = model.DataType == DataTypes.STRING || model.DataType == DataTypes.WSTRING ? model.Size ?? variableType.StringLength : model.Size;
+            model.Size = model.DataType == PropertyTypeMapper.String || model.DataType == PropertyTypeMapper.WString ? model.Size ?? variableType.StringLength : model.Size;
             model.UdtType = variableType.ElementTypeName;
             var childrenInfo = GetChildrenInfo(model.Name, variableType, existingVariableTypeAndDriverInfo.AllExistingVariableTypes, VariableHelper.GetVariableMaxLimit(_serviceDependencies.Limits));
 
@@ -1325,7 +1325,7 @@ namespace Domain.Core.VariableManagement
         /// </summary>
         private static int? GetParentSize(Variable parent)
         {
-            return parent.DataType == DataTypes.STRING || parent.DataType == DataTypes.WSTRING ? parent.Size : 0;
+            return parent.DataType == PropertyTypeMapper.String || parent.DataType == PropertyTypeMapper.WString ? parent.Size : 0;
         }
 
         /// <summary>
@@ -1337,7 +1337,7 @@ namespace Domain.Core.VariableManagement
             {
                 variable.InitialValue = VariableHelper.GetDefaultInitialValue(variable.DataType);
             }
-            if (variable.DataType == DataTypes.STRING || variable.DataType == DataTypes.WSTRING)
+            if (variable.DataType == PropertyTypeMapper.String || variable.DataType == PropertyTypeMapper.WString)
             {
                 if(variable.Size == null)
                 {
@@ -1486,7 +1486,7 @@ namespace Domain.Core.VariableManagement
             return _serviceDependencies.ServiceProvider
                 .GetService<IDeviceAddressPropertyDefinitionReader>()
                 .GetDeviceAddressPropertyDefinition(driver.ModuleName, driver.Id, equipment.Id, equipment.UniqueId, variableDataType)
-                ?.Any(x => x.PropertyFullName == nameof(DeviceAddress.Tag)) ?? false;
+                ?.Any(x => x.PropertyFullName == PropertyNames.Tag) ?? false;
         }
 
         /// <summary>

@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.DMO.SymbolManagement;
-using Domain.Core.Extensions;
 using Domain.Core.PropertySystem;
-using Domain.Core.UdtVariableManagement;
 
 namespace Domain.Core.VariableManagement
 {

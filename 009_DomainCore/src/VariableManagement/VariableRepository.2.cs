@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Threading;
 using Microsoft.EntityFrameworkCore;
-using Domain.Core.ChangeStampSystem;
 using Domain.Core.Common;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
@@ -14,8 +13,6 @@ using Domain.Core.SystemArchitecture;
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
-using Domain.Core.ConfigData.Models;
-using Domain.Core.ConfigData.Storage;
 using VariableFolder = Domain.Core.VariableManagement.VariableFolder;
 
 namespace Domain.Core.VariableManagement

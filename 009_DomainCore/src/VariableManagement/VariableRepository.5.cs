@@ -4,14 +4,11 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Bellero.Shared.Extensions.EfCoreExtensions;
 using Microsoft.EntityFrameworkCore;
 using Domain.Core.Common;
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
-using Domain.Core.Package;
 using EfCore.Extensions;
-using Bellero.Shared.Common;
 
 namespace Domain.Core.VariableManagement
 {

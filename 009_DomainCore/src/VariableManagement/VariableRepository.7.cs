@@ -6,7 +6,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using EfCore.Extensions;
 using System;
-using Domain.Core.Privileges;
 using Domain.Core.Internals;
 using Domain.Core.BindingSystem;
 using System.Linq.Expressions;
@@ -15,7 +14,6 @@ using System.Runtime.CompilerServices;
 using Bellero.Shared.Extensions;
 using Domain.Core.SystemArchitecture;
 using Domain.Core.PropertySystem;
-using Domain.Core.InternalUtilities;
 
 namespace Domain.Core.VariableManagement
 {

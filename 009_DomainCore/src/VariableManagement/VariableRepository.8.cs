@@ -1,13 +1,6 @@
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Refection;
-using Domain.Core.Commonality;
 using Domain.Core.Internals;
-using Domain.Core.ObjectLinkInformationDetails;
-using Domain.Core.ObjectLinkManagement;
 using Domain.Core.PropertySystem;
-using Domain.Core.PropertySystem.TypeDefinitions;
-using Domain.Core.VariableManagement.Internals;
-using Domain.Core.VariableManagement.VariablesInTables;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -21,7 +14,6 @@ using EfCore.Extensions;
 using Bellero.Shared;
 using System.Threading;
 using System.Threading.Tasks;
-using Domain.Core.Serialization.Internals.EntityWrapperCreation;
 
 namespace Domain.Core.VariableManagement
 {

@@ -4,7 +4,6 @@ using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
-using Domain.Core.PropertySystem.AddressValidation;
 using Domain.Core.SystemArchitecture;
 using Microsoft.EntityFrameworkCore;
 using System;
@@ -154,7 +153,7 @@ namespace Domain.Core.VariableManagement
             }
             else
             {
-                if (variable.Parent != null && VariableType.GetTypeCode(variable.DataType) > TypeCode.Empty && rootParent.UniqueId == variable.RootParentId)
+                if (variable.Parent != null && VariableType.GetTypeCode(variable.DataType) > 0 && rootParent.UniqueId == variable.RootParentId)
                 {
                     rootParent.HasExternalChildren = true;
                 }
@@ -294,7 +293,7 @@ namespace Domain.Core.VariableManagement
                 .Select(x => x.UniqueId)
                 .ToListAsync(cancellationToken).ConfigureAwait(false);
 
-            return await GetVariablesIncludingNestedChildrenByIdAsync(ids, foldersInfo, dbContext, cancellationToken).ConfigureAwait(false);
+            return await GetVariablesIncludingNestedChildrenAsync(ids, dbContext, cancellationToken, foldersInfo).ConfigureAwait(false);
         }
 
         internal Task<double> CalculateVariableSizeAsync(ICollection<Guid> objectIds, CancellationToken cancellationToken)

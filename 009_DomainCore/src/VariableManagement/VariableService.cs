@@ -13,13 +13,12 @@ using Domain.Core.SystemArchitecture;
 using Domain.Core.ValidationSystem;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Immutable;
-using Bellero.Shared.Extensions.Collections;
 using Domain.Core.VariableManagement.ImportExport;
 
 namespace Domain.Core.VariableManagement
 {
   // ReSharper disable once RedundantExtendsListEntry
-  internal class VariableService : VirtualizedServiceBase, IServiceBase
+  internal class VariableService : VirtualizedServiceBase, IVariableService
   {
     public VariableService(IServiceDependencies serviceDependencies) : base(null, new VariableRepositoryFactory(serviceDependencies.ServiceProvider), serviceDependencies)
     {
@@ -62,11 +61,10 @@ namespace Domain.Core.VariableManagement
       {
         return;
       }
-      // Collects the ids of device targets bound by data binding to the Source property of
-      // variables whose object id is this equipment.
+      // Collects the ids of the variables whose Source property is bound to this equipment.
       var variableIds = await GetBindingService().GetBySourceFilterAsync(
-        s => s.ObjectType == (int)ObjectTypes.Variable && s.ObjectId == equipment.UniqueId, 
-        b => b.Type == (int)BindingType.DataBinding && b.BindingTarget.ObjectType == (int)ObjectTypes.Device && b.TargetProperty == nameof(Variable.Source) ,
+        s => s.ObjectType == ObjectType.Equipment && s.ObjectId == equipment.UniqueId, 
+        b => b.BindingTarget.ObjectType == ObjectType.Variable && b.TargetProperty == nameof(Variable.Source) ,
         b => b.BindingTarget.ObjectId, cancellationToken).ConfigureAwait(false);
       if (variableIds.Count == 0)
       {
@@ -76,7 +74,7 @@ namespace Domain.Core.VariableManagement
       var patchFactory = ServiceDependencies.ServiceProvider.GetService<IPatchFactory>();
       var variableTypeCollection = await GetAllVariableTypeInfoAsync(cancellationToken).ConfigureAwait(false);
 
-      await foreach (var variableDeviceAddressInfo in GetByFilterAsync(
+      await foreach (var variableDeviceAddressInfo in GetByFilterAsync<Variable, VariableDeviceAddressInfo>(
         x => variableIds.Contains(x.UniqueId),
         x => new VariableDeviceAddressInfo(x.UniqueId, x.DataType, x.IsSymbolVariable, x.DeviceAddress),
         cancellationToken).ConfigureAwait(false))

@@ -3,7 +3,7 @@ using Domain.Core.Common;
 
 namespace Domain.Core.VariableManagement
 {
-    internal class VariableServiceFactory
+    internal class VariableServiceFactory : IServiceFactory<IVariableService>
     {
         private readonly IDomainServiceProvider _serviceProvider;
 

@@ -1,7 +1,6 @@
 using Bellero.Shared;
 using Domain.Core.Common;
 using Domain.Core.Internals;
-using Domain.Core.MappingProfile;
 using Domain.Core.SystemArchitecture;
 using System;
 using System.Collections.Generic;

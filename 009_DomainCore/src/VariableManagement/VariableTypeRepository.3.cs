@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.ConfigRebuilder;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
@@ -73,7 +72,7 @@ namespace Domain.Core.VariableManagement
                 await this.InsertBulkAsync(dbContext, entities, operationOptions, cancellationToken).ConfigureAwait(false);
             }
 
-            await this.WriteAdditionalDataCoreAsync(dbContext, results, cancellationToken).ConfigureAwait(false);
+            await WriteAdditionalDataCoreAsync(dbContext, results, cancellationToken).ConfigureAwait(false);
 
             this.PushToCache(results.Models.Values);
             this.PushToCache(results.VariableTypeToUpdate.SelectMany(x => x.EnumerateSelfAndAllChildren()), ObjectType.VariableType);

@@ -5,22 +5,15 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Domain.Core.Common;
-using Domain.Core.Exceptions;
-using Domain.Core.Extensions.CollectionAndHashSetExtensions;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
-using Domain.Core.PropertySystem.Extensions;
-using Domain.Core.RedisCommunication;
 using Domain.Core.SystemArchitecture;
 using Domain.Core.ValidationSystem;
-using Domain.Core.VariableManagement.Entities;
 
 namespace Domain.Core.VariableManagement
 {
     internal partial class VariableTypeRepository : RepositoryBase<VariableType, VariableTypeEntity>
     {
-        public override ObjectType ObjectType => ObjectType.VariableType;
-
         /// <summary>
         /// Обновление имени шаблона и типа данных для переменных, у которых в качестве типа данных используется модуль, который будет переименован
         /// </summary>

@@ -1,7 +1,5 @@
-using Bellero.Shared.Database;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using DataTypeScript;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
@@ -12,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using Bellero.Shared.Exceptions;
-using Domain.Core.PropertySystem.SearchCompiler;
 using CollectionExtensions = Domain.Core.PropertySystem.CollectionExtensions;
 using System.Threading.Tasks;
 using System.Threading;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
 using System.Threading;
 
-using Domain.Core.Database;
 using Domain.Core.Common;
 using Microsoft.EntityFrameworkCore;
 

@@ -1,6 +1,5 @@
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
-using Domain.Core.Persistence;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
 using EfCore.Extensions;

@@ -473,7 +473,7 @@ namespace Domain.Core.VariableManagement
             // A separate VariableRepository is created for the same store, but the query runs on
             // this method's dbContext.
             var repository = new VariableRepository(this.DbFullPath, this.StoreInfo, this.ServiceDependencies);
-            return repository.GetVariablesByDataType(dataTypes, foldersInfo, allExistingVariableType, dbContext, cancellationToken);
+            return repository.GetByDataTypesAsync(dataTypes, allExistingVariableType, foldersInfo, dbContext, cancellationToken);
         }
     }
 }

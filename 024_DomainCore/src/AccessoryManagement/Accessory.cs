@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
-using Domain.Core.Resources;
 
 namespace Domain.Core.AccessoryManagement
 {

@@ -17,67 +17,67 @@ namespace Domain.Core.AlarmManagement
 		/// </summary>
 		public bool GraphicalObjectsWithTouchFunction
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.GraphicalObjectsWithTouchFunction");
+			get => GetPropertyValue<bool>("OperationLog.GraphicalObjectsWithTouchFunction");
 			set => SetPropertyValue(value, "OperationLog.GraphicalObjectsWithTouchFunction");
 		}
 
 		public bool ScreenChange
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.ScreenChange");
+			get => GetPropertyValue<bool>("OperationLog.ScreenChange");
 			set => SetPropertyValue(value, "OperationLog.ScreenChange");
 		}
 
 		public bool UserLoginStatus
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.UserLoginStatus");
+			get => GetPropertyValue<bool>("OperationLog.UserLoginStatus");
 			set => SetPropertyValue(value, "OperationLog.UserLoginStatus");
 		}
 
 		public bool TargetDateTimeChange
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.TargetDateTimeChange");
+			get => GetPropertyValue<bool>("OperationLog.TargetDateTimeChange");
 			set => SetPropertyValue(value, "OperationLog.TargetDateTimeChange");
 		}
 
 		public bool RuntimeLanguageChange
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.RuntimeLanguageChange");
+			get => GetPropertyValue<bool>("OperationLog.RuntimeLanguageChange");
 			set => SetPropertyValue(value, "OperationLog.RuntimeLanguageChange");
 		}
 
 		public bool HMIBootShutdownReboot
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.HMIBootShutdownReboot");
+			get => GetPropertyValue<bool>("OperationLog.HMIBootShutdownReboot");
 			set => SetPropertyValue(value, "OperationLog.HMIBootShutdownReboot");
 		}
 
 		public bool HardwareConfigurationChange
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.HardwareConfigurationChange");
+			get => GetPropertyValue<bool>("OperationLog.HardwareConfigurationChange");
 			set => SetPropertyValue(value, "OperationLog.HardwareConfigurationChange");
 		}
 
 		public bool TransferProject
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.TransferProject");
+			get => GetPropertyValue<bool>("OperationLog.TransferProject");
 			set => SetPropertyValue(value, "OperationLog.TransferProject");
 		}
 
 		public bool RemoteAccess
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.RemoteAccess");
+			get => GetPropertyValue<bool>("OperationLog.RemoteAccess");
 			set => SetPropertyValue(value, "OperationLog.RemoteAccess");
 		}
 
 		public bool MonopolizeOperation
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.MonopolizeOperation");
+			get => GetPropertyValue<bool>("OperationLog.MonopolizeOperation");
 			set => SetPropertyValue(value, "OperationLog.MonopolizeOperation");
 		}
 
 		public bool EquipmentPropertyChanges
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.EquipmentPropertyChanges");
+			get => GetPropertyValue<bool>("OperationLog.EquipmentPropertyChanges");
 			set => SetPropertyValue(value, "OperationLog.EquipmentPropertyChanges");
 		}
 
@@ -86,7 +86,7 @@ namespace Domain.Core.AlarmManagement
 		/// </summary>
 		public bool Enabled
 		{
-			get => GetPropertyValue<bool>(propertyFullName: "OperationLog.Enabled");
+			get => GetPropertyValue<bool>("OperationLog.Enabled");
 			set => SetPropertyValue(value, "OperationLog.Enabled");
 		}
 

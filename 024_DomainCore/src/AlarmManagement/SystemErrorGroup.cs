@@ -1,6 +1,5 @@
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
-using Domain.Core.Resources;
 
 namespace Domain.Core.AlarmManagement
 {

@@ -20,4 +20,15 @@ public static class BindingConstants
     public static readonly string DataLoggingKey = "$DataLogging.";
     public static readonly string DeviceKey = "$Device.";
     public static readonly string GlobalKey = "$Global.";
+
+    /// <summary>
+    /// Key of a constant's value in the source dictionaries of literal expression nodes.
+    /// </summary>
+    public static readonly string ConstantValue = "ConstantValue";
+
+    /// <summary>
+    /// Opens the indexer of an array element name, as in "Array[2]"; a variable name holding it
+    /// addresses an element, not a variable of its own.
+    /// </summary>
+    public const char IndirectVariableSeparatorCh = '[';
 }

@@ -109,7 +109,7 @@ public static class BindingHelper
     /// Keeps the text after the last dot. "Eq.Sub.Value" gives "Value"; a name with no dot is
     /// returned as is; "A." gives an empty string.
     /// </summary>
-    public static string TrimEquipmentNameFromBinding(string name)
+    public static string TrimEquipmentNameFromBinding(this string name)
     {
         if (name == null)
         {

@@ -138,7 +138,10 @@ public enum BindingType
     Value,
     VariableFullName,
     VariableObject,
-    VariableType
+    VariableType,
+    ContainerDataSource,
+    DirectLink,
+    ExternalViewDataSource
 }
 
 [Serializable]

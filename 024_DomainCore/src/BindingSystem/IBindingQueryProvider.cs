@@ -29,4 +29,9 @@ internal interface IBindingQueryProvider
     IList<Binding> GetByConverterIds(IEnumerable<Guid> converterIds);
     IList<Binding> GetByConverterNames(IEnumerable<string> converterNames);
     IList<Binding> GetByTargetType(ObjectType targetType);
+
+    /// <summary>
+    /// Replaces the values of the object's bound properties with binding values.
+    /// </summary>
+    void SetBindings(PropertySystem.PropertyObject propertyObject);
 }

@@ -28,12 +28,12 @@ namespace Domain.Core.BindingSystem
         /// The predicate and selector are expression trees, so they can be translated by the store
         /// rather than run as compiled delegates.
         /// </summary>
-        Task<IList<T>> GetByFilterAsync<T>(System.Linq.Expressions.Expression<Func<IBindingFilter, bool>> predicate, System.Linq.Expressions.Expression<Func<IBindingFilter, T>> selector, CancellationToken cancellationToken = default(CancellationToken));
+        Task<IList<T>> GetByFilterAsync<T>(System.Linq.Expressions.Expression<Func<IBindingFilter, bool>> predicate, System.Linq.Expressions.Expression<Func<IBindingFilter, T>> selector = null, CancellationToken cancellationToken = default(CancellationToken));
         /// <summary>
         /// Filters by target object first and then by the bindings on it; the selector shapes each
         /// matching binding.
         /// </summary>
-        Task<IList<T>> GetByTargetFilterAsync<T>(System.Linq.Expressions.Expression<Func<IBindingTargetFilter, bool>> targetPredicate, System.Linq.Expressions.Expression<Func<IBindingFilter, bool>> bindingPredicate, System.Linq.Expressions.Expression<Func<IBindingFilter, T>> selector, CancellationToken cancellationToken = default(CancellationToken));
+        Task<IList<T>> GetByTargetFilterAsync<T>(System.Linq.Expressions.Expression<Func<IBindingTargetFilter, bool>> targetPredicate, System.Linq.Expressions.Expression<Func<IBindingFilter, bool>> bindingPredicate = null, System.Linq.Expressions.Expression<Func<IBindingFilter, T>> selector = null, CancellationToken cancellationToken = default(CancellationToken));
         /// <summary>
         /// Filters by binding source first and then by binding; the selector shapes each match.
         /// </summary>

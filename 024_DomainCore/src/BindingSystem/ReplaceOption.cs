@@ -6,7 +6,7 @@ namespace Domain.Core.BindingSystem
     public enum ReplaceOption
     {
         FullReplace,//replace the primary source and keep the count of the secondary sources the same as the original object.
-        SpecificObject//replace one object with new object,
+        SpecificObject,//replace one object with new object,
         Replace
     }
 }

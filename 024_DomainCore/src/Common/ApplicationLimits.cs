@@ -254,6 +254,14 @@ namespace Domain.Core.Common
         int MaxArrayElements { get; }
 
         /// <summary>
+        /// Gets the deepest nesting of folders and structure types that is loaded.
+        /// </summary>
+        /// <value>
+        /// The MaxFolderDepth.
+        /// </value>
+        int MaxFolderDepth { get; }
+
+        /// <summary>
         /// Applies user defined limits to the given store.
         /// </summary>
         void UpdateLimit(UserDefinedLimits userDefinedLimits, StoreInfo storeInfo);

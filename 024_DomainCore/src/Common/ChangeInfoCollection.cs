@@ -33,6 +33,14 @@ namespace Domain.Core.Common
 
         private readonly Dictionary<ChangeType, ChangeInfoCollectionSet> _items = new Dictionary<ChangeType, ChangeInfoCollectionSet>();
 
+        /// <summary>
+        /// Changes that belong to no screen.
+        /// </summary>
+        public ChangeInfoCollection(StoreInfo storeInfo)
+            : this(storeInfo, null)
+        {
+        }
+
         public ChangeInfoCollection(StoreInfo storeInfo, Guid? screenUniqueId)
         {
             StoreInfo = storeInfo ?? throw new ArgumentNullException(nameof(storeInfo));
@@ -171,9 +179,9 @@ namespace Domain.Core.Common
         /// <param name="changeType">changeType for ChangeInfoObject.</param>
         /// <param name="objectType">objectType of ChangeInfoObject.</param>
         /// <param name="objectId">objectId of ChangeInfoObject.</param>
-        /// <param name="objectName">objectName of ChangeInfoObject.</param>
+        /// <param name="objectName">objectName of ChangeInfoObject; without a name it is stored as empty.</param>
         /// <returns>Return ChangeInfo Object.</returns>
-        public ChangeInfo Add(ChangeType changeType, ObjectType objectType, Guid objectId, string objectName)
+        public ChangeInfo Add(ChangeType changeType, ObjectType objectType, Guid objectId, string objectName = null)
         {
             // There is no null check on objectName; ChangeInfo receives it as given.
             CheckFrozen();
@@ -468,7 +476,7 @@ namespace Domain.Core.Common
         /// paths can share a key; other types use the full name unchanged.
         /// </summary>
         private static string FormatName(ObjectType objectType, string fullName) => 
-            objectType == ObjectType.Equipment ? TrimEquipmentNameFromBinding(fullName) : fullName;
+            objectType == ObjectType.Equipment ? fullName.TrimEquipmentNameFromBinding() : fullName;
 
         protected override IEqualityComparer<(ObjectType ObjectType, string ObjectName)> GetKeyComparer()
         {

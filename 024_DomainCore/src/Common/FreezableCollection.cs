@@ -17,6 +17,24 @@ namespace Domain.Core.Common
     {
         protected HashSet<T> Items { get; }
 
+        /// <summary>
+        /// Instantiates a new empty collection.
+        /// </summary>
+        public FreezableCollection()
+            : this(null)
+        {
+        }
+
+        /// <summary>
+        /// Instantiates a new collection holding the given items; a null sequence gives an empty
+        /// collection.
+        /// </summary>
+        /// <param name="items">Items to add.</param>
+        public FreezableCollection(IEnumerable<T> items)
+        {
+            Items = InitializeItems(items);
+        }
+
         #region IFreezable
 
         /// <summary>

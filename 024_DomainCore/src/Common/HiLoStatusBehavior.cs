@@ -7,6 +7,7 @@ namespace Domain.Core.Common
         /// </summary>
         ChangeRtn = 0,
         KeepActive = 1,
-        Persistent
+        Persistent,
+        TracksAlarmLogic
     }
 }

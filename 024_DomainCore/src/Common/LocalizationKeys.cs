@@ -236,5 +236,12 @@ namespace Domain.Core.Common
 
 		public const string IPCTargetNotSupported = "WARNING_MESSAGE_IPC_NOT_SUPPORTED";
 
+		/// <summary>
+		/// Script block build errors; the script checks take the member name itself as the key.
+		/// </summary>
+		public const string BUILD_ERROR_MESSAGE_INVALID_INDIRECT_ELEMENT_TYPE = InvalidIndirectElementType;
+		public const string BUILD_ERROR_MESSAGE_NONETYPE_NOTALLOWED = nameof(BUILD_ERROR_MESSAGE_NONETYPE_NOTALLOWED);
+		public const string BUILD_ERROR_MESSAGE_NO_PROPERTY = PropertyNameIsEmpty;
+
 	}
 }

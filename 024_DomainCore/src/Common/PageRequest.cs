@@ -64,5 +64,13 @@ namespace Domain.Core.Common
         public IList<SortDescription> SortDescriptions { get; }
 
         public PageFilters Filters { get; }
+
+        /// <summary>
+        /// A request for the single row at the index, with the same sorting and filters.
+        /// </summary>
+        public PageRequest WithIndex(int index)
+        {
+            return new PageRequest(index, 1, SortDescriptions, Filters);
+        }
     }
 }

@@ -38,7 +38,7 @@ namespace Domain.Core.Common
         /// that parsing the text gives back the same value. DateTime and DateTimeOffset are written
         /// as UTC in ISO 8601 "O" form. Null becomes the empty string, not null.
         /// </summary>
-        public static string ConvertToString(object input)
+        public static string ConvertToString(this object input)
         {
             if (input == null)
                 return string.Empty;
@@ -76,7 +76,7 @@ namespace Domain.Core.Common
         /// Tries an exact type match first, then enum conversion, then primitive conversion. Null
         /// input always fails and gives default(T).
         /// </summary>
-        public static bool TryConvert<T>(object input, out T result)
+        public static bool TryConvert<T>(this object input, out T result)
         {
             if (input != null)
             {
@@ -132,7 +132,7 @@ namespace Domain.Core.Common
             return true;
         }
 
-        public static IComparable TryConvert(PrimitiveType targetType, object input)
+        public static IComparable TryConvert(this PrimitiveType targetType, object input)
         {
             switch (targetType)
             {
@@ -210,7 +210,7 @@ namespace Domain.Core.Common
         /// Null and DBNull count as success with an empty string. Unknown object types fail with a
         /// null result.
         /// </summary>
-        public static bool TryConvertToString(object input, out string result)
+        public static bool TryConvertToString(this object input, out string result)
         {
             if (input != null)
             {
@@ -256,7 +256,7 @@ namespace Domain.Core.Common
             return false;
         }
 
-        public static T? TryConvertToNumber<T>(object input) where T : struct, IComparable<T>, IComparable, IConvertible
+        public static T? TryConvertToNumber<T>(this object input) where T : struct, IComparable<T>, IComparable, IConvertible
         {
             var numberType = typeof(T).ToPrimitiveType();
             // The range check relies on PrimitiveType declaring SByte through Decimal
@@ -340,7 +340,7 @@ namespace Domain.Core.Common
         /// Numbers are true only when greater than zero, so negative values are false. Text accepts
         /// "true" or "false" in any case, or an integer. Unsupported types give null.
         /// </summary>
-        public static bool? TryConvertToBool(object input)
+        public static bool? TryConvertToBool(this object input)
         {
             if (input == null || IsEmpty(input))
                 return null;
@@ -498,7 +498,7 @@ namespace Domain.Core.Common
                     : (DateTime?) null;
         }
 
-        public static TimeSpan? TryConvertToTimeSpan(object value)
+        public static TimeSpan? TryConvertToTimeSpan(this object value)
         {
             if (value == null || IsEmpty(value))
             {
@@ -515,7 +515,7 @@ namespace Domain.Core.Common
             return null;
         }
 
-        public static string TryConvertTimeToTimeSpanString(object value)
+        public static string TryConvertTimeToTimeSpanString(this object value)
         {
             var timeMilliseconds = TryConvertTimeToMilliSeconds(value);
             if (timeMilliseconds == null)
@@ -574,7 +574,7 @@ namespace Domain.Core.Common
         /// string and is parsed as a TimeSpan. An int 5 therefore becomes "5", which parses as 5
         /// days, or 432000000 ms.
         /// </summary>
-        public static long? TryConvertTimeToMilliSeconds(object value)
+        public static long? TryConvertTimeToMilliSeconds(this object value)
         {
             if (value == null || IsEmpty(value))
             {
@@ -612,7 +612,7 @@ namespace Domain.Core.Common
         /// <summary>
         /// Only null and the empty string count as empty. Whitespace does not.
         /// </summary>
-        public static bool IsEmpty(object value)
+        public static bool IsEmpty(this object value)
         {
             if (value == null)
             {

@@ -11,6 +11,8 @@ namespace Domain.Core.Common
         private readonly Action<ProgressEventArgs> _progressCallback;
         private StatusReport _statusReport;
         private const double Percentage = 100;
+        private double _progression;
+        private string _progressionMessage;
 
         public ProgressReporter(Action<ProgressEventArgs> progressCallback)
         {
@@ -45,6 +47,35 @@ namespace Domain.Core.Common
             {
                 ReportProgress(message);
             }
+        }
+
+        /// <summary>
+        /// Starts a stepped progression at 0 %, reporting the message; later steps report the step
+        /// message, or the message when no step message is given.
+        /// </summary>
+        public void ReportOnStart(string messageKey, string stepMessageKey = null)
+        {
+            _progression = 0;
+            _progressionMessage = stepMessageKey ?? messageKey;
+            ReportProgress(_progression, messageKey);
+        }
+
+        /// <summary>
+        /// Moves the stepped progression on by the given percentage points, never past 100 %.
+        /// </summary>
+        public void UpdateProgression(int step = 1)
+        {
+            _progression = Math.Min(Percentage, _progression + step);
+            ReportProgress(_progression, _progressionMessage);
+        }
+
+        /// <summary>
+        /// Ends the stepped progression at 100 %.
+        /// </summary>
+        public void ReportOnComplete()
+        {
+            _progression = Percentage;
+            ReportProgress(_progression, _progressionMessage);
         }
 
         /// <summary>

@@ -242,5 +242,21 @@ namespace Domain.Core.Common
 		public const string ShowMissingPasswordDialogOnSave = "ShowMissingPasswordDialogOnSave";
 		public const string ShowMissingPasswordDialogOnDownload = "ShowMissingPasswordDialogOnDownload";
 		public const string FromType = "FromType";
+
+		#region Script Block Properties
+
+		/// <summary>
+		/// Property and script type names of script blocks, as the block definitions name them.
+		/// </summary>
+		public const string All = "All";
+		public const string ConditionBlock = "ConditionBlock";
+		public const string Constant = "Constant";
+		public const string LocalVariable = "LocalVariable";
+		public const string Operator = "Operator";
+		public const string ScreenId = "ScreenId";
+		public const string Value = "Value";
+		public const string Variable = "Variable";
+
+		#endregion Script Block Properties
 	}
 }

@@ -49,7 +49,7 @@ namespace Domain.Core.Common
 		/// <param name="rootProperty">탐색을 시작할 PropertyName</param>
 		/// <returns>IProperty, BindingValue로 묶인 결과 컬렉션 반환</returns>
 		/// <exception cref="ArgumentNullException"> propertyObject가 null이면 예외 발생</exception>
-		public static IEnumerable<ValueTuple<IProperty, BindingValue>> EnumerateAllBoundProperties(this PropertyObject propertyObject, string rootProperty = null)
+		public static IEnumerable<(IProperty property, BindingValue boundValue)> EnumerateAllBoundProperties(this PropertyObject propertyObject, string rootProperty = null)
 		{
 			if (propertyObject == null)
 			{
@@ -100,7 +100,7 @@ namespace Domain.Core.Common
 		/// <param name="property">IProperty</param>
 		/// <returns>IProperty, BindingValue로 묶인 결과 컬렉션 반환</returns>
 		/// <exception cref="ArgumentNullException"> property가 null이면 예외 발생</exception>
-		public static IEnumerable<ValueTuple<IProperty, BindingValue>> EnumerateAllBoundProperties(this IProperty property)
+		public static IEnumerable<(IProperty property, BindingValue boundValue)> EnumerateAllBoundProperties(this IProperty property)
 		{
 			if (property == null)
 			{
@@ -146,7 +146,7 @@ namespace Domain.Core.Common
 		/// </summary>
 		/// <param name="propertyObject">PropertyObject</param>
 		/// <returns>리소스가 결합된 속성과 리소스 값을 튜플로 묶은 컬렉션 반환</returns>
-		public static IEnumerable<(IProperty, ResourceValue)> EnumerateAllResourceProperties(this IProperty propertyObject)
+		public static IEnumerable<(IProperty property, ResourceValue resourceValue)> EnumerateAllResourceProperties(this IProperty propertyObject)
 		{
 			if (propertyObject == null)
 			{

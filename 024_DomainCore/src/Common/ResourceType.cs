@@ -21,6 +21,10 @@ namespace Domain.Core.Common
 		ProjectLevel,
 		SystemSound,
 		Text,
-		Value
+		Value,
+		StaticNumber,
+		FontType,
+		ImageFile,
+		Std
 	}
 }

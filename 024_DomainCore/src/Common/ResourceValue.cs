@@ -13,6 +13,23 @@ namespace Domain.Core.Common
 
     public class ResourceValue:ICloneable
     {
+        /// <summary>
+        /// A file resource known only by its path, not yet registered: the path is its display
+        /// value and it has no stored value.
+        /// </summary>
+        public ResourceValue(string displayValue)
+            : this(displayValue, null, ResourceType.File)
+        {
+        }
+
+        /// <summary>
+        /// A static resource: a value with its display text and no file behind it.
+        /// </summary>
+        public ResourceValue(string displayValue, object value)
+            : this(displayValue, value, ResourceType.StaticNumber)
+        {
+        }
+
         public ResourceValue(string displayValue, object value, ResourceType resourceType)
         {
             Value = value;

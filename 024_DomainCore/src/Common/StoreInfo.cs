@@ -10,6 +10,12 @@ namespace Domain.Core.Common
         public StoreType StoreType { get; set; }
 
         /// <summary>
+        /// Where the store keeps its data; stores on the default Sqlite files read through their
+        /// views, Sql stores read their tables directly.
+        /// </summary>
+        public Storage Storage { get; set; }
+
+        /// <summary>
         /// Value comparison that returns true for two nulls or the same instance, and false when
         /// only one side is null.
         /// </summary>

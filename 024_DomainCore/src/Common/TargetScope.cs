@@ -25,7 +25,7 @@ namespace Domain.Core.Common
 		Recipe,
 		Security,
 		Scripts,
-		SystemKeypad  //system keypads,
+		SystemKeypad,  //system keypads
 		AlarmAll,
 		BusinessComponent,
 		BusinessObject,

@@ -63,19 +63,29 @@ namespace Domain.Core.DataLoggingManagement
 		/// </summary>
 		public string FolderName
 		{
-			get => GetPropertyValue<string>(propertyFullName: "ExportData.FolderName");
+			get => GetPropertyValue<string>("ExportData.FolderName");
 			set => SetPropertyValue(value, "ExportData.FolderName");
 		}
 
 		public string FileName
 		{
-			get => GetPropertyValue<string>(propertyFullName: "ExportData.FileName");
+			get => GetPropertyValue<string>("ExportData.FileName");
 			set => SetPropertyValue(value, "ExportData.FileName");
 		}
 
 		public object TriggerVariable
 		{
 			get => GetPropertyValue<object>();
+			set => SetPropertyValue(value);
+		}
+
+		/// <summary>
+		/// Number of records in the group; reported as changed whenever records are added to the
+		/// group or their bindings change.
+		/// </summary>
+		public int LoggingRecordCount
+		{
+			get => GetPropertyValue<int>();
 			set => SetPropertyValue(value);
 		}
 

@@ -9,9 +9,9 @@ namespace Domain.Core.ImportExport
 		public bool HasError { get; }
 		public string InformationKey { get; }
 
-		public ExportResult(bool hasError, string informationKey)
+		public ExportResult(bool isErrorMessageKey, string informationKey)
 		{
-			HasError = hasError;
+			HasError = isErrorMessageKey;
 			InformationKey = informationKey;
 		}
 	}

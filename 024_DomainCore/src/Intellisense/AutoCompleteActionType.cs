@@ -10,5 +10,6 @@ public enum AutoCompleteActionType
     Append,
     ReplaceWholeExpression,
     Insert,
-    InsertText
+    InsertText,
+    OpenExpressionBuilder
 }

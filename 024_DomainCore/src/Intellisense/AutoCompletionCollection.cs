@@ -25,6 +25,13 @@ namespace Domain.Core.Intellisense
         private readonly List<AutoCompletionItem> _items;
 		private readonly List<ICollection<AutoCompletionItem>> _appendedCollections;
 
+		public AutoCompletionCollection(AutoCompletionInfo autoCompletionInfo)
+		{
+			AutoCompletionInfo = autoCompletionInfo;
+			_items = new List<AutoCompletionItem>();
+			_appendedCollections = new List<ICollection<AutoCompletionItem>>();
+		}
+
         public void Append(ICollection<AutoCompletionItem> items)
         {
             if (items == null)

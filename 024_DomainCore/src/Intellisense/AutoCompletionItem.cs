@@ -22,7 +22,7 @@ namespace Domain.Core.Intellisense
         /// Value is required and is the fallback for both DisplayText and PrimaryOrderKey; the
         /// other text arguments may be null.
         /// </summary>
-        public AutoCompletionItem(string value, string type, Kind kind, string displayText = null, string description = null, string group = null, AutoCompleteActionType autoCompleteActionType = AutoCompleteActionType.Append)
+        public AutoCompletionItem(string value, string type = null, Kind kind = Kind.None, string displayText = null, string description = null, string group = null, AutoCompleteActionType autoCompleteActionType = AutoCompleteActionType.Append)
 		{
 			Value = value ?? throw new ArgumentNullException(nameof(value));
 			Type = type;

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Domain.Core.BindingSystem;
-using Domain.Core.BindingSystem.Builder.Symbol;
 using Domain.Core.Common;
-using Domain.Core.Resources;
 
 namespace Domain.Core.Intellisense
 {

@@ -27,5 +27,10 @@ public enum SimpleTokenType
     BoolLiteral,
     Keyword,
     NumberLiteral,
-    TypeSpecifier
+    TypeSpecifier,
+    ClosedBracket = CloseBracket,
+    Identifier = TypeSpecifier + 1,
+    DefinedIdentifier,
+    ReservedWord,
+    Invalid
 }

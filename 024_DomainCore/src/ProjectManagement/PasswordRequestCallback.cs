@@ -6,4 +6,4 @@ namespace Domain.Core.ProjectManagement;
 /// Callback for requesting password
 /// </summary>
 /// <param name="password">Returns password in this object if operated successfully</param>
-public delegate bool PasswordRequestCallback(out SecureString password, ref string passwordHint, string errorMessage);
+public delegate bool PasswordRequestCallback(ref SecureString password, ref string passwordHint, string errorMessage);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using System.Security;
@@ -17,6 +18,15 @@ namespace Domain.Core.ProjectManagement
     /// </summary>
     protected internal ProjectSettings(String name) : base(ObjectType.Project, nameof(ProjectSettings), name ?? string.Empty)
     {
+    }
+
+    /// <summary>
+    /// The property change notification of the settings, raised for every property value change.
+    /// </summary>
+    public event PropertyChangedEventHandler PropertyChanged
+    {
+      add => ((INotifyPropertyChanged)this).PropertyChanged += value;
+      remove => ((INotifyPropertyChanged)this).PropertyChanged -= value;
     }
 
     [DataMember]
@@ -100,6 +110,12 @@ namespace Domain.Core.ProjectManagement
       get { return GetPropertyValue<String>(); }
       set { SetPropertyValue(value); }
     }
+
+    /// <summary>
+    /// The "Scripts" property group, holding the project scripts such as "Scripts.OnLoad" and
+    /// "Scripts.ScriptMode".
+    /// </summary>
+    public IProperty Scripts => GetProperty(nameof(Scripts));
 
     public ScriptMode ScriptMode
     {

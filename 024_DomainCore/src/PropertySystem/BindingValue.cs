@@ -83,7 +83,7 @@ public sealed class BindingValue : ISerializable, ICloneable
     /// <param name="converterId">The value of configured converter id.</param>
     /// <param name="fallbackValue">The value of a fallback.</param>
     /// <param name="isUndefined">A value indicating whether the value whether is undefined or not.</param>
-    public BindingValue(BindingType bindingType, string bindingText, BindingMode mode, string converterName, Guid? converterId, object fallbackValue, bool isUndefined)
+    public BindingValue(BindingType bindingType, string bindingText, BindingMode mode = BindingMode.OneWay, string converterName = null, Guid? converterId = null, object fallbackValue = null, bool isUndefined = false)
     {
         BindingType = bindingType;
         BindingText = bindingText;
@@ -128,7 +128,7 @@ public sealed class BindingValue : ISerializable, ICloneable
         info.AddValue("ConverterName", ConverterName);
     }
 
-    public BindingInfo CreateBindingInfo(ObjectType targetType, string subType, Guid targetId, string targetFullName, string targetPropertyName, IList<Guid> parentIds, Guid? screenId)
+    public BindingInfo CreateBindingInfo(ObjectType targetType, string subType, Guid targetId, string targetFullName, string targetPropertyName, IList<Guid> parentIds, Guid? screenId = null)
     {
         if (targetFullName == null)
         {

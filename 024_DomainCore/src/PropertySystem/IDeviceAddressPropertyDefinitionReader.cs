@@ -22,7 +22,7 @@ public interface IDeviceAddressPropertyDefinitionReader : IPropertyDefinitionSto
         long equipmentId,
         Guid equipmentUniqueId,
         string variableType,
-        string currentLanguage);
+        string currentLanguage = "en-US");
 
     /// <summary>
     /// Update device address List

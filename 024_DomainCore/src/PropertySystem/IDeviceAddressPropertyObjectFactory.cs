@@ -7,5 +7,5 @@ namespace Domain.Core.PropertySystem;
 /// </summary>
 public interface IDeviceAddressPropertyObjectFactory
 {
-    (PropertyObject, PropertyDefinitionCollection) CreatePropertyObject(string driverModuleName, long driverId, long equipmentId, Guid equipmentUniqueId, string variableType, string currentLanguage = "en-US");
+    (PropertyObject PropObj, PropertyDefinitionCollection CachePropDef) CreatePropertyObject(string driverModuleName, long driverId, long equipmentId, Guid equipmentUniqueId, string variableType, string currentLanguage = "en-US");
 }

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 
 namespace Domain.Core.PropertySystem {

@@ -14,6 +14,11 @@ namespace Domain.Core.PropertySystem {
     [DebuggerDisplay( "Name: {Name}, Type: {Type}" )]
     [PropertyObjectChildren( "Children" )]
     public class PropertyObject : IUniqueModel, INotifyPropertyChanged {
+        /// <summary>
+        /// Separates the names in an object's full name, e.g. "Folder.Variable".
+        /// </summary>
+        public const String ObjectSeparator = PropertyObjectExtensions.NameSeparator;
+
         private Guid _uniqueId;
         private String _name;
         private PropertyObject _parent;
@@ -85,7 +90,7 @@ namespace Domain.Core.PropertySystem {
             return Children;
         }
 
-        protected internal PropertyObject( ObjectType type, String subType, String name ) {
+        protected internal PropertyObject( ObjectType type, String subType = null, String name = null ) {
             _name = name ?? String.Empty;
             Type = type;
             SubType = subType;

@@ -1,4 +1,3 @@
-using static Domain.Core.Properties.Resources;
 using Domain.Core.Common;
 using Domain.Core.ValidationSystem;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using Domain.Core.Common;
-using Domain.Core.DataEventSystem;
 using Domain.Core.PropertySystem;
-using Domain.Core.VariableSystem;
 
 namespace Domain.Core.RecipeManagement
 {
@@ -98,7 +96,7 @@ namespace Domain.Core.RecipeManagement
     /// Path is family, group, then ingredient name, built from the cached name fields rather than
     /// from Parent.
     /// </summary>
-    public override string FullName => new[] { FamilyName, GroupName, Name }.CombineNames();
+    public override string FullName => PropertyObjectExtensions.CombineNames(FamilyName, GroupName, Name);
 
     /// <summary>
     /// Order is group first, then family, nearest ancestor first.

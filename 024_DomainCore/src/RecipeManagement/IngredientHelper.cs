@@ -48,7 +48,7 @@ namespace Domain.Core.RecipeManagement
     /// Types absent from the table return the value unchanged, so an unknown type is never rejected
     /// here.
     /// </summary>
-    public static Object ParseValue(VariableTypes type, Object value)
+    public static Object ParseValue(this VariableTypes type, Object value)
     {
       if (Parser.TryGetValue(type, out var parser))
       {

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
-using Domain.Core.VariableSystem;
 
 namespace Domain.Core.RecipeManagement
 {
@@ -61,7 +60,7 @@ namespace Domain.Core.RecipeManagement
     /// <summary>
     /// Uses the cached FamilyName and GroupName, so they must be set for the path to be complete.
     /// </summary>
-    public override string FullName => new[] {FamilyName, GroupName, Name}.CombineNames();
+    public override string FullName => PropertyObjectExtensions.CombineNames(FamilyName, GroupName, Name);
 
     /// <summary>
     /// Nearest ancestor first: group, then family.

@@ -62,7 +62,7 @@ namespace Domain.Core.RecipeManagement
     /// <summary>
     /// A group path has two parts only: family and group name.
     /// </summary>
-    public override string FullName => new[]{FamilyName, Name}.CombineNames();
+    public override string FullName => PropertyObjectExtensions.CombineNames(FamilyName, Name);
 
     public override IList<Guid> ParentIds => new[] { FamilyId };
 

@@ -15,7 +15,7 @@ namespace Domain.Core.ScreenDesign
         public ColorSetChangedEventArgs(string colorSetName)
         {
             // Null is rejected so handlers can always rely on a color set name being present.
-            ColorSetName = colorSetName ?? throw new System.ArgumentNullException(nameof(colorSetName));
+            ColorSetName = colorSetName ?? throw new global::System.ArgumentNullException(nameof(colorSetName));
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace Domain.Core.ScreenDesign
         /// Patches apply to objects of one object type; screenId may be null.
         /// </summary>
         Task<ChangeInfoCollection> ApplyPatchesAsync(ICollection<IPatch<PropertyObject>> patches,
-            ObjectType objectType, Guid? screenId, CancellationToken cancellationToken = default);
+            ObjectType objectType, Guid? screenId = null, CancellationToken cancellationToken = default);
 
         bool IsNavigationObjectExist(ObjectType objectType, string name);
 

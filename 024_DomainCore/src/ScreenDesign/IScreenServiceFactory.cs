@@ -7,6 +7,6 @@ namespace Domain.Core.ScreenDesign
     /// </summary>
     public interface IScreenServiceFactory
     {
-        IScreenService GetScreenService(System.Guid screenUniqueId, StoreInfo storeInfo);
+        IScreenService GetScreenService(global::System.Guid screenUniqueId, StoreInfo storeInfo);
     }
 }

@@ -15,7 +15,7 @@ namespace Domain.Core.ScreenDesign
         public ThemeChangedEventArgs(string theme)
         {
             // Null is rejected so handlers can always rely on a theme name being present.
-            Theme = theme ?? throw new System.ArgumentNullException(nameof(theme));
+            Theme = theme ?? throw new global::System.ArgumentNullException(nameof(theme));
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 namespace Domain.Core.ScreenDesign
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     /// <summary>
     /// Pairs a trigger with a flat list that mixes Operation items and StatementContainer items.
     /// </summary>
@@ -11,7 +11,7 @@ namespace Domain.Core.ScreenDesign
             // Only the group is required; the trigger may be null.
             if (operation == null)
             {
-                throw new System.ArgumentNullException(nameof(operation));
+                throw new global::System.ArgumentNullException(nameof(operation));
             }
 
             Trigger = trigger;
@@ -78,7 +78,7 @@ namespace Domain.Core.ScreenDesign
 
             if (Statements?.Statements != null)
             {
-                if (System.Linq.Enumerable.Any(Statements.Statements))
+                if (global::System.Linq.Enumerable.Any(Statements.Statements))
                 {
                     allItems.Add(Statements);
                 }

@@ -9,7 +9,7 @@ namespace Domain.Core.SystemArchitecture
 {
     public static class FramesHelper
     {
-        public static IList<FrameValue> ConvertToFrames(IListProperty framesProperty)
+        public static IList<FrameValue> ConvertToFrames(this IListProperty framesProperty)
         {
             if (framesProperty == null)
             {

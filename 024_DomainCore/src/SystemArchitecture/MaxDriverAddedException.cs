@@ -13,7 +13,7 @@ namespace Domain.Core.SystemArchitecture
         public string Key { get; }
         public object[] Parameters { get; }
 
-        public MaxDriverAddedException(string msgKey, object[] parameters)
+        public MaxDriverAddedException(string msgKey, params object[] parameters)
         {
             Key = msgKey;
             // A null parameter array is normalized to an empty array, so Parameters is never null.

@@ -7,6 +7,7 @@ namespace Domain.Core.TextScripting
     {
         LightTheme,
         DarkTheme,
-        HighContrast
+        HighContrast,
+        Light
     }
 }

@@ -16,6 +16,16 @@ namespace Domain.Core.TextScripting
         GoToLineStart,
         GoToLineEnd,
         ShowFindWidget,
-        ShowReplaceWidget
+        ShowReplaceWidget,
+        InsertStartOfDocument,
+        InsertStartOfDocumentSelection,
+        InsertEndOfDocument,
+        InsertEndOfDocumentSelection,
+        InsertStartOfLine,
+        InsertStartOfLineSelection,
+        InsertEndOfLine,
+        InsertEndOfLineSelection,
+        OpenSearchReplace,
+        OpenSearchReplaceExtended
     }
 }

@@ -31,6 +31,7 @@ namespace Domain.Core.ValidationSystem
         ValidationError,
         ValidationWarning,
         WARNING,
-        WarningAsError
+        WarningAsError,
+        Warn
     }
 }

@@ -28,7 +28,7 @@ namespace Domain.Core.ValidationSystem
         public static T GetValueOrDefault<T>(
             this FunctionParameter props, 
             string propertyName, 
-            T defaultValue)
+            T defaultValue = default)
         {
             if (props == null)
                 throw new ArgumentNullException(nameof(props));
@@ -57,7 +57,7 @@ namespace Domain.Core.ValidationSystem
         public static ErrorInfo CreateErrorWithDefaultParams(
             this FunctionParameter props, 
             string messageKey,
-            ErrorLevel errorLevel)
+            ErrorLevel errorLevel = ErrorLevel.Error)
         {
             if (props == null)
                 throw new ArgumentNullException(nameof(props));

@@ -181,6 +181,23 @@ namespace Bellero.Shared.Extensions
             return source.TryGetValue(key, out TValue? result) ? result : default;
         }
 
+        /// <summary>
+        /// The dictionary classes implement both IDictionary and IReadOnlyDictionary, so for them the
+        /// call above would compete with the framework's own GetValueOrDefault; these overloads
+        /// settle it on the IDictionary form.
+        /// </summary>
+        public static TValue? GetValueOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> source, TKey key)
+        where TValue : class
+        {
+            return GetValueOrDefault((IDictionary<TKey, TValue>)source, key);
+        }
+
+        public static TValue? GetValueOrDefault<TKey, TValue>(this ConcurrentDictionary<TKey, TValue> source, TKey key)
+        where TValue : class
+        {
+            return GetValueOrDefault((IDictionary<TKey, TValue>)source, key);
+        }
+
         public static HashSet<T> ToHashedSet<T>(this IEnumerable<T> collection)
         {
             if(collection == null)

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Domain.Core.Common;
 using Domain.Core.ValidationSystem;
 
-namespace Domain.Core.BindingSystem.Internal
+namespace Domain.Core.BindingSystem
 {
     /// <summary>
     /// Turns binding info, entities and binding text into binding objects, and checks them against
@@ -37,14 +37,14 @@ namespace Domain.Core.BindingSystem.Internal
         /// </summary>
         /// <param name="bindingText">A text containing BindingStrings.</param>
         /// <param name="bindingType">Binding type for deduction of the BindingString if needed.</param>
-        /// <param name="targetParentId">Screen ID. The screen variable source will set to this screen.</param>
+        /// <param name="screenId">Screen ID. The screen variable source will set to this screen.</param>
         /// <param name="validationContext">The validation context.</param>
         /// <param name="cancellationToken">A cancellation token.</param>
         /// <returns>A collection of new BindingSource objects.</returns>
         Task<IList<BindingSource>> CreateBindingSourcesAsync(
             string bindingText,
             BindingType bindingType,
-            Guid? targetParentId,
+            Guid? screenId,
             IValidationContext validationContext,
             CancellationToken cancellationToken = default);
 
@@ -58,7 +58,7 @@ namespace Domain.Core.BindingSystem.Internal
         /// <param name="validationContext">The validation context.</param>
         /// <param name="cancellationToken">A cancellation token.</param>
         /// <returns>A collection of new BindingSourceInfo objects.</returns>
-        IAsyncEnumerable<(BindingSourceInfo sourceInfo, ObjectMetadata metadata)> ParseTextAndGetSourceInfo(
+        IAsyncEnumerable<(BindingSourceInfo bindingSourceInfo, ObjectMetadata objMetaData)> ParseTextAndGetSourceInfo(
             BindingType bindingType,
             string bindingText,
             Guid? screenId,
@@ -84,7 +84,7 @@ namespace Domain.Core.BindingSystem.Internal
         /// This batch overload needs a screen ID and returns each input text with its result, so
         /// the caller can match results to texts when the results come back in another order.
         /// </summary>
-        IAsyncEnumerable<(string bindingText, BindingSourceInfo sourceInfo, ObjectMetadata metadata)> ParseTextAndGetSourceInfo(
+        IAsyncEnumerable<(string bindingText, BindingSourceInfo bindingSourceInfo, ObjectMetadata objMetaData)> ParseTextAndGetSourceInfo(
             BindingType bindingType,
             ISet<string> bindingTexts,
             Guid screenId,

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 
-namespace Domain.Core.BindingSystem.Internal
+namespace Domain.Core.BindingSystem
 {
     /// <summary>
     /// This member is internal to the interface, so only this assembly can call it.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Domain.Core.BindingSystem.Internal
+namespace Domain.Core.BindingSystem
 {
     /// <summary>
     /// Gives the set of listeners that receive binding changes.

@@ -2,7 +2,7 @@ using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
 
-namespace Domain.Core.BindingSystem.Internal
+namespace Domain.Core.BindingSystem
 {
     /// <summary>
     /// Groups the services the binding service needs, so one object can be injected instead of ten.

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Domain.Core.Common;
 using Domain.Core.ValidationSystem;
 
-namespace Domain.Core.BindingSystem.Internal
+namespace Domain.Core.BindingSystem
 {
     /// <summary>
     /// These members are not part of the public IBindingService and take a validation context from
@@ -54,12 +54,14 @@ namespace Domain.Core.BindingSystem.Internal
         /// Gets all bindings that match the target type.
         /// </summary>
         /// <param name="targetObjectType">Target object type.</param>
+        /// <param name="propertyFilter">Target property names to leave out, or with <paramref name="isExcludeProperties"/> false the only ones to take; null takes all.</param>
+        /// <param name="isExcludeProperties">Whether <paramref name="propertyFilter"/> names the properties to leave out.</param>
         /// <param name="cancellationToken">A cancellation token.</param>
         /// <returns>A Task for get bindings process.</returns>
         IAsyncEnumerable<Binding> GetBindingsByTargetTypeAsync(
             ObjectType targetObjectType,
-            ICollection<string> propertyNames,
-            bool isExcludeProperties,
+            ICollection<string> propertyFilter,
+            bool isExcludeProperties = true,
             CancellationToken cancellationToken = default);
 
         /// <summary>

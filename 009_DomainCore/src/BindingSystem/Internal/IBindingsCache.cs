@@ -1,6 +1,7 @@
+using Domain.Core.BindingSystem.Internal;
 using Domain.Core.Common;
 
-namespace Domain.Core.BindingSystem.Internal
+namespace Domain.Core.BindingSystem
 {
     /// <summary>
     /// Cached bindings are kept per store, so each StoreInfo has its own indexed collection.

@@ -5,9 +5,8 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Extensions.Net;
 using Domain.Core.Common;
-using Domain.Core.Object;
+using Domain.Core.PropertySystem;
 using static Bellero.Shared.Exceptions;
 
 namespace Domain.Core.BindingSystem.Internal
@@ -487,6 +486,18 @@ namespace Domain.Core.BindingSystem.Internal
             return GetByTargetIdCore(targetId);
         }
 
+        /// <summary>
+        /// Replaces the values of the object's bound properties with binding values for the
+        /// bindings this collection holds on it.
+        /// </summary>
+        public void SetBindings(PropertyObject propertyObject)
+        {
+            if (propertyObject == null)
+                throw ArgumentNull(nameof(propertyObject));
+
+            ServiceHelper.FillBindingValues(propertyObject, GetByTargetIdCore(propertyObject.UniqueId));
+        }
+
         private BindingCollection GetByTargetIdCore(Guid targetId)
         {
             using (AcquireReadLock())
@@ -657,7 +668,7 @@ namespace Domain.Core.BindingSystem.Internal
         }
 
         public IList<Binding> GetBySourceFilter(Expression<Func<IBindingSourceFilter, bool>> sourcePredicate,
-                                                Expression<Func<IBindingFilter, bool>> bindingPredicate)
+                                                Expression<Func<IBindingFilter, bool>> bindingPredicate = null)
         {
             return GetBySourceFilterCore<Binding>(sourcePredicate, bindingPredicate, null);
         }

@@ -1,6 +1,5 @@
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.FunctionBlocks;
 using Domain.Core.BindingSystem;
 using Domain.Core.PropertySystem;
 using Domain.Core.Scripting;
@@ -538,7 +537,7 @@ namespace Domain.Core.Common.Compatibility
         {
             try
             {
-                _propertyDefinitionStore.GetPropertyDefinitions(ObjectType.FunctionBlock, new[] { type.ToString(), subtype }.JoinPropertyNames(), null);
+                _propertyDefinitionStore.GetPropertyDefinitions(ObjectType.FunctionBlock, new[] { type.ToString(), subtype }.CombinePropertyNames(), null);
             }
             catch (PropertyDefinitionNotFoundException)
             {

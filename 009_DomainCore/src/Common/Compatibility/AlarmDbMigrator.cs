@@ -32,7 +32,7 @@ internal class AlarmDbMigrator: DbMigratorBase
         await using (dbContext.ConfigureAwait(false))
         {
             // Issues a query to open the destination database before the table migrators run.
-            await dbContext.Alarms.AnyAsync().ConfigureAwait(false);
+            await EntityFrameworkQueryableExtensions.AnyAsync(dbContext.Alarms).ConfigureAwait(false);
         }
     }
 }

@@ -328,7 +328,7 @@ namespace Domain.Core.Common.Compatibility
             var bindEntity = new BindingEntity
             {
                 Id = Guid.NewGuid(),
-                ObjectType = Domain.Core.ObjectType.AlarmGroup,
+                ObjectType = Domain.Core.Common.ObjectType.AlarmGroup,
                 BindingText = langValue,
                 BindingMode = BindingMode.OneWay,
                 BindingType = BindingType.Language,

@@ -16,7 +16,7 @@ namespace Domain.Core.Common.Compatibility
 
         public Task PerformAfterLoadMigrationAsync()
         {
-            _migrationDependency.ProgressReporter.ReportProgress(new CompatibilityStatusEventArgs(Bellero.Api.Enums.CompatibilityStatusKeys.AlarmShouldUpDate));
+            _migrationDependency.ProgressReporter.ReportProgress(new CompatibilityStatusEventArgs(CompatibilityStatusKeys.AlarmShouldUpDate));
             return Task.CompletedTask;
         }
 

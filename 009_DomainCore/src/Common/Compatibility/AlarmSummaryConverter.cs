@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Bellero.Shared.Extensions;
-using Domain.Core.Json;
 using Domain.Core.PropertySystem;
+using Domain.Core.CodeGeneration;
+using Domain.Core.Widgets;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Domain.Core.Common.Compatibility
@@ -48,10 +49,10 @@ namespace Domain.Core.Common.Compatibility
                 }
 
                 var alarmMode = (AlarmMode) propertyObject.GetValue("AlarmMode");
-                // Only the column list that matches the mode is used: Master uses Columns, Active
+                // Only the column list that matches the mode is used: Log uses Columns, Active
                 // uses ColumnsActive, Historical uses ColumnsHistorical. The other lists are
                 // dropped.
-                if ((alarmMode == AlarmMode.Master) && (fullName != nameof(AlarmSummary.Columns))
+                if ((alarmMode == AlarmMode.Log) && (fullName != nameof(AlarmSummary.Columns))
                     || (alarmMode == AlarmMode.Active) && (fullName != nameof(AlarmSummary.ColumnsActive))
                     || (alarmMode == AlarmMode.Historical) && (fullName != nameof(AlarmSummary.ColumnsHistorical)))
                 {
@@ -186,7 +187,7 @@ namespace Domain.Core.Common.Compatibility
         /// Clears and rebuilds Columns with one entry per name and keeps the property ids. Full
         /// names are updated before the values are copied in.
         /// </summary>
-        private void UpdateColumns(List<string> columnNames, ref PropertyObject propertyObject, IList<object> columnValues)
+        private void UpdateColumns(List<string> columnNames, ref PropertyObject propertyObject, List<object> columnValues)
         {
             var colprop = (IListProperty) propertyObject.GetProperty(nameof(AlarmSummary.Columns));
             colprop.RemoveRange(0, colprop.Count);

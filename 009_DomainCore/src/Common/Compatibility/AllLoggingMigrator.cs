@@ -1,6 +1,5 @@
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.DataLoggingManagement;
-using Domain.Core.Migration._3_4;
 using Domain.Core.PropertySystem;
 
 namespace Domain.Core.Common.Compatibility;
@@ -31,11 +30,11 @@ internal class AllLoggingMigrator : FileToFileMigratorBase<AllDataLogging>
         return new LegacyId(1);
     }
 
-    protected override async Task<(AllDataLogging Model, LegacyId LegacyId)> CreateModelAsync(
+    protected override async Task<(AllDataLogging, LegacyId)> CreateModelAsync(
         IDictionary<string, object> properties)
     {
         var result = await base.CreateModelAsync(properties).ConfigureAwait(false);
-        UpdateEncryptionValue(result.Model);
+        UpdateEncryptionValue(result.Item1);
         return result;
     }
 

@@ -44,9 +44,9 @@ namespace Domain.Core.Common.Compatibility
         {
             var startPath = Path.Combine(
                 appEnvService.PropertyDefinitionPath,
-                Compatibility.Constants.ScreenDesign,
-                Compatibility.Constants.GraphicObjects,
-                Compatibility.Constants.Cliparts04);
+                Constants.ScreenDesign,
+                Constants.GraphicObjects,
+                Constants.Cliparts04);
 
             var filePaths = Directory.EnumerateFiles(startPath, "*.png", SearchOption.AllDirectories);
 

@@ -7,13 +7,8 @@ using Bellero.Shared.Extensions;
 using Domain.Core.AlarmManagement;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
-using Domain.Core.Common.Extensions;
-using Domain.Core.Components.Translation;
-using Domain.Core.DataSourceSystem;
-using Domain.Core.Exceptions;
 using Domain.Core.Extensions;
 using Domain.Core.Internals;
-using Domain.Core.ObjectSerializeSystem;
 using Domain.Core.PropertySystem;
 
 namespace Domain.Core.Common.Compatibility;
@@ -73,7 +68,7 @@ internal class AllAlarmFileMigrator : FileToFileMigratorBase<AllAlarm>
         {
                 if (allAlarm.TryGetValue(nameof(DataLocation), out DataLocation dataLocation) && dataLocation == DataLocation.Database)
                 {
-                        allAlarm.SetValue(nameof(CustomPropertyObject.EncryptDatabase), true);
+                        allAlarm.SetValue(CodeGeneration.DataLocationConstants.EncryptDatabase, true);
                 }
         }
 }
@@ -174,7 +169,7 @@ internal class OperationLogFileMigrator : FileToFileMigratorBase<OperationLog>
         {
                 if (operationLog.TryGetValue(nameof(DataLocation), out DataLocation dataLocation) && dataLocation == DataLocation.Database)
                 {
-                        operationLog.SetValue(nameof(CustomPropertyObject.EncryptDatabase), true);
+                        operationLog.SetValue(CodeGeneration.DataLocationConstants.EncryptDatabase, true);
                 }
         }
 }

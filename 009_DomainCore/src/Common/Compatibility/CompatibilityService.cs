@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Bellero.Shared.Extensions;
 using Domain.Core.Common.Compatibility.VersionMigration;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.Properties;
@@ -104,7 +105,7 @@ namespace Domain.Core.Common.Compatibility
 
             // These projects return no change, binding or script data and are flagged as not
             // converted.
-            return new ProjectConversionResult(null, null, null, null, migrationAggregator.AfterLoadMigrations, isProjectConverted: false);
+            return new ProjectConversionResult(null, null, null, null, migrationAggregator.AfterLoadMigrations, isLegacyProject: false);
         }
 
         private static void PerformPostConversionCleanUp(MigrationContext migrationContext)
@@ -145,7 +146,7 @@ namespace Domain.Core.Common.Compatibility
                 groupedChangeInfoCollection.AddChanges(screenChange);
             }
 
-            return new ProjectConversionResult(groupedChangeInfoCollection, migrationContext.GetValidBindings(), migrationContext.GetAllTextScriptRenameInfo(), migrationContext.GetAllTextScriptToBlockConversionInfo(), afterLoadMigrationItems, isProjectConverted: true);
+            return new ProjectConversionResult(groupedChangeInfoCollection, migrationContext.GetValidBindings(), migrationContext.GetAllTextScriptRenameInfo(), migrationContext.GetAllTextScriptToBlockConversionInfo(), afterLoadMigrationItems, isLegacyProject: true);
         }
 
         /// <summary>

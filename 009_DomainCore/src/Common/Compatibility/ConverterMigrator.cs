@@ -2,6 +2,7 @@ using Domain.Core.Internals;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.PropertySystem;
 using System.Globalization;
+using System.Collections;
 using Domain.Core.ConverterManagement;
 using Domain.Core.BindingSystem;
 

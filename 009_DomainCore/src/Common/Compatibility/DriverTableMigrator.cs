@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
-using Domain.Core.Common.Model;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Bellero.Shared.Extensions;
-using Domain.Core.ExtensionMethods;
 using Domain.Core.PropertySystem;
 
 namespace Domain.Core.Common.Compatibility

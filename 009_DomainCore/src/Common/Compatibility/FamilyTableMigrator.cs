@@ -43,7 +43,7 @@ internal class FamilyTableMigrator(string destinationDbPath, string sourceDbPath
                             from families";
     }
 
-    protected override async IAsyncEnumerable<(FamilyEntity model, LegacyId legacyId)> ConvertToEntitiesAsync(
+    protected override async IAsyncEnumerable<(FamilyEntity entity, LegacyId legacyId)> ConvertToEntitiesAsync(
         DbContextBase dbContext, DbDataReader record)
     {
         // Satisfies the async iterator signature; the conversion itself does no awaiting.

@@ -44,7 +44,7 @@ internal class GroupTableMigrator(string destinationDbPath, string sourceDbPath,
                        FROM groups";
     }
 
-    protected override async IAsyncEnumerable<(GroupEntity model, LegacyId legacyId)> ConvertToEntitiesAsync(
+    protected override async IAsyncEnumerable<(GroupEntity entity, LegacyId legacyId)> ConvertToEntitiesAsync(
         DbContextBase dbContext, DbDataReader record)
     {
         await Task.CompletedTask.ConfigureAwait(false);

@@ -8,7 +8,7 @@ namespace Domain.Core.Common.Compatibility;
 /// <summary>
 /// Provides method to perform database operations
 /// </summary>
-internal interface ILegacyDbMigrator : IDisposable
+internal partial interface ILegacyDbMigrator : IDisposable
 {
     /// <summary>
     /// Executes the non query.
@@ -94,6 +94,14 @@ internal sealed class EmptyDbMigrator : ILegacyDbMigrator
     /// <summary>
     /// No operation.
     /// </summary>
+    public int Insert(string tableName, object insertItem)
+    {
+        return 0;
+    }
+
+    /// <summary>
+    /// No operation.
+    /// </summary>
     public IDbConnection GetConnection()
     {
         // Returns null even though the return type is non-nullable, so callers must not use the
@@ -173,6 +181,16 @@ internal sealed class LegacyDbMigrator : ILegacyDbMigrator
             dbParameter.Value = prop.GetValue(parameter);
             command.Parameters.Add(dbParameter);
         }
+    }
+
+    /// <inheritdoc />
+    public int Insert(string tableName, object insertItem)
+    {
+        // The readable public properties of the item name the columns, and their values are bound as parameters.
+        var columns = insertItem.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
+            .Where(p => p.CanRead).Select(p => p.Name).ToList();
+        var query = $"INSERT INTO {tableName} ({string.Join(", ", columns)}) VALUES ({string.Join(", ", columns.Select(c => "@" + c))})";
+        return ExecuteNonQuery(query, insertItem);
     }
 
     /// <inheritdoc />

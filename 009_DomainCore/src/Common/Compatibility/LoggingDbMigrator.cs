@@ -1,7 +1,6 @@
 using Bellero.Shared.Extensions;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.DataLoggingManagement;
-using Domain.Core.Migration._3_4;
 
 namespace Domain.Core.Common.Compatibility;
 

@@ -3,7 +3,6 @@ using Bellero.Shared.Extensions;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.DataLoggingManagement;
 using Domain.Core.Internals;
-using Domain.Core.Migration._3_4;
 using Domain.Core.PropertySystem;
 using EfCore.Extensions;
 

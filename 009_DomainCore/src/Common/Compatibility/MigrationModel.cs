@@ -1,16 +1,13 @@
 using Domain.Core.Common.Compatibility;
 using Domain.Core.ConverterManagement;
-using Domain.Core.Drivers;
 using Domain.Core.ProjectManagement;
 using Domain.Core.PropertySystem;
 using Domain.Core.VariableManagement;
 using Domain.Core.Serialization;
 using System;
 using System.Collections.Generic;
-using Domain.Core.Aspects;
 using System.Linq;
 using System.Threading.Tasks;
-using Domain.Core.Diagnostics.Logging;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Domain.Core.Common.Compatibility
@@ -105,7 +102,7 @@ namespace Domain.Core.Common.Compatibility
 
     public class MigratedItem
     {
-        public MigratedItem(Guid newId, string objectFullName, string subType, params Guid?[] parentIds)
+        public MigratedItem(Guid newId, string objectFullName, string subType = null, params Guid?[] parentIds)
         {
             UniqueId = newId;
             FullName = objectFullName;

@@ -10,11 +10,8 @@ using System.Threading.Tasks;
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
-using Domain.Core.Global.StoreManagement;
 using Domain.Core.Internals;
 using Domain.Core.LanguageManagement;
-using Domain.Core.Plugins.DynamicControls;
-using Domain.Core.RecentFoldersManagement;
 using EfCore.Extensions;
 using Microsoft.EntityFrameworkCore;
 

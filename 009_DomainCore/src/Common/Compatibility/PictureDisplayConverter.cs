@@ -4,8 +4,8 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using Bellero.Shared.Extensions;
-using Domain.Core.ExtensionMethods;
 using Domain.Core.PropertySystem;
+using Domain.Core.Widgets;
 
 namespace Domain.Core.Common.Compatibility
 {

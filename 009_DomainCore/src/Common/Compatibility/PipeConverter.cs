@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Domain.Core.Serialization;
-using Domain.Core.ExtensionMethods;
 using Domain.Core.PropertySystem;
 
 namespace Domain.Core.Common.Compatibility

@@ -23,7 +23,7 @@ internal class ProjectSettingMigrator : FileToFileMigratorBase<ProjectSettings>
     {
     }
         
-    protected override async Task<(ProjectSettings Model, LegacyId legacyId)> CreateModelAsync(IDictionary<string, object> properties)
+    protected override async Task<(ProjectSettings, LegacyId)> CreateModelAsync(IDictionary<string, object> properties)
     {
         // Type and subtype are forced before the base call so the base builds a ProjectSettings
         // model whatever the old file recorded.

@@ -7,7 +7,7 @@ using Domain.Core.RecipeManagement;
 using Microsoft.EntityFrameworkCore;
 using Bellero.Shared.Extensions;
 using EfCore.Extensions;
-using Domain.Core.Common.Compatibility.Internals;
+using Domain.Core.PropertySystem;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.Internals;
 

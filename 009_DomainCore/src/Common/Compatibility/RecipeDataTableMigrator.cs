@@ -32,9 +32,9 @@ namespace Domain.Core.Common.Compatibility
             };
         }
 
-        protected override Internals.ObjectType GetObjectType()
+        protected override ObjectType GetObjectType()
         {
-            return Internals.ObjectType.Recipe;
+            return ObjectType.Recipe;
         }
 
         protected override string GetSelectQuery()
@@ -90,7 +90,7 @@ namespace Domain.Core.Common.Compatibility
             // The ingredient key is the triple of family, group and ingredient id, matching how
             // ingredients are cached.
             var parentObject = MigrationContext.Cache.GetItemById(
-                Internals.ObjectType.Ingredient,
+                ObjectType.Ingredient,
                 new LegacyId((familyId, groupId, ingredientId))
             );
 
@@ -102,7 +102,7 @@ namespace Domain.Core.Common.Compatibility
             // Recipes are cached under the triple of family, group and recipe id, as
             // RecipeTableMigrator registers them.
             var parentObject = MigrationContext.Cache.GetItemById(
-                Internals.ObjectType.Recipe,
+                ObjectType.Recipe,
                 new LegacyId((familyId, groupId, recipeId))
             );
 

@@ -69,8 +69,8 @@ namespace Domain.Core.Common.Compatibility
 
             // Unlike GetRecipeGroupUniqueId, these lookups are dereferenced directly, so a recipe
             // whose family or group is not cached throws.
-            var familyData = MigrationContext.Cache.GetItemById(Internals.ObjectType.Group, new LegacyId(familyId));
-            var groupData = MigrationContext.Cache.GetItemById(Internals.ObjectType.RecipeGroup, new LegacyId((familyId, groupId)));
+            var familyData = MigrationContext.Cache.GetItemById(ObjectType.Group, new LegacyId(familyId));
+            var groupData = MigrationContext.Cache.GetItemById(ObjectType.RecipeGroup, new LegacyId((familyId, groupId)));
 
             _familyId = familyData.UniqueId;
             _groupId = groupData.UniqueId;
@@ -98,16 +98,16 @@ namespace Domain.Core.Common.Compatibility
         private Guid GetRecipeGroupUniqueId(long familyId, long groupId)
         {
             var parentObject = MigrationContext.Cache.GetItemById(
-                Internals.ObjectType.RecipeGroup,
+                ObjectType.RecipeGroup,
                 new LegacyId((familyId, groupId))
             );
 
             return parentObject?.UniqueId ?? Guid.Empty;
         }
 
-        protected override Internals.ObjectType GetObjectType()
+        protected override ObjectType GetObjectType()
         {
-            return Internals.ObjectType.Recipe;
+            return ObjectType.Recipe;
         }
 
         protected override MigratedItem CreateResultItem(RecipeEntity entity)

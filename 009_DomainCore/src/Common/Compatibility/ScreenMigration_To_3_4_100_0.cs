@@ -90,7 +90,7 @@ namespace Domain.Core.Common.Compatibility
             // Only the first child is treated as the layout root; a screen with no children, or
             // whose first child is not a grid, is left untouched.
             PropertyObject rootNode = propertyObject.Children.FirstOrDefault();
-            if (rootNode == null || rootNode.SubType != SubTypeNames.Grid || propertyObject.Type != ObjectType.Screen)
+            if (rootNode == null || rootNode.SubType != Constants.Grid || propertyObject.Type != ObjectType.Screen)
             {
                 return;
             }
@@ -111,7 +111,7 @@ namespace Domain.Core.Common.Compatibility
                 UpdatePropertyObjectValue(childObj, resourceDictionary);
             }
 
-            if (propertyObject.Type == ObjectType.Control && propertyObject.SubType is SubTypeNames.TrendGraph or SubTypeNames.BlockTrend)
+            if (propertyObject.Type == ObjectType.Control && propertyObject.SubType is Constants.TrendGraph or Constants.BlockTrend)
             {
                 UpdateDataScalesDivideDataSourceProperty(propertyObject);
             }

@@ -7,11 +7,8 @@ using System.Linq;
 using System.Globalization;
 
 using Domain.Core.Scripting;
-using Domain.Core.ScriptRuntime;
 using Domain.Core.BindingSystem;
 using Domain.Core.PropertySystem;
-using Domain.Core.DataSource;
-using Domain.Core.Debugging;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 
 namespace Domain.Core.Common.Compatibility

@@ -10,7 +10,6 @@ using Domain.Core.Intellisense;
 using Domain.Core.Intellisense.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.Scripting;
-using Domain.Core.DI;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 namespace Domain.Core.Common.Compatibility
@@ -561,9 +560,9 @@ namespace Domain.Core.Common.Compatibility
             // Method declaration is necessary to help the parsing.
             private const string ScriptTemplate = "void Do(double x) {\n @@@ }";
 
-            public override async Task<ScriptNode?> ParseAsync(string script, SyntaxParseOptions syntaxParseOptions = default) => (await this.ParseWithResultAsync(script, syntaxParseOptions).ConfigureAwait(false)).Node;
+            public override async Task<ScriptNode?> ParseAsync(string script, SyntaxParseOptions syntaxParseOptions = default) => (await this.ParseWithResultAsync(script, syntaxParseOptions).ConfigureAwait(false)).RootNode;
 
-            public override async Task<(ScriptNode? Node, SyntaxParseResult? ParseSyntaxResult)> ParseWithResultAsync(string script, SyntaxParseOptions syntaxParseOptions = default)
+            public override async Task<(ScriptNode? RootNode, SyntaxParseResult? SyntaxParseResult)> ParseWithResultAsync(string script, SyntaxParseOptions syntaxParseOptions = default)
             {
                 if (string.IsNullOrEmpty(script))
                 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Domain.Core.ExtensionMethods;
 using Domain.Core.PropertySystem;
 
 namespace Domain.Core.Common.Compatibility

@@ -1,5 +1,6 @@
 using Domain.Core.PropertySystem;
 using Domain.Core.Serialization;
+using Domain.Core.ScreenDesign;
 
 namespace Domain.Core.Common.Compatibility;
 

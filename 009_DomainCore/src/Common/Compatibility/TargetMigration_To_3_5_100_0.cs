@@ -48,7 +48,7 @@ internal class TargetMigration_To_3_5_100_0 : IMigrationItem
         // The change applies only when the runtime series is unsupported and the transfer type is
         // "1".
         if (!IsUsbTypeNotSupported(targetDictionary)
-            || !targetDictionary.TryGetValue(nameof(targetPropertyObject.Transfer), out var transferTypeObject)
+            || !targetDictionary.TryGetValue("Transfer", out var transferTypeObject)
             || transferTypeObject is not Dictionary<string, object> transferTypeDictionary
             || !transferTypeDictionary.TryGetValue("Type", out var value)
             || !value.ToString().Equals(UsbTypeValue, StringComparison.OrdinalIgnoreCase))
@@ -57,7 +57,7 @@ internal class TargetMigration_To_3_5_100_0 : IMigrationItem
         }
         
         // The nested property path is written as "Transfer.Type".
-        targetPropertyObject.SetValue($"{nameof(targetPropertyObject.Transfer)}.Type", DefaultValue);
+        targetPropertyObject.SetValue("Transfer.Type", DefaultValue);
         return true;
     }
 
@@ -67,13 +67,13 @@ internal class TargetMigration_To_3_5_100_0 : IMigrationItem
     /// </summary>
     private static bool IsUsbTypeNotSupported(IDictionary<string, object> targetDictionary)
     {
-        if (!targetDictionary.TryGetValue(nameof(TargetInfo), out var targetInfoObject) ||
+        if (!targetDictionary.TryGetValue("TargetInfo", out var targetInfoObject) ||
             targetInfoObject is not Dictionary<string, object> targetInfoDictionary)
         {
             return false;
         }
 
-        if (!targetInfoDictionary.TryGetValue(nameof(TargetInfo.RuntimeSeries), out var runtimeSeriesObject))
+        if (!targetInfoDictionary.TryGetValue("RuntimeSeries", out var runtimeSeriesObject))
         {
             return false;
         }

@@ -34,7 +34,7 @@ internal class UserGroupTableMigrator : DbToDbMigratorBase<UserGroupEntity>
         return $"select group_id,name, security_level,access_right from user_group";
     }
 
-    protected override async IAsyncEnumerable<(UserGroupEntity Entity, LegacyId LegacyId)> ConvertToEntitiesAsync(DbContextBase dbContext, DbDataReader record)
+    protected override async IAsyncEnumerable<(UserGroupEntity entity, LegacyId legacyId)> ConvertToEntitiesAsync(DbContextBase dbContext, DbDataReader record)
     {
         await Task.CompletedTask.ConfigureAwait(false);
         

@@ -30,7 +30,7 @@ internal class UserTableMigrator : DbToDbMigratorBase<UserEntity>
         return $"select user_id,name,group_id,description,password, last_update, passwordhashed from bt_users";
     }
 
-    protected override async IAsyncEnumerable<(UserEntity Entity, LegacyId LegacyId)> ConvertToEntitiesAsync(DbContextBase dbContext, DbDataReader record)
+    protected override async IAsyncEnumerable<(UserEntity entity, LegacyId legacyId)> ConvertToEntitiesAsync(DbContextBase dbContext, DbDataReader record)
     {
         await Task.CompletedTask.ConfigureAwait(false);
 
@@ -111,6 +111,6 @@ internal class UserTableMigrator : DbToDbMigratorBase<UserEntity>
     protected override MigratedItem CreateResultItem(UserEntity entity)
     {
         return new(entity.UniqueId, entity.Name,
-            associatedIDs: [entity.GroupId]);
+            parentIds: [entity.GroupId]);
     }
 }

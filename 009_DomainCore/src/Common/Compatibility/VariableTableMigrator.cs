@@ -10,7 +10,6 @@ using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
-using Domain.Core.Common.Compatibility.VersionMigration._3_4.Enums;
 using Domain.Core.Internals;
 using Domain.Core.VariableManagement;
 

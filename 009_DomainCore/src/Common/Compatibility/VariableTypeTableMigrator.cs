@@ -1,5 +1,4 @@
 using Domain.Core;
-using Domain.Core.Common.Compatibility.CommonQueryProvider;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.Internals;
 using Domain.Core.VariableManagement;
@@ -68,7 +67,7 @@ namespace Domain.Core.Common.Compatibility
             await Task.CompletedTask.ConfigureAwait(false);
             // A dotted name such as "Lib.MyType" marks a symbol type whose first part names a root
             // folder.
-            var variableFullName = record[Domain.Core.Common.Compatibility.Constants.Name].ToString();
+            var variableFullName = record[Constants.Name].ToString();
             var nameParts = variableFullName.Split('.');
             var isSymbolType = nameParts.Length > 1;
             // Folders are read from the cache once, on the first record, so folder migration must

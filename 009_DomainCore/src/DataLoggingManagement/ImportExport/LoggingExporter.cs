@@ -15,6 +15,7 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
     /// </summary>
     internal class LoggingExporter : CsvExporterBase
     {
+        private readonly ILoggingService _loggingService;
         private readonly IAppEnvService _appEnvService;
 
         public LoggingExporter(ILoggingService loggingService, IAppEnvService appEnvService)
@@ -63,7 +64,7 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
 
                 cancellationToken.ThrowIfCancellationRequested();
 
-                yield return new RawData(0, lines);
+                yield return new RawData(0, lines, ImportColumnData.Default);
             }
         }
 

@@ -20,6 +20,7 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
     /// </summary>
     internal class LoggingImporter : ImporterBase
     {
+        private readonly ILoggingService _loggingService;
         private readonly IPropertyObjectFactory _propertyObjectFactory;
         private readonly IBindingServiceFactory _bindingServiceFactory;
         private readonly ICsvReaderFactory _csvReaderFactory;
@@ -105,10 +106,10 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
             // case-sensitive ordinal match.
             var variablesUnderLoggingGroup = new MultiValueDictionary<Guid, string>(() => new HashSet<string>(StringComparer.Ordinal));
             var bindingService = (IBindingServiceInternal)_bindingServiceFactory.CreateBindingService(storeInfo);
-            Expression<Func<IBindingTargetFilter, bool>> bindingTargetFilter = t => t.ObjectType == ObjectType.Logging;
-            // Only OPC UA bindings on the VariableName property are read, which is the same
+            Expression<Func<IBindingTargetFilter, bool>> bindingTargetFilter = t => t.ObjectType == ObjectType.LoggingRecord;
+            // Only variable bindings on the VariableName property are read, which is the same
             // binding type CreateBindingValue writes.
-            Expression<Func<IBindingFilter, bool>> bindingFilter = b => b.TargetProperty == VariableNameColumn && b.Type == BindingType.OpcUa;
+            Expression<Func<IBindingFilter, bool>> bindingFilter = b => b.TargetProperty == VariableNameColumn && b.Type == BindingType.Variable;
             // Each binding found gives one pair of group id and binding text. The first parent id
             // of the binding target is taken as the owning logging group.
             var loggingGroupMappings = await bindingService.GetByTargetFilterAsync(bindingTargetFilter, bindingFilter, b => new LoggingGroupIdVariableNamePair { GroupId = b.BindingTarget.ParentIds[0], VariableName = b.BindingText }, cancellationToken).ConfigureAwait(false);
@@ -140,11 +141,11 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
             {
                 return ConversionResult.CreateIgnore(row);
             }
-            var logRecordModel = _propertyObjectFactory.CreatePropertyObject<LoggingRecord>(ObjectType.Logging);
+            var logRecordModel = _propertyObjectFactory.CreatePropertyObject<LoggingRecord>(ObjectType.LoggingRecord);
             logRecordModel.LoggingGroupId = loggingGroupId;
             logRecordModel.LoggingGroupName = groupName;
             logRecordModel.VariableName = CreateBindingValue(variableName);
-            return new ConversionResult(row, logRecordModel, ObjectType.Logging);
+            return new ConversionResult(row, logRecordModel, ObjectType.LoggingRecord);
         }
 
         private static BindingValue CreateBindingValue(string variableName)
@@ -153,7 +154,7 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
             // as "Tank1.Level". This keeps the stored binding text comparable with the names the
             // binding lookup returns.
             variableName = variableName.RemoveIfEndsWith(".Value", StringComparison.InvariantCultureIgnoreCase);
-            return new BindingValue(BindingType.OpcUa, variableName);
+            return new BindingValue(BindingType.Variable, variableName);
         }
 
         private sealed class LoggingGroupIdVariableNamePair

@@ -100,7 +100,7 @@ namespace Domain.Core.Intellisense.Internals
             {
                 case Microsoft.CodeAnalysis.CSharp.SyntaxKind.NumericLiteralExpression:
                     yield return new SimpleToken(
-                        SimpleTokenType.NumberLiteral,
+                        SimpleTokenType.NumericLiteral,
                         token.SpanStart - 1,
                         token.Span.End - 1);
                     break;
@@ -113,7 +113,7 @@ namespace Domain.Core.Intellisense.Internals
                 case Microsoft.CodeAnalysis.CSharp.SyntaxKind.TrueLiteralExpression:
                 case Microsoft.CodeAnalysis.CSharp.SyntaxKind.FalseLiteralExpression:
                     yield return new SimpleToken(
-                        SimpleTokenType.BoolLiteral, 
+                        SimpleTokenType.BooleanLiteral, 
                         token.SpanStart - 1, 
                         token.Span.End - 1);
                     break;

@@ -122,7 +122,7 @@ namespace Domain.Core.ScreenDesign.Internals
 		/// Objects are grouped by parent Guid, and one parent can hold several restored objects.
 		/// </summary>
 		Task<ICollection<ScreenNavigationChangeInfoCollection>> RestoreDataFromBackUpAsync(MultiValueDictionary<Guid,UniqueObjectInfoBase> parentWithRestoredObjectInfo, NavigationRootFolderType rootFolderType,
-			string backupFolderPath, bool modifyParent, bool ignoreLimit, CancellationToken cancellationToken);
+			string backupFolderPath, bool modifyParent, bool throwOnError, CancellationToken cancellationToken);
 		Task<int> GetTotalCountAsync(NavigationRootFolderType navigationObjectType);
 		int GetNavigationObjectIndexByUniqueId(Guid objectUniqueId);
 

@@ -13,6 +13,12 @@ namespace Domain.Core.ScreenDesign.Internals
     /// </summary>
     internal class IconModifier : MasterScreenModifier
     {
+        /// <summary>
+        /// Name of the column count setting inside the screens folder's Icon group
+        /// ("Icon.NumberOfColumns").
+        /// </summary>
+        internal const string NumberOfColumns = nameof(NumberOfColumns);
+
         public IconModifier(MasterScreen masterScreen, StoreInfo storeInfo, IPropertyObjectFactory propertyObjectFactory)
             : base(masterScreen, storeInfo, propertyObjectFactory)
         {
@@ -66,7 +72,7 @@ namespace Domain.Core.ScreenDesign.Internals
             this.AdjustScrollInnerHeight();
 
             var changeInfo = new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, this.MasterScreen.UniqueId);
-            return this.CreateChanges().Add(ChangeType.Insert, changeInfo, navigationSwitch);
+            return this.CreateChanges().Add(ChangeType.Add, changeInfo, navigationSwitch);
         }
 
         private void UpdateHeightBeforeAdding()
@@ -240,7 +246,7 @@ namespace Domain.Core.ScreenDesign.Internals
             this.AdjustScrollInnerHeight();
 
             var changeInfo = new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, this.MasterScreen.UniqueId);
-            return this.CreateChanges().Add(ChangeType.Remove, changeInfo, navigationSwitch);
+            return this.CreateChanges().Add(ChangeType.Delete, changeInfo, navigationSwitch);
         }
 
         public override ScreenNavigationChangeInfoCollection ConvertMasterScreenAsParent()
@@ -272,7 +278,7 @@ namespace Domain.Core.ScreenDesign.Internals
             homeMenu = SystemObjectFactory.CreateMenuButton(this.PropertyObjectFactory);
             mainScreen.Children.Add(homeMenu);
 
-            changes.Add(ChangeType.Insert, new ChangeInfo(homeMenu.Type, homeMenu.SubType, homeMenu.UniqueId, homeMenu.Name, this.MasterScreen.UniqueId), homeMenu);
+            changes.Add(ChangeType.Add, new ChangeInfo(homeMenu.Type, homeMenu.SubType, homeMenu.UniqueId, homeMenu.Name, this.MasterScreen.UniqueId), homeMenu);
             return changes;
         }
 
@@ -301,7 +307,7 @@ namespace Domain.Core.ScreenDesign.Internals
                 return changes;
             }
 
-            changes.Add(ChangeType.Remove, changeInfo, propertyObject);
+            changes.Add(ChangeType.Delete, changeInfo, propertyObject);
             return changes;
         }
 
@@ -426,7 +432,7 @@ namespace Domain.Core.ScreenDesign.Internals
             (ChangeInfo changeInfo, PropertyObject removedItem) = this.RemoveIconNavigationSpecificObjects();
             if (removedItem != null)
             {
-                changes.Add(ChangeType.Remove, changeInfo, removedItem);
+                changes.Add(ChangeType.Delete, changeInfo, removedItem);
             }
 
             PropertyObject leftNavigationMenu = SystemObjectFactory.CreateLeftGridWithStackPanel(this.PropertyObjectFactory);
@@ -491,7 +497,7 @@ namespace Domain.Core.ScreenDesign.Internals
             (ChangeInfo changeInfo, PropertyObject removedItem) = this.RemoveIconNavigationSpecificObjects();
             if (removedItem != null)
             {
-                changes.Add(ChangeType.Remove, changeInfo, removedItem);
+                changes.Add(ChangeType.Delete, changeInfo, removedItem);
             }
 
             PropertyObject contentDisplaySlideNavigationMenu = SystemObjectFactory.CreateContentDisplayOrSlideContentDisplay(this.PropertyObjectFactory, NavigationType.Slide);
@@ -512,7 +518,7 @@ namespace Domain.Core.ScreenDesign.Internals
                     contentDisplaySlideNavigationMenu.SetValue($"{"ContentIdList"}.{contentIdList.Count - 1}", navigationSwitch.GetValue("NavigationId"));
 
                     changes.Add(
-                        ChangeType.Remove,
+                        ChangeType.Delete,
                         new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, this.MasterScreen.UniqueId),
                         navigationSwitch);
                 }
@@ -550,7 +556,7 @@ namespace Domain.Core.ScreenDesign.Internals
                     continue;
                 }
 
-                changes.Add(ChangeType.Remove,
+                changes.Add(ChangeType.Delete,
                     new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, this.MasterScreen.UniqueId),
                     navigationSwitch);
             }
@@ -558,7 +564,7 @@ namespace Domain.Core.ScreenDesign.Internals
             (ChangeInfo changeInfo, PropertyObject removedItem) = this.RemoveIconNavigationSpecificObjects();
             if (removedItem != null)
             {
-                changes.Add(ChangeType.Remove, changeInfo, removedItem);
+                changes.Add(ChangeType.Delete, changeInfo, removedItem);
             }
 
             this.MasterScreen.MasterScreenType = NavigationType.Blank;

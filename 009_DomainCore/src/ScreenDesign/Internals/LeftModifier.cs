@@ -58,7 +58,7 @@ namespace Domain.Core.ScreenDesign.Internals
 
             var listChange = new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, MasterScreen.UniqueId);
             var changes = CreateChanges();
-            changes.Add(ChangeType.Added, listChange, navigationSwitch);
+            changes.Add(ChangeType.Add, listChange, navigationSwitch);
 
             return changes;
         }
@@ -72,7 +72,7 @@ namespace Domain.Core.ScreenDesign.Internals
 
             var listChange = new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, MasterScreen.UniqueId);
             var changes = CreateChanges();
-            return changes.Add(ChangeType.Removed, listChange, navigationSwitch);
+            return changes.Add(ChangeType.Delete, listChange, navigationSwitch);
         }
 
         public override ScreenNavigationChangeInfoCollection ConvertMasterScreenAsParent()
@@ -140,7 +140,7 @@ namespace Domain.Core.ScreenDesign.Internals
                 // The back switch has no screen id to shift.
                 if (navigationSwitch.Name == "_BackSwitch") continue;
 
-                var navigationId = navigationSwitch.GetValueOrDefault<int>("NavigationId");
+                var navigationId = navigationSwitch.GetValueOrDefault("NavigationId", 0);
                 navigationSwitch.SetValue("NavigationId", (navigationId + changeIdsBy));
             }
         }
@@ -250,7 +250,7 @@ namespace Domain.Core.ScreenDesign.Internals
 
                     // Each real switch is reported as removed because slide navigation keeps only
                     // its id, not the control.
-                    changes.Add(ChangeType.Removed, new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, MasterScreen.UniqueId), navigationSwitch);
+                    changes.Add(ChangeType.Delete, new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, MasterScreen.UniqueId), navigationSwitch);
                 }
             }
 
@@ -278,7 +278,7 @@ namespace Domain.Core.ScreenDesign.Internals
                 // without a change entry.
                 if (navigationSwitch.Name == "_BackSwitch") continue;
 
-                changes.Add(ChangeType.Removed, new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, MasterScreen.UniqueId), navigationSwitch);
+                changes.Add(ChangeType.Delete, new ChangeInfo(navigationSwitch.Type, navigationSwitch.SubType, navigationSwitch.UniqueId, navigationSwitch.Name, MasterScreen.UniqueId), navigationSwitch);
             }
 
             RemoveLeftNavigationSpecificObjects();

@@ -34,10 +34,10 @@ namespace Domain.Core.ScreenDesign.Internals
             var templatePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, NavigationTemplatesPath);
             switch (navigationType)
             {
-                case NavigationType.LeftExpander:
+                case NavigationType.Left:
                     templatePath = Path.Combine(templatePath, Enum.GetName(typeof(FolderTemplate), FolderTemplate.LeftWithNoChildren) + ".dat");
                     break;
-                case NavigationType.SlideLeft:
+                case NavigationType.Slide:
                     templatePath = Path.Combine(templatePath, Enum.GetName(typeof(FolderTemplate), FolderTemplate.SlideWithNoChildren) + ".dat");
                     break;
                 case NavigationType.Icon:
@@ -73,9 +73,9 @@ namespace Domain.Core.ScreenDesign.Internals
                 throw new ArgumentNullException("rootPath");
             }
 
-            // Content and module content go under "Contents"; every other object type goes under
+            // Contents and content folders go under "Contents"; every other object type goes under
             // "Screens".
-            string rootFolder = Path.Combine(rootPath, (objectInfo.ObjectType == ObjectType.ContentInfo || objectInfo.ObjectType == ObjectType.ModuleContentInfo ? "Contents" : "Screens"));
+            string rootFolder = Path.Combine(rootPath, (objectInfo.ObjectType == ObjectType.Content || objectInfo.ObjectType == ObjectType.ContentFolder ? "Contents" : "Screens"));
             if (string.IsNullOrEmpty(rootFolder))
             {
                 throw Exceptions.InvalidOperation("Root Folder Path cannot be empty");
@@ -86,9 +86,9 @@ namespace Domain.Core.ScreenDesign.Internals
 
         private static string GetObjectInfoPath(UniqueObjectInfoBase screenObjectInfo)
         {
-            // A temporary screen or content has no folder of its own and is stored in its parent
-            // folder's folder, named by the parent's UniqueId.
-            if (screenObjectInfo.ObjectType != ObjectType.TempScreenOrContentInfo)
+            // A master screen has no folder of its own and is stored in its parent folder's
+            // folder, named by the parent's UniqueId.
+            if (screenObjectInfo.ObjectType != ObjectType.MasterScreen)
             {
                 return screenObjectInfo.UniqueId.ToString();
             }
@@ -103,8 +103,8 @@ namespace Domain.Core.ScreenDesign.Internals
         }
 
         /// <summary>
-        /// Screens and contents become leaf nodes and folders are walked recursively. Temporary and
-        /// other object types give null, so callers must handle a null result.
+        /// Screens and contents become leaf nodes and folders are walked recursively. Master screens
+        /// and other object types give null, so callers must handle a null result.
         /// </summary>
         internal static Hierarchy GetHierarchy(UniqueObjectInfoBase objectInfo, ICollection<Guid> allObjectIdsForBackup)
         {
@@ -119,13 +119,13 @@ namespace Domain.Core.ScreenDesign.Internals
                 default:
                     switch (objectInfo.ObjectType)
                     {
-                        case ObjectType.ScreenInfo:
+                        case ObjectType.Screen:
                             hierarchy = new Hierarchy { ObjectId = objectInfo.UniqueId };
                             break;
-                        case ObjectType.ContentInfo:
+                        case ObjectType.Content:
                             hierarchy = new Hierarchy { ObjectId = objectInfo.UniqueId };
                             break;
-                        case ObjectType.TempScreenOrContentInfo:
+                        case ObjectType.MasterScreen:
                             hierarchy = null;
                             break;
                         default:
@@ -160,7 +160,7 @@ namespace Domain.Core.ScreenDesign.Internals
                 {
                     hierarchy.Children.Add(GetHierarchyForFolder(navigationFolder, allObjectIdsForBackup));
                 }
-                else if (childInfo.ObjectType != ObjectType.TempScreenOrContentInfo)
+                else if (childInfo.ObjectType != ObjectType.MasterScreen)
                 {
                     hierarchy.Children.Add(new Hierarchy { ObjectId = childInfo.UniqueId });
                 }
@@ -185,13 +185,13 @@ namespace Domain.Core.ScreenDesign.Internals
                 default:
                     switch (objectInfo.ObjectType)
                     {
-                        case ObjectType.ScreenInfo:
+                        case ObjectType.Screen:
                             hierarchy = new Hierarchy { ObjectId = objectInfo.UniqueId };
                             break;
-                        case ObjectType.ContentInfo:
+                        case ObjectType.Content:
                             hierarchy = new Hierarchy { ObjectId = objectInfo.UniqueId };
                             break;
-                        case ObjectType.TempScreenOrContentInfo:
+                        case ObjectType.MasterScreen:
                             hierarchy = null;
                             break;
                         default:
@@ -217,7 +217,7 @@ namespace Domain.Core.ScreenDesign.Internals
                 }
                 else
                 {
-                    if (childInfo.ObjectType != ObjectType.TempScreenOrContentInfo)
+                    if (childInfo.ObjectType != ObjectType.MasterScreen)
                     {
                         hierarchy.Children.Add(new Hierarchy { ObjectId = childInfo.UniqueId });
                     }
@@ -229,9 +229,9 @@ namespace Domain.Core.ScreenDesign.Internals
 
         internal static Task<bool> SaveObjectInfoToMetadata(string saveFolderPath, UniqueObjectInfoBase objectInfo, CancellationToken cancellationToken = default)
         {
-            // Null or temporary objects are not saved and return false, so callers can tell
+            // Null objects and master screens are not saved and return false, so callers can tell
             // nothing was written.
-            if (objectInfo == null || objectInfo.ObjectType == ObjectType.TempScreenOrContentInfo)
+            if (objectInfo == null || objectInfo.ObjectType == ObjectType.MasterScreen)
             {
                 return Task.FromResult(false);
             }
@@ -249,7 +249,7 @@ namespace Domain.Core.ScreenDesign.Internals
             cancellationToken.ThrowIfCancellationRequested();
             // Writes Hierarchy.dat under the root's "Screens" or "Contents" subfolder, overwriting
             // any copy already there.
-            string path = Path.Combine(rootFolder, rootFolderType == NavigationRootFolderType.ScreenRoot ? "Screens" : "Contents", "Hierarchy.dat");
+            string path = Path.Combine(rootFolder, rootFolderType == NavigationRootFolderType.Screens ? "Screens" : "Contents", "Hierarchy.dat");
             Serializer.SerializeToFile(hierarchies, path, false, true);
             return Task.FromResult(true);
         }
@@ -300,7 +300,7 @@ namespace Domain.Core.ScreenDesign.Internals
         {
             // ObjectType is set explicitly here, but the reverse conversion and CreateContentInfo
             // leave the ContentInfo default.
-            return new ScreenInfo { ObjectType = ObjectType.ScreenInfo, Name = contentInfo.Name, Order = contentInfo.Order, UniqueId = contentInfo.UniqueId, Id = contentInfo.Id, LayoutType = contentInfo.LayoutType };
+            return new ScreenInfo { ObjectType = ObjectType.Screen, Name = contentInfo.Name, Order = contentInfo.Order, UniqueId = contentInfo.UniqueId, Id = contentInfo.Id, LayoutType = contentInfo.LayoutType };
         }
 
         internal static ScreenInfo CreateScreenInfo(ObjectType objectType, LayoutType layoutType, int screenId)

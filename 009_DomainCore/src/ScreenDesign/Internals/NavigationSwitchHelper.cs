@@ -56,7 +56,7 @@ namespace Domain.Core.ScreenDesign.Internals
         {
             if (screenDesignService == null) throw new ArgumentNullException(nameof(screenDesignService));
 
-            if (objectType != ObjectType.Screen && objectType != ObjectType.ScreensFolder)
+            if (objectType != ObjectType.Screen && objectType != ObjectType.Folder)
                 return (null, Guid.Empty);
 
             // The cast throws if the navigation object is not a ScreenObjectInfoBase.
@@ -99,7 +99,7 @@ namespace Domain.Core.ScreenDesign.Internals
                                     ObjectInfoBase objectInfo,
                                     string fullName,
                                     string propName,
-                                    IList<Guid> parentIds)
+                                    IList<Guid> parentIds = null)
         {
             if (bindingValue == null) throw new ArgumentNullException(nameof(bindingValue));
             if (objectInfo == null) throw new ArgumentNullException(nameof(objectInfo));

@@ -1,8 +1,6 @@
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Security;
 using Domain.Core.Common;
-using Domain.Core.Screens;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -106,7 +104,7 @@ namespace Domain.Core.ScreenDesign.Internals
 
             // For Master objects the directory must exist, but it is kept on disk and only the
             // in-memory entry is removed.
-            if (objectInfo.ObjectType != ObjectType.Master)
+            if (objectInfo.ObjectType != ObjectType.MasterScreen)
             {
                 Directory.Delete(objectPath, true);
             }
@@ -226,19 +224,19 @@ namespace Domain.Core.ScreenDesign.Internals
                 throw Exceptions.ArgumentNull(nameof(objectNames));
             }
 
-            if (objectType == ObjectType.Master)
+            if (objectType == ObjectType.MasterScreen)
             {
                 throw Exceptions.ArgumentInvalid(nameof(objectType), "Master Screen Object can not find by Name,use the uniqueId");
             }
 
             // Small collections are searched as they are. Above 100 names, a hashed set avoids a
             // linear Contains for every stored object.
-            if (!(objectNames is System.Collections.Generic.ISet<string> hashSet) && objectNames.Count > 100)
+            if (!(objectNames is global::System.Collections.Generic.ISet<string> hashSet) && objectNames.Count > 100)
             {
                 objectNames = objectNames.ToHashedSet();
             }
 
-            var dictionary = new System.Collections.Generic.Dictionary<string, UniqueObjectInfoBase>(objectNames.Count);
+            var dictionary = new global::System.Collections.Generic.Dictionary<string, UniqueObjectInfoBase>(objectNames.Count);
             // Dictionary.Add throws if two objects of the requested type have the same name.
             foreach (var _ in _screenObjectInfoDictionary.Values.Where(x => x.ObjectType == objectType && objectNames.Contains(x.Name)))
             {
@@ -279,13 +277,13 @@ namespace Domain.Core.ScreenDesign.Internals
         }
 
         /// <summary>
-        /// Gaps are never filled: sibling orders 0 and 3 give 4, and an empty level gives 0. Folder
-        /// goes to the content root and ScreenFolder goes to the screen root. A parentId that does
-        /// not resolve to a folder falls back to the root list.
+        /// Gaps are never filled: sibling orders 0 and 3 give 4, and an empty level gives 0. Content
+        /// and ContentFolder go to the content root and every other type to the screen root. A
+        /// parentId that does not resolve to a folder falls back to the root list.
         /// </summary>
         public int GetNextAvailableOrder(ObjectType objectType, Guid? parentId)
         {
-            if(objectType == ObjectType.Master)
+            if(objectType == ObjectType.MasterScreen)
             {
                 return 0;
             }
@@ -297,7 +295,7 @@ namespace Domain.Core.ScreenDesign.Internals
             }
 
             var orders = parentFolder?.GetChildrenObjects().Select(x => x.Order).ToList()
-                ?? (objectType == ObjectType.Content || objectType == ObjectType.Folder
+                ?? (objectType == ObjectType.Content || objectType == ObjectType.ContentFolder
                     ? GetContentFolderInfo().Select(x => x.Order).ToList()
                     : GetScreenFolderInfo().Select(x => x.Order).ToList());
 
@@ -319,7 +317,7 @@ namespace Domain.Core.ScreenDesign.Internals
             IEnumerable<UniqueObjectInfoBase> objects;
             if (parentId == null)
             {
-                objects = navigationRootFolderType == NavigationRootFolderType.Content ? GetContentFolderInfo() : GetScreenFolderInfo();
+                objects = navigationRootFolderType == NavigationRootFolderType.Contents ? GetContentFolderInfo() : GetScreenFolderInfo();
             }
             else
             {
@@ -341,11 +339,11 @@ namespace Domain.Core.ScreenDesign.Internals
         {
             switch (navigationObjectType)
             {
-                case NavigationRootFolderType.Content:
+                case NavigationRootFolderType.Contents:
                     return _screenObjectInfoDictionary.Count(x => x.Value.ObjectType == ObjectType.Content);
 
-                case NavigationRootFolderType.Screen:
-                    return _screenObjectInfoDictionary.Count(x => x.Value.ObjectType == ObjectType.Master || x.Value.ObjectType == ObjectType.Screen);
+                case NavigationRootFolderType.Screens:
+                    return _screenObjectInfoDictionary.Count(x => x.Value.ObjectType == ObjectType.MasterScreen || x.Value.ObjectType == ObjectType.Screen);
             }
 
             return 0;
@@ -354,16 +352,16 @@ namespace Domain.Core.ScreenDesign.Internals
 
 
         /// <summary>
-        /// Only ObjectType.Folder is counted here; ScreenFolder is not.
+        /// Only content folders (ObjectType.ContentFolder) are counted here; screen folders are not.
         /// </summary>
         public int GetContentFolderCount()
         {
-            return _screenObjectInfoDictionary.Count(x => x.Value.ObjectType == ObjectType.Folder);
+            return _screenObjectInfoDictionary.Count(x => x.Value.ObjectType == ObjectType.ContentFolder);
         }
 
         public ICollection<UniqueObjectInfoBase> GetRootChildren(NavigationRootFolderType navigationRootFolderType)
         {
-            if (navigationRootFolderType == NavigationRootFolderType.Content)
+            if (navigationRootFolderType == NavigationRootFolderType.Contents)
             {
                 return GetContentFolderInfo();
             }
@@ -375,13 +373,13 @@ namespace Domain.Core.ScreenDesign.Internals
             var result = new HashSet<long>();
             switch (navigationObjectType)
             {
-                case NavigationRootFolderType.Content:
+                case NavigationRootFolderType.Contents:
                     result.AddRange(_screenObjectInfoDictionary.Values.OfType<ContentInfo>().Select(x => (long)x.Id));
                     break;
-                case NavigationRootFolderType.Screen:
+                case NavigationRootFolderType.Screens:
                     // Master objects are left out, so their ids are never reserved against new
                     // screens.
-                    result.AddRange(_screenObjectInfoDictionary.Values.OfType<ScreenObjectInfoBase>().Where(x => x.ObjectType != ObjectType.Master).Select(x => (long)x.Id));
+                    result.AddRange(_screenObjectInfoDictionary.Values.OfType<ScreenObjectInfoBase>().Where(x => x.ObjectType != ObjectType.MasterScreen).Select(x => (long)x.Id));
                     break;
 
                 default:
@@ -416,12 +414,12 @@ namespace Domain.Core.ScreenDesign.Internals
             Func<UniqueObjectInfoBase, bool> objectTypePredicate;
             switch (navigationObjectType)
             {
-                case NavigationRootFolderType.Content:
+                case NavigationRootFolderType.Contents:
                     objectTypePredicate = x => x.ObjectType == ObjectType.Content;
                     break;
-                case NavigationRootFolderType.Screen:
-                    // Screen lookups include ScreenFolder but leave out Master.
-                    objectTypePredicate = x => x.ObjectType == ObjectType.Screen || x.ObjectType == ObjectType.ScreenFolder;
+                case NavigationRootFolderType.Screens:
+                    // Screen lookups include screen folders but leave out master screens.
+                    objectTypePredicate = x => x.ObjectType == ObjectType.Screen || x.ObjectType == ObjectType.Folder;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(navigationObjectType), navigationObjectType, null);
@@ -465,14 +463,14 @@ namespace Domain.Core.ScreenDesign.Internals
             var screenHierarchyPath = NavigationHelper.GetRootFolderPath(_appEnvService, "Screens");
             if (Directory.Exists(screenHierarchyPath))
             {
-                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(screenHierarchyPath, NavigationRootFolderType.Screen));
+                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(screenHierarchyPath, NavigationRootFolderType.Screens));
             }
 
 
             var contentHierarchyPath = NavigationHelper.GetRootFolderPath(_appEnvService, "Contents");
             if (Directory.Exists(contentHierarchyPath))
             {
-                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(contentHierarchyPath, NavigationRootFolderType.Content));
+                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(contentHierarchyPath, NavigationRootFolderType.Contents));
             }
         }
 
@@ -492,7 +490,7 @@ namespace Domain.Core.ScreenDesign.Internals
 
                 if (objectInfo.GetParentFolder() == null)
                 {
-                    if (objectInfo.ObjectType == ObjectType.Content || objectInfo.ObjectType == ObjectType.Folder)
+                    if (objectInfo.ObjectType == ObjectType.Content || objectInfo.ObjectType == ObjectType.ContentFolder)
                     {
                         var contentHierarchy = NavigationHelper.GetHierarchy(objectInfo);
                         // A content root that yields no hierarchy stops the whole save. A screen
@@ -515,8 +513,8 @@ namespace Domain.Core.ScreenDesign.Internals
                 }
             }
 
-            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Screen, screenHierarchies, cancellationToken).ConfigureAwait(false);
-            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Content, contentHierarchies, cancellationToken).ConfigureAwait(false);
+            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Screens, screenHierarchies, cancellationToken).ConfigureAwait(false);
+            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Contents, contentHierarchies, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -539,7 +537,7 @@ namespace Domain.Core.ScreenDesign.Internals
             }
             else
             {
-                objects = objectInfo.ObjectType == ObjectType.Content || objectInfo.ObjectType == ObjectType.Folder ? GetContentFolderInfo() : GetScreenFolderInfo();
+                objects = objectInfo.ObjectType == ObjectType.Content || objectInfo.ObjectType == ObjectType.ContentFolder ? GetContentFolderInfo() : GetScreenFolderInfo();
             }
             var index = -1;
             foreach (var _ in objects.OrderBy(x => x.Order))
@@ -567,7 +565,7 @@ namespace Domain.Core.ScreenDesign.Internals
         {
 
             var list = new List<UniqueObjectInfoBase>();
-            list.AddRange(_screenObjectInfoDictionary.Where(x => x.Value.GetParentFolder() == null && (x.Value.ObjectType == ObjectType.Screen || x.Value.ObjectType == ObjectType.ScreenFolder)).Select(x => x.Value).OrderBy(x => x.Order));
+            list.AddRange(_screenObjectInfoDictionary.Where(x => x.Value.GetParentFolder() == null && (x.Value.ObjectType == ObjectType.Screen || x.Value.ObjectType == ObjectType.Folder)).Select(x => x.Value).OrderBy(x => x.Order));
             return list;
         }
 
@@ -575,7 +573,7 @@ namespace Domain.Core.ScreenDesign.Internals
         {
            
             var list = new List<UniqueObjectInfoBase>();
-            list.AddRange(_screenObjectInfoDictionary.Where(x => x.Value.GetParentFolder() == null && (x.Value.ObjectType == ObjectType.Content || x.Value.ObjectType == ObjectType.Folder)).Select(x => x.Value).OrderBy(x => x.Order));
+            list.AddRange(_screenObjectInfoDictionary.Where(x => x.Value.GetParentFolder() == null && (x.Value.ObjectType == ObjectType.Content || x.Value.ObjectType == ObjectType.ContentFolder)).Select(x => x.Value).OrderBy(x => x.Order));
             return list;
         }
 

@@ -34,7 +34,7 @@ namespace Domain.Core.ScreenDesign.Internals
         public override ScreenNavigationChangeInfoCollection AddChildItem(PropertyObject childItem, int index)
         {
             if (childItem == null) throw Exceptions.ArgumentNull(nameof(childItem));
-            if (childItem.Type != ObjectType.Screen && childItem.Type != ObjectType.ScreensFolder)
+            if (childItem.Type != ObjectType.Screen && childItem.Type != ObjectType.Folder)
                 throw Exceptions.ArgumentInvalid("childItem", "object type should be screen or folder");
             // ScreenID must be an int, or the unboxing cast throws.
             AddInContentIdList((int)childItem.GetValue("ScreenID"), index);
@@ -97,7 +97,7 @@ namespace Domain.Core.ScreenDesign.Internals
             {
                 prevSwitch = SystemObjectFactory.CreatePrevSlideSwitch(PropertyObjectFactory);
                 mainScreen.Children.Add(prevSwitch);
-                changeCollection.Add(ChangeType.Added, 
+                changeCollection.Add(ChangeType.Add, 
                     new ChangeInfo(prevSwitch.Type, prevSwitch.SubType, prevSwitch.UniqueId, prevSwitch.Name, MasterScreen.UniqueId), 
                     prevSwitch);
             }
@@ -107,7 +107,7 @@ namespace Domain.Core.ScreenDesign.Internals
             {
                 nextSwitch = SystemObjectFactory.CreateNextSlideSwitch(PropertyObjectFactory);
                 mainScreen.Children.Add(nextSwitch);
-                changeCollection.Add(ChangeType.Added, new ChangeInfo(nextSwitch.Type, nextSwitch.SubType, nextSwitch.UniqueId, nextSwitch.Name, MasterScreen.UniqueId), nextSwitch);
+                changeCollection.Add(ChangeType.Add, new ChangeInfo(nextSwitch.Type, nextSwitch.SubType, nextSwitch.UniqueId, nextSwitch.Name, MasterScreen.UniqueId), nextSwitch);
             }
             SetPrevNextVisibility();
             return changeCollection;
@@ -141,14 +141,14 @@ namespace Domain.Core.ScreenDesign.Internals
             if (nextSwitch != null)
             {
                 mainScreen.Children.Remove(nextSwitch);
-                changeCollection.Add(ChangeType.Removed, new ChangeInfo(nextSwitch.Type, nextSwitch.SubType, nextSwitch.UniqueId, nextSwitch.Name, MasterScreen.UniqueId), nextSwitch);
+                changeCollection.Add(ChangeType.Delete, new ChangeInfo(nextSwitch.Type, nextSwitch.SubType, nextSwitch.UniqueId, nextSwitch.Name, MasterScreen.UniqueId), nextSwitch);
             }
 
             var prevSwitch = GetPrevSwitch();
             if (prevSwitch == null) return changeCollection;
 
             mainScreen.Children.Remove(prevSwitch);
-            changeCollection.Add(ChangeType.Removed, new ChangeInfo(prevSwitch.Type, prevSwitch.SubType, prevSwitch.UniqueId, prevSwitch.Name, MasterScreen.UniqueId), prevSwitch);
+            changeCollection.Add(ChangeType.Delete, new ChangeInfo(prevSwitch.Type, prevSwitch.SubType, prevSwitch.UniqueId, prevSwitch.Name, MasterScreen.UniqueId), prevSwitch);
             return changeCollection;
         }
 
@@ -277,7 +277,7 @@ namespace Domain.Core.ScreenDesign.Internals
                 case NavigationType.Slide:
                     return ScreenNavigationChangeInfoCollection.Empty;
                 default:
-                    throw new System.ArgumentOutOfRangeException(nameof(toType), toType, null);
+                    throw new global::System.ArgumentOutOfRangeException(nameof(toType), toType, null);
             }
         }
 

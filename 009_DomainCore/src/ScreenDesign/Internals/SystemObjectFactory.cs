@@ -53,9 +53,9 @@ namespace Domain.Core.ScreenDesign.Internals
                 throw new ArgumentNullException("propertyObjectFactory");
             }
 
-            // Only SlideLeft gets the SlideContentDisplay type; every other navigation type, Icon
+            // Only Slide gets the SlideContentDisplay type; every other navigation type, Icon
             // and Blank included, gets the plain ContentDisplay.
-            var contentDisplay = (GraphicObject)propertyObjectFactory.CreatePropertyObject(ObjectType.GraphicObject, navigationType == NavigationType.SlideLeft ? "SlideContentDisplay" : "ContentDisplay", "F1", null);
+            var contentDisplay = (GraphicObject)propertyObjectFactory.CreatePropertyObject(ObjectType.GraphicObject, navigationType == NavigationType.Slide ? "SlideContentDisplay" : "ContentDisplay", "F1", null);
             contentDisplay.UniqueId = Guid.NewGuid();
             contentDisplay.Options = GetSystemObjectEditOption("F1");
 
@@ -254,14 +254,14 @@ namespace Domain.Core.ScreenDesign.Internals
                 throw new ArgumentNullException("navigationSwitch");
             }
 
-            // Only LeftExpander and Icon are handled. SlideLeft, Blank or any other type throws,
+            // Only Left and Icon are handled. Slide, Blank or any other type throws,
             // so callers must not create navigation switches for those layouts.
             switch (navigationType)
             {
-                case NavigationType.LeftExpander:
+                case NavigationType.Left:
                     navigationSwitch.SetValue("Vertical", false);
                     navigationSwitch.SetValue("ObjectAlignment.Horizontal", ObjectAlignmentH.Right);
-                    // LeftExpander switches lie flat, sit on the right and have no margin; Icon
+                    // Left switches lie flat, sit on the right and have no margin; Icon
                     // switches are centred with a 10-unit margin on all four sides.
                     SetMarginNavigationProperties(navigationSwitch, 0);
                     break;

@@ -18,7 +18,10 @@ namespace Domain.Core.VariableManagement.ImportExport
 {
     internal partial class VariableExportGenerator
     {
+        private readonly IVariableService _variableService;
         private readonly ITargetService _targetService;
+        private readonly AlarmManagement.IAlarmService _alarmService;
+        private readonly DataLoggingManagement.ILoggingService _loggingService;
         private readonly IAppEnvService _appEnvService;
 
         public VariableExportGenerator(IVariableService variableService, IDomainServiceProvider domainServiceProvider)

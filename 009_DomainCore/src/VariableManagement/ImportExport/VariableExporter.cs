@@ -6,11 +6,9 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Shared;
-using Bellero.Shared.Observers;
 using Domain.Core.Common;
 using Domain.Core.ImportExport;
 using Domain.Core.ValidationSystem;
-using Domain.Core.VariableManagement.Units;
 
 namespace Domain.Core.VariableManagement.ImportExport
 {

@@ -268,7 +268,7 @@ namespace Domain.Core.VariableManagement.ImportExport
         /// </summary>
         public ImportResult GetImportResult(ImportSummary importSummary)
         {
-            return new ImportResult(importSummary, 0, IsImported: IsImported, ErrorKey: ErrorKey, MessageParameters: MessageParameters);
+            return new ImportResult(importSummary, 0, imported: IsImported, hasError: !IsImported, hasWarnings: importSummary.InvalidItems.Count > 0, logFile: null, informationKey: ErrorKey, informationParams: MessageParameters);
         }
     }
 }

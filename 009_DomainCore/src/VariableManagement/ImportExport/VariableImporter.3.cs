@@ -14,6 +14,7 @@ using Domain.Core.SystemArchitecture;
 using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
 using Microsoft.EntityFrameworkCore;
+using PropertyExtensions = Domain.Core.PropertySystem.PropertyExtensions;
 
 namespace Domain.Core.VariableManagement.ImportExport
 {

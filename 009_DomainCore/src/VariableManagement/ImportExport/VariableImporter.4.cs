@@ -9,10 +9,8 @@ using Bellero.Shared.Extensions;
 using Domain.Core.AlarmManagement;
 using Domain.Core.Common;
 using Domain.Core.DataLoggingManagement;
-using Domain.Core.Extensions;
 using Domain.Core.ImportExport;
 using Domain.Core.PropertySystem;
-using Domain.Core.Scripts;
 using Domain.Core.SystemArchitecture;
 
 namespace Domain.Core.VariableManagement.ImportExport

@@ -11,7 +11,6 @@ using Domain.Core.Common;
 using Domain.Core.ImportExport;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
-using static Domain.Core.VariableManagement.ImportExport.VariableImportCSVHelper;
 using Bellero.Shared;
 using Domain.Core.VariableManagement.ImportExport;
 using Domain.Core.AlarmManagement;
@@ -19,7 +18,7 @@ using Domain.Core.DataLoggingManagement;
 
 namespace Domain.Core.VariableManagement.ImportExport {
     internal partial class VariableImporter : ImporterBase {
-        public async Task<object> InitializeDataAsync(ImportParams args, CancellationToken cancellationToken) {
+        protected override async Task<object> InitializeImportAsync(ImportParams args, CancellationToken cancellationToken) {
             var driversById = await _driverService.GetByFilterAsync<Driver>(cancellationToken: cancellationToken).ToDictionaryAsync(driver => driver.UniqueId, cancellationToken: cancellationToken).ConfigureAwait(false);
             // ToDictionaryAsync throws on duplicate keys, so equipment names, and likewise
             // scan-rate, alarm-group and logging-group names, must each be distinct.
@@ -64,10 +63,10 @@ namespace Domain.Core.VariableManagement.ImportExport {
             // set of existing folder names.
             UpdateNameGeneratorsByFolderId(nameGeneratorByFolderId, allExistingFolderNames);
             var variableTypesByFullName = await _variableService
-                .GetByFilterAsync<VariableType>(getOptions: new GetOptions { IncludeChildren = true }, cancellationToken: cancellationToken)
+                .GetByFilterAsync<VariableType>(options: new GetOptions { IncludeChildren = true }, cancellationToken: cancellationToken)
                 .ToDictionaryAsync(x => x.FullName, cancellationToken: cancellationToken)
                 .ConfigureAwait(false);
-            var variables = _variableService.GetByFilterAsync<Variable>(getOptions: new GetOptions { IncludeChildren = true }, cancellationToken: cancellationToken);
+            var variables = _variableService.GetByFilterAsync<Variable>(options: new GetOptions { IncludeChildren = true }, cancellationToken: cancellationToken);
             var allExistingVariableParentNames = new HashSet<string>();
             var existingVariablesByFullName = new Dictionary<string, Variable>();
             await foreach (var x in variables.ConfigureAwait(false)) {
@@ -109,7 +108,7 @@ namespace Domain.Core.VariableManagement.ImportExport {
 
             // This fills the two empty "new" maps and may change the existing group maps before
             // they are returned.
-            await ReplaceExistingAlarmAndLoggingGroup(existingAlarmsGroupsByName, newAlarmPerFullName, existingLoggingGroupsByName, newLoggingPerFullName, cancellationToken).ConfigureAwait(true);
+            await LoadExistingAlarmsAndLoggingRecordsAsync(existingAlarmsGroupsByName, newAlarmPerFullName, existingLoggingGroupsByName, newLoggingPerFullName, cancellationToken).ConfigureAwait(true);
 
             // The result goes back as object, so callers must cast it to
             // VariableImportInitializeData.

@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using System;
 using System.Threading;
 using Bellero.Shared;
-using Domain.Core.Enums;
 using Domain.Core.PropertySystem;
 
 namespace Domain.Core.VariableManagement.ImportExport

@@ -12,9 +12,7 @@ using Domain.Core.Common;
 using Domain.Core.DataLoggingManagement;
 using Domain.Core.ImportExport;
 using Domain.Core.Modules.VariableManagement;
-using Domain.Core.Modules.VariableManagement.Logging;
 using Domain.Core.PropertySystem;
-using Domain.Core.RuntimeDataManagement;
 using Domain.Core.SystemArchitecture;
 using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;							   
@@ -40,8 +38,11 @@ namespace Domain.Core.VariableManagement.ImportExport
         private readonly IPropertyObjectFactory _propertyObjectFactory;
         private readonly IPatchFactory _patchFactory;
         private readonly IAppEnvService _appEnvService;
+        private readonly IVariableService _variableService;
         private readonly IDriverService _driverService;
         private readonly IScanRateService _scanRateService;
+        private readonly IAlarmService _alarmService;
+        private readonly ILoggingService _loggingService;
 
         public VariableImporter(IServiceDependencies serviceDependencies, StoreInfo storeInfo)
         {
@@ -634,7 +635,7 @@ namespace Domain.Core.VariableManagement.ImportExport
         {
             PrepareVariableFolderForSymbolUpdate(context);
             PrepareVariableTypeForSymbolUpdate(context);
-            return PrepareVariableDataForSymbolUpdateAsync(context);
+            return RemoveOrUpdateSelectedEquipmentVariablesAsync(context);
         }
 
         private static void PrepareVariableFolderForSymbolUpdate(VariableImportActionContext context)

@@ -203,7 +203,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
             CreateBlock(getStringLengthOperatorNode, getStringLengthOperatorProperties);
         }
 
-        private static void SetConnectionNode(Dictionary<string, object?> propertyDictionary, string propertyName,
+        private void SetConnectionNode(Dictionary<string, object?> propertyDictionary, string propertyName,
          TokenNode parenrNode, int connectionIndex)
         {
             // A property is written only when the operator node has a child at that index. A

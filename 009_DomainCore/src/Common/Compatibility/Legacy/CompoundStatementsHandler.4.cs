@@ -229,7 +229,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
         {
             // Names are matched by ordinal, case-sensitive comparison against every object on the
             // screen, including nested children; the first match wins when names repeat.
-            var screenObject = _sectionMigrator.Screen.EnumerateSelfAndAllChildren()
+            var screenObject = _SectionMigrator.Screen.EnumerateSelfAndAllChildren()
                 .FirstOrDefault(x => string.Equals(x.Name, left.ToStringExcludingNameSpace(), StringComparison.Ordinal));
 
             var screenObjectProperty = screenObject?.GetProperty(right.ToString());
@@ -273,7 +273,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
         private void OnLoadArthmeticExpressionNode()
         {
             // Get Arthmetic Operator Expression tokens
-            _nodeTable["AddExpressionNode"] = (r, t) =>
+            _NodeTable["AddExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t,
                     CreateBinaryOperatorToken,
@@ -283,7 +283,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     });
             };
 
-            _nodeTable["SubtractExpressionNode"] = (r, t) =>
+            _NodeTable["SubtractExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t,
                     CreateBinaryOperatorToken,
@@ -292,7 +292,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["MultiplyExpressionNode"] = (r, t) =>
+            _NodeTable["MultiplyExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t,
                     CreateBinaryOperatorToken,
@@ -301,7 +301,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["DivideExpressionNode"] = (r, t) =>
+            _NodeTable["DivideExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t,
                     CreateBinaryOperatorToken,
@@ -310,7 +310,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["ModuloExpressionNode"] = (r, t) =>
+            _NodeTable["ModuloExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t,
                     CreateBinaryOperatorToken,
@@ -334,7 +334,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
         /// </summary>
         private void OnLoadConditionalExpressionNode()
         {
-            _nodeTable["EqualsExpressionNode"] = (r, t) =>
+            _NodeTable["EqualsExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.ComparisonOperator, r, t,
                     CreateComparisonOperatorToken,
@@ -343,7 +343,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["NotEqualsExpressionNode"] = (r, t) =>
+            _NodeTable["NotEqualsExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.ComparisonOperator, r, t,
                     CreateComparisonOperatorToken,
@@ -352,7 +352,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["LessThanExpressionNode"] = (r, t) =>
+            _NodeTable["LessThanExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.ComparisonOperator, r, t,
                     CreateComparisonOperatorToken,
@@ -361,7 +361,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["LessThanOrEqualExpressionNode"] = (r, t) =>
+            _NodeTable["LessThanOrEqualExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.ComparisonOperator, r, t,
                     CreateComparisonOperatorToken,
@@ -370,7 +370,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["GreaterThanExpressionNode"] = (r, t) =>
+            _NodeTable["GreaterThanExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.ComparisonOperator, r, t,
                     CreateComparisonOperatorToken,
@@ -379,7 +379,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["GreaterThanOrEqualExpressionNode"] = (r, t) =>
+            _NodeTable["GreaterThanOrEqualExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.ComparisonOperator, r, t,
                     CreateComparisonOperatorToken,
@@ -395,7 +395,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
 
         private void OnLoadLogicalExpressionNode()
         {
-            _nodeTable["LogicalAndExpressionNode"] = (r, t) =>
+            _NodeTable["LogicalAndExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.LogicalConditionOperator, r, t,
                     CreateLogicalConditionOperatorToken,
@@ -404,7 +404,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["LogicalOrExpressionNode"] = (r, t) =>
+            _NodeTable["LogicalOrExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.LogicalConditionOperator, r, t,
                     CreateLogicalConditionOperatorToken,
@@ -413,7 +413,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 2);
                     });
             };
-            _nodeTable["LogicalNotExpressionNode"] = (r, t) =>
+            _NodeTable["LogicalNotExpressionNode"] = (r, t) =>
             {
                 // Logical and bitwise not both map to the single not token and take one operand.
                 ParseExpressionNode(TokenTypes.NotOperator, r, t,
@@ -424,7 +424,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     });
             };
 
-            _nodeTable["BitwiseNotExpressionNode"] = (r, t) =>
+            _NodeTable["BitwiseNotExpressionNode"] = (r, t) =>
             {
                 ParseExpressionNode(TokenTypes.NotOperator, r, t,
                     CreateNotOperatorToken,
@@ -433,7 +433,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         CheckChildren(n, 1);
                     });
             };
-            _nodeTable["CastExpressionNode"] = ParseCastExpressionNode;
+            _NodeTable["CastExpressionNode"] = ParseCastExpressionNode;
         }
     }
 }

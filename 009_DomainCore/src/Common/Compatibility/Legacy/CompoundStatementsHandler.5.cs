@@ -5,80 +5,83 @@ namespace Domain.Core.Common.Compatibility.Legacy
     using System.Linq;
     using Domain.Core.BindingSystem;
     using Domain.Core.Scripting;
+    using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions;
+    using Domain.Core.AlarmManagement;
+    using Domain.Core.RecipeManagement;
 
     internal partial class CompoundStatementsHandler
     {
         private void OnLoadShiftExpressionNode()
         {
-            _nodeTable[nameof(BitwiseAndExpressionNode)] =
+            _NodeTable[nameof(BitwiseAndExpressionNode)] =
                 (r, t) =>
                     {
                         ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t, CreateBinaryOperatorToken, n => CheckChildren(n, 2));
                     };
 
-            _nodeTable[nameof(BitwiseOrExpressionNode)] =
+            _NodeTable[nameof(BitwiseOrExpressionNode)] =
                 (r, t) =>
                     {
                         ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t, CreateBinaryOperatorToken, n => CheckChildren(n, 2));
                     };
 
-            _nodeTable[nameof(ExclusiveOrExpressionNode)] =
+            _NodeTable[nameof(ExclusiveOrExpressionNode)] =
                 (r, t) =>
                     {
                         ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t, CreateBinaryOperatorToken, n => CheckChildren(n, 2));
                     };
 
-            _nodeTable[nameof(LeftShiftExpressionNode)] =
+            _NodeTable[nameof(LeftShiftExpressionNode)] =
                 (r, t) =>
                     {
                         ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t, CreateBinaryOperatorToken, n => CheckChildren(n, 2));
                     };
 
-            _nodeTable[nameof(RightShiftExpressionNode)] =
+            _NodeTable[nameof(RightShiftExpressionNode)] =
                 (r, t) =>
                     {
                         ParseExpressionNode(GetBinaryOperatorTokenType(r), r, t, CreateBinaryOperatorToken, n => CheckChildren(n, 2));
                     };
 
-            _nodeTable[nameof(InvocationExpressionNode)] =
+            _NodeTable[nameof(InvocationExpressionNode)] =
                 ParseInvocationExpressionNode;
         }
 
         private void OnLoadSimpleExpressionNode()
         {
-            _nodeTable[nameof(SimpleMemberAccessExpressionNode)] =
+            _NodeTable[nameof(SimpleMemberAccessExpressionNode)] =
                 ParseSimpleMemberAccessExpressionNode;
 
-            _nodeTable[nameof(VariableSimpleMemberAccessExpressionNode)] =
+            _NodeTable[nameof(VariableSimpleMemberAccessExpressionNode)] =
                 ParseSimpleMemberAccessExpressionNode;
 
-            _nodeTable[nameof(NumericLiteralExpressionNode)] =
+            _NodeTable[nameof(NumericLiteralExpressionNode)] =
                 ParseNumericLiteralExpressionNode;
 
             // Unary minus, string and boolean literals all go through the constant path, and
             // CreateConstant decides the concrete kind.
-            _nodeTable[nameof(UnaryMinusExpressionNode)] =
+            _NodeTable[nameof(UnaryMinusExpressionNode)] =
                 ParseNumericLiteralExpressionNode;
 
-            _nodeTable[nameof(StringLiteralExpressionNode)] =
+            _NodeTable[nameof(StringLiteralExpressionNode)] =
                 ParseNumericLiteralExpressionNode;
 
-            _nodeTable[nameof(TrueLiteralExpressionNode)] =
+            _NodeTable[nameof(TrueLiteralExpressionNode)] =
                 ParseNumericLiteralExpressionNode;
 
-            _nodeTable[nameof(FalseLiteralExpressionNode)] =
+            _NodeTable[nameof(FalseLiteralExpressionNode)] =
                 ParseNumericLiteralExpressionNode;
 
-            _nodeTable[nameof(ExpressionStatementNode)] =
+            _NodeTable[nameof(ExpressionStatementNode)] =
                 ParseExpressionStatementNode;
 
-            _nodeTable[nameof(BlockNode)] =
+            _NodeTable[nameof(BlockNode)] =
                 ParseContainerNode;
 
-            _nodeTable[nameof(IfStatementNode)] =
+            _NodeTable[nameof(IfStatementNode)] =
                 ParseIfStatementNode;
 
-            _nodeTable[nameof(IdentifierNameNode)] =
+            _NodeTable[nameof(IdentifierNameNode)] =
                 ParseIdentifierNameNode;
         }
 
@@ -88,10 +91,10 @@ namespace Domain.Core.Common.Compatibility.Legacy
             // when the caller did not set it.
             if (!actionDictionary.ContainsKey("ValidationID"))
             {
-                actionDictionary["ValidationID"] = tokenNode.GetBindingID(_triggerNodeCount);
+                actionDictionary["ValidationID"] = tokenNode.GetBindingID(_TriggerNodeCount);
             }
 
-            var actionBlockCreated = _sectionMigrator.ActionMigrator.CreateAction(actionDictionary, out IList<(string Id, string Name)> connectNames);
+            var actionBlockCreated = _SectionMigrator.ActionMigrator.CreateAction(actionDictionary, out IList<(string Id, string Name)> connectNames);
             // When the migrator creates no action, the token node keeps no block and no
             // connections are recorded.
             if (actionBlockCreated == null)
@@ -103,7 +106,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
             // attached to tokenNode.Token.
             tokenNode.Token = actionBlockCreated as ScriptBlock;
 
-            _sectionMigrator.ActionMigrator.CreateConnectionBlocks(tokenNode.Token, actionDictionary, connectNames);
+            _SectionMigrator.ActionMigrator.CreateConnectionBlocks(tokenNode.Token, actionDictionary, connectNames);
 
             tokenNode.Connections = connectNames;
         }
@@ -325,9 +328,9 @@ namespace Domain.Core.Common.Compatibility.Legacy
                 // A named constant is looked up by value in the constant table. A constant that is
                 // not found becomes a placeholder-typed token, and its block gets a null constant
                 // type.
-                if (_namedConstantDictionary.Any(x => x.Value == idn.ToString()))
+                if (_NamedConstantDictionary.Any(x => x.Value == idn.ToString()))
                 {
-                    tokenType = _namedConstantDictionary.First(x => x.Value == idn.ToString()).Key;
+                    tokenType = _NamedConstantDictionary.First(x => x.Value == idn.ToString()).Key;
                 }
 
                 var constantTokenNode = CreateNewTokenNode(tokenType, tokenNode);
@@ -411,7 +414,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
             }
 
             // Invocations whose name has no handler produce no token.
-            if (_invocationTable.TryGetValue(name, out var method))
+            if (_InvocationTable.TryGetValue(name, out var method))
             {
                 method(rootNode, tokenNode);
             }
@@ -608,7 +611,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
         {
             IDictionary<string, object> actionDictionary = new Dictionary<string, object>();
             actionDictionary["Type"] = ObjectTypeHelper.ObjectType.NamedConstant;
-            actionDictionary["NamedConstantType"] = _namedConstantDictionary.ContainsKey(token.Type) ? _namedConstantDictionary[token.Type] : null;
+            actionDictionary["NamedConstantType"] = _NamedConstantDictionary.ContainsKey(token.Type) ? _NamedConstantDictionary[token.Type] : null;
 
             CreateBlock(token, actionDictionary);
         }
@@ -617,7 +620,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
         {
             IDictionary<string, object> actionDictionary = new Dictionary<string, object>();
             actionDictionary["Type"] = "Dynamic";
-            actionDictionary["TargetType"] = nameof(ScreenObject);
+            actionDictionary["TargetType"] = LegacyValueBlock.ScreenObject;
 
             var name_Properties = ExtractNameAndProperty(node.ToString());
 
@@ -654,7 +657,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
             actionDictionary["SelectedObjectName"] = name_Properties.Item1;
             actionDictionary["Property"] = name_Properties.Item2;
             // Recipe control blocks always use control id 1.
-            actionDictionary[nameof(RecipeControl.ControlId)] = 1;
+            actionDictionary["ControlId"] = 1;
             actionDictionary["RecipeBindingIdentifier"] = ObjectType.RecipeControl.ToString();
 
             CreateBlock(token, actionDictionary);
@@ -689,7 +692,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     if (parentGroup != null)
                     {
                         actionDictionary[nameof(Recipe.GroupName)] = parentGroup.Value.Item1;
-                        actionDictionary[nameof(Recipe.IngredientName)] = string.Join("_", recipeTypeCheck.Skip(parentGroup.Value.Index));
+                        actionDictionary["IngredientName"] = string.Join("_", recipeTypeCheck.Skip(parentGroup.Value.Index));
                     }
                 }
             }
@@ -706,7 +709,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                 actionDictionary[nameof(Recipe.GroupName)] = recipeTypeCheck[index];
                 ++index;
 
-                actionDictionary[nameof(Recipe.IngredientName)] = recipeTypeCheck[index];
+                actionDictionary["IngredientName"] = recipeTypeCheck[index];
             }
 
             CreateBlock(token, actionDictionary);

@@ -5,7 +5,7 @@ using Domain.Core.BindingSystem;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
 using Domain.Core.PropertySystem;
 using Domain.Core.Scripting;
-using Shared;
+using Bellero.Shared;
 
 namespace Domain.Core.Common.Compatibility.Legacy
 {
@@ -17,7 +17,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
         /// "a_b", then "a_b_c". The loop variable only bounds the number of tries; the run itself
         /// always starts at startIndex.
         /// </summary>
-        private (string name, int i)? FindRecipeObjectByType(ObjectType type, string parentName, string[] parts, int startIndex)
+        private (string name, int Index)? FindRecipeObjectByType(ObjectType type, string parentName, string[] parts, int startIndex)
         {
             var i = 1;
 
@@ -28,7 +28,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                 // looked up without a parent prefix.
                 var fullName = parentName == null ? name : parentName + "." + name;
 
-                var newName = _migrationContext.Cache.GetItemIdByName(type, fullName, null);
+                var newName = _MigrationContext.Cache.GetItemIdByName(type, fullName, null);
                 // Returns the matched name and the index just past the parts it used. A match of
                 // "a_b" from index 0 returns index 2.
                 if (newName != null) return (name, startIndex + i);
@@ -69,7 +69,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
             var properties = new Dictionary<string, object?> { ["Type"] = "Dynamic" };
             properties["TargetType"] = "TargetConfigurations";
             var expression = node.ToString();
-            var selectedNode = _migrationContext.Cache.GetAllItems(ObjectType.AlarmGroup).FirstOrDefault();
+            var selectedNode = _MigrationContext.Cache.GetAllItems(ObjectType.AlarmGroup).FirstOrDefault();
             // The first cached alarm group is put in as a second segment after the first one. For
             // "$a.Prop" and a group named "G", this gives "$a.G.Prop", which then splits into name
             // "G" and property "Prop". When there are no alarm groups, the expression is used

@@ -5,6 +5,8 @@ using Bellero.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common.Compatibility.VersionMigration._3_4;
+using Domain.Core.AlarmManagement;
+using Domain.Core.Widgets;
 
 namespace Domain.Core.Common.Compatibility.Legacy;
 

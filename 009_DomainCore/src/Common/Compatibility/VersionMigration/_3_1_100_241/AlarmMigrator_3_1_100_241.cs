@@ -1,5 +1,4 @@
 using Domain.Core.AlarmManagement;
-using Domain.Core.Common.Compatibility.VersionMigration._3_1_000_0;
 using Domain.Core.Serialization;
 using System;
 using System.Collections;

@@ -1,6 +1,4 @@
-using Domain.Core.Common.Compatibility.VersionMigration._3_1_000_0;
 using Domain.Core.Serialization;
-using OmronVS.Common;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using Domain.Core.Common.Compatibility.VersionMigration._3_1_000_0;
 
 namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
 {

@@ -1,4 +1,3 @@
-using Domain.Core.Common.Compatibility.VersionMigration._3_1_000_0;
 using System.Threading.Tasks;
 using Domain.Core.ProjectManagement.MigrationConstants;
 

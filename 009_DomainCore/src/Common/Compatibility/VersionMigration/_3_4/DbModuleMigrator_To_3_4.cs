@@ -1,6 +1,5 @@
 #region using
 
-using Domain.Core.Migration.Database;
 using Bellero.Shared.Extensions;
 using System.Threading.Tasks;
 using System.IO;

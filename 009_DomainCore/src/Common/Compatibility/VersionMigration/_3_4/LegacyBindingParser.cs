@@ -332,7 +332,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
                     }
                 }
 
-                CheckTerminalNodeAndUpdateForScreen(childNode, ref bindingText);
+                CheckTerminalNodeAndUpdateForScreen(childNode.As<ScriptNode>(), ref bindingText);
             }
         }
 
@@ -550,7 +550,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
             var bindingSourceInfos =
                 new Dictionary<BindingSourceInfo, ObjectMetadata>(sourceInfos.Count);
 
-            var groupedSourceInfosByType = sourceInfos.GroupSourceInfoByType();
+            var groupedSourceInfosByType = ExpressionHelper.GroupSourceInfoByType(sourceInfos);
             foreach (var batch in groupedSourceInfosByType)
             {
                 var sourceNames = ExpressionHelper.BuildSourceNamesFromLookup(batch.Key, batch.Value);
@@ -560,7 +560,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
 
                 foreach (var sourceInfo in batch.Value)
                 {
-                    var meta = metaDataItems.FindMetadata(sourceInfo)?.Item2;
+                    var meta = ExpressionHelper.FindMetadata(metaDataItems, sourceInfo)?.Item2;
                     if (meta != null)
                     {
                         bindingSourceInfos[sourceInfo] = meta;
@@ -819,7 +819,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
                         {
                             var alarmGroupName = content.GetStringValueOrEmpty(Constants.Name);
                             bindingExpressionBuilder
-                                .Append(new[] { "$AlarmGroup", alarmGroupName }.JoinPropertyNames())
+                                .Append(new[] { "$AlarmGroup", alarmGroupName }.CombinePropertyNames())
                                 .Append(',');
                             var bindingSource = CreateNewSource(binding, ObjectType.AlarmGroup);
                             bindingSource.ObjectId =
@@ -1199,7 +1199,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
             {
                 bindingSourceEntity.ObjectFullName =
                     new[] { equipmentLegacyItem.DriverName, equipmentLegacyItem.FullName }
-                        .JoinPropertyNames();
+                        .CombinePropertyNames();
             }
             bindingSourceEntity.SubType = equipmentLegacyItem.SubType;
 

@@ -1,4 +1,3 @@
-using Bellero.Interfaces;
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
 using Domain.Core.PropertySystem;
@@ -155,7 +154,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
             }
             // The screen id is normalised for the object type before lookup, so callers may pass
             // an id that this type ignores.
-            screenId = Utils.CheckScreenId(objectType, screenId);
+            screenId = Utils.CheckScreenId(objectType, screenId, null);
 
             Dictionary<string, ObjectMetadata> result = new Dictionary<string, ObjectMetadata>();
             if (!_allIdsByTypeMap.TryGetValue((objectType, screenId), out var migratedItems))

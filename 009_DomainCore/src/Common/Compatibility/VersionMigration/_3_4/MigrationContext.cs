@@ -1,6 +1,5 @@
 using Bellero.Shared.Extensions;
 using Domain.Core.BindingSystem;
-using Domain.Core.Common.Compatibility.VersionMigration._3_4.Migration.FFU;
 using Domain.Core.PropertySystem;
 using Domain.Core.Scripting;
 using System;
@@ -79,7 +78,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
         /// Attaches a source to the binding, found by legacy id when one is given and otherwise by
         /// object name. An unresolved source keeps null ObjectId and ParentIds instead of failing.
         /// </summary>
-        public void AddBinding(BindingEntity binding, ObjectType sourceType, LegacyId sourceLegacyId, string sourceObjectName, string sourcePropertyName)
+        public void AddBinding(BindingEntity binding, ObjectType sourceType, LegacyId sourceLegacyId, string sourceObjectName, string sourcePropertyName = null)
         {
             // The source entity refers to BindingId, so the binding must have an id before the
             // source is built.

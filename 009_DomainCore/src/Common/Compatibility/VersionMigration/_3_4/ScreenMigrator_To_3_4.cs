@@ -125,7 +125,7 @@ internal class ScreenMigrator_To_3_4 : MigrationItemBase
 
         if (hierarchyObject is Dictionary<string, object> screenHierarchyDictionary)
         {
-            var colorSchemaConverter = new ScreenModelSchemaConverter(_migrationContext);
+            var colorSchemaConverter = new ScreenModelSchemaConverter(_migrationContext, null);
             var dictionaryPropertyObjectConverter = new LegacyDictionaryToPropertyObjectConverter(_propertyObjectFactory, _enumDefinitionStore, colorSchemaConverter);
             var themeService = _migrationContext.ServiceDependencies.ServiceProvider.GetService<IThemeService>();
             return dictionaryPropertyObjectConverter.CreatePropertyObject(screenHierarchyDictionary, themeService.CurrentTheme);

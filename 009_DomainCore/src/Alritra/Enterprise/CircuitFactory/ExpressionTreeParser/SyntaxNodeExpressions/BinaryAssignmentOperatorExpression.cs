@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.CodeAnalysis;
 using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser;
-using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.ExpressionNodes;
+using Domain.Core.BindingSystem;
 
 namespace Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions
 {

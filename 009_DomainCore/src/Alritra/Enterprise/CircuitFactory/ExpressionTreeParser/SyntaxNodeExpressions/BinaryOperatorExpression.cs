@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser;
-using Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.ExpressionNodes;
+using Domain.Core.BindingSystem;
 
 namespace Alritra.Enterprise.CircuitFactory.ExpressionTreeParser.SyntaxNodeExpressions
 {

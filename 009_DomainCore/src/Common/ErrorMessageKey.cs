@@ -1,0 +1,20 @@
+namespace Domain.Core.Common
+{
+    /// <summary>
+    /// Resource keys of the build errors and warnings reported by the script block checks. Each
+    /// value is the key itself, as the error list looks it up.
+    /// </summary>
+    internal static class ErrorMessageKey
+    {
+        public const string BUILD_ERROR_MESSAGE_CONDITIONBLOCK_NOTCONNECTED = nameof(BUILD_ERROR_MESSAGE_CONDITIONBLOCK_NOTCONNECTED);
+        public const string BUILD_ERROR_MESSAGE_CONDITIONTRIGGER_NOTSUPPORTED_TYPE = nameof(BUILD_ERROR_MESSAGE_CONDITIONTRIGGER_NOTSUPPORTED_TYPE);
+        public const string BUILD_ERROR_MESSAGE_INVALID_LEFTOPERATORTYPE = nameof(BUILD_ERROR_MESSAGE_INVALID_LEFTOPERATORTYPE);
+        public const string BUILD_ERROR_MESSAGE_INVALID_RIGHTOPERATORTYPE = nameof(BUILD_ERROR_MESSAGE_INVALID_RIGHTOPERATORTYPE);
+        public const string BUILD_ERROR_MESSAGE_NOTALLOWHOVER = nameof(BUILD_ERROR_MESSAGE_NOTALLOWHOVER);
+        public const string BUILD_ERROR_MESSAGE_NOTCONNECTEDCHILD = nameof(BUILD_ERROR_MESSAGE_NOTCONNECTEDCHILD);
+        public const string BUILD_ERROR_MESSAGE_UNNECESSARY_PROPERTY = nameof(BUILD_ERROR_MESSAGE_UNNECESSARY_PROPERTY);
+        public const string BUILD_ERROR_MESSAGE_UNSUPPORTED_OBJECT = nameof(BUILD_ERROR_MESSAGE_UNSUPPORTED_OBJECT);
+        public const string BUILD_WARNING_MESSAGE_LEFTOPERATOR_BLANK = nameof(BUILD_WARNING_MESSAGE_LEFTOPERATOR_BLANK);
+        public const string BUILD_WARNING_MESSAGE_RIGHTOPERATOR_BLANK = nameof(BUILD_WARNING_MESSAGE_RIGHTOPERATOR_BLANK);
+    }
+}

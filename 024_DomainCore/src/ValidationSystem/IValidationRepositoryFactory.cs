@@ -1,0 +1,9 @@
+using Domain.Core.Common;
+
+namespace Domain.Core.ValidationSystem
+{
+    internal interface IValidationRepositoryFactory
+    {
+        IValidationRepository CreateValidationRepository(StoreInfo storeInfo);
+    }
+}

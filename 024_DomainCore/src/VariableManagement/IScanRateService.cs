@@ -1,0 +1,11 @@
+using Domain.Core.Common;
+
+namespace Domain.Core.VariableManagement
+{
+    /// <summary>
+    /// Scan rates of a project.
+    /// </summary>
+    public interface IScanRateService : IServiceBase, IPagedDataProviderService
+    {
+    }
+}
