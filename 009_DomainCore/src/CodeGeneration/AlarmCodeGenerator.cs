@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Domain.Core.AlarmManagement;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
-using Domain.Core.Resources;
 using Domain.Core.ValidationSystem;
 using EfCore.Extensions;
 using Microsoft.Data.Sqlite;

@@ -105,7 +105,7 @@ namespace Domain.Core.CodeGeneration
             // Writers are obtained only after the output file has been prepared, so each writer
             // sees either the copied template or no file at all, never leftovers from an earlier
             // run.
-            GetTableGenerators(dbOutputPath).ForEach(g => _ = g.WriteAsync(cancellationToken));
+            await GetTableGenerators(dbOutputPath).ForEachAsync(g => g.WriteAsync(cancellationToken), false, cancellationToken).ConfigureAwait(false);
 
             // Encryption comes last so that it works on the fully written file; the base
             // implementation never requests it, and only an override of

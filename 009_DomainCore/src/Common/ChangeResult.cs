@@ -50,7 +50,7 @@ namespace Domain.Core.Common
 
     internal class ChangeResult<TModel> : ChangeResult where TModel : class
     {
-        public ChangeResult(StoreInfo storeInfo, Guid? screenId) : base(storeInfo, screenId)
+        public ChangeResult(StoreInfo storeInfo, Guid? screenId = null) : base(storeInfo, screenId)
         {
         }
 

@@ -241,7 +241,7 @@ namespace Domain.Core.Common
         /// <summary>
         ///   Creates base binding info familiy.
         /// </summary>
-        public static BindingInfo CreateBindingInfo(BindingValue bindingValue, PropertyObject model, string targetPropertyName, Guid? screenUniqueId)
+        public static BindingInfo CreateBindingInfo(BindingValue bindingValue, PropertyObject model, string targetPropertyName, Guid? screenUniqueId = null)
         {
             if (bindingValue == null)
             {

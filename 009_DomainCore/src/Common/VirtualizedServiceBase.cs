@@ -72,7 +72,7 @@ namespace Domain.Core.Common
     /// </summary>
     /// <param name="ids">对象ID集合</param>
     /// <param name="options">获取的选项</param>
-    public IAsyncEnumerable<TModel?> GetByIdsAsync<TModel>(ICollection<Guid> ids, GetOptions? options = null,
+    public IAsyncEnumerable<TModel?> GetByIdsAsync<TModel>(ICollection<Guid> ids = null, GetOptions? options = null,
       CancellationToken cancellationToken = default) where TModel : class
     {
       return GetByIdsOverrideAsync<TModel>(ids, options, cancellationToken);
@@ -124,7 +124,7 @@ namespace Domain.Core.Common
     /// </summary>
     /// <param name="predicate">筛选条件——筛选语句</param>
     /// <param name="options">获取的选项</param>
-    public IAsyncEnumerable<TModel?> GetByFilterAsync<TModel>(Expression<Func<TModel, bool>> predicate,
+    public IAsyncEnumerable<TModel?> GetByFilterAsync<TModel>(Expression<Func<TModel, bool>> predicate = null,
       GetOptions? options = null, CancellationToken cancellationToken = default) where TModel : class
     {
       return GetByFilterOverrideAsync<TModel>(predicate, options, cancellationToken);
@@ -195,7 +195,7 @@ namespace Domain.Core.Common
     /// 该方法为 <see cref="GetNamesAndIdsOverrideAsync{TModel}(Expression{Func{TModel,bool}}, CancellationToken)"/> 的代理方法。
     /// </summary>
     /// <param name="predicate">筛选条件</param>
-    public IAsyncEnumerable<NameIdPair?> GetNamesAndIdsAsync<TModel>(Expression<Func<TModel, bool>> predicate,
+    public IAsyncEnumerable<NameIdPair?> GetNamesAndIdsAsync<TModel>(Expression<Func<TModel, bool>> predicate = null,
       CancellationToken cancellationToken = default) where TModel : class
     {
       return GetNamesAndIdsOverrideAsync<TModel>(predicate, cancellationToken);

@@ -9,7 +9,7 @@ using Domain.Core.Common;
 
 namespace Domain.Core.ImportExport
 {
-    // Declared inside the namespace so that it is found before the Domain.Core.Resources namespace.
+    // Resources names the project's resource class.
     using Resources = Domain.Core.Properties.Resources;
 
     /// <summary>

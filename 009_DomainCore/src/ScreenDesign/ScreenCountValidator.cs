@@ -46,7 +46,7 @@ namespace Domain.Core.ScreenDesign
                 // Rooms are counted together with screens against the same screen limit.
                 case ObjectType.Screen:
                 case ObjectType.Room:
-                    var screensCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Screens).ConfigureAwait(false);
+                    var screensCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Screen).ConfigureAwait(false);
                     return new[]
                     {
                         new ErrorInfo
@@ -61,7 +61,7 @@ namespace Domain.Core.ScreenDesign
                         }
                     };
                 case ObjectType.Content:
-                    var contentsCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Contents).ConfigureAwait(false);
+                    var contentsCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Content).ConfigureAwait(false);
                     return new[]
                     {
                         new ErrorInfo

@@ -842,7 +842,7 @@ namespace Domain.Core.ScreenDesign
 
             // Screen and content backups go to separate subfolders of the root. For example, with
             // root "B", screens go to "B/Screens/<uniqueId>".
-            string objectRootFolder = Path.Combine(backupRootFolderPath, rootFolderType == NavigationRootFolderType.Screens ? "Screens" : "Contents");
+            string objectRootFolder = Path.Combine(backupRootFolderPath, rootFolderType == NavigationRootFolderType.Screen ? "Screens" : "Contents");
             foreach (var unqiueId in objectIds)
             {
                 var objectInfo = await TakeBackUpAtBackUpLocationAsync(unqiueId, objectRootFolder, resourceProviderService,

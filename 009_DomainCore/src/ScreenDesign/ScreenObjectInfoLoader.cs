@@ -81,14 +81,14 @@ namespace Domain.Core.ScreenDesign {
                     switch (rootFolderType) {
                         // A folder found past the depth limit matches no case, stays null, is not
                         // added, and its children are skipped.
-                        case NavigationRootFolderType.Contents when depthLevel < ContentFolderMaxDepth:
+                        case NavigationRootFolderType.Content when depthLevel < ContentFolderMaxDepth:
                             navigationFolderInfo = Serializer.DeserializeFromFile<ContentFolderInfo>(navigationMetaDataFilePath);
                             navigationFolderInfo.UniqueId = navigationItem.ObjectId;
                             // Dictionary.Add throws on a duplicate id, so a hierarchy listing the
                             // same ObjectId twice fails the whole load.
                             allNavigationItems.Add(navigationFolderInfo.UniqueId, navigationFolderInfo);
                             break;
-                        case NavigationRootFolderType.Screens when depthLevel < FolderMaxDepth:
+                        case NavigationRootFolderType.Screen when depthLevel < FolderMaxDepth:
                             var screnFolderInfo = Serializer.DeserializeFromFile<ScreenFolderInfo>(navigationMetaDataFilePath);
                             screnFolderInfo.UniqueId = navigationItem.ObjectId;
 
@@ -121,9 +121,9 @@ namespace Domain.Core.ScreenDesign {
                     }
                 }
                 else {
-                    // Any root type other than Screens reads leaf items as content; only
-                    // Screens reads them as screens.
-                    var navigationObjectInfo = rootFolderType != NavigationRootFolderType.Screens ? (UniqueObjectInfoBase)Serializer.DeserializeFromFile<ContentInfo>(navigationMetaDataFilePath) :
+                    // Any root type other than Screen reads leaf items as content; only
+                    // Screen reads them as screens.
+                    var navigationObjectInfo = rootFolderType != NavigationRootFolderType.Screen ? (UniqueObjectInfoBase)Serializer.DeserializeFromFile<ContentInfo>(navigationMetaDataFilePath) :
                                                Serializer.DeserializeFromFile<ScreenInfo>(navigationMetaDataFilePath);
 
                     navigationObjectInfo.UniqueId = navigationItem.ObjectId;
@@ -140,8 +140,8 @@ namespace Domain.Core.ScreenDesign {
             switch (rootFolderType) {
                 // Both guards use greater-than, so the depth equal to the maximum still loads its
                 // leaf items.
-                case NavigationRootFolderType.Contents when currentDepth > ContentFolderMaxDepth:
-                case NavigationRootFolderType.Screens when currentDepth > FolderMaxDepth:
+                case NavigationRootFolderType.Content when currentDepth > ContentFolderMaxDepth:
+                case NavigationRootFolderType.Screen when currentDepth > FolderMaxDepth:
                     return false;
                 default:
                     return true;

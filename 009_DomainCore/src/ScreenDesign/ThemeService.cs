@@ -15,7 +15,7 @@ internal class ThemeService : IThemeService
 {
     private static readonly string GraphicObjectsThemeRootPath = Path.Combine(
                 AppDomain.CurrentDomain.BaseDirectory,
-                "CommonScripts\\GraphicObjects\\Theme");
+                "CommonScripts", "GraphicObjects", "Theme");
 
     private readonly IPropertyDefinitionStore _store;
     private readonly IEventManager _eventManager;

@@ -20,6 +20,7 @@ namespace Domain.Core.TextScripting
     using Domain.Core.Scripting;
     using Domain.Core.ValidationSystem;
     using Domain.Core.VariableManagement;
+    using Domain.Core.Widgets;
 
     /// <summary>
     /// TextScriptService

@@ -2,7 +2,6 @@ namespace Domain.Core.ValidationSystem
 {
     using Domain.Core.Common;
     using Domain.Core.PropertySystem;
-    using Domain.Core.Resources;
     using Domain.Core.ConverterManagement;
     using System;
     using System.Collections.Generic;

@@ -1,4 +1,4 @@
-namespace Domain.Core.Resources
+namespace Domain.Core.ValidationSystem
 {
     /// <summary>
     /// Keys of the error messages; each value equals its own identifier.

@@ -97,6 +97,10 @@ namespace Domain.Core.VariableManagement
             }
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against a CreateDbContextScope member
+        // this code base does not have. GetByNamesCoreAsync in VariableRepository.4.cs does this job, and also
+        // takes the default options when none are given.
+#if UNRESOLVED_API
         protected override async IAsyncEnumerable<Variable> GetByNamesCoreAsync(ICollection<string> fullNames,
                                                                                 GetOptions options,
                                                                                 [EnumeratorCancellation] CancellationToken cancellationToken)
@@ -109,6 +113,7 @@ namespace Domain.Core.VariableManagement
                 yield return variable;
             }
         }
+#endif
 
         private async IAsyncEnumerable<Variable> GetByNamesWithoutChildrenAsync(ICollection<string> fullNames, DbContext dbContext,
             [EnumeratorCancellation] CancellationToken cancellationToken)
@@ -156,8 +161,7 @@ namespace Domain.Core.VariableManagement
         {
             await foreach (VariableEntity variableEntity in entities.WithCancellation(cancellationToken))
             {
-                var variable = ConvertToModel(variableEntity);
-                variable.UpdateBindings(variableEntity.Bindings);
+                var variable = ConvertToModelWithBindings(variableEntity);
                 yield return variable;
             }
         }
@@ -193,7 +197,7 @@ namespace Domain.Core.VariableManagement
         {
             IAsyncEnumerable<Variable> variablesWithAllChildren = predicate == null
                 ? GetVariablesWithAllChildrenAsync(dbContext, cancellationToken)
-                : GetVariablesWithAllChildrenAsync(dbContext, predicate, cancellationToken);
+                : GetVariables(dbContext, cancellationToken, predicate);
 
             // The full child-including sequence is built before this check, but it is only
             // enumerated when children are requested.
@@ -202,7 +206,7 @@ namespace Domain.Core.VariableManagement
                 return base.GetByFilterOverrideAsync(predicate, dbContext, options, cancellationToken);
             }
             
-            return PrepareVariablesIncludingChildren(variablesWithAllChildren, cancellationToken);
+            return GetVariablesInternal(variablesWithAllChildren, cancellationToken);
         }
 
         private static async IAsyncEnumerable<Variable> PrepareVariablesIncludingChildren(IAsyncEnumerable<Variable> variablesWithAllChildren,
@@ -218,11 +222,11 @@ namespace Domain.Core.VariableManagement
                 // separately.
                 if (variable.RootParentId != null && dictionary.TryGetValue(variable.RootParentId.Value, out var rootParent))
                 {
-                    rootParent.AddChild(variable);
+                    rootParent.Children.Add(variable);
                     continue;
                 }
 
-                if (variable.FolderParentIds is not { Count: > 0 })
+                if (variable.GetFolderIds() is not { Count: > 0 })
                 {
                     yield return variable;
                     dictionary[variable.UniqueId] = variable;
@@ -232,9 +236,9 @@ namespace Domain.Core.VariableManagement
                 Variable parentVar = null;
                 // Folder parents are searched from the nearest (the last entry) to the outermost,
                 // so the variable is attached to its closest known ancestor.
-                for (var i = variable.FolderParentIds.Count - 1; i >= 0; i--)
+                for (var i = variable.GetFolderIds().Count - 1; i >= 0; i--)
                 {
-                    if (dictionary.TryGetValue(variable.FolderParentIds[i], out parentVar))
+                    if (dictionary.TryGetValue(variable.GetFolderIds()[i], out parentVar))
                     {
                         break;
                     }
@@ -245,7 +249,7 @@ namespace Domain.Core.VariableManagement
                 // to it.
                 if (parentVar != null)
                 {
-                    parentVar.AddChild(variable);
+                    parentVar.Children.Add(variable);
                 }
 
                 dictionary[variable.UniqueId] = variable;
@@ -319,6 +323,10 @@ namespace Domain.Core.VariableManagement
             return ids.ToArray();
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
+        // does not have (DbContextBase.GetByIdsAsync, DriverByVariableAsync, DriverIOType, WherePath, WithUdtType,
+        // a five-argument VariableUpdateEntityInfo...). GetExistingEntityInfoForUpdateAsync in VariableRepository.7.cs does this job.
+#if UNRESOLVED_API
         protected override async Task<UpdateEntityInfo<VariableEntity>> GetExistingEntityInfoForUpdateAsync(ICollection<Guid> uniqueIds,
             DbContextBase dbContext, CancellationToken cancellationToken)
         {
@@ -367,6 +375,7 @@ namespace Domain.Core.VariableManagement
             return new VariableUpdateEntityInfo(allExistingVariableTypes, existingEntitiesFromDb, folderIds, validForDriverIds,
                 folderParentInfo);
         }
+#endif
 
         protected override async Task<ChangeResult<Variable>> PrepareModelsAndUpdateAsync(IList<Variable> models,
                                                                                            AddOperationOptions operationOptions,
@@ -467,7 +476,7 @@ namespace Domain.Core.VariableManagement
                                                                       VariableChangeResult result)
         {
             result.Changes.AddRange(ChangeType.Deleted, entities.EnumerateHierarchy(e=>e.Children)
-                                                                 .Select(entity => new ChangeInfo(ObjectType.OpcVariable, entity.UniqueId, entity.FullName)
+                                                                 .Select(entity => new ChangeInfo(ObjectType.Variable, entity.UniqueId, entity.FullName)
                                                                     .WithParent(entity.ParentId)
                                                                     .WithParent(entity.RootParentId)
                                                                     .WithParent(entity.FolderId)
@@ -483,6 +492,11 @@ namespace Domain.Core.VariableManagement
             throw Exceptions.InvalidOperation("The calling method is overriden , so method should not be called", null);
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
+        // does not have (GetVariableWithUdtTypeAndDriverInfoAsync, DriverByVariableAsync, VariableFolder.RootFolderId,
+        // ExistingVariableInfo.LoadExistingData, CacheManager...). GetExistingEntityInfoForAddAsync in
+        // VariableRepository_PropertiesFromModel_LatestType_LatestDataStore_UdtHandling_Dapper.cs does this job.
+#if UNRESOLVED_API
         protected override async Task<ExistingEntityInfo> GetExistingEntityInfoForAddAsync(DbContext dbContext,
             IList<Variable> models, CancellationToken cancellationToken)
         {
@@ -574,6 +588,7 @@ namespace Domain.Core.VariableManagement
             result.LoadExistingData(ServiceDependencies.CacheManager);
             return result;
         }
+#endif
 
         private void ThrowIfExceedsTheLimit(long newItemsToAdd, int existingCount)
         {
@@ -671,6 +686,12 @@ namespace Domain.Core.VariableManagement
             return result;
         }
 
+        protected override Task<VariableEntity> PrepareModelsAndChangesForAddAsync(Variable model, AddOperationOptions operationOptions,
+            ExistingEntityInfo existingEntityInfo, ChangeResult<Variable> results, CancellationToken cancellationToken)
+        {
+            return PrepareModelsAndChangesForAddAsyncCore(model, operationOptions, existingEntityInfo, (VariableChangeResult)results);
+        }
+
         private Task<VariableEntity> PrepareModelsAndChangesForAddAsyncCore(Variable model, AddOperationOptions operationOptions,
             ExistingEntityInfo existingEntityInfo, VariableChangeResult variableChangeResult)
         {
@@ -681,8 +702,8 @@ namespace Domain.Core.VariableManagement
                 model.UniqueId = Guid.NewGuid();
             }
 
-            // Models without a folder are looked up under Guid.Empty, but the generators built for
-            // root-level models are stored under RootFolderId.
+            // Models without a folder are looked up under Guid.Empty, the key their generator is
+            // stored under.
             UniqueNameGenerator nameGenerator = variableInfo.NameGeneratorByFolderId[model.FolderId ?? Guid.Empty];
             model.Name = nameGenerator.GetNextName(model.Name, GetNamePrefix(model), operationOptions.AddOperationOption);
 

@@ -16,7 +16,7 @@ namespace Domain.Core.VariableManagement
 
         #region ByName
 
-        public async IAsyncEnumerable<Variable> GetByNames(ICollection<string> fullNames, GetOptions? options = null, [EnumeratorCancellation] CancellationToken cancellationToken = default)
+        protected override async IAsyncEnumerable<Variable> GetByNamesCoreAsync(ICollection<string> fullNames, GetOptions? options = null, [EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             options ??= new GetOptions();
 

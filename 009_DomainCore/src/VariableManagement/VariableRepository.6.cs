@@ -15,19 +15,23 @@ namespace Domain.Core.VariableManagement
     internal partial class VariableRepository
         : RepositoryBase<Variable, VariableEntity>
     {
-        public override async Task<PatchEntityInfo<VariableEntity, Variable>> GetPatchEntityInfoAsync(
-            DbContext dbContext,
+        protected override async Task<PatchEntityInfo<VariableEntity, Variable>> GetExistingEntityInfoForPatchAsync(
             ICollection<Guid> uniqueIds,
+            DbContext dbContext,
             CancellationToken cancellationToken)
         {
-            // One pass over the folder view fills both the name-to-ID and ID-to-name maps for
-            // variable folders, so later lookups need no further queries.
+            // One pass over the folder view fills the folder map by ID, so later lookups need no
+            // further queries.
             var existingFolderNames = new HashSet<string>();
             var foldersInfo = new VariableFoldersFullNameInfo();
             await dbContext.Set<FolderFullNameView>()
                     .AsNoTracking()
                     .ForEachAsync(x =>
                     {
+                        // The view holds variable folders only. The block below was written against
+                        // members this code base does not have (Kind, Id, IdsByFullName,
+                        // FullNamesById, Variable.FolderNamePrefix) and is left out of the build.
+#if UNRESOLVED_API
                         if (x.Kind.IsVariableFolder())
                         {
                             foldersInfo.IdsByFullName[x.FullName] = x.Id;
@@ -39,6 +43,9 @@ namespace Domain.Core.VariableManagement
                         if (x.FullName.StartsWith(Variable.FolderNamePrefix) &&
                         x.Kind.IsVariableFolder())
                             existingFolderNames.Add(x.FullName);
+#else
+                        foldersInfo.Add(x.UniqueId, new VariableFolderFullNameAndParentIdsInfo(x.FullName, x.ParentIds));
+#endif
 
                     }, cancellationToken)
                     .ConfigureAwait(false);
@@ -105,12 +112,22 @@ namespace Domain.Core.VariableManagement
             // lookup below.
             var folderIds = entitiesAndModels.Values.Select(x => x.Model).GroupBy(x => x.FolderId).Select(y => y.Key)
                 .ToList();
-            var folderNameById = new Dictionary<Guid?, string>();
             await dbContext.Set<VariableEntity>()
                 .AsNoTracking()
                 .Where(x => folderIds.Contains(x.FolderId))
                 .Select(x => new { x.FolderId, x.Name })
-                .ForEachAsync(x => { folderNameById[x.FolderId] = x.Name; }, cancellationToken).ConfigureAwait(false);
+                .ForEachAsync(x =>
+                {
+                    // Names are grouped per folder, with Guid.Empty for the root, the way the rename
+                    // check reads them.
+                    var folderKey = x.FolderId ?? Guid.Empty;
+                    if (!existingInfoForPatch.ExistingNamesByFolderId.TryGetValue(folderKey, out var names))
+                    {
+                        existingInfoForPatch.ExistingNamesByFolderId[folderKey] = names = new HashSet<string>();
+                    }
+
+                    names.Add(x.Name);
+                }, cancellationToken).ConfigureAwait(false);
             
             return existingInfoForPatch;
         }

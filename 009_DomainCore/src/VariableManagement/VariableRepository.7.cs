@@ -19,14 +19,14 @@ namespace Domain.Core.VariableManagement
 {
     internal partial class VariableRepository : RepositoryBase<Variable, VariableEntity>
     {
-        protected virtual async Task<UpdateEntityInfo<VariableEntity>> GetFullUdtEntityInfoForUpdateAsync(
+        protected override async Task<UpdateEntityInfo<VariableEntity>> GetExistingEntityInfoForUpdateAsync(
             ICollection<Guid> uniqueIds, DbContextBase dbContext, CancellationToken cancellationToken)
         {
             // Every folder row is loaded so that full names and parent id chains can be resolved
             // in memory for any variable, whatever folder it sits in.
             var foldersInfo = new VariableFoldersFullNameInfo();
             await dbContext.Set<FolderFullNameView>().AsNoTracking()
-                .ForEachAsync(v => foldersInfo.Add(v), cancellationToken).ConfigureAwait(false);
+                .ForEachAsync(v => foldersInfo.Add(v.UniqueId, new VariableFolderFullNameAndParentIdsInfo(v.FullName, v.ParentIds)), cancellationToken).ConfigureAwait(false);
 
             var allExistingItems = await GetVariablesIncludingNestedChildrenAsync(
                 x => uniqueIds.Contains(x.UniqueId), foldersInfo, dbContext, cancellationToken).ConfigureAwait(false);

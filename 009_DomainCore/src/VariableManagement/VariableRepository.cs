@@ -5,6 +5,7 @@ using Domain.Core.Common;
 using Domain.Core.Internals;
 using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
+using EfCore.Extensions;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -78,6 +79,14 @@ namespace Domain.Core.VariableManagement
         {
             return new ChangeInfo(model.Type, model.SubType, model.UniqueId, model.FullName)
                     .WithParents(model.ParentIds);
+        }
+
+        protected override Task<Dictionary<Guid, ObjectMetadata>> GetSourceMetadataOverrideAsync(ICollection<Guid> objectIds, DbContext dbContext, CancellationToken cancellationToken)
+        {
+            return dbContext.Set<VariableEntity>().AsNoTracking()
+                .Where(x => objectIds.Contains(x.UniqueId))
+                .ToDictionaryAsync(x => x.UniqueId, x => new ObjectMetadata(ObjectType, null, x.UniqueId, x.FullName ?? x.Name,
+                    CreateIds(x.ParentId, x.RootParentId != x.ParentId ? x.RootParentId : null, Utils.ConvertStringToIds(x.FolderParentIds)?.ToList(), x.FolderId)), cancellationToken);
         }
 
         protected override ChangeResult<Variable> CreatePatchResult()

@@ -17,10 +17,10 @@ namespace Domain.Core.VariableManagement
     /// <summary>
     /// 获取新增变量前所需的已有信息
     /// </summary>
-    private async Task<ExistingEntityInfo> PrepareExistingInfoAsync(
-      IList<Variable> models,
+    protected override async Task<ExistingEntityInfo> GetExistingEntityInfoForAddAsync(
       DbContext dbContext,
-      CancellationToken cancellationToken = default)
+      IList<Variable> models,
+      CancellationToken cancellationToken)
     {
       // The cast to int? makes MaxAsync return null on an empty set instead of throwing, and that
       // null becomes 0. Only root variables, with no RootParentId, are counted.
@@ -48,6 +48,7 @@ namespace Domain.Core.VariableManagement
       var folderNames = new HashSet<string>();
       await dbContext.Set<FolderFullNameView>().AsNoTracking().ForEachAsync(item =>
       {
+        existingInfo.VariableFolderNameById.Add(item.UniqueId, new VariableFolderFullNameAndParentIdsInfo(item.FullName, item.ParentIds));
         // Only full names containing a backslash, meaning nested paths, are kept as reserved
         // names.
         if (item.FullName != null && item.FullName.Contains(@"\"))

@@ -200,7 +200,7 @@ namespace Domain.Core.VariableManagement
             }
             else 
             {
-                await UpdateDependentItemsAsync(query, dbContext, changeResult, cancellationToken).ConfigureAwait(false);
+                await ReportDeletedVariableTypesAsync(dbContext, query, changeResult, cancellationToken).ConfigureAwait(false);
             }
 
             await changeResult.Changes
@@ -213,6 +213,10 @@ namespace Domain.Core.VariableManagement
             return changeResult;
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
+        // does not have (VariableTypeEntity.DateLastModified, Id, ToModel). ReportDeletedVariableTypesAsync in
+        // VariableTypeRepository.8.cs reports what the deletion affects when dependent items are ignored.
+#if UNRESOLVED_API
         private static async Task UpdateDependentItemsAsync(IQueryable<VariableTypeEntity> deleteQuery, DbContext dbContext, ChangeResult changeResult, CancellationToken cancellationToken)
         {
             var idsToDelete = deleteQuery.Select(x => x.UniqueId).ToList();
@@ -254,11 +258,12 @@ namespace Domain.Core.VariableManagement
 
             await dbContext.SaveChangesAsync();
         }
+#endif
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Major Code Smell", "S134:Control flow statements \"if\", \"switch\", \"for\", \"foreach\", \"while\", \"do\" and \"try\" should not be nested too deeply", Justification = "<Pending>")]
         protected async Task DeleteDependentItemsAsync(ICollection<Guid> idsToDelete, DbContext dbContext, VariableTypeChangeResult changeResult, CancellationToken cancellationToken = default)
         {
-            var existingVariableTypesInfo = await this.ValidateAndPrepareInfoForDeleteAsync(idsToDelete, dbContext, cancellationToken).ConfigureAwait(false);
+            var existingVariableTypesInfo = await this.GetImpacts(dbContext, idsToDelete, cancellationToken).ConfigureAwait(false);
             // Symbol variables are not restructured; they and their whole child hierarchy are only
             // reported as updated.
             foreach (var variableToModify in existingVariableTypesInfo.VariablesToModified)
@@ -314,6 +319,10 @@ namespace Domain.Core.VariableManagement
             }
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
+        // does not have (VariableEntity.FunctionType, Attributes, UsageKeywordSymbols, Symbol, ToModel(usageKeywords),
+        // a three-argument ExistingVariableTypeEntityInfo). GetImpacts in VariableTypeRepository.9.cs does this job.
+#if UNRESOLVED_API
         private async Task<ExistingVariableTypeEntityInfo> ValidateAndPrepareInfoForDeleteAsync(ICollection<Guid> idsToDelete, DbContext dbContext, CancellationToken cancellationToken = default)
         {
             // Only non-symbol variables feed usageKeywords and the set of DataTypes. The variables
@@ -371,6 +380,7 @@ namespace Domain.Core.VariableManagement
             int existingVariableTotalCount = allExistingVariableTypes.Count;
             return new ExistingVariableTypeEntityInfo(existingVariableTotalCount, existingVariableTypeDict, existingVariablesToModify);
         }
+#endif
 
         protected override IQueryable<ChangeInfo> BuildChangeInfoQueryForDelete(IQueryable<VariableTypeEntity> deleteQuery) => 
             deleteQuery.Select(e => new ChangeInfo(ObjectType, null, e.UniqueId, e.Name, e.ParentId));
@@ -444,10 +454,10 @@ namespace Domain.Core.VariableManagement
         
         public async Task<IList<string>> GetAllUserDefinedTypesAsync(CancellationToken cancellationToken = default)
         {
-            var dbContext = DbContext;
-            using (var dbContextPoolable = dbContext.CreatePoolable())
+            var dbContext = CreateViewDbContext();
+            await using (dbContext.ConfigureAwait(false))
             {
-                var metadataContext = dbContextPoolable.DbContext;
+                var metadataContext = dbContext;
                 // Every entity is loaded and only the names are kept; children are returned as
                 // bare names with no parent prefix.
                 var userDefinedTypeNames = (await metadataContext.Set<VariableTypeEntity>().ToListAsync(cancellationToken)).Select(x => x.Name).ToList();

@@ -83,6 +83,10 @@ namespace Domain.Core.VariableManagement
             return results;
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): it calls helpers this code base does not
+        // have (GetExistingVariableFoldersAsync, GetExistingVariableTypesAsync, GetVariableTypesWithArrayDimensionAsync).
+        // GetExistingEntityInfoForAddAsync in VariableTypeRepository.5.cs does this job.
+#if UNRESOLVED_API
         protected override async Task<ExistingEntityInfo> GetExistingEntityInfoForAddAsync(DbContext dbContext, IList<VariableType> models, CancellationToken cancellationToken)
         {
             var existingEntityInfo = new ExistingVariableTypeEntityInfo();
@@ -94,6 +98,7 @@ namespace Domain.Core.VariableManagement
 
             return existingEntityInfo;
         }
+#endif
 
         /// <summary>
         ///     Prepares the <see cref="VariableTypeEntity" /> and <see cref="ChangeInfo" />
@@ -296,6 +301,10 @@ namespace Domain.Core.VariableManagement
             }
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
+        // does not have (CreatePagingScope, VariableTypeFullOrderedQuery, ReferenceInfo).
+        // GetAllVariableTypeInfoAsync in VariableTypeRepository.5.cs does this job.
+#if UNRESOLVED_API
         /// <summary>
         ///     Gets <see cref="IVariableTypeCollection" /> for entire project.
         /// </summary>
@@ -310,6 +319,7 @@ namespace Domain.Core.VariableManagement
             await pagingQuery.EnumerateObjectsAsync(pagingScope, x => referenceInfo.Add(x), cancellationToken).ConfigureAwait(false);
             return referenceInfo;
         }
+#endif
 
         protected override string GetNamePrefix(VariableType model)
         {

@@ -67,7 +67,7 @@ namespace Domain.Core.VariableManagement
                         var fullName = string.IsNullOrEmpty(parentFolderName) ? entity.Name : parentFolderName.AppendObjectName(entity.Name);
                         var change = new ChangeInfo(ObjectType.Variable, null, entity.UniqueId, fullName).WithParents(parentIds);
                         // Only DataType is reported as changed.
-                        change.PropertyFullNames.Add(nameof(VariableType.DataType));
+                        change.PropertyFullNames.Add(nameof(Variable.DataType));
                         changes.Add(ChangeType.PropertyChanged, change);
                         variableEntitiesToUpdate.Add(entity);
                     }

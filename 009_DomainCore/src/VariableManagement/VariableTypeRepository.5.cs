@@ -21,7 +21,7 @@ namespace Domain.Core.VariableManagement
         RepositoryBase<VariableType, VariableTypeEntity>
     {
         /// <inheritdoc />
-        public override async Task<IVariableTypeCollection> ToIVariableTypeCollection(
+        internal async Task<IVariableTypeCollection> GetAllVariableTypeInfoAsync(
             CancellationToken cancellationToken = default)
         {
             var dbContext = CreateViewDbContext();
@@ -43,11 +43,11 @@ namespace Domain.Core.VariableManagement
             }
         }
 
-        private async Task<ExistingEntityInfo>
-            GetExistingVariableTypeAndImpactedVariableInfo(
+        protected override async Task<ExistingEntityInfo>
+            GetExistingEntityInfoForAddAsync(
                 DbContext dbContext,
                 IList<VariableType> models,
-                CancellationToken cancellationToken = default)
+                CancellationToken cancellationToken)
         {
             // Null (not zero) comes back when the table is empty, so the int? cast lets MaxAsync
             // work on no rows; the fallback to 0 comes further down.
@@ -55,7 +55,7 @@ namespace Domain.Core.VariableManagement
                 .MaxAsync(v => (int?)v.Order, cancellationToken).ConfigureAwait(false);
             var foldersInfo = new VariableFoldersFullNameInfo();
             await dbContext.Set<FolderFullNameView>().AsNoTracking().ForEachAsync(
-                x => foldersInfo.AddFolderName(x.Id, x.FullName),
+                x => foldersInfo.Add(x.UniqueId, new VariableFolderFullNameAndParentIdsInfo(x.FullName, x.ParentIds)),
                 cancellationToken).ConfigureAwait(false);
 
             // Types that carry a ParentId are members of another type, so each parent is one

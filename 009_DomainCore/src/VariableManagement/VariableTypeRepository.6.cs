@@ -9,8 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
-using Bellero.Shared.Exceptions;
-using CollectionExtensions = Domain.Core.PropertySystem.CollectionExtensions;
 using System.Threading.Tasks;
 using System.Threading;
 
@@ -23,14 +21,14 @@ namespace Domain.Core.VariableManagement
         /// sibling full names per parent, the dependent types and variables, primitive variable
         /// counts, and drivers and equipment when variables are affected.
         /// </summary>
-        internal async Task<PatchEntityInfo<VariableTypeEntity, VariableType>> GetModelInfoForPatchAsync(DbContext dbContext, ICollection<Guid> uniqueIds, CancellationToken cancellationToken)
+        protected override async Task<PatchEntityInfo<VariableTypeEntity, VariableType>> GetExistingEntityInfoForPatchAsync(ICollection<Guid> uniqueIds, DbContext dbContext, CancellationToken cancellationToken)
         {
             var foldersInfo = new VariableFoldersFullNameInfo();
             // Folder full names are loaded first because both the type loading and the variable
             // loading below resolve names through foldersInfo.
             await dbContext.Set<FolderFullNameView>().AsNoTracking().ForEachAsync(x =>
             {
-                foldersInfo.AddFolder(x.UniqueId, x.FullName);
+                foldersInfo.Add(x.UniqueId, new VariableFolderFullNameAndParentIdsInfo(x.FullName, x.ParentIds));
             }, cancellationToken).ConfigureAwait(false);
             var modelInfoForPatch = await GetAllExistingUdtTypes(dbContext, this._propertyObjectFactory, foldersInfo, cancellationToken: cancellationToken).ConfigureAwait(false);
             var modelPairsToPatch = new Dictionary<Guid, ModelPair<VariableType, VariableTypeEntity>>();
@@ -109,6 +107,11 @@ namespace Domain.Core.VariableManagement
             return existingVariableTypesInfo;
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): nothing calls it, and it was written against
+        // members this code base does not have (VariableTypeUpdateEntityInfo.VariableTypeNewNameByOldName,
+        // VariablesToModified, ImpactedVariableTotalCountAfterUpdate, a constructor taking model pairs).
+        // GetExistingEntityInfoForUpdateAsync in VariableTypeRepository.7.cs does this job.
+#if UNRESOLVED_API
         /// <summary>
         /// Same gathering as the patch path, but without folder names or existing full names, and
         /// it counts impacted primitives into ImpactedVariableTotalCountAfterUpdate.
@@ -159,5 +162,6 @@ namespace Domain.Core.VariableManagement
             }
             return variableTypesInfo;
         }
+#endif
     }
 }

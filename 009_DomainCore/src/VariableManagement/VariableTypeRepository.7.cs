@@ -17,18 +17,23 @@ namespace Domain.Core.VariableManagement
     internal partial class VariableTypeRepository : RepositoryBase<VariableType, VariableTypeEntity>
     {
         /// <summary>
-        /// Works out, for the given unique ids, which variable types will be deleted and which
-        /// variables, drivers and equipment depend on them, so the update can be applied against
-        /// one consistent snapshot.
+        /// Works out, for the given unique ids, which stored variable types the update replaces and
+        /// which variables, drivers and equipment depend on them, so the update can be applied
+        /// against one consistent snapshot.
         /// </summary>
-        protected override async Task<UpdateEntityInfo<VariableTypeEntity>> PrepareUpdateEntityInfoAsync(
-            DbContextBase dbContext, ICollection<Guid> uniqueIds, CancellationToken cancellationToken)
+        protected override async Task<UpdateEntityInfo<VariableTypeEntity>> GetExistingEntityInfoForUpdateAsync(
+            ICollection<Guid> uniqueIds, DbContextBase dbContext, CancellationToken cancellationToken)
         {
             var foldersInfo = new VariableFoldersFullNameInfo();
-            // Reads every folder once, without tracking, and folds it into flags and lookups so
-            // later queries need not touch the folder view again.
+            // Reads every folder once, without tracking, into the folder lookup so later queries need
+            // not touch the folder view again.
             await dbContext.Set<FolderFullNameView>().AsNoTracking().ForEachAsync(x =>
             {
+                // The block below was written against members this code base does not have
+                // (FolderFullNameView.ElementType, HasObjectInstance, the folder flags and lists) and
+                // is left out of the build; the types and variables below only need the folder
+                // names and parent ids by folder id.
+#if UNRESOLVED_API
                 if (x.ElementType == FolderViewElementType.Composite)
                     foldersInfo.HasComposite = true;
                 else if (x.ElementType == FolderViewElementType.ObjectType)
@@ -51,6 +56,9 @@ namespace Domain.Core.VariableManagement
                 // appear only once in the view.
                 if (x.ElementTypeName != null)
                     foldersInfo.UseTypeOfDataTypeByFolderFullName.Add(x.FullName, x.ElementTypeName);
+#else
+                foldersInfo.Add(x.UniqueId, new VariableFolderFullNameAndParentIdsInfo(x.FullName, x.ParentIds));
+#endif
                 
             }, cancellationToken).ConfigureAwait(false);
             // Every existing type is loaded, not just the ones being deleted, because dependents
@@ -108,6 +116,11 @@ namespace Domain.Core.VariableManagement
             return updateEntityInfo;
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): RepositoryBase has no PerformDeleteAsync to
+        // override and nothing calls it; it was written against members this code base does not have
+        // (VariableTypeBeforeAfterJsonView, DataTypeKind, IFolderService, ChangeResult.Errors/Hints/ViewTypesToLog).
+        // DeleteByIdsOverrideAsync in VariableTypeRepository.2.cs does the delete.
+#if UNRESOLVED_API
         protected override async Task PerformDeleteAsync(IQueryable<VariableTypeEntity> deleteQuery,
             DbContext dbContext, ChangeResult changeResult, CancellationToken cancellationToken)
         {
@@ -166,5 +179,6 @@ namespace Domain.Core.VariableManagement
             foreach (var modifiedEvent in eventModifiedUniqueIds)
                 changeResult.ViewTypesToLog.Add(modifiedEvent);
         }
+#endif
     }
 }

@@ -42,7 +42,7 @@ namespace Domain.Core.VariableManagement
             var arrayTypeChangeQuery = dbContext.Set<VariableTypeEntity>().AsNoTracking()
                 .Where(x => !x.IsSymbolType && x.ElementTypeName != null && variableTypesNamesToDelete.Contains(x.ElementTypeName)
                     && (!string.IsNullOrEmpty(x.Dimension) || x.ParentId != null))
-                .Select(e => new Common.ChangeInfo(ObjectType.DataType, null, e.UniqueId, e.Name, e.ParentId)).AsAsyncEnumerable().WithCancellation(cancellationToken).ConfigureAwait(false);
+                .Select(e => new Common.ChangeInfo(ObjectType.VariableType, null, e.UniqueId, e.Name, e.ParentId)).AsAsyncEnumerable().WithCancellation(cancellationToken).ConfigureAwait(false);
 
             // Array types are added after the variables, so Changes keeps that order.
             await foreach (var v in arrayTypeChangeQuery)

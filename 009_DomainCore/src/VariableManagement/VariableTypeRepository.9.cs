@@ -24,7 +24,7 @@ namespace Domain.Core.VariableManagement
 
             var foldersInfo = new VariableFoldersFullNameInfo();
 
-            await dbContext.Set<FolderFullNameView>().AsNoTracking().ForEachAsync(foldersInfo.PopulateAvailableFullNames, cancellationToken).ConfigureAwait(false);
+            await dbContext.Set<FolderFullNameView>().AsNoTracking().ForEachAsync(x => foldersInfo.Add(x.UniqueId, new VariableFolderFullNameAndParentIdsInfo(x.FullName, x.ParentIds)), cancellationToken).ConfigureAwait(false);
 
             var existingHierarchyVariableTypes = await GetAllExistingUdtTypes(dbContext, _propertyObjectFactory, foldersInfo, null, cancellationToken).ConfigureAwait(false);
             var referenceTypes = new MultiValueDictionary<string, VariableType>();

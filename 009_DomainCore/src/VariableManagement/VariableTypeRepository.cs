@@ -31,6 +31,10 @@ namespace Domain.Core.VariableManagement
         /// </summary>
         public override string NamePrefix => string.Empty;
 
+        // Left out of the build (UNRESOLVED_API is never defined): it hands the types by name to the
+        // constructor that takes the entities by id. GetExistingEntityInfoForUpdateAsync in
+        // VariableTypeRepository.7.cs does this job and also fills the variables the update reads.
+#if UNRESOLVED_API
         protected override async Task<UpdateEntityInfo<VariableTypeEntity>> GetExistingEntityInfoForUpdateAsync(ICollection<System.Guid> uniqueIds, DbContextBase dbContext, CancellationToken cancellationToken)
         {
             var foldersInfo = new VariableFoldersFullNameInfo();
@@ -43,6 +47,7 @@ namespace Domain.Core.VariableManagement
 
             return new VariableTypeUpdateEntityInfo(allExistingUdtTypes);
         }
+#endif
 
         /// <summary>
         /// Loads types (optionally filtered by predicate) keyed by full name, with each top-level
@@ -448,6 +453,10 @@ namespace Domain.Core.VariableManagement
             }
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
+        // does not have (T.Flatten, a three-argument VariableTypeExistingInfoForPatch). GetExistingEntityInfoForPatchAsync
+        // in VariableTypeRepository.6.cs does this job and also fills the dependent variables the patch reads.
+#if UNRESOLVED_API
         protected override async Task<PatchEntityInfo<VariableTypeEntity, VariableType>> GetExistingEntityInfoForPatchAsync(ICollection<System.Guid> uniqueIds, DbContext dbContext, CancellationToken cancellationToken)
         {
             var variableFolders = new VariableFoldersFullNameInfo();
@@ -467,6 +476,7 @@ namespace Domain.Core.VariableManagement
             var existingNames = udtTypeWithChildren.GroupBy(item => item.ParentId ?? System.Guid.Empty).ToDictionary(item => item.Key, item => item.Select(i => VariableType.GetVariableTypeFullName(i.FolderName, i.ParentName, i.Name)).ToHashSet(PathExtensions.PathComparer), EqualityComparer<System.Guid>.Default);
             return new VariableTypeExistingInfoForPatch(modelPairByUniqueId, existingNames, parentsByItsFullName);
         }
+#endif
 
         private Task<ICollection<Variable>> GetVariablesByDataTypes(ICollection<string> dataTypes, VariableFoldersFullNameInfo foldersInfo, IDictionary<string, VariableType> allExistingVariableType, DbContext dbContext, CancellationToken cancellationToken = default)
         {

@@ -13,6 +13,7 @@ namespace Domain.Core.Common
         /// </summary>
         [SuppressMessage("StyleCop.CSharp.NamingRules", "SA1300:ElementMustBeginWithUpperCaseLetter", Justification = "Case of the case name reflects the case of the key from the xml file.")]
         HiLoStatusBehavior = 1,
-        Is3_3_120OrLess
+        Is3_3_120OrLess,
+        AlarmShouldUpDate
     }
 }

@@ -10,7 +10,7 @@ namespace Domain.Core.Common
         /// The parameters fill placeholders in the localized text; an overload takes the assembly
         /// that holds the resources.
         /// </summary>
-        string GetLocalizedString(string key, object[] parameters);
+        string GetLocalizedString(string key, params object[] parameters);
         string GetLocalizedObjectType(string objectType);
         string GetLocalizedString(string key, object[] parameters, string assemblyName);
     }

@@ -28,7 +28,7 @@ namespace Domain.Core.Common
         /// <param name="ids">The ids.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
         /// <returns>List of TModel for the specified id.</returns>
-        IAsyncEnumerable<TModel> GetByIdsAsync<TModel>(ICollection<Guid> ids, GetOptions options = null, CancellationToken cancellationToken = default)
+        IAsyncEnumerable<TModel> GetByIdsAsync<TModel>(ICollection<Guid> ids = null, GetOptions options = null, CancellationToken cancellationToken = default)
             where TModel : class;
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Domain.Core.Common
         /// <param name="predicate">The expression.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
         /// <returns>All objects matching the expression.</returns>
-        IAsyncEnumerable<TModel> GetByFilterAsync<TModel>(Expression<Func<TModel, bool>> predicate, GetOptions options = null, CancellationToken cancellationToken = default)
+        IAsyncEnumerable<TModel> GetByFilterAsync<TModel>(Expression<Func<TModel, bool>> predicate = null, GetOptions options = null, CancellationToken cancellationToken = default)
             where TModel : class;
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace Domain.Core.Common
         /// <param name="predicate">The predicate.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
         /// <returns>List of NameIdPair</returns>
-        IAsyncEnumerable<NameIdPair> GetNamesAndIdsAsync<TModel>(Expression<Func<TModel, bool>> predicate, CancellationToken cancellationToken = default)
+        IAsyncEnumerable<NameIdPair> GetNamesAndIdsAsync<TModel>(Expression<Func<TModel, bool>> predicate = null, CancellationToken cancellationToken = default)
             where TModel : class;
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Domain.Core.Common
         ISourceInfoProvider GetSourceInfoProvider(
             ObjectType objectType,
             StoreInfo storeInfo,
-            Guid? screenUniqueId);
+            Guid? screenUniqueId = null);
 
         /// <summary>
         /// Gets the model to property collection converter.

@@ -460,5 +460,9 @@ public enum ObjectType
 	Window,
 	WindowScreen,
 	WsdlOperation,
-	ZoomCanvas
+	ZoomCanvas,
+	ScreenObject,
+	ScreenPart,
+	ScreenTemplate,
+	Database
 }

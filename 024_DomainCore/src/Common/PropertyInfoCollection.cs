@@ -139,7 +139,7 @@ namespace Domain.Core.Common
             return false;
         }
 
-        public T GetPropertyValueOrDefault<T>(string propertyName, T defaultValue)
+        public T GetPropertyValueOrDefault<T>(string propertyName, T defaultValue = default)
             => TryGetPropertyValue<T>(propertyName, out var value) ? value : defaultValue;
 
         protected virtual void AddItem(PropertyInfo propertyInfo)
@@ -267,6 +267,13 @@ namespace Domain.Core.Common
 
         public void SetValue(string propertyName, object value, PrimitiveType type)
             => SetValue(propertyName, value, type.ToString());
+
+        /// <summary>
+        /// Sets the value with the primitive type taken from the value's runtime type; a null value
+        /// or one with no primitive type is stored with a null type.
+        /// </summary>
+        public void SetValue(string propertyName, object value)
+            => SetValue(propertyName, value, value?.GetType().ToPrimitiveType()?.ToString());
 
         /// <summary>
         /// Shared empty instance; all mutating members throw on it, so it is safe to hand out as a

@@ -502,7 +502,7 @@ namespace Domain.Core.Common
 		/// <param name="propertyFullName">속성의 FullName</param>
 		/// <param name="defaultValue">기본값</param>
 		/// <returns>property에 해당 속성을 반환하며 해당 속성이 없으면 defaultValue 반환</returns>
-		public static T GetValueOrDefault<T>(this PropertyObject propertyObject, string propertyFullName, T defaultValue)
+		public static T GetValueOrDefault<T>(this PropertyObject propertyObject, string propertyFullName, T defaultValue = default)
 		{
 			T value;
 

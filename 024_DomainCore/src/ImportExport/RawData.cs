@@ -33,7 +33,7 @@ namespace Domain.Core.ImportExport
             MessageParams = messageParams;
 		}
 
-		private RawData(int rowIndex, IList<string> values)
+		internal RawData(int rowIndex, IList<string> values)
 		{
 			RowIndex = rowIndex;
             // Values are held by reference, so the setters change the caller's list.

@@ -287,7 +287,7 @@ namespace Domain.Core.PropertySystem {
         /// <summary>
         /// Enumerates substring by splitting <paramref name="str"/> using the <paramref name="separator"/> as delimiter.
         /// </summary>
-        public static IEnumerable<String> EnumerateSubstring( this String str, Char separator, Boolean ignoreEmptyString = false ) {
+        public static IEnumerable<String> EnumerateSubstring( this String str, Char separator = ',', Boolean ignoreEmptyString = false ) {
             return str.EnumerateSubstring( new[] { separator }, ignoreEmptyString );
         }
 

@@ -130,6 +130,7 @@ namespace Domain.Core.PropertySystem
             { PrimitiveType.UInt64, Int },
             { PrimitiveType.Single, Float },
             { PrimitiveType.Double, Float },
+            { PrimitiveType.Float, Float },
             { PrimitiveType.Date, Date },
             { PrimitiveType.DateTime, DateAndTime },
             { PrimitiveType.Time, Time },

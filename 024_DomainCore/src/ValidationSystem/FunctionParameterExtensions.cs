@@ -40,7 +40,7 @@ namespace Domain.Core.ValidationSystem
         public static ErrorInfo CreateError(
             this FunctionParameter props,
             string messageKey,
-            ErrorLevel errorLevel,
+            ErrorLevel errorLevel = ErrorLevel.Error,
             params object[] parameters)
         {
             if (props == null)

@@ -149,6 +149,23 @@ namespace Bellero.Shared.Extensions
             }
         }
 
+        /// <summary>
+        /// Runs the action for each item in turn, resuming on the captured context only when asked.
+        /// </summary>
+        public static async Task ForEachAsync<T>(this IAsyncEnumerable<T> source, Action<T> action,
+            bool continueOnCapturedContext, CancellationToken cancellationToken = default)
+        {
+            if (source == null)
+                throw new ArgumentNullException(nameof(source));
+            if (action == null)
+                throw new ArgumentNullException(nameof(action));
+
+            await foreach (var item in source.WithCancellation(cancellationToken).ConfigureAwait(continueOnCapturedContext))
+            {
+                action(item);
+            }
+        }
+
         public static async Task ForEachAsync<T>(this IAsyncEnumerable<T> source, Func<T, Task> action,
             CancellationToken cancellationToken = default)
         {

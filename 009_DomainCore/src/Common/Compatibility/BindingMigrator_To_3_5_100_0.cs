@@ -9,7 +9,7 @@ internal class BindingMigrator_To_3_5_100_0 : IMigrationItem, IAfterLoadMigratio
 {
     private readonly IMigrationDependency _migrationDependency;
 
-    public ObjectType ObjectType => ObjectType.Bindings;
+    public ObjectType ObjectType => ObjectType.Binding;
 
     public BindingMigrator_To_3_5_100_0(IMigrationDependency migrationDependency)
     {

@@ -33,8 +33,8 @@ internal class LegacyDbMigratorFactory : ILegacyDbMigratorFactory
     /// <inheritdoc />
     public ILegacyDbMigrator GetDbMigrator(ObjectType type)
     {
-        // Tag and Constant share the same legacy file. An unsupported type throws
-        // NotSupportedException.
+        // Tag, Constant, Variable and VariableFolder share the same legacy file. An unsupported type
+        // throws NotSupportedException.
         var connectionString = GetLegacyDbFileName(type);
         if (!File.Exists(connectionString))
         {
@@ -52,7 +52,7 @@ internal class LegacyDbMigratorFactory : ILegacyDbMigratorFactory
         return type switch
         {
             ObjectType.Alarm => Path.Combine(_projectCachePath, "Alarm.db"),
-            ObjectType.Tag => Path.Combine(_projectCachePath, "Variables.db"),
+            ObjectType.Tag or ObjectType.Variable or ObjectType.VariableFolder => Path.Combine(_projectCachePath, "Variables.db"),
             ObjectType.Constant => Path.Combine(_projectCachePath, "Variables.db"),
             ObjectType.Driver => Path.Combine(_projectCachePath, "DriverConfig.db"),
             ObjectType.Recipe => Path.Combine(_projectCachePath, "Recipe.db"),

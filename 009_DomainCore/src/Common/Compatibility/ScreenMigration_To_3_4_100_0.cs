@@ -111,7 +111,7 @@ namespace Domain.Core.Common.Compatibility
                 UpdatePropertyObjectValue(childObj, resourceDictionary);
             }
 
-            if (propertyObject.Type == ObjectType.Control && propertyObject.SubType is Constants.TrendGraph or Constants.BlockTrend)
+            if (propertyObject.Type == ObjectType.GraphicObject && propertyObject.SubType is Constants.TrendGraph or Constants.BlockTrend)
             {
                 UpdateDataScalesDivideDataSourceProperty(propertyObject);
             }

@@ -11,7 +11,7 @@ internal class SystemKeyPad_To_3_5_100_0 : IMigrationItem
     private const string NumericKeypadFileName = "NumericKeypad.dat";
     private const string StringKeypadFileName = "StringKeypad.dat";
 
-    public ObjectType ObjectType => ObjectType.KeyPad;
+    public ObjectType ObjectType => ObjectType.Keypad;
 
     public SystemKeyPad_To_3_5_100_0(IMigrationDependency migrationDependency)
     {

@@ -41,7 +41,7 @@ namespace Domain.Core.Common.Compatibility
         #region Properties
 
         /// <inheritdoc/>
-        public ObjectType ObjectType => ObjectType.TargetManager;
+        public ObjectType ObjectType => ObjectType.Target;
         #endregion Properties
 
         #region Methods

@@ -97,7 +97,7 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
             // The map is keyed by group name with the dictionary's default comparer, so a CSV
             // group name must match an existing group name exactly. Two groups sharing one name
             // would make ToDictionaryAsync fail.
-            return _loggingService.GetNamesAndIdsAsync<LoggingGroup>(cancellationToken: cancellationToken).ToDictionaryAsync(g => g.Name, g => g.UniqueId, cancellationToken: cancellationToken);
+            return _loggingService.GetNamesAndIdsAsync<LoggingGroup>(cancellationToken: cancellationToken).ToDictionaryAsync(g => g.Name, g => g.UniqueId, cancellationToken: cancellationToken).AsTask();
         }
         
         private async Task<MultiValueDictionary<Guid, string>> GetVariablesUnderLoggingGroupAsync(StoreInfo storeInfo, CancellationToken cancellationToken)

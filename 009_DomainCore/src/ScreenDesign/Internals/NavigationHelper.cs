@@ -18,10 +18,9 @@ namespace Domain.Core.ScreenDesign.Internals
         #region Private Fields
 
         /// <summary>
-        /// Relative to the application base directory; the backslash separator is fixed in the
-        /// string.
+        /// Relative to the application base directory.
         /// </summary>
-        private const string NavigationTemplatesPath = "BelleroData" + "\\" + "NavigationTemplates";
+        private static readonly string NavigationTemplatesPath = Path.Combine("BelleroData", "NavigationTemplates");
 
         #endregion
 
@@ -249,7 +248,7 @@ namespace Domain.Core.ScreenDesign.Internals
             cancellationToken.ThrowIfCancellationRequested();
             // Writes Hierarchy.dat under the root's "Screens" or "Contents" subfolder, overwriting
             // any copy already there.
-            string path = Path.Combine(rootFolder, rootFolderType == NavigationRootFolderType.Screens ? "Screens" : "Contents", "Hierarchy.dat");
+            string path = Path.Combine(rootFolder, rootFolderType == NavigationRootFolderType.Screen ? "Screens" : "Contents", "Hierarchy.dat");
             Serializer.SerializeToFile(hierarchies, path, false, true);
             return Task.FromResult(true);
         }

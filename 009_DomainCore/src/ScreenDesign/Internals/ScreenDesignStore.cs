@@ -317,7 +317,7 @@ namespace Domain.Core.ScreenDesign.Internals
             IEnumerable<UniqueObjectInfoBase> objects;
             if (parentId == null)
             {
-                objects = navigationRootFolderType == NavigationRootFolderType.Contents ? GetContentFolderInfo() : GetScreenFolderInfo();
+                objects = navigationRootFolderType == NavigationRootFolderType.Content ? GetContentFolderInfo() : GetScreenFolderInfo();
             }
             else
             {
@@ -339,10 +339,10 @@ namespace Domain.Core.ScreenDesign.Internals
         {
             switch (navigationObjectType)
             {
-                case NavigationRootFolderType.Contents:
+                case NavigationRootFolderType.Content:
                     return _screenObjectInfoDictionary.Count(x => x.Value.ObjectType == ObjectType.Content);
 
-                case NavigationRootFolderType.Screens:
+                case NavigationRootFolderType.Screen:
                     return _screenObjectInfoDictionary.Count(x => x.Value.ObjectType == ObjectType.MasterScreen || x.Value.ObjectType == ObjectType.Screen);
             }
 
@@ -361,7 +361,7 @@ namespace Domain.Core.ScreenDesign.Internals
 
         public ICollection<UniqueObjectInfoBase> GetRootChildren(NavigationRootFolderType navigationRootFolderType)
         {
-            if (navigationRootFolderType == NavigationRootFolderType.Contents)
+            if (navigationRootFolderType == NavigationRootFolderType.Content)
             {
                 return GetContentFolderInfo();
             }
@@ -373,10 +373,10 @@ namespace Domain.Core.ScreenDesign.Internals
             var result = new HashSet<long>();
             switch (navigationObjectType)
             {
-                case NavigationRootFolderType.Contents:
+                case NavigationRootFolderType.Content:
                     result.AddRange(_screenObjectInfoDictionary.Values.OfType<ContentInfo>().Select(x => (long)x.Id));
                     break;
-                case NavigationRootFolderType.Screens:
+                case NavigationRootFolderType.Screen:
                     // Master objects are left out, so their ids are never reserved against new
                     // screens.
                     result.AddRange(_screenObjectInfoDictionary.Values.OfType<ScreenObjectInfoBase>().Where(x => x.ObjectType != ObjectType.MasterScreen).Select(x => (long)x.Id));
@@ -414,10 +414,10 @@ namespace Domain.Core.ScreenDesign.Internals
             Func<UniqueObjectInfoBase, bool> objectTypePredicate;
             switch (navigationObjectType)
             {
-                case NavigationRootFolderType.Contents:
+                case NavigationRootFolderType.Content:
                     objectTypePredicate = x => x.ObjectType == ObjectType.Content;
                     break;
-                case NavigationRootFolderType.Screens:
+                case NavigationRootFolderType.Screen:
                     // Screen lookups include screen folders but leave out master screens.
                     objectTypePredicate = x => x.ObjectType == ObjectType.Screen || x.ObjectType == ObjectType.Folder;
                     break;
@@ -463,14 +463,14 @@ namespace Domain.Core.ScreenDesign.Internals
             var screenHierarchyPath = NavigationHelper.GetRootFolderPath(_appEnvService, "Screens");
             if (Directory.Exists(screenHierarchyPath))
             {
-                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(screenHierarchyPath, NavigationRootFolderType.Screens));
+                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(screenHierarchyPath, NavigationRootFolderType.Screen));
             }
 
 
             var contentHierarchyPath = NavigationHelper.GetRootFolderPath(_appEnvService, "Contents");
             if (Directory.Exists(contentHierarchyPath))
             {
-                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(contentHierarchyPath, NavigationRootFolderType.Contents));
+                _screenObjectInfoDictionary.AddRange(ScreenObjectInfoLoader.LoadItemsFromMetaData(contentHierarchyPath, NavigationRootFolderType.Content));
             }
         }
 
@@ -513,8 +513,8 @@ namespace Domain.Core.ScreenDesign.Internals
                 }
             }
 
-            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Screens, screenHierarchies, cancellationToken).ConfigureAwait(false);
-            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Contents, contentHierarchies, cancellationToken).ConfigureAwait(false);
+            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Screen, screenHierarchies, cancellationToken).ConfigureAwait(false);
+            await NavigationHelper.SaveHierarchyAsync(_appEnvService.ProjectTempPath, NavigationRootFolderType.Content, contentHierarchies, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -228,6 +228,10 @@ namespace Domain.Core.VariableManagement.ImportExport
             return childReferences.Any(udt => !udt.IsUdtStructure && udt.ElementTypeName == variableType.FullName);
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against a data source this code
+        // base does not have (IServiceDependencies.DataSource, ImportAction, VariableImportAction, VariableTypeFolders).
+        // ImportDataAsync uses AddOrUpdateVariableTypesAsync in VariableImporter.5.cs for this job.
+#if UNRESOLVED_API
         private async Task ImportVariableTypeDataAsync(VariableImportActionContext context, ProgressReporter progressReporter)
         {
             if (context.VariableTypesToAdd.Any())
@@ -260,6 +264,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                 UpdateTypeNameInVariables(context, oldTypeNameNewNameMapping);
             }
         }
+#endif
 
         private static void UpdateTypeNameInVariables(VariableImportActionContext context,
             IDictionary<string, string> oldTypeNameNewNameMapping)
@@ -296,6 +301,10 @@ namespace Domain.Core.VariableManagement.ImportExport
             }
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against a data source this code
+        // base does not have (IServiceDependencies.DataSource, VariableImportActionContext.VariableFolders).
+        // ImportDataAsync uses AddOrUpdateVariableFoldersAsync in VariableImporter.5.cs for this job.
+#if UNRESOLVED_API
         /// <summary>
         /// After saving, each new folder is also added to its parent's Children so the folder tree
         /// in memory matches what was stored.
@@ -321,6 +330,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                     });
             }
         }
+#endif
 
         private async Task ImportScanRateDataAsync(VariableImportActionContext context)
         {
@@ -338,6 +348,11 @@ namespace Domain.Core.VariableManagement.ImportExport
             }
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against a data source this code
+        // base does not have (IServiceDependencies.DataSource, ImportAction, VariableImportAction, AlarmImportAction,
+        // LoggerImportAction, OperationOption, LoggersToAdd...). ImportDataAsync uses AddOrUpdateVariablesAsync,
+        // AddOrUpdateAlarmsAsync and AddOrUpdateLoggingGroupsAsync in VariableImporter.5.cs for these jobs.
+#if UNRESOLVED_API
         private async Task ImportVariableDataAsync(VariableImportActionContext context, ProgressReporter progressReporter)
         {
             if (context.VariablesToAdd.Any())
@@ -457,6 +472,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                     null, options).ConfigureAwait(false);
             }
         }
+#endif
 
         /// <summary>
         /// Returns false only when an alarm group name is invalid. Rows without a usable HasAlarm

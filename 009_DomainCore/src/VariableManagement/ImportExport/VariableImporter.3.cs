@@ -645,6 +645,11 @@ namespace Domain.Core.VariableManagement.ImportExport
             return false;
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base does
+        // not have (_dbSet, LoadAllDescendingsAsync, Repopulate, RemoveAndAddToModelCollection, ToVariable).
+        // ReplaceExistingData(IList<VariableType>, ProgressReporter) in VariableImporter.4.cs adds the types and
+        // returns the renames, which AddOrUpdateVariableTypesAsync in VariableImporter.5.cs uses.
+#if UNRESOLVED_API
         private async Task<IDictionary<string, string>> AddToExistingData(IList<VariableType> variableTypes, ProgressReporter progressReporter)
         {
             progressReporter.UpdateProgression();
@@ -706,6 +711,7 @@ namespace Domain.Core.VariableManagement.ImportExport
 
             return oldNameNewName;
         }
+#endif
 
         private static void UpdateElementTypeNameWithNewName(VariableType type, IDictionary<string, string> oldNameNewName, ref bool isUpdated)
         {
@@ -744,6 +750,10 @@ namespace Domain.Core.VariableManagement.ImportExport
             }
         }
 
+        // Left out of the build (UNRESOLVED_API is never defined): written against members this code base does
+        // not have (_eventPublisher, RemoveEntityRequestsEvent, ImportReplaceEnities). AddOrUpdateVariableTypesAsync
+        // in VariableImporter.7.cs does this job.
+#if UNRESOLVED_API
         private async Task ReplaceExistingData(ICollection<VariableType> variableTypesToAdd, VariableImportInitializeData variableImportInitializeData, ProgressReporter progressReporter)
         {
             progressReporter.UpdateProgression();
@@ -759,6 +769,7 @@ namespace Domain.Core.VariableManagement.ImportExport
             await _eventPublisher.Publish(new RemoveEntityRequestsEvent(ImportReplaceEnities));
             progressReporter.UpdateProgression(6 + variableTypesToAdd.Count + 5);
         }
+#endif
 
         /// <summary>
         /// Gives incoming types the UniqueId of the existing type with the same FullName, at every

@@ -212,7 +212,7 @@ namespace Domain.Core.VariableManagement.ImportExport
         private async Task ReplaceExistingData(ICollection<Variable> variablesToUpdate,
                                                ProgressReporter progressReporter)
         {
-            await _variableService.AddRangeAsync(variablesToUpdate, new AddOperationOptions
+            await _variableService.AddRangeAsync(variablesToUpdate.ToList(), new AddOperationOptions
             {
                 ProgressReporter = progressReporter,
                 AddOperationOption = AddOperationOption.AddIfFolderContainsName,

@@ -35,7 +35,7 @@ namespace Domain.Core.VariableManagement.ImportExport
 
             if (context.VariablesToUpdate.Any())
             {
-                await ReplaceExistingData(context.VariablesToUpdate.Values, progressReporter).ConfigureAwait(false);
+                await UpdateVariablesAsync(context.VariablesToUpdate.Values, progressReporter).ConfigureAwait(false);
             }
         }
 
@@ -85,6 +85,26 @@ namespace Domain.Core.VariableManagement.ImportExport
             }
         }
 
+        private async Task AddOrUpdateAlarmsAsync(VariableImportActionContext context)
+        {
+            if (context.AlarmGroupsToAdd.Any())
+            {
+                // Groups are added before alarms, so alarms can refer to groups created in the same
+                // import.
+                await _alarmService.AddRangeAsync(context.AlarmGroupsToAdd.Values.ToList(), new AddOperationOptions() { IgnoreLimits = true }).ConfigureAwait(false);
+            }
+
+            if (context.AlarmsToAdd.Any())
+            {
+                await _alarmService.AddRangeAsync(context.AlarmsToAdd, new AddOperationOptions() { IgnoreLimits = true }).ConfigureAwait(false);
+            }
+
+            if (context.AlarmsToUpdate.Any())
+            {
+                await _alarmService.UpdateRangeAsync(context.AlarmsToUpdate, AddOperationOptions.CreateDefault()).ConfigureAwait(false);
+            }
+        }
+
         private async Task AddOrUpdateVariableTypesAsync(VariableImportActionContext context, ProgressReporter progressReporter)
         {
             if (context.VariableTypesIdsToDelete.Any())
@@ -97,21 +117,21 @@ namespace Domain.Core.VariableManagement.ImportExport
             if (context.VariableTypesToAdd.Any())
             {
                 // Only AddToExisting has to prepare the types and fix up renames. Any other option
-                // hands the types to ReplaceExistingData together with the import's initialize
-                // data.
+                // hands the types to AddOrUpdateVariableTypesAsync together with the import's
+                // initialize data.
                 if (context.ImportOption == ImportOption.AddToExisting)
                 {
                     PrepareForAddToExisting(context.VariableTypesToAdd);
                     // Adding to existing data can rename the new types, so this returns a map from
                     // each new name to its old name for the step below.
-                    var newToOldNameMapping = await AddToExistingData(context.VariableTypesToAdd, progressReporter).ConfigureAwait(false);
+                    var newToOldNameMapping = await ReplaceExistingData(context.VariableTypesToAdd, progressReporter).ConfigureAwait(false);
                     // Variables that refer to a type by name are repointed to the renamed type, so
                     // run this after the add and before the variables are stored.
                     UpdateTypeNameInVariables(context, newToOldNameMapping);
                 }
                 else
                 {
-                    await ReplaceExistingData(context.VariableTypesToAdd, context.VariableImportInitializeData, progressReporter).ConfigureAwait(false);
+                    await AddOrUpdateVariableTypesAsync(context.VariableTypesToAdd, context.VariableImportInitializeData, progressReporter).ConfigureAwait(false);
                 }
             }
         }

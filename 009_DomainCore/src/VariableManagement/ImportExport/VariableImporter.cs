@@ -614,16 +614,16 @@ namespace Domain.Core.VariableManagement.ImportExport
             // written under a second one, after the types they refer to exist.
             using (_serviceDependencies.ValidationContextFactory.CreateShared(_storeInfo))
             {
-                await ImportFolderData(context).ConfigureAwait(false);
-                await ImportVariableTypeDataAsync(context, progressReporter).ConfigureAwait(false);
+                await AddOrUpdateVariableFoldersAsync(context).ConfigureAwait(false);
+                await AddOrUpdateVariableTypesAsync(context, progressReporter).ConfigureAwait(false);
             }
 
             using (_serviceDependencies.ValidationContextFactory.CreateShared(_storeInfo))
             {
                 await ImportScanRateDataAsync(context).ConfigureAwait(false);
-                await ImportVariableDataAsync(context, progressReporter).ConfigureAwait(false);
-                await ImportAlarmDataAsync(context).ConfigureAwait(false);
-                await ImportLoggingDataAsync(context).ConfigureAwait(false);
+                await AddOrUpdateVariablesAsync(context, progressReporter).ConfigureAwait(false);
+                await AddOrUpdateAlarmsAsync(context).ConfigureAwait(false);
+                await AddOrUpdateLoggingGroupsAsync(context).ConfigureAwait(false);
                 // IsImported is set only when every step has completed. An exception thrown by any
                 // earlier step leaves it unset.
                 context.IsImported = true;

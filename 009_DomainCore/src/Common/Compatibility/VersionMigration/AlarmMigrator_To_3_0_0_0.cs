@@ -30,7 +30,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             return Task.CompletedTask;
         }
 
-        public override ObjectType ObjectType => ObjectType.Alarms;
+        public override ObjectType ObjectType => ObjectType.Alarm;
 
         private static void Compatibility_HMI_45120(ILegacyDbMigrator alarmDbMigrator)
         {

@@ -29,6 +29,6 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             alarmDbMigrator.ExecuteNonQuery("UPDATE syserr_definition set detail_msg= replace(detail_msg,'%s:','') where error_code in ('COM00084','COM00085','COM00086')");
         }
 
-        public override ObjectType ObjectType => ObjectType.Alarms;
+        public override ObjectType ObjectType => ObjectType.Alarm;
     }
 }

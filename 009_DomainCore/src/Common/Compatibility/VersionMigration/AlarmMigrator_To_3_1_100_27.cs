@@ -17,7 +17,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             _currentProjectCachePath = migrationDependency.CurrentProjectCachePath;
         }
 
-        public override ObjectType ObjectType => ObjectType.Alarms;
+        public override ObjectType ObjectType => ObjectType.Alarm;
 
         protected override Task MigrateAsync()
         {

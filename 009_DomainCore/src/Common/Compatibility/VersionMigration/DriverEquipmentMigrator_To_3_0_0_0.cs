@@ -24,7 +24,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             return Task.CompletedTask;
         }
 
-        public override ObjectType ObjectType => ObjectType.Drivers;
+        public override ObjectType ObjectType => ObjectType.Driver;
 
         private void Compatibility_HMI_45496()
         {

@@ -25,7 +25,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
             _loggingDatFilePath = Path.Combine(migrationDependency.CurrentProjectCachePath, "logging.dat");
         }
 
-        public override ObjectType ObjectType => ObjectType.DataLoggingSettings;
+        public override ObjectType ObjectType => ObjectType.AllDataLogging;
 
         protected override Task MigrateAsync()
         {

@@ -18,7 +18,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
         {
         }
 
-        public override ObjectType ObjectType => ObjectType.LanguageTextPair;
+        public override ObjectType ObjectType => ObjectType.Language;
 
         protected override Task MigrateAsync()
         {

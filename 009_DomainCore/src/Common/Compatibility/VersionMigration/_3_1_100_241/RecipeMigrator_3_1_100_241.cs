@@ -9,7 +9,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
     /// </summary>
     internal class RecipeMigrator_3_1_100_241 : LegacyMigrationItemBase
     {
-        public override ObjectType ObjectType => ObjectType.RecipesMachineData;
+        public override ObjectType ObjectType => ObjectType.Recipe;
 
         public override string ProgressKey { get; protected set; } = "MSG_CONVERTING_RECIPE";
 

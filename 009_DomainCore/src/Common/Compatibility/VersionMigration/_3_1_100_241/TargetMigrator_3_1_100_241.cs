@@ -11,7 +11,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
     internal class TargetMigrator_3_1_100_241 : LegacyMigrationItemBase
     {
         private const int ConstThree = 3;
-        public override ObjectType ObjectType => ObjectType.TargetSettings;
+        public override ObjectType ObjectType => ObjectType.Target;
         private readonly string FileName = "Target.dat";
         public override string ProgressKey { get; protected set; } = "MSG_CONVERTING_TARGET";
 

@@ -13,7 +13,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
         public const string UsersGroupTableName = "user_group";
         public const string RemoteAccessRightDbName = "access_right";
 
-        public override ObjectType ObjectType => ObjectType.OperatingTable;
+        public override ObjectType ObjectType => ObjectType.Security;
         public override string ProgressKey { get; protected set; } = "MSG_CONVERTING_USER";
 
         public UserManagementMigrator_3_1_100_241(IMigrationDependency migrationDependency) : base(migrationDependency)

@@ -664,7 +664,7 @@ internal class ScreenMigrator_To_3_4 : MigrationItemBase
         // An item template screen inside a folder takes the folder's MasterScreenId as its
         // identity. It is also saved into the folder's own directory rather than a directory of
         // its own.
-        if (parentFolderInfo != null && screenObject.Type == ObjectType.ItemTemplateScreen)
+        if (parentFolderInfo != null && screenObject.Type == ObjectType.MasterScreen)
         {
             objectInfo.UniqueId = parentFolderInfo.MasterScreenId;
         }
@@ -745,7 +745,7 @@ internal class ScreenMigrator_To_3_4 : MigrationItemBase
     private string GetObjectPath(UniqueObjectInfoBase objectInfo, NavigationRootFolderType navigationRootFolderType)
     {
         string path;
-        if (objectInfo.ObjectType != ObjectType.ItemTemplateScreen)
+        if (objectInfo.ObjectType != ObjectType.MasterScreen)
         {
             path = Path.Combine(navigationRootFolderType == NavigationRootFolderType.Screen ? _screensfolder : _contentsFolder, objectInfo.UniqueId.ToString());
         }
@@ -785,7 +785,7 @@ internal class ScreenMigrator_To_3_4 : MigrationItemBase
     {
         // The directory of an item template screen belongs to its parent folder and is created by
         // GetObjectPath.
-        if (objectInfo.ObjectType != ObjectType.ItemTemplateScreen)
+        if (objectInfo.ObjectType != ObjectType.MasterScreen)
         {
             Directory.CreateDirectory(path);
         }
