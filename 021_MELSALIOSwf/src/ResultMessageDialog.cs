@@ -23,6 +23,11 @@ namespace MELSALIO.Swf
         /// <summary>
         /// The cancel
         /// </summary>
-        Cancel
+        Cancel,
+
+        /// <summary>
+        /// The positive answer to a question (QuestionDialog), whatever its button says.
+        /// </summary>
+        Positive
     }
 }

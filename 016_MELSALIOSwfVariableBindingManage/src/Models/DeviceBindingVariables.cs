@@ -40,7 +40,7 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.Models
             DeviceLevelVisibilityControls = "Hidden";
         }
 
-        public DataBinding.DataBinding DataBinding { get; set; }
+        public MELSALIO.Swf.DataBinding.DataBinding DataBinding { get; set; }
 
         public string Description
         {

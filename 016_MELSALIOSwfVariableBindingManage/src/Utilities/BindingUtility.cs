@@ -155,6 +155,15 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.Utilities
         }
 
         /// <summary>
+        /// Links a whole device: the device link if needed, then a link for every source instance
+        /// that the loader selects.
+        /// </summary>
+        internal static void ApplyBinding(IDataExchangeService dataExchangeService, IDataBindingService dataBindingService, BindingEntity bindingEntity)
+        {
+            ApplyBinding(dataExchangeService, dataBindingService, bindingEntity, null);
+        }
+
+        /// <summary>
         /// Creates the device link if needed, then one instance link for each selected, not yet
         /// bound source instance. When sourceInstances is null it reloads all instances, whose
         /// flags are then whatever the loader sets.

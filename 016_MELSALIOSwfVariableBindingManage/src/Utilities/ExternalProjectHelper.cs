@@ -1,10 +1,7 @@
-using MELSALIO.Swf.DataBinding.Contracts;
 using MELSALIO.Swf.SharedKernel;
-using MELSALIO.Swf.Spm.Contracts;
 using MELSALIO.Swf.TopologyManagement;
 using MELSALIO.Swf.VariableBindingManagementUI.Models;
 using MELSALIO.Swf.VariableManagement;
-using MELSALIO.Swf.VariableManagement.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

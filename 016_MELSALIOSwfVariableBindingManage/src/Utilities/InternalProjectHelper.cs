@@ -1,9 +1,6 @@
-using MELSALIO.Swf.DataBinding.Contracts;
 using MELSALIO.Swf.TopologyManagement;
 using MELSALIO.Swf.VariableBindingManagementUI.Models;
-using MELSALIO.Swf.VariableBindingManagementUI.Resources.MultiResx;
 using MELSALIO.Swf.VariableManagement;
-using MELSALIO.Swf.VariableManagement.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -18,6 +18,8 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.View
             InitializeComponent();
             _vm = new DeviceBindingViewModel(commonObjectHolder, variableBindingModel);
             DataContext = _vm;
+            // Hands the tree to the view model, which fills it with the devices to link.
+            _vm.LoadProject.Execute(Tree);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using MELSALIO.Swf.IdentityManagement.Objects;
 using MELSALIO.Swf.TopologyManagement;
 using MELSALIO.Swf.VariableBindingManagementUI.Localization;
 using MELSALIO.Swf.VariableBindingManagementUI.Models;

@@ -13,7 +13,7 @@ namespace MELSALIO.Swf.Infrastructure.Services.Logging
             var assembly = Assembly.GetExecutingAssembly();
             // The resource name is the default namespace plus the file's folder path, so moving or
             // renaming the config file changes it.
-            var name = "SE.Swf.Infrastructure.Services.log4net.config";
+            var name = "MELSALIO.Swf.Infrastructure.Services.log4net.config";
             using (var stream = assembly.GetManifestResourceStream(name))
             {
                 // If the resource is absent the stream is null, and the failure surfaces through

@@ -16,7 +16,7 @@ using MELSALIO.Swf.Spm;
 using MELSALIO.Swf.DeviceExplorerUI;
 using MELSALIO.Swf.TopologyManagement;
 using MELSALIO.Swf.UI;
-using ParticipantProjectReference = MELSALIO.Swf.Spm.ParticipantProjectReference;
+using ParticipantProjectReference = MELSALIO.Swf.ParticipantProjectReference;
 
 namespace MELSALIO.Swf.DeviceExplorer.Views
 {
@@ -65,6 +65,8 @@ namespace MELSALIO.Swf.DeviceExplorer.Views
             // SelectedItem binding is relayed.
             _viewModel.PropertyChanged += _viewModel_PropertyChanged;
             this.DataContext = _viewModel;
+            // Hands the tree to the view model, which fills it with the projects' devices.
+            _viewModel.LoadProject.Execute(Tree);
             // Sets the locale of the shared translation source that the DeviceLoc column headers
             // read from.
             this.SetLanguage(Thread.CurrentThread.CurrentUICulture);
