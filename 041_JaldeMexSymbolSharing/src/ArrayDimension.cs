@@ -1,6 +1,5 @@
 using System;
 using JaldeMex.SymbolSharing.Utility;
-using JaldeMex.SymbolSharing.IntegrityCheck;
 using JaldeMex.SymbolSharing.DataExtension;
 
 namespace JaldeMex.SymbolSharing

@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using JaldeMex.SymbolSharing.Utility;
-using JaldeMex.SymbolSharing.IntegrityCheck;
 
 namespace JaldeMex.SymbolSharing
 {

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Collections.Generic;
-using JaldeMex.SymbolSharing.Common;
-using JaldeMex.SymbolSharing.ExtensionSupport;
 using JaldeMex.SymbolSharing.Logging;
 
 namespace JaldeMex.SymbolSharing

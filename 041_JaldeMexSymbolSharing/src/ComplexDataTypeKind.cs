@@ -11,5 +11,11 @@ namespace JaldeMex.SymbolSharing
         Array = 27,
         Structure = 28,
         FunctionBlock = 29,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Named = NamedBasicType, NamedBasic = NamedBasicType, NamedBasicDataType = NamedBasicType, NamedbasicDatatype = NamedBasicType, DataTypeAlias = NamedBasicType, NamedGenericString = NamedBasicType, CustomString = NamedBasicType, Custom = NamedBasicType,
+        EnumerationDataType = Enumeration, EnumerationDatatype = Enumeration,
+        ARRAY = Array, ArrayDataType = Array, ArrayDatatype = Array, BaseOfArray = Array, kck_SimpleArray = Array,
+        STRUCTURE = Structure, StructureDataType = Structure, StructureDatatype = Structure, StructureType = Structure, kck_Structure = Structure,
+        FUNCTION_BLOCK = FunctionBlock, FunctionBlockDataType = FunctionBlock, FunctionBlockType = FunctionBlock, FunctionblockDatatype = FunctionBlock
     }
 }

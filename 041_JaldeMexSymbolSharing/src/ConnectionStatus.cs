@@ -13,5 +13,10 @@ namespace JaldeMex.SymbolSharing
         Connecting = 5,
         AuthenticationRequested = 6,
         Connected = 7,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        SystemError = ConnectionSystemError,
+        PasswordRequired = AuthenticationRequested, Encrypted = AuthenticationRequested,
+        ConnectedToSource = Connected,
+        DeviceBusy = 8
     }
 }

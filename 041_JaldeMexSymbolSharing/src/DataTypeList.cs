@@ -525,7 +525,7 @@ namespace JaldeMex.SymbolSharing
             {
                 // When OnlyUserDefined is true, items of any other origin are ignored on both
                 // sides.
-                if ((OnlyUserDefined == false) || (theItem.Origin == DataTypeOrigin.UserDefined))
+                if ((OnlyUserDefined == false) || (theItem.Origin == OriginType.DefinedByUser))
                 {
                     ThisCount++;
 
@@ -562,7 +562,7 @@ namespace JaldeMex.SymbolSharing
 
                 foreach (DataTypeListItem theCompareItem in TheCompareList)
                 {
-                    if (theCompareItem.Origin == DataTypeOrigin.UserDefined)
+                    if (theCompareItem.Origin == OriginType.DefinedByUser)
                     {
                         ResultCount++;
                     }
@@ -1643,6 +1643,12 @@ namespace JaldeMex.SymbolSharing
             }
 
             _ExternDataSize = FromItem._ExternDataSize;
+        }
+
+        // The copy takes this data type's name in DestinationItem (a DataTypesGroup of DestinationLink, or null for its root).
+        internal override void CopyTo(ISymbolsLink DestinationLink, IItemCommonProperties DestinationItem, DataTypeCopyResolver UsingDataTypeCopyResolver, AddressCopyResolver UsingAddressCopyResolver)
+        {
+            DataCopy.CopyDataTypeAsNewFrom(this, DestinationLink, DestinationItem, "", UsingDataTypeCopyResolver, UsingAddressCopyResolver);
         }
 
         internal virtual void CopyPropertiesFrom(DataTypeBase SourceDataType, DataTypeCopyResolver UsingDataTypeCopyResolver, AddressCopyResolver UsingAddressCopyResolver)

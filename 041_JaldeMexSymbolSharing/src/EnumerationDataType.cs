@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
 using JaldeMex.SymbolSharing.Utility;
-using JaldeMex.SymbolSharing.JSONSupport;
 namespace JaldeMex.SymbolSharing
 {
     /// <summary>

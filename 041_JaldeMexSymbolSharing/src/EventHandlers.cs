@@ -4,10 +4,6 @@ namespace JaldeMex.SymbolSharing
 {
     public delegate void AddressEventHandler(SymbolAddress TheAddress);
 
-    public delegate void ArrayDimentionEventHandler(ArrayDimension TheDimension);
-
-    public delegate void ArrayDimentionListEventHandler(ArrayDimensionList TheList, ArrayDimension TheDimension);
-
     public delegate void ConnectionEventHandler(IConnectionTo TheConnection);
 
     public delegate void ConnectionParameterEventHandler(ConnectionParameter Sender);

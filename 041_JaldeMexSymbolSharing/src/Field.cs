@@ -860,6 +860,12 @@ namespace JaldeMex.SymbolSharing
 
     internal FieldList IsInList { get; set; }
 
+    // A field is copied with the fields of its data type (FieldList.CopyContentFrom).
+    public override void CopyTo (ISymbolsLink DestinationLink, IItemCommonProperties DestinationGroup, DataTypeCopyResolver UsingDataTypeCopyResolver, AddressCopyResolver UsingAddressCopyResolver)
+    {
+      throw new NotSupportedException ("CopyTo is not supported by a Field");
+    }
+
     internal override void SimpleCloneTo (FieldList DestinationList)
     {
       // The clone keeps the source ID and name. The constructor adds it to the destination list

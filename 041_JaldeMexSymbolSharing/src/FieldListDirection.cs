@@ -10,5 +10,10 @@ namespace JaldeMex.SymbolSharing
         FieldsOut = 2,
         FieldsInOut = 3,
         Parameters = 4,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Undefined = FieldsDependent, Unspecified = FieldsDependent,
+        In = FieldsIn, Input = FieldsIn,
+        Out = FieldsOut, Output = FieldsOut,
+        InOut = FieldsInOut
     }
 }

@@ -7,7 +7,7 @@ namespace JaldeMex.SymbolSharing
     /// Define a Simple Range of values
     /// Ex E = m.c^2 is a Single Value Range, the other values haveno meaning
     /// </summary>
-    public class SimpleRange : AllowedValues
+    public partial class SimpleRange : AllowedValues
     {
         #region constructor
         /// <summary>

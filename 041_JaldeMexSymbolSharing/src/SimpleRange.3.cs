@@ -10,7 +10,6 @@ namespace JaldeMex.SymbolSharing
     {
         #region PUBLIC PROPERTIES
 
-        private RangeSetType _RangeType;
         /// <summary>
         /// Setting an equal value is ignored. A new value is reverted when RaiseOnValueChanged
         /// returns false, so a rejected change leaves the old range type.
@@ -36,7 +35,6 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Step of define values in range
         /// </summary>
-        private dynamic _Step;
         public dynamic Step
         {
             get
@@ -67,7 +65,6 @@ namespace JaldeMex.SymbolSharing
             }
         }
 
-        private readonly MultiLanguageString _StepDescription;
         public MultiLanguageString StepDescription
         {
             get
@@ -76,8 +73,6 @@ namespace JaldeMex.SymbolSharing
             }
         }
 
-        private dynamic _LowerValue;
-        private dynamic _UpperValue;
 
         public override bool IsValid
         {

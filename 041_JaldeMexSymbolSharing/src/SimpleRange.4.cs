@@ -9,10 +9,6 @@ namespace JaldeMex.SymbolSharing
     /// </summary>
     public partial class SimpleRange : AllowedValues
     {
-        private dynamic _Step;
-        private dynamic _LowerValue;
-        private readonly MultiLanguageString _LowerValueDescription;
-        private dynamic _UpperValue;
 
         /// <summary>
         /// The Lower Value of this range

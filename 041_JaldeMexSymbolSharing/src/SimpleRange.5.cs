@@ -8,9 +8,6 @@ namespace JaldeMex.SymbolSharing
     /// </summary>
     public partial class SimpleRange : AllowedValues
     {
-        private object _Step;
-        private object _LowerValue;
-        private object _UpperValue;
         /// <summary>
         /// Upper value of the range.
         /// </summary>
@@ -61,7 +58,6 @@ namespace JaldeMex.SymbolSharing
                 }
             }
         }
-        private readonly MultiLanguageString _UpperValueDescription;
         /// <summary>
         /// Optional description for the UpperValue range value.
         /// </summary>

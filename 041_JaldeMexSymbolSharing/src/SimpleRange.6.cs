@@ -7,8 +7,6 @@ namespace JaldeMex.SymbolSharing
 {
     public partial class SimpleRange : AllowedValues
     {
-        private dynamic _LowerValue;
-        private dynamic _UpperValue;
 
         /// <summary>
         /// Set the Lower Value and the Upper Value of the SimpleRange

@@ -6,13 +6,6 @@ namespace JaldeMex.SymbolSharing
     public partial class SimpleRange :
         AllowedValues
     {
-        private RangeSetType _RangeType;
-        private dynamic _Step;
-        private readonly MultiLanguageString _StepDescription;
-        private dynamic _LowerValue;
-        private readonly MultiLanguageString _LowerValueDescription;
-        private dynamic _UpperValue;
-        private readonly MultiLanguageString _UpperValueDescription;
 
         public override bool IsIntersectingWith(AllowedValues Item)
         {

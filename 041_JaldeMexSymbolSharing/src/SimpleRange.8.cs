@@ -4,15 +4,8 @@ using Newtonsoft.Json;
 
 namespace JaldeMex.SymbolSharing
 {
-    public class SimpleRange : AllowedValues
+    public partial class SimpleRange : AllowedValues
     {
-        private RangeSetType _RangeType;
-        private object _Step;
-        private readonly MultiLanguageString _StepDescription;
-        private object _LowerValue;
-        private readonly MultiLanguageString _LowerValueDescription;
-        private object _UpperValue;
-        private readonly MultiLanguageString _UpperValueDescription;
 
         public override int GetHashCode()
         {

@@ -5,14 +5,7 @@ namespace JaldeMex.SymbolSharing
 {
 	public partial class SimpleRange : AllowedValues
 	{
-		private RangeSetType	_RangeType;
 
-		private object			_Step;
-		private readonly MultiLanguageString	_StepDescription;
-		private object			_LowerValue;
-		private readonly MultiLanguageString	_LowerValueDescription;
-		private object			_UpperValue;
-		private readonly MultiLanguageString	_UpperValueDescription;
 
 		public SimpleRange(RangeDefinition TheOwner)
 			: base(TheOwner)

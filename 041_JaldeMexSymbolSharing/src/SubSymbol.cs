@@ -195,6 +195,12 @@ namespace JaldeMex.SymbolSharing
 
         internal abstract SubSymbol Clone(SymbolBase TheOwner);
 
+        // A sub symbol comes from the data type of its owner, so it is copied with its top symbol.
+        internal override void CopyTo(ISymbolsLink DestinationLink, IItemCommonProperties DestinationGroup, DataTypeCopyResolver UsingDataTypeCopyResolver, AddressCopyResolver UsingAddressCopyResolver)
+        {
+            throw new NotSupportedException("CopyTo is not supported by a SubSymbol");
+        }
+
         internal void ForceModfiedFlag()
         {
             HasBeenModified();

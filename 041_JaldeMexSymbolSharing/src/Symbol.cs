@@ -720,6 +720,12 @@ namespace JaldeMex.SymbolSharing
 
 		#region "Internal methods"
 
+		// The copy takes this symbol's name in DestinationGroup (a SymbolsGroup of DestinationLink, or null for its root).
+		internal override void CopyTo(ISymbolsLink DestinationLink, IItemCommonProperties DestinationGroup, Utility.DataTypeCopyResolver UsingDataTypeCopyResolver, Utility.AddressCopyResolver UsingAddressCopyResolver)
+		{
+			Utility.DataCopy.CopySymbolAsNewFrom(this, DestinationLink, DestinationGroup, "", UsingDataTypeCopyResolver, UsingAddressCopyResolver);
+		}
+
 		internal override SymbolsListItem Clone(ISymbolsLink DestinationLink, SymbolsGroup TheParentGroup)
 		{
 			if (DestinationLink == null)

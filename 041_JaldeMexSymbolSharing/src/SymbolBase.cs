@@ -176,9 +176,9 @@ namespace JaldeMex.SymbolSharing
         {
             // Only a defined simple kind is accepted; complex kinds need an attached type.
             if (WithTypeKind == DataTypeKind.NotDefined)
-                throw new Utility.SymbolsSharingException("DataType is Invalid");
-            if (WithTypeKind > DataTypeKind.String)
-                throw new Utility.SymbolsSharingException("DataType can't be a complex one");
+                throw new SymbolsSharingException("DataType is Invalid");
+            if (WithTypeKind > DataTypeKind.ComplexDataType)
+                throw new SymbolsSharingException("DataType can't be a complex one");
             _DataTypeKind = WithTypeKind;
             ValidateTypeFromDataTypeKind();
             _Address = new SymbolAddress();
@@ -198,9 +198,9 @@ namespace JaldeMex.SymbolSharing
                 if (_AttachedToLink.ReadOnly)
                     throw new LinkAccessException(_AttachedToLink);
                 if (value == DataTypeKind.NotDefined)
-                    throw new Utility.SymbolsSharingException("Invalid Data Type");
-                if (value > DataTypeKind.String)
-                    throw new Utility.SymbolsSharingException("Can't set DataTypeKind for ComplexDataTypeKind");
+                    throw new SymbolsSharingException("Invalid Data Type");
+                if (value > DataTypeKind.ComplexDataType)
+                    throw new SymbolsSharingException("Can't set DataTypeKind for ComplexDataTypeKind");
                 if (_DataTypeKind != value)
                 {
                     // A kind set directly is never a type replacement, so the data type change
@@ -264,7 +264,7 @@ namespace JaldeMex.SymbolSharing
                 {
                     // Assigning null when no type is attached still clears a complex DataTypeKind,
                     // which the DataTypeKind setter then rejects as NotDefined.
-                    if (value == null && _DataTypeKind > DataTypeKind.String)
+                    if (value == null && _DataTypeKind > DataTypeKind.ComplexDataType)
                         DataTypeKind = DataTypeKind.NotDefined;
                 }
             }
@@ -279,7 +279,7 @@ namespace JaldeMex.SymbolSharing
             // unless the type is generated and a local name exists.
             get
             {
-                if (_DataTypeKind <= DataTypeKind.String)
+                if (_DataTypeKind <= DataTypeKind.ComplexDataType)
                 {
                     if (!string.IsNullOrEmpty(_UserVisibleTypeName))
                         return _UserVisibleTypeName;
@@ -381,8 +381,8 @@ namespace JaldeMex.SymbolSharing
                 if (_AttachedToLink.ReadOnly)
                     throw new LinkAccessException(_AttachedToLink);
                 // Only simple kinds can hold a local unit.
-                if (_DataTypeKind > DataTypeKind.String)
-                    throw new Utility.SymbolsSharingException("The DataTypeKind of the SymbolBase do not allow Unit management");
+                if (_DataTypeKind > DataTypeKind.ComplexDataType)
+                    throw new SymbolsSharingException("The DataTypeKind of the SymbolBase do not allow Unit management");
                 if (_Unit != value)
                 {
                     if (_Unit != null)
@@ -446,7 +446,7 @@ namespace JaldeMex.SymbolSharing
                 // A non zero length is refused for non string kinds; setting zero is always
                 // allowed.
                 if (_DataTypeKind != DataTypeKind.String && _DataTypeKind != DataTypeKind.UnicodeString && value != 0)
-                    throw new Utility.SymbolsSharingException("The DataTypeKind is not String or UnicodeString");
+                    throw new SymbolsSharingException("The DataTypeKind is not String or UnicodeString");
                 if (_StringLength != value)
                 {
                     _StringLength = value;
@@ -577,7 +577,7 @@ namespace JaldeMex.SymbolSharing
             {
                 // Simple kinds are copied by kind. A complex type is looked up by ID in this link
                 // and cloned into the link when it is missing.
-                if (fromSymbol.DataTypeKind <= DataTypeKind.String)
+                if (fromSymbol.DataTypeKind <= DataTypeKind.ComplexDataType)
                     DataTypeKind = fromSymbol.DataTypeKind;
                 else
                 {
@@ -619,7 +619,7 @@ namespace JaldeMex.SymbolSharing
             base.CopyPropertiesFrom(SourceSymbol);
             if (SourceSymbol != null)
             {
-                if (SourceSymbol.DataTypeKind <= DataTypeKind.String)
+                if (SourceSymbol.DataTypeKind <= DataTypeKind.ComplexDataType)
                     DataTypeKind = SourceSymbol.DataTypeKind;
                 else
                 {
@@ -869,7 +869,7 @@ namespace JaldeMex.SymbolSharing
             bool RaiseForUserDataTypeName = false;
             // Set during the whole check, and reset on the single exit below.
             AvoidMultipleNotification = true;
-            if (_DataTypeKind <= DataTypeKind.String)
+            if (_DataTypeKind <= DataTypeKind.ComplexDataType)
             {//Set Type to null
                 if (_AttachedType != null)
                 {

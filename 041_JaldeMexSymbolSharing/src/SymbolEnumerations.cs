@@ -24,7 +24,13 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// The parent element has an indirection and the element itself is an indirect address
         /// </summary>
-        ParentHasIndirectionAndLocalIsIndirectAddress
+        ParentHasIndirectionAndLocalIsIndirectAddress,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        DirectAccess = Direct, NoIndirection = Direct, None = Direct,
+        Pointer = IECPointer, Pointer_Simple = IECPointer, UsesPointer = IECPointer, FirstLocalizedInTree = IECPointer,
+        IndirectAccess = IndirectAddress, PreDefinedIndirect = IndirectAddress,
+        IndirectFollowingLocatedAccessInTree = ParentHasIndirection,
+        IndirectAccessLackLocalizedAccess = ParentHasIndirectionAndLocalIsIndirectAddress
     }
 
     /// <summary>
@@ -43,7 +49,11 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Located and unlocated elements
         /// </summary>
-        Both
+        Both,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Direct = Located, LocatedOnly = Located, NetworkOnly = Located, NetworkedOnly = Located, NetworkValueBased = Located, LocatedNetworkAddress = Located, DmaMapped = Located, MemoryMapped = Located,
+        Unlocated = UnLocated, NotLocated = UnLocated, UnlocatedOnly = UnLocated, UnlocatedAddress = UnLocated, UnlocatedByName = UnLocated, ApplicationOnly = UnLocated, DerivedFromParentGroup = UnLocated, Parameterized = UnLocated, LocatedUnlocatedAddress = UnLocated, eSymbolic = UnLocated,
+        BothAddress = Both, BothAddresses = Both, LocatedAndNetworked = Both, Full = Both, Mixed = Both
     }
 
     /// <summary>
@@ -66,7 +76,9 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Minimum and maximum excluded
         /// </summary>
-        MinExclusiveMaxExclusive
+        MinExclusiveMaxExclusive,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Bounded = MinInclusiveMaxInclusive, UnSigned = MinInclusiveMaxInclusive
     }
 
     /// <summary>
@@ -93,6 +105,12 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// The value is modified cyclically
         /// </summary>
-        Cyclic
+        Cyclic,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Undefined = NotDefined, NotSpecified = NotDefined,
+        Static = Constant,
+        ReadOnAccess = OnEvent,
+        ShortTermFastest = IOScan,
+        Cyclical = Cyclic, ShortTermNormal = Cyclic, MediumTermNormal = Cyclic
     }
 }

@@ -429,7 +429,7 @@ namespace JaldeMex.SymbolSharing
 
 			foreach (IItemCommonProperties TheItem in this)
 			{
-				if (!OnlyUserDefined || TheItem.Origin == ItemOrigin.User)
+				if (!OnlyUserDefined || TheItem.Origin == OriginType.DefinedByUser)
 				{
 					MyUserCount++;
 
@@ -467,7 +467,7 @@ namespace JaldeMex.SymbolSharing
 
 				foreach (IItemCommonProperties TheItem in TheCompareList)
 				{
-					if (TheItem.Origin == ItemOrigin.User)
+					if (TheItem.Origin == OriginType.DefinedByUser)
 					{
 						CompareUserCount++;
 					}

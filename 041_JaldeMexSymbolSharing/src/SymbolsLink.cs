@@ -19,7 +19,9 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Direction from the connection
         /// </summary>
-        FromConnection
+        FromConnection,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        In = ToConnection, Input = ToConnection
     }
     #endregion
 
@@ -43,7 +45,11 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Subscriber and publisher access
         /// </summary>
-        SubscriberPublisher
+        SubscriberPublisher,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Subscribe = Subscriber, SubscriberFile = Subscriber, ForSubscribingOnly = Subscriber, Source = Subscriber,
+        Publish = Publisher, PublisherFile = Publisher, ForPublishingOnly = Publisher, WRITE = Publisher, WriteOnly = Publisher,
+        All = SubscriberPublisher, ReadWrite = SubscriberPublisher
     }
 
     /// <summary>
@@ -71,7 +77,13 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Log anything
         /// </summary>
-        Any = 8
+        Any = 8,
+        // Names the engine's links log under: Status for state changes, Configuration for
+        // connection changes, Main for link events (format, update), Dump for anything else.
+        Status = StateChanges,
+        Configuration = ConnectionChange,
+        Main = LinkEvents,
+        Dump = Any
     }
 
     /// <summary>

@@ -168,7 +168,7 @@ namespace JaldeMex.SymbolSharing
         /// <param name="WithLinkFormat">The link format.</param>
         /// <exception cref="System.ArgumentNullException">WithLinkFormat</exception>
         protected SymbolsLinkCreator(string ID, LinkFormat WithLinkFormat)
-            : base(ID: ID, FromEngine: true, ProceedFileMonitoring: false)
+            : base(ID, false)
         {
             // 1 check argument first
             if (WithLinkFormat == null)

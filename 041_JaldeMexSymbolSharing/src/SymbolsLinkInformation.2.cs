@@ -60,7 +60,9 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// The link is automatically updated, the source may considered as On demand, but source could manage notification of change, changes are automatically silently applied in the current programming context
         /// </summary>
-        Dynamic
+        Dynamic,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        ReadFromDevice = OnDemand
     }
     /// <summary>
     /// A set of source source validation facilities
@@ -106,7 +108,16 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// The source connection is OK and has been checked
         /// </summary>
-        Valid
+        Valid,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        MissingConnectionObject = SourceNotValidable, StatusInvalid = SourceNotValidable, Invalid = SourceNotValidable, InvalidDestination = SourceNotValidable,
+        CONNECTION_NEW = SourceNotValidated, CONNECTION_PENDING = SourceNotValidated, Unknown = SourceNotValidated, StatusConnectionNotReady = SourceNotValidated,
+        CONNECTION_FILE_ERROR = SourceNotFound, SourceFileNotFound = SourceNotFound, SourceDataNoLongerAvailable = SourceNotFound, InvalidPath = SourceNotFound, CannotConnect = SourceNotFound,
+        AccessDenied = SourceAccessDenied, AccessForbidden = SourceAccessDenied, Forbidden = SourceAccessDenied, StatusAccessDenied = SourceAccessDenied, CONNECTION_PERMISSION_DENIED = SourceAccessDenied, Busy = SourceAccessDenied, SourceLocked = SourceAccessDenied, SourceFileAccessLocked = SourceAccessDenied, CannotSaveDueToInDeficeientDiskPermition = SourceAccessDenied, CannotSaveDueToReadOnlyConnection = SourceAccessDenied,
+        FormatError = SourceBadFormat, FormatMismatchBetweenConnectionAndModule = SourceBadFormat, StatusBadFormat = SourceBadFormat, CONNECTION_WRONG_SOURCE_CONTENT = SourceBadFormat, CONNECTION_WRONG_SOURCE_TYPE = SourceBadFormat, NotCompatible = SourceBadFormat, InvalidSource = SourceBadFormat, ConnectionMismatch = SourceBadFormat, NoDataInside = SourceBadFormat, UnsupportedFeature = SourceBadFormat,
+        AccessError = SourceReadError,
+        CannotSaveDueToDiskFull = SystemError, CannotSaveDueToOtherReason = SystemError, CannotLoadDueToOtherReason = SystemError,
+        Success = Valid, CONNECTION_ESTABLISHED = Valid, ValidSource = Valid, SourceDataValidated = Valid, Compatible = Valid, CanSave = Valid, StatusSupportPublish = Valid, StatusSupportSubscribe = Valid
     }
     /// <summary>
     /// A set of link states
@@ -180,7 +191,10 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// The publish request been sent to the module and will be managed asynchronously, it will report its result after link destransion using the OnLinkPublished event
         /// </summary>
-        Pending
+        Pending,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Done = Success, Ok = Success, Successful = Success,
+        BadLink = Failed, CheckForValidInformation = Failed, Error = Failed, InvalidDestinationData = Failed, NotPublished = Failed, NotSupported = Failed, WriteError = Failed
     }
     /// <summary>
     /// Result enum about read/update process
@@ -206,7 +220,16 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Read / update has failed by any way
         /// </summary>
-        Failed
+        Failed,
+        /// <summary>
+        /// Same as Completed
+        /// </summary>
+        Success = Completed,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        Ok = Completed, OK = Completed, Successful = Completed, SuccessCanExportAndCanUpdate = Completed, TargetIsCompatible = Completed, Supports_Import = Completed,
+        FileAccessDenied = BadAuthentication,
+        CantConnect = BadSource, ConnectionFailed = BadSource,
+        Aborted = Failed, Error = Failed, Fatal = Failed, FileUpdateError = Failed, InvalidRequest = Failed, InvalidSourceData = Failed, MissingLinkObject = Failed, NotAManagedDocument = Failed, NotRecognized = Failed, NotSupported = Failed, OnErrorCanceled = Failed, OnFatalErrorCanceled = Failed, Rejected = Failed, SyntaxError = Failed, UnManagedFormat = Failed, UnknownError = Failed, DllDoNotMatchSignature = Failed, CantSupportFormat = Failed, Undefined = Failed, Is_Not_Subscribed = Failed
     }
     #endregion
 
@@ -317,6 +340,10 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// The source is deployed on the target
         /// </summary>
-        Deployed
+        Deployed,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        NotApplicable = InformationNotSupported, Definition_InitialVersion = InformationNotSupported,
+        NotSupportedUncompiled = Draft, UnityProApplication_Source = Draft,
+        BuildMode = Built, Release = Built, Valid = Built, UnityProApplication_Intermediate = Built
     }
 }

@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Xml;
 using System.Diagnostics;
-using JaldeMex.SymbolSharing.Customization;
 using JaldeMex.SymbolSharing.Utility;
 using JaldeMex.SymbolSharing.Logging;
 using System.Collections;

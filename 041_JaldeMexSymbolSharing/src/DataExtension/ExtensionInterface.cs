@@ -75,7 +75,9 @@ namespace JaldeMex.SymbolSharing.DataExtension
         /// <summary>
         /// The value is good
         /// </summary>
-        Good = 3
+        Good = 3,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        none = NotSupported
     }
 
     /// <summary>
@@ -315,7 +317,21 @@ namespace JaldeMex.SymbolSharing.DataExtension
         /// <summary>
         /// Reserved
         /// </summary>
-        Reserved = 128
+        Reserved = 128,
+        // Names the format modules use for these values (one value where two names mean one thing).
+        None = 0,
+        NoExtension = None,
+        ValueExtension = Value, Variant = Value, ForSingleLineFormat = Value,
+        ObjectPropertiesExtension = Properties,
+        RemoteControlExtension = RemoteControl,
+        RemoteFeedbackExtension = RemoteFeedBack,
+        MappingReferenceExtension = MappingReference,
+        UserExtension = User,
+        ReservedExtension = Reserved,
+        DataSource = 256,
+        StaticData = 512,
+        Symbologie = 1024,
+        MetaData = 2048
     }
 
     /// <summary>

@@ -4,8 +4,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Xml.Schema;
-using JaldeMex.SymbolSharing.Exceptions;
-using JaldeMex.SymbolSharing.Symbol;
 using Newtonsoft.Json;
 
 namespace JaldeMex.SymbolSharing.Utility

@@ -1,12 +1,7 @@
-using JaldeMex.SymbolSharing.Core;
-using JaldeMex.SymbolSharing.DataStructure;
-using JaldeMex.SymbolSharing.Utility.Logging;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows;
-using JaldeMex.SymbolSharing.Shared.Base;
-using JaldeMex.SymbolSharing.Shared.Interfaces;
 
 namespace JaldeMex.SymbolSharing.Utility
 {
