@@ -63,6 +63,17 @@ namespace JaldeMex.SymbolSharing
 		}
 
 		/// <summary>
+		/// Initializes a new instance of the <see cref="ArrayDataType"/> class with a specified ID; the name is computed automatically.
+		/// </summary>
+		/// <param name="AttachedToLink">The attached to link.</param>
+		/// <param name="TheParentGroup">The parent group.</param>
+		/// <param name="WithID">The with ID.</param>
+		public ArrayDataType(ISymbolsLink AttachedToLink, DataTypesGroup TheParentGroup, string WithID)
+			: this(AttachedToLink, TheParentGroup, WithID, null)
+		{
+		}
+
+		/// <summary>
 		/// Initializes a new instance of the <see cref="ArrayDataType"/> class.
 		/// </summary>
 		/// <param name="AttachedToLink">The attached to link.</param>

@@ -284,7 +284,10 @@ namespace JaldeMex.SymbolSharing
 		{
 			None,
 			InSomeCases,
-			Mandatory
+			Mandatory,
+			// Names the format modules use for these values (one value where two names mean one thing).
+			ConnectionAuthenticationNotRequested = None,
+			ConnectionAuthenticationIsManaged = Mandatory
 		}
 
 		protected internal enum ConnectionManagementState
@@ -298,6 +301,8 @@ namespace JaldeMex.SymbolSharing
 			InError,
 			Restoring,
 			Restored,
+			// Names the format modules use for these values (one value where two names mean one thing).
+			SourceConnected = Connected, WaitingForNewRequest = Connected
 		}
 		protected enum ConnectionManagementTransition
 		{
@@ -314,7 +319,12 @@ namespace JaldeMex.SymbolSharing
 			SourceValidated,
 			RequireAuthentication,
 			DiscardAuthentication,
-			AuthenticationPending
+			AuthenticationPending,
+			// Names the format modules use for these values (one value where two names mean one thing).
+			tConnecting = ConnectionRequested,
+			tConnect = ConnectionEstablished,
+			SystemErrorDetected = ConnectionInError,
+			Transition13 = RequireAuthentication
 		}
 		#endregion
 

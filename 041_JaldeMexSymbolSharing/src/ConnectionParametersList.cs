@@ -8,7 +8,7 @@ namespace JaldeMex.SymbolSharing
     /// <summary>
     /// Descriptor branch list of a link type
     /// </summary>
-    public sealed class ConnectionParametersList : ICollection, IDisposable
+    public sealed class ConnectionParametersList : ICollection, IEnumerable<ConnectionParameter>, IDisposable
     {
         /// <summary>
         /// Parameter names are unique within this list; Add and Insert throw ArgumentException on a
@@ -61,7 +61,9 @@ namespace JaldeMex.SymbolSharing
             }
         }
 
-        public IEnumerator GetEnumerator() => _InternalList.GetEnumerator();
+        public IEnumerator<ConnectionParameter> GetEnumerator() => _InternalList.GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         /// <summary>
         /// Copying to an array is never supported and always throws, even for an empty list.

@@ -1063,7 +1063,7 @@ namespace JaldeMex.SymbolSharing
         /// <param name="AttachedTo">Optional attached link</param>
         /// <param name="TheParentGroup">Optional parent data type group</param>
         /// <returns>An new instance of a data type, or null if the <paramref name="TheKind"/> is not a complex one</returns>
-        public static object Creates(ComplexDataTypeKind TheKind, ISymbolsLink AttachedTo, DataTypesGroup TheParentGroup)
+        public static dynamic Creates(ComplexDataTypeKind TheKind, ISymbolsLink AttachedTo, DataTypesGroup TheParentGroup)
         {
             // For a kind with no case, null is returned instead of throwing. Callers must check
             // the result.
@@ -1100,7 +1100,7 @@ namespace JaldeMex.SymbolSharing
         /// <param name="WithId">Data type ID</param>
         /// <param name="WithName">Data type name</param>
         /// <returns>An new instance of a data type, or null if the <paramref name="TheKind"/> is not a complex one</returns>
-        public static object Creates(ComplexDataTypeKind TheKind, ISymbolsLink AttachedTo, DataTypesGroup TheParentGroup, string WithId, string WithName)
+        public static dynamic Creates(ComplexDataTypeKind TheKind, ISymbolsLink AttachedTo, DataTypesGroup TheParentGroup, string WithId, string WithName)
         {
             DataTypeBase theDataType = null;
 

@@ -16,7 +16,7 @@ namespace JaldeMex.SymbolSharing
 
         private int _CreatorThreadManagedID;
 
-        private Dispatcher _TheCreatorThreadDispatcher;
+        private object _TheCreatorThreadDispatcher;
 
         public string Manufacturer
         {
@@ -269,7 +269,7 @@ namespace JaldeMex.SymbolSharing
         {
             // Runs synchronously on the creator thread's Dispatcher and blocks the caller until it
             // returns.
-            return _TheCreatorThreadDispatcher.Invoke(MethodToCall, MethodArguments);
+            return CreatorThreadDispatcher.Invoke(_TheCreatorThreadDispatcher, MethodToCall, MethodArguments);
         }
 
         #endregion IInternalSymbolsLink methods
@@ -278,12 +278,9 @@ namespace JaldeMex.SymbolSharing
         {
             _CreatorThreadManagedID = Thread.CurrentThread.ManagedThreadId;
             // Dispatcher.CurrentDispatcher creates a dispatcher for the thread if it has none, so
-            // the link's events can later be marshalled to this thread.
-            _TheCreatorThreadDispatcher = Dispatcher.CurrentDispatcher;
-            if (_TheCreatorThreadDispatcher == null)
-            {
-                throw new InvalidOperationException($"Thread creating the ISymbolLink must have a valid Dispatcher. Thread ID: {_CreatorThreadManagedID}");
-            }
+            // the link's events can later be marshalled to this thread. Outside the WPF program
+            // (no WindowsBase) there is none.
+            _TheCreatorThreadDispatcher = CreatorThreadDispatcher.Current();
             _BelongToGroup = TheGroup;          
             _FormatInUse = WithLinkFormat;
             SetReadOnlyDependingOnFormatAccess();

@@ -1169,7 +1169,7 @@ namespace JaldeMex.SymbolSharing
                 // With several containers, a previous choice survives when a container with the
                 // same Name still exists. The kept object is the old instance, not the one from
                 // the new list.
-                foreach (SymbolsContainerIdentifier SymbolsContainer in _AvailableSymbolContainer)
+                foreach (var SymbolsContainer in _AvailableSymbolContainer)
                 {
                     if (SymbolsContainer.Name == _SelectedSymbolsContainer.Name)
                     {

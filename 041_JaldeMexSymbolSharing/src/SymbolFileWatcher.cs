@@ -50,7 +50,7 @@ namespace JaldeMex.SymbolSharing
         /// an event when file change has been detected so that the event will be rised in the correct Thread, using
         /// BeginInvoke of the BaseSymbolsLink's dispatcher
         /// </summary>
-        private Dispatcher _TheCreatorThreadDispatcher;
+        private object _TheCreatorThreadDispatcher;
 
         /// <summary>
         /// Last write time of the monitored file when its last change was detected
@@ -95,12 +95,9 @@ namespace JaldeMex.SymbolSharing
             // Both the thread id and its dispatcher are captured here, so the watcher must be
             // built on the thread that should receive link notifications.
             this._CreatorThreadManagedID = Thread.CurrentThread.ManagedThreadId;
-            this._TheCreatorThreadDispatcher = Dispatcher.CurrentDispatcher;
-            if (this._TheCreatorThreadDispatcher == null)
-            {
-                throw new InvalidOperationException("Thread creating the ISymbolLink must have a valid CurrentDispatcher. "
-                                                    + "Thread ID: " + this._CreatorThreadManagedID);
-            }
+            // Outside the WPF program (no WindowsBase) there is no dispatcher: file events are then
+            // handled on the thread that raises them.
+            this._TheCreatorThreadDispatcher = CreatorThreadDispatcher.Current();
 
             // When monitoring is not needed, no FileSystemWatcher is created and the monitored
             // path stays empty.
@@ -315,11 +312,11 @@ namespace JaldeMex.SymbolSharing
                     }
                     else
                     {
-                        if (this._CreatorThreadManagedID != Thread.CurrentThread.ManagedThreadId)
+                        if (this._TheCreatorThreadDispatcher != null && this._CreatorThreadManagedID != Thread.CurrentThread.ManagedThreadId)
                         {
                             // Handlers run on a thread-pool thread; the notification is posted to
                             // the creator thread, which re-enables raising when it finishes.
-                            this._TheCreatorThreadDispatcher.BeginInvoke(new FileEventManageHandler(EventFileStateChangeManage));
+                            CreatorThreadDispatcher.BeginInvoke(this._TheCreatorThreadDispatcher, new FileEventManageHandler(EventFileStateChangeManage));
                         }
                         else
                         {
@@ -376,9 +373,9 @@ namespace JaldeMex.SymbolSharing
                     }
                     else
                     {
-                        if (this._CreatorThreadManagedID != Thread.CurrentThread.ManagedThreadId)
+                        if (this._TheCreatorThreadDispatcher != null && this._CreatorThreadManagedID != Thread.CurrentThread.ManagedThreadId)
                         {
-                            this._TheCreatorThreadDispatcher.BeginInvoke(new FileEventManageHandler(EventFileAddedManage));
+                            CreatorThreadDispatcher.BeginInvoke(this._TheCreatorThreadDispatcher, new FileEventManageHandler(EventFileAddedManage));
                         }
                         else
                         {
@@ -417,9 +414,9 @@ namespace JaldeMex.SymbolSharing
             {
                 if (!this._disposed)
                 {
-                    if (this._CreatorThreadManagedID != Thread.CurrentThread.ManagedThreadId)
+                    if (this._TheCreatorThreadDispatcher != null && this._CreatorThreadManagedID != Thread.CurrentThread.ManagedThreadId)
                     {
-                        this._TheCreatorThreadDispatcher.BeginInvoke(new FileEventManageHandler(EventFileDeletedManage));
+                        CreatorThreadDispatcher.BeginInvoke(this._TheCreatorThreadDispatcher, new FileEventManageHandler(EventFileDeletedManage));
                     }
                     else
                     {

@@ -10,7 +10,7 @@ namespace JaldeMex.SymbolSharing
 	/// <remarks>
 	/// <b>Supported platforms: </b> Windows
 	/// </remarks>
-	public class SymbolList : System.Collections.ICollection, IDisposable
+	public class SymbolList : System.Collections.ICollection, IEnumerable<SymbolsListItem>, IDisposable
 	{
 
 		#region " Variables "
@@ -121,10 +121,12 @@ namespace JaldeMex.SymbolSharing
 		/// <summary>
 		/// Returns an enumerator that iterates through a collection (SymbolsListItem)
 		/// </summary>
-		public System.Collections.IEnumerator GetEnumerator()
+		public IEnumerator<SymbolsListItem> GetEnumerator()
 		{
 			return _InternalList.Values.GetEnumerator();
 		}
+
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
 		/// <summary>
 		/// Copies the elements of the list to an System.Array, starting at a particular System.Array index.

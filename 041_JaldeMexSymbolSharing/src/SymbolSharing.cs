@@ -1052,7 +1052,7 @@ namespace JaldeMex.SymbolSharing
         }
 
         //! Subscriber / Publisher / Both
-        public SymbolsFormatAccess FormatAccess { get; private set; }
+        public SymbolsFormatAccess FormatAccess { get; internal set; }
 
         //! True for Public SSMD, False for private ones
         public FormatVisibility Visibility { get; private set; }

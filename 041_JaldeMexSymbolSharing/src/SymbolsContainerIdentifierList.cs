@@ -5,7 +5,7 @@ namespace JaldeMex.SymbolSharing
     /// <summary>
     /// Class describing project in the current local user
     /// </summary>
-    public class SymbolsContainerIdentifierList : System.Collections.ICollection, IDisposable
+    public class SymbolsContainerIdentifierList : System.Collections.ICollection, System.Collections.Generic.IEnumerable<SymbolsContainerIdentifier>, IDisposable
     {
         System.Collections.Generic.List<SymbolsContainerIdentifier> _InternalList;
 
@@ -51,10 +51,12 @@ namespace JaldeMex.SymbolSharing
 
         #region IEnumerable implementation
 
-        public System.Collections.IEnumerator GetEnumerator()
+        public System.Collections.Generic.IEnumerator<SymbolsContainerIdentifier> GetEnumerator()
         {
             return _InternalList.GetEnumerator();
         }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         #endregion
 

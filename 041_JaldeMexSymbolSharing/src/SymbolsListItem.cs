@@ -610,7 +610,7 @@ namespace JaldeMex.SymbolSharing {
 
 		#region Private Methods
 		private bool IsNewNameAlreadyUsedInSymbolsLink(string TheNewName) {
-			foreach (SymbolsListItem xSymbol in _AttachedToLink.Symbols) {
+			foreach (var xSymbol in _AttachedToLink.Symbols) {
 				if (xSymbol.Name == TheNewName)
 					return true;
 

@@ -320,7 +320,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
         Reserved = 128,
         // Names the format modules use for these values (one value where two names mean one thing).
         None = 0,
-        NoExtension = None,
+        NoExtension = None, IItemExtensionType_UNAVAILABLE = None,
         ValueExtension = Value, Variant = Value, ForSingleLineFormat = Value,
         ObjectPropertiesExtension = Properties,
         RemoteControlExtension = RemoteControl,

@@ -130,7 +130,7 @@ namespace JaldeMex.SymbolSharing.Utility
 		/// </summary>
 		/// <param name="TheName">The name to convert</param>
 		/// <returns>The modified name that complies with the IEC61131-3 rules</returns>
-		public static string	MakeItemNameIECCompatibleName(string TheName)
+		public static string	MakeItemNameIECCompatibleName(this string TheName)
 		{
 			// Each Replace returns a new string, so the order of the steps does not matter; every
 			// listed character becomes exactly one underscore, and the length stays the same.

@@ -14,7 +14,7 @@ namespace JaldeMex.SymbolSharing.Utility
         /// </summary>
         /// <param name="TheNode">The node</param>
         /// <returns></returns>
-        public static string GetXPathOfNode(XmlNode TheNode)
+        public static string GetXPathOfNode(this XmlNode TheNode)
         {
             if (TheNode == null) { throw new ArgumentNullException("TheNode"); }
             string XPATH = "";
