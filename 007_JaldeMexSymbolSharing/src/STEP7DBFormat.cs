@@ -1,6 +1,5 @@
 namespace JaldeMex.SymbolSharing
 {
-    using AGL;
     using System.Runtime.CompilerServices;
     using System.Security.Cryptography;
 

@@ -811,6 +811,14 @@ namespace JaldeMex.SymbolSharing.STEP7Format
                 return SubscribeResult.DllDoNotMatchSignature;
             }
 
+            return ReadFromSource();
+        }
+
+        /// <summary>
+        /// Reads the selected program once the caller has passed the signature check.
+        /// </summary>
+        internal SubscribeResult ReadFromSource()
+        {
             // Settings are read again so a change to the IEC option in the module parameters takes
             // effect on this read.
             GetModuleSettings();
@@ -1026,10 +1034,10 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 					}
 
 					DataTypeKind Type = ConvertStep7TypeToBrickType(dbsym.Format, out IsPointer);
-					// Kinds ordered after UserStructure in DataTypeKind, including Unknown from
-					// the default mapping case, leave the field's kind and visible type name
-					// unset; the address is still assigned.
-					if (Type <= DataTypeKind.UserStructure)
+					// Only the basic kinds, ordered before Unknown in DataTypeKind, set the
+					// field's kind and visible type name (a field takes no structure kind);
+					// structures and Unknown leave them unset; the address is still assigned.
+					if (Type < DataTypeKind.Unknown)
 					{
 						NewField.DataTypeKind = Type;
 						NewField.UserVisibleTypeName = dbsym.DataType;
@@ -1161,10 +1169,11 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 
 			bool IsPointer;
 			DataTypeKind BrickPrimitiveType = ConvertStep7TypeToBrickType(TheFutureSymbol.Format, out IsPointer);
-			// Only mapped kinds up to UserStructure that are not pointers become symbols; other
-			// symbols are skipped and still count as loaded, since the method always returns true.
+			// Only basic kinds (a symbol takes no structure kind) that are not pointers become
+			// symbols; other symbols are skipped and still count as loaded, since the method
+			// always returns true.
 			if ((BrickPrimitiveType != DataTypeKind.Unknown) && 
-				(BrickPrimitiveType <= DataTypeKind.UserStructure) &&			// other types are not primitive type
+				(BrickPrimitiveType < DataTypeKind.Unknown) &&			// other types are not primitive type
 				(IsPointer == false))	// do not handle pointer yet
 			{
 				try

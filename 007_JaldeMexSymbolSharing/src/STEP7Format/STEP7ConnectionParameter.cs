@@ -1,6 +1,5 @@
 namespace JaldeMex.SymbolSharing.STEP7Format
 {
-    using SymbolSharingEngine;
 
     internal class STEP7ConnectionParameter: ConnectionParameter
     {

@@ -2,7 +2,6 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 {
     using System.IO;
 
-    using SymbolSharingEngine;
 
     using Accon.Symbolik;
     

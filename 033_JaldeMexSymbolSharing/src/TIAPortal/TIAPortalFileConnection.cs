@@ -1,5 +1,5 @@
 using System;
-using Accon.AGLink;
+using Accon.AGLink.AGL4;
 using JaldeMex.SymbolSharing.Logging;
 using JaldeMex.SymbolSharing;
 using System.IO;

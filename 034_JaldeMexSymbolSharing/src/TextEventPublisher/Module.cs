@@ -6,7 +6,8 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using System.Xml;
 using JaldeMex.SymbolSharing.SDKHelpers;
-using JaldeMex.SymbolSharing.GenericEventInterface;
+// The connection event types named under GenericEventInterface are the engine's own: its connections' events take them.
+using GenericEventInterface = JaldeMex.SymbolSharing;
 
 namespace JaldeMex.SymbolSharing.TextEventPublisher
 {
@@ -397,6 +398,9 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
       _AssociatedLink.DataTypes.OnElementRemoving -= new DataTypesListEventHandler(DataTypeList_OnElementRemoving);
       _AssociatedLink.Symbols.OnElementAdded -= new SymbolListEventHandler(SymbolList_OnElementAdded);
       _AssociatedLink.Symbols.OnElementRemoving -= new SymbolListEventHandler(SymbolList_OnElementRemoving);
+      _AssociatedLink.OnSymbolsLinkSourceApplicativeStatusChanged -= new LinkEventHandler(WhenAssociatedLink_OnSymbolsLinkSourceApplicativeStatusChanged);
+      _AssociatedLink.OnNameChanged -= new LinkEventHandler(AssociatedLinkNameChanged);
+      _AssociatedLink.OnLinkInformationChanged -= new LinkEventHandler(AssociatedLinkLinkInformationChanged);
       if (_DisplayOutputForm != null) {
         _DisplayOutputForm._CanClose = true;
         _DisplayOutputForm.Close();
@@ -533,14 +537,17 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
     private void Group_OnCommentChanged(IItemCommonProperties TheItem)
     {
       _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
-      // Shared by symbol groups and data type groups, but it always clears the flag through the
-      // symbol list reset.
+      // Symbol groups only: a data types group's comment goes to DataTypesGroupOnCommentChanged.
       this._DisplayOutputForm.AddToDisplay(TheItem.ID + " Comment Modified :" + TheItem.Comment.ToString());
     }
 
     private void Group_OnOriginChanged(IItemCommonProperties TheItem)
     {
-      _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
+      // Shared by symbol groups and data types groups: each clears the flag through its own list.
+      if (TheItem is DataTypesGroup)
+        _AssociatedLink.ResetDataTypeListItemModifiedFlag(TheItem);
+      else
+        _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
       _DisplayOutputForm.AddToDisplay(TheItem.ID + " Origin Modified :" + TheItem.Origin.ToString());
     }
    
@@ -631,9 +638,9 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
         Tsbl.Signature = TheItem.GetHashCode();
 
       _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
-      SymbolTypeKind Kind = Tsbl.DataTypeKind;
+      DataTypeKind Kind = Tsbl.DataTypeKind;
       // Kind Should be Elementarys Only
-      if (Kind < SymbolTypeKind.SymbolComplexDataTypeBase) {
+      if (Kind <= DataTypeKind.ComplexDataType) {
         this._DisplayOutputForm.AddToDisplay(TheItem.ID + " SymbolTypeKind Modified : " + Tsbl.DataTypeKind.ToString() + " - " + (TheItem as Symbol).Signature);
       }
 
@@ -768,7 +775,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
           _DisplayOutputForm.AddToDisplay(TheItem.ID + " DataTypes Group Added (" + TheItem.Name + ") in " + ParentName);
         TheDataTypeGroup.OnNameChanged += new ItemCommonPropertiesEventHandler(DataTypesGroup_OnNameChanged);
         TheDataTypeGroup.OnParentGroupChanged += new DataTypesListItemEventHandler(DataTypesGroup_OnParentGroupChanged);
-        TheDataTypeGroup.OnCommentChanged += new ItemCommonPropertiesEventHandler(Group_OnCommentChanged);
+        TheDataTypeGroup.OnCommentChanged += new ItemCommonPropertiesEventHandler(DataTypesGroupOnCommentChanged);
         TheDataTypeGroup.OnOriginChanged += new ItemCommonPropertiesEventHandler(Group_OnOriginChanged);
         TheDataTypeGroup.DataTypes.OnElementAdded += new DataTypesListEventHandler(DataTypeList_OnElementAdded);
         TheDataTypeGroup.DataTypes.OnElementRemoving += new DataTypesListEventHandler(DataTypeList_OnElementRemoving);
@@ -804,7 +811,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
           _DisplayOutputForm.AddToDisplay(TheItem.ID + " DataTypes Group Removed (" + TheItem.Name + ")");
         TheDataTypeGroup.OnNameChanged -= new ItemCommonPropertiesEventHandler(DataTypesGroup_OnNameChanged);
         TheDataTypeGroup.OnParentGroupChanged -= new DataTypesListItemEventHandler(DataTypesGroup_OnParentGroupChanged);
-        TheDataTypeGroup.OnCommentChanged -= new ItemCommonPropertiesEventHandler(Group_OnCommentChanged);
+        TheDataTypeGroup.OnCommentChanged -= new ItemCommonPropertiesEventHandler(DataTypesGroupOnCommentChanged);
         TheDataTypeGroup.OnOriginChanged -= new ItemCommonPropertiesEventHandler(Group_OnOriginChanged);
         TheDataTypeGroup.DataTypes.OnElementAdded -= new DataTypesListEventHandler(DataTypeList_OnElementAdded);
         TheDataTypeGroup.DataTypes.OnElementRemoving -= new DataTypesListEventHandler(DataTypeList_OnElementRemoving);
@@ -1037,7 +1044,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void DataTypeBase_OnExternDataSizeChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " ExternDataSize Modified : " + (TheDataType as EnumerationDataType).ExternDataSize.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " ExternDataSize Modified : " + TheDataType.ExternDataSize.ToString());
     }
 
     /// <summary>
