@@ -1,4 +1,3 @@
-using JaldeMex.SymbolSharing.SymbolsFormat;
 
 namespace JaldeMex.SymbolSharing.TWDSFormat
 {

@@ -1,5 +1,4 @@
 using System;
-using JaldeMex.SymbolSharing.SymbolsFormat;
 using System.IO;
 
 namespace JaldeMex.SymbolSharing.TWDSFormat
@@ -10,7 +9,7 @@ namespace JaldeMex.SymbolSharing.TWDSFormat
 	public class TWDSFileConnection :SimpleFileConnection
 	{
 		//Standards
-		public TWDSFileConnection(SymbolsFormat.SymbolsFormatAccess WhishedAccess)
+		public TWDSFileConnection(SymbolsFormatAccess WhishedAccess)
 			: base(WhishedAccess)
 		{
 

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using JaldeMex.SymbolSharing.SymbolsFormat;
 
 namespace JaldeMex.SymbolSharing.TWDSFormat
 {

@@ -601,7 +601,14 @@ namespace JaldeMex.SymbolSharing.TWDSFormat
         {
             // Just prevent from protocol interception
             if (!Enumerable.SequenceEqual(Assembly.GetCallingAssembly().GetName().GetPublicKey(), ModuleSign.ExpectedSignatureKey)) return SubscribeResult.Fatal;
+            return ReadFromSource();
+        }
 
+        /// <summary>
+        /// Reads the file once the caller has passed the signature check
+        /// </summary>
+        internal SubscribeResult ReadFromSource()
+        {
             XmlDocument MyDoc = null;
             SubscribeResult Result = SubscribeResult.Fatal;
 
@@ -1036,7 +1043,14 @@ namespace JaldeMex.SymbolSharing.TWDSFormat
 
             // Just prevent from protocol interception
             if (!Enumerable.SequenceEqual(Assembly.GetCallingAssembly().GetName().GetPublicKey(), ModuleSign.ExpectedSignatureKey)) return SubscribeResult.Fatal;
+            return UpdateFromSource();
+        }
 
+        /// <summary>
+        /// Updates from the file once the caller has passed the signature check
+        /// </summary>
+        internal SubscribeResult UpdateFromSource()
+        {
             XmlDocument MyDoc = null;
             SubscribeResult Result = SubscribeResult.Fatal;
 
@@ -1305,14 +1319,15 @@ namespace JaldeMex.SymbolSharing.TWDSFormat
                 }
                 else
                 {
+                    MyExistingSymbol.HasBeenUpdated = true;
                     if (_IsNameDriven)
                     {
                         UpdateSimpleSymbol(TheFutureSymbol, MyExistingSymbol.TheSymbol);
                     }
                     else
                     {
-                        // If a symbol with this name already exist delete it
-                        if (this._AssociatedLink.Symbols.GetByName(TheFutureSymbol.SymbolName) is Symbol MyExitingSymbol)
+                        // If another symbol with this name already exist delete it
+                        if (this._AssociatedLink.Symbols.GetByName(TheFutureSymbol.SymbolName) is Symbol MyExitingSymbol && MyExitingSymbol != MyExistingSymbol.TheSymbol)
                         {
                             MyExitingSymbol.Dispose();
                         }
