@@ -39,9 +39,7 @@ namespace SymbolSharing.Modules1.Tests
         public T Open<T>(T module, string path, SymbolsFormatAccess access = SymbolsFormatAccess.Subscriber,
             string moduleParameters = "<Parameters/>") where T : IModuleExtension
         {
-            Format = new LinkFormat { FormatAccess = access };
-            typeof(LinkFormat).GetField("_ModuleParameters", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(Format, moduleParameters);
+            Format = NewFormat(access, moduleParameters);
             module.OnError += (m, code, info) => Errors.Add((code, info));
             module.Initialize(Format);
             Link = new InternalSymbolsLink(null, null, Format, false);
@@ -54,6 +52,15 @@ namespace SymbolSharing.Modules1.Tests
             Link.Connection = connection;
             Link.UpdateMode = SymbolsLinkUpdateMode.OnDemand;
             return module;
+        }
+
+        /// <summary>A link format as the module description gives it (access and ModuleParameters section).</summary>
+        public static LinkFormat NewFormat(SymbolsFormatAccess access, string moduleParameters = "<Parameters/>")
+        {
+            var format = new LinkFormat { FormatAccess = access };
+            typeof(LinkFormat).GetField("_ModuleParameters", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(format, moduleParameters);
+            return format;
         }
 
         /// <summary>The link's GetContent around the module's read behind its caller check.</summary>

@@ -81,7 +81,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
                 // When the element is present, its Value attribute must be present too. The
                 // comparison is exact and case-sensitive, so "True" or "1" both read as false.
                 XmlAttribute valueattribute = outputflatting.Attributes["Value"];
-                _FlatOutput = (valueattribute.Value == "true");
+                _FlatOutput = _PublishFlatStructure = (valueattribute.Value == "true");
             }
 
             outputflatting = TheSettings.DocumentElement["OutputComplexDataTypes"];
@@ -400,7 +400,6 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 				PublishMultiLanguageStringComment(GroupNode, TheGroup.Comment);
 
 				SaveDataTypeList(GroupNode, TheGroup.DataTypes, NamePrefix);
-				Owner.Add(GroupNode);
 			}
 		}
 
@@ -553,7 +552,6 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 				PublishMultiLanguageStringComment(GroupNode, TheGroup.Comment);
 
 				SaveSymbolList(GroupNode, TheGroup.Symbols, NamePrefix);
-				Owner.Add(GroupNode);
 			}
 		}
 
@@ -626,7 +624,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 
 				// The value is written only if the setting asks for it, an extension exists, the
 				// symbol does not manage sub-elements, and the extension supports values.
-				if (_OutputDataExtension && TheSymbol.ItemExtension != null && !TheSymbol.ManageSubElements && ((TheSymbol.ItemExtension.SupportedExtension & ItemExtensionSupport.Value) > 0))
+				if (_OutputDataExtension && TheSymbol.ItemExtension != null && !TheSymbol.ManageSubElements && ((TheSymbol.ItemExtension.SupportedExtension & IItemExtensionType.Value) > 0))
 				{
 					string TheDataExtension = TheSymbol.ItemExtension.ToSerializer(IItemExtensionType.ForSingleLineFormat);
 					
@@ -667,7 +665,6 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 			SymbolNode.Add(Owner.OwnerDocument.CreatesValue("ID", TheSubSymbol.ID));
 			SymbolNode.Add(Owner.OwnerDocument.CreatesValue("Name", NamePrefix + TheSubSymbol.Name));
 			
-			Owner.Add(SymbolNode);
 		}
 
 		public static void PublishUnit(JsonObjectList Owner, Unit TheUnit)
