@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml;
-using JaldeMex.CommonLibrary;
 
 namespace JaldeMex.SymbolSharing
 {

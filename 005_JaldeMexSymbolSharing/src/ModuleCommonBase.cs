@@ -472,12 +472,12 @@ namespace JaldeMex.SymbolSharing
                 Ko = _AssociatedLinkFormat.IsAssemblyIsThisFormat(mod);
             }
 
-            return ((mod == "mscorlib.dll") || (mod == "<In Memory Module>") || (mod == thisMod) || Ko);
+            return ((mod == typeof(object).Module.Name) || (mod == "<In Memory Module>") || (mod == thisMod) || Ko);
         }
 
         protected bool IsEngineException(Exception TheException)
         {
-            return (TheException.TargetSite.Module.Name == "SymbolSharingEngine.dll");
+            return (TheException.TargetSite.Module.Name == typeof(IModuleExtension).Module.Name);
         }
 
         protected void RaiseError(ErrorCodes TheError, string Info)

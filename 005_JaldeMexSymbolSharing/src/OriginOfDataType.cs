@@ -9,6 +9,7 @@ namespace JaldeMex.SymbolSharing
 		PreDefinedArray,
 		UserDefined,
 		ModuleDefined,
-		AddOnInstructionDefined
+		AddOnInstructionDefined,
+		Unknown
 	}
 }

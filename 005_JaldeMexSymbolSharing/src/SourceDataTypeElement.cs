@@ -1,4 +1,3 @@
-using JaldeMex.CommonLibrary;
 using System.Xml;
 
 namespace JaldeMex.SymbolSharing

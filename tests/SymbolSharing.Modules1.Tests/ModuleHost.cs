@@ -35,6 +35,13 @@ namespace SymbolSharing.Modules1.Tests
             return path;
         }
 
+        /// <summary>Makes the test folder the engine's module folder (where a module finds its definition files).</summary>
+        public void UseAsModuleFolder()
+        {
+            SymbolsSharingManager._AllowResetOfModuleFolder = true;
+            SymbolsSharingManager.ModuleFolder = Folder;
+        }
+
         /// <param name="moduleParameters">The ModuleParameters section the module description gives the format.</param>
         public T Open<T>(T module, string path, SymbolsFormatAccess access = SymbolsFormatAccess.Subscriber,
             string moduleParameters = "<Parameters/>") where T : IModuleExtension
@@ -54,12 +61,14 @@ namespace SymbolSharing.Modules1.Tests
             return module;
         }
 
-        /// <summary>A link format as the module description gives it (access and ModuleParameters section).</summary>
+        /// <summary>A link format as the module description gives it (access, manufacturer, ModuleParameters section).</summary>
         public static LinkFormat NewFormat(SymbolsFormatAccess access, string moduleParameters = "<Parameters/>")
         {
             var format = new LinkFormat { FormatAccess = access };
             typeof(LinkFormat).GetField("_ModuleParameters", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(format, moduleParameters);
+            typeof(LinkFormat).GetField("_Manufacturer", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(format, "Module maker");
             return format;
         }
 

@@ -1,4 +1,3 @@
-using JaldeMex.CommonLibrary;
 using System;
 using System.Xml;
 using System.Xml.Schema;

@@ -1,4 +1,3 @@
-using JaldeMex.CommonLibrary;
 
 namespace JaldeMex.SymbolSharing.L5XFormat
 {

@@ -1,4 +1,3 @@
-using JaldeMex.CommonLibrary;
 using System.IO;
 
 namespace JaldeMex.SymbolSharing.L5XFormat

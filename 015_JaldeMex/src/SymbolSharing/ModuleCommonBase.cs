@@ -252,7 +252,7 @@ namespace JaldeMex .SymbolSharing
 
 		protected bool IsInternalException(Exception TheException )
 		{
-			// An exception counts as internal when its throwing method lives in mscorlib, in a
+			// An exception counts as internal when its throwing method lives in the core library, in a
 			// dynamically emitted module, in this assembly, or in an assembly that the associated
 			// link format claims as its own.
 			bool IsOperationFromAnExtension = false ;
@@ -265,14 +265,13 @@ namespace JaldeMex .SymbolSharing
 			}
 
 			// If there is no link format, only the first three module names can make this true.
-			return (AssemblyName == "mscorlib.dll" || AssemblyName == "<In Memory Module>" || AssemblyName == myassemblyname) || IsOperationFromAnExtension;
+			return (AssemblyName == typeof(object).Module.Name || AssemblyName == "<In Memory Module>" || AssemblyName == myassemblyname) || IsOperationFromAnExtension;
 		}
 
 		protected bool IsEngineException(Exception TheException )
 		{
-			// This compares only the module name of the throwing method, so an engine module
-			// loaded under another file name is not recognised.
-			return (TheException.TargetSite.Module.Name  == "SymbolSharingEngine.dll");
+			// This compares only the module name of the throwing method with the engine's.
+			return (TheException.TargetSite.Module.Name  == typeof(IModuleExtension).Module.Name);
 		}
 
 		/// <summary>
