@@ -1714,8 +1714,8 @@ namespace JaldeMex.SymbolSharing.EVBERENPacDrive
                 ExistingSymbolListItem AnExistingSymbol;
                 // Symbols with no existing match by key are loaded as new. Matched ones are
                 // updated in place.
-                if (!_ExistingSymbols.TryGetValue(FSymbol.ResolvingKey, out AnExistingSymbol)) LoadASymbol(FSymbol.TheSymbolDefinition);
-                else UpdateASymbol(FSymbol.TheSymbolDefinition, AnExistingSymbol);
+                if (!_ExistingSymbols.TryGetValue(FSymbol.ResolvingKey, out AnExistingSymbol)) LoadASymbol((XmlNode) FSymbol.TheSymbolDefinition);
+                else UpdateASymbol((XmlNode) FSymbol.TheSymbolDefinition, AnExistingSymbol);
             }
 
             return true;
