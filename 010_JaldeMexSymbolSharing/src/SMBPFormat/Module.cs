@@ -5,7 +5,6 @@ using System.Xml;
 using System.Collections.Generic;
 using JaldeMex.SymbolSharing.Logging;
 using JaldeMex.SymbolSharing.Utility;
-using JaldeMex.SymbolSharing.Units;
 
 namespace JaldeMex.SymbolSharing.SMBPFormat
 {
@@ -2990,7 +2989,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     case "2":
                         if (TheItem.Unit == null)
                         {
-                            TheItem.Unit = new Units.Unit();
+                            TheItem.Unit = new Unit();
                         }
                         TheItem.Unit.Value = "V";
                         TheItem.Unit.UnitScaling = 0;
@@ -2999,7 +2998,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     case "3":
                         if (TheItem.Unit == null)
                         {
-                            TheItem.Unit = new Units.Unit();
+                            TheItem.Unit = new Unit();
                         }
                         TheItem.Unit.Value = "A";
                         TheItem.Unit.UnitScaling = -3;
@@ -3010,7 +3009,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     case "17":
                         if (TheItem.Unit == null)
                         {
-                            TheItem.Unit = new Units.Unit();
+                            TheItem.Unit = new Unit();
                         }
                         switch (RawMeasure)
                         {
@@ -3028,7 +3027,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     case "84":
                         if (TheItem.Unit == null)
                         {
-                            TheItem.Unit = new Units.Unit();
+                            TheItem.Unit = new Unit();
                         }
                         TheItem.Unit.Value = "Ohm";
                         break;
@@ -4347,9 +4346,8 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     TheExistingSymbol.TheSymbol.ValueModificationRate.TimeBase = _IOScanDefaultTime;
                     break;
                 case ValueModificationRateType.Undefined:
-                case ValueModificationRateType.MediumTermNormal:
-                    // Undefined and medium-term rates get a time base of 0; static rates keep
-                    // their previous time base.
+                    // Undefined rates get a time base of 0 (medium-term rates share the short-term
+                    // normal value in the engine); static rates keep their previous time base.
                     TheExistingSymbol.TheSymbol.ValueModificationRate.TimeBase = 0;
                     break;
             }
