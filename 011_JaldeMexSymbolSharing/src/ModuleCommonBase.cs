@@ -717,7 +717,14 @@ namespace JaldeMex.SymbolSharing
 			// key byte for byte. Any other caller gets Failed before any file is touched.
 			if (!Assembly.GetCallingAssembly().GetName().GetPublicKey().SequenceEqual(ModuleSign.ExpectedSignatureKey))
 				return SubscribeResult.Failed;
+			return ReadFromSource();
+		}
 
+		/// <summary>
+		/// Reads the source once the caller has passed the signature check.
+		/// </summary>
+		internal SubscribeResult ReadFromSource()
+		{
 			SubscribeResult SubscribeState = SubscribeResult.Failed;
 
 			// Important
@@ -862,7 +869,14 @@ namespace JaldeMex.SymbolSharing
 			// file opened.
 			if (!Assembly.GetCallingAssembly().GetName().GetPublicKey().SequenceEqual(ModuleSign.ExpectedSignatureKey))
 				return PublishResult.Failed;
+			return PublishToConnection(WithConnection);
+		}
 
+		/// <summary>
+		/// Publishes once the caller has passed the signature check.
+		/// </summary>
+		internal PublishResult PublishToConnection(IConnectionTo WithConnection)
+		{
 			bool PublishResultSuccess = false;
 			Stream DestinationDocument = null;
 
@@ -977,7 +991,14 @@ namespace JaldeMex.SymbolSharing
 			// Same caller-key gate as Read and Publish.
 			if (!Assembly.GetCallingAssembly().GetName().GetPublicKey().SequenceEqual(ModuleSign.ExpectedSignatureKey))
 				return SubscribeResult.Failed;
+			return UpdateFromSource();
+		}
 
+		/// <summary>
+		/// Updates from the source once the caller has passed the signature check.
+		/// </summary>
+		internal SubscribeResult UpdateFromSource()
+		{
 			SubscribeResult UpdateState = SubscribeResult.Failed;
 			dynamic TheSourceDocument = null;
 
@@ -1187,7 +1208,7 @@ namespace JaldeMex.SymbolSharing
             // dynamically emitted module, in this module's own assembly, or in an assembly the
             // link format claims. Read, Update and Publish treat any other origin as user code and
             // wrap it in a UserCodeException.
-            return ((ErroredModule == "mscorlib.dll") || (ErroredModule == "<In Memory Module>") || (ErroredModule == CurrentlyExecutingModuleName) || LinkFormatException);
+            return ((ErroredModule == typeof(object).Module.Name) || (ErroredModule == "<In Memory Module>") || (ErroredModule == CurrentlyExecutingModuleName) || LinkFormatException);
         }
 
         /// <summary>
@@ -1198,8 +1219,8 @@ namespace JaldeMex.SymbolSharing
         protected bool IsEngineException(Exception TheException)
         {
             string ErroredModule = TheException.TargetSite.Module.Name;
-            // The module name is compared exactly, including case.
-            return ErroredModule == "SymbolSharingEngine.dll";
+            // The module name is compared exactly, including case, with the engine's.
+            return ErroredModule == typeof(IModuleExtension).Module.Name;
         }
 
 		/// <summary>

@@ -905,7 +905,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
 
         /// <summary>
         /// External size in bytes of a single element of a basic kind; 0 for kinds not listed.
-        /// String bytes are StringLength / 2 here, while IsoString uses the full length.
+        /// String bytes are StringLength / 2 here (the engine gives IsoString the same kind as String).
         /// </summary>
         private int GetExternDataSizeForType(DataTypeKind ForDataTypeKind, int StringLength)
         {
@@ -936,7 +936,6 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                     break;
 
                 // 16 bits Integer
-                case DataTypeKind.Int:
                 case DataTypeKind.WordUint:
                     res = 2;
                     break;
@@ -971,11 +970,6 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                 // string
                 case DataTypeKind.String:
                     res = StringLength / 2;
-                    break;
-
-                // Iso String
-                case DataTypeKind.IsoString:
-                    res = StringLength;
                     break;
 
                 // Date
