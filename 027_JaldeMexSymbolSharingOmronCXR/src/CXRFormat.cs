@@ -165,7 +165,7 @@ namespace JaldeMex.SymbolSharing.OmronCXR
 			// Array elements of string kind take the default string length from the type map,
 			// since the declaration carries no length.
 			if (baseKind == DataTypeKind.String)
-				result.StringLength = Convert.ToInt32(_TypeKindMap[CsvSymbolKind.String].DefaultValue);
+				result.StringLength = Convert.ToInt32(_TypeKindMap[DataTypeKind.String].DefaultValue);
 
 			result.UserVisibleTypeName = ForTypeName;
 
@@ -280,7 +280,7 @@ namespace JaldeMex.SymbolSharing.OmronCXR
 					TheSymbol.StringLength = 1986;
 				}
 				if (TheSymbol.StringLength == 0)
-					TheSymbol.StringLength = Convert.ToInt32(_TypeKindMap[CsvSymbolKind.String].DefaultValue);
+					TheSymbol.StringLength = Convert.ToInt32(_TypeKindMap[DataTypeKind.String].DefaultValue);
 			}
 
 			// Unlocated symbole, meaning full path memory declaration
