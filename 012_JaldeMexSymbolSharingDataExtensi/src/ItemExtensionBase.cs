@@ -1,9 +1,11 @@
 using System;
-using Symbol = JaldeMex.SymbolSharing;
 using System.Xml;
 
 namespace JaldeMex.SymbolSharing.DataExtension
 {
+    // Inside the namespace, so the alias comes before the engine's Symbol class.
+    using Symbol = JaldeMex.SymbolSharing;
+
     /// <summary>
     /// This class is a basic implementation of <see cref="JaldeMex.SymbolSharing.DataExtension.IItemExtension"/> for <see cref="JaldeMex.SymbolSharing.IItemCommonProperties"/> 
     /// </summary>

@@ -195,9 +195,9 @@ namespace JaldeMex.SymbolSharing.DataExtension
 				SymbolBase sym = Owner as SymbolBase;
 				if (sym != null)
 				{
-					// Kinds ordered before struct_ are converted to a typed value; struct and
+					// Kinds ordered before the complex kinds are converted to a typed value; struct and
 					// string kinds keep the full serialized text, quality part included.
-					if (sym.DataTypeKind < SymbolDataTypeKind.struct_)
+					if (sym.DataTypeKind < DataTypeKind.ComplexDataType)
 					{
 						try
 						{
@@ -243,7 +243,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
 					SymbolBase sym = Owner as SymbolBase;
 					if (sym != null)
 					{
-						if (sym.DataTypeKind < SymbolDataTypeKind.struct_)
+						if (sym.DataTypeKind < DataTypeKind.ComplexDataType)
 						{
 							try
 							{

@@ -774,7 +774,7 @@ namespace JaldeMex.SymbolSharing.SUS
                     LinkGroup = ForcedGroupBelonging;
 
                 _ExceptionLocation = "RestoreSymbolsLink.FindExistingLink";
-                IInternalSymbolsLink existingLink = ListOfLinkInTheEngine.GetLinkAssociatedWithID(IDRef);
+                IInternalSymbolsLink existingLink = (IInternalSymbolsLink)ListOfLinkInTheEngine.GetLinkAssociatedWithID(IDRef);
                 // A link whose ID is already in the engine is restored under a free ID; the new ID
                 // is also used below to find its symbol content in the dump.
                 if (existingLink != null)

@@ -664,7 +664,7 @@ namespace JaldeMex.SymbolSharing.SUS
 
                 switch (DataKind)
                 {
-                    case DataTypeKind.ComplexDataType:
+                    case DataTypeKind.ArrayDataType:
                         {
                             XmlNode TheData = TheTypeNode["ArrayDataType"];
                             string AddedName = null;

@@ -971,7 +971,7 @@ namespace JaldeMex.SymbolSharing.SUS
             
             if( _PublishContainerProperties )
             {
-                Logging.EngineContentDump.SaveLinkInfoAsContainerProperties(Owner, TheLink, String.Empty);
+                EngineContentDump.SaveLinkInfoAsContainerProperties(Owner, TheLink, String.Empty);
             }
             
             XmlNode TheContainer = Owner.OwnerDocument.CreateElement("SymbolContainer");

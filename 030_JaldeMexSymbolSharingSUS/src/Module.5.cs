@@ -8,9 +8,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using System.Xml.XPath;
 using System.Xml.Xsl;
-using JaldeMex.CEX.CommonFacilities;
-using JaldeMex.SymbolBrowserDev.ManagedToolBase;
-using JaldeMex.Interfaces.Messaging;
 using JaldeMex.SymbolSharing.Logging;
 using JaldeMex.SymbolSharing.Utility;
 

@@ -3,11 +3,7 @@ using System.Collections;
 using System.Xml;
 using System.Collections.Generic;
 using System.Security.Cryptography.Xml;
-using JaldeMex.SymbolSharing.BasicTypes;
 using JaldeMex.SymbolSharing.Utility;
-using JaldeMex.SymbolSharing.Exchange;
-using JaldeMex.SymbolSharing.Visual;
-using JaldeMex.SymbolSharing.JsonSerialization.DataExchange;
 using System.Diagnostics;
 using System.Linq;
 

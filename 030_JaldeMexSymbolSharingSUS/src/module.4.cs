@@ -7,8 +7,6 @@ namespace JaldeMex.SymbolSharing.SUS
     
     using JaldeMex.SymbolSharing.Logging;
     using JaldeMex.SymbolSharing.Utility;
-    using JaldeMex.SymbolSharing.Extensions;
-    using JaldeMex.SymbolSharing.Module;
 
 
     ///<summary> The module component is the base managment of a SUS file. It manages all the exported information and their tree structure.
@@ -89,7 +87,7 @@ namespace JaldeMex.SymbolSharing.SUS
             {
                 AddAttribute(XGroup, "Origin", TheGroup.Origin.ToString());
             }
-            this.PublishMultiLanguageStringComment(XGroup, TheGroup.Comment);
+            PublishMultiLanguageStringComment(XGroup, TheGroup.Comment);
             this.SaveSymbolList(XGroup, TheGroup.Symbols);
             PublishItemExtension(XGroup, TheGroup, this);
             // End
@@ -148,7 +146,7 @@ namespace JaldeMex.SymbolSharing.SUS
                     // definition.
                     if (TheSymbol.Unit != TheSymbol.AttachedType.Unit)
                     {
-                        this.PublishUnit(xSymbol, TheSymbol.Unit);
+                        PublishUnit(xSymbol, TheSymbol.Unit);
                     }
                 }
                 else
@@ -157,7 +155,7 @@ namespace JaldeMex.SymbolSharing.SUS
                     {
                         AddAttribute(xSymbol, "Access", TheSymbol.Access.ToString());
                     }
-                    this.PublishUnit(xSymbol, TheSymbol.Unit);
+                    PublishUnit(xSymbol, TheSymbol.Unit);
                 }
                 // Mandatory YES
                 AddAttribute(xSymbol, "Synchronous", TheSymbol.Synchronous.ToString().ToLower());
@@ -173,20 +171,20 @@ namespace JaldeMex.SymbolSharing.SUS
                     AddAttribute(xSymbol, "Signature", TheSymbol.Signature.ToString());
                 }
                 // Mandatory NO
-                this.PublishMultiLanguageStringComment(xSymbol, TheSymbol.Comment);
+                PublishMultiLanguageStringComment(xSymbol, TheSymbol.Comment);
                 if (TheSymbol.Address != null)
                 {
-                    this.PublishSymbolAddress(xSymbol, TheSymbol.Address);
+                    PublishSymbolAddress(xSymbol, TheSymbol.Address);
                 }
                 if (TheSymbol.RangeDefinition != null)
                 {
-                    this.PublishRangeDefinition(xSymbol, TheSymbol.RangeDefinition);
+                    PublishRangeDefinition(xSymbol, TheSymbol.RangeDefinition);
                 }
                 // Bit ranges apply only to Bit and Byte kinds. Even for those kinds,
                 // PublishBitsManagement writes nothing when BitsDefinition is null.
                 if (((TheSymbol.DataTypeKind == DataTypeKind.Bit) || (TheSymbol.DataTypeKind == DataTypeKind.Byte)))
                 {
-                    this.PublishBitsManagement(xSymbol, TheSymbol.BitsDefinition);
+                    PublishBitsManagement(xSymbol, TheSymbol.BitsDefinition);
                 }
                 if ((TheSymbol.DataTypeKind == DataTypeKind.StringPrintable) || (TheSymbol.DataTypeKind == DataTypeKind.StringCharacters))
                 {
@@ -242,22 +240,22 @@ namespace JaldeMex.SymbolSharing.SUS
                 {
                     AddAttribute(NewSubSymbol, "Access", TheSubSymbol.Access.ToString());
                 }
-                this.PublishUnit(NewSubSymbol, TheSubSymbol.Unit);
+                PublishUnit(NewSubSymbol, TheSubSymbol.Unit);
             }
 
             // Comment and range are written only when overridden locally. Otherwise they come from
             // the type.
             if (TheSubSymbol.AsLocalComment)
             {
-                this.PublishMultiLanguageStringComment(NewSubSymbol, TheSubSymbol.Comment);
+                PublishMultiLanguageStringComment(NewSubSymbol, TheSubSymbol.Comment);
             }
             if (TheSubSymbol.Address != null)
             {
-                this.PublishSymbolAddress(NewSubSymbol, TheSubSymbol.Address);
+                PublishSymbolAddress(NewSubSymbol, TheSubSymbol.Address);
             }
             if (TheSubSymbol.AsLocalRangeDefinition)
             {
-                this.PublishRangeDefinition(NewSubSymbol, TheSubSymbol.RangeDefinition);
+                PublishRangeDefinition(NewSubSymbol, TheSubSymbol.RangeDefinition);
             }
 
             if ((TheSubSymbol.DataTypeKind == DataTypeKind.StringPrintable) || (TheSubSymbol.DataTypeKind == DataTypeKind.StringCharacters))
@@ -286,7 +284,7 @@ namespace JaldeMex.SymbolSharing.SUS
         }
         #endregion
         #region -- Datatype --
-        private void SaveDataTypeList(XmlNode Owner, JaldeMex.SymbolSharing.SUS.DataTypeList TheList)
+        private void SaveDataTypeList(XmlNode Owner, JaldeMex.SymbolSharing.DataTypeList TheList)
         {
             foreach (DataTypeListItem Item in TheList)
             {
@@ -307,7 +305,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 AddAttribute(NewType, "ID", TheItem.ID);
                 AddAttribute(NewType, "Name", TheItem.Name);
                 // Mandatory NO
-                this.PublishMultiLanguageStringComment(NewType, TheItem.Comment);
+                PublishMultiLanguageStringComment(NewType, TheItem.Comment);
                 // Specific process
                 DataTypeBase TheType = TheItem as DataTypeBase;
                 AddAttribute(NewType, "DataTypeKind", TheType.Kind.ToString()); // Always Mandatory
@@ -417,11 +415,11 @@ namespace JaldeMex.SymbolSharing.SUS
                 }
             }
             // Mandatory NO
-            this.PublishUnit(NewArray, TheType.Unit);
+            PublishUnit(NewArray, TheType.Unit);
             // Mandatory NO
             if (((TheType.DataTypeKind == DataTypeKind.Bit) || (TheType.DataTypeKind == DataTypeKind.Byte)))
             {
-                this.PublishBitsManagement(NewArray, TheType.BitsDefinition);
+                PublishBitsManagement(NewArray, TheType.BitsDefinition);
             }
             // Mandatory NO - Only if DataTypeKind == DataTypeKind.StringPrintable || DataTypeKind == DataTypeKind.StringCharacters
             if (TheType.DataTypeKind == DataTypeKind.StringPrintable || TheType.DataTypeKind == DataTypeKind.StringCharacters)
@@ -473,7 +471,7 @@ namespace JaldeMex.SymbolSharing.SUS
             }
             if (TheType.BaseOfType == DataTypeKind.Bit || TheType.BaseOfType == DataTypeKind.Byte)
             {
-                this.PublishBitsManagement(NewEnumeration, TheType.BitsDefinition);
+                PublishBitsManagement(NewEnumeration, TheType.BitsDefinition);
             }
             SaveEnumerationValues(NewEnumeration, TheType.Values);
             // End
