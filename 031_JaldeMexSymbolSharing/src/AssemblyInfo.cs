@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 // General Information about an assembly is controlled through the following
@@ -26,3 +27,6 @@ using System.Runtime.InteropServices;
 //
 [assembly: AssemblyVersion("2.1.0.0")]
 [assembly: AssemblyFileVersion("2.1.0.0")]
+
+// The tests reach what Read and Publish do behind their caller check.
+[assembly: InternalsVisibleTo("SymbolSharing.Modules2.Tests")]

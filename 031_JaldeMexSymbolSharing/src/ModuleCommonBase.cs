@@ -525,6 +525,14 @@ namespace JaldeMex.SymbolSharing
 			{
 				return SubscribeResult.Aborted;
 			}
+			return ReadContent();
+		}
+
+		/// <summary>
+		/// What Read does once its caller is accepted.
+		/// </summary>
+		internal SubscribeResult ReadContent()
+		{
 
 			SubscribeResult Result = SubscribeResult.Aborted;
 
@@ -642,6 +650,14 @@ namespace JaldeMex.SymbolSharing
 			{
 				return PublishResult.WriteError;
 			}
+			return PublishContent(WithLinkFormat, WithConnection);
+		}
+
+		/// <summary>
+		/// What Publish does once its caller is accepted.
+		/// </summary>
+		internal PublishResult PublishContent(LinkFormat WithLinkFormat, IConnectionTo WithConnection)
+		{
 
 			var Result = false;
 

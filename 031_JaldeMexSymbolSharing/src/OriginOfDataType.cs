@@ -9,6 +9,8 @@ namespace JaldeMex.SymbolSharing
         PreDefinedArray,
         UserDefined,
         ModuleDefined,
-        AddOnInstructionDefined
+        AddOnInstructionDefined,
+        // No origin given.
+        Undefined
     }
 }

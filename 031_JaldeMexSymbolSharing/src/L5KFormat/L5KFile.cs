@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using JaldeMex.SymbolSharing;
 using System.Collections.Generic;
-using JaldeMex.SymbolSharing.CommsCore.Persistency;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Linq;
@@ -55,8 +54,8 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         private Section _CurrentSection = null;
         private bool _IsNewSection = false;
         /// <summary>
-        /// Running character offset into Text; each line counts its length plus 2 for CR LF, so
-        /// Text must be built with AppendLine on a CRLF platform for offsets to match.
+        /// Running character offset into Text; each line counts its length plus 2 for the CR LF
+        /// that ends it in Text.
         /// </summary>
         private int _TotalLength = 0; // total length of all parsed object to be later associated to their owner Module
         private Dictionary<string, XmlNode> _AvailableModuleList;
@@ -178,7 +177,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 AddLine(end);
             }
 
-            Text.AppendLine(TheLine);
+            Text.Append(TheLine).Append("\r\n");
 
             SectionType sectionType = IsEndSection(TheLine);
             // The END_ line closes the current section, or, when it matches the parent type,

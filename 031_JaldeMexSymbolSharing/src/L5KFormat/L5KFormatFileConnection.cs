@@ -1,6 +1,5 @@
 using System;
 using JaldeMex.SymbolSharing;
-using JaldeMex.SymbolSharing.CommsCore.Persistency;
 
 namespace JaldeMex.SymbolSharing.L5KFormat
 {

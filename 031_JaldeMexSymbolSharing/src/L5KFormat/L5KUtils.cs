@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using JaldeMex.SymbolSharing;
 using System.Collections.Generic;
-using JaldeMex.SymbolSharing.CommsCore.Persistency;
 
 namespace JaldeMex.SymbolSharing.L5KFormat
 {

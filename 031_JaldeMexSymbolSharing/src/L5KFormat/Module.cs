@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using JaldeMex.SymbolSharing.Exchange;
 using JaldeMex.SymbolSharing.Utility;
 using JaldeMex.SymbolSharing.Logging;
 using System.Xml;
@@ -15,7 +14,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
     /// them, then collect and load the symbols. Several fields set in one step are read in a later
     /// one, so keep that order when changing any step.
     /// </summary>
-    public class Module : JaldeMex.SymbolSharing.Exchange.ModuleCommonBase
+    public class Module : JaldeMex.SymbolSharing.ModuleCommonBase
     {
         /// <summary>
         /// Maps a software version string to the predefined data type file for that version. The
@@ -223,17 +222,17 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         /// </summary>
         static internal AccessMode UserAccessToAccessMode(string FenlevioAccess)
         {
-            AccessMode _Mode = Exchange.AccessMode.NoAccess;
+            AccessMode _Mode = AccessMode.NoAccess;
             switch (FenlevioAccess)
             {
                 case "None":
-                    _Mode = Exchange.AccessMode.WriteOnly;
+                    _Mode = AccessMode.WriteOnly;
                     break;
                 case "Read Only":
-                    _Mode = Exchange.AccessMode.ReadOnly;
+                    _Mode = AccessMode.ReadOnly;
                     break;
                 case "Read/Write":
-                    _Mode = Exchange.AccessMode.ReadWrite;
+                    _Mode = AccessMode.ReadWrite;
                     break;
             }
             return _Mode;
@@ -248,15 +247,14 @@ namespace JaldeMex.SymbolSharing.L5KFormat
             string _UserAccess = "";
             switch (AccessMode)
             {
-                case Exchange.AccessMode.WriteOnly:
+                case AccessMode.WriteOnly:
                     _UserAccess = "None";
                     break;
-                case Exchange.AccessMode.ReadOnly:
+                case AccessMode.ReadOnly:
                     _UserAccess = "Read Only";
                     break;
                 case AccessMode.NoAccess:
                 case AccessMode.ReadWrite:
-                case AccessMode.FullAccess:
                     _UserAccess = "Read/Write";
                     break;
             }
