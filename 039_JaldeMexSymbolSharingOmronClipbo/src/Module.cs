@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using JaldeMex.SymbolSharing.Utility;
-using JaldeMex.SymbolSharing.ExchangeContent;
 using JaldeMex.SymbolSharing.CsvBasicFormat;
 using JaldeMex.SymbolSharing.Logging;
 

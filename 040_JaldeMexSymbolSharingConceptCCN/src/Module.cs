@@ -379,7 +379,6 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 {
                     switch (FieldTypeKind)
                     {
-                        case DataTypeKind.dt_DerivedFromString:
                         case DataTypeKind.dt_String:
                             NewField.DataTypeKind = FieldTypeKind;
                             if (_TypeKindMap.StringLengthInType)
@@ -746,7 +745,6 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                     {
                         switch (FieldTypeKind)
                         {
-                            case DataTypeKind.dt_DerivedFromString:
                             case DataTypeKind.dt_String:
                                 FieldToManage.DataTypeKind = FieldTypeKind;
                                 if (_TypeKindMap.StringLengthInType)
@@ -1047,7 +1045,6 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 case DataTypeKind.dt_Bool:
                     Result = 1;
                     break;
-                case DataTypeKind.dt_Tbit:
                 case DataTypeKind.dt_Timer:
                     Result = 2;
                     break;
@@ -1079,11 +1076,6 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 case DataTypeKind.dt_LongFloat:
                     Result = 8;
                     break;
-                case DataTypeKind.dt_DerivedFromString:
-                    // A derived string takes half of its length. For a length of 10, the size is
-                    // 5.
-                    Result = StringLength / 2;
-                    break;
                 case DataTypeKind.dt_String:
                     Result = StringLength;
                     break;
@@ -1093,13 +1085,7 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 case DataTypeKind.dt_Word0_63:
                     Result = 2;
                     break;	// NOT SAFE notion for real type just an idea for the time
-                case DataTypeKind.dt_Time:
-                    Result = 2;
-                    break;
                 case DataTypeKind.dt_Date:
-                    Result = 2;
-                    break;
-                case DataTypeKind.dt_DataTypeBlock:
                     Result = 2;
                     break;
                 // Kinds not listed here have size 0.

@@ -262,14 +262,13 @@ namespace JaldeMex .SymbolSharing
 			}
 
 			// If there is no link format, only the first three module names can make this true.
-			return (AssemblyName == "mscorlib.dll" || AssemblyName == "<In Memory Module>" || AssemblyName == myassemblyname) || IsOperationFromAnExtension;
+			return (AssemblyName == typeof(object).Module.Name || AssemblyName == "<In Memory Module>" || AssemblyName == myassemblyname) || IsOperationFromAnExtension;
 		}
 
 		protected bool IsEngineException(Exception TheException )
 		{
-			// This compares only the module name of the throwing method, so an engine module
-			// loaded under another file name is not recognised.
-			return (TheException.TargetSite.Module.Name  == "SymbolSharingEngine.dll");
+			// This compares only the module name of the throwing method with the engine's.
+			return (TheException.TargetSite.Module.Name  == typeof(SymbolsSharingManager).Module.Name);
 		}
 
 		/// <summary>
@@ -451,6 +450,14 @@ namespace JaldeMex .SymbolSharing
 			if (!Assembly.GetCallingAssembly().GetName().GetPublicKey().SequenceEqual(ModuleSign.ExpectedSignatureKey)) {
 				return SubscribeResult.OnErrorCanceled;
 			}
+			return ReadContent();
+		}
+
+		/// <summary>
+		/// What Read does once its caller is accepted.
+		/// </summary>
+		internal SubscribeResult ReadContent()
+		{
 			
 			SubscribeResult TheResult = SubscribeResult.OnErrorCanceled;
 			
@@ -531,6 +538,14 @@ namespace JaldeMex .SymbolSharing
 			if (!Assembly.GetCallingAssembly().GetName().GetPublicKey().SequenceEqual(ModuleSign.ExpectedSignatureKey)) {
 				return PublishResult.NotPublished;
 			}
+			return PublishContent(WithLinkFormat, WithConnection);
+		}
+
+		/// <summary>
+		/// What Publish does once its caller is accepted.
+		/// </summary>
+		internal PublishResult PublishContent(LinkFormat WithLinkFormat, IConnectionTo WithConnection)
+		{
 			bool IsPublished = false;
 			Stream DestinationStream = null;
 			// The error message uses WithConnection.IdentifierName, so this path expects a

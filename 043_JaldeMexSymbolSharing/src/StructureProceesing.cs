@@ -147,7 +147,9 @@ namespace JaldeMex.SymbolSharing
         /// </summary>
         public uint Order;
         public Field ExistingField;
-        public Object FutureFieldInfo;
+        // The modules derived from this one (OmronClipboard, ConceptCCN) keep their own field description here and
+        // read its members.
+        public dynamic FutureFieldInfo;
 
         /// <summary>
         /// For Sorting in a List<> when set field order by order number

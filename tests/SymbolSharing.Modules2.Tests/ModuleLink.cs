@@ -22,9 +22,11 @@ namespace SymbolSharing.Modules2.Tests
         {
             Module = TheModule;
             Format = new LinkFormat { FormatAccess = Access };
-            // The module parameters the engine reads from the module description.
-            typeof(LinkFormat).GetField("_ModuleParameters", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(Format, ModuleParameters);
+            // What the engine reads from the module description: the module parameters, the manufacturer and the
+            // module's file.
+            SetDescription("_ModuleParameters", ModuleParameters);
+            SetDescription("_Manufacturer", "Maker");
+            SetDescription("_DllName", TheModule.GetType().Assembly.ManifestModule.Name);
             Module.Initialize(Format);
             Link = new InternalSymbolsLink(null, null, Format, InternalSource);
             Link.AssociatedModule = Module;
@@ -37,6 +39,9 @@ namespace SymbolSharing.Modules2.Tests
             Link.Connection = connection;
             Link.UpdateMode = SymbolsLinkUpdateMode.OnDemand;
         }
+
+        private void SetDescription(string Field, string Value) =>
+            typeof(LinkFormat).GetField(Field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Format, Value);
 
         /// <summary>
         /// Reads the file as GetContent does, with the module's own read in place of IModuleExtension.Read.

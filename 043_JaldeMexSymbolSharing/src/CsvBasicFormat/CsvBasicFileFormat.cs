@@ -104,7 +104,8 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                     break;
 
                 case CVSFileEncoding.SHIFT_JS:
-                    // Code page 932 is the Windows Shift-JIS code page.
+                    // Code page 932 is the Windows Shift-JIS code page; .NET has it from the code pages provider.
+                    System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
                     Encoding = System.Text.Encoding.GetEncoding(932);
                     break;
             }

@@ -376,8 +376,8 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
         {
             bool RetVal = true;
 
-            // NoResolutionDriven always fails, whatever columns are configured.
-            if (_ResolutionDrivenType == ResolutionDrivenType.NoResolutionDriven)
+            // NotSupported always fails, whatever columns are configured.
+            if (_ResolutionDrivenType == ResolutionDrivenType.NotSupported)
                 return false;
 
             if ((_ReadStrategy.ReadName) == false)
@@ -401,7 +401,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
             if (_ResolutionDrivenType == ResolutionDrivenType.NameDriven)
                 RetVal &= (_ReadStrategy.ReadName || (_TypeKindMap.NameFromAddress && _ReadStrategy.ReadAddress));
             //Should have some resolution driven way
-            RetVal &= (_ResolutionDrivenType != ResolutionDrivenType.NoResolutionDriven);
+            RetVal &= (_ResolutionDrivenType != ResolutionDrivenType.NotSupported);
             // A global type column overrides the separate type-kind and attached-type columns;
             // clearing them here makes import ignore those columns.
             if (_ReadStrategy.ReadGlobalType)
@@ -589,7 +589,6 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                 {
                     case DataTypeKind.UserDefinedData:
                     case DataTypeKind.UserDefinedAlias:
-                    case DataTypeKind.UserDefinedStructure:
                         break;
                     case DataTypeKind.String:
                     case DataTypeKind.Unicode:
@@ -692,7 +691,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
             if (_ReadStrategy.ReadComment)
             {
                 string TheComment = FromCsvSymbol.Items[_ReadStrategy.CommentColumn];
-                if (TheComment != string.Empty)
+                if (!string.IsNullOrEmpty(TheComment))
                 {
                     RetSymbol.Comment.AddString(TheComment, _Language);
                 }
@@ -1181,7 +1180,6 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                 {
                     case DataTypeKind.UserDefinedData:
                     case DataTypeKind.UserDefinedAlias:
-                    case DataTypeKind.UserDefinedStructure:
                         break;
                     case DataTypeKind.String:
                     case DataTypeKind.Unicode:
