@@ -112,7 +112,7 @@ namespace JaldeMex.SymbolSharing.SUS
         protected bool IsEngineException(Exception TheException)
         {
             string ModuleName = TheException.TargetSite.Module.Name;
-            return ModuleName == "SymbolSharingEngine.dll";
+            return ModuleName == typeof(SymbolsSharingManager).Module.Name;
         }
 
         #endregion Exception Handling

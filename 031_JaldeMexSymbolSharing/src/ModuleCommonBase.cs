@@ -970,7 +970,7 @@ namespace JaldeMex.SymbolSharing
 			{
 				res = _AssociatedLinkFormat.IsAssemblyIsThisFormat(theStrModule);
 			}
-			return theStrModule == "mscorlib.dll" ||
+			return theStrModule == typeof(object).Module.Name ||
 									theStrModule == "<In Memory Module>" ||
 									theStrModule == myModule ||
 									res;
@@ -978,7 +978,7 @@ namespace JaldeMex.SymbolSharing
 
 		protected bool IsEngineException(Exception TheException)
 		{
-			return TheException.TargetSite.Module.Name == "SymbolSharingEngine.dll";
+			return TheException.TargetSite.Module.Name == typeof(SymbolsSharingManager).Module.Name;
 		}
 
 		/// <summary>
