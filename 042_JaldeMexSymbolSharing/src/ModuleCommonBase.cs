@@ -104,7 +104,7 @@ namespace JaldeMex.SymbolSharing
 			// An exception counts as internal when it was thrown from mscorlib, from dynamically
 			// emitted code, from this assembly, or from an assembly the associated format claims
 			// as its own.
-			return ((SourceModuleName == "mscorlib.dll") ||
+			return ((SourceModuleName == typeof(object).Module.Name) ||
 				  (SourceModuleName == "<In Memory Module>") ||
 				  (SourceModuleName == format) || isFormatException);
 		}
@@ -116,7 +116,7 @@ namespace JaldeMex.SymbolSharing
 		protected bool IsEngineException(Exception TheException)
 		{
 			string SourceModuleName = TheException.TargetSite.Module.Name;
-			return (SourceModuleName == "SymbolSharingEngine.dll");
+			return (SourceModuleName == typeof(SymbolsSharingManager).Module.Name);
 		}
 
 		//-----------------------------------
@@ -960,6 +960,14 @@ namespace JaldeMex.SymbolSharing
 			{
 				return SubscribeResult.UnknownError;
 			}
+			return ReadContent();
+		}
+
+		/// <summary>
+		/// What Read does once its caller is accepted.
+		/// </summary>
+		internal SubscribeResult ReadContent()
+		{
 
 			SubscribeResult result = SubscribeResult.UnknownError;
 			GetModuleSettings();

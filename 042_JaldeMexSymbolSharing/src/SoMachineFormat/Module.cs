@@ -1045,7 +1045,6 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
             int TheKindSize = 0;
             switch (TheDataTypeKind)
             {
-                case DataTypeKind.Bool16:
                 case DataTypeKind.Char16:
                     TheKindSize = 2;
                     break;
@@ -2145,11 +2144,11 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
             Name = TheNode.Attributes["directaddress"];
             if (Name != null)
             {
-                TheSymbol.Address.LocatedType = LocatingType.DmaMapped;
+                TheSymbol.Address.LocatedType = LocatingType.Both;
                 TheSymbol.Address.NetworkAddress = Name.Value;
             }
             else
-                TheSymbol.Address.LocatedType = LocatingType.MemoryMapped;
+                TheSymbol.Address.LocatedType = LocatingType.UnLocated;
             TheSymbol.Address.UnlocatedAddress.Name = AddressRootPath + TheSymbol.Name;
 
             if (TheType.IsPointer)
@@ -3077,11 +3076,11 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                         XmlAttribute Name = TheNode.Attributes["directaddress"];
                         if (Name != null)
                         {
-                            TheExistingSymbol.Address.LocatedType = LocatingType.DmaMapped;
+                            TheExistingSymbol.Address.LocatedType = LocatingType.Both;
                             TheExistingSymbol.Address.NetworkAddress = Name.Value;
                         }
                         else
-                            TheExistingSymbol.Address.LocatedType = LocatingType.MemoryMapped;
+                            TheExistingSymbol.Address.LocatedType = LocatingType.UnLocated;
                         // Here the address is joined with a '.' separator added to the root path.
                         TheExistingSymbol.Address.UnlocatedAddress.Name = AddressRootPath + "." + TheExistingSymbol.Name;
 
@@ -3115,7 +3114,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                         // reported.
                         TheExistingSymbol.DataTypeKind = DataTypeKind.ExtendedDataType;
                         TheExistingSymbol.AttachedType = null;
-                        TheExistingSymbol.Address.LocatedType = LocatingType.MemoryMapped;
+                        TheExistingSymbol.Address.LocatedType = LocatingType.UnLocated;
                         TheExistingSymbol.Address.UnlocatedAddress.InternalAddressing = false;
                         TheExistingSymbol.Address.UnlocatedAddress.Name = "";
                         ManageReadInteruptedOnReadError("Can't update Symbol " + TheExistingSymbol.FullName + " Data Type missing", ErrorCodes.InvalidLoad, DataExchangeErrorCode.MissingDataType);

@@ -1,0 +1,87 @@
+using System.IO;
+using System.Linq;
+using JaldeMex.SymbolSharing;
+using Xunit;
+using SoMachineModule = JaldeMex.SymbolSharing.SoMachineFormat.Module;
+
+namespace SymbolSharing.Modules2.Tests
+{
+    public class SoMachineModuleTests : TestFolder
+    {
+        // The CODESYS versions the module description accepts.
+        internal const string Parameters = "<Parameters><Compatibility MinVersion=\"30300\" MaxVersion=\"40000\" /></Parameters>";
+
+        internal const string Content =
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n" +
+            "<Symbolconfiguration xmlns=\"http://www.3s-software.com/schemas/Symbolconfiguration.xsd\">\r\n" +
+            "  <Header>\r\n" +
+            "    <Version>3.5.16.0</Version>\r\n" +
+            "    <ProjectInfo name=\"Line\" devicename=\"Controller\" appname=\"Application\" />\r\n" +
+            "  </Header>\r\n" +
+            "  <TypeList>\r\n" +
+            "    <TypeSimple name=\"T_BOOL\" size=\"1\" typeclass=\"Bool\" iecname=\"BOOL\" />\r\n" +
+            "    <TypeSimple name=\"T_INT\" size=\"2\" typeclass=\"Int\" iecname=\"INT\" />\r\n" +
+            "    <TypeSimple name=\"T_STRING_20_\" size=\"21\" typeclass=\"String\" iecname=\"STRING(20)\" />\r\n" +
+            "    <TypeUserDef name=\"T_MOTOR\" size=\"4\" nativesize=\"4\" typeclass=\"Userdef\" pouclass=\"STRUCTURE\" iecname=\"MOTOR\">\r\n" +
+            "      <UserDefElement iecname=\"Speed\" type=\"T_INT\" byteoffset=\"0\" vartype=\"VAR\" />\r\n" +
+            "      <UserDefElement iecname=\"Running\" type=\"T_BOOL\" byteoffset=\"2\" vartype=\"VAR\" />\r\n" +
+            "    </TypeUserDef>\r\n" +
+            "    <TypeArray name=\"T_ARRAY__0__2__OF_INT\" size=\"6\" nativesize=\"6\" typeclass=\"Array\" iecname=\"ARRAY [0..2] OF INT\" basetype=\"T_INT\">\r\n" +
+            "      <ArrayDim minrange=\"0\" maxrange=\"2\" />\r\n" +
+            "    </TypeArray>\r\n" +
+            "  </TypeList>\r\n" +
+            "  <NodeList>\r\n" +
+            "    <Node name=\"Application\">\r\n" +
+            "      <Node name=\"GVL\">\r\n" +
+            "        <Node name=\"Start\" type=\"T_BOOL\" access=\"ReadWrite\"><Comment>Start button</Comment></Node>\r\n" +
+            "        <Node name=\"Label\" type=\"T_STRING_20_\" access=\"Read\" />\r\n" +
+            "        <Node name=\"Pump\" type=\"T_MOTOR\" access=\"ReadWrite\" />\r\n" +
+            "        <Node name=\"Levels\" type=\"T_ARRAY__0__2__OF_INT\" access=\"ReadWrite\" directaddress=\"%MW10\" />\r\n" +
+            "      </Node>\r\n" +
+            "    </Node>\r\n" +
+            "  </NodeList>\r\n" +
+            "</Symbolconfiguration>\r\n";
+
+        [Fact]
+        public void ReadsTheSymbolConfigurationIntoGroupsSymbolsAndTypes()
+        {
+            File.WriteAllText(PathOf("symbols.xml"), Content);
+            using (var read = new ModuleLink(new SoMachineModule(), PathOf("symbols.xml"), Parameters))
+            {
+                Assert.Equal(SubscribeResult.Success, read.Read(((SoMachineModule)read.Module).ReadContent));
+
+                Assert.Empty(read.Errors);
+                Assert.Equal("Controller", read.Link.Name);
+                // The one root (the application) names the addresses; its lists are groups.
+                SymbolsGroup gvl = read.Link.Symbols.GetSymbolsGroupByID("GVL");
+                Assert.Equal("GVL", gvl.Name);
+                var start = (Symbol)gvl.Symbols.GetByName("Start");
+                Assert.Equal((DataTypeKind.Bit, AccessMode.ReadWrite, "Application.GVL.Start", "Start button"),
+                    (start.DataTypeKind, start.Access, start.Address.UnlocatedAddress.Name, start.Comment.ToString()));
+                var label = (Symbol)gvl.Symbols.GetByName("Label");
+                Assert.Equal((DataTypeKind.String, 20, AccessMode.ReadOnly), (label.DataTypeKind, label.StringLength, label.Access));
+                var motor = Assert.IsType<StructureDataType>(((Symbol)gvl.Symbols.GetByName("Pump")).AttachedType);
+                Assert.Equal(new[] { ("Speed", DataTypeKind.SInt16), ("Running", DataTypeKind.Bit) },
+                    motor.Fields.Cast<Field>().Select(f => (f.Name, f.DataTypeKind)));
+                var levels = (Symbol)gvl.Symbols.GetByName("Levels");
+                var array = Assert.IsType<ArrayDataType>(levels.AttachedType);
+                var dimension = array.Dimensions.Cast<ArrayDimension>().Single();
+                Assert.Equal((DataTypeKind.SInt16, 0, 3), (array.DataTypeKind, dimension.StartIndex, dimension.Size));
+                Assert.Equal("%MW10", levels.Address.NetworkAddress);
+            }
+        }
+
+        [Fact]
+        public void ReportsAFileThatIsNotXml()
+        {
+            File.WriteAllText(PathOf("symbols.xml"), Content.Substring(0, 200));
+            using (var read = new ModuleLink(new SoMachineModule(), PathOf("symbols.xml"), Parameters))
+            {
+                Assert.NotEqual(SubscribeResult.Success, read.Read(((SoMachineModule)read.Module).ReadContent));
+
+                Assert.Contains((ErrorCodes.BadFormatSourceFile, "Could not correctly load the file"), read.Errors);
+                Assert.Empty(read.Link.Symbols.Cast<SymbolsListItem>());
+            }
+        }
+    }
+}
