@@ -5,6 +5,6 @@ namespace JaldeMex.SymbolSharing
     /// </summary>
     internal static class ModuleSign
     {
-        internal static byte[] ExpectedSignatureKey = new byte[] { /* public key blob placeholder */ };
+        internal static byte[] ExpectedSignatureKey = new byte[] { 0x00 /* public key blob placeholder */ };
     }
 }

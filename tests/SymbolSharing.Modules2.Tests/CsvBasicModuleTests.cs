@@ -11,7 +11,7 @@ namespace SymbolSharing.Modules2.Tests
     {
         // The columns, separator, header and resolution the module description gives, with the file encoding offered
         // as a connection parameter.
-        private const string Parameters =
+        internal const string Parameters =
             "<Parameters>" +
             "<Parameters><Support Parameter=\"Encoding\" /></Parameters>" +
             "<Separators Field=\";\" /><Header Use=\"true\" /><ChangeResolution Mode=\"SymbolNameDriven\" />" +

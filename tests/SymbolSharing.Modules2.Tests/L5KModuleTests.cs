@@ -8,7 +8,7 @@ namespace SymbolSharing.Modules2.Tests
 {
     public class L5KModuleTests : TestFolder
     {
-        private const string Content =
+        internal const string Content =
             "(*********************************************\r\n" +
             "Import-Export\r\n" +
             "Version   := RSLogix 5000 v32.00\r\n" +
@@ -31,7 +31,7 @@ namespace SymbolSharing.Modules2.Tests
             "END_CONTROLLER\r\n";
 
         // The predefined data types file the module description names for version 32, here with no type in it.
-        private const string Parameters = "<Parameters><IncludesDefinition ForVersion=\"32\" File=\"L5KPredefined32.xml\" /></Parameters>";
+        internal const string Parameters = "<Parameters><IncludesDefinition ForVersion=\"32\" File=\"L5KPredefined32.xml\" /></Parameters>";
 
         private ModuleLink Open(string Path, bool InternalSource = false)
         {
