@@ -112,7 +112,7 @@ namespace JaldeMex.SymbolSharing.SUS
         protected bool IsEngineException(Exception TheException)
         {
             string ModuleName = TheException.TargetSite.Module.Name;
-            return ModuleName == "SymbolSharingEngine.dll";
+            return ModuleName == typeof(SymbolsSharingManager).Module.Name;
         }
 
         #endregion Exception Handling
@@ -664,7 +664,7 @@ namespace JaldeMex.SymbolSharing.SUS
 
                 switch (DataKind)
                 {
-                    case DataTypeKind.ComplexDataType:
+                    case DataTypeKind.ArrayDataType:
                         {
                             XmlNode TheData = TheTypeNode["ArrayDataType"];
                             string AddedName = null;

@@ -525,6 +525,14 @@ namespace JaldeMex.SymbolSharing
 			{
 				return SubscribeResult.Aborted;
 			}
+			return ReadContent();
+		}
+
+		/// <summary>
+		/// What Read does once its caller is accepted.
+		/// </summary>
+		internal SubscribeResult ReadContent()
+		{
 
 			SubscribeResult Result = SubscribeResult.Aborted;
 
@@ -642,6 +650,14 @@ namespace JaldeMex.SymbolSharing
 			{
 				return PublishResult.WriteError;
 			}
+			return PublishContent(WithLinkFormat, WithConnection);
+		}
+
+		/// <summary>
+		/// What Publish does once its caller is accepted.
+		/// </summary>
+		internal PublishResult PublishContent(LinkFormat WithLinkFormat, IConnectionTo WithConnection)
+		{
 
 			var Result = false;
 
@@ -954,7 +970,7 @@ namespace JaldeMex.SymbolSharing
 			{
 				res = _AssociatedLinkFormat.IsAssemblyIsThisFormat(theStrModule);
 			}
-			return theStrModule == "mscorlib.dll" ||
+			return theStrModule == typeof(object).Module.Name ||
 									theStrModule == "<In Memory Module>" ||
 									theStrModule == myModule ||
 									res;
@@ -962,7 +978,7 @@ namespace JaldeMex.SymbolSharing
 
 		protected bool IsEngineException(Exception TheException)
 		{
-			return TheException.TargetSite.Module.Name == "SymbolSharingEngine.dll";
+			return TheException.TargetSite.Module.Name == typeof(SymbolsSharingManager).Module.Name;
 		}
 
 		/// <summary>
