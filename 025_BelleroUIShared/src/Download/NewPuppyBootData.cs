@@ -243,15 +243,13 @@ namespace Bellero.UI.Shared.Download
                 {
                     BitmapData bitmapdata = bitmap.LockBits(rect2, ImageLockMode.ReadOnly, bitmap.PixelFormat);
                     IntPtr scan0 = bitmapdata.Scan0;
-                    // The buffer is unlocked before the copy; scan0 is still read afterwards,
-                    // inside the using block.
-                    bitmap.UnlockBits(bitmapdata);
-
                     // Size counts padded rows, e.g. 480x272 at 2 bytes gives 960*272 = 261120
                     // bytes.
                     int dataSize = (((this.mLSplashWidth * this.mLSplashBitPerPixelTimes) + 3) / 4) * 4 * this.mLSplashHeight;
                     byte[] destination = new byte[dataSize];
                     Marshal.Copy(scan0, destination, 0, dataSize);
+                    // Unlocked only after the copy, since scan0 is valid while the bits are locked.
+                    bitmap.UnlockBits(bitmapdata);
 
                     if (this.mLSplashBitPerPixel != SplashBpp16)
                     {

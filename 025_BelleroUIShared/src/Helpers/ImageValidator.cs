@@ -19,8 +19,9 @@ namespace Bellero.UI.Shared.Helpers
             {
                 var decoder = BitmapDecoder.Create(fs, BitmapCreateOptions.None, BitmapCacheOption.None);
                 var frame = decoder.Frames[0];
-                pngResolution[0] = frame.PixelHeight;
-                pngResolution[1] = frame.PixelWidth;
+                // Width first: the callers read index 0 as the horizontal size.
+                pngResolution[0] = frame.PixelWidth;
+                pngResolution[1] = frame.PixelHeight;
 
                 return pngResolution;
             }
