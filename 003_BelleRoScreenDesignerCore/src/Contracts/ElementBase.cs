@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using BelleRo.ScreenDesigner.Core.Editor;
+using Domain.Core.Common;
 
 namespace BelleRo.ScreenDesigner.Core.Contracts
 {

@@ -5,7 +5,7 @@ namespace BelleRo.ScreenDesigner.Core.Contracts
 {
     public class HitTestInfo
     {
-        public HitTestInfo(IElement element, HandleId handleId, Handle? handle, HandlePath handlePath)
+        public HitTestInfo(IElement element, HandleId handleId, Handle? handle, HandlePath handlePath = null)
         {
             Element = element;
             HandleId = handleId;

@@ -211,7 +211,7 @@ namespace BelleRo.ScreenDesigner.Core.Editor
                 var dataSet = new UndoRedoDataSet("ChangeValue",
                     $"{element.GetElementDescription()} {propertyName}", _undoDataCollection, changedData);
                 dataSet.SetElementIdsToSelect(new[] { element.Id });
-                var undoProvider = _owner.Extensions.GetExtension<IUndoRedoStackProvider>();
+                var undoProvider = _owner.GetExtension<IUndoRedoStackProvider>();
                 // An edit run that ends where it began leaves no undo entry.
                 if (dataSet.IsChanged())
                 {

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Bellero.Shared.Helpers;
+using BelleRo.ScreenDesigner.Core.Contracts;
 
 #endregion
 

@@ -110,7 +110,7 @@ namespace BelleRo.ScreenDesigner.Core.Extensions
       if (handleId == HandleId.DragElement) s = EditorAction.MoveObjects;
       else if (handleId == HandleId.Rotate) s = EditorAction.RotateObjects;
       else if (handleId.IsResizeHandle()) s = EditorAction.ResizeObjects;
-      else if (handleId == HandleId.OrientationPoint || handleId == HandleId.PathSegment) s = EditorAction.MovePoint;
+      else if (handleId == HandleId.MovePoint || handleId == HandleId.HandlePath) s = EditorAction.MovePoint;
 
       // Returns the enum member name, for example "MoveObjects", which later serves as the
       // localization key.
