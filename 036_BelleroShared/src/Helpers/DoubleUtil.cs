@@ -6,10 +6,6 @@ namespace Bellero.Shared.Helpers
     /// Compares doubles with a tolerance, so values that differ only by rounding errors of the
     /// arithmetic count as equal.
     /// </summary>
-    /// <remarks>
-    /// In the namespace its callers name (this part, Bellero.Core and BRASANO.Core, which all
-    /// reference this assembly).
-    /// </remarks>
     public static class DoubleUtil
     {
         /// <summary>
