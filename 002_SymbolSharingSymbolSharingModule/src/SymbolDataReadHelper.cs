@@ -63,7 +63,7 @@ namespace SymbolSharing.SymbolSharingModule
             // parent symbol, otherwise Variable.
             string[] variableValues = new string[]
             {
-                isChildVariable ? ObjectType.ChildVariable.ToString() : ObjectType.Variable.ToString(),
+                isChildVariable ? "ChildVariable" : ObjectType.Variable.ToString(),
                 name,
                 symbolTypes,
                 folderFullName,
@@ -129,7 +129,7 @@ namespace SymbolSharing.SymbolSharingModule
         public static RawData GetStructureElementRawData(string folderName, string structureElementName, string elementTypeName, int stringLength)
         {
             string[] structElementColumns = new string[] { RowType, "Name", "ElementType", "FolderName", "IsSymbolType", "Size" };
-            string[] structElementValues = new string[] { ObjectType.StructureElement.ToString(), structureElementName, elementTypeName, folderName, bool.TrueString, stringLength.ToString() };
+            string[] structElementValues = new string[] { "StructureElement", structureElementName, elementTypeName, folderName, bool.TrueString, stringLength.ToString() };
             var importColumnData = new ImportColumnData(structElementColumns, PrepareColumns(structElementColumns));
             var rowStructureElementData = new RawData(0, structElementValues, importColumnData);
 

@@ -85,7 +85,9 @@ namespace SymbolSharing.SymbolSharingModule
         public void SetSymbolFileInformation(int filterIndex)
         {
             var symbolFormats = SymbolLinkHelper.GetSupportedSymbolFormats(this.Equipment, this._appEnvService.BelleRoDataPath).ToList();
-            this._symbolFileInformation = symbolFormats[filterIndex];
+            // With no format offered (no configuration for the equipment, or the engine refused its
+            // modules) the information stays null, and CreateLink reports the file as not supported.
+            this._symbolFileInformation = symbolFormats.ElementAtOrDefault(filterIndex);
         }
 
         public Func<IList<string>, string> SelectSymbolContainerCallback { get; set; }
@@ -128,36 +130,9 @@ namespace SymbolSharing.SymbolSharingModule
                     yield break;
                 }
 
-                yield return SymbolDataReadHelper.GetVariableFolderData(this.EquipmentName);
-
-                foreach (DataTypeListItem dataType in this._theLink.DataTypes)
+                foreach (RawData rawData in this.EnumerateLinkRows(this._theLink))
                 {
-                    foreach (RawData rawData in this.GetVariableTypeRawData(dataType))
-                    {
-                        // Only rows without an error become variable types. A failed type is
-                        // therefore never matched later by GetVariableTypeFromName, and symbols
-                        // that use it are reported as not supported.
-                        if (!rawData.HasError)
-                        {
-                            this.VariableTypesToAdd.Add(this.ConvertVariableTypeData(rawData));
-                        }
-
-                        yield return rawData;
-                    }
-                }
-
-                foreach (SymbolsListItem symbol in this._theLink.Symbols)
-                {
-                    foreach (RawData rawData in this.GetVariableRawData(symbol, this.EquipmentName))
-                    {
-                        yield return rawData;
-                    }
-                }
-
-                RawData checkSumRawData = this.GetEquipmentCheckSumRawData();
-                if (checkSumRawData != null)
-                {
-                    yield return checkSumRawData;
+                    yield return rawData;
                 }
             }
             finally
@@ -165,6 +140,47 @@ namespace SymbolSharing.SymbolSharingModule
                 // Runs even if the consumer stops enumerating early or an exception is thrown, so
                 // the link is always removed from the shared list and released.
                 this.DisposeLink();
+            }
+        }
+
+        /// <summary>
+        /// The rows a link gives once it stands behind the engine's checks: the equipment folder,
+        /// data types, symbols, then the checksum. EnumerateRowsAsync reads the link CreateLink makes
+        /// through it and releases it; a link handed in by another caller stays that caller's to release.
+        /// </summary>
+        internal IEnumerable<RawData> EnumerateLinkRows(ISymbolsLink link)
+        {
+            this._theLink = link;
+            yield return SymbolDataReadHelper.GetVariableFolderData(this.EquipmentName);
+
+            foreach (DataTypeListItem dataType in this._theLink.DataTypes)
+            {
+                foreach (RawData rawData in this.GetVariableTypeRawData(dataType))
+                {
+                    // Only rows without an error become variable types. A failed type is
+                    // therefore never matched later by GetVariableTypeFromName, and symbols
+                    // that use it are reported as not supported.
+                    if (!rawData.HasError)
+                    {
+                        this.VariableTypesToAdd.Add(this.ConvertVariableTypeData(rawData));
+                    }
+
+                    yield return rawData;
+                }
+            }
+
+            foreach (SymbolsListItem symbol in this._theLink.Symbols)
+            {
+                foreach (RawData rawData in this.GetVariableRawData(symbol, this.EquipmentName))
+                {
+                    yield return rawData;
+                }
+            }
+
+            RawData checkSumRawData = this.GetEquipmentCheckSumRawData();
+            if (checkSumRawData != null)
+            {
+                yield return checkSumRawData;
             }
         }
 
@@ -204,6 +220,12 @@ namespace SymbolSharing.SymbolSharingModule
             // starts at 0.
             this._nestedUnallocatedVariablesFound = false;
             this._linkFactory = SymbolsSharingManager.GetNewLinkFactory();
+            // The engine gives no factory when it offers no format (for example when it refused
+            // its modules); the file is then reported as not supported.
+            if (this._linkFactory == null)
+            {
+                return GetSymbolNotImportedRawData();
+            }
 
             // The filter has the form "*" plus the file extension, for example "*.xsy". If
             // FilePath has no extension the filter is just "*".
@@ -498,7 +520,7 @@ namespace SymbolSharing.SymbolSharingModule
                 }
                 else
                 {
-                    if (symbol.DataTypeKind == ComplexDataTypeKind.Named)
+                    if (symbol.DataTypeKind == DataTypeKind.Named)
                     {
                         // For a named type, the primitive type comes from the override type of the
                         // underlying basic type.
@@ -519,7 +541,7 @@ namespace SymbolSharing.SymbolSharingModule
                             yield return SymbolDataReadHelper.GetVariableRawData(folderName, this.EquipmentName, false, symbol.Name, variableType.ToString(), this.ScanRate, deviceAddressTuple);
                         }
                     }
-                    else if (symbol.DataTypeKind == ComplexDataTypeKind.Array || symbol.DataTypeKind == ComplexDataTypeKind.Structure || symbol.DataTypeKind == ComplexDataTypeKind.FunctionBlock)
+                    else if (symbol.DataTypeKind == DataTypeKind.Array || symbol.DataTypeKind == DataTypeKind.Structure || symbol.DataTypeKind == DataTypeKind.FunctionBlock)
                     {
                         // The complex type must already have been produced by the data-type pass,
                         // or the symbol is reported as not supported.
@@ -673,15 +695,15 @@ namespace SymbolSharing.SymbolSharingModule
                 string variableType = dataType.AttachedType.Name;
                 if (dataType.DataTypeKind == DataTypeKind.Named)
                 {
-                    VariableTypes type = default(VariableTypes);
+                    VariableTypes type = VariableTypes.Unknown;
 
                     // Note: not only basic types, but also string and datetime can have attached names
-                    string overridenTypeName = (dataType.AttachedType as NamedBasicDataType)?.OverridenType.ToString().ToUpperInvariant();
-                    // If the override type cannot be parsed as a VariableTypes name, the element
-                    // type is treated as Unknown.
-                    if (!overridenTypeName.TryParseToEnum(ref type))
+                    // The override type maps as a named structure field's does (the engine gives one
+                    // kind several names, so the kind's own name is no type name). A type that is
+                    // not a named basic type leaves the element type Unknown.
+                    if (dataType.AttachedType is NamedBasicDataType namedType)
                     {
-                        type = VariableTypes.Unknown;
+                        type = SymbolTypeManager.GetTypeFromSymbolDataTypeKind(namedType.OverridenType, namedType.UserVisibleTypeName);
                     }
 
                     variableType = PrimitiveValueConverter.ConvertToString(type);
@@ -960,14 +982,14 @@ namespace SymbolSharing.SymbolSharingModule
         }
 
         /// <summary>
-        /// A string length is resolved only for character and Int16 arrays; every other type gives
+        /// A string length is resolved only for STRING and WSTRING (arrays of characters and of Int16); every other type gives
         /// 0. For members, it walks the attached type along the member path and falls back to the
         /// child type's own length.
         /// </summary>
         private int SetStringLength(SymbolBase symbol, string userVisibleTypeName, VariableType variableType, string subSymbolName = null)
         {
-            if (!string.Equals(userVisibleTypeName, VariableTypes.ArrayOfCharacters.ToString(), StringComparison.OrdinalIgnoreCase)
-                && !string.Equals(userVisibleTypeName, VariableTypes.ArrayOfInt16.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(userVisibleTypeName, VariableTypes.STRING.ToString(), StringComparison.OrdinalIgnoreCase)
+                && !string.Equals(userVisibleTypeName, VariableTypes.WSTRING.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 return 0;
             }

@@ -33,20 +33,17 @@ namespace SymbolSharing.SymbolSharingModule
             { DataTypeKind.INT, VariableTypes.INT },
             { DataTypeKind.DINT, VariableTypes.DINT },
             { DataTypeKind.LINT, VariableTypes.LINT },
-            { DataTypeKind.USINT, VariableTypes.USINT },
             { DataTypeKind.UINT, VariableTypes.UINT },
             { DataTypeKind.UDINT, VariableTypes.UDINT },
             { DataTypeKind.ULINT, VariableTypes.ULINT },
             { DataTypeKind.REAL, VariableTypes.REAL },
-            { DataTypeKind.FLOAT, VariableTypes.REAL },
             { DataTypeKind.LREAL, VariableTypes.LREAL },
             { DataTypeKind.STRING, VariableTypes.STRING },
             { DataTypeKind.WSTRING, VariableTypes.WSTRING },
-            { DataTypeKind.EBOOL, VariableTypes.BOOL },
             { DataTypeKind.TIME, VariableTypes.TIME },
-            { DataTypeKind.DT, VariableTypes.DT },
+            { DataTypeKind.DT, VariableTypes.DATE_AND_TIME },
             { DataTypeKind.DATE, VariableTypes.DATE },
-            { DataTypeKind.TOD, VariableTypes.TOD }
+            { DataTypeKind.TOD, VariableTypes.TIME_OF_DAY }
         };
 
         #endregion
@@ -68,7 +65,7 @@ namespace SymbolSharing.SymbolSharingModule
             switch (dataTypeKind)
             {
                 case DataTypeKind.POINTER:
-                    return VariableTypes.UNKNOWN;
+                    return VariableTypes.Unknown;
                 case DataTypeKind.USINT:
                 case DataTypeKind.UINT:
                 case DataTypeKind.UDINT:
@@ -77,20 +74,19 @@ namespace SymbolSharing.SymbolSharingModule
                 case DataTypeKind.DATE:
                 case DataTypeKind.TOD:
                 case DataTypeKind.DT:
-                case DataTypeKind.LTIME:
                 case DataTypeKind.STRUCTURE:
                     var customType = GetVariableTypeFromDataTypeName(dataTypeName);
-                    if (customType != VariableTypes.UNKNOWN)
+                    if (customType != VariableTypes.Unknown)
                     {
                         return customType;
                     }
                     // If the name gives no type, the kind is mapped through the dictionary;
-                    // STRUCTURE and LTIME have no entry there and end as UNKNOWN.
+                    // STRUCTURE has no entry there and ends as Unknown (LTIME is the engine's TIME kind).
                     break;
             }
 
-            // Kinds with no entry, for example POINTER, map to UNKNOWN instead of throwing.
-            return SymbolTypeConversionDictionary.TryGetValue(dataTypeKind, out VariableTypes supportedScalarTypes) ? supportedScalarTypes : VariableTypes.UNKNOWN;
+            // Kinds with no entry, for example POINTER, map to Unknown instead of throwing.
+            return SymbolTypeConversionDictionary.TryGetValue(dataTypeKind, out VariableTypes supportedScalarTypes) ? supportedScalarTypes : VariableTypes.Unknown;
         }
 
         /// <summary>
@@ -103,18 +99,18 @@ namespace SymbolSharing.SymbolSharingModule
             // Compared case-sensitively, so "dt" does not match here and goes on to Enum.TryParse.
             if (string.Compare(dataTypeName, DTDT, StringComparison.Ordinal) == 0)
             {
-                return VariableTypes.DT;
+                return VariableTypes.DATE_AND_TIME;
             }
             else if (string.Compare(dataTypeName, DTTOD, StringComparison.Ordinal) == 0)
             {
-                return VariableTypes.TOD;
+                return VariableTypes.TIME_OF_DAY;
             }
 
             // Enum.TryParse without ignoreCase is case-sensitive and also accepts numeric strings,
             // so "3" parses to whichever member has the value 3.
             if (!Enum.TryParse(dataTypeName, out VariableTypes customerTypeName))
             {
-                return VariableTypes.UNKNOWN;
+                return VariableTypes.Unknown;
             }
 
             return customerTypeName;

@@ -616,24 +616,29 @@ namespace Domain.Core.VariableManagement.ImportExport
             switch (errType)
             {
                 case ErrorTypes.DataType:
+                case ErrorTypes.DataTypeInvalid:
                     ImportSummary.InvalidItems.Add("DataType", new ImportSummaryItem(errValue, "TXT_IMPORT_INVALID_DATA_TYPE"));
                     break;
 
                 case ErrorTypes.VariableDataType:
+                case ErrorTypes.DataTypeNotSupported:
                     ImportSummary.InvalidItems.Add(nameof(ErrorTypes.VariableDataType), new ImportSummaryItem(errValue, "TXT_IMPORT_INVALID_VARIABLE_DATA_TYPE"));
                     break;
 
                 case ErrorTypes.XsyVariable:
+                case ErrorTypes.AppendMembersToAddress:
                     ImportSummary.InvalidItems.Add(nameof(ErrorTypes.XsyVariable), new ImportSummaryItem(errValue, "TXT_IMPORT_INVALID_XSY_VARIABLE"));
                     break;
 
                 case ErrorTypes.UnityProVariable:
+                case ErrorTypes.BooleanVariablesNotAllowed:
                     ImportSummary.InvalidItems.Add(nameof(ErrorTypes.UnityProVariable), new ImportSummaryItem(errValue, "TXT_IMPORT_INVALID_UNITY_PRO_VARIABLE"));
                     break;
 
                 case ErrorTypes.WStringVariable:
-                    // A WSTRING error marks the whole import as not imported and keeps the value
-                    // as its error key.
+                case ErrorTypes.FileImportFailedVersionNotSupported:
+                    // A WSTRING error, or a symbol file the reader could not open, marks the whole
+                    // import as not imported and keeps the value as its error key.
                     actionContext.ErrorKey = errValue;
                     actionContext.IsImported = false;
                     return true;

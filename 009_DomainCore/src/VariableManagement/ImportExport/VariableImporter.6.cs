@@ -29,7 +29,7 @@ namespace Domain.Core.VariableManagement.ImportExport {
             var symbolFolderByFullName = new Dictionary<string, VariableFolder>();
             var isSymbolUpdate = false;
             string selectedEquipment = null;
-            if(args.FileType == ImportFileType.Symbol && args is SymbolImportParams symbolImportParams) {
+            if(args.FileType == ImportFileType.CompactSymbol && args is SymbolImportParams symbolImportParams) {
                 // The indexer throws KeyNotFoundException when the chosen equipment name is not
                 // among the loaded equipment, so a symbol import needs an existing equipment name.
                 symbolImportParams.SetSelectedEquipment(equipmentsByName[symbolImportParams.EquipmentName]);
