@@ -6,7 +6,6 @@ using BelleRo.ScreenDesigner.Core.Contracts;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
-using Domain.ObjectComposition;
 
 namespace BRASANO.Core.GraphicObjects
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using BRASANO.Core.GraphicObjects.Elements;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Contracts;
 using BelleRo.ScreenDesigner.Core.Contracts;
 using BelleRo.ScreenDesigner.Core.Extensions;
 
@@ -254,7 +253,7 @@ namespace BRASANO.Core.GraphicObjects
 
    
     
-    internal static UndoRedoDataCollection PrepareUndoRedoDataForDrag(ContainerGraphicVisual container, DragInfo dragInfo,
+    internal static UndoRedoDataCollection PrepareUndoRedoDataForDrag(this ContainerGraphicVisual container, DragInfo dragInfo,
       IList<IElement> elements)
     {
       if (container == null)
@@ -278,7 +277,7 @@ namespace BRASANO.Core.GraphicObjects
           return GridHelper.GetUndoRedoDataForDrag(elements, dragInfo);
       }
     }
-    internal static UndoRedoDataCollection PrepareUndoRedoDataForPositionalPropertyChange(ContainerGraphicVisual container, IList<IElement> elements)
+    internal static UndoRedoDataCollection PrepareUndoRedoDataForPositionalPropertyChange(this ContainerGraphicVisual container, IList<IElement> elements)
     {
       if (container == null)
         throw new ArgumentNullException(nameof(container));

@@ -1,4 +1,6 @@
-using Bellero.Shared.Options;
+using System;
+using System.Linq;
+using Bellero.Shared.Extensions;
 using Domain.Core.ScreenDesign;
 
 namespace BRASANO.Core.GraphicObjects
@@ -8,6 +10,36 @@ namespace BRASANO.Core.GraphicObjects
         public static GraphicVisualBase CreateVisual(GraphicObject propertyObject)
         {
             return CreateVisual(propertyObject, false);
+        }
+
+        /// <summary>
+        /// A model whose sub type names a <see cref="ContainerType"/> becomes a container visual holding a visual
+        /// for each of the model's graphic object children (none with <paramref name="skipChildren"/>); any other
+        /// model becomes a graphic visual.
+        /// </summary>
+        public static GraphicVisualBase CreateVisual(GraphicObject propertyObject, bool skipChildren)
+        {
+            if (propertyObject == null)
+            {
+                throw new ArgumentNullException(nameof(propertyObject));
+            }
+
+            if (!propertyObject.SubType.TryParseToEnum<ContainerType>(out var containerType) || containerType == ContainerType.None)
+            {
+                return CreateGraphicVisual(propertyObject);
+            }
+
+            var visual = CreateContainerVisual(propertyObject, containerType);
+            if (!skipChildren && visual is ContainerGraphicVisual container)
+            {
+                // The children are in the model already, so adding their visuals leaves the model as it is.
+                foreach (var child in propertyObject.Children.OfType<GraphicObject>())
+                {
+                    container.Children.Add(CreateVisual(child, false));
+                }
+            }
+
+            return visual;
         }
 
         private static GraphicVisualBase CreateContainerVisual(GraphicObject propertyObject, ContainerType containerType)

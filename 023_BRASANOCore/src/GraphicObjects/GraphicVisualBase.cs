@@ -82,7 +82,7 @@ namespace BRASANO.Core.GraphicObjects
                 return _privatePropertiesScript;
             }
         }
-        public object Script
+        public IScriptTable Script
         {
             get
             {

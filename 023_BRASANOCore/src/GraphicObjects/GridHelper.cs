@@ -160,7 +160,7 @@ namespace BRASANO.Core.GraphicObjects
 
             // Drags from any other handle than a resize handle or the body return null, so they
             // record no undo data.
-            return dragInfo.HitTestInfo.HandleId == HandleId.Body
+            return dragInfo.HitTestInfo.HandleId == HandleId.DragElement
                         ? new UndoRedoDataCollection(elements.Count, elements.Select(MoveUndoRedoData.FromElement))
                         : null;
         }

@@ -133,7 +133,7 @@ namespace BRASANO.Core.GraphicObjects
 
         public override void NotifyElementDragStateChange(DraggingState draggingState)
         {
-            if (draggingState == DraggingState.Ended)
+            if (draggingState == DraggingState.Completed)
             {
                 // Refits only when the first selected item is a direct child of this group, since
                 // the collection-change path is skipped during drags.

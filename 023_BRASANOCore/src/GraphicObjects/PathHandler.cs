@@ -565,7 +565,7 @@ namespace BRASANO.Core.GraphicObjects
             foreach (KeyValuePair<string, object?> propertyValue in propertyValues)
             {
                 string propertyName = parentPropertyName == null ?
-                    propertyValue.Key : new[] {parentPropertyName, propertyValue.Key}.JoinPropertyNames();
+                    propertyValue.Key : new[] {parentPropertyName, propertyValue.Key}.CombinePropertyNames();
                 if (propertyValue.Value is IDictionary<string, object?> properties)
                 {
                     foreach ((string, object?) item in EnumeratePropertyValues(properties, propertyName))

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using BelleRo.ScreenDesigner.Core.Contracts;
+using BRASANO.Core.Contracts;
 
 namespace BRASANO.Core.Internals;
 
@@ -43,7 +44,7 @@ internal static class GeometryHelper
     // Moves the start of the figure to the point on the ellipse at the given angle.
     public static void ArcMoveTo(this PathFigure figure, double x, double y, double w, double h, double angle)
     {
-        var (point, _, _) = Stroker.qt_find_ellipse_coords(new Rect(x, y, w, h), angle, 0);
+        var (point, _) = Stroker.qt_find_ellipse_coords(new Rect(x, y, w, h), angle, 0);
         MoveTo(figure, point.X, point.Y);
     }
 
@@ -108,7 +109,7 @@ internal static class GeometryHelper
 
         // The outline runs along the inner arc forward, then along the outer arc backward with the
         // opposite sweep. The straight segments join the two ends into one band.
-        var (first,    _, _) = Stroker.qt_find_ellipse_coords(inside, startAngle, 0);
+        var (first,    _) = Stroker.qt_find_ellipse_coords(inside, startAngle, 0);
         var (point1,   curves1, curveCount1) = Stroker.qt_curves_for_arc(inside, startAngle, sweepLength);
         var (point2,   curves2, curveCount2) = Stroker.qt_curves_for_arc(outside, startAngle + sweepLength, -sweepLength);
 
@@ -502,7 +503,7 @@ internal static class GeometryHelper
         var xDiff = pt2.X - pt1.X;
         var yDiff = -(pt2.Y - pt1.Y);
 
-        var sAngle = Math.Atan2(yDiff, xDiff) * 360 / Global._m_2PI;
+        var sAngle = Math.Atan2(yDiff, xDiff) * 360 / Global.M_2PI;
         var dAngle = sAngle < 0 ? sAngle + 360 : sAngle;
         if (Global.qFuzzyCompare(dAngle, 360))
             return 0.0;
@@ -514,13 +515,13 @@ internal static class GeometryHelper
     {
         switch (type)
         {
-            case GlobalVar.simpleArrowMark:
+            case MarkerStyle.Arrow:
                 return CreateMarkerArrow(pt1, pt2, thickness);
-            case GlobalVar.triangleMark:
+            case MarkerStyle.Triangle:
                 return CreateMarkerTriangle(pt1, pt2, thickness);
-            case GlobalVar.squareMark:
+            case MarkerStyle.Square:
                 return CreateMarkerSquare(pt1, pt2, thickness);
-            case GlobalVar.circleMark:
+            case MarkerStyle.Circle:
                 return CreateMarkerCircle(pt1, pt2, thickness);
             default:
                 return null;
@@ -700,7 +701,7 @@ internal static class GeometryHelper
     /// Only arrow and triangle marks shorten the line. Square and circle marks are drawn over the
     /// original end.
     /// </summary>
-    private static bool IsAdjustedMark(int markStyle) => markStyle == GlobalVar.simpleArrowMark || markStyle == GlobalVar.triangleMark;
+    private static bool IsAdjustedMark(int markStyle) => markStyle == MarkerStyle.Arrow || markStyle == MarkerStyle.Triangle;
 
-    private static bool IsMark(int markStyle) => markStyle == GlobalVar.simpleArrowMark || markStyle == GlobalVar.triangleMark || markStyle == GlobalVar.squareMark || markStyle == GlobalVar.circleMark;
+    private static bool IsMark(int markStyle) => markStyle == MarkerStyle.Arrow || markStyle == MarkerStyle.Triangle || markStyle == MarkerStyle.Square || markStyle == MarkerStyle.Circle;
 }

@@ -7,8 +7,9 @@ namespace BRASANO.Core.Internals
         public const double INV_EPS = (double)0x4000;
         public const double M_2PI = Math.PI * 2;
         public const double M_PI = Math.PI;
+        public const double _m_PI_6 = Math.PI / 6;
         public const double M_SQRT2 = 1.41421356237309504880;
-        public const double QT_PATH_KAPPA = 0.5522847498;
+        public const double KAPPA = 0.5522847498;
         public const int DEGREE360 = 360;
         public const int DEGREE180 = 180;
         public const int RADIANCONST = 2;
