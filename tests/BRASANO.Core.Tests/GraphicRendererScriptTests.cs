@@ -13,8 +13,9 @@ namespace BRASANO.Core.Tests
     /// <summary>
     /// A drawing script run by the script provider calls the renderer, which draws on its <see cref="IGraphic2D"/>.
     /// The calls that set a pen, brush or font make WPF objects, and the renderer's constructor makes its default
-    /// font, so on Linux the renderer is made without running its constructor and the script draws with no pen or
-    /// brush set: the test stops at the <see cref="IGraphic2D"/> calls.
+    /// font, so on Linux the renderer is made without running its constructor and a script draws on it with no pen
+    /// or brush set, down to the <see cref="IGraphic2D"/> calls; the shipped Rectangle view, which sets both, is run
+    /// against a recording script graphic and held to the renderer's methods.
     /// </summary>
     public class GraphicRendererScriptTests : IDisposable
     {
@@ -53,6 +54,38 @@ namespace BRASANO.Core.Tests
             }, calls);
         }
 
+        [Fact]
+        public void RectangleViewDrawsTheElementsPropertiesWithRendererCalls()
+        {
+            // The shipped view runs against a script graphic that records its calls; each call must name a method
+            // of the renderer that takes that many arguments.
+            var record = Path.Combine(_folder, "Record.lua");
+            File.WriteAllText(record, @"return function(view, element)
+                local calls = {}
+                local graphic = setmetatable({}, { __index = function(_, name)
+                    return function(_, ...) calls[#calls + 1] = { Name = name, Count = select('#', ...), ... } end
+                end })
+                view(element, graphic)
+                return calls
+            end");
+            var view = ScriptProvider.Instance.Get(Path.Combine(FilePaths.GraphicObjectsBaseDirPath, "Rectangle", "View.lua"), false, true);
+
+            var calls = ScriptProvider.Instance.Get(record, false, false).Invoke(null, view, new Element()).ToList();
+
+            Assert.Equal(new[] { "setPen", "setBrush", "drawRect" }, calls.Select(c => c["Name"].ToValue<string>()));
+            foreach (var call in calls)
+            {
+                var count = call["Count"].ToValue<int>();
+                Assert.Contains(typeof(GraphicRenderer).GetMethods(), m => m.Name == call["Name"].ToValue<string>()
+                                                                           && m.GetParameters().Length >= count
+                                                                           && m.GetParameters().Count(p => !p.IsOptional) <= count);
+            }
+
+            Assert.Equal(new object[] { "border", 2 }, calls[0].ToList().Select(a => a.ToValue()));
+            Assert.Equal(new object[] { "fill" }, calls[1].ToList().Select(a => a.ToValue()));
+            Assert.Equal(new object[] { 0, 0, 120, 40, "corners", "level" }, calls[2].ToList().Select(a => a.ToValue()));
+        }
+
         private static GraphicRenderer Renderer(IGraphic2D graphic)
         {
             var renderer = (GraphicRenderer)RuntimeHelpers.GetUninitializedObject(typeof(GraphicRenderer));
@@ -65,7 +98,13 @@ namespace BRASANO.Core.Tests
         /// </summary>
         public sealed class Element
         {
-            public object this[string name] => name == "Width" ? 40 : name == "Height" ? 20 : null;
+            private static readonly Dictionary<string, object> Values = new Dictionary<string, object>
+            {
+                ["Width"] = 40, ["Height"] = 20, ["ActualWidth"] = 120, ["ActualHeight"] = 40, ["Border"] = "border",
+                ["Thickness"] = 2, ["Fill"] = "fill", ["CornerRadius"] = "corners", ["Animation.FillLevel"] = "level"
+            };
+
+            public object this[string name] => Values.TryGetValue(name, out var value) ? value : null;
         }
 
         public class RecordingGraphic : DispatchProxy
