@@ -13,9 +13,10 @@ namespace BRASANO.Core.GraphicObjects
         }
 
         /// <summary>
-        /// A model whose sub type names a <see cref="ContainerType"/> becomes a container visual holding a visual
-        /// for each of the model's graphic object children (none with <paramref name="skipChildren"/>); any other
-        /// model becomes a graphic visual.
+        /// A model whose sub type names a <see cref="ContainerType"/> or one of the domain's layout types (the root
+        /// layout of a screen, for example Canvas) becomes a container visual holding a visual for each of the model's
+        /// graphic object children (none with <paramref name="skipChildren"/>); any other model becomes a graphic
+        /// visual.
         /// </summary>
         public static GraphicVisualBase CreateVisual(GraphicObject propertyObject, bool skipChildren)
         {
@@ -24,7 +25,9 @@ namespace BRASANO.Core.GraphicObjects
                 throw new ArgumentNullException(nameof(propertyObject));
             }
 
-            if (!propertyObject.SubType.TryParseToEnum<ContainerType>(out var containerType) || containerType == ContainerType.None)
+            var isContainer = propertyObject.SubType.TryParseToEnum<ContainerType>(out var containerType) && containerType != ContainerType.None
+                              || propertyObject.SubType.TryParseToEnum<LayoutType>(out _);
+            if (!isContainer)
             {
                 return CreateGraphicVisual(propertyObject);
             }
