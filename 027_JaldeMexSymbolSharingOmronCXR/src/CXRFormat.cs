@@ -69,9 +69,10 @@ namespace JaldeMex.SymbolSharing.OmronCXR
 				commentNode = doc.DocumentElement.SelectSingleNode("SYMBOL");
 				if (commentNode != null)
 				{
-					// The embedded symbol table is always parsed as UTF-8 with the module's column
-					// map, header and separator settings; EncodingParameter is not used here.
-					CSVContent = new CSVFile(CVSFileEncoding.Utf8, _AssociatedModule.TypeKindMap, _AssociatedModule.RecordStructure, _AssociatedModule.AsHeader, _AssociatedModule.FieldSeparator);
+					// The embedded symbol table is always parsed as UTF-8 (the CSV module's ASCII
+					// option) with the module's column map, header and separator settings;
+					// EncodingParameter is not used here.
+					CSVContent = new CSVFile(CVSFileEncoding.ASCII, _AssociatedModule.TypeKindMap, _AssociatedModule.RecordStructure, _AssociatedModule.AsHeader, _AssociatedModule.FieldSeparator);
 					CSVContent.LoadFromString(commentNode.InnerText);
 					WellFormated = true;
 				}
