@@ -49,7 +49,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 {
                     XmlNode SimpleRangeNode = node.OwnerDocument.CreateElement("SimpleRange");
                     SimpleRange SimpleItem = item as SimpleRange;
-                    AddAttribute(SimpleRangeNode, "LimitsType", SimpleItem.RangeType.ToString());
+                    AddAttribute(SimpleRangeNode, "LimitsType", SimpleItem.RangeType.PrimaryName());
                     // The children are written in the order Step, UpperValue, LowerValue. A
                     // description child is written only when it has at least one entry.
                     XmlNode StepNode = node.OwnerDocument.CreateElement("Step");

@@ -85,7 +85,7 @@ namespace JaldeMex.SymbolSharing.SUS
             // Undefined origin is omitted and not written as a value.
             if (TheGroup.Origin != OriginType.Undefined)
             {
-                AddAttribute(XGroup, "Origin", TheGroup.Origin.ToString());
+                AddAttribute(XGroup, "Origin", TheGroup.Origin.PrimaryName());
             }
             PublishMultiLanguageStringComment(XGroup, TheGroup.Comment);
             this.SaveSymbolList(XGroup, TheGroup.Symbols);
@@ -101,7 +101,7 @@ namespace JaldeMex.SymbolSharing.SUS
             AddAttribute(xSymbol, "Name", TheSymbol.Name);
             if (TheSymbol.Origin != OriginType.Undefined)
             {
-                AddAttribute(xSymbol, "Origin", TheSymbol.Origin.ToString());
+                AddAttribute(xSymbol, "Origin", TheSymbol.Origin.PrimaryName());
             }
             try
             {
@@ -111,7 +111,7 @@ namespace JaldeMex.SymbolSharing.SUS
                     throw new InvalidOperationException("Can't publish Symbol " + TheSymbol.ID + " with Invalid TypeKind");
 
                 // Mandatory YES
-                AddAttribute(xSymbol, "DataTypeKind", TheSymbol.DataTypeKind.ToString());
+                AddAttribute(xSymbol, "DataTypeKind", TheSymbol.DataTypeKind.PrimaryName());
                
                 // This relies on the DataTypeKind order. Every kind after String is a complex type
                 // that is described by an AttachedType, which must therefore be non-null here.
@@ -139,7 +139,7 @@ namespace JaldeMex.SymbolSharing.SUS
                     // locally. For basic symbols it is written whenever it is not Undefined.
                     if ((TheSymbol.AsLocalAccess))
                     {
-                        AddAttribute(xSymbol, "Access", TheSymbol.Access.ToString());
+                        AddAttribute(xSymbol, "Access", TheSymbol.Access.PrimaryName());
                     }
                     // For complex symbols the unit is written only when it differs from the
                     // attached type's unit, so an identical unit is taken from the type
@@ -153,7 +153,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 {
                     if (TheSymbol.Access != AccessMode.Undefined)
                     {
-                        AddAttribute(xSymbol, "Access", TheSymbol.Access.ToString());
+                        AddAttribute(xSymbol, "Access", TheSymbol.Access.PrimaryName());
                     }
                     PublishUnit(xSymbol, TheSymbol.Unit);
                 }
@@ -231,14 +231,14 @@ namespace JaldeMex.SymbolSharing.SUS
             {
                 if ((TheSubSymbol.AsLocalAccess))
                 {
-                    AddAttribute(NewSubSymbol, "Access", TheSubSymbol.Access.ToString());
+                    AddAttribute(NewSubSymbol, "Access", TheSubSymbol.Access.PrimaryName());
                 }
             }
             else
             {
                 if ((TheSubSymbol.AsLocalAccess))
                 {
-                    AddAttribute(NewSubSymbol, "Access", TheSubSymbol.Access.ToString());
+                    AddAttribute(NewSubSymbol, "Access", TheSubSymbol.Access.PrimaryName());
                 }
                 PublishUnit(NewSubSymbol, TheSubSymbol.Unit);
             }
@@ -308,7 +308,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 PublishMultiLanguageStringComment(NewType, TheItem.Comment);
                 // Specific process
                 DataTypeBase TheType = TheItem as DataTypeBase;
-                AddAttribute(NewType, "DataTypeKind", TheType.Kind.ToString()); // Always Mandatory
+                AddAttribute(NewType, "DataTypeKind", TheType.Kind.PrimaryName()); // Always Mandatory
                 switch (TheType.Kind)
                 {
                     case ComplexDataTypeKind.ArrayDatatype:
@@ -336,11 +336,11 @@ namespace JaldeMex.SymbolSharing.SUS
                 // Mandatory NO - Only if !=AccessMode.Undefined
                 if (TheType.Access != AccessMode.Undefined)
                 {
-                    AddAttribute(NewType, "Access", TheType.Access.ToString());
+                    AddAttribute(NewType, "Access", TheType.Access.PrimaryName());
                 }
                 if (TheType.Origin != OriginType.Undefined)
                 {
-                    AddAttribute(NewType, "Origin", TheType.Origin.ToString());
+                    AddAttribute(NewType, "Origin", TheType.Origin.PrimaryName());
                 }
                 // -1 means no external size, so the attribute is omitted.
                 if (TheType.ExternDataSize != -1)
@@ -371,7 +371,7 @@ namespace JaldeMex.SymbolSharing.SUS
             // Mandatory NO - Only if !=OriginType.Undefined
             if (TheGroup.Origin != OriginType.Undefined)
             {
-                AddAttribute(XGroup, "Origin", TheGroup.Origin.ToString());
+                AddAttribute(XGroup, "Origin", TheGroup.Origin.PrimaryName());
             }
             this.SaveDataTypeList(XGroup, TheGroup.DataTypes);
             PublishItemExtension(XGroup, TheGroup, this);
@@ -394,7 +394,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 throw new InvalidOperationException("Can't publish ArrayDataType " + TheType.ID + " with Invalid TypeKind");
 
             // Mandatory YES
-            AddAttribute(NewArray, "DataTypeKind", TheType.DataTypeKind.ToString());
+            AddAttribute(NewArray, "DataTypeKind", TheType.DataTypeKind.PrimaryName());
             // Complex element kinds, meaning those after String, reference their type by ID.
             if (TheType.DataTypeKind > DataTypeKind.String)
             {
@@ -461,7 +461,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 throw new InvalidOperationException("Can't publish EnumerationDataType " + TheType.ID + " with Invalid BaseOfType");
 
             // Mandatory YES
-            AddAttribute(NewEnumeration, "BaseOfType", TheType.BaseOfType.ToString());
+            AddAttribute(NewEnumeration, "BaseOfType", TheType.BaseOfType.PrimaryName());
             // Size is written only when it differs from the natural bit size of the base kind. For
             // example, a Byte base with a Size equal to its BitSize writes no Size attribute.
             if (TheType.Size != Utilities.BitSize(TheType.BaseOfType))
@@ -513,7 +513,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 throw new InvalidOperationException("Can't publish field " + TheField.ID + " with Invalid TypeKind");
             }
             // Mandatory YES
-            Module.AddAttribute(NewField, "DataTypeKind", TheField.DataTypeKind.ToString());
+            Module.AddAttribute(NewField, "DataTypeKind", TheField.DataTypeKind.PrimaryName());
 
             if (TheField.DataTypeKind > DataTypeKind.String)
             {
@@ -544,7 +544,7 @@ namespace JaldeMex.SymbolSharing.SUS
             AddAttribute(NewField, "FieldOrder", TheField.FieldOrder.ToString());
             if (TheField.Access != AccessMode.Undefined)
             {
-                AddAttribute(NewField, "Access", TheField.Access.ToString());
+                AddAttribute(NewField, "Access", TheField.Access.PrimaryName());
                 // Mandatory No (= false)
             }
             if (TheField.DataTypeKind == DataTypeKind.StringPrintable || TheField.DataTypeKind == DataTypeKind.StringCharacters)
@@ -617,7 +617,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 throw new InvalidOperationException("Can't publish NamedBasicDataType " + TheType.ID + " with Invalid OverridenType");
 
             // Mandatory YES
-            AddAttribute(NewNamedBasicDataType, "OveriddenDataType", TheType.OverridenType.ToString());
+            AddAttribute(NewNamedBasicDataType, "OveriddenDataType", TheType.OverridenType.PrimaryName());
             // Mandatory YES
             AddAttribute(NewNamedBasicDataType, "Synchronous", TheType.Synchronous.ToString().ToLower());
             if (TheType.OverridenType == DataTypeKind.StringPrintable || TheType.OverridenType == DataTypeKind.StringCharacters)
@@ -701,7 +701,7 @@ namespace JaldeMex.SymbolSharing.SUS
             XmlNode XRate = Owner.OwnerDocument.CreateElement("ValueModificationRate");
 
             // Mandatory YES
-            AddAttribute(XRate, "RateType", Rate.RateType.ToString());
+            AddAttribute(XRate, "RateType", Rate.RateType.PrimaryName());
             // Mandatory YES
             AddAttribute(XRate, "TimeBase", Rate.TimeBase.ToString());
             // End
@@ -733,7 +733,7 @@ namespace JaldeMex.SymbolSharing.SUS
             XmlNode XAddress = Owner.OwnerDocument.CreateElement("Address");
 
             // Mandatory YES
-            AddAttribute(XAddress, "LocatedType", TheAddress.LocatedType.ToString());
+            AddAttribute(XAddress, "LocatedType", TheAddress.LocatedType.PrimaryName());
             // A network address is written only for the networked locating types.
             if ((TheAddress.LocatedType == LocatingType.LocatedAndNetworked) || (TheAddress.LocatedType == LocatingType.NetworkedOnly))
             {
@@ -741,7 +741,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 Module.AddAttribute(XAddress, "NetworkAddress", TheAddress.NetworkAddress);
             }
             // Mandatory NO default = False
-            AddAttribute(XAddress, "IndirectAccessMode", TheAddress.Indirect.ToString());
+            AddAttribute(XAddress, "IndirectAccessMode", TheAddress.Indirect.PrimaryName());
 
             // Only located types get an UnlocatedAddress child. Internal addressing writes Base
             // and Offset, and otherwise a Name is written. IndirectOffset is always written.

@@ -345,7 +345,7 @@ namespace JaldeMex.SymbolSharing
 				// For simple kinds the kind name is returned when no alias is set; NotDefined
 				// sorts above Array, so it falls through to its own check below.
 				if (_DataTypeKind <= DataTypeKind.Array)
-					return string.IsNullOrEmpty(_UserVisibleTypeName) ? _DataTypeKind.ToString() : _UserVisibleTypeName;
+					return string.IsNullOrEmpty(_UserVisibleTypeName) ? _DataTypeKind.PrimaryName() : _UserVisibleTypeName;
 
 				if (_DataTypeKind == DataTypeKind.NotDefined)
 					return string.IsNullOrEmpty(_UserVisibleTypeName) ? string.Empty : _UserVisibleTypeName;
@@ -384,7 +384,7 @@ namespace JaldeMex.SymbolSharing
 			{
 				if (_DataTypeKind < DataTypeKind.Array)
 				{
-					return string.IsNullOrEmpty(_ElementUserVisibleTypeName) ? _DataTypeKind.ToString() : _ElementUserVisibleTypeName;
+					return string.IsNullOrEmpty(_ElementUserVisibleTypeName) ? _DataTypeKind.PrimaryName() : _ElementUserVisibleTypeName;
 				}
 
 				if (DataTypeKind.NotDefined.Equals(_DataTypeKind))
@@ -1081,7 +1081,7 @@ namespace JaldeMex.SymbolSharing
 					ElementName = "None_";
 				else if (_DataTypeKind < DataTypeKind.Array)
 				{
-					ElementName = _DataTypeKind.ToString();
+					ElementName = _DataTypeKind.PrimaryName();
 					if (_DataTypeKind == DataTypeKind.String || _DataTypeKind == DataTypeKind.UnicodeString)
 						ElementName += _StringLength.ToString();
 				}

@@ -283,7 +283,7 @@ namespace JaldeMex.SymbolSharing
                 {
                     if (!string.IsNullOrEmpty(_UserVisibleTypeName))
                         return _UserVisibleTypeName;
-                    return _DataTypeKind.ToString();
+                    return _DataTypeKind.PrimaryName();
                 }
                 if (_DataTypeKind == DataTypeKind.NotDefined)
                 {

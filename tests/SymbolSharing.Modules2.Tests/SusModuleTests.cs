@@ -63,7 +63,7 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
-        public void PublishesWhatItRead()
+        public void PublishesWhatItReadAsAFileItReadsBack()
         {
             File.WriteAllText(PathOf("line.sus"), Content);
             using (var read = Open(PathOf("line.sus")))
@@ -82,6 +82,20 @@ namespace SymbolSharing.Modules2.Tests
             Assert.Equal(new[] { "Start", "Pump" },
                 container.SelectNodes("Symbols/Symbol").Cast<XmlElement>().Select(s => s.GetAttribute("Name")));
             Assert.Equal("T_Motor", ((XmlElement)container.SelectSingleNode("Symbols/Symbol[@ID='S_Pump']")).GetAttribute("ComplexDataTypeId"));
+
+            // The kinds, accesses and addresses are written under names the reader takes back.
+            using (var copy = Open(PathOf("copy.sus")))
+            {
+                copy.Link.GetContent();
+
+                Assert.Empty(copy.Errors);
+                Assert.Empty(copy.Link.DataErrors);
+                var copied = Assert.IsType<StructureDataType>(copy.Link.DataTypes.GetByID("T_Motor"));
+                Assert.Equal(new[] { ("Speed", DataTypeKind.SInt16), ("Running", DataTypeKind.Bit) },
+                    copied.Fields.Cast<Field>().Select(f => (f.Name, f.DataTypeKind)));
+                Assert.Equal(DataTypeKind.Bit, copy.Link.Symbols.GetByID("S_Start").DataTypeKind);
+                Assert.Same(copied, copy.Link.Symbols.GetByID("S_Pump").AttachedType);
+            }
         }
 
         private static XmlDocument LoadXml(string Path)

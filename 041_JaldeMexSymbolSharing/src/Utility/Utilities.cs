@@ -177,6 +177,26 @@ namespace JaldeMex.SymbolSharing.Utility
 		}
 
 		/// <summary>
+		/// The first name the enumeration declares for the value. The engine's enumerations also give their values the
+		/// names the format modules use, and ToString may return any of a value's names.
+		/// </summary>
+		/// <param name="Value">The enumeration value</param>
+		/// <returns>The declared name written first, or ToString for a value with no name of its own</returns>
+		public static string	PrimaryName(this Enum Value)
+		{
+			System.Reflection.FieldInfo	First = null;
+			foreach (System.Reflection.FieldInfo Member in Value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+			{
+				// Field tokens follow the declaration order.
+				if (Member.GetValue(null).Equals(Value) && (First == null || Member.MetadataToken < First.MetadataToken))
+				{
+					First = Member;
+				}
+			}
+			return (First != null) ? First.Name : Value.ToString();
+		}
+
+		/// <summary>
 		/// Verifies if an IOItem name is IEC compatible. This method does not throw exceptions.
 		/// </summary>
 		/// <param name="TheName">Name of the item to verify.</param>
