@@ -1045,6 +1045,7 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 case DataTypeKind.dt_Bool:
                     Result = 1;
                     break;
+                case DataTypeKind.dt_Tbit:
                 case DataTypeKind.dt_Timer:
                     Result = 2;
                     break;
@@ -1076,8 +1077,11 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 case DataTypeKind.dt_LongFloat:
                     Result = 8;
                     break;
-                case DataTypeKind.dt_String:
-                    Result = StringLength;
+                case DataTypeKind.dt_DerivedFromString:
+                    // A derived string takes half of its length. For a length of 10, the size is
+                    // 5. It is the engine's String kind (the one that keeps a length), as dt_String
+                    // is; the only strings this module makes are derived strings.
+                    Result = StringLength / 2;
                     break;
                 case DataTypeKind.dt_Unicode:
                     Result = 2;

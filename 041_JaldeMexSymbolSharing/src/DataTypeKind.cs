@@ -39,9 +39,9 @@ namespace JaldeMex.SymbolSharing
         // Names the format modules give these kinds (one value per kind). ComplexDataType and the other
         // bounds below stand for the last kind that is not complex: kinds above them are complex.
         Low = Invalid,
-        Boolean = Bit, BOOL = Bit, BooleanType = Bit, Logical = Bit, EBOOL = Bit, Bool8 = Bit, Bool16 = Bit, dt_Bool = Bit, dt_Tbit = Bit, BitAddressable = Bit, BitAddressable8 = Bit,
+        Boolean = Bit, BOOL = Bit, BooleanType = Bit, Logical = Bit, EBOOL = Bit, Bool8 = Bit, dt_Bool = Bit, BitAddressable = Bit, BitAddressable8 = Bit,
         Bit8Field = BitField, Bit16Field = BitField, Bit32Field = BitField, Bit64Field = BitField, WordBitSet = BitField, dt_Word0_63 = BitField,
-        StandAloneBitString = BitString, StandAloneWordString = BitString, StandAloneDWordString = BitString, StandAloneLWordString = BitString, dt_BoolArray = BitString,
+        StandAloneBitString = BitString, dt_BoolArray = BitString,
         Char8 = Char, Character = Char,
         SINT = SInt8, Int8 = SInt8, SignedInteger8 = SInt8, ByteInt = SInt8, StandAloneByte = SInt8, dt_ShortInt = SInt8,
         INT = SInt16, Int = SInt16, Int16 = SInt16, SignedInteger16 = SInt16, SignedWord = SInt16, WordInt = SInt16, StandAloneWord = SInt16, dt_Integer = SInt16,
@@ -68,6 +68,10 @@ namespace JaldeMex.SymbolSharing
         EnumerationDataType = Enumeration, EnumeratedType = Enumeration, EnumerationType = Enumeration, UserList = Enumeration,
         ArrayDataType = Array, ArrayType = Array, CompositeArray = Array, StandAloneArray = Array, eArray = Array, dt_Array = Array,
         STRUCTURE = Structure, StructType = Structure, StructureDataType = Structure, UserStructure = Structure, UserDefinedStructure = Structure, UserDefinedData = Structure, CODESYSDUT = Structure, StandAloneStructure = Structure, eStructure = Structure, dt_Structure = Structure,
-        FUNCTION_BLOCK = FunctionBlock, FunctionBlockDataType = FunctionBlock, FunctionBlockType = FunctionBlock, IECFunctionInstance = FunctionBlock
+        FUNCTION_BLOCK = FunctionBlock, FunctionBlockDataType = FunctionBlock, FunctionBlockType = FunctionBlock, IECFunctionInstance = FunctionBlock,
+        // Kinds a module tells apart from the engine's nearest kind (a Tbit or Bool16 takes two bytes, a word, double
+        // word or long word bit string 16, 32 or 64 bits): each has a value of its own, below Invalid, so that it stays
+        // a simple kind below the complex bounds. (ISO and derived strings stay String: only a String keeps a length.)
+        dt_Tbit = -1, Bool16 = -2, StandAloneWordString = -3, StandAloneDWordString = -4, StandAloneLWordString = -5
     }
 }

@@ -51,9 +51,11 @@ namespace JaldeMex.SymbolSharing
         /// </summary>
         Both,
         // Names the format modules use for these values (one value where two names mean one thing).
-        Direct = Located, LocatedOnly = Located, NetworkOnly = Located, NetworkedOnly = Located, NetworkValueBased = Located, LocatedNetworkAddress = Located, DmaMapped = Located, MemoryMapped = Located,
-        Unlocated = UnLocated, NotLocated = UnLocated, UnlocatedOnly = UnLocated, UnlocatedAddress = UnLocated, UnlocatedByName = UnLocated, ApplicationOnly = UnLocated, DerivedFromParentGroup = UnLocated, Parameterized = UnLocated, LocatedUnlocatedAddress = UnLocated, eSymbolic = UnLocated,
-        BothAddress = Both, BothAddresses = Both, LocatedAndNetworked = Both, Full = Both, Mixed = Both
+        Direct = Located, LocatedOnly = Located, NetworkOnly = Located, NetworkedOnly = Located, NetworkValueBased = Located, LocatedNetworkAddress = Located,
+        Unlocated = UnLocated, NotLocated = UnLocated, UnlocatedOnly = UnLocated, UnlocatedAddress = UnLocated, UnlocatedByName = UnLocated, ApplicationOnly = UnLocated, DerivedFromParentGroup = UnLocated, Parameterized = UnLocated, LocatedUnlocatedAddress = UnLocated, eSymbolic = UnLocated, MemoryMapped = UnLocated,
+        BothAddress = Both, BothAddresses = Both, LocatedAndNetworked = Both, Full = Both, Mixed = Both,
+        // A DMA-mapped element has a direct address and the unlocated (named) address the module sets beside it.
+        DmaMapped = Both
     }
 
     /// <summary>
@@ -111,6 +113,8 @@ namespace JaldeMex.SymbolSharing
         Static = Constant,
         ReadOnAccess = OnEvent,
         ShortTermFastest = IOScan,
-        Cyclical = Cyclic, ShortTermNormal = Cyclic, MediumTermNormal = Cyclic
+        Cyclical = Cyclic, ShortTermNormal = Cyclic,
+        // A rate of its own: the SMBP module gives it another time base than the short-term normal rate.
+        MediumTermNormal = 5
     }
 }

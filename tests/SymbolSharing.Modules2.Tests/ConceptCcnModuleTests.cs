@@ -50,6 +50,23 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void GivesADerivedStringElementHalfItsLength()
+        {
+            // A type name with a length in parentheses is a derived string; the description reads the length from it.
+            File.WriteAllText(PathOf("plant.ccn"), "V,Recipe1,RECIPE,400100,\r\nS,Title,TEXT(16c),,\r\nS,Count,INT,,\r\n");
+            using (var read = new ModuleLink(new ConceptModule(), PathOf("plant.ccn"),
+                Parameters.Replace("<RowDefinition>", "<TypeMapping StringLengthInType=\"true\" /><RowDefinition>")))
+            {
+                Assert.Equal(SubscribeResult.OK, read.Read(((ConceptModule)read.Module).ReadContent));
+
+                var recipe = Assert.IsType<StructureDataType>(read.Link.DataTypes.GetByName("RECIPE"));
+                Assert.Equal(new[] { ("Title", DataTypeKind.String, 16, 0u), ("Count", DataTypeKind.SInt16, 0, 8u) },
+                    recipe.Fields.Cast<Field>().Select(f => (f.Name, f.DataTypeKind, f.StringLength, f.Address.UnlocatedAddress.Offset)));
+                Assert.Equal(10, recipe.ExternDataSize);
+            }
+        }
+
+        [Fact]
         public void ReportsAnElementLineWithNoDataTypeAboveIt()
         {
             File.WriteAllText(PathOf("plant.ccn"), "S,Speed,INT,,\r\nV,Start,BOOL,000001,\r\n");

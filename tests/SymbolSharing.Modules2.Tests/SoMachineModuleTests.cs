@@ -67,7 +67,9 @@ namespace SymbolSharing.Modules2.Tests
                 var array = Assert.IsType<ArrayDataType>(levels.AttachedType);
                 var dimension = array.Dimensions.Cast<ArrayDimension>().Single();
                 Assert.Equal((DataTypeKind.SInt16, 0, 3), (array.DataTypeKind, dimension.StartIndex, dimension.Size));
-                Assert.Equal("%MW10", levels.Address.NetworkAddress);
+                // A symbol with a direct address keeps the named address the module sets beside it.
+                Assert.Equal((LocatingType.Both, "%MW10", "Application.GVL.Levels"),
+                    (levels.Address.LocatedType, levels.Address.NetworkAddress, levels.Address.UnlocatedAddress.Name));
             }
         }
 

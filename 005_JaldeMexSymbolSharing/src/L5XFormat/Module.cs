@@ -1984,18 +1984,21 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                             }
                             break;
                         case DataTypeKind.StandAloneWord:
+                        case DataTypeKind.StandAloneWordString:
                             if ( SpecificBitCounter > 15 )
                             {
                                 return false;
                             }
                             break;
                         case DataTypeKind.StandAloneDWord:
+                        case DataTypeKind.StandAloneDWordString:
                             if ( SpecificBitCounter > 31 )
                             {
                                 return false;
                             }
                             break;
                         case DataTypeKind.StandAloneLWord:
+                        case DataTypeKind.StandAloneLWordString:
                             if ( SpecificBitCounter > 63 )
                             {
                                 return false;

@@ -4346,8 +4346,9 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     TheExistingSymbol.TheSymbol.ValueModificationRate.TimeBase = _IOScanDefaultTime;
                     break;
                 case ValueModificationRateType.Undefined:
-                    // Undefined rates get a time base of 0 (medium-term rates share the short-term
-                    // normal value in the engine); static rates keep their previous time base.
+                case ValueModificationRateType.MediumTermNormal:
+                    // Undefined and medium-term rates get a time base of 0; static rates keep
+                    // their previous time base.
                     TheExistingSymbol.TheSymbol.ValueModificationRate.TimeBase = 0;
                     break;
             }

@@ -1045,6 +1045,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
             int TheKindSize = 0;
             switch (TheDataTypeKind)
             {
+                case DataTypeKind.Bool16:
                 case DataTypeKind.Char16:
                     TheKindSize = 2;
                     break;
@@ -2144,11 +2145,11 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
             Name = TheNode.Attributes["directaddress"];
             if (Name != null)
             {
-                TheSymbol.Address.LocatedType = LocatingType.Both;
+                TheSymbol.Address.LocatedType = LocatingType.DmaMapped;
                 TheSymbol.Address.NetworkAddress = Name.Value;
             }
             else
-                TheSymbol.Address.LocatedType = LocatingType.UnLocated;
+                TheSymbol.Address.LocatedType = LocatingType.MemoryMapped;
             TheSymbol.Address.UnlocatedAddress.Name = AddressRootPath + TheSymbol.Name;
 
             if (TheType.IsPointer)
@@ -3076,11 +3077,11 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                         XmlAttribute Name = TheNode.Attributes["directaddress"];
                         if (Name != null)
                         {
-                            TheExistingSymbol.Address.LocatedType = LocatingType.Both;
+                            TheExistingSymbol.Address.LocatedType = LocatingType.DmaMapped;
                             TheExistingSymbol.Address.NetworkAddress = Name.Value;
                         }
                         else
-                            TheExistingSymbol.Address.LocatedType = LocatingType.UnLocated;
+                            TheExistingSymbol.Address.LocatedType = LocatingType.MemoryMapped;
                         // Here the address is joined with a '.' separator added to the root path.
                         TheExistingSymbol.Address.UnlocatedAddress.Name = AddressRootPath + "." + TheExistingSymbol.Name;
 
@@ -3114,7 +3115,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                         // reported.
                         TheExistingSymbol.DataTypeKind = DataTypeKind.ExtendedDataType;
                         TheExistingSymbol.AttachedType = null;
-                        TheExistingSymbol.Address.LocatedType = LocatingType.UnLocated;
+                        TheExistingSymbol.Address.LocatedType = LocatingType.MemoryMapped;
                         TheExistingSymbol.Address.UnlocatedAddress.InternalAddressing = false;
                         TheExistingSymbol.Address.UnlocatedAddress.Name = "";
                         ManageReadInteruptedOnReadError("Can't update Symbol " + TheExistingSymbol.FullName + " Data Type missing", ErrorCodes.InvalidLoad, DataExchangeErrorCode.MissingDataType);
