@@ -596,7 +596,7 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 				BrickException = _AssociatedLinkFormat.IsAssemblyIsThisFormat(FilterName);
 			}
 
-			return ((FilterName == "mscorlib.dll") ||
+			return ((FilterName == typeof(object).Module.Name) ||
 					(FilterName == "<In Memory Module>") ||
 					(FilterName == ThisAssemblyName) ||
 					BrickException);
@@ -604,7 +604,7 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 
 		private bool IsEngineException(Exception TheException)
 		{
-			return (TheException.TargetSite.Module.Name == "SymbolSharingEngine.dll");
+			return (TheException.TargetSite.Module.Name == typeof(IModuleExtension).Module.Name);
 		}
 
 		#endregion // End of Error management
