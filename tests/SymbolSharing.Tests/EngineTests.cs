@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using JaldeMex.SymbolSharing;
 using Xunit;
@@ -44,18 +46,29 @@ namespace SymbolSharing.Tests
             Assert.Contains((ErrorCodes.Undefined, "Access to features not secured"), errors);
         }
 
+        /// <summary>
+        /// A unified symbol file with one container whose symbols are the given BOOL names.
+        /// </summary>
+        private static string SymbolFile(params string[] Names) =>
+            "<JaldeMexUnifiedSymbol ContentVersion=\"2.1\"><SymbolContainer ID=\"Line1\" Name=\"Line1\"><DataTypes /><Symbols>" +
+            string.Concat(Names.Select(n => "<Symbol ID=\"S_" + n + "\" Name=\"" + n + "\" DataTypeKind=\"Bit\" />")) +
+            "</Symbols></SymbolContainer></JaldeMexUnifiedSymbol>";
+
         [Fact]
         public void OnDemandLinkOverAFileReportsTheChangedFile()
         {
-            string path = Path.Combine(_Folder, "symbols.txt");
-            File.WriteAllLines(path, new[] { "Start", "Stop" });
+            string path = Path.Combine(_Folder, "symbols.sus");
+            File.WriteAllText(path, SymbolFile("Start", "Stop"));
 
-            // What CreateModuleInstance hands: the module, initialised with its link format.
+            // What CreateModuleInstance hands: the module (the unified symbol format), initialised with its link format.
             var format = new LinkFormat { FormatAccess = SymbolsFormatAccess.Subscriber };
-            var module = new LineFileModule();
+            // The module parameters the engine reads from the module description (none here).
+            typeof(LinkFormat).GetField("_ModuleParameters", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(format, "<Parameters />");
+            var module = new JaldeMex.SymbolSharing.SUS.Module();
             module.Initialize(format);
             // The link and the module get each other and the link's lists (as LoadModuleForLink and
-            // CreatesTheLink hand them), then the connection the module creates, set to the file.
+            // CreatesTheLink hand them), then the connection the module creates, set to the file, and the file's
+            // container (as the link creator sets it).
             var link = new InternalSymbolsLink(null, null, format, false);
             try
             {
@@ -66,19 +79,26 @@ namespace SymbolSharing.Tests
                 IConnectionTo connection = module.CreatesNewConnection(SymbolsFormatAccess.Subscriber);
                 connection.IdentifierName = path;
                 link.Connection = connection;
+                SymbolsContainerIdentifier container = module.GetSymbolsContainerInformation()[0];
+                link.SourceSymbolContainer = container;
+                module.SourceSymbolContainer = container;
                 link.UpdateMode = SymbolsLinkUpdateMode.OnDemand;
                 link.GetContent();
                 Assert.Equal(new[] { "Start", "Stop" }, link.Symbols.Select(s => s.Name).OrderBy(n => n));
                 Assert.False(link.UpdateNow());
 
-                File.WriteAllLines(path, new[] { "Start", "Stop", "Reset" });
+                // The new version is written over the old one in one write (it is longer, nothing is cut off), so the
+                // module's check of the changed file never meets a half-written one.
+                using (var file = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                {
+                    file.Write(Encoding.UTF8.GetBytes(SymbolFile("Start", "Stop", "Reset")));
+                }
                 File.SetLastWriteTime(path, link.SourceFileDate.AddMinutes(1));
                 // The link's file watcher reports the new version; on demand nothing is read until asked.
                 Assert.True(SpinWait.SpinUntil(() => link.State == SymbolsLinkState.NewVersionExist, 5000));
-                Assert.Equal(0, module.Updates);
+                Assert.Equal(new[] { "Start", "Stop" }, link.Symbols.Select(s => s.Name).OrderBy(n => n));
 
                 Assert.True(link.UpdateNow());
-                Assert.Equal(1, module.Updates);
                 Assert.Equal(new[] { "Reset", "Start", "Stop" }, link.Symbols.Select(s => s.Name).OrderBy(n => n));
             }
             finally
