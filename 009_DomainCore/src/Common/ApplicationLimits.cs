@@ -161,7 +161,7 @@ namespace Domain.Core.Common
 
 			// Project settings are published as a single value update with an empty id, since they
 			// belong to no individual object.
-			var changes = new ChangeInfoCollection(storeInfo) { { ChangeType.ValueUpdated, ObjectType.ProjectSettings, Guid.Empty } };
+			var changes = new ChangeInfoCollection(storeInfo) { { ChangeType.ValueUpdated, ObjectType.Project, Guid.Empty } };
 			_dataChangeTracker.PublishAndTrackChanges(changes);
 		}
 	}

@@ -159,6 +159,9 @@ namespace Domain.Core.Common
             #region Register DownloadManager
 
             AddSingleton<DownloadManagement.IDownloadService, Modules.DownloadManagement.DownloadService>();
+            AddSingleton<IVersionLicenseState, VersionLicenseState>();
+            // The target validation asks the same licence state.
+            AddSingleton<ValidationSystem.ITargetLicenseValidator, ValidationSystem.ITargetLicenseValidator>(sp => (ValidationSystem.ITargetLicenseValidator)sp.GetService<IVersionLicenseState>());
             
             #endregion
             
@@ -242,7 +245,9 @@ namespace Domain.Core.Common
             
             #region System Architecture
 
+            AddSingleton<ISignatureValidator, SignatureValidator>();
             AddSingleton<SystemArchitecture.IDriverManagerInterface, SystemArchitecture.DriverManagerInterface>();
+            AddSingleton<SystemArchitecture.ITargetConfigurationProvider, SystemArchitecture.TargetConfigurationProvider>();
             AddSingleton<IAppEnvService, AppEnvService>();
             // The factory ignores its argument and goes through this class's CreateInstance, which
             // reads the ServiceProvider property. Constructor dependencies come from the container

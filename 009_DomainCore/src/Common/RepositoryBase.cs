@@ -69,7 +69,8 @@ namespace Domain.Core.Common
 				throw Exceptions.ArgumentCannotBeEmpty(nameof(id));
 			}
 
-			return GetByIdCoreAsync(id, options, cancellationToken);
+			// The overrides read the options unchecked, so a caller that gives none gets the defaults.
+			return GetByIdCoreAsync(id, options ?? new GetOptions(), cancellationToken);
 		}
 
 		private async Task<TModel?> GetByIdCoreAsync(Guid id, GetOptions? options, CancellationToken cancellationToken)
@@ -84,7 +85,7 @@ namespace Domain.Core.Common
 
 		public IAsyncEnumerable<TModel> GetByIdsAsync(ICollection<Guid> ids, GetOptions? options = null, CancellationToken cancellationToken = default)
 		{
-			return GetByIdsCoreAsync(ids, options, cancellationToken);
+			return GetByIdsCoreAsync(ids, options ?? new GetOptions(), cancellationToken);
 		}
 
 		/// <summary>
@@ -187,7 +188,7 @@ namespace Domain.Core.Common
 
 			// An empty name list returns at once without opening a context; null is rejected
 			// rather than treated as empty.
-			return fullNames.Count == 0 ? AsyncEnumerableExtensions.Empty<TModel>() : GetByNamesCoreAsync(fullNames, options, cancellationToken);
+			return fullNames.Count == 0 ? AsyncEnumerableExtensions.Empty<TModel>() : GetByNamesCoreAsync(fullNames, options ?? new GetOptions(), cancellationToken);
 		}
 
 		protected virtual async IAsyncEnumerable<TModel> GetByNamesCoreAsync(ICollection<string> fullNames, GetOptions? options, [EnumeratorCancellation] CancellationToken cancellationToken)
@@ -219,6 +220,7 @@ namespace Domain.Core.Common
 
 		public async IAsyncEnumerable<TModel> GetByFilterAsync(Expression<Func<TModel, bool>>? predicate, GetOptions? options = null, [EnumeratorCancellation] CancellationToken cancellationToken = default)
 		{
+			options ??= new GetOptions();
 			await using DbContextBase dbContext = StoreInfo.Storage != Storage.Sql ? CreateViewDbContext() : CreateDbContext();
 
 			var enumerable = GetByFilterOverrideAsync(predicate, dbContext, options, cancellationToken).ConfigureAwait(false);

@@ -125,19 +125,19 @@ namespace Domain.Core.Common
                 case ObjectType.Driver:
                     return this.GetDefaultProvider<Driver, IDriverService>(storeInfo);
 
-                case ObjectType.AlarmSummary:
+                case ObjectType.AllAlarm:
                     return new AllAlarmSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
                 case ObjectType.SystemErrorGroup:
                     return this.GetDefaultProvider<SystemErrorGroup, IAlarmService>(storeInfo);
 
-                case ObjectType.OpLog:
+                case ObjectType.OperationLog:
                     return new OperationLogSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
                 case ObjectType.AlarmGroup:
                     return new AlarmGroupSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
-                case ObjectType.AlarmPriority:
+                case ObjectType.Alarm:
                     return new AlarmSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
                 case ObjectType.Variable:
@@ -146,7 +146,7 @@ namespace Domain.Core.Common
                 case ObjectType.VariableType:
                     return new VariableTypeSourceInfoProvider(this.GetService<IVariableService>(storeInfo));
 
-                case ObjectType.ExternalVariable:
+                case ObjectType.VariableFolder:
                     return this.GetDefaultProvider<VariableFolder, IVariableService>(storeInfo);
 
                 case ObjectType.Project:
@@ -155,7 +155,7 @@ namespace Domain.Core.Common
                 case ObjectType.ScanRate:
                     return new ScanRateSourceInfoProvider(this.GetService<IScanRateService>(storeInfo));
 
-                case ObjectType.Accessories:
+                case ObjectType.Accessory:
                     return this.GetDefaultProvider<Accessory, IAccessoryService>(storeInfo);
 
                 // The only provider that also gets the condition checker and the store info
@@ -166,19 +166,19 @@ namespace Domain.Core.Common
                 case ObjectType.UserGroup:
                     return this.GetDefaultProvider<UserGroup, IUserManagementService>(storeInfo);
 
-                case ObjectType.UserName:
+                case ObjectType.User:
                     return this.GetDefaultProvider<User, IUserManagementService>(storeInfo);
 
-                case ObjectType.UserLogin:
+                case ObjectType.UserSetting:
                     return new UserSettingSourceInfoProvider(this.GetService<IUserManagementService>(storeInfo));
 
-                case ObjectType.LoggingRecordSummary:
+                case ObjectType.AllDataLogging:
                     return new AllLoggingSourceInfoProvider(this.GetService<ILoggingService>(storeInfo));
 
                 case ObjectType.LoggingGroup:
                     return this.GetDefaultProvider<LoggingGroup, ILoggingService>(storeInfo);
 
-                case ObjectType.LoggingName:
+                case ObjectType.LoggingRecord:
                     return new LoggingRecordInfoProvider(this.GetService<ILoggingService>(storeInfo));
 
                 case ObjectType.ScriptSection:
@@ -279,10 +279,10 @@ namespace Domain.Core.Common
             switch (objectType)
             {
                 case ObjectType.Target:
-                case ObjectType.UserLogin:
-                case ObjectType.OpLog:
-                case ObjectType.AlarmSummary:
-                case ObjectType.LoggingRecordSummary:
+                case ObjectType.UserSetting:
+                case ObjectType.OperationLog:
+                case ObjectType.AllAlarm:
+                case ObjectType.AllDataLogging:
                     return true;
 
                 default:

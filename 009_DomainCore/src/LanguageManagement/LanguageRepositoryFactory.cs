@@ -31,17 +31,17 @@ namespace Domain.Core.LanguageManagement
         }
 
         /// <summary>
-        /// Cache stores use the shared temp folder under their StoreId. Otherwise ProjectTempPath
-        /// must be set. StoreType.Store shares one project-level Language.db, and other types get a
+        /// ACO stores use the shared temp folder under their StoreId. Otherwise ProjectTempPath
+        /// must be set. StoreType.Project shares one project-level Language.db, and other types get a
         /// StoreId subfolder.
         /// </summary>
         private object GetDbPath(StoreInfo storeInfo)
         {
             var appEnvService = _serviceProvider.GetService<IAppEnvService>();
-            if (storeInfo.StoreType == StoreType.Cache) return Path.Combine(appEnvService.ACOTempPath, storeInfo.StoreId.ToString(), "Language.db");
+            if (storeInfo.StoreType == StoreType.ACO) return Path.Combine(appEnvService.ACOTempPath, storeInfo.StoreId.ToString(), "Language.db");
 
             if (appEnvService.ProjectTempPath == null) throw Exceptions.InvalidOperation("Project path not set.");
-            if (storeInfo.StoreType == StoreType.Store) return Path.Combine(appEnvService.ProjectTempPath, "Language.db");
+            if (storeInfo.StoreType == StoreType.Project) return Path.Combine(appEnvService.ProjectTempPath, "Language.db");
             else
                 return Path.Combine(appEnvService.ProjectTempPath, storeInfo.StoreId.ToString(), "Language.db");
         }

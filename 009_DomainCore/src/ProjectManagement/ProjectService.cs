@@ -238,7 +238,7 @@ namespace Domain.Core.ProjectManagement
                 state = ProjectState.Opened;
                 _appEnvServiceInternal.MarkStoreAsOpened(_storeInfo);
                 // A static, process-wide flag; it reflects the last project created or opened.
-                ScriptModeConfiguration.IsTextScriptMode = _settings.ScriptMode == ScriptMode.TextMode;
+                ScriptModeConfiguration.IsTextScriptMode = _settings.ScriptMode == ScriptMode.Text;
 
                 // validate settings
                 await ValidateSettingsAsync().ConfigureAwait(false);
@@ -405,7 +405,7 @@ namespace Domain.Core.ProjectManagement
                 }
 
                 ApplySettings(settings);
-                ScriptModeConfiguration.IsTextScriptMode = settings.ScriptMode == ScriptMode.TextMode;
+                ScriptModeConfiguration.IsTextScriptMode = settings.ScriptMode == ScriptMode.Text;
 
                 settings.PropertyChanged += OnProjectSettingsChanged;
                 _storeInfo = new StoreInfo { StoreId = projectId, StoreType = StoreType.Project };

@@ -447,8 +447,8 @@ namespace Domain.Core.PropertySystem
 			return fileName switch
 			{
 				"UserGroup" => TypeKey.Create(ObjectType.UserGroup),
-				"Settings" => TypeKey.Create(ObjectType.UserManagementSettings),
-				_ => TypeKey.Create(ObjectType.UserManagementGroup)
+				"Settings" => TypeKey.Create(ObjectType.UserSetting),
+				_ => TypeKey.Create(ObjectType.User)
 			};
 		}
 

@@ -182,28 +182,28 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.UserSetting:
                     return new UserManagement.UserSettings();
 
-                case ObjectType.AlarmPointList:
+                case ObjectType.AllAlarm:
                     return new AlarmManagement.AllAlarm();
 
                 case ObjectType.AlarmGroup:
                     return new AlarmManagement.AlarmGroup(name);
 
-                case ObjectType.AlarmPoint:
+                case ObjectType.Alarm:
                     return new AlarmManagement.AlarmObject(subType);
 
-                case ObjectType.SystemError:
+                case ObjectType.SystemErrorGroup:
                     return new AlarmManagement.SystemErrorGroup();
 
                 case ObjectType.OperationLog:
                     return new AlarmManagement.OperationLog();
 
-                case ObjectType.LoggingPointList:
+                case ObjectType.AllDataLogging:
                     return new DataLoggingManagement.AllDataLogging();
 
                 case ObjectType.LoggingGroup:
                     return new DataLoggingManagement.LoggingGroup(name);
 
-                case ObjectType.DataLog:
+                case ObjectType.LoggingRecord:
                     return new DataLoggingManagement.LoggingRecord();
 
                 case ObjectType.Accessory:

@@ -23,7 +23,7 @@ namespace Domain.Core.PropertySystem
       }
       // Every other property falls back to the store, looked up by the target's sub-type and the
       // full property name.
-      return propertyDefinitionStore.GetDefaultValue(ObjectType.Property, targetObject.SubType, propertyFullName);
+      return propertyDefinitionStore.GetDefaultValue(ObjectType.Target, targetObject.SubType, propertyFullName);
     }
   }
 }

@@ -63,6 +63,16 @@ internal sealed class DriverManagerInterface : IDriverManagerInterface
         InitializeDriverManagerInterface();
     }
 
+    /// <summary>
+    /// Takes an accessor already created, for code that begins behind the library's signature
+    /// check (tests over the IOManager stand-in); the program goes through the constructor above.
+    /// </summary>
+    internal DriverManagerInterface(IAppEnvService appEnvService, ICppAccessor accessor)
+    {
+        _appEnvService = appEnvService ?? throw new ArgumentNullException(nameof(appEnvService));
+        cpp = accessor ?? throw new ArgumentNullException(nameof(accessor));
+    }
+
     private void InitializeDriverManagerInterface()
     {
         string dllDirectory = Path.Combine(_appEnvService.BelleRoDataPath, DeviceDefines.IoManagerFolder);

@@ -152,7 +152,7 @@ namespace Domain.Core.TargetManagement
 
             // This value comes from the target's generic property store, unlike the device-info
             // values above; it may still be overwritten with false by the reset step.
-            properties.SetValue("OPCSettings.EnableOPCSetting", target.Properties.GetValue("OPCSettings.EnableOPCSetting"), PrimitiveType.Bool);
+            properties.SetValue("OPCSettings.EnableOPCSetting", target.Properties.GetValue("OPCSettings.EnableOPCSetting"), PrimitiveType.Boolean);
 
             return properties;
         }
@@ -177,7 +177,7 @@ namespace Domain.Core.TargetManagement
         {
             // The availability check evaluates conditions against the collection just built, so
             // the values must be converted before this call and reset only after it.
-            var info = new ObjectInfo(ObjectType.Variable, target.UniqueId)
+            var info = new ObjectInfo(ObjectType.Target, target.UniqueId)
             {
                 Properties = properties
             };
@@ -191,17 +191,17 @@ namespace Domain.Core.TargetManagement
             // was.
             if (!availableNames.Contains("OPCSettings.EnableOPCSetting"))
             {
-                properties.SetValue("OPCSettings.EnableOPCSetting", false, PrimitiveType.Bool);
+                properties.SetValue("OPCSettings.EnableOPCSetting", false, PrimitiveType.Boolean);
             }
 
             if (!availableNames.Contains("WebFunction.WebServerEnable"))
             {
-                properties.SetValue("WebFunction.WebServerEnable", false, PrimitiveType.Bool);
+                properties.SetValue("WebFunction.WebServerEnable", false, PrimitiveType.Boolean);
             }
 
             if (!availableNames.Contains("WebFunction.WebViewerEnable"))
             {
-                properties.SetValue("WebFunction.WebViewerEnable", false, PrimitiveType.Bool);
+                properties.SetValue("WebFunction.WebViewerEnable", false, PrimitiveType.Boolean);
             }
         }
     }

@@ -19,7 +19,7 @@ namespace Domain.Core.UserManagement
 				return null;
 			}
 
-			var globalProperties = await props.ValidationContext.Cache.GetGlobalPropertiesAsync(ObjectType.UserManagement).ConfigureAwait(false);
+			var globalProperties = await props.ValidationContext.Cache.GetGlobalPropertiesAsync(ObjectType.UserSetting).ConfigureAwait(false);
 			// Only the value 1 turns on the strict rule; a missing property defaults to 0, which
 			// means the basic check.
 			var passwordComplexity = globalProperties.GetPropertyValueOrDefault(nameof(UserSettings.PasswordComplexity), 0);

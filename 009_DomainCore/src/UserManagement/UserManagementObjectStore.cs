@@ -38,7 +38,7 @@ internal partial class UserManagementObjectStore
     /// </summary>
     public Task<UserSettings> GetUserSettingsAsync(CancellationToken cancellationToken = default)
     {
-        return _storeFactory.GetStore(_storeInfo).GetOrAddAsync<UserSettings>(ObjectType.UserSettings, UserSettingFileName, null, cancellationToken);
+        return _storeFactory.GetStore(_storeInfo).GetOrAddAsync<UserSettings>(ObjectType.UserSetting, UserSettingFileName, null, cancellationToken);
     }
 
     /// <summary>
@@ -98,7 +98,7 @@ internal partial class UserManagementObjectStore
         var store = _storeFactory.GetStore(_storeInfo);
         // The settings object is fetched again per patch, so patches apply one after another to
         // the same stored object.
-        var propertyObject = await store.GetOrAddAsync<UserSettings>(ObjectType.UserSettings, fileName, null, cancellationToken).ConfigureAwait(false);
+        var propertyObject = await store.GetOrAddAsync<UserSettings>(ObjectType.UserSetting, fileName, null, cancellationToken).ConfigureAwait(false);
         if (propertyObject == null)
         {
             throw new InvalidOperationException();
@@ -109,7 +109,7 @@ internal partial class UserManagementObjectStore
         PatchHelper.PreparePatchesForBindings<TModel>(propertyObject, patch, patchResults);
         patch.ApplyTo(propertyObject);
         // Only marks the store dirty; nothing here writes the file.
-        await store.MarkAsDirtyAsync(ObjectType.UserSettings, cancellationToken).ConfigureAwait(false);
+        await store.MarkAsDirtyAsync(ObjectType.UserSetting, cancellationToken).ConfigureAwait(false);
 
         return ChangeInfo.FromPropertyObject(propertyObject);
     }

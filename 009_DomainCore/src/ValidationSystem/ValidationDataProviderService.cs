@@ -558,12 +558,13 @@ namespace Domain.Core.ValidationSystem
 
         private ValidationDbContext CreateDbContext(StoreInfo? storeInfo = null)
         {
-            // A null storeInfo, or a store type other than Project or ACO, falls back to the
-            // database directly under the project temp path without a store id folder. The paged,
-            // count and property value members all rely on this default.
+            // Read where ValidationRepository writes: a null storeInfo, or a store type other than
+            // PCO or ACO (the project's own), falls back to the database directly under the
+            // project temp path without a store id folder. The paged, count and property value
+            // members all rely on this default.
             var databasePath = storeInfo?.StoreType switch
             {
-                StoreType.Project => Path.Combine(_appEnvService.ProjectTempPath,
+                StoreType.PCO => Path.Combine(_appEnvService.ProjectTempPath,
                     storeInfo.StoreId.ToString(), ValidationDbName),
                 StoreType.ACO => Path.Combine(_appEnvService.ACOTempPath,
                     storeInfo.StoreId.ToString(), ValidationDbName),

@@ -13,6 +13,17 @@ namespace Domain.Core.VariableManagement
         {
         }
 
+        /// <summary>
+        /// This context maps folders and variables to views, so a database it created would lack
+        /// the tables the views read; a database read first through it (a new project's) is
+        /// created through the table context, with its tables and views.
+        /// </summary>
+        protected override void InitializeDb()
+        {
+            using var tableContext = new VariableDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            tableContext.Database.EnsureCreated();
+        }
+
         protected override void OnVariableFolderModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.Entity<VariableFolderEntity>(entity =>

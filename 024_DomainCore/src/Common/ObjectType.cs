@@ -308,7 +308,6 @@ public enum ObjectType
 	ProcessStudio_SupportedBasic_SupportedAdvance,
 	ProductStorageTransferResult,
 	ProjectLocalization,
-	ProjectSettings,
 	Property,
 	ProxyCommandParameterInputValue,
 	Query,

@@ -27,7 +27,7 @@ internal class ProjectSettingMigrator : FileToFileMigratorBase<ProjectSettings>
     {
         // Type and subtype are forced before the base call so the base builds a ProjectSettings
         // model whatever the old file recorded.
-        properties[Constants.Type] = ObjectType.ProjectSettings.ToString();
+        properties[Constants.Type] = ObjectType.Project.ToString();
         properties[Constants.SubType] = nameof(ProjectSettings);
         var (model, id) = await base.CreateModelAsync(properties).ConfigureAwait(false);
         // A missing or unparsable Guid leaves whatever UniqueId the base assigned.
@@ -107,7 +107,7 @@ internal class ProjectSettingMigrator : FileToFileMigratorBase<ProjectSettings>
 
     protected override ObjectType GetObjectType()
     {
-        return ObjectType.ProjectSettings;
+        return ObjectType.Project;
     }
 
     /// <summary>

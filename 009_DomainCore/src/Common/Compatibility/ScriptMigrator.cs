@@ -59,7 +59,7 @@ namespace Domain.Core.Common.Compatibility
 
             // Get from project settings
             ScriptMode scriptMode = (_migrationContext.Cache.GetItemById(
-                ObjectType.ProjectSettings, new LegacyId(1)) as ProjectSettingsMigratedItem)?.Settings.ScriptMode ?? ScriptMode.Standard;
+                ObjectType.Project, new LegacyId(1)) as ProjectSettingsMigratedItem)?.Settings.ScriptMode ?? ScriptMode.Standard;
 
             LegacyTextScriptRenameInfo legacyTextScriptRenameInfo = new LegacyTextScriptRenameInfo();
             HashSet<int> sectionIdsToRegenerateFromTextScript = new HashSet<int>();
