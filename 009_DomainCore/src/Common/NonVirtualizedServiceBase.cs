@@ -32,7 +32,7 @@ namespace Domain.Core.Common
 			{
 				// A non-project store given at construction is kept as is; a project store, or
 				// none, always resolves to the current project, and throws if none is open.
-				if (_storeInfo != null && _storeInfo.StoreType != StoreType.ProjectConfiguration)
+				if (_storeInfo != null && _storeInfo.StoreType != StoreType.Project)
 				{
 					return _storeInfo;
 				}

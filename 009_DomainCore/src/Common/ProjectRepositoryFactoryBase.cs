@@ -21,9 +21,9 @@ namespace Domain.Core.Common
 				throw new ArgumentNullException(nameof(storeInfo));
 			}
 
-			// Only project configuration stores are handled; any other store type throws
+			// Only project stores are handled; any other store type throws
 			// NotSupportedException.
-			if (storeInfo.StoreType != StoreType.ProjectConfiguration)
+			if (storeInfo.StoreType != StoreType.Project)
 			{
 				throw new NotSupportedException($"The {storeInfo.StoreType} not supported.");
 			}

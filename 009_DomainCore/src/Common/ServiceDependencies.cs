@@ -59,7 +59,7 @@ namespace Domain.Core.Common
 
 				if (_projectStoreInfo == null || _projectStoreInfo.StoreId != AppEnvService.CurrentProjectId)
 				{
-					_projectStoreInfo = new StoreInfo { StoreType = StoreType.ProjectConfiguration, StoreId = AppEnvService.CurrentProjectId.Value };
+					_projectStoreInfo = new StoreInfo { StoreType = StoreType.Project, StoreId = AppEnvService.CurrentProjectId.Value };
 				}
 
 				return _projectStoreInfo;

@@ -220,7 +220,7 @@ namespace Domain.Core.SystemArchitecture
 
         private IDictionary<string, object> GetTargetConfigKeyValuePair()
         {
-            return Serializer.DeserializeFromFile(_appEnvService.BelleRoDataPath + "\\Configs\\TargetAndDriver\\Config.dat") as IDictionary<string, object>;
+            return Serializer.DeserializeFromFile(Path.Combine(_appEnvService.BelleRoDataPath, "Configs", "TargetAndDriver", "Config.dat")) as IDictionary<string, object>;
         }
 
         private IEnumerable<object> GetObjectsByJsonNodeName(string nodeName)

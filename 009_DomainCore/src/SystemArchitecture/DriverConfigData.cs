@@ -21,7 +21,7 @@ internal sealed class DriverConfigData
 
     public DriverConfigData(IAppEnvService appEnvService)
     {
-        _filePath = $"{appEnvService.BelleRoDataPath}\\Configs\\TargetAndDriver\\Config.dat";
+        _filePath = System.IO.Path.Combine(appEnvService.BelleRoDataPath, "Configs", "TargetAndDriver", "Config.dat");
     }
 
     private IDictionary<string, object>? GetConfigData()
