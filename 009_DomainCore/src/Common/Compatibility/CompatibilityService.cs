@@ -252,13 +252,12 @@ namespace Domain.Core.Common.Compatibility
                 tempName += BackupString;
             }
 
-            // A backslash separator is always used, so the result is a Windows path.
-            var destinationPath = directoryPath + @"\" + tempName + @"_" + (++counterFromFileName) + @"." + extension;
+            var destinationPath = Path.Combine(directoryPath, tempName + @"_" + (++counterFromFileName) + @"." + extension);
 
             // Counts upward until a free name is found, so existing backups are never overwritten.
             while (File.Exists(destinationPath))
             {
-                destinationPath = directoryPath + @"\" + tempName + @"_" + (++counterFromFileName) + @"." + extension;
+                destinationPath = Path.Combine(directoryPath, tempName + @"_" + (++counterFromFileName) + @"." + extension);
             }
 
             return destinationPath;

@@ -25,7 +25,7 @@ namespace Domain.Core.Common.Compatibility
 
         protected override ObjectType GetObjectType()
         {
-            return ObjectType.TargetType;
+            return ObjectType.Target;
         }
 
         protected override async Task<(Target, LegacyId)> CreateModelAsync(

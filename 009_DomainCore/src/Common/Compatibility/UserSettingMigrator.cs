@@ -23,7 +23,7 @@ namespace Domain.Core.Common.Compatibility
 
         protected override ObjectType GetObjectType()
         {
-            return ObjectType.UserSettingsType;
+            return ObjectType.UserSetting;
         }
 
         protected override LegacyId GetLegacyId(IDictionary<string, object> properties)

@@ -49,8 +49,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         private void Compatibility_HMIIMG_6206()
         {
-            // The literal adds two backslashes before the file name.
-            string alarmPath = _currentProjectCachePath + "\\\\AllAlarm.dat";
+            string alarmPath = Path.Combine(_currentProjectCachePath, "AllAlarm.dat");
             if (!File.Exists(alarmPath))
             {
                 return;

@@ -30,7 +30,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         private void Compatibility_HMIIMG_2348()
         {
-            var bindingFile = Path.Combine(_currentProjectCachePath, "Variable.binding.dat");
+            var bindingFile = Path.Combine(_currentProjectCachePath, "Variable.Binding.dat");
             // A missing or unreadable file, or content that is not a list, leaves the file
             // untouched.
             var bindings = this.LegacyFileMigrator.Read(bindingFile) as IList<object>;

@@ -41,8 +41,8 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
 
             // Variable bindings are added before recipe bindings; AddOrUpdateRange receives them
             // in that order, so for a duplicate key the later entry may be the one kept.
-            bindings.AddRange(ParseVariableBindings(ObjectType.Variable, "Variable.binding.dat").Select(bindingFactory.CreateBindingFromEntity));
-            bindings.AddRange(ParseRecipeBindings(ObjectType.Recipe, "Recipe.binding.dat").Select(bindingFactory.CreateBindingFromEntity));
+            bindings.AddRange(ParseVariableBindings(ObjectType.Variable, "Variable.Binding.dat").Select(bindingFactory.CreateBindingFromEntity));
+            bindings.AddRange(ParseRecipeBindings(ObjectType.Recipe, "Recipe.Binding.dat").Select(bindingFactory.CreateBindingFromEntity));
             var indexedBindingCollection = new IndexedBindingCollection();
 
             indexedBindingCollection.AddOrUpdateRange(bindings);
