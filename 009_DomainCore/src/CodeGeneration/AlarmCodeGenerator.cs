@@ -88,10 +88,10 @@ namespace Domain.Core.CodeGeneration
             {
                 throw new InvalidOperationException("Invalid encryption database property value");
             }
-            // Encryption is never applied when the data lives in the local folder, even if
-            // EncryptDatabase is true. For example, EncryptDatabase true with LocalFolder gives an
+            // Encryption is never applied when the data lives in the internal storage, even if
+            // EncryptDatabase is true. For example, EncryptDatabase true with Internal gives an
             // unencrypted database.
-            var (outputDbName, isEncrypted) = (CodeGenerationUtils.GetOutputDbLocation(CodeGenerationContext, dataLocation, _dbName), encryptionStatus && dataLocation != DataLocation.LocalFolder);
+            var (outputDbName, isEncrypted) = (CodeGenerationUtils.GetOutputDbLocation(CodeGenerationContext, dataLocation, _dbName), encryptionStatus && dataLocation != DataLocation.Internal);
 
             return (outputDbName, isEncrypted);
         }
@@ -171,21 +171,19 @@ namespace Domain.Core.CodeGeneration
             var alarmService = DomainServiceProvider.Instance.GetService<IAlarmService>();
             var systemErrorGroup = await alarmService.GetSystemErrorGroupAsync().ConfigureAwait(false);
             var allAlarm = await alarmService.GetAllAlarmAsync().ConfigureAwait(false);
-            // When the setting is absent the default is Overwrite, so the Overwrite flag below
+            // When the setting is absent the default is OverwriteOldData, so the Overwrite flag below
             // becomes true.
-            var whenExceedMaximum = allAlarm.GetValueOrDefault<WhenExceedLimit>("WhenExceedLimit", WhenExceedLimit.Overwrite);
+            var whenExceedMaximum = allAlarm.GetValueOrDefault<WhenExceedLimit>("WhenExceedLimit", WhenExceedLimit.OverwriteOldData);
             var maxRecord = allAlarm.MaxRecord;
-            // The tuple order must match the placeholders in
-            // AlarmLuaHelper.GeneratedContentsTemplate: SystemError, the group name, the model
-            // type, MaxRecord, OverwriteOldData, then HiLoStatusBehavior.
-            return LuaData.Create((
-                    systemErrorGroup.Enable,
-                    "'SystemErrorGroup'",
-                    "permanent",
-                    maxRecord,
-                    whenExceedMaximum == WhenExceedLimit.Overwrite,
-                    (int)allAlarm.HiLoStatusBehavior))
-                .IncludeDefaults();
+            // The values fill the placeholders in AlarmLuaHelper.GeneratedContentsTemplate:
+            // SystemError, MaxRecord, OverwriteOldData, then HiLoStatusBehavior; the group name
+            // and the model type are fixed in the template, which carries its own return.
+            return LuaData.Create(new LuaString(AlarmLuaHelper.GeneratedContentsTemplate
+                    .Replace("#*SystemError*#", systemErrorGroup.Enable ? "true" : "false")
+                    .Replace("#*MaxRecord*#", maxRecord.ToString(System.Globalization.CultureInfo.InvariantCulture))
+                    .Replace("#*OverwriteOldData*#", whenExceedMaximum == WhenExceedLimit.OverwriteOldData ? "true" : "false")
+                    .Replace("#*HiLoStatusBehavior*#", ((int)allAlarm.HiLoStatusBehavior).ToString(System.Globalization.CultureInfo.InvariantCulture)), false))
+                .ExcludeReturnStatement();
         }
     }
 

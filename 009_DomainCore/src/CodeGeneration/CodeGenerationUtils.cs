@@ -30,7 +30,7 @@ namespace Domain.Core.CodeGeneration
             {
                 // Before writing to SD, copies of the same database on internal and USB storage
                 // are deleted so only one location holds it.
-                case DataLocation.Sd:
+                case DataLocation.SDCard:
                     RemoveAllExistingDbFile(Path.Combine(context.OutputPath, "data", "SharedBT", outputDbName));
                     RemoveAllExistingDbFile(Path.Combine(context.OutputPath, "external", "usb", "application", outputDbName));
                     var sdDataStorePath = Path.Combine(context.OutputPath, "external", "sd", "application");
@@ -38,7 +38,7 @@ namespace Domain.Core.CodeGeneration
                     // exists.
                     Directory.CreateDirectory(sdDataStorePath);
                     return Path.Combine(sdDataStorePath, outputDbName);
-                case DataLocation.Usb:
+                case DataLocation.USBStorage:
                     RemoveAllExistingDbFile(Path.Combine(context.OutputPath, "data", "SharedBT", outputDbName));
                     RemoveAllExistingDbFile(Path.Combine(context.OutputPath, "external", "sd", "application", outputDbName));
                     var usbDataStorePath = Path.Combine(context.OutputPath, "external", "usb", "application");
@@ -46,7 +46,7 @@ namespace Domain.Core.CodeGeneration
                     return Path.Combine(usbDataStorePath, outputDbName);
                 // The internal folder is not created here, unlike the SD and USB ones, so it has
                 // to exist already.
-                case DataLocation.Embedded:
+                case DataLocation.Internal:
                     RemoveAllExistingDbFile(Path.Combine(context.OutputPath, "external", "sd", "application", outputDbName));
                     RemoveAllExistingDbFile(Path.Combine(context.OutputPath, "external", "usb", "application", outputDbName));
                     return Path.Combine(context.OutputPath, "data", "SharedBT", outputDbName);

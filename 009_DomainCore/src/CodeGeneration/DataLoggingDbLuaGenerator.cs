@@ -175,7 +175,7 @@ namespace Domain.Core.CodeGeneration
             {
                 ["ModelType"] = "permanent",
                 ["MaxRecord"] = loggingGroup.MaxRecord,
-                ["Overwrite"] = allDataLogging?.WhenExceedLimit == WhenExceedLimit.OverwriteOldest,
+                ["Overwrite"] = allDataLogging?.WhenExceedLimit == WhenExceedLimit.OverwriteOldData,
                 ["TableName"] = ((PropertyObject) loggingGroup).Name,
                 ["Fields"] = fields
             };
@@ -233,7 +233,7 @@ namespace Domain.Core.CodeGeneration
             var table = new Dictionary<string, object>
             {
                 ["ModelType"] = "permanent",
-                ["Overwrite"] = allDataLogging.WhenExceedLimit == WhenExceedLimit.OverwriteOldest,
+                ["Overwrite"] = allDataLogging.WhenExceedLimit == WhenExceedLimit.OverwriteOldData,
                 ["TableName"] = $"{loggingGroup.Name}_Startlog",
                 ["Fields"] = new Dictionary<LuaKey, object>
                 {

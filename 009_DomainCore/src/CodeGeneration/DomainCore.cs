@@ -451,8 +451,13 @@ namespace Domain.Core.CodeGeneration
             _signatureValidator = signatureValidator ?? throw new ArgumentNullException(nameof(signatureValidator));
         }
 
-        private static readonly string Lua32BitCompilerPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Compiler\\luac51_32.exe");
-        private static readonly string Lua64BitCompilerPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Compiler\\luac51_64.exe");
+        /// <summary>
+        /// The Lua 5.1 compilers come from the app settings LuaCompiler32BitPath and
+        /// LuaCompiler64BitPath, relative to the program's folder or absolute; a missing setting
+        /// leaves the folder itself, which Compile reports as a compiler not found.
+        /// </summary>
+        internal static readonly string Lua32BitCompilerPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["LuaCompiler32BitPath"] ?? string.Empty);
+        internal static readonly string Lua64BitCompilerPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, System.Configuration.ConfigurationManager.AppSettings["LuaCompiler64BitPath"] ?? string.Empty);
 
         /// <summary>
         /// This is the character budget for one compiler command line of '|'-separated relative
@@ -498,7 +503,7 @@ namespace Domain.Core.CodeGeneration
             PrepareCommandAndCompile(compilerPath, files, compilationOptions);
         }
 
-        private static void PrepareCommandAndCompile(string compilerPath, IEnumerable<string> files, CompilationOptions compilationOptions)
+        internal static void PrepareCommandAndCompile(string compilerPath, IEnumerable<string> files, CompilationOptions compilationOptions)
         {
             var stringBuilder = new StringBuilder(MaxParamsLength);
 
@@ -566,11 +571,25 @@ namespace Domain.Core.CodeGeneration
             return length;
         }
 
+        /// <summary>
+        /// The Lua 5.1 compiler (luac) joins the files it is given into one chunk, so each file of
+        /// the '|'-separated batch is compiled on its own; an empty batch starts no compiler.
+        /// </summary>
         private static void CompileCore(string delimitedFiles, string compilerPath, CompilationOptions compilationOptions)
         {
-            // All batch paths go into one quoted -s argument, split by '|'. Quotes are removed so
-            // a path cannot close the quoted argument early.
-            var arguments = "-s \"" + delimitedFiles.Replace("\"", string.Empty) + "\"";
+            foreach (var file in delimitedFiles.Split('|', StringSplitOptions.RemoveEmptyEntries))
+            {
+                CompileFile(file, compilerPath, compilationOptions);
+            }
+        }
+
+        private static void CompileFile(string file, string compilerPath, CompilationOptions compilationOptions)
+        {
+            // The file is compiled stripped of debug information (-s) into a .luac file beside it
+            // (-o), e.g. "application/Alarm.lua" into "application/Alarm.luac". Quotes are removed
+            // so a path cannot close its quoted argument early.
+            file = file.Replace("\"", string.Empty);
+            var arguments = "-s -o \"" + Path.ChangeExtension(file, ".luac") + "\" \"" + file + "\"";
 
             var process = new Process
                           {
@@ -595,8 +614,8 @@ namespace Domain.Core.CodeGeneration
             var output = process.StandardOutput.ReadToEnd();
             var error = process.StandardError.ReadToEnd();
 
-            // A nonzero exit code stops the whole compile, so batches after the failing one are
-            // never run.
+            // A nonzero exit code stops the whole compile, so files and batches after the failing
+            // one are never compiled.
             if (process.ExitCode != 0)
             {
                 throw new InvalidOperationException($"Compilation failed. Output: {output}. Error: {error}");

@@ -31,7 +31,7 @@ namespace Domain.Core.CodeGeneration
 
         public async Task CopySystemErrorDbAsync(string alarmDbFullPath)
         {
-            var targetProperties = await _context.PropertyValueCache.GetGlobalPropertiesAsync(ObjectType.TargetInfo).ConfigureAwait(false);
+            var targetProperties = await _context.PropertyValueCache.GetGlobalPropertiesAsync(ObjectType.Target).ConfigureAwait(false);
             var driverDirectory = GetDriverDirectoryPath(_context.GenerationType, targetProperties);
 
             // Zero-based position of the driver in Order sequence; it becomes the two-digit slot
@@ -141,9 +141,9 @@ namespace Domain.Core.CodeGeneration
                 // The driver's own code is renumbered so equal codes from different drivers stay
                 // distinct in the merged table.
                 command.Parameters.Add(command.CreateParameter("@SystemErrorErrorCode", CreateErrorCode(error.ErrorCode, driverNumber)));
-                // Every merged row is stored as a driver error, whatever type the driver's own
-                // table recorded.
-                command.Parameters.Add(command.CreateParameter("@SystemErrorType", (int)SystemErrorType.Driver));
+                // Every merged row is stored as a driver (communication) error, whatever type the
+                // driver's own table recorded.
+                command.Parameters.Add(command.CreateParameter("@SystemErrorType", (int)SystemErrorType.Communication));
                 command.Parameters.Add(command.CreateParameter("@SystemErrorLevel", error.Level));
                 command.Parameters.Add(command.CreateParameter("@SystemErrorDetailMessage", error.DetailMessage));
                 command.Parameters.Add(command.CreateParameter("@SystemErrorSimpleMessage", error.SimpleMessage));

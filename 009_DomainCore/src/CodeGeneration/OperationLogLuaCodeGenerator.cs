@@ -56,7 +56,7 @@ namespace Domain.Core.CodeGeneration
                 Enable = ConvertValue<bool>(operationLogProperties, "OperationLog.Enabled"),
                 TableName = ConvertValue<string>(operationLogProperties, "Name"),
                 MaxRecord = ConvertValue<long>(operationLogProperties, "OperationLog.SRAMRecords"),
-                Overwrite = ConvertValue<WhenExceedLimit>(operationLogProperties, "WhenExceedLimit") == WhenExceedLimit.Overwrite,
+                Overwrite = ConvertValue<WhenExceedLimit>(operationLogProperties, "WhenExceedLimit") == WhenExceedLimit.OverwriteOldData,
                 TouchFunction = ConvertValue<bool>(operationLogProperties, "OperationLog.GraphicalObjectsWithTouchFunction"),
                 NavigationGesture = ConvertValue<bool>(operationLogProperties, "OperationLog.ScreenChange"),
                 ChangeSecurityStatus = ConvertValue<bool>(operationLogProperties, "OperationLog.UserLoginStatus"),

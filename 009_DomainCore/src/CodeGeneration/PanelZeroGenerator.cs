@@ -9,7 +9,7 @@ namespace Domain.Core.CodeGeneration
     using Domain.Core.ScreenDesign.Internals;
 
     /// <summary>
-    /// Builds a default Modal master screen named "MasterScreen" and generates it into folder id 0.
+    /// Builds a default Blank master screen named "MasterScreen" and generates it into folder id 0.
     /// </summary>
     internal class PanelZeroGenerator : ComponentCodeGenerator
     {
@@ -45,7 +45,7 @@ namespace Domain.Core.CodeGeneration
         {
             var repository = this._serviceFactory.GetService<IScreenDesignRepository>();
 
-            return repository.CreateMasterScreenAsync(NavigationType.Modal);
+            return repository.CreateMasterScreenAsync(NavigationType.Blank);
         }
     }
 }

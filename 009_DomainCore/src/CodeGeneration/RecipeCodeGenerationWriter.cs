@@ -64,7 +64,7 @@ namespace Domain.Core.CodeGeneration
                                               .ConfigureAwait(false);
 
       var ingredients = await CodeGenerationContext.PropertyValueCache
-                                                   .GetAllObjectPropertiesAsync(ObjectType.RecipeGroupIngredient)
+                                                   .GetAllObjectPropertiesAsync(ObjectType.Ingredient)
                                                    .ConfigureAwait(false);
 
       var recipes = await CodeGenerationContext.PropertyValueCache.GetAllObjectPropertiesAsync(ObjectType.Recipe)

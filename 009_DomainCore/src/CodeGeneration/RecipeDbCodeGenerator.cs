@@ -51,9 +51,9 @@ namespace Domain.Core.CodeGeneration
                 throw new InvalidOperationException("Invalid encryption database property value");
             }
 
-            // Encryption is always off when the data location is Hmi, whatever EncryptDatabase
+            // Encryption is always off when the data location is Internal, whatever EncryptDatabase
             // says.
-            return (CodeGenerationUtils.GetOutputDbLocation(CodeGenerationContext, destination, OutputDbName), encryptDb && destination != DataLocation.Hmi);
+            return (CodeGenerationUtils.GetOutputDbLocation(CodeGenerationContext, destination, OutputDbName), encryptDb && destination != DataLocation.Internal);
 
         }
     }

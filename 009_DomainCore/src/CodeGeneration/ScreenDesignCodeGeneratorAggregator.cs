@@ -138,7 +138,7 @@ namespace Domain.Core.CodeGeneration
 
             foreach (var screen in screenHierarchy.ScreensFolderInfo.Children.EnumerateHierarchy(c => (c as ScreenFolderInfo)?.Children).OfType<ScreenInfo>())
             {
-                if (screen.ObjectType == ObjectType.Master)
+                if (screen.ObjectType == ObjectType.MasterScreen)
                 {
                     if (screen.Parent?.Parent == null)
                     {

@@ -62,7 +62,7 @@ namespace Domain.Core.CodeGeneration
             var result = new MultiValueDictionary<Int32, KeyValuePair<String, Object>>();
             foreach (var screenInfo in screensInfo.OrderBy(x => x.Order))
             {
-                if (screenInfo.ObjectType == ObjectType.Master)
+                if (screenInfo.ObjectType == ObjectType.MasterScreen)
                 {
                     continue;
                 }

@@ -39,9 +39,9 @@ namespace Domain.Core.CodeGeneration
 
         private async Task<object> GenerateOutput()
         {
-            var numericKeypad = await _screenDesignService.GetSystemKeypadAsync(ObjectType.NumbericKeypad)
+            var numericKeypad = await _screenDesignService.GetSystemKeypadAsync(ObjectType.SystemNumericKeypad)
                 .ConfigureAwait(false);
-            var stringKeypad = await _screenDesignService.GetSystemKeypadAsync(ObjectType.StringKeypad)
+            var stringKeypad = await _screenDesignService.GetSystemKeypadAsync(ObjectType.SystemStringKeypad)
                 .ConfigureAwait(false);
 
             return new SystemKeypadOutput(numericKeypad, stringKeypad);

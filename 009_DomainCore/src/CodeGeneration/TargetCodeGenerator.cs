@@ -132,9 +132,9 @@ namespace Domain.Core.CodeGeneration
 
         private static void DeleteImeFromAllDataLocations(IAppEnvService service)
         {
-            DeleteIme(service, DataLocation.Application);
-            DeleteIme(service, DataLocation.USB);
-            DeleteIme(service, DataLocation.SD);
+            DeleteIme(service, DataLocation.Internal);
+            DeleteIme(service, DataLocation.USBStorage);
+            DeleteIme(service, DataLocation.SDCard);
         }
 
         private static void DeleteIme(IAppEnvService service, DataLocation dataLocation)
@@ -144,17 +144,17 @@ namespace Domain.Core.CodeGeneration
 
         /// <summary>
         /// Unknown locations fall back to the application transfer folder, the same as
-        /// DataLocation.Application.
+        /// DataLocation.Internal.
         /// </summary>
         private static String GetExternalTransferPath(DataLocation dataLocation, IAppEnvService appEnvService)
         {
             switch (dataLocation)
             {
-                case DataLocation.Application:
+                case DataLocation.Internal:
                     return Path.Combine(appEnvService.CurrentBuildFilesPath, "Transfer", "application");
-                case DataLocation.SD:
+                case DataLocation.SDCard:
                     return Path.Combine(appEnvService.CurrentBuildFilesPath, "Transfer", "external", "sd", "application");
-                case DataLocation.USB:
+                case DataLocation.USBStorage:
                     return Path.Combine(appEnvService.CurrentBuildFilesPath, "Transfer", "external", "usb", "application");
                 default:
                     return Path.Combine(appEnvService.CurrentBuildFilesPath, "Transfer", "application");

@@ -149,10 +149,10 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.GraphicObject:
                     return CreateGraphicObject(name, subType, propertyDefinitions);
 
-                case ObjectType.NumericKeypad:
+                case ObjectType.SystemNumericKeypad:
                     return new ScreenDesign.SystemNumericKeypad();
 
-                case ObjectType.StringKeypad:
+                case ObjectType.SystemStringKeypad:
                     return new ScreenDesign.SystemStringKeypad();
 
                 case ObjectType.Converter:
@@ -164,13 +164,13 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.RecipeGroup:
                     return new RecipeManagement.RecipeGroup(name);
 
-                case ObjectType.Recipe:
+                case ObjectType.RecipeControl:
                     return new RecipeManagement.RecipeControl(name);
 
-                case ObjectType.RecipeData:
+                case ObjectType.Recipe:
                     return new RecipeManagement.Recipe(name);
 
-                case ObjectType.RecipeIngredient:
+                case ObjectType.Ingredient:
                     return new RecipeManagement.Ingredient(name);
 
                 case ObjectType.UserGroup:

@@ -233,21 +233,21 @@ namespace Domain.Core.SimulationManagement
             allAlarm.TryGetValue<DataLocation>("DataLocation", out var alarmDataLocation);
             var objAlarm = GetDataLocation(alarmDataLocation);
             allAlarm.TryGetValue<bool>("EncryptDatabase", out var isAlarmEncrypted);
-            // Encryption is only reported for locations other than DataDir; a DataDir database is
+            // Encryption is only reported for locations other than Internal; an Internal database is
             // always written with Encryption False, even if the setting is on.
-            isAlarmEncrypted = isAlarmEncrypted && (DataLocation)alarmDataLocation != DataLocation.DataDir;
+            isAlarmEncrypted = isAlarmEncrypted && (DataLocation)alarmDataLocation != DataLocation.Internal;
             operationLog.TryGetValue<DataLocation>("DataLocation", out var operationLogDataLocation);
             var objOperationLog = GetDataLocation(operationLogDataLocation);
             operationLog.TryGetValue<bool>("EncryptDatabase", out var isOperationLogEncrypted);
-            isOperationLogEncrypted = isOperationLogEncrypted && (DataLocation)operationLogDataLocation != DataLocation.DataDir;
+            isOperationLogEncrypted = isOperationLogEncrypted && (DataLocation)operationLogDataLocation != DataLocation.Internal;
             allDataLogging.TryGetValue<DataLocation>("DataLocation", out var dataLoggingDataLocation);
             var objDataLogging = GetDataLocation(dataLoggingDataLocation);
             allDataLogging.TryGetValue<bool>("EncryptDatabase", out var isDataLoggingEncrypted);
-            isDataLoggingEncrypted = isDataLoggingEncrypted && (DataLocation)dataLoggingDataLocation != DataLocation.DataDir;
+            isDataLoggingEncrypted = isDataLoggingEncrypted && (DataLocation)dataLoggingDataLocation != DataLocation.Internal;
             recipe.TryGetValue<DataLocation>("DataLocation", out var recipeControlDataLocation);
             var objRecipe = GetDataLocation(recipeControlDataLocation);
             recipe.TryGetValue<bool>("EncryptDatabase", out var isRecipeEncrypted);
-            isRecipeEncrypted = isRecipeEncrypted && (DataLocation)recipeControlDataLocation != DataLocation.DataDir;
+            isRecipeEncrypted = isRecipeEncrypted && (DataLocation)recipeControlDataLocation != DataLocation.Internal;
             dataLocationsParent.AppendChild(CreateDataLocationValue(doc, "AlarmDB", alarmDataLocation, objAlarm, isAlarmEncrypted));
             // The alarm definition database deliberately shares the alarm location, folder and
             // encryption flag.
@@ -256,8 +256,8 @@ namespace Domain.Core.SimulationManagement
             dataLocationsParent.AppendChild(CreateDataLocationValue(doc, "OperationLogDB", operationLogDataLocation, objOperationLog, isOperationLogEncrypted));
             dataLocationsParent.AppendChild(CreateDataLocationValue(doc, "RecipeDB", recipeControlDataLocation, objRecipe, isRecipeEncrypted));
 
-            DataLocation dataLocation = DataLocation.DataDir;
-            // When the target has no IME location property, the IME entry falls back to DataDir,
+            DataLocation dataLocation = DataLocation.Internal;
+            // When the target has no IME location property, the IME entry falls back to Internal,
             // which gives an empty folder.
             if (TargetInfo.GetProperty("IMEUsedProject.DataLocation") != null)
             {
@@ -332,7 +332,7 @@ namespace Domain.Core.SimulationManagement
         }
 
         /// <summary>
-        /// Only SDCard and ExternalStorage map to a configured destination folder; every other
+        /// Only SDCard and USBStorage map to a configured destination folder; every other
         /// location yields an empty string.
         /// </summary>
         private object GetDataLocation(DataLocation dataLocation)
@@ -341,7 +341,7 @@ namespace Domain.Core.SimulationManagement
             {
                 case DataLocation.SDCard:
                     return TargetInfo.GetValue("Preferences.DestinationFolderSDCard");
-                case DataLocation.ExternalStorage:
+                case DataLocation.USBStorage:
                     return TargetInfo.GetValue("Preferences.DestinationFolderUSBStorage");
                 default:
                     return string.Empty;

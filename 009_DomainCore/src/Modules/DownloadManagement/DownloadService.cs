@@ -33,7 +33,7 @@ namespace Domain.Core.Modules.DownloadManagement
 			storeInfo = new StoreInfo
 			{
 				StoreId = projectId ?? throw new System.InvalidOperationException("Project not opened."),
-				StoreType = StoreType.ProjectStore
+				StoreType = StoreType.Project
 			};
 
 			return _resourceProviderFactory.GetProvider(storeInfo);
