@@ -79,33 +79,33 @@ namespace Domain.Core.Common
                 case ObjectType.Screen:
                     return this.GetScreenNavProvider(ObjectType.Screen, storeInfo, screenUniqueId);
 
-                case ObjectType.ConfigScreen:
-                    return this.GetScreenNavProvider(ObjectType.ConfigScreen, storeInfo, screenUniqueId);
+                case ObjectType.Content:
+                    return this.GetScreenNavProvider(ObjectType.Content, storeInfo, screenUniqueId);
 
-                case ObjectType.Overlay:
-                    return this.GetScreenNavProvider(ObjectType.Overlay, storeInfo, screenUniqueId);
+                case ObjectType.MasterScreen:
+                    return this.GetScreenNavProvider(ObjectType.MasterScreen, storeInfo, screenUniqueId);
 
-                case ObjectType.MenuItem:
-                    return this.GetScreenNavProvider(ObjectType.MenuItem, storeInfo, screenUniqueId);
+                case ObjectType.Folder:
+                    return this.GetScreenNavProvider(ObjectType.Folder, storeInfo, screenUniqueId);
 
-                case ObjectType.ContextMenu:
-                    return this.GetScreenNavProvider(ObjectType.ContextMenu, storeInfo, screenUniqueId);
+                case ObjectType.ScreensFolder:
+                    return this.GetScreenNavProvider(ObjectType.ScreensFolder, storeInfo, screenUniqueId);
 
-                case ObjectType.Window:
-                    return this.GetScreenNavProvider(ObjectType.Window, storeInfo, screenUniqueId);
+                case ObjectType.SystemNumericKeypad:
+                    return this.GetScreenNavProvider(ObjectType.SystemNumericKeypad, storeInfo, screenUniqueId);
 
-                case ObjectType.Popup:
-                    return this.GetScreenNavProvider(ObjectType.Popup, storeInfo, screenUniqueId);
+                case ObjectType.SystemStringKeypad:
+                    return this.GetScreenNavProvider(ObjectType.SystemStringKeypad, storeInfo, screenUniqueId);
 
-                case ObjectType.Navigation:
-                    return this.GetScreenNavProvider(ObjectType.Navigation, storeInfo, screenUniqueId);
+                case ObjectType.ContentFolder:
+                    return this.GetScreenNavProvider(ObjectType.ContentFolder, storeInfo, screenUniqueId);
 
                 // Graphic objects, script blocks and script sections are looked up per screen and
                 // throw without a screen id.
                 case ObjectType.GraphicObject:
                     return this.CreateGraphicObjectSourceInfoProvider(screenUniqueId, storeInfo);
 
-                case ObjectType.ScriptBlock:
+                case ObjectType.Block:
                     return this.CreateScriptBlockSourceInfoProvider(screenUniqueId, storeInfo);
 
                 case ObjectType.Converter:
@@ -248,9 +248,9 @@ namespace Domain.Core.Common
 
         private ISourceInfoProvider GetScreenNavProvider(ObjectType objectType, StoreInfo storeInfo, Guid? screenUniqueId)
         {
-            // Screen, Overlay and ConfigScreen need a screen id. MenuItem, ContextMenu, Window,
-            // Popup and Navigation pass a null id through to the provider.
-            if (screenUniqueId == null && (objectType == ObjectType.Screen || objectType == ObjectType.Overlay || objectType == ObjectType.ConfigScreen))
+            // Screen, MasterScreen and Content need a screen id. Folder, ScreensFolder, the two
+            // keypads and ContentFolder pass a null id through to the provider.
+            if (screenUniqueId == null && (objectType == ObjectType.Screen || objectType == ObjectType.MasterScreen || objectType == ObjectType.Content))
             {
                 throw ArgumentNull(nameof(screenUniqueId));
             }

@@ -178,8 +178,8 @@ namespace Domain.Core.Common
 
         public static Guid? CheckScreenId(ObjectType objectType, Guid? screenId, Guid? objectId)
         {
-            // Screen elements must name their screen. Subscreens, popups and hosts fall back to
-            // their own objectId when no screenId is given. Every other type gets null.
+            // Screen elements must name their screen. Screens, contents and master screens fall
+            // back to their own objectId when no screenId is given. Every other type gets null.
             if (objectType.IsScreenElementType())
             {
                 if (!screenId.HasValue)
@@ -190,7 +190,7 @@ namespace Domain.Core.Common
                 return screenId;
             }
 
-            if (objectType == ObjectType.Subscreen || objectType == ObjectType.Popup || objectType == ObjectType.Host)
+            if (objectType == ObjectType.Screen || objectType == ObjectType.Content || objectType == ObjectType.MasterScreen)
             {
                 Guid id = screenId ?? (objectId ?? throw Exceptions.ArgumentNull("screenId", "ScreenId is required."));
                 screenId = id;

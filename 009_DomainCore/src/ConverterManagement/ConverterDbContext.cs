@@ -86,6 +86,17 @@ namespace Domain.Core.ConverterManagement
         }
 
         /// <summary>
+        /// This context maps converters to a view, so a database it created would lack the
+        /// Converters table the view reads; a database read first through it (a new project's) is
+        /// created through the table context, with its table and view.
+        /// </summary>
+        protected override void InitializeDb()
+        {
+            using var tableContext = new ConverterDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            tableContext.Database.EnsureCreated();
+        }
+
+        /// <summary>
         /// Mirrors the base mapping but does not ignore the display name, since the view supplies
         /// that column.
         /// </summary>

@@ -35,9 +35,9 @@ namespace Domain.Core.CrossReferenceManagement
         public override async IAsyncEnumerable<IReferenceItem> SearchAsync(NonBindingSearchInfo searchInfo, [EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             var screenDesignService = _serviceFactory.GetService<IScreenDesignService>();
-            var screenFolderIds = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Master).Select(x => (int)x).ToList();
+            var screenFolderIds = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Content).Select(x => (int)x).ToList();
 
-            var navigationObjectDic = screenDesignService.GetNavigationObjectByIds(screenFolderIds, NavigationRootFolderType.Master);
+            var navigationObjectDic = screenDesignService.GetNavigationObjectByIds(screenFolderIds, NavigationRootFolderType.Content);
             var properties = new List<PropertyObject>();
             foreach (var navigationObject in navigationObjectDic)
             {

@@ -21,8 +21,8 @@ namespace Domain.Core.CrossReferenceManagement
         public override async IAsyncEnumerable<IReferenceItem> SearchAsync(NonBindingSearchInfo searchInfo, [EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             var screenDesignService = _serviceFactory.GetService<IScreenDesignService>();
-            var folders = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Contents).ToList().ConvertAll(x => (int)x);
-            var navigationObjects = screenDesignService.GetNavigationObjectByIds(folders, NavigationRootFolderType.Contents);
+            var folders = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Content).ToList().ConvertAll(x => (int)x);
+            var navigationObjects = screenDesignService.GetNavigationObjectByIds(folders, NavigationRootFolderType.Content);
 
             var list = new List<PropertyObject>();
             foreach (var kv in navigationObjects)
@@ -49,7 +49,7 @@ namespace Domain.Core.CrossReferenceManagement
             }
         }
 
-        public AllContentsSecurityLevelSearcher(StoreInfo storeInfo, ISourceInfoProviderFactory sourceInfoProviderFactory, IServiceFactory serviceFactory, IAppEnvService appEnvService, IConditionChecker conditionChecker) : base(storeInfo, sourceInfoProviderFactory, appEnvService, conditionChecker, ObjectType.Contents)
+        public AllContentsSecurityLevelSearcher(StoreInfo storeInfo, ISourceInfoProviderFactory sourceInfoProviderFactory, IServiceFactory serviceFactory, IAppEnvService appEnvService, IConditionChecker conditionChecker) : base(storeInfo, sourceInfoProviderFactory, appEnvService, conditionChecker, ObjectType.Content)
         {
             _serviceFactory = serviceFactory;
         }

@@ -22,8 +22,8 @@ namespace Domain.Core.CrossReferenceManagement
         public override async IAsyncEnumerable<IReferenceItem> SearchAsync(NonBindingSearchInfo searchInfo, [EnumeratorCancellation] CancellationToken cancellationToken = default)
         {
             var screenDesignService = _serviceFactory.GetService<IScreenDesignService>();
-            var folders = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Layout).ToList().ConvertAll(x => (int)x);
-            var navigationObjects = screenDesignService.GetNavigationObjectByIds(folders, NavigationRootFolderType.Layout);
+            var folders = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Screen).ToList().ConvertAll(x => (int)x);
+            var navigationObjects = screenDesignService.GetNavigationObjectByIds(folders, NavigationRootFolderType.Screen);
 
             var list = new List<PropertyObject>();
             foreach (var kv in navigationObjects)
@@ -34,8 +34,8 @@ namespace Domain.Core.CrossReferenceManagement
                 {
                     // A screen folder's master screen is not returned as its own navigation
                     // object, so it is loaded here by MasterScreenId with
-                    // ObjectType.ScreenFolderMaster.
-                    list.Add(await screenDesignService.GetPropertyObjectAsync(screenFolder.MasterScreenId, ObjectType.ScreenFolderMaster, cancellationToken).ConfigureAwait(false));
+                    // ObjectType.MasterScreen.
+                    list.Add(await screenDesignService.GetPropertyObjectAsync(screenFolder.MasterScreenId, ObjectType.MasterScreen, cancellationToken).ConfigureAwait(false));
                 }
             }
 

@@ -42,11 +42,11 @@ namespace Domain.Core.CrossReferenceManagement
             foreach (var navigationObject in navigationObjectDic)
             {
                 var value = navigationObject.Value;
-                // The folder is read with the fixed ScreenFolder type rather than its own
+                // The folder is read with the fixed Folder type rather than its own
                 // ObjectType, and its MasterScreenId is read as a MasterScreen.
                 if (value is ScreenFolderInfo screenFolderInfo)
                 {
-                    properties.Add(await screenDesignService.GetPropertyObjectAsync(screenFolderInfo.UniqueId, ObjectType.ScreenFolder, cancellationToken).ConfigureAwait(false));
+                    properties.Add(await screenDesignService.GetPropertyObjectAsync(screenFolderInfo.UniqueId, ObjectType.Folder, cancellationToken).ConfigureAwait(false));
                     // A master screen shared by several folders is loaded once per folder, so its
                     // matches can repeat.
                     properties.Add(await screenDesignService.GetPropertyObjectAsync(screenFolderInfo.MasterScreenId, ObjectType.MasterScreen, cancellationToken).ConfigureAwait(false));

@@ -35,15 +35,15 @@ namespace Domain.Core.CrossReferenceManagement
 
             // Ids are cast to int so the same list can be passed to GetNavigationObjectByIds; an
             // empty folder gives an empty list and the loops below do nothing.
-            var foundShareScriptIds = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.SharedScripts).Select(x=>(int)x).ToList();
-            var usInfo = screenDesignService.GetNavigationObjectByIds(foundShareScriptIds, NavigationRootFolderType.SharedScripts);
+            var foundShareScriptIds = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Screen).Select(x=>(int)x).ToList();
+            var usInfo = screenDesignService.GetNavigationObjectByIds(foundShareScriptIds, NavigationRootFolderType.Screen);
 
-            var foundScreenIds = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Screens).Select(x => (int)x).ToList();
-            var scrInfo = screenDesignService.GetNavigationObjectByIds(foundScreenIds,NavigationRootFolderType.Screens);
+            var foundScreenIds = screenDesignService.GetExistingNavigationObjectIds(NavigationRootFolderType.Content).Select(x => (int)x).ToList();
+            var scrInfo = screenDesignService.GetNavigationObjectByIds(foundScreenIds,NavigationRootFolderType.Content);
 
             //all global scripts
 
-            foreach (var gverElm in usInfo.Values.Where(x => x.ObjectType == ObjectType.SharedScriptMember))
+            foreach (var gverElm in usInfo.Values.Where(x => x.ObjectType == ObjectType.Screen))
             {
                 // A separate script service is requested for each script id, so each script's
                 // sections are loaded one at a time as the search reaches it.
@@ -86,7 +86,7 @@ namespace Domain.Core.CrossReferenceManagement
 
             //all war scripts
 
-            foreach (var warElm in scrInfo.Values.Where(x => x.ObjectType == ObjectType.Screen))
+            foreach (var warElm in scrInfo.Values.Where(x => x.ObjectType == ObjectType.Content))
             {
                 var sections = await _serviceFactory.GetService<IScriptService>(StoreInfo, warElm.UniqueId).GetSectionsAsync(cancellationToken).ConfigureAwait(false);
 

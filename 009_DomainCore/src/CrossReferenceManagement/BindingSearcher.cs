@@ -28,7 +28,7 @@ namespace Domain.Core.CrossReferenceManagement
         {
             {TargetScope.WhereUsedLayouts, new List<ObjectType>{ObjectType.WidgetTemplate, ObjectType.EditorTemplate, ObjectType.Layout, ObjectType.TemplateScreen, ObjectType.Form}},
             {TargetScope.WhereUsedContents, new List<ObjectType>{ObjectType.Content, ObjectType.EditorTemplate, ObjectType.WidgetTemplate}},
-            {TargetScope.Screen, new List<ObjectType>{ObjectType.ScriptBlock}},
+            {TargetScope.Screen, new List<ObjectType>{ObjectType.Block}},
             {TargetScope.GlobalVariable, new List<ObjectType>{ObjectType.PdsGlobalVariable}},
             {TargetScope.Document, new List<ObjectType>{ObjectType.Action, ObjectType.ActionSet, ObjectType.Dictionary, ObjectType.DictionaryJson, ObjectType.DocumentContent}},
             {TargetScope.Service, new List<ObjectType>{ObjectType.REST, ObjectType.REST_Argument, ObjectType.REST_Header, ObjectType.ODataConnectionService, ObjectType.ODataMetadataService, ObjectType.SoapService, ObjectType.WsdlOperation}},
@@ -246,7 +246,7 @@ namespace Domain.Core.CrossReferenceManagement
                 (ScopeWithIds.Contains(scopeItem.TargetScope) && IsBindingIsInSearchScope(binding, scopeItem))
                     || (ScopeMappingDictionary.TryGetValue(scopeItem.TargetScope, out var scopeObjectTypes)
                         && scopeObjectTypes.Contains(binding.BindingTarget.ObjectType)
-                        && (binding.BindingTarget.ObjectType != ObjectType.WidgetTemplate && binding.BindingTarget.ObjectType != ObjectType.ScriptBlock && binding.BindingTarget.ObjectType != ObjectType.EditorTemplate
+                        && (binding.BindingTarget.ObjectType != ObjectType.WidgetTemplate && binding.BindingTarget.ObjectType != ObjectType.Block && binding.BindingTarget.ObjectType != ObjectType.EditorTemplate
                         || IsBindingIsInSearchScope(binding, scopeItem))));
 
             // When the type match fails, or the target has no screen, the result stands as is.
@@ -257,7 +257,7 @@ namespace Domain.Core.CrossReferenceManagement
                 return res;
             }
 
-            if (binding.BindingTarget.ObjectType != ObjectType.ScriptBlock)
+            if (binding.BindingTarget.ObjectType != ObjectType.Block)
             {
                 return IsContent(binding.BindingTarget.ScreenId.Value)
                     ? searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.UsedObjectContents || x.TargetScope == TargetScope.WhereUsedContents)
@@ -291,7 +291,7 @@ namespace Domain.Core.CrossReferenceManagement
 
         private bool IsBindingIsInSearchScope(Binding binding, ScopeParameterItem scopeItem)
         {
-            if (binding.BindingTarget.ObjectType != ObjectType.ScriptBlock)
+            if (binding.BindingTarget.ObjectType != ObjectType.Block)
             {
                 return IsGraphicObjectIsInScope(binding, scopeItem);
             }
@@ -406,7 +406,7 @@ namespace Domain.Core.CrossReferenceManagement
 
                 // In text script mode a script block is shown as its screen's editor, without
                 // object or property parts.
-                if (ScriptModeConfiguration.IsTextScriptMode && binding.BindingTarget.ObjectType == ObjectType.ScriptBlock)
+                if (ScriptModeConfiguration.IsTextScriptMode && binding.BindingTarget.ObjectType == ObjectType.Block)
                 {
                     return screenName + " Editor";
                 }

@@ -33,7 +33,7 @@ namespace Domain.Core.CrossReferenceManagement
             var screenDesignService = _serviceFactory.GetService<IScreenDesignService>();
             var contentsDictionary =
                 screenDesignService.GetNavigationObjectByIds(new[] {Convert.ToInt32(selectedTemplateId)},
-                    NavigationRootFolderType.ContentTemplate);
+                    NavigationRootFolderType.Content);
             // The whole set of contents is loaded before any result is yielded.
             var allContents = await GetAllContents(cancellationToken, contentsDictionary, screenDesignService)
                 .ConfigureAwait(false);

@@ -27,7 +27,7 @@ namespace Domain.Core.CrossReferenceManagement
         }
 
         private readonly IList<ObjectType> _screenTypeObjectTypes = new List<ObjectType>
-            { ObjectType.Screen, ObjectType.ScreenTemplate, ObjectType.ScreenPart };
+            { ObjectType.Screen, ObjectType.Content, ObjectType.MasterScreen };
 
         public GraphicObjectNonBindingReplacer(StoreInfo storeInfo, ISourceInfoProviderFactory sourceInfoProviderFactory, IServiceFactory serviceFactory) : base(storeInfo, sourceInfoProviderFactory, serviceFactory)
         {
@@ -58,7 +58,7 @@ namespace Domain.Core.CrossReferenceManagement
                     }
 
                     ChangeInfoCollection patchingInfo;
-                    // Screens, templates, parts and objects on them go to a screen service scoped
+                    // Screens, contents, master screens and objects on them go to a screen service scoped
                     // to the group key; other types go to the shared screen design service.
                     if (type == ObjectType.GraphicObject || _screenTypeObjectTypes.Contains(type))
                     {

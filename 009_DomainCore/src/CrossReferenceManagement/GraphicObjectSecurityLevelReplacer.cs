@@ -23,7 +23,7 @@ internal class GraphicObjectSecurityLevelReplacer : NonBindingReplacerBase<Prope
     /// <summary>
     /// For these types the patched object is its own parent scope when patches are applied.
     /// </summary>
-    private readonly IList<ObjectType> _screenTypeObjectTypes = new List<ObjectType> { ObjectType.Screen, ObjectType.Content, ObjectType.Template };
+    private readonly IList<ObjectType> _screenTypeObjectTypes = new List<ObjectType> { ObjectType.Screen, ObjectType.Content, ObjectType.MasterScreen };
 
     public GraphicObjectSecurityLevelReplacer(StoreInfo storeInfo, ISourceInfoProviderFactory sourceInfoProviderFactory, IServiceFactory serviceFactory)
         : base(storeInfo, sourceInfoProviderFactory, serviceFactory)

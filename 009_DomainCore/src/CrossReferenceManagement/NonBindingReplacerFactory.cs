@@ -28,38 +28,38 @@ namespace Domain.Core.CrossReferenceManagement
         {
             // Security-level replacement covers only screen layouts, user groups and graphic
             // objects; every other type falls through to null.
-            if (sourceType == NonBindingSourceType.TargetSecurityLevel)
+            if (sourceType == NonBindingSourceType.SecurityLevel)
             {
-                // ScreenElement, ScreenButton, ScreenTab, ScreenSymbol and ScreenStage all share
+                // GraphicObject, MasterScreen, Folder, Content and Screen all share
                 // GraphicObjectSecurityLevelReplacer.
                 return organizedData.Type switch
                 {
-                    ObjectType.ScreenLayout => new TargetSecurityLevelReplacer(
+                    ObjectType.Target => new TargetSecurityLevelReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
                     ObjectType.UserGroup => new UserGroupSecurityLevelReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
-                    ObjectType.ScreenElement => new GraphicObjectSecurityLevelReplacer(
+                    ObjectType.GraphicObject => new GraphicObjectSecurityLevelReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
-                    ObjectType.ScreenButton => new GraphicObjectSecurityLevelReplacer(
+                    ObjectType.MasterScreen => new GraphicObjectSecurityLevelReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
-                    ObjectType.ScreenTab => new GraphicObjectSecurityLevelReplacer(
+                    ObjectType.Folder => new GraphicObjectSecurityLevelReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
-                    ObjectType.ScreenSymbol => new GraphicObjectSecurityLevelReplacer(
+                    ObjectType.Content => new GraphicObjectSecurityLevelReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
-                    ObjectType.ScreenStage => new GraphicObjectSecurityLevelReplacer(
+                    ObjectType.Screen => new GraphicObjectSecurityLevelReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
                     _ => null
                 };
             }
             else
             {
-                // Every other source type is treated as direct text. ScreenButton has no entry
+                // Every other source type is treated as direct text. MasterScreen has no entry
                 // here and falls through to null, even though it has a security-level replacer.
                 return organizedData.Type switch
                 {
-                    ObjectType.GlobalVariable => new VariableNonBindingReplacer(
+                    ObjectType.Variable => new VariableNonBindingReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
                     ObjectType.Recipe => new RecipeNonBindingReplacer(
@@ -80,29 +80,29 @@ namespace Domain.Core.CrossReferenceManagement
                     ObjectType.AlarmGroup => new AlarmGroupNonBindingReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
-                    ObjectType.AlarmObject => new AlarmNonBindingReplacer(
+                    ObjectType.Alarm => new AlarmNonBindingReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
                     ObjectType.LoggingGroup => new LoggingGroupNonBindingReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
-                    ObjectType.Language => new LanguageNonBindingReplacer(
+                    ObjectType.LanguageText => new LanguageNonBindingReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
                     ObjectType.Converter => new ConverterNonBindingReplacer(
                         storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
 
-                    ObjectType.ScreenElement => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
-                    ObjectType.ScreenStage => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
-                    ObjectType.ScreenSymbol => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
-                    ObjectType.ScreenTab => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
+                    ObjectType.GraphicObject => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
+                    ObjectType.Screen => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
+                    ObjectType.Content => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
+                    ObjectType.Folder => new GraphicObjectNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
-                    ObjectType.SystemNumeric => new SystemNumericKeypadNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
+                    ObjectType.SystemNumericKeypad => new SystemNumericKeypadNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
-                    ObjectType.SystemString => new SystemStringKeypadNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
+                    ObjectType.SystemStringKeypad => new SystemStringKeypadNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
-                    ObjectType.ScriptBlock => new ScriptBlockNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
+                    ObjectType.Block => new ScriptBlockNonBindingReplacer(storeInfo, _sourceInfoProviderFactory, _serviceFactory),
 
                     _ => null
                 };

@@ -32,7 +32,7 @@ internal static class NonBindingSearchHelper
     /// </summary>
     private static IDictionary<string, object> _propertyMapper;
 
-    private const string DirectTextFilePath = @"Configs\Directtext.dat";
+    private static readonly string DirectTextFilePath = Path.Combine("Configs", "Directtext.dat");
 
     /// <summary>
     /// Lazily yields every property whose name contains "SecurityLevel", holds an int and satisfies
@@ -167,7 +167,7 @@ internal static class NonBindingSearchHelper
             switch (propertyObject.Type)
             {
                 case ObjectType.Screen:
-                case ObjectType.Template:
+                case ObjectType.MasterScreen:
                 case ObjectType.Folder:
                 case ObjectType.Content:
                     foreach (var child in propertyObject.EnumerateSelfAndAllChildren())
@@ -175,7 +175,7 @@ internal static class NonBindingSearchHelper
                         // Folders use the "Folder" entry and everything else the "Screen" entry.
                         // Screens, templates and content use the "Screen" subtype key, while child
                         // elements use their own subtype.
-                        var toBeSearchedPropertyNames = GetPropertiesToSearch(belleRoPathSearch, child.Type == ObjectType.Folder ? ObjectType.Folder.ToString() : ObjectType.Screen.ToString(), child.Type == ObjectType.Screen || child.Type == ObjectType.Template || child.Type == ObjectType.Content ? ObjectType.Screen.ToString() : child.SubType);
+                        var toBeSearchedPropertyNames = GetPropertiesToSearch(belleRoPathSearch, child.Type == ObjectType.Folder ? ObjectType.Folder.ToString() : ObjectType.Screen.ToString(), child.Type == ObjectType.Screen || child.Type == ObjectType.MasterScreen || child.Type == ObjectType.Content ? ObjectType.Screen.ToString() : child.SubType);
 
                         if (toBeSearchedPropertyNames == null)
                         {

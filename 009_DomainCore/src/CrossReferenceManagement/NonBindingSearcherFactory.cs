@@ -42,7 +42,7 @@ namespace Domain.Core.CrossReferenceManagement
         {
             // Security-level searches use their own scope table, so a scope valid for text may
             // return null here and the reverse.
-            if (searchType == NonBindingSourceType.TargetSecurityLevel)
+            if (searchType == NonBindingSourceType.SecurityLevel)
             {
                 return GetSecurityLevelSearchers(scope, storeInfo, _serviceFactory);
             }
@@ -52,74 +52,74 @@ namespace Domain.Core.CrossReferenceManagement
             return scope.TargetScope switch
             {
                 // Variable
-                TargetScope.VariableAll => new NonBindingSearcherBase[]
+                TargetScope.Variables => new NonBindingSearcherBase[]
                 {
                     new NonBindingSearcherBase<Variable, IVariableService>(storeInfo, _sourceInfoProviderFactory,
-                    _appEnvService, _serviceFactory, ObjectType.GlobalVariable),
+                    _appEnvService, _serviceFactory, ObjectType.Variable),
                 },
-                TargetScope.ConversionInformation => new NonBindingSearcherBase[]
+                TargetScope.Converters => new NonBindingSearcherBase[]
                 {
                     new ConverterDirectTextSearcher(storeInfo, _sourceInfoProviderFactory, _appEnvService, _serviceFactory,_conditionChecker),
                 },
-                TargetScope.LogObject => new NonBindingSearcherBase[]
+                TargetScope.Logging => new NonBindingSearcherBase[]
                 {
                     new LoggingDirectTextSearcher(storeInfo, _sourceInfoProviderFactory,
                         _appEnvService, _serviceFactory, ObjectType.LoggingGroup),
                 },
-                TargetScope.LanguageAll => new NonBindingSearcherBase[]
+                TargetScope.Language => new NonBindingSearcherBase[]
                 {
                     new LanguageDirectTextSearcher(storeInfo,
                         _serviceFactory, _sourceInfoProviderFactory, _appEnvService, _conditionChecker),
                 },
-                TargetScope.ScreenCurrent => new NonBindingSearcherBase[]
+                TargetScope.ScreenId => new NonBindingSearcherBase[]
                 {
                     new ScreenIdDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
-                TargetScope.ContentCurrent => new NonBindingSearcherBase[]
+                TargetScope.ContentId => new NonBindingSearcherBase[]
                 {
                     new ContentIdDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
-                TargetScope.ScreenAll => new NonBindingSearcherBase[]
+                TargetScope.AllScreens => new NonBindingSearcherBase[]
                 {
                     new AllScreensDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
-                TargetScope.ContentAll => new NonBindingSearcherBase[]
+                TargetScope.AllContents => new NonBindingSearcherBase[]
                 {
                     new AllContentsDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
-                TargetScope.ScriptAll => new NonBindingSearcherBase[]
+                TargetScope.AllScripts => new NonBindingSearcherBase[]
                 {
                     new AllScriptsDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
-                TargetScope.ScriptGlobal => new NonBindingSearcherBase[]
+                TargetScope.GlobalScripts => new NonBindingSearcherBase[]
                 {
                     new GlobalScriptsDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
-                TargetScope.ScriptByScreenId => new NonBindingSearcherBase[]
+                TargetScope.ScriptScreenId => new NonBindingSearcherBase[]
                 {
                     new ScriptScreenIdDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
-                TargetScope.ScriptByContentId => new NonBindingSearcherBase[]
+                TargetScope.ScriptContentId => new NonBindingSearcherBase[]
                 {
                     new ScriptContentIdDirectTextSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),
                 },
 
-                TargetScope.SystemDialogObject => new NonBindingSearcherBase[]
+                TargetScope.SystemKeypad => new NonBindingSearcherBase[]
                 {
                      new SystemPadDirectTextSearcher(storeInfo , _sourceInfoProviderFactory,
-                        _appEnvService, _serviceFactory, _conditionChecker, ObjectType.SystemString),
+                        _appEnvService, _serviceFactory, _conditionChecker, ObjectType.SystemStringKeypad),
                      new SystemPadDirectTextSearcher(storeInfo , _sourceInfoProviderFactory,
-                        _appEnvService, _serviceFactory, _conditionChecker, ObjectType.SystemNumeric),
+                        _appEnvService, _serviceFactory, _conditionChecker, ObjectType.SystemNumericKeypad),
                 },
-                TargetScope.RecipeAll => new NonBindingSearcherBase[]
+                TargetScope.Recipe => new NonBindingSearcherBase[]
                 {
                     new NonBindingSearcherBase<RecipeControl, IRecipeService>(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, ObjectType.RecipeControl),
@@ -132,10 +132,10 @@ namespace Domain.Core.CrossReferenceManagement
                     new NonBindingSearcherBase<Core.RecipeManagement.Recipe, IRecipeService>(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, ObjectType.Recipe),
                 },
-                TargetScope.AlarmAll => new NonBindingSearcherBase[]
+                TargetScope.Alarm => new NonBindingSearcherBase[]
                 {
                     new NonBindingSearcherBase<AlarmObject, IAlarmService>(storeInfo,
-                        _sourceInfoProviderFactory, _appEnvService, _serviceFactory, ObjectType.AlarmObject),
+                        _sourceInfoProviderFactory, _appEnvService, _serviceFactory, ObjectType.Alarm),
                     new NonBindingSearcherBase<AlarmGroup, IAlarmService>(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, ObjectType.AlarmGroup),
                 },
@@ -154,27 +154,27 @@ namespace Domain.Core.CrossReferenceManagement
         {
             return scope.TargetScope switch
             {
-                TargetScope.ScreenCurrent => new NonBindingSearcherBase[]
+                TargetScope.ScreenId => new NonBindingSearcherBase[]
                 {
                     new ScreenIdSecurityLevelSearcher(storeInfo, _sourceInfoProviderFactory, serviceFactory, _appEnvService, _conditionChecker),
                 },
-                TargetScope.ContentCurrent => new NonBindingSearcherBase[]
+                TargetScope.ContentId => new NonBindingSearcherBase[]
                 {
                     new ContentIdSecurityLevelSearcher(storeInfo, _sourceInfoProviderFactory, serviceFactory, _appEnvService, _conditionChecker),
                 },
-                TargetScope.ScreenAll => new NonBindingSearcherBase[]
+                TargetScope.AllScreens => new NonBindingSearcherBase[]
                 {
                      new AllScreenSecurityLevelSearcher(storeInfo, _sourceInfoProviderFactory, serviceFactory, _appEnvService, _conditionChecker),
                 },
-                TargetScope.ContentAll => new NonBindingSearcherBase[]
+                TargetScope.AllContents => new NonBindingSearcherBase[]
                 {
                     new AllContentsSecurityLevelSearcher(storeInfo, _sourceInfoProviderFactory, serviceFactory, _appEnvService, _conditionChecker),
                 },
-                TargetScope.SecurityLevel => new NonBindingSearcherBase[]
+                TargetScope.Target => new NonBindingSearcherBase[]
                 {
                     new TargetSecurityLevelSearcher(storeInfo, _sourceInfoProviderFactory, serviceFactory, _appEnvService, _conditionChecker),
                 },
-                TargetScope.OperationGroup => new NonBindingSearcherBase[]
+                TargetScope.Security => new NonBindingSearcherBase[]
                 {
                     new SecurityLevelInUserGroupSearcher(storeInfo,
                         _sourceInfoProviderFactory, _appEnvService, _serviceFactory, _conditionChecker),

@@ -64,12 +64,12 @@ namespace Domain.Core.CrossReferenceManagement
                 // Cancellation returns only the objects loaded so far rather than throwing.
                 if (cancellationToken.IsCancellationRequested)
                     break;
-                // The master screen is loaded with the fixed object type SC, not with the folder's
+                // The master screen is loaded with the fixed object type MasterScreen, not with the folder's
                 // own type.
                 if (navigationObject.Value is ScreenFolderInfo navigateToScreenFolderInfo)
                     screenList.Add(await screenDesignService
                         .GetPropertyObjectAsync(navigateToScreenFolderInfo.MasterScreenId,
-                            ObjectType.SC, cancellationToken)
+                            ObjectType.MasterScreen, cancellationToken)
                         .ConfigureAwait(false));
                 screenList.Add(await screenDesignService
                     .GetPropertyObjectAsync(navigationObject.Value.UniqueId, navigationObject.Value.ObjectType,

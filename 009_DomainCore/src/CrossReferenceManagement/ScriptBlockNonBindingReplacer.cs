@@ -11,7 +11,7 @@ namespace Domain.Core.CrossReferenceManagement
     /// </summary>
     internal class ScriptBlockNonBindingReplacer : NonBindingReplacerBase<PropertyObject>
     {
-        protected override ObjectType ObjectType => ObjectType.ScriptBlock;
+        protected override ObjectType ObjectType => ObjectType.Block;
 
         protected override IServiceBase GetService()
         {

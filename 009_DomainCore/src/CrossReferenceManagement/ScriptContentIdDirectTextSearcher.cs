@@ -52,10 +52,10 @@ namespace Domain.Core.CrossReferenceManagement
                 yield break;
             }
 
-            var objects = _serviceFactory.GetService<IScreenDesignService>().GetNavigationObjectByIds(new List<int> { id.Value }, NavigationRootFolderType.ProcessStudio);
-            // The lookup can return items of other types; only ProcessStudio_SupportedAdvance
-            // items have their script sections searched here.
-            foreach (var obj in objects.Values.Where(x => x.ObjectType == ObjectType.ProcessStudio_SupportedAdvance))
+            var objects = _serviceFactory.GetService<IScreenDesignService>().GetNavigationObjectByIds(new List<int> { id.Value }, NavigationRootFolderType.Content);
+            // The lookup can return items of other types; only contents
+            // have their script sections searched here.
+            foreach (var obj in objects.Values.Where(x => x.ObjectType == ObjectType.Content))
             {
                 // A script service is obtained per item, keyed by the store and that item's
                 // UniqueId, so each item's sections come from its own service.

@@ -53,9 +53,8 @@ namespace Domain.Core.CrossReferenceManagement
 
             var screenService = _serviceFactory.GetService<IScreenDesignService>();
             var objects = screenService.GetNavigationObjectByIds(new List<int> { id.Value }, NavigationRootFolderType.Screen);
-            // This pass searches the scripts of objects of type
-            // ProcessStudio_SupportedBasic_SupportedAdvance that were found under the Screen root.
-            foreach (var obj in objects.Values.Where(x => x.ObjectType == ObjectType.ProcessStudio_SupportedBasic_SupportedAdvance))
+            // This pass searches the scripts of the screens found under the Screen root.
+            foreach (var obj in objects.Values.Where(x => x.ObjectType == ObjectType.Screen))
             {
                 var sections = await _serviceFactory.GetService<IScriptService>(StoreInfo, obj.UniqueId).GetSectionsAsync(cancellationToken).ConfigureAwait(false);
                 foreach (var reference in NonBindingSearchHelper.SearchScriptProperty(sections, obj.UniqueId, searchInfo.SearchText, searchInfo.IsCaseSensitive, obj.Name))

@@ -664,7 +664,7 @@ namespace Domain.Core.Internals
             }
 
             // In text script mode the Script type is localized under the literal key "Script".
-            if (objectType == ObjectType.Script.ToString() && ScriptModeConfiguration.IsTextScriptMode)
+            if (objectType == ObjectType.Block.ToString() && ScriptModeConfiguration.IsTextScriptMode)
             {
                 objectType = "Script";
             }

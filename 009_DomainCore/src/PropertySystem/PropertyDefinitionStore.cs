@@ -97,7 +97,7 @@ namespace Domain.Core.PropertySystem
 
 		private static bool HasExternalSource(ObjectType objectType)
 		{
-			return objectType is ObjectType.Target or ObjectType.Primitive or ObjectType.Screen or ObjectType.Template or ObjectType.Popup;
+			return objectType is ObjectType.Target or ObjectType.GraphicObject or ObjectType.Screen or ObjectType.Content or ObjectType.MasterScreen;
 		}
 
 		private object? GetDefaultValueFromExternalSource(in TypeKey typeKey, string propertyFullName)
@@ -287,9 +287,9 @@ namespace Domain.Core.PropertySystem
 			{
 				case ObjectType.Driver:
 				case ObjectType.Equipment:
-				case ObjectType.Primitive:
+				case ObjectType.GraphicObject:
 				case ObjectType.Converter:
-				case ObjectType.Script:
+				case ObjectType.Block:
 					throw Exceptions.ArgumentCannotBeEmpty(nameof(subTypeName));
 				default:
 					return null;
@@ -409,7 +409,7 @@ namespace Domain.Core.PropertySystem
 			if (PathHelper.IsUnder(filePath, propertyDefinitionPath, "ScreenDesign"))
 			{
 				if (PathHelper.IsUnder(filePath, propertyDefinitionPath, "ScreenDesign", "GraphicObjects"))
-					return TypeKey.Create(ObjectType.Primitive, fileName);
+					return TypeKey.Create(ObjectType.GraphicObject, fileName);
 				// Screen-design files named after an ObjectType map to that type; others key on
 				// the full file path.
 				return fileName.TryParseToEnum<ObjectType>(out var type) ? TypeKey.Create(type) : TypeKey.Create(ObjectType.Screen, filePath);
@@ -427,10 +427,10 @@ namespace Domain.Core.PropertySystem
 			if (PathHelper.IsUnder(filePath, propertyDefinitionPath, "ScriptDefinitions"))
 			{
 				if (fileName.StartsWith("ScriptSection", StringComparison.OrdinalIgnoreCase))
-					return TypeKey.Create(ObjectType.CSharpBase);
+					return TypeKey.Create(ObjectType.ScriptSection);
 				var scriptType = GetScriptType(normalizedPath, "ScriptDefinitions", propertyDefinitionPath);
 
-				return TypeKey.Create(ObjectType.Script, PropertyExtensions.JoinPropertyNames(scriptType, fileName));
+				return TypeKey.Create(ObjectType.Block, PropertyExtensions.JoinPropertyNames(scriptType, fileName));
 			}
 
 			if (fileName.TryParseToEnum<ObjectType>(out var enumValue))

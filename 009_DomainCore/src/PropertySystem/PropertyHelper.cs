@@ -82,7 +82,7 @@ namespace Domain.Core.PropertySystem
 			{
 				case ObjectType.Target:
 					return TargetDefaultValueManager.GetDefaultValue(propertyObject, propertyFullName, PropertyDefinitionStore);
-				case ObjectType.Primitive:
+				case ObjectType.GraphicObject:
 					if (GraphicObjectDefaultValueManager.TryGetDefaultValue(propertyObject, propertyFullName, out var propertyValue))
 						return propertyValue;
 					break;

@@ -34,7 +34,7 @@ namespace Domain.Core.PropertySystem
         [ExcludeFromCodeCoverage]
         public ScriptBlock CreateScriptObject(ScriptBlockType type, string subType)
         {
-            return (ScriptBlock)CreatePropertyObject(ObjectType.Script, PropertyExtensions.JoinPropertyNames(new[] { type.ToString(), subType }));
+            return (ScriptBlock)CreatePropertyObject(ObjectType.Block, PropertyExtensions.JoinPropertyNames(new[] { type.ToString(), subType }));
         }
 
         public T CreatePropertyObject<T>(ObjectType objectType, string subType = null, string name = null, StoreInfo storeInfo = default) where T : PropertyObject
@@ -149,10 +149,10 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.GraphicObject:
                     return CreateGraphicObject(name, subType, propertyDefinitions);
 
-                case ObjectType.NumericKeypad:
+                case ObjectType.SystemNumericKeypad:
                     return new ScreenDesign.SystemNumericKeypad();
 
-                case ObjectType.StringKeypad:
+                case ObjectType.SystemStringKeypad:
                     return new ScreenDesign.SystemStringKeypad();
 
                 case ObjectType.Converter:
@@ -164,13 +164,13 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.RecipeGroup:
                     return new RecipeManagement.RecipeGroup(name);
 
-                case ObjectType.Recipe:
+                case ObjectType.RecipeControl:
                     return new RecipeManagement.RecipeControl(name);
 
-                case ObjectType.RecipeData:
+                case ObjectType.Recipe:
                     return new RecipeManagement.Recipe(name);
 
-                case ObjectType.RecipeIngredient:
+                case ObjectType.Ingredient:
                     return new RecipeManagement.Ingredient(name);
 
                 case ObjectType.UserGroup:
@@ -212,16 +212,16 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.SystemControl:
                     return new PropertyObject(objectType, subType, name);
 
-                case ObjectType.ScreenGroup:
+                case ObjectType.Folder:
                     return new ScreenDesign.Folder(name);
 
                 case ObjectType.MasterScreen:
                     return new ScreenDesign.MasterScreen(name);
 
-                case ObjectType.ContentGroup:
+                case ObjectType.ContentFolder:
                     return new ScreenDesign.ContentFolder(name);
 
-                case ObjectType.ScanClass:
+                case ObjectType.ScanRate:
                     return new VariableManagement.ScanRate(name);
 
                 case ObjectType.Initializer:
@@ -230,7 +230,7 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.Project:
                     return new ProjectManagement.ProjectSettings(name);
 
-                case ObjectType.Script:
+                case ObjectType.Block:
                     return ScriptObjectFactory.CreateScriptObject(subType);
 
                 case ObjectType.CompoundObject:
@@ -324,7 +324,7 @@ namespace Domain.Core.PropertySystem
             if (defaultCount == 0)
             {
                 // A non-numeric default value falls back to the number of child definitions.
-                defaultCount = PrimitiveValueConverter.TryConvert(PrimitiveType.Int, propertyDefinition.DefaultValue) is int count
+                defaultCount = PrimitiveValueConverter.TryConvert(PrimitiveType.Int32, propertyDefinition.DefaultValue) is int count
                     ? count
                     : propertyDefinition.Children.Count;
             }

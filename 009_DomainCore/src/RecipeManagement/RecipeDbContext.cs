@@ -250,6 +250,17 @@ JOIN families F ON G.[FamilyId] = F.[UniqueId];");
         }
 
         /// <summary>
+        /// This context maps groups, ingredients and recipes to views, so a database it created
+        /// would lack the tables the views read; a database read first through it (a new
+        /// project's) is created through the table context, with its tables and views.
+        /// </summary>
+        protected override void InitializeDb()
+        {
+            using var tableContext = new RecipeDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            tableContext.Database.EnsureCreated();
+        }
+
+        /// <summary>
         /// This replaces the base group mapping completely, so the (FamilyId, Name) index and the
         /// FamilyName ignore are not applied in this context.
         /// </summary>

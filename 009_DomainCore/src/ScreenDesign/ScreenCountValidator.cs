@@ -43,9 +43,9 @@ namespace Domain.Core.ScreenDesign
         {
             switch (_objectType)
             {
-                // Rooms are counted together with screens against the same screen limit.
+                // Folders take their ids from the screens, so they are counted against the same limit.
                 case ObjectType.Screen:
-                case ObjectType.Room:
+                case ObjectType.Folder:
                     var screensCount = await _validationContext.ServiceFactory.GetService<IScreenDesignService>().GetTotalCountAsync(NavigationRootFolderType.Screen).ConfigureAwait(false);
                     return new[]
                     {
@@ -75,7 +75,7 @@ namespace Domain.Core.ScreenDesign
                         }
                     };
                 default:
-                    // Only screens, rooms and content pages can be counted here.
+                    // Only screens, folders and content pages can be counted here.
                     throw Exceptions.NotSupported($"Invalid ObjectType {_objectType}");
             }
         }

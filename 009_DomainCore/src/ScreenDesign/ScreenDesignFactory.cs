@@ -100,7 +100,7 @@ namespace Domain.Core.ScreenDesign
         {
             var propertyObject = _propertyObjectFactory.CreatePropertyObject(objectType);
 
-            var rootLayout = _propertyObjectFactory.CreatePropertyObject(ObjectType.RootLayout, layoutType.ToString());
+            var rootLayout = _propertyObjectFactory.CreatePropertyObject(ObjectType.GraphicObject, layoutType.ToString());
             // Each root layout gets a fresh unique id, so two screens built from the same layout
             // type never share one.
             rootLayout.UniqueId = Guid.NewGuid();

@@ -72,7 +72,7 @@ namespace Domain.Core.Scripting
                 throw new KeyNotFoundException("SubType");
             }
 
-            var targetPropertyInfoCollection = await _validationContext.Cache.GetGlobalPropertiesAsync(ObjectType.TargetInfo).ConfigureAwait(false);
+            var targetPropertyInfoCollection = await _validationContext.Cache.GetGlobalPropertiesAsync(ObjectType.Target).ConfigureAwait(false);
             // Sub types not listed here are supported on every target and return an empty
             // collection.
             switch (subType)

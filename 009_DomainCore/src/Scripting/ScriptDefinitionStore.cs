@@ -123,7 +123,7 @@ namespace Domain.Core.Scripting
         {
             // Property definitions are looked up under the joined type and name, for example
             // Trigger and the file name, so they follow the same key as the dictionary.
-            definition.Properties = _propertyDefinitionStore.GetPropertyDefinitions(ObjectType.ScriptBlockDefinition,
+            definition.Properties = _propertyDefinitionStore.GetPropertyDefinitions(ObjectType.Block,
                 PropertyExtensions.JoinPropertyNames(scriptType.ToString(), name));
             // Freezing happens last, after Properties is assigned.
             definition.Freeze();

@@ -48,14 +48,14 @@ namespace Domain.Core.Scripting
         {
             var errorsInfo = new List<ErrorInfo>();
 
-            var actionCount = await _validationContext.Cache.GetAllCountAsync(ObjectType.Action, _screenUniqueId).ConfigureAwait(false);
+            var actionCount = await _validationContext.Cache.GetAllCountAsync(ObjectType.ScriptSection, _screenUniqueId).ConfigureAwait(false);
             // A Normal entry is always added for the screen, even under the limit, so the error
             // for this key is replaced or cleared each run.
             errorsInfo.Add(new ErrorInfo 
             { 
                 ErrorLevel = ErrorLevel.Normal, 
                 ErrorMessageKey = ScriptSectionCountValidator.ActionLimitErrorKey,
-                ObjectType = ObjectType.Action,
+                ObjectType = ObjectType.ScriptSection,
                 ObjectUniqueId = _screenUniqueId,
                 ParentIds = new [] { _screenUniqueId } 
             });
@@ -67,7 +67,7 @@ namespace Domain.Core.Scripting
                 errorsInfo.Add(new ErrorInfo
                 {
                     ErrorLevel = ErrorLevel.WarningAsError,
-                    ObjectType = ObjectType.Action,
+                    ObjectType = ObjectType.ScriptSection,
                     ErrorMessageKey = ScriptSectionCountValidator.ActionLimitErrorKey,
                     ObjectUniqueId = _screenUniqueId,
                     ParentIds = new [] { _screenUniqueId },
@@ -88,7 +88,7 @@ namespace Domain.Core.Scripting
                     continue;
                 }
 
-                var sectionProperties = await _validationContext.Cache.GetPropertiesAsync(ObjectType.Action, changeObjectId, _screenUniqueId).ConfigureAwait(false);
+                var sectionProperties = await _validationContext.Cache.GetPropertiesAsync(ObjectType.ScriptSection, changeObjectId, _screenUniqueId).ConfigureAwait(false);
                 // Changed objects with no action properties on this screen are skipped and get no
                 // Normal entry either.
                 if (sectionProperties == null)
@@ -100,7 +100,7 @@ namespace Domain.Core.Scripting
                 {
                     ErrorLevel = ErrorLevel.Normal,
                     ErrorMessageKey = ScriptSectionCountValidator.OperationLimitErrorKey,
-                    ObjectType = ObjectType.Action,
+                    ObjectType = ObjectType.ScriptSection,
                     ObjectUniqueId = changeObjectId,
                     ParentIds = new [] { _screenUniqueId }
                 });
@@ -113,7 +113,7 @@ namespace Domain.Core.Scripting
                     errorsInfo.Add(new ErrorInfo
                     {
                         ErrorLevel = ErrorLevel.WarningAsError,
-                        ObjectType = ObjectType.Action,
+                        ObjectType = ObjectType.ScriptSection,
                         ErrorMessageKey = ScriptSectionCountValidator.OperationLimitErrorKey,
                         ObjectUniqueId = changeObjectId,
                         ScriptIndex = sectionProperties.GetPropertyValueOrDefault<int>("SectionIndex", 0),

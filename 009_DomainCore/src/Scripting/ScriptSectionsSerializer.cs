@@ -83,7 +83,7 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
         // Connected-block ids are swapped for the blocks themselves during serialization, and
         // text-script mode also rewrites indirect variable bindings.
         var transformer = new ScriptBlockPropertyValueTransformer(sections, scriptSectionAdditionalData?.IsTextScriptTransform ?? false);
-        options.RegisterPropertyTransformer(ObjectType.ScriptBlock, transformer);
+        options.RegisterPropertyTransformer(ObjectType.Block, transformer);
         return Task.FromResult(PropertyObjectSerializer.SerializeAsString(triggerAndActions, options));
     }
 
@@ -115,7 +115,7 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
 
         var triggerAndActions = GetTriggersAndActions(sections, null);
         var transformer = new ScriptBlockPropertyValueTransformer(sections, false);
-        options.RegisterPropertyTransformer(ObjectType.ScriptBlock, transformer);
+        options.RegisterPropertyTransformer(ObjectType.Block, transformer);
         PropertyObjectSerializer.Serialize(stream, triggerAndActions, options);
     }
 

@@ -294,7 +294,7 @@ namespace Domain.Core.Scripting
             // Section is not added to changeInfoCollection if there are no Trigger or Action
             if (isTriggerOrActionAdded)
             {
-                changes.Add(ChangeType.Added, new ChangeInfo(ObjectType.Section, null, section.UniqueId, string.Empty, _screenId));
+                changes.Add(ChangeType.Added, new ChangeInfo(ObjectType.ScriptSection, null, section.UniqueId, string.Empty, _screenId));
             }
 
             // This has to run after all blocks are in the section. A connection can point to a
@@ -412,11 +412,11 @@ namespace Domain.Core.Scripting
                     pointIndex = 0;
 
                     break;
-                // An attached block hangs from block1's Body point on the main part. Without a
-                // Body point the definition cannot carry this connection.
+                // An attached block hangs from block1's Bottom point on the main part. Without a
+                // Bottom point the definition cannot carry this connection.
                 case "AttachedScriptBlock":
                     partName = null;
-                    pointIndex = GetPointIndex(block1, null, ConnectionPointPosition.Body);
+                    pointIndex = GetPointIndex(block1, null, ConnectionPointPosition.Bottom);
 
                     if (pointIndex < 0)
                     {
@@ -424,7 +424,7 @@ namespace Domain.Core.Scripting
                     }
 
                     break;
-                // An attached action connects at the End point. The point comes from the named
+                // An attached action connects at the Right point. The point comes from the named
                 // part when the property name is a known part of the block type, and from the main
                 // part otherwise.
                 case "AttachedActionScriptBlock":
@@ -435,7 +435,7 @@ namespace Domain.Core.Scripting
                         partName = property.Name;
                     }
 
-                    pointIndex = GetPointIndex(block1, partName, ConnectionPointPosition.End);
+                    pointIndex = GetPointIndex(block1, partName, ConnectionPointPosition.Right);
 
                     if (pointIndex < 0)
                     {
@@ -664,7 +664,7 @@ namespace Domain.Core.Scripting
                     // revalidated as a changed section.
                     sectionsChanged.Remove(parentSection);
 
-                    changes.Add(ChangeType.Deleted, new ChangeInfo(ObjectType.Section, null, parentSection.UniqueId, string.Empty, _screenId));
+                    changes.Add(ChangeType.Deleted, new ChangeInfo(ObjectType.ScriptSection, null, parentSection.UniqueId, string.Empty, _screenId));
                 }
                 else
                 {
@@ -682,7 +682,7 @@ namespace Domain.Core.Scripting
             sectionsChanged.ForEach(s =>
             {
                 ScriptBlockConnectionHelper.UpdateConnectedToTriggerProperty(sections, s);
-                changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.Section, null, s.UniqueId, string.Empty, _screenId));
+                changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.ScriptSection, null, s.UniqueId, string.Empty, _screenId));
             });
 
             if (sectionIndexToUpdate.HasValue)
@@ -740,7 +740,7 @@ namespace Domain.Core.Scripting
                 }
 
                 var parentSection = sections[sectionIndex];
-                changes.Add(ChangeType.Deleted, new ChangeInfo(ObjectType.Section, null, parentSection.UniqueId, string.Empty, _screenId));
+                changes.Add(ChangeType.Deleted, new ChangeInfo(ObjectType.ScriptSection, null, parentSection.UniqueId, string.Empty, _screenId));
                 // Every block in the removed section is reported as Deleted, so binding updates
                 // and validation also cover the blocks.
                 changes.AddRange(ChangeType.Deleted, parentSection.Select(o => ChangeInfo.FromPropertyObject(o, _screenId)));
@@ -860,7 +860,7 @@ namespace Domain.Core.Scripting
             bool fromEmptySection = targetSection.Count == 0;
 
             var changes = CreateChanges();
-            changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.Section, null, targetSection.UniqueId, string.Empty, _screenId));
+            changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.ScriptSection, null, targetSection.UniqueId, string.Empty, _screenId));
 
             using (var sharedContext = ServiceDependencies.ValidationContextFactory.CreateShared(StoreInfo))
             {
@@ -877,7 +877,7 @@ namespace Domain.Core.Scripting
                     var index = parentSection.Index;
 
                     // Section updating
-                    changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.Section, null, parentSection.UniqueId, string.Empty, _screenId));
+                    changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.ScriptSection, null, parentSection.UniqueId, string.Empty, _screenId));
 
                     // The section is taken out by id, and parentSection still points to it. That
                     // lets Count show whether the move emptied it.
@@ -1443,7 +1443,7 @@ namespace Domain.Core.Scripting
                    "AttachedScriptBlock".Equals(propertyType, StringComparison.Ordinal);
         }
 
-        private Task<ScriptBlock> GetConnectedAsync(ScriptBlock source, string partName, ConnectionPointPosition position = ConnectionPointPosition.End)
+        private Task<ScriptBlock> GetConnectedAsync(ScriptBlock source, string partName, ConnectionPointPosition position = ConnectionPointPosition.Right)
         {
             if (source == null)
             {
@@ -1493,7 +1493,7 @@ namespace Domain.Core.Scripting
         /// Returns the index of the first point at the given position, or -1 if there is none. The
         /// caller has to check for -1.
         /// </summary>
-        private int GetPointIndex(ScriptBlock source, string partName, ConnectionPointPosition position = ConnectionPointPosition.End)
+        private int GetPointIndex(ScriptBlock source, string partName, ConnectionPointPosition position = ConnectionPointPosition.Right)
         {
             var points = GetPointsFromPartName(source, partName);
 
@@ -1501,7 +1501,7 @@ namespace Domain.Core.Scripting
         }
 
         /// <summary>
-        /// Finds the first Body point (top) and the first End point (bottom) of a part, each -1 if
+        /// Finds the first Bottom point (top) and the first Right point (bottom) of a part, each -1 if
         /// missing. The loop stops once both are found.
         /// </summary>
         private (int top, int bottom) GetFarSidePoints(ScriptBlock source, string partName)
@@ -1516,10 +1516,10 @@ namespace Domain.Core.Scripting
                 var point = points[i];
                 switch (point.Position)
                 {
-                    case ConnectionPointPosition.Body:
+                    case ConnectionPointPosition.Bottom:
                         topPointIndex = i;
                         break;
-                    case ConnectionPointPosition.End:
+                    case ConnectionPointPosition.Right:
                         bottomPointIndex = i;
                         break;
                 }
@@ -1585,7 +1585,7 @@ namespace Domain.Core.Scripting
 
         /// <summary>
         /// Decides which block stores the link. It is the block whose chosen point is its top
-        /// (Body) or bottom (End). Block1 is checked first.
+        /// (Bottom) or bottom (Right). Block1 is checked first.
         /// </summary>
         private (ScriptBlock sourceBlock, ScriptBlock targetBlock, string partProperty) GetObjectAndPropertyToSet(ScriptBlock block1, ScriptBlock block2, ConnectionData connectionData)
         {
@@ -1669,9 +1669,9 @@ namespace Domain.Core.Scripting
             var point1 = connectionPoints1[connectionData.Block1PointIndex];
             var point2 = connectionPoints2[connectionData.Block2PointIndex];
 
-            // A Body point on the main part is really the AttachedScriptBlock slot. It is checked
+            // A Bottom point on the main part is really the AttachedScriptBlock slot. It is checked
             // like setting that property on the block.
-            if (point1.Position == ConnectionPointPosition.Body)
+            if (point1.Position == ConnectionPointPosition.Bottom)
             {
                 var setAttachedScriptBlockFlagForShortPart = block1Definition.Properties.FirstOrDefault(p => p.PropertyType == "AttachedScriptBlock");
 
@@ -1681,7 +1681,7 @@ namespace Domain.Core.Scripting
                     isBlock1RightConnection = true;
                 }
             }
-            else if (point2.Position == ConnectionPointPosition.Body)
+            else if (point2.Position == ConnectionPointPosition.Bottom)
             {
                 var setAttachedScriptBlockFlagForShortPart = block2Definition.Properties.FirstOrDefault(p => p.PropertyType == "AttachedScriptBlock");
 
@@ -1745,21 +1745,21 @@ namespace Domain.Core.Scripting
         }
 
         /// <summary>
-        /// Points pair as PreviousBlock↔Body and NextBlock↔End, and End pairs with NextBlock. When
-        /// a property is being set, PreviousBlock can also join PreviousBlock.
+        /// Points pair as Top↔Bottom and Left↔Right, and Right pairs with Left. When a property is
+        /// being set, Top can also join Top.
         /// </summary>
         private static bool IsPointsConnectable(ConnectionPoint pointA, ConnectionPoint pointB, bool isPropertySetting)
         {
             switch (pointA.Position)
             {
-                case ConnectionPointPosition.PreviousBlock:
-                    return pointB.Position == ConnectionPointPosition.Body || isPropertySetting && pointB.Position == ConnectionPointPosition.PreviousBlock;
-                case ConnectionPointPosition.NextBlock:
-                    return pointB.Position == ConnectionPointPosition.End;
-                case ConnectionPointPosition.Body:
-                    return pointB.Position == ConnectionPointPosition.PreviousBlock;
+                case ConnectionPointPosition.Top:
+                    return pointB.Position == ConnectionPointPosition.Bottom || isPropertySetting && pointB.Position == ConnectionPointPosition.Top;
+                case ConnectionPointPosition.Left:
+                    return pointB.Position == ConnectionPointPosition.Right;
+                case ConnectionPointPosition.Bottom:
+                    return pointB.Position == ConnectionPointPosition.Top;
                 default:
-                    return pointB.Position == ConnectionPointPosition.NextBlock;
+                    return pointB.Position == ConnectionPointPosition.Left;
             }
         }
 
@@ -1836,11 +1836,11 @@ namespace Domain.Core.Scripting
             // The walk starts from the block that is not connecting at point 0 of block1.
             var currentBlock = connectionData.Block1PointIndex != 0 ? block1 : block2;
 
-            // Walks up the NextBlock links. If any ancestor holds the chain in a
+            // Walks up the Left (incoming) links. If any ancestor holds the chain in a
             // SetOperationResult Operation part, the connection is refused.
             while (currentBlock.Connections.Count > 0)
             {
-                var parentBlock = await GetConnectedAsync(currentBlock, null, ConnectionPointPosition.NextBlock).ConfigureAwait(false);
+                var parentBlock = await GetConnectedAsync(currentBlock, null, ConnectionPointPosition.Left).ConfigureAwait(false);
 
                 if (parentBlock == null)
                 {
@@ -2299,7 +2299,7 @@ namespace Domain.Core.Scripting
             foreach (var section in changedSections)
             {
                 changes.AddRange(ChangeType.Updated, section.Select(block => new ChangeInfo(block.Type, block.SubType, block.UniqueId, block.GetDisplayName(), _screenId)));
-                changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.Section, null, section.UniqueId, string.Empty, _screenId));
+                changes.Add(ChangeType.Updated, new ChangeInfo(ObjectType.ScriptSection, null, section.UniqueId, string.Empty, _screenId));
             }
             return changes;
         }

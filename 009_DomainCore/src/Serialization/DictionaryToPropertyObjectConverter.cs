@@ -213,7 +213,7 @@ namespace Domain.Core.Serialization
             if (objType.TryParseToEnum(out ScriptBlockType objSubTypeVal))
             {
                 // this branch is for very old projects that have deprecated subtypes of "ScriptBlock" type
-                objTypeVal = ObjectType.ScriptBlock;
+                objTypeVal = ObjectType.Block;
                 // For example Type "X" with SubType "Y" becomes ScriptBlock with subtype "X.Y"; a
                 // missing SubType gives "X.".
                 objSubType = $"{objType}.{objSubType}";

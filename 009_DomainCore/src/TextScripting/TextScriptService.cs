@@ -485,7 +485,7 @@ namespace Domain.Core.TextScripting
             var modifiedInfo = new Dictionary<Guid, string>();
             // Only bindings that target scripts are grouped, by screen id; a missing screen id
             // groups under Guid.Empty.
-            var entries = bindingSourcesModifiedEventArgs.ModifiedBindings.Where(b => b.BindingTarget.ObjectType == ObjectType.Script)
+            var entries = bindingSourcesModifiedEventArgs.ModifiedBindings.Where(b => b.BindingTarget.ObjectType == ObjectType.Block)
                 .GroupBy(b => b.BindingTarget.ScreenId ?? Guid.Empty);
             foreach (var entry in entries)
             {

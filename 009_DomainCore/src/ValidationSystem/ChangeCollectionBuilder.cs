@@ -19,18 +19,17 @@ namespace Domain.Core.ValidationSystem
         // List of object types to be removed from project specific type list
         private static readonly HashSet<ObjectType> NonProjectTypes = new HashSet<ObjectType>
         {
-            ObjectType.Schema,
-            ObjectType.Localization,
-            ObjectType.Diagram,
-            ObjectType.Trigger,
-            ObjectType.ScriptEntityNameReferences,
-            ObjectType.SchemaSharedConstraint,
-            ObjectType.SchemaSharedConstraintReference,
-            ObjectType.APIResponse,
-            ObjectType.QueryObject,
-            ObjectType.Batch,
-            ObjectType.Action,
-            ObjectType.ActionParameter
+            ObjectType.BoolAlarm,
+            ObjectType.LevelAlarm,
+            ObjectType.DriverAndEquipment,
+            ObjectType.DeviceAddress,
+            ObjectType.VariableTypeFolder,
+            ObjectType.SymbolLink,
+            ObjectType.ApplicationLimits,
+            ObjectType.CustomProperty,
+            ObjectType.CompoundObjectFolder,
+            ObjectType.CompoundObjectSettings,
+            ObjectType.ApplicationSettings
         };
 
         // List of object types for project specific validation
@@ -38,7 +37,9 @@ namespace Domain.Core.ValidationSystem
         private static readonly IList<ObjectType> ProjectSpecificAllNonScreenObjectTypes =
             Enum.GetValues(typeof(ObjectType))
                 .OfType<ObjectType>()
-                .Where(t => IsValidProjectObjectType(t) && IsNotScreenOrScreenElementType(t))
+                // The members after ApplicationSettings are the other names the code gives these
+                // types; they name no objects of their own.
+                .Where(t => t <= ObjectType.ApplicationSettings && IsValidProjectObjectType(t) && IsNotScreenOrScreenElementType(t))
                 .ToList();
 
         private static bool IsValidProjectObjectType(ObjectType objectType)
@@ -55,9 +56,9 @@ namespace Domain.Core.ValidationSystem
         // Changes for all App backend(c#, runtime api etc) related projects
         public static async Task<IList<ChangeInfoCollection>> CreateChangeCollectionForValidationAsync(IValidationContext validationContext)
         {
-            // Only application stores are handled; any other store type gets an empty list rather
+            // Only project stores are handled; any other store type gets an empty list rather
             // than an error.
-            if (validationContext.StoreInfo.StoreType == StoreType.ApplicationDb)
+            if (validationContext.StoreInfo.StoreType == StoreType.Project)
             {
                 // Drains the async stream into a list, so all batches are built before the caller
                 // sees any of them.
@@ -119,8 +120,8 @@ namespace Domain.Core.ValidationSystem
             // are added either way.
             if (!ScriptModeConfiguration.IsTextScriptMode)
             {
-                await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.ScriptBlock, screenInfo.UniqueId)).ConfigureAwait(false);
-                await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.ScriptBlockGroup, screenInfo.UniqueId)).ConfigureAwait(false);
+                await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.Block, screenInfo.UniqueId)).ConfigureAwait(false);
+                await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.ScriptSection, screenInfo.UniqueId)).ConfigureAwait(false);
             }
             return screenChanges;
         }
@@ -169,8 +170,8 @@ namespace Domain.Core.ValidationSystem
             // Global scripts are filed under the fixed global script id, the same way screen
             // scripts are filed under their screen id.
             var globalScriptChanges = new ChangeInfoCollection(validationContext.StoreInfo, ScriptBlockHelper.GlobalScriptId);
-            await globalScriptChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.ScriptBlock, ScriptBlockHelper.GlobalScriptId)).ConfigureAwait(false);
-            await globalScriptChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.ScriptBlockGroup, ScriptBlockHelper.GlobalScriptId)).ConfigureAwait(false);
+            await globalScriptChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.Block, ScriptBlockHelper.GlobalScriptId)).ConfigureAwait(false);
+            await globalScriptChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.ScriptSection, ScriptBlockHelper.GlobalScriptId)).ConfigureAwait(false);
             return globalScriptChanges;
         }
 

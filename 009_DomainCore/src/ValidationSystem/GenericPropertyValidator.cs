@@ -71,7 +71,7 @@ namespace Domain.Core.ValidationSystem
 
         private bool ShouldValidate(PropertyInfoCollection props)
         {
-            if (_objectType != ObjectType.ScriptBlock)
+            if (_objectType != ObjectType.Block)
             {
                 return true;
             }
@@ -110,7 +110,7 @@ namespace Domain.Core.ValidationSystem
             BindingValidationResult bindingValidationResult = null;
             if (isBindingValue)
             {
-                if (_objectType != ObjectType.ScriptBlock)
+                if (_objectType != ObjectType.Block)
                 {
                     bindingValidationResult = await ValidateBindingValueAsync(propertyToBeValidated, evaluationContext).ConfigureAwait(false);
                 }

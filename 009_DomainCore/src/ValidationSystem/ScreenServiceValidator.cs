@@ -61,7 +61,7 @@ namespace Domain.Core.ValidationSystem
             var changeInfoCollections = new List<ChangeInfoCollection>();
             var screenFolder = await screenDesignService.GetScreensFolderAsync().ConfigureAwait(false);
             var changeInfoCollection = new ChangeInfoCollection(ValidationContext.StoreInfo){
-                { ChangeType.Add, new ChangeInfo(ObjectType.ScreenFolder, null, screenFolder.UniqueId, screenFolder.Name, screenFolder.UniqueId)}
+                { ChangeType.Add, new ChangeInfo(ObjectType.ScreensFolder, null, screenFolder.UniqueId, screenFolder.Name, screenFolder.UniqueId)}
             };
             changeInfoCollections.Add(changeInfoCollection);
 
@@ -102,7 +102,7 @@ namespace Domain.Core.ValidationSystem
                             {
                                 var propertyObjectchangeInfoCollection =
                                     new ChangeInfoCollection(ValidationContext.StoreInfo, screenId){
-                                        { ChangeType.Add, new ChangeInfo(ObjectType.ScreenObject,propertyObject.SubType, propertyObject.UniqueId, propertyObject.Name, screen.UniqueId)}
+                                        { ChangeType.Add, new ChangeInfo(ObjectType.GraphicObject,propertyObject.SubType, propertyObject.UniqueId, propertyObject.Name, screen.UniqueId)}
                                     };
                                 changeInfoCollections.Add(propertyObjectchangeInfoCollection);
                             }

@@ -82,7 +82,7 @@ internal class ScriptServiceValidator(IValidationContext validationContext) : Ba
 
             await foreach (var scriptBlock in EnumerateBlocksToValidateAsync(screenId, cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
             {
-                changeInfoCollection.Add(ChangeType.Update, new ChangeInfo(ObjectType.ScriptBlock, scriptBlock.SubType, scriptBlock.UniqueId, scriptBlock.GetDisplayName(), screenId));
+                changeInfoCollection.Add(ChangeType.Update, new ChangeInfo(ObjectType.Block, scriptBlock.SubType, scriptBlock.UniqueId, scriptBlock.GetDisplayName(), screenId));
             }
 
             // Screens with no matching blocks add no entry, so the result may be empty.

@@ -341,6 +341,7 @@ namespace Domain.Core.ValidationSystem
             // Every ErrorLevel value is seeded with zero so that levels with no findings still
             // appear in the result. The grouped counts then overwrite those seeds.
             var errorTypes = ((IEnumerable<ErrorLevel>)Enum.GetValues(typeof(ErrorLevel)))
+                .Distinct()
                 .ToDictionary(e => e, _ => 0);
 
             await dbContext.Validations
@@ -642,7 +643,7 @@ namespace Domain.Core.ValidationSystem
             // example, a section at index 2 outside text script mode gets "SECTION_INDEX"
             // localized with 2 added after a space. Otherwise the stored full name is returned
             // unchanged.
-            if (entity is { ObjectType: ObjectType.SurveyScript, ScriptIndex: { } } || entity.ObjectType == ObjectType.Section && entity.ScriptIndex != null && !ScriptModeConfiguration.IsTextScriptMode)
+            if (entity is { ObjectType: ObjectType.SurveyScript, ScriptIndex: { } } || entity.ObjectType == ObjectType.ScriptSection && entity.ScriptIndex != null && !ScriptModeConfiguration.IsTextScriptMode)
             {
                 // ScriptIndex is known to be non-null here because both branches of the condition
                 // require it, so Value does not throw.

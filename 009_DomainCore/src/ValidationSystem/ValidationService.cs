@@ -523,7 +523,7 @@ namespace Domain.Core.ValidationSystem
         {
             // In text script mode, script blocks are left out of object validation; their errors
             // come from the text script path instead.
-            if (type == ObjectType.ScriptBlock && ScriptModeConfiguration.IsTextScriptMode)
+            if (type == ObjectType.Block && ScriptModeConfiguration.IsTextScriptMode)
                 return;
 
             Validators validators = null;
@@ -690,7 +690,7 @@ namespace Domain.Core.ValidationSystem
             // A script index is added only for script blocks whose properties hold an int
             // SectionIndex.
             if (properties != null &&
-                properties.ObjectMetadata.ObjectType == ObjectType.ScriptBlock &&
+                properties.ObjectMetadata.ObjectType == ObjectType.Block &&
                 properties.TryGetPropertyValue("SectionIndex", out int index))
             {
                 scriptIndex = index;

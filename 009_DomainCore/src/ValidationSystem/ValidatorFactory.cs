@@ -131,13 +131,13 @@ namespace Domain.Core.ValidationSystem
 			{
 				return new ScreenCountValidator(ObjectType.Screen, validationContext, _targetLimits);
 			}
-			if (objectType == ObjectType.Template)
+			if (objectType == ObjectType.Content)
 			{
-				return new ScreenCountValidator(ObjectType.Template, validationContext, _targetLimits);
+				return new ScreenCountValidator(ObjectType.Content, validationContext, _targetLimits);
 			}
-			if (objectType == ObjectType.PopupScreen)
+			if (objectType == ObjectType.Folder)
 			{
-				return new ScreenCountValidator(ObjectType.PopupScreen, validationContext, _targetLimits);
+				return new ScreenCountValidator(ObjectType.Folder, validationContext, _targetLimits);
 			}
 			// Types not listed have no count limit.
 			return null;
@@ -239,7 +239,7 @@ namespace Domain.Core.ValidationSystem
 				case ObjectType.Equipment:
 					return new EquipmentValidator(_errorInfoFactory, validationContext);
 
-				case ObjectType.ScriptBlock:
+				case ObjectType.Block:
 					return new ScriptBlockValidator(validationContext);
 
 				// This driver validator is built from the context alone, whereas the count

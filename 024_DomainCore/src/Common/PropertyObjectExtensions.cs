@@ -407,8 +407,8 @@ namespace Domain.Core.Common
 		/// <returns> 화면 관련 타입이면 true, 아니면 false 를 반환</returns>
 		public static bool IsScreenType(this ObjectType objectType)
 		{
-			if (objectType == ObjectType.AlarmContent
-				|| objectType == ObjectType.ChartContent
+			if (objectType == ObjectType.Screen
+				|| objectType == ObjectType.Content
 				|| objectType == ObjectType.MasterScreen
 				|| objectType == ObjectType.CompoundObject)
 			{

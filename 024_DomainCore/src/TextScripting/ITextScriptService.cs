@@ -15,11 +15,11 @@ namespace Domain.Core.TextScripting
         /// </summary>
         Task<ICollection<TextScriptObjectDetails>> GetObjectDetailsAsync(string inputText,
             Context context,
-            CancellationToken cancellationToken);
+            CancellationToken cancellationToken = default);
 
         Task<MultiValueDictionary<string, TextScriptObjectDetails>> GetObjectDetailsAsync(ICollection<string> inputTexts,
             Context context,
-            CancellationToken cancellationToken);
+            CancellationToken cancellationToken = default);
 
         /// <summary>
         /// caretPosition marks the point in inputText where suggestions are requested.
@@ -27,30 +27,30 @@ namespace Domain.Core.TextScripting
         Task<ICollection<TextScriptIntellisenseItem>> GetIntellisenseInfoAsync(string inputText,
             int caretPosition,
             Context context,
-            CancellationToken cancellationToken
+            CancellationToken cancellationToken = default
             );
 
         Task<TextScriptPreVariableCreationInfo> GetPreVariableCreationInfoAsync(string inputText,
             bool isLocal,
             Context context,
-            CancellationToken cancellationToken);
+            CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Results are keyed by object Guid.
         /// </summary>
-        Task<IDictionary<System.Guid, string>> GetObjectModifiedInfoAsync(BindingSourcesModifiedEventArgs bindingSourcesModifiedEventArgs, CancellationToken cancellationToken);
+        Task<IDictionary<System.Guid, string>> GetObjectModifiedInfoAsync(BindingSourcesModifiedEventArgs bindingSourcesModifiedEventArgs, CancellationToken cancellationToken = default);
 
-        Task<IDictionary<System.Guid, string>> GetLegacyObjectRenamedInfoAsync(AllLegacyTextScriptRenameInfo  allLegacyTextScriptRenameInfo, StoreInfo storeInfo, CancellationToken cancellationToken);
+        Task<IDictionary<System.Guid, string>> GetLegacyObjectRenamedInfoAsync(AllLegacyTextScriptRenameInfo  allLegacyTextScriptRenameInfo, StoreInfo storeInfo, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// Errors are grouped by script index, and one index can map to several items.
         /// </summary>
         Task<IMultiValueDictionary<int, TextScriptValidationItemInfo>> GetErrorsInfoAsync(ICollection<int> scriptIndices,
             Context context,
-            CancellationToken cancellationToken);
+            CancellationToken cancellationToken = default);
 
         Task<IDictionary<System.Guid, string>> GetSectionInfoByIndexAsync(TextScriptToBlockConversionInfo textScriptToBlockConversionInfo,
             StoreInfo storeInfo,
-            CancellationToken cancellationToken);
+            CancellationToken cancellationToken = default);
     }
 }

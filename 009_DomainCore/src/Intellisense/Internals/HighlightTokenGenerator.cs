@@ -78,9 +78,9 @@ namespace Domain.Core.Intellisense.Internals
             if (!String.IsNullOrEmpty(mae.Expression.ToString()))
             {
                 // Covers the whole member access, including the receiver and the dot, as a single
-                // keyword span. Its end is exclusive after the shift, for example Span 5..9
+                // member access span. Its end is exclusive after the shift, for example Span 5..9
                 // becomes 4..8.
-                yield return new SimpleToken(SimpleTokenType.Keyword, mae.Span.Start - 1, mae.Span.End - 1);
+                yield return new SimpleToken(SimpleTokenType.MemberAccessToken, mae.Span.Start - 1, mae.Span.End - 1);
             }
         }
 
@@ -89,7 +89,7 @@ namespace Domain.Core.Intellisense.Internals
         {
             if (!String.IsNullOrEmpty(identifierName.Identifier.Text))
             {
-                yield return new SimpleToken(SimpleTokenType.Keyword, identifierName.Span.Start - 1,
+                yield return new SimpleToken(SimpleTokenType.IdentifierToken, identifierName.Span.Start - 1,
                     identifierName.Span.End - 1);
             }
         }
@@ -154,7 +154,7 @@ namespace Domain.Core.Intellisense.Internals
                 // The start is written as the first inner character shifted back by one. The end
                 // is start + size, which is the shifted position just past the last inner
                 // character, so surrounding spaces that Trim ignored are still inside the span.
-                yield return new SimpleToken(SimpleTokenType.TypeSpecifier, (start + 1) - 1, start + size);
+                yield return new SimpleToken(SimpleTokenType.Type, (start + 1) - 1, start + size);
             }
         }
 
@@ -209,7 +209,7 @@ namespace Domain.Core.Intellisense.Internals
             // decides the result.
             if (ValidTypes.Contains(type) && IsPossibleTypeName(type))
             {
-                yield return new SimpleToken(SimpleTokenType.TypeSpecifier, (start + 1) - 1, start + size);
+                yield return new SimpleToken(SimpleTokenType.Type, (start + 1) - 1, start + size);
             }
         }
 
