@@ -57,7 +57,7 @@ namespace Domain.Core.BindingSystem
             {
                 // Language text yields exactly one source, or an error when the helper returns
                 // null.
-                case BindingType.Language:
+                case BindingType.LanguageTableText:
 
                     var languageSourceInfo = ExpressionHelper.GetLanguageObjectInfo(bindingText);
 
@@ -71,7 +71,7 @@ namespace Domain.Core.BindingSystem
 
                     return BindingTextParseResult.Error(new ExpressionErrorSpan(-1, -1), InvalidBindingTextError);
 
-                case BindingType.AlarmGroupBasedBinding:
+                case BindingType.AlarmGroups:
 
                     // An alarm-group binding must resolve to at least one source; an empty list is
                     // reported as invalid text.
@@ -124,12 +124,12 @@ namespace Domain.Core.BindingSystem
             ExpressionErrorSpan errorSpan)
         {
             // if ignoreBindingTypeValidation then we know this is a TextBinding and not a BindingExpression
-            var isBindingExpression = bindingType == BindingType.BindingExpression && !ignoreBindingTypeValidation;
+            var isBindingExpression = bindingType == BindingType.Expression && !ignoreBindingTypeValidation;
 
             // Parsed sources are used for binding expressions and array-indirect text; a failed
             // parse ends here only for a validated binding expression, other types fall back to
             // single-source handling.
-            if ((bindingType == BindingType.BindingExpression || BindingHelper.IsArrayIndirect(bindingText)) &&
+            if ((bindingType == BindingType.Expression || BindingHelper.IsArrayIndirect(bindingText)) &&
                 (isParsed || isBindingExpression))
             {
                 if (!isParsed)
@@ -144,7 +144,7 @@ namespace Domain.Core.BindingSystem
 
                 // Other types whose parsed tree has an invalid root drop through to single-source
                 // handling instead of failing.
-                if (bindingType == BindingType.BindingExpression)
+                if (bindingType == BindingType.Expression)
                 {
                     return BindingTextParseResult.Error(new ExpressionErrorSpan(-1, -1), InvalidBindingTextError);
                 }
@@ -213,19 +213,19 @@ namespace Domain.Core.BindingSystem
             // such as BindingExpression, throw.
             return bindingType switch
             {
-                BindingType.AlarmBinding => ObjectType.AlarmCondition,
-                BindingType.AlarmPropertyBinding => ObjectType.AlarmProperty,
-                BindingType.ArrayExpressionBinding => ObjectType.ArrayDefinition,
-                BindingType.VariableObject => ObjectType.SystemStateParameter,
-                BindingType.BoolVariableBinding => ObjectType.BoolVariable,
-                BindingType.Conditional => ObjectType.BoolVariable,
-                BindingType.Language => ObjectType.LanguageConfiguration,
-                BindingType.ParameterBinding => ObjectType.Parameter,
-                BindingType.SimpleBinding => ObjectType.Parameter,
-                BindingType.SystemStateParameterBinding => ObjectType.SystemStateParameterConfiguration,
-                BindingType.StringVariableBinding => ObjectType.StringVarDefn,
-                BindingType.ComponentVariableBinding => ObjectType.ComponentVariable,
-                BindingType.AlarmGroupBasedBinding => ObjectType.AlarmConditionGroup,
+                BindingType.Alarm => ObjectType.Alarm,
+                BindingType.Recipe => ObjectType.RecipeControl,
+                BindingType.Target => ObjectType.Target,
+                BindingType.GraphicObject => ObjectType.GraphicObject,
+                BindingType.LanguageTableId => ObjectType.Variable,
+                BindingType.Variable => ObjectType.Variable,
+                BindingType.LanguageTableText => ObjectType.LanguageText,
+                BindingType.LocalVariable => ObjectType.LocalVariable,
+                BindingType.LanguageTableLocalId => ObjectType.LocalVariable,
+                BindingType.ScanRate => ObjectType.ScanRate,
+                BindingType.Logging => ObjectType.LoggingRecord,
+                BindingType.Equipment => ObjectType.Equipment,
+                BindingType.AlarmGroups => ObjectType.AlarmGroup,
                 _ => throw new ArgumentOutOfRangeException(nameof(bindingType), bindingType, null)
             };
         }
@@ -272,11 +272,11 @@ namespace Domain.Core.BindingSystem
             // array-indirect roots and any children.
             return bindingType switch
             {
-                BindingType.BindingExpression => true,
-                BindingType.Conditional => rootNode is BindSourceWrapperNode,
-                BindingType.ParameterBinding => rootNode is BindSourceWrapperNode,
-                BindingType.BoolVariableBinding => rootNode is BindSourceWrapperNode,
-                BindingType.SimpleBinding => rootNode is BindSourceWrapperNode,
+                BindingType.Expression => true,
+                BindingType.Variable => rootNode is BindSourceWrapperNode,
+                BindingType.LocalVariable => rootNode is BindSourceWrapperNode,
+                BindingType.LanguageTableId => rootNode is BindSourceWrapperNode,
+                BindingType.LanguageTableLocalId => rootNode is BindSourceWrapperNode,
                 _ => !(rootNode is ArrayIndirectWrapperNode) && rootNode is BindSourceWrapperNode &&
                      (rootNode.Children?.Count ?? 0) == 0
             };
@@ -289,40 +289,40 @@ namespace Domain.Core.BindingSystem
             // including an unknown binding type, is rejected.
             return bindingType switch
             {
-                BindingType.AlarmBinding => sourceInfo.ObjectType switch
+                BindingType.Alarm => sourceInfo.ObjectType switch
                 {
-                    ObjectType.AlarmTag => true,
-                    ObjectType.AlarmCategory => true,
-                    ObjectType.AlarmImpact => true,
-                    ObjectType.AlarmCondition => true,
-                    ObjectType.AlarmConditionGroup => true,
+                    ObjectType.AllAlarm => true,
+                    ObjectType.SystemErrorGroup => true,
+                    ObjectType.OperationLog => true,
+                    ObjectType.Alarm => true,
+                    ObjectType.AlarmGroup => true,
                     _ => false
                 },
-                BindingType.Conditional => IsVariableObjectType(sourceInfo,
+                BindingType.Variable => IsVariableObjectType(sourceInfo,
                     isFirstSource, hasScreenContext),
-                BindingType.VariableObject => hasScreenContext ? sourceInfo.ObjectType is ObjectType.SimpleParameter or ObjectType.SystemStateParameter : sourceInfo.ObjectType is ObjectType.UserDefinedVariables or ObjectType.UserDefinedVariable,
-                BindingType.ArrayExpressionBinding => sourceInfo.ObjectType == ObjectType.ArrayDefinition,
-                BindingType.AlarmPropertyBinding => sourceInfo.ObjectType is ObjectType.AlarmParameter or ObjectType.System,
-                BindingType.BoolVariableBinding => sourceInfo.ObjectType == ObjectType.BoolVariable,
-                BindingType.Language => sourceInfo.ObjectType == ObjectType.LanguageConfiguration,
-                BindingType.ParameterBinding => hasScreenContext &&
-                                                (sourceInfo.ObjectType == ObjectType.Parameter ||
-                                                 !isFirstSource && sourceInfo.ObjectType is ObjectType.BoolVariable or ObjectType.SystemStateParameter or ObjectType.SimpleParameter),
-                BindingType.SimpleBinding => hasScreenContext && sourceInfo.ObjectType == ObjectType.Parameter,
-                BindingType.SystemStateParameterBinding => sourceInfo.ObjectType ==
-                                                                 ObjectType.SystemStateParameterConfiguration,
-                BindingType.StringVariableBinding => sourceInfo.ObjectType == ObjectType.StringVarDefn,
-                BindingType.ComponentVariableBinding => sourceInfo.ObjectType == ObjectType.ComponentVariable,
-                BindingType.BindingExpression => sourceInfo.ObjectType switch
+                BindingType.GraphicObject => hasScreenContext ? sourceInfo.ObjectType is ObjectType.Screen or ObjectType.GraphicObject : sourceInfo.ObjectType is ObjectType.UserDefinedVariables or ObjectType.UserDefinedVariable,
+                BindingType.Target => sourceInfo.ObjectType == ObjectType.Target,
+                BindingType.Recipe => sourceInfo.ObjectType is ObjectType.RecipeControl or ObjectType.Ingredient,
+                BindingType.LanguageTableId => sourceInfo.ObjectType == ObjectType.Variable,
+                BindingType.LanguageTableText => sourceInfo.ObjectType == ObjectType.LanguageText,
+                BindingType.LocalVariable => hasScreenContext &&
+                                                (sourceInfo.ObjectType == ObjectType.LocalVariable ||
+                                                 !isFirstSource && sourceInfo.ObjectType is ObjectType.Variable or ObjectType.GraphicObject or ObjectType.Screen),
+                BindingType.LanguageTableLocalId => hasScreenContext && sourceInfo.ObjectType == ObjectType.LocalVariable,
+                BindingType.ScanRate => sourceInfo.ObjectType ==
+                                                                 ObjectType.ScanRate,
+                BindingType.Logging => sourceInfo.ObjectType == ObjectType.LoggingRecord,
+                BindingType.Equipment => sourceInfo.ObjectType == ObjectType.Equipment,
+                BindingType.Expression => sourceInfo.ObjectType switch
                 {
-                    ObjectType.ArrayDefinition => true,
-                    ObjectType.BoolVariable => true,
-                    ObjectType.AlarmParameter => true,
-                    ObjectType.System => true,
-                    ObjectType.AlarmTag => true,
-                    ObjectType.AlarmConditionGroup => true,
-                    ObjectType.AlarmCondition => true,
-                    ObjectType.AlarmImpact => true,
+                    ObjectType.Target => true,
+                    ObjectType.Variable => true,
+                    ObjectType.RecipeControl => true,
+                    ObjectType.Ingredient => true,
+                    ObjectType.AllAlarm => true,
+                    ObjectType.AlarmGroup => true,
+                    ObjectType.Alarm => true,
+                    ObjectType.OperationLog => true,
                     _ => false
                 },
                 _ => false
@@ -335,9 +335,9 @@ namespace Domain.Core.BindingSystem
             // A conditional's first source must be a bool variable; later sources may also be
             // parameters, but only with a screen context.
             var isValidContext =
-                hasScreenContext && sourceInfo.ObjectType is ObjectType.Parameter or ObjectType.SystemStateParameter or ObjectType.SimpleParameter;
+                hasScreenContext && sourceInfo.ObjectType is ObjectType.LocalVariable or ObjectType.GraphicObject or ObjectType.Screen;
 
-            return sourceInfo.ObjectType == ObjectType.BoolVariable ||
+            return sourceInfo.ObjectType == ObjectType.Variable ||
                    !isFirstSource && isValidContext;
         }
 
@@ -351,7 +351,7 @@ namespace Domain.Core.BindingSystem
                 throw Exceptions.ArgumentCannotBeEmpty(nameof(bindingText));
             }
 
-            if (bindingType == BindingType.Language)
+            if (bindingType == BindingType.LanguageTableText)
             {
                 return new[] { ExpressionHelper.GetLanguageObjectInfo(bindingText) };
             }
@@ -386,7 +386,7 @@ namespace Domain.Core.BindingSystem
                 return GetExpressionStringFromWrapperNode(replaceInfo, bindingText, bindingType);
             }
 
-            if (bindingType == BindingType.AlarmGroupBasedBinding)
+            if (bindingType == BindingType.AlarmGroups)
             {
                 // Alarm-group text is changed by plain substring replacement of the prefixed group
                 // name, so every occurrence is replaced.
@@ -608,7 +608,7 @@ namespace Domain.Core.BindingSystem
         {
             // Array-indirect text counts as an expression only for the variable-related binding
             // types.
-            return type == BindingType.BindingExpression ||
+            return type == BindingType.Expression ||
                    (IsVariableRelatedCondition(type) && BindingHelper.IsArrayIndirect(bindingText));
         }
 
@@ -616,12 +616,12 @@ namespace Domain.Core.BindingSystem
         {
             switch (type)
             {
-                case BindingType.Conditional:
-                case BindingType.BoolVariableBinding:
-                case BindingType.ParameterBinding:
+                case BindingType.Variable:
+                case BindingType.LanguageTableId:
+                case BindingType.LocalVariable:
                     return true;
                 default:
-                    return type == BindingType.SimpleBinding;
+                    return type == BindingType.LanguageTableLocalId;
             }
         }
     }

@@ -66,13 +66,13 @@ namespace Domain.Core.BindingSystem
             {
                 { BindingConstants.AlarmGroupKey, ObjectType.AlarmGroup },
                 { BindingConstants.AlarmKey, ObjectType.Alarm },
-                { BindingConstants.AllAlarmKey, ObjectType.AlarmManagement },
-                { BindingConstants.DataLoggingKey, ObjectType.DataLoggingRecord },
+                { BindingConstants.AllAlarmKey, ObjectType.AllAlarm },
+                { BindingConstants.DataLoggingKey, ObjectType.LoggingRecord },
                 { BindingConstants.GraphicObjectKey, ObjectType.GraphicObject },
                 { BindingConstants.IngredientKey, ObjectType.Ingredient },
                 { BindingConstants.LocalVariableKey, ObjectType.LocalVariable },
                 { BindingConstants.OperationLogKey, ObjectType.OperationLog },
-                { BindingConstants.RecipeControlKey, ObjectType.RecipeParameter },
+                { BindingConstants.RecipeControlKey, ObjectType.RecipeControl },
                 { BindingConstants.ScreenKey, ObjectType.Screen },
                 { BindingConstants.SystemErrorGroupKey, ObjectType.SystemErrorGroup },
                 { BindingConstants.TargetKey, ObjectType.Target }
@@ -440,7 +440,7 @@ namespace Domain.Core.BindingSystem
 
             // Language and Object bindings are never treated as indirect, whatever their text
             // holds.
-            return bindingValue.BindingType != BindingType.Language &&
+            return bindingValue.BindingType != BindingType.LanguageTableText &&
                    bindingValue.BindingType != BindingType.Object &&
                    BindingHelper.IsArrayIndirect(bindingValue.BindingText);
         }
@@ -581,7 +581,7 @@ namespace Domain.Core.BindingSystem
 
             // Language bindings are handled after all keyword prefixes, so a keyword still takes
             // priority over the language rule.
-            if (bindingType == BindingType.Language)
+            if (bindingType == BindingType.LanguageTableText)
             {
                 return GetLanguageObjectInfo(expression);
             }
@@ -591,14 +591,14 @@ namespace Domain.Core.BindingSystem
                 return GetObjectInfo(expression, BindingConstants.DataLoggingKey);
             }
 
-            if (bindingType == BindingType.Recipe)
+            if (bindingType == BindingType.Equipment)
             {
-                return GetObjectInfoFromExpressionWithNoKeyword(expression, ObjectType.EquipmentModel, false, null);
+                return GetObjectInfoFromExpressionWithNoKeyword(expression, ObjectType.Equipment, false, null);
             }
 
-            if (bindingType == BindingType.Report)
+            if (bindingType == BindingType.ScanRate)
             {
-                return GetObjectInfoFromExpressionWithNoKeyword(expression, ObjectType.ReportTemplate, false, null);
+                return GetObjectInfoFromExpressionWithNoKeyword(expression, ObjectType.ScanRate, false, null);
             }
 
             if (bindingType == BindingType.Variable)
@@ -608,7 +608,7 @@ namespace Domain.Core.BindingSystem
 
             // Alarm bindings without a keyword are read as local variables with a single-level
             // property.
-            if (bindingType == BindingType.Alarm)
+            if (bindingType == BindingType.LocalVariable)
             {
                 return GetObjectInfo(expression, BindingConstants.LocalVariableKey, singleLevelProperty: true);
             }
@@ -629,16 +629,16 @@ namespace Domain.Core.BindingSystem
                 ObjectType.Target => BindingConstants.TargetKey,
                 ObjectType.Screen or ObjectType.ScreenCategory => BindingConstants.ScreenKey,
                 ObjectType.Ingredient => BindingConstants.IngredientKey,
-                ObjectType.RecipeParameter => BindingConstants.RecipeControlKey,
-                ObjectType.AlarmManagement => BindingConstants.AllAlarmKey,
+                ObjectType.RecipeControl => BindingConstants.RecipeControlKey,
+                ObjectType.AllAlarm => BindingConstants.AllAlarmKey,
                 ObjectType.AlarmGroup => BindingConstants.AlarmGroupKey,
                 ObjectType.Alarm => BindingConstants.AlarmKey,
                 ObjectType.OperationLog => BindingConstants.OperationLogKey,
                 ObjectType.SystemErrorGroup => BindingConstants.SystemErrorGroupKey,
-                ObjectType.DataLoggingRecord => BindingConstants.DataLoggingKey,
+                ObjectType.LoggingRecord => BindingConstants.DataLoggingKey,
                 ObjectType.LocalVariable => BindingConstants.LocalVariableKey,
                 ObjectType.GraphicObject => BindingConstants.GraphicObjectKey,
-                ObjectType.EquipmentModel => BindingConstants.DeviceKey,
+                ObjectType.Equipment => BindingConstants.DeviceKey,
                 _ => string.Empty
             };
         }
@@ -662,7 +662,7 @@ namespace Domain.Core.BindingSystem
             var langExpression = indexOfColon < 0 ? expression : expression[..indexOfColon];
             if (langExpression.TryParseToUInt16OrDefault() > 0)
             {
-                return new BindingSourceInfo { ObjectType = ObjectType.Language, ObjectFullName = langExpression, IsPrimarySource = true };
+                return new BindingSourceInfo { ObjectType = ObjectType.LanguageText, ObjectFullName = langExpression, IsPrimarySource = true };
             }
 
             return null;
@@ -901,7 +901,7 @@ namespace Domain.Core.BindingSystem
 
             return new BindingSourceInfo
             {
-                ObjectType = ObjectType.EquipmentModel,
+                ObjectType = ObjectType.Equipment,
                 ObjectFullName = bindingObjectName,
                 PropertyFullName = bindingPropertyName
             };

@@ -270,6 +270,13 @@ namespace Domain.Core.VariableManagement
             }
 
             value = null;
+            // Only these defaults depend on the data type; reading the data type for its own
+            // default would come back here.
+            if (propertyFullName is not (nameof(VariableBase.InitialValue) or nameof(VariableBase.Size) or nameof(VariableBase.Min) or nameof(VariableBase.Max)))
+            {
+                return false;
+            }
+
             Enum.TryParse(variable.DataType, out VariableTypes variableType);
             switch (propertyFullName)
             {

@@ -431,7 +431,7 @@ namespace Domain.Core.VariableManagement
                 throw Exceptions.ArgumentNull(nameof(propertyObjectFactory));
             }
 
-            var model = propertyObjectFactory.CreatePropertyObject<VariableFolder>(ObjectType.Folder, null, entity.Name, null);
+            var model = propertyObjectFactory.CreatePropertyObject<VariableFolder>(ObjectType.VariableFolder, null, entity.Name, null);
             model.UniqueId = entity.UniqueId;
             model.Order = entity.Order;
             model.Id = entity.Id;

@@ -19,9 +19,11 @@ namespace Domain.Core.VariableManagement
     {
         /// <summary>
         /// Holds the names of every VariableTypes member, so it lists the primitive type names in
-        /// declaration order.
+        /// declaration order. A read-only collection, not an array, so that Contains in the
+        /// database queries is a list's Contains, which the query provider translates (on an array
+        /// it binds to the span overload, which it can't).
         /// </summary>
-        public static readonly string[] PrimitiveTypeNames = Enum.GetNames(typeof(VariableTypes));
+        public static readonly System.Collections.ObjectModel.ReadOnlyCollection<string> PrimitiveTypeNames = Array.AsReadOnly(Enum.GetNames(typeof(VariableTypes)));
 
         [DataMember]
         public long Order { get; set; }

@@ -349,7 +349,7 @@ namespace Domain.Core.VariableManagement.ImportExport
             }
             // Device sources are always written as Write bindings. Any other value here means the
             // variable is internal.
-            return new BindingValue(Core.BindingSystem.BindingType.Device, source, BindingMode.Write, null, null, string.Empty);
+            return new BindingValue(Core.BindingSystem.BindingType.Equipment, source, BindingMode.Write, null, null, string.Empty);
         }
 
         private static object UpdateBinding(RawData rawData)
@@ -398,7 +398,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                 bindingObjectData = bindingType switch
                 {
                     Core.BindingSystem.BindingType.Target => "$Target." + bindingObjectData,
-                    Core.BindingSystem.BindingType.Device => "$Device." + bindingObjectData,
+                    Core.BindingSystem.BindingType.Equipment => "$Device." + bindingObjectData,
                     Core.BindingSystem.BindingType.Recipe => bindingObjectData.Split('.').Length == 1 ? "$RecipeControl." + bindingObjectData : "$Ingredient." + bindingObjectData,
                     Core.BindingSystem.BindingType.AlarmManagement => bindingObjectData switch
                     {
