@@ -10,7 +10,7 @@ namespace Domain.Core.VariableManagement
   /// Scan rates use a Guid key, while Id is a separate numeric identifier kept unique on add.
   /// </summary>
   [Table("ScanRates")]
-  class ScanRateEntity : IIdEntity
+  class ScanRateEntity : IIdEntity, INamedEntity
   {
     [Key]
     public Guid UniqueId { get; set; }

@@ -232,7 +232,7 @@ namespace Domain.Core.VariableManagement
 
             // The device holding the driver is looked up by the equipment's ParentId, so the
             // equipment must be cached before its device.
-            var deviceCollection = await props.ValidationContext.Cache.GetPropertiesAsync(ObjectType.Device, equipment.ParentId).ConfigureAwait(false);
+            var deviceCollection = await props.ValidationContext.Cache.GetPropertiesAsync(ObjectType.Driver, equipment.ParentId).ConfigureAwait(false);
             if (deviceCollection == null)
             {
                 return (null, null, VariableTypes.Unknown);

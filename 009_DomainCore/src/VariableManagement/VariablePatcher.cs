@@ -199,7 +199,7 @@ namespace Domain.Core.VariableManagement
                 {
                     // New children get a fresh id and are recorded both as an Add change and in
                     // VariablesToAdd.
-                    var createdVariableModel = (Variable)_propertyObjectFactory.CreatePropertyObject(ObjectType.BaseVariable, null, null, null);
+                    var createdVariableModel = (Variable)_propertyObjectFactory.CreatePropertyObject(ObjectType.Variable, null, null, null);
                     createdVariableModel.UniqueId = System.Guid.NewGuid();
                     existingChildVariable = VariableModelFactory.CreateOrUpdateChildModel(model, createdVariableModel, rootParentId, eachChildName.Name, order, eachChildName.DataType);
                     existingChildVariable.Dimension = eachChildName.Dimension;
@@ -733,7 +733,7 @@ namespace Domain.Core.VariableManagement
                 }
                 else
                 {
-                    existingVariable = _propertyObjectFactory.CreatePropertyObject<Variable>(ObjectType.BaseVariable);
+                    existingVariable = _propertyObjectFactory.CreatePropertyObject<Variable>(ObjectType.Variable);
                     existingVariable.UniqueId = Guid.NewGuid();
 
                     VariableModelFactory.CreateOrUpdateChildModel(parent, existingVariable, parent.UniqueId,
@@ -1309,7 +1309,7 @@ namespace Domain.Core.VariableManagement
                 }
                 else
                 {
-                    existingChildVariable = (Variable)_propertyObjectFactory.CreatePropertyObject(ObjectType.BaseVariable);
+                    existingChildVariable = (Variable)_propertyObjectFactory.CreatePropertyObject(ObjectType.Variable);
                     existingChildVariable.UniqueId = Guid.NewGuid();
                 }
                 

@@ -51,6 +51,15 @@ namespace Domain.Core.VariableManagement
             return VariableModelFactory.CreateEntityWithChildren(model);
         }
 
+        /// <summary>
+        /// The members of a structure or array are rows of the same table, so an added tree is
+        /// written with all its descendants, each after its parent.
+        /// </summary>
+        protected override InsertOperation<VariableEntity> InsertBulkOverride(DbContext dbContext, IList<VariableEntity> entities)
+        {
+            return dbContext.InsertBulk(entities.EnumerateHierarchy(e => e.Children).ToList());
+        }
+
         protected override DbContextBase CreateDbContext()
         {
             return new VariableDbContext(DbFullPath)
