@@ -44,9 +44,9 @@ namespace Domain.Core.PropertySystem
 
         public PropertyObject CreatePropertyObject(ObjectType objectType, string subType = null, string name = null, StoreInfo storeInfo = default)
         {
-            // Accessory objects get no property definitions and no properties at all. They are
-            // created directly with a null subtype.
-            if (objectType == ObjectType.Accessory)
+            // Driver-and-equipment objects get no property definitions and no properties at all.
+            // They are created directly with a null subtype.
+            if (objectType == ObjectType.DriverAndEquipment)
                 return CreateDriverAndEquipmentPropertyObject(name);
 
             var propertyDefinitions = _propertyDefinitionStore.GetPropertyDefinitions(objectType, subType, storeInfo);
@@ -79,7 +79,7 @@ namespace Domain.Core.PropertySystem
         private PropertyObject CreateDriverAndEquipmentPropertyObject(string name)
         {
             name = string.IsNullOrEmpty(name) ? GetDefaultName() : name;
-            return CreateModel(ObjectType.Accessory, null, name, null, null);
+            return CreateModel(ObjectType.DriverAndEquipment, null, name, null, null);
         }
 
         public IProperty CreateListElementProperty(PropertyObject propertyObject, string propertyFullName, int index)
@@ -164,13 +164,13 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.RecipeGroup:
                     return new RecipeManagement.RecipeGroup(name);
 
-                case ObjectType.Recipe:
+                case ObjectType.RecipeControl:
                     return new RecipeManagement.RecipeControl(name);
 
-                case ObjectType.RecipeData:
+                case ObjectType.Recipe:
                     return new RecipeManagement.Recipe(name);
 
-                case ObjectType.RecipeIngredient:
+                case ObjectType.Ingredient:
                     return new RecipeManagement.Ingredient(name);
 
                 case ObjectType.UserGroup:
@@ -206,7 +206,7 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.LoggingRecord:
                     return new DataLoggingManagement.LoggingRecord();
 
-                case ObjectType.Accessory:
+                case ObjectType.DriverAndEquipment:
                     return new PropertyObject(objectType, subType, name);
 
                 case ObjectType.SystemControl:
@@ -221,10 +221,10 @@ namespace Domain.Core.PropertySystem
                 case ObjectType.ContentGroup:
                     return new ScreenDesign.ContentFolder(name);
 
-                case ObjectType.ScanClass:
+                case ObjectType.ScanRate:
                     return new VariableManagement.ScanRate(name);
 
-                case ObjectType.Initializer:
+                case ObjectType.Accessory:
                     return new AccessoryManagement.Accessory(subType, name);
 
                 case ObjectType.Project:
