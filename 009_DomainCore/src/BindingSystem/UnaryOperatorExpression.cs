@@ -36,14 +36,14 @@ internal abstract class UnaryOperatorExpression : IntermediateNode
     {
         Debug.Assert(Children is not null);
 
-        return $"{LuaOperator}{Children.First().As<ScriptNode>()!.ToArrayString()}";
+        return GetFormula(null, Children.First().As<ScriptNode>()!.ToArrayString());
     }
 
     public override string ToExpressionString()
     {
         Debug.Assert(Children is not null);
 
-        return $"{LuaOperator}{Children.First().As<ScriptNode>()!.ToExpressionString()}";
+        return GetFormula(null, Children.First().As<ScriptNode>()!.ToExpressionString());
     }
 
     public override string ToLuaString(int tabCount)
@@ -52,7 +52,7 @@ internal abstract class UnaryOperatorExpression : IntermediateNode
 
         // The child is always rendered with zero indentation because it sits inline after the
         // operator.
-        return $"{LuaOperator}{Children.First().As<ScriptNode>()!.ToLuaString(0)}";
+        return GetFormula(null, Children.First().As<ScriptNode>()!.ToLuaString(0));
     }
 
     public override string ToNormalizedString()
