@@ -602,13 +602,13 @@ namespace Domain.Core.BindingSystem
 			if(bindingInfo.ConverterId != null)
 			{
 				PropertyInfoCollection? convertor = await validationContext.
-							Cache.GetPropertiesAsync(ObjectType.Binding, bindingInfo.ConverterId.Value, bindingInfo.ScreenId).ConfigureAwait(false);
+							Cache.GetPropertiesAsync(ObjectType.Converter, bindingInfo.ConverterId.Value, bindingInfo.ScreenId).ConfigureAwait(false);
 
 				// A converter id with no cache entry is an error, while a converter name with no
 				// match below just leaves ConverterId null.
 				if(convertor?.ObjectMetadata == null)
 				{
-					throw new ObjectNotFoundException(bindingInfo.ConverterId.Value, ObjectType.Binding);
+					throw new ObjectNotFoundException(bindingInfo.ConverterId.Value, ObjectType.Converter);
 				}
 
 				binding.ConverterName = convertor.ObjectMetadata.ObjectFullName;
@@ -618,7 +618,7 @@ namespace Domain.Core.BindingSystem
 				if(!string.IsNullOrEmpty(bindingInfo.ConverterName))
 				{
 					PropertyInfoCollection? convertor = await validationContext.
-							Cache.GetPropertiesByNameAsync(ObjectType.Binding, bindingInfo.ConverterName!, bindingInfo.ScreenId)
+							Cache.GetPropertiesByNameAsync(ObjectType.Converter, bindingInfo.ConverterName!, bindingInfo.ScreenId)
 								.ConfigureAwait(false);
 
 					// The given name is kept even when the cache finds nothing for it.

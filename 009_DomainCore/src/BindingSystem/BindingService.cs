@@ -696,7 +696,7 @@ namespace Domain.Core.BindingSystem
                 if (!binding.ConverterId.HasValue 
                     && !string.IsNullOrEmpty(binding.ConverterName))
                 {
-                    ChangeInfo addInfo = changesByName.GetChangeInfo(ObjectType.BindingConverter, binding.ConverterName);
+                    ChangeInfo addInfo = changesByName.GetChangeInfo(ObjectType.Converter, binding.ConverterName);
                     if (addInfo is not null)
                     {
                         if (binding.Mode == BindingMode.TwoWay
@@ -771,7 +771,7 @@ namespace Domain.Core.BindingSystem
             var result = cache.GetByFilter(b =>
                 b.ConverterId == null
                 && !string.IsNullOrEmpty(b.ConverterName)
-                && changesByName.ContainsName(ObjectType.BindingConverter, b.ConverterName)
+                && changesByName.ContainsName(ObjectType.Converter, b.ConverterName)
                 || b.BindingSources.Any(bs =>
                     bs.ObjectId == null
                     && (bs.ScreenId == null || bs.ScreenId == screenId || changesByName.ContainsName(bs.ObjectType, bs.ObjectFullName))
@@ -1571,7 +1571,7 @@ namespace Domain.Core.BindingSystem
             validationContext.Cache.RequestToCache(binding.BindingTarget.ObjectId, binding.BindingTarget.ObjectType, binding.BindingTarget.ScreenId);
             if (binding.ConverterId.HasValue)
             {
-                validationContext.Cache.RequestToCache(binding.ConverterId.Value, ObjectType.BindingConverter);
+                validationContext.Cache.RequestToCache(binding.ConverterId.Value, ObjectType.Converter);
             }
 
             binding.BindingSources?.ForEach(bindingSource =>
@@ -1699,7 +1699,7 @@ namespace Domain.Core.BindingSystem
                 
                 // The converter is looked up once per replace operation and reused for every
                 // binding in it.
-                converterMetadata ??= (await validationContext.Cache.GetObjectMetadataByNameAsync(ObjectType.BindingConverter,
+                converterMetadata ??= (await validationContext.Cache.GetObjectMetadataByNameAsync(ObjectType.Converter,
                     new[] { converterReplaceInfo.ReplaceText })
                     .ConfigureAwait(false))
                     .GetValueOrDefault(converterReplaceInfo.ReplaceText);
@@ -1897,7 +1897,7 @@ namespace Domain.Core.BindingSystem
             if (replaceInfo is BindingConverterReplaceInfo converterReplaceInfo)
             {
                 var converters = await context.Cache.GetObjectMetadataByNameAsync(
-                    ObjectType.BindingConverter,
+                    ObjectType.Converter,
                     new[] { converterReplaceInfo.ReplaceText }).ConfigureAwait(false);
                 return converters.GetValueOrDefault(converterReplaceInfo.ReplaceText) is not null;
             }

@@ -86,7 +86,7 @@ namespace Domain.Core.ConverterManagement
             converter.Name = existingEntityInfo.NameGenerator.GetNextName(converter.Name, GetNamePrefix(converter), operationOptions.AddOperationOption);
             // Range-list converters have derived properties, and these must be refreshed before
             // the entity is built so that the stored row matches the model.
-            if (converter.ConverterType.Equals(ConverterType.RangeList))
+            if (converter.ConverterType.Equals(ConverterType.Range))
             {
                 ConverterModelFactory.UpdateRangeListProperties(converter);
             }

@@ -324,7 +324,7 @@ namespace Domain.Core.PropertySystem
             if (defaultCount == 0)
             {
                 // A non-numeric default value falls back to the number of child definitions.
-                defaultCount = PrimitiveValueConverter.TryConvert(PrimitiveType.Int, propertyDefinition.DefaultValue) is int count
+                defaultCount = PrimitiveValueConverter.TryConvert(PrimitiveType.Int32, propertyDefinition.DefaultValue) is int count
                     ? count
                     : propertyDefinition.Children.Count;
             }
