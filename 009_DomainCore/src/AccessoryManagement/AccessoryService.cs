@@ -33,7 +33,7 @@ namespace Domain.Core.AccessoryManagement
         /// added.
         /// </summary>
         private async Task<bool> CanAddUsbBarcodeReader()
-            => await GetAccessoryCountByTypeAsync(AccessoryType.UsbBarCode).ConfigureAwait(false) < ServiceDependencies.Limits.UsbBarCodeReader;
+            => await GetAccessoryCountByTypeAsync(AccessoryType.USBBarcodeReader).ConfigureAwait(false) < ServiceDependencies.Limits.UsbBarCodeReader;
 
         private async Task<int> GetAccessoryCountByTypeAsync(AccessoryType accessoryType)
           => await GetCountAsync<Accessory>(x => (int)x.AccessoryType == (int)accessoryType).ConfigureAwait(false);
