@@ -20,23 +20,23 @@ namespace Domain.Core.BindingSystem
             // fall back to parsing the text prefix.
             switch (bindingValue.BindingType)
             {
-                case BindingType.Number:
-                    return ObjectType.ObjectVariable;
+                case BindingType.Variable:
+                    return ObjectType.Variable;
                 case BindingType.LocalVariable:
-                    return ObjectType.DeviceVariable;
-                case BindingType.Target:
-                    return ObjectType.Project;
-                case BindingType.GraphicObject:
-                    return ObjectType.ObjectVariable;
-                case BindingType.Parameter:
-                    return ObjectType.DeviceVariable;
-                case BindingType.Property:
-                    return ObjectType.Property;
-                case BindingType.Device:
                     return ObjectType.LocalVariable;
-                case BindingType.SystemVariable:
-                    return ObjectType.SystemVariable;
-                case BindingType.AlarmGroup:
+                case BindingType.Target:
+                    return ObjectType.Target;
+                case BindingType.LanguageTableId:
+                    return ObjectType.Variable;
+                case BindingType.LanguageTableLocalId:
+                    return ObjectType.LocalVariable;
+                case BindingType.LanguageTableText:
+                    return ObjectType.LanguageText;
+                case BindingType.Equipment:
+                    return ObjectType.Equipment;
+                case BindingType.ScanRate:
+                    return ObjectType.ScanRate;
+                case BindingType.AlarmGroups:
                     return null;
                 case BindingType.Constant:
                     return null;
@@ -65,7 +65,7 @@ namespace Domain.Core.BindingSystem
                 case "$AllAlarm":
                     return ObjectType.AllAlarm;
                 case "$DataLogging":
-                    return ObjectType.DataLogging;
+                    return ObjectType.LoggingRecord;
                 case "$GraphicObject":
                     return ObjectType.GraphicObject;
                 case "$Screen":
@@ -128,15 +128,15 @@ namespace Domain.Core.BindingSystem
                 }
                 if(bindingText.StartsWith(BindingConstants.ScreenKey, StringComparison.Ordinal))
                 {
-                    return BindingType.Path;
+                    return BindingType.GraphicObject;
                 }
                 if(bindingText.StartsWith(BindingConstants.GraphicObjectKey, StringComparison.Ordinal))
                 {
-                    return BindingType.Path;
+                    return BindingType.GraphicObject;
                 }
                 if(bindingText.StartsWith(BindingConstants.DataLoggingKey, StringComparison.Ordinal))
                 {
-                    return BindingType.DataLogging;
+                    return BindingType.Logging;
                 }
                 if(bindingText.StartsWith(BindingConstants.LocalVariableKey, StringComparison.Ordinal))
                 {
@@ -148,14 +148,14 @@ namespace Domain.Core.BindingSystem
                 }
                 if(bindingText.StartsWith(BindingConstants.DeviceKey, StringComparison.Ordinal))
                 {
-                    return BindingType.Device;
+                    return BindingType.Equipment;
                 }
             }
-            // Any other text starting with "$" is taken as a formula and everything else,
-            // including the empty string, counts as a number binding.
+            // Any other text starting with "$" is taken as an expression and everything else,
+            // including the empty string, counts as a variable binding.
             return (bindingText.StartsWith("$", StringComparison.Ordinal)) ?
-                        BindingType.Formula :
-                        BindingType.Number;
+                        BindingType.Expression :
+                        BindingType.Variable;
         }
     }
 }

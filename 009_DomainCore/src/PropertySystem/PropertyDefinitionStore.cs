@@ -433,6 +433,12 @@ namespace Domain.Core.PropertySystem
 				return TypeKey.Create(ObjectType.Script, PropertyExtensions.JoinPropertyNames(scriptType, fileName));
 			}
 
+			// A file in a type's folder inside an area folder, such as AlarmManagement/Alarm/BoolAlarm,
+			// holds a subtype of that type, also where its own name is a type as well.
+			if (Path.GetRelativePath(propertyDefinitionPath, normalizedPath).Split(PathHelper.PathSeparators).Length > 2 &&
+				Path.GetFileName(Path.GetDirectoryName(normalizedPath)).TryParseToEnum(out ObjectType folderType))
+				return TypeKey.Create(folderType, fileName);
+
 			if (fileName.TryParseToEnum<ObjectType>(out var enumValue))
 				return TypeKey.Create(enumValue);
 

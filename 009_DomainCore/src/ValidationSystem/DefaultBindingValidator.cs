@@ -734,7 +734,7 @@ namespace Domain.Core.ValidationSystem
 		{
 			// A target must be settable; two-way also needs target support. All target failures
 			// share one message.
-			if (!targetDefinition.WriteMode.HasFlag(WriteMode.Set))
+			if (!targetDefinition.WriteMode.HasFlag(WriteMode.Binding))
 			{
 				return CreateError(propertyInfo, "ERROR_MESSAGE_TARGET_BINDABLE");
 			}
@@ -781,7 +781,7 @@ namespace Domain.Core.ValidationSystem
 					return CreateError(propertyInfo, "ERROR_MESSAGE_SOURCE_TWOWAYBINDING", args: sourcePropDef.PropertyName);
 				}
 
-				if (!sourcePropDef.WriteMode.HasFlag(WriteMode.Set))
+				if (!sourcePropDef.WriteMode.HasFlag(WriteMode.Binding))
 				{
 					return CreateError(propertyInfo, "ERROR_MESSAGE_SOURCE_TWOWAYBINDING", args: sourcePropDef.PropertyName);
 				}
