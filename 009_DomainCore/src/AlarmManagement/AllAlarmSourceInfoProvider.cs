@@ -24,7 +24,7 @@ namespace Domain.Core.AlarmManagement
         {
             var colelction = base.ConvertToPropertyInfoCollection(model);
             // The all-alarm object is flagged so that its properties skip name validation.
-            colelction.SetValue("@IgnoreNameValidation", true, PrimitiveType.Bool);
+            colelction.SetValue("@IgnoreNameValidation", true, PrimitiveType.Boolean);
             return colelction;
         }
     }

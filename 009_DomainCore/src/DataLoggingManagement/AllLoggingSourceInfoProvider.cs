@@ -20,7 +20,7 @@ internal partial class AllLoggingSourceInfoProvider : SingleObjectSourceInfoProv
     {
         var result = base.ConvertToPropertyInfoCollection(model);
         // Marks the exported model so name validation is skipped when it is consumed.
-        result.SetValue("@IgnoreNameValidation", true, PrimitiveType.Bool);
+        result.SetValue("@IgnoreNameValidation", true, PrimitiveType.Boolean);
         return result;
     }
 }

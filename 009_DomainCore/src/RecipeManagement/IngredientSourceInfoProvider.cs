@@ -16,7 +16,7 @@ internal class IngredientSourceInfoProvider : SourceInfoProviderBase<IRecipeServ
 
     protected override void AddAdditionalProperties(PropertyInfoCollectionWrapper properties, Ingredient model)
     {
-        properties.SetValue(nameof(Ingredient.GroupId), model.GroupId, PrimitiveType.SignedInteger);
+        properties.SetValue(nameof(Ingredient.GroupId), model.GroupId, PrimitiveType.Guid);
         // Each recipe value becomes its own property keyed by the recipe id in database string
         // form, so an ingredient used in three recipes adds three string properties. An empty
         // RecipeData adds none.

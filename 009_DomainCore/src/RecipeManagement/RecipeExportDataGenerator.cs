@@ -55,7 +55,7 @@ namespace Domain.Core.RecipeManagement
 			// variable parent resolved, so the real row count can differ from this estimate. For
 			// example, 3 ingredients and 2 recipes in horizontal mode give 8 + 3 + 4 = 15.
 			var progressMax = 8;
-			if (recipeExportParams.Direction == RecipeDataDirection.Horizontal)
+			if (recipeExportParams.Direction == RecipeDataDirection.Recipe_Ingredient)
 			{
 				// Horizontal mode writes one data row per ingredient. Vertical mode writes one
 				// data row per recipe.
@@ -225,7 +225,7 @@ namespace Domain.Core.RecipeManagement
 
 		private static string[] GetRecipeDirectionRow(RecipeDataDirection direction)
 		{
-			return new[] { "Recipe Data Direction", direction == RecipeDataDirection.Horizontal ? "Recipe and Ingredient" : "Ingredient and Recipe" };
+			return new[] { "Recipe Data Direction", direction == RecipeDataDirection.Recipe_Ingredient ? "Recipe and Ingredient" : "Ingredient and Recipe" };
 		}
 
 		private static string[] GetIngredientHeaderRow()
@@ -265,7 +265,7 @@ namespace Domain.Core.RecipeManagement
 					dataType = ingredientVariableInfo.Variable.DataType;
 				}
 
-				if (direction == RecipeDataDirection.Horizontal)
+				if (direction == RecipeDataDirection.Recipe_Ingredient)
 				{
 					// Each ingredient must have exactly one RecipeData per recipe. A duplicate
 					// RecipeId throws here, and a missing one throws at the indexer below. Values
@@ -384,7 +384,7 @@ namespace Domain.Core.RecipeManagement
 
 				recipeRow[index] = recipe.Name;
 
-				if (direction == RecipeDataDirection.Vertical)
+				if (direction == RecipeDataDirection.Ingredient_Recipe)
 				{
 					recipeIngredientDataRow.Add(GetRecipeIngredientDataRow(recipe.Name, recipeDataByRecipeId[recipe.UniqueId].ToList(),
 						ingredientVariableInfoWithIngredientIdLookup));
@@ -431,7 +431,7 @@ namespace Domain.Core.RecipeManagement
 			// The grid starts with a header row whose name cells run along the other axis.
 			// Horizontal mode uses recipe names above the per-ingredient rows. Vertical mode uses
 			// variable names above the per-recipe rows.
-			if (direction == RecipeDataDirection.Horizontal)
+			if (direction == RecipeDataDirection.Recipe_Ingredient)
 			{
 				var horizontalDataRow = new List<string[]>(1 + ingredientRecipeDataRows.Count) { recipeNameRow };
 				horizontalDataRow.AddRange(ingredientRecipeDataRows);

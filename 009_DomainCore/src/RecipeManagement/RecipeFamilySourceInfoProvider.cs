@@ -17,7 +17,7 @@ internal class RecipeFamilySourceInfoProvider : SourceInfoProviderBase<IRecipeSe
     {
         // Property names come from nameof, so renaming a model member also renames the published
         // property that consumers look up.
-        properties.SetValue(nameof(RecipeFamily.Id), model.Id, PrimitiveType.Guid);
-        properties.SetValue(nameof(RecipeFamily.Label), model.Label, PrimitiveType.UnlimitedText);
+        properties.SetValue(nameof(RecipeFamily.Id), model.Id, PrimitiveType.Int64);
+        properties.SetValue(nameof(RecipeFamily.Label), model.Label, PrimitiveType.String);
     }
 }

@@ -16,9 +16,9 @@ internal class RecipeGroupSourceInfoProvider : SourceInfoProviderBase<IRecipeSer
     {
         // The family link is typed as a signed integer while the group's own id is a Guid, so the
         // two must not be compared as the same kind of key.
-        properties.SetValue(nameof(RecipeGroup.FamilyId), model.FamilyId, PrimitiveType.SignedInteger);
-        properties.SetValue(nameof(RecipeGroup.Id), model.Id, PrimitiveType.Guid);
+        properties.SetValue(nameof(RecipeGroup.FamilyId), model.FamilyId, PrimitiveType.Guid);
+        properties.SetValue(nameof(RecipeGroup.Id), model.Id, PrimitiveType.Int64);
         // The label uses unlimited text so that long labels are passed on without a length limit.
-        properties.SetValue(nameof(RecipeGroup.Label), model.Label, PrimitiveType.UnlimitedText);
+        properties.SetValue(nameof(RecipeGroup.Label), model.Label, PrimitiveType.String);
     }
 }

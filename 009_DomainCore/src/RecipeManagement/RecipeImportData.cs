@@ -58,7 +58,7 @@ internal sealed class RecipeImportData
         var count = recipeDataRow.Count;
         switch (DataDirection)
         {
-            case RecipeDataDirection.ColumnIsIngredient:
+            case RecipeDataDirection.Recipe_Ingredient:
                 if (RecipeGroup.Ingredients.Count <= dataRowNumber - 1)
                 {
                     return;
@@ -78,7 +78,7 @@ internal sealed class RecipeImportData
 
                 break;
             // Here the row picks the recipe and each column after the first two an ingredient.
-            case RecipeDataDirection.ColumnIsRecipe:
+            case RecipeDataDirection.Ingredient_Recipe:
                 if (RecipeGroup.Recipes.Count <= dataRowNumber - 1)
                 {
                     return;

@@ -66,7 +66,7 @@ namespace Domain.Core.RecipeManagement
             var initializeData = new RecipeImportInitializeData();
             var recipeImportOperationArgs = (RecipeImportParams)args;
             var getOptions = new GetOptions { IncludeChildren = true, IncludeAdditionalData = true };
-            if (recipeImportOperationArgs.RecipeImportOperationOption <= RecipeImportOperationOption.ReplaceRecipeGroups)
+            if (recipeImportOperationArgs.RecipeImportOperationOption <= RecipeImportOperationOption.ImportGroupsWithReplace)
             {
                 var targetRecipeFamily = await _recipeService.GetByIdAsync<RecipeFamily>(recipeImportOperationArgs.TargetId, getOptions, cancellationToken).ConfigureAwait(false);
                 if (targetRecipeFamily == null)
@@ -134,7 +134,7 @@ namespace Domain.Core.RecipeManagement
                 if (!String.IsNullOrEmpty(recipeDataDirectionValue))
                 {
                     // In file for recipe data as column(ingredient and recipe) then value will be "Ingredient and Recipe"
-                    state.ImportDataDirection = recipeDataDirectionValue == "Ingredient and Recipe" ? RecipeDataDirection.RecipeAsColumn : RecipeDataDirection.IngredientsAsColumn;
+                    state.ImportDataDirection = recipeDataDirectionValue == "Ingredient and Recipe" ? RecipeDataDirection.Ingredient_Recipe : RecipeDataDirection.Recipe_Ingredient;
                     return new RecipeConversionResult(row, recipeDataDirectionValue, null, RowItemStatus.Empty, string.Empty, RecipeImportResultStatus.Successful);
                 }
             }
@@ -314,8 +314,8 @@ namespace Domain.Core.RecipeManagement
             if (ingredientsInStateCount == 0 ||
                 recipesInStateCount == 0 ||
                 state.ImportDataDirection == null ||
-                (state.ImportDataDirection == RecipeDataDirection.IngredientsAsColumn && ingredientsInStateCount <= state.RecipeDataRowsCount) ||
-                (state.ImportDataDirection == RecipeDataDirection.RecipeAsColumn && recipesInStateCount <= state.RecipeDataRowsCount))
+                (state.ImportDataDirection == RecipeDataDirection.Recipe_Ingredient && ingredientsInStateCount <= state.RecipeDataRowsCount) ||
+                (state.ImportDataDirection == RecipeDataDirection.Ingredient_Recipe && recipesInStateCount <= state.RecipeDataRowsCount))
             {
                 LogError(row.RowIndex, "TXT_IMPORT_RECIPE_VALIDATION_FAILED");
                 return new RecipeConversionResult(row, null, null, RowItemStatus.Skipped, "TXT_IMPORT_RECIPE_VALIDATION_FAILED", RecipeImportResultStatus.Successful);
@@ -485,15 +485,15 @@ namespace Domain.Core.RecipeManagement
         {
             switch (operationOption)
             {
-                case RecipeImportOperationOption.AddAndCreateRecipeGroups:
+                case RecipeImportOperationOption.ImportGroupsWithCreate:
                     return this.ImportGroupsWithCreateAsync(recipeImportDataCollection, progressReporter);
-                case RecipeImportOperationOption.AddRecipeGroups:
+                case RecipeImportOperationOption.ImportGroupsWithAdd:
                     return this.ImportGroupsWithAddAsync(recipeImportDataCollection, targetFamily, progressReporter);
-                case RecipeImportOperationOption.ReplaceRecipeGroups:
+                case RecipeImportOperationOption.ImportGroupsWithReplace:
                     return this.ImportGroupsWithReplaceAsync(recipeImportDataCollection, targetFamily, progressReporter);
-                case RecipeImportOperationOption.AddRecipes:
+                case RecipeImportOperationOption.ImportRecipesWithAdd:
                     return ImportRecipesWithAddAsync(recipeImportDataCollection.First(), recipeGroup, progressReporter);
-                case RecipeImportOperationOption.ReplaceRecipes:
+                case RecipeImportOperationOption.ImportRecipesWithReplace:
                     return ImportRecipesWithReplaceAsync(recipeImportDataCollection.First(), recipeGroup, progressReporter);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(operationOption));

@@ -213,10 +213,10 @@ namespace Domain.Core.RecipeManagement
 
         public Task<ImportResult> ImportGroupsAsync(ImportGroupsInfo importGroupsInfo, CancellationToken cancellationToken = default)
         {
-            // Importing groups always allows duplicate names. A merge only creates new groups,
-            // while any other option also updates existing ones.
-            var operationOption = importGroupsInfo.ImportOption == ImportOption.MergeImport ? RecipeImportOperationOption.CreateWithDuplicateName :
-                                                                                              RecipeImportOperationOption.UpdateAndCreateWithDuplicateName;
+            // A group file is imported into the target group: its recipes are added to the
+            // group's recipes, or replace them.
+            var operationOption = importGroupsInfo.ImportOption == ImportOption.AddToExisting ? RecipeImportOperationOption.ImportRecipesWithAdd :
+                                                                                              RecipeImportOperationOption.ImportRecipesWithReplace;
             var importParams = new RecipeImportParams(importGroupsInfo.Source, ImportFileType.File, operationOption,
                                                       importGroupsInfo.GroupId, StoreInfo, importGroupsInfo.ProgressReporter);
             var importer = ServiceDependencies.ServiceProvider.CreateInstance<RecipeImporter>(this);
@@ -225,13 +225,13 @@ namespace Domain.Core.RecipeManagement
 
         public Task<ImportResult> ImportFamilyAsync(ImportFamilyInfo importFamilyInfo, CancellationToken cancellationToken = default)
         {
-            // For a family, a merge updates and creates, a replace only updates, and any other
-            // option only creates.
+            // Group files are imported into the target family: added to its groups, replacing
+            // them, or created as new groups.
             var operationOption = importFamilyInfo.ImportOption switch
             {
-                ImportOption.MergeImport => RecipeImportOperationOption.UpdateAndCreate,
-                ImportOption.ReplaceImport => RecipeImportOperationOption.UpdateOnly,
-                _ => RecipeImportOperationOption.CreateOnly,
+                ImportOption.AddToExisting => RecipeImportOperationOption.ImportGroupsWithAdd,
+                ImportOption.ReplaceExisting => RecipeImportOperationOption.ImportGroupsWithReplace,
+                _ => RecipeImportOperationOption.ImportGroupsWithCreate,
             };
             var importParams = new RecipeImportParams(importFamilyInfo.Source, ImportFileType.File, operationOption,
                                                       importFamilyInfo.FamilyUniqueId, StoreInfo, importFamilyInfo.ProgressReporter);

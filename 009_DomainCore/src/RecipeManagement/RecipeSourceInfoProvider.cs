@@ -16,8 +16,8 @@ internal class RecipeSourceInfoProvider : SourceInfoProviderBase<IRecipeService,
     protected override void AddAdditionalProperties(PropertyInfoCollectionWrapper properties, Recipe model)
     {
         // The group link is a signed integer, unlike the recipe's own Guid id.
-        properties.SetValue(nameof(Recipe.GroupId), model.GroupId, PrimitiveType.SignedInteger);
-        properties.SetValue(nameof(Recipe.Id), model.Id, PrimitiveType.Guid);
-        properties.SetValue(nameof(Recipe.Label), model.Label, PrimitiveType.UnlimitedText);
+        properties.SetValue(nameof(Recipe.GroupId), model.GroupId, PrimitiveType.Guid);
+        properties.SetValue(nameof(Recipe.Id), model.Id, PrimitiveType.Int64);
+        properties.SetValue(nameof(Recipe.Label), model.Label, PrimitiveType.String);
     }
 }
