@@ -150,22 +150,22 @@ namespace Bellero.Core
 			Func<PropertyEditorItem, bool> canExecuteSetValue)
 		{
 			switch (conditionAction.ActionType) {
-				case ConditionActionType.SetReadOnly:
+				case ConditionActionType.ReadOnly:
 					// Each state change is written to the context and then announced by name,
 					// since the editor's property reads from the context and does not raise its
 					// own notification.
 					propertyItem.Context.IsEditable = false;
 					propertyItem.RaisePropertyChanged(nameof(PropertyEditorItem.IsEditable));
 					break;
-				case ConditionActionType.SetEditable:
+				case ConditionActionType.Enable:
 					propertyItem.Context.IsEditable = true;
 					propertyItem.RaisePropertyChanged(nameof(PropertyEditorItem.IsEditable));
 					break;
-				case ConditionActionType.SetVisible:
+				case ConditionActionType.Show:
 					propertyItem.Context.IsVisible = true;
 					propertyItem.RaisePropertyChanged(nameof(PropertyEditorItem.IsVisible));
 					break;
-				case ConditionActionType.SetHidden:
+				case ConditionActionType.Hide:
 					propertyItem.Context.IsVisible = false;
 					propertyItem.RaisePropertyChanged(nameof(PropertyEditorItem.IsVisible));
 					break;
@@ -181,24 +181,24 @@ namespace Bellero.Core
 					propertyItem.RefreshValue();
 					break;
 				}
-				case ConditionActionType.ApplyFilter: {
+				case ConditionActionType.SetAllowedEnumValues: {
 					// Filters apply only to enum editors; other editors ignore the action.
 					if (propertyItem is EnumPropertyEditorItem enumEditor) {
 						enumEditor.SetSupportedEnums(((SetAllowedValueAction)conditionAction).AllowedEnums);
 					}
 					break;
 				}
-				case ConditionActionType.RefreshEnumValues: {
+				case ConditionActionType.RefreshProperty: {
 					propertyItem.RefreshValue();
 					break;
 				}
-				case ConditionActionType.SetHideIfReadOnly: {
+				case ConditionActionType.HideAndAllowBinding: {
 					// Hides the editor unconditionally; the read-only state is not checked here.
 					propertyItem.Context.IsVisible = false;
 					propertyItem.RaisePropertyChanged(nameof(PropertyEditorItem.IsVisible));
 					break;
 				}
-				case ConditionActionType.SetAttributeValue: {
+				case ConditionActionType.SetPropertyAttributeValue: {
 					var setAttributeValueAction = (SetPropertyAttributeValueAction)conditionAction;
 					propertyItem.SetPropertyAttributeValue(
 						setAttributeValueAction.AttributeName,

@@ -80,7 +80,7 @@ namespace Bellero.Core
             if (deviceAddressOffsetParameters?.Equipment == null ||
                 string.IsNullOrEmpty(deviceAddressOffsetParameters.SourceDeviceAddress) ||
                 string.IsNullOrEmpty(deviceAddressOffsetParameters.NextAddress) ||
-                deviceAddressOffsetParameters.Type == VariableTypes.UNDEFINED)
+                deviceAddressOffsetParameters.Type == VariableTypes.Undefined)
             {
                 return false;
             }
@@ -152,7 +152,7 @@ namespace Bellero.Core
         {
             // Names that are not built-in enum values, or that parse to UNDEFINED, are resolved
             // through the variable service's type information.
-            if (!System.Enum.TryParse<VariableTypes>(dataType, out var dataTypeVal) || dataTypeVal == VariableTypes.UNDEFINED)
+            if (!System.Enum.TryParse<VariableTypes>(dataType, out var dataTypeVal) || dataTypeVal == VariableTypes.Undefined)
             {
                 var allVariableTypes = await variableService.GetAllVariableTypeInfoAsync(default(CancellationToken)).ConfigureAwait(false);
                 return allVariableTypes.GetFirstPrimitiveElementType(dataType);

@@ -1,21 +1,30 @@
 using System.Linq;
 using System;
 using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 using System.Windows;
 
 namespace Bellero.Core
 {
-    public class ServiceProxy<T> : RealProxy
+    /// <summary>
+    /// A DispatchProxy (RealProxy is gone on .NET): the instance made with the service and task
+    /// monitor hands out, through GetTransparentProxy, a generated proxy of the interface T whose
+    /// calls come to Invoke.
+    /// </summary>
+    public class ServiceProxy<T> : DispatchProxy
     {
-        private readonly T _service;
-        private readonly TaskMonitor _taskMonitor;
-        private readonly Type _type;
+        private T _service;
+        private TaskMonitor _taskMonitor;
+        private Type _type;
+
+        /// <summary>
+        /// Used by DispatchProxy.Create for the generated proxy; GetTransparentProxy initializes it.
+        /// </summary>
+        public ServiceProxy()
+        {
+        }
 
         public ServiceProxy(T service, TaskMonitor taskMonitor)
-            : base(typeof(T))
         {
             if (service == null)
             {
@@ -28,13 +37,26 @@ namespace Bellero.Core
         }
 
         /// <summary>
+        /// The proxy implementing T over this instance's service; T must be an interface.
+        /// </summary>
+        public T GetTransparentProxy()
+        {
+            var proxy = Create<T, ServiceProxy<T>>();
+            var target = (ServiceProxy<T>)(object)proxy;
+            target._service = _service;
+            target._taskMonitor = _taskMonitor;
+            target._type = _type;
+            return proxy;
+        }
+
+        /// <summary>
         /// Only Task, Task&lt;T&gt; and IAsyncEnumerable returns called on the UI dispatcher thread
         /// are serialized; everything else, including all calls from other threads, invokes the
         /// service directly.
         /// </summary>
-        public override IMessage Invoke(IMessage msg)
+        protected override object Invoke(MethodInfo method, object[] args)
         {
-            if (!(msg is IMethodCallMessage callMessage) || !(callMessage.MethodBase is MethodInfo method))
+            if (method == null)
             {
                 throw new NotSupportedException("Unsupported service api.");
             }
@@ -47,17 +69,15 @@ namespace Bellero.Core
             {
                 if ((realMethod.ReturnType.IsGenericType && realMethod.ReturnType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IAsyncEnumerable<>)))
                 {
-                    var asyncEnumerable = WrapToAsyncEnumerable(realMethod, callMessage.Args);
-                    return new ReturnMessage(asyncEnumerable, null, 0, null, callMessage);
+                    return WrapToAsyncEnumerable(realMethod, args);
                 }
                 else if (typeof(Task).IsAssignableFrom(realMethod.ReturnType))
                 {
-                    var asyncTask = WrapToTaskIfRequired(realMethod, callMessage.Args);
-                    return new ReturnMessage(asyncTask, null, 0, null, callMessage);
+                    return WrapToTaskIfRequired(realMethod, args);
                 }
             }
 
-            return new ReturnMessage(realMethod.Invoke(_service, callMessage.Args), null, 0, null, callMessage);
+            return realMethod.Invoke(_service, args);
         }
 
         private MethodInfo GetRealMethod(MethodInfo method)

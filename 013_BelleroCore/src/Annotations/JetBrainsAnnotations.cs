@@ -4,6 +4,35 @@ namespace Bellero.Core.Annotations
     using System;
 
     /// <summary>
+    /// Indicates that the value of the marked element can be null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property
+                    | AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event
+                    | AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.GenericParameter)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// Indicates that the value of the marked element is never null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property
+                    | AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event
+                    | AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.GenericParameter)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// Indicates that no item of the marked collection (or of the collection a task gives) is null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property
+                    | AttributeTargets.Delegate | AttributeTargets.Field)]
+    public sealed class ItemNotNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
     /// Marks a parameter holding a structured message template; carries no data.
     /// </summary>
     [AttributeUsage(AttributeTargets.Parameter)]

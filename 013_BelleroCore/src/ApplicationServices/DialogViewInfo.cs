@@ -1,7 +1,6 @@
 using System;
 using Bellero.Core;
 using Bellero.Core.Annotations;
-using Bellero.UI.Shared.Views;
 
 namespace Bellero.Core.ApplicationServices
 {

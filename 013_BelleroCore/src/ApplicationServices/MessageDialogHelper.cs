@@ -8,8 +8,6 @@ using Bellero.Core.TabManagement;
 using Bellero.Core.ApplicationServices;
 using Bellero.Core.ImportExport;
 using Bellero.Core.Localization;
-using Bellero.UI.Shared.Controls;
-using Bellero.UI.Shared.MessageDialogControlHelpers;
 using Domain.Core.ImportExport;
 using WPFLocalizeExtension.Engine;
 

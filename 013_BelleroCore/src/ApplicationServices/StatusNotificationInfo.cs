@@ -1,4 +1,3 @@
-using Bellero.UI.Shared.Controls.StatusNotificationControl;
 
 namespace Bellero.Core.ApplicationServices
 {

@@ -58,7 +58,7 @@ namespace Bellero.Core.BindingManagement
                 case BindingType.LocalVariable:
                     brush = LocalVariableBindingMarkerBrush;
                     break;
-                case BindingType.LanguageTableIdLocal:
+                case BindingType.LanguageTableLocalId:
                     brush = LanguageTableLocalIdBindingMarkerBrush;
                     break;
                 case BindingType.Equipment:
@@ -72,9 +72,7 @@ namespace Bellero.Core.BindingManagement
         protected override string GetLocalizationKey(string markerName) => GetBindingTypeLocalizationKey(markerName);
 
         /// <summary>
-        /// Maps the binding type name as text. The local language id case is matched by
-        /// "LanguageTableLocalId", not the enum name LanguageTableIdLocal, so Enum.ToString of that
-        /// value returns an empty key here.
+        /// Maps the binding type name as text, as Enum.ToString gives it.
         /// </summary>
         public static string GetBindingTypeLocalizationKey(string bindingType)
         {
@@ -150,7 +148,7 @@ namespace Bellero.Core.BindingManagement
                 case BindingType.LocalVariable:
                     targetKey = "TXT_LOCAL_VARIABLE";
                     break;
-                case BindingType.LanguageTableIdLocal:
+                case BindingType.LanguageTableLocalId:
                     targetKey = "MARKER_LOCAL_LANGUAGEID";
                     break;
                 case BindingType.Equipment:

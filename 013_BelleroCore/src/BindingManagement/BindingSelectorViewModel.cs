@@ -1,16 +1,12 @@
-using Bellero.Bedrock.UI.ApplicationServices.Core;
-using Bellero.Bedrock.UI.ViewManagement.Core;
 using Bellero.Core.ApplicationServices;
 using Bellero.Core.Localization;
 using Bellero.Core.PropertyInspector;
 using Bellero.Core.TabManagement;
 using Bellero.Core.ViewManagement;
-using Bellero.ScreenDesign.Columbus.Shared;
 using Bellero.Shared.Extensions;
 using Domain.Core.Common;
 using Domain.Core.ConverterManagement;
 using Domain.Core.LanguageManagement;
-using Domain.Core.ObjectDefinitionSystem;
 using Domain.Core.PropertySystem;
 using System;
 using System.Collections;
@@ -19,17 +15,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Bellero.Core.Commands;
 using Domain.Core.BindingSystem;
-using Bellero.Bedrock.UI.CommunicationHandling.Core;
 using Prism.Commands;
-using Bellero.ScreenDesign.Localization.Localization;
-using Domain.Core.ProfileManagement;
 using Bellero.UI.Shared.Common;
 using Bellero.UI.Shared.Behaviors;
-using Bellero.Bedrock.UI.Navigation.Services.Core;
-using Bellero.Shared.Utils;
-using Bellero.Shared.Behaviors;
 
 namespace Bellero.Core.BindingManagement
 {
@@ -112,8 +101,8 @@ namespace Bellero.Core.BindingManagement
             get => _bindingSourceType;
             set
             {
-                // Undefined is ignored so a source type is always selected once one has been set.
-                if (value == BindingType.Undefined) { return; }
+                // None is ignored so a source type is always selected once one has been set.
+                if (value == BindingType.None) { return; }
                 if (!SetProperty(ref _bindingSourceType, value)) { return; }
 
                 // The lookup uses the stored value, which the preceding SetProperty has already
@@ -651,7 +640,7 @@ namespace Bellero.Core.BindingManagement
         {
             IsConverterEnabled = !string.IsNullOrEmpty(bindingValue.ConverterName) || PropertyEditorBuilder.HasDifferentConverter(bindingValue);
             // An undefined mode in an existing binding is read as one-way.
-            BindingMode = bindingValue.BindingMode == BindingMode.Undefined ? BindingMode.OneWay : bindingValue.BindingMode;
+            BindingMode = bindingValue.BindingMode == BindingMode.None ? BindingMode.OneWay : bindingValue.BindingMode;
             BindingText = bindingValue.BindingText;
             // The caret starts at the end so the first appended item goes after the existing text.
             CaretPosition = !string.IsNullOrEmpty(BindingText) ? BindingText.Length : 0;
@@ -678,7 +667,7 @@ namespace Bellero.Core.BindingManagement
         {
             // OK also waits for loading to finish and, with converters enabled, for a converter to
             // be picked.
-            return !HasErrors && !IsBusy && BindingMode != BindingMode.Undefined && CanCreateBinding() &&
+            return !HasErrors && !IsBusy && BindingMode != BindingMode.None && CanCreateBinding() &&
                    (!IsConverterEnabled || SelectedConverter != null);
         }
 
@@ -689,7 +678,7 @@ namespace Bellero.Core.BindingManagement
                 return !string.IsNullOrWhiteSpace(BindingText);
             }
 
-            return (CurrentViewModel?.CanExecuteOk() ?? false) && BindingMode != BindingMode.Undefined;
+            return (CurrentViewModel?.CanExecuteOk() ?? false) && BindingMode != BindingMode.None;
         }
 
         // Validation of Unit Converter base on two-way binding

@@ -188,7 +188,7 @@ namespace Bellero.Core.BindingManagement
 
             // Keeps only properties whose status is available and whose definition passes
             // CanUseAsBindingSource; the list capacity is preset to the unfiltered count.
-            return properties.Where(p => p.Value.PropertyStatus != PropertyStatus.PropertyNotAvailable && CanUseAsBindingSource(p.Value.PropertyDefinition))
+            return properties.Where(p => p.Value.PropertyStatus != PropertyStatus.Unavailable && CanUseAsBindingSource(p.Value.PropertyDefinition))
                              .Select(p => p.Key)
                              .ToList(properties.Count);
         }

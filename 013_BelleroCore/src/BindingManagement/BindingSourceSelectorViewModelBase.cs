@@ -3,7 +3,6 @@ namespace Bellero.Core.BindingManagement
     using Bellero.Core.Annotations;
     using Bellero.Core.ApplicationServices;
     using Bellero.Core.Controls;
-    using Bellero.Core.Controls.Commands;
     using Bellero.Core.TabManagement;
 
     using Domain.Core.BindingSystem;
@@ -55,7 +54,7 @@ namespace Bellero.Core.BindingManagement
             {
                 // Options must be initialised before BindingText is set, or this throws a
                 // NullReferenceException.
-                if (this.Options.BindingType == BindingType.Undefined)
+                if (this.Options.BindingType == BindingType.None)
                 {
                     // Ignore change.  Binding text for Undefined binding type is internal
                     return;
@@ -143,7 +142,7 @@ namespace Bellero.Core.BindingManagement
 
             // When binding to an object, or for local variables and local language ids, the
             // parser's IsValid decides; otherwise a property name in the first source is enough.
-            var isBindingToPropertyOrEnumerator = !this.IsBindingToProperty() || this.Options.BindingType == BindingType.LocalVariable || this.Options.BindingType == BindingType.LanguageTableIdLocal;
+            var isBindingToPropertyOrEnumerator = !this.IsBindingToProperty() || this.Options.BindingType == BindingType.LocalVariable || this.Options.BindingType == BindingType.LanguageTableLocalId;
             if (!isBindingToPropertyOrEnumerator)
             {
                 return parseResult.IsValid;

@@ -28,7 +28,7 @@ namespace Bellero.Core.BindingManagement
                                                 ObjectFullName = converterInfo.Name,
                                                 ObjectType = ObjectType.DataItem,
                                                 SubType = converterInfo.Type.ToString()
-                                            })
+                                            }, -1)
                 };
             }
 

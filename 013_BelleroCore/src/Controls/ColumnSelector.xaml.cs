@@ -1,6 +1,5 @@
 using Bellero.Core.ApplicationServices;
 using Bellero.Core.Localization;
-using Bellero.Core.Utils;
 using Bellero.ThemesShared.Controls;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Data;
 using Bellero.Core.ApplicationServices;
 using Bellero.Core.Localization;
-using Bellero.Core.Utils;
 using Bellero.Shared.Extensions;
 
 namespace Bellero.Core.Controls

@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Bellero.Core.MetaData.Store;
 using Bellero.Core.PropertyInspector;
 using Bellero.Core.TabManagement;
 using Domain.Core.Common;
-using Domain.Core.MetaData.Store;
 using Caliburn.Micro;
 
 namespace Bellero.Core.Controls

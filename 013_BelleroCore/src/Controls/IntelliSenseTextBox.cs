@@ -1,12 +1,10 @@
+using Bellero.Core.DataVirtualization;
 using Bellero.Core.Events;
-using Bellero.Core.Helper;
-using Bellero.Core.Modules.ReferenceScreen;
 using Bellero.Shared.Extensions;
 using Bellero.ThemesShared.Controls;
 using Bellero.UI.Shared.Common;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
-using Domain.Core.CompilersAndParsers;
 using Domain.Core.Intellisense;
 using Prism.Events;
 using System;
@@ -554,7 +552,7 @@ namespace Bellero.Core.Controls
 			else
 			{
 				// this will calculate the desired text height.
-				_syntaxHighlighter.SetBinding(WidthProperty, new Binding("ActualWidth") { Source = textBoxView, Mode = BindingMode.OneWay });
+				_syntaxHighlighter.SetBinding(WidthProperty, new Binding("ActualWidth") { Source = textBoxView, Mode = System.Windows.Data.BindingMode.OneWay });
 			}
 		}
 

@@ -23,9 +23,9 @@ namespace Bellero.Core.Controls
                 return null;
             }
 
-            // A Bool object is cast to AlarmObject; any other class of Bool object throws
+            // A BoolAlarm object is cast to AlarmObject; any other class of BoolAlarm object throws
             // InvalidCastException here.
-            return selectedObjects[0].Type != ObjectType.Bool ? selectedObjects[0].Type : GetBoolSubType((AlarmObject)selectedObjects[0]);
+            return selectedObjects[0].Type != ObjectType.BoolAlarm ? selectedObjects[0].Type : GetBoolSubType((AlarmObject)selectedObjects[0]);
         }
 
         private static ObjectType GetBoolSubType(AlarmObject alarmObject)

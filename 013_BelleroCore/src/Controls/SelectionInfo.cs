@@ -4,6 +4,8 @@ using System.Linq;
 
 using Bellero.ThemesShared.Controls;
 using Bellero.Core.Events;
+using Domain.Core.Common;
+using Range = Domain.Core.Common.Range;
 
 
 namespace Bellero.Core.Controls

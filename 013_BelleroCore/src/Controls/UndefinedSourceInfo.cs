@@ -1,5 +1,4 @@
 using System;
-using BelleRo.Core.Entities;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
-using BelleRo.Core.Entities;
 using Bellero.UI.Shared.Common;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
@@ -109,7 +108,7 @@ namespace Bellero.Core.Controls
                 return Array.Empty<UndefinedSourceInfo>();
             }
             if (UIServiceProvider.Instance.Resolve<IDomainServiceProvider>().GetService<IBindingTextParser>()
-                .TryParseBindingText(BindingType.Expression, bindingText).IsValid)
+                .TryParseBindingText(BindingType.Expression, bindingText, DummyScreenId).IsValid)
             {
                 return Array.Empty<UndefinedSourceInfo>();
             }

@@ -351,7 +351,7 @@ namespace Bellero.Core.DataVirtualization
             return treeGridView.Columns
                 .OfType<TreeGridViewColumn>()
                 .Where(column => column.EffectiveSort && column.SortDirection != null)
-                .Select(column => new SortDescription(FormatPropertyName(column.FieldName), column.SortDirection.Value))
+                .Select(column => new SortDescription(FormatPropertyName(column.FieldName), (SortDirection)column.SortDirection.Value))
                 .ToList();
         }
 
@@ -359,7 +359,7 @@ namespace Bellero.Core.DataVirtualization
         {
             return columns
                 .Where(column => column.SortDirection != null)
-                .Select(column => new SortDescription(FormatPropertyName(column.SortMemberPath), column.SortDirection.Value))
+                .Select(column => new SortDescription(FormatPropertyName(column.SortMemberPath), (SortDirection)column.SortDirection.Value))
                 .ToList();
         }
 
@@ -384,7 +384,7 @@ namespace Bellero.Core.DataVirtualization
             {
                 return Array.Empty<SortDescription>();
             }
-            return sd.Select(s => new SortDescription(FormatPropertyName(s.PropertyName), s.Direction)).ToList();
+            return sd.Select(s => new SortDescription(FormatPropertyName(s.PropertyName), (SortDirection)s.Direction)).ToList();
         }
     }
 }

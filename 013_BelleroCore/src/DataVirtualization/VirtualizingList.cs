@@ -62,6 +62,21 @@ namespace Bellero.Core.DataVirtualization
 
 
 
+        private const int DefaultPageSize = 100;
+        private const int DefaultPageTimeout = 30000;
+
+        /// <summary>
+        /// Pages of 100 items, dropped after 30 seconds out of view.
+        /// </summary>
+        public VirtualizingList(IPagedItemsSource itemsSourceProvider, object placeHolder = null)
+        {
+            ItemsSourceProvider = itemsSourceProvider ?? throw new ArgumentNullException(nameof(itemsSourceProvider));
+            _placeHolder = placeHolder;
+            _pages = new Dictionary<int, Page>();
+            PageSize = DefaultPageSize;
+            PageTimeout = DefaultPageTimeout;
+        }
+
         public VirtualizingList(IPagedItemsSource itemsSourceProvider, int pageSize, object placeHolder = null)
             : this(itemsSourceProvider, placeHolder)
         {

@@ -7,7 +7,6 @@ using Bellero.Core.Localization;
 using Bellero.Core.PropertyInspector;
 using Bellero.Core.TabManagement;
 using Domain.Core.VariableManagement;
-using Bellero.Shared.Context;
 using Bellero.Shared.Extensions;
 using Bellero.UI.Shared.Common;
 using Domain.Core.Common;
@@ -450,7 +449,7 @@ namespace Bellero.Core.Device
                     properties,
                     Context.StoreInfo,
                     conditionChecker: _conditionChecker,
-                    shouldSkipActionExecution: _ => shouldSetDefaultValue)
+                    canExecuteSetValue: _ => !shouldSetDefaultValue)
                 .ConfigureAwait(true);
 
             _collectionViewSource.Source = _properties;
@@ -540,7 +539,7 @@ namespace Bellero.Core.Device
                     _properties,
                     Context.StoreInfo,
                     conditionChecker: _conditionChecker,
-                    shouldSkipActionExecution: prop => prop != propertyItem && (prop.ErrorLevel != ErrorLevel.None || prop.Value == null))
+                    canExecuteSetValue: prop => !(prop != propertyItem && (prop.ErrorLevel != ErrorLevel.None || prop.Value == null)))
                 .ConfigureAwait(true);
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Bellero.Core.Localization;
 using Bellero.Core.PropertyInspector;
-using Bellero.Shared.Context;
 using Bellero.ThemesShared.Controls;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;

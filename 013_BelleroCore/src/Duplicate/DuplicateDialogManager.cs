@@ -1,10 +1,8 @@
 using Bellero.Core.ApplicationServices;
 using Bellero.Core.Events;
 using Bellero.Core.Localization;
-using Bellero.Core.Validation;
 using Bellero.Core.ViewManagement;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Logging;
 using Bellero.UI.Shared.Common;
 using Domain.Core.Common;
 using JaldeMex.BrandIdentity.Controls.Extensions;

@@ -1,7 +1,6 @@
 namespace Bellero.Core.Events
 {
     using System;
-    using BrandIdentity.Logging;
     using Domain.Core.Common;
     using Prism.Events;
 

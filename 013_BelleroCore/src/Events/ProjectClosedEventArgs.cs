@@ -1,6 +1,5 @@
 namespace Bellero.Core.Events
 {
-    using Bellero.Core.KnownProjectServices;
     using Domain.Core.Common;
 
     /// <summary>

@@ -1,7 +1,6 @@
 namespace Bellero.Core.Events
 {
     using Domain.Core.Common;
-    using Domain.Core.Models.Localization;
 
     /// <summary>
     /// Event which carry the selected application language table and payload from event is used to check for source selection from language switcher

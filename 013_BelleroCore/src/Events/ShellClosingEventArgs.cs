@@ -1,7 +1,4 @@
 using System.Threading.Tasks;
-using BrandIdentity.Localization;
-using BrandIdentity.Logging;
-using BrandIdentity.ViewManagement.Metro.Controls.Controls;
 using Domain.Core.Common;
 
 namespace Bellero.Core.Events

@@ -8,12 +8,10 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Bellero.Core.Events;
-using Bellero.Core.Guards;
 using Bellero.Core.TabManagement;
 using Bellero.Core.ViewManagement;
 using Bellero.Shared;
 using Bellero.Shared.Extensions;
-using Bellero.Shared.Unity;
 using Bellero.UI.Shared.Common;
 using Domain.Core.Common;
 

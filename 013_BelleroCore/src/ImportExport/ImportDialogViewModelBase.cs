@@ -18,7 +18,7 @@ namespace Bellero.Core.ImportExport
 
         /// <summary>
         /// Add is the starting mode, so an import with no other choice still resolves to
-        /// ImportOption.Default.
+        /// ImportOption.AddToExisting.
         /// </summary>
         private bool _isAdd = true;
         private bool _isCreate;
@@ -53,9 +53,9 @@ namespace Bellero.Core.ImportExport
             }
 
             // Each mode button is shown only when the caller's ImportOption flags allow it.
-            IsShowAddMode = importInfo.ImportOption.HasFlag(ImportOption.Default);
+            IsShowAddMode = importInfo.ImportOption.HasFlag(ImportOption.AddToExisting);
             IsShowCreateMode = importInfo.ImportOption.HasFlag(ImportOption.Create);
-            IsShowReplaceMode = importInfo.ImportOption.HasFlag(ImportOption.Replace);
+            IsShowReplaceMode = importInfo.ImportOption.HasFlag(ImportOption.ReplaceExisting);
             _importObjectType = importInfo.ObjectType;
             BrowseCommand = new DelegateCommand(Browse);
             // Starts with an empty context so a caller reading it before OK gets a non-null
@@ -170,12 +170,12 @@ namespace Bellero.Core.ImportExport
 
         protected override async System.Threading.Tasks.Task<bool> ExecuteOkAsync(object obj)
         {
-            var option = ImportOption.Default;
+            var option = ImportOption.AddToExisting;
             // Create is checked after Replace, so if both flags are set, Create wins; with
             // neither, Default (add) is used.
             if (IsReplace)
             {
-                option = ImportOption.Replace;
+                option = ImportOption.ReplaceExisting;
             }
 
             if (IsCreate)

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Bellero.Core.Annotations;
+using NotNullAttribute = Bellero.Core.Annotations.NotNullAttribute;
 using Domain.Core.ImportExport;
 using Microsoft.VisualBasic.FileIO;
 

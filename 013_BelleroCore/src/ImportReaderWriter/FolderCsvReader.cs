@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Bellero.Core.Annotations;
+using NotNullAttribute = Bellero.Core.Annotations.NotNullAttribute;
 using Domain.Core.ImportExport;
 
 namespace Bellero.Core.ImportReaderWriter

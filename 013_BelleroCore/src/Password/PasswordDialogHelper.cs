@@ -85,7 +85,7 @@ namespace Bellero.Core.Password
 
             // The strength check runs even after a mismatch, so both messages can appear together.
             // A valid strength with no mismatch returns an empty string.
-            if (ValidatorHelper.IsValidPassword(newPassword.ConvertToUnSecureString(), isPasswordComplex))
+            if (ValidatorHelper.IsValidPassword(SecureStringHelper.ConvertToUnSecureString(newPassword), isPasswordComplex))
             {
                 return resultMessage.ToString();
             }

@@ -94,10 +94,10 @@ namespace Bellero.Core.PropertyInspector
                 case BrushType.Image:
                     this.SetPatternBrushProperties(brushValue);
                     break;
-                case BrushType.GradientCircle:
+                case BrushType.RadialGradient:
                     this.SetRadialGradientBrushProperties(brushValue);
                     break;
-                case BrushType.GradientLinear:
+                case BrushType.LinearGradient:
                     this.SetLinearGradientBrushProperties(brushValue);
                     break;
                 case BrushType.Blink:

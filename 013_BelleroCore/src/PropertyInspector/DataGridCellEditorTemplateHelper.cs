@@ -4,11 +4,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Bellero.Core.TabManagement;
-using Bellero.PropertyInspector.Models;
-using Bellero.Shared.Common;
 using Bellero.ThemesShared.Controls;
 using Bellero.UI.Shared.Common;
-using Bellero.UI.Shared.Models;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
@@ -204,7 +201,7 @@ namespace Bellero.Core.PropertyInspector
             // Without a screen id the object is identified by type, subtype and id alone. With
             // one, the conditions are evaluated in the context of that screen.
             var objectInfo = screenId == null ? new ObjectInfo(propertyObject.Type, propertyObject.SubType, propertyObject.UniqueId) : new ObjectInfo(propertyObject.Type, propertyObject.SubType, propertyObject.UniqueId, screenId.Value);
-            return ConditionActionExecutor.ApplyActionsAsync(objectInfo, propertyEditorItem, storeInfo, conditionChecker);
+            return ConditionActionExecutor.ApplyActionsAsync(objectInfo, propertyEditorItem, storeInfo, conditionChecker, canExecuteSetValue: null);
         }
 
         private static IConditionChecker GetConditionChecker()

@@ -134,7 +134,7 @@ namespace Bellero.Core.PropertyInspector
 				// One template covers every integral type up to Long. UInt64 is left out and gets
 				// its own editor below.
 				_variableValueTemplates[PrimitiveType.Byte] = _variableValueTemplates[PrimitiveType.SByte] =
-					_variableValueTemplates[PrimitiveType.Short] = _variableValueTemplates[PrimitiveType.UShort] =
+					_variableValueTemplates[PrimitiveType.Int16] = _variableValueTemplates[PrimitiveType.UInt16] =
 						_variableValueTemplates[PrimitiveType.Int] = _variableValueTemplates[PrimitiveType.UInt32] =
 							_variableValueTemplates[PrimitiveType.Long] = value;
 			}

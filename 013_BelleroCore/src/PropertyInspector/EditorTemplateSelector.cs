@@ -75,14 +75,14 @@ namespace Bellero.Core.PropertyInspector
 
             _defaultTemplateMap[PrimitiveType.Boolean] = editors.BooleanEditor;
             _defaultTemplateMap[PrimitiveType.SByte] =
-            _defaultTemplateMap[PrimitiveType.Short] =
+            _defaultTemplateMap[PrimitiveType.Int16] =
             _defaultTemplateMap[PrimitiveType.Integer] = editors.IntegerEditor;
-            _defaultTemplateMap[PrimitiveType.Integer64] =
+            _defaultTemplateMap[PrimitiveType.Int64] =
             _defaultTemplateMap[PrimitiveType.Long] = editors.LongEditor;
             _defaultTemplateMap[PrimitiveType.Byte] =
-            _defaultTemplateMap[PrimitiveType.UShort] =
-            _defaultTemplateMap[PrimitiveType.UInteger] = editors.UIntegerEditor;
-            _defaultTemplateMap[PrimitiveType.UInteger64] = editors.UInteger64Editor;
+            _defaultTemplateMap[PrimitiveType.UInt16] =
+            _defaultTemplateMap[PrimitiveType.UInt32] = editors.UIntegerEditor;
+            _defaultTemplateMap[PrimitiveType.UInt64] = editors.UInteger64Editor;
             _defaultTemplateMap[PrimitiveType.Single] =
             _defaultTemplateMap[PrimitiveType.Double] = editors.DoubleEditor;
             _defaultTemplateMap[PrimitiveType.Decimal] = editors.DecimalEditor;

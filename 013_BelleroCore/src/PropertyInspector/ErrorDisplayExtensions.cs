@@ -3,7 +3,6 @@ namespace Bellero.Core.PropertyInspector;
 using System.Runtime.ExceptionServices;
 using System.Windows;
 using System.Windows.Threading;
-using Bellero.Core.Messaging;
 using Domain.Core.ValidationSystem;
 using Shared.Extensions;
 

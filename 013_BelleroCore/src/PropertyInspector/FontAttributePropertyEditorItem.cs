@@ -154,7 +154,7 @@ namespace Bellero.Core.PropertyInspector
 
 				// Shadow is a nested struct, so the path has three parts: full name, Shadow, then
 				// Enabled.
-				var propertyFullName = new[] { FullName, ShadowPropertyPath, ShadowEnabledPropertyPath }.JoinPropertyNames();
+				var propertyFullName = new[] { FullName, ShadowPropertyPath, ShadowEnabledPropertyPath }.CombinePropertyNames();
 				SetValueLocalAsync( propertyFullName, value );
 				OnPropertyChanged( nameof( HasShadow ) );
 				OnPropertyChanged( nameof( IsValueDefault ) );

@@ -155,11 +155,11 @@ namespace Bellero.Core.PropertyInspector
         private static GradientStopItem ToGradientStop(IStructProperty colorStop)
         {
             var color = DependencyProvider.BrushConverter.ConvertToColor(colorStop.GetValue("Color"));
-            var colorIndexEnabled = colorStop.GetValueOrDefault(AppendPropertyName("Color", "ColorIndexEnabled"), false);
+            var colorIndexEnabled = colorStop.GetValueOrDefault("Color".AppendPropertyName("ColorIndexEnabled"), false);
             // The colour index is only used when index use is enabled; otherwise -1 is passed
             // instead.
-            var colorIndex = colorStop.GetValueOrDefault(AppendPropertyName("Color", "Value"), 0);
-            var transparency = colorStop.GetValueOrDefault(AppendPropertyName("Color", "Transparency"), 0);
+            var colorIndex = colorStop.GetValueOrDefault("Color".AppendPropertyName("Value"), 0);
+            var transparency = colorStop.GetValueOrDefault("Color".AppendPropertyName("Transparency"), 0);
 
             return new GradientStopItem
             {

@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Bellero.Core.Controls;
-using Bellero.Core.DragDrop.ListReorder;
 using Bellero.Core.TabManagement;
 using Bellero.Shared.Extensions;
 using Bellero.UI.Shared.Helpers;

@@ -19,26 +19,26 @@ namespace Bellero.Core.PropertyInspector
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             // Unlike the message converter, this one needs exactly three values. It also returns
-            // Fine when the collection is missing, even though only the item is queried.
+            // None when the collection is missing, even though only the item is queried.
             if (values == null || values.Length != 3)
             {
-                return ErrorLevel.Fine;
+                return ErrorLevel.None;
             }
 
             var propertyName = values[PropertyNamePos] as string;
             if (propertyName == null)
             {
-                return ErrorLevel.Fine;
+                return ErrorLevel.None;
             }
 
             if (!(values[ErrorPos] is ValidationModelCollection))
             {
-                return ErrorLevel.Fine;
+                return ErrorLevel.None;
             }
 
             if (!(values[ItemPos] is IGridViewItem gridViewItem))
             {
-                return ErrorLevel.Fine;
+                return ErrorLevel.None;
             }
 
             return gridViewItem.GetPropertyErrorLevel(GridViewCellErrorMessageConverter.NormalizePropertyName(propertyName));

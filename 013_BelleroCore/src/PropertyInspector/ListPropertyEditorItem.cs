@@ -166,7 +166,7 @@ namespace Bellero.Core.PropertyInspector
 		/// <param name="oldContext">The old context.</param>
 		protected override void CopyPropertiesFromOverride( PropertyEditorItem sourcePropertyItem, PropertyEditorItemContext oldContext )
 		{
-			oldContext.CheckArgumentNull( nameof( oldContext ) );
+			oldContext.ThrowIfNull( nameof( oldContext ) );
 
 			base.CopyPropertiesFromOverride( sourcePropertyItem, oldContext );
 

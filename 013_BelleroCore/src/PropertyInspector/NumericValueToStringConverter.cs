@@ -37,7 +37,7 @@ namespace Bellero.Core.PropertyInspector
 			{
 				// Date and time values are formatted only when a culture is supplied, but the
 				// output uses the invariant culture, so every culture gets the same text.
-				case nameof(ExplicitDataType.DATE_AND_TIME) when formatProvider is not null:
+				case nameof(VariableTypes.DATE_AND_TIME) when formatProvider is not null:
 					return GetFormattedDateTime(value);
 			}
 
@@ -50,7 +50,7 @@ namespace Bellero.Core.PropertyInspector
 		/// </summary>
 		private static object GetFormattedDecimalOrDefault(object[] values, string dataType, object value)
 		{
-			if(dataType == nameof(ExplicitDataType.LREAL) || dataType == nameof(ExplicitDataType.REAL))
+			if(dataType == nameof(VariableTypes.LREAL) || dataType == nameof(VariableTypes.REAL))
 			{
 				if(values[2] is CultureInfo cultureInfo)
 				{

@@ -62,7 +62,7 @@ namespace Bellero.Core.PropertyInspector
 
             // An empty selection returns a result with a null item and skips all lookups.
             return propertyEditorContext.PropertyObjects.Count is 0
-                ? Task.FromResult(new PropertyEditorItemBuildResult(propertyEditorItem: null))
+                ? Task.FromResult(new PropertyEditorItemBuildResult(validationModels: null))
                 : this.BuildCoreAsync(propertyEditorContext);
         }
 
@@ -643,9 +643,9 @@ namespace Bellero.Core.PropertyInspector
                 or PrimitiveType.Decimal or PrimitiveType.Double or PrimitiveType.Float
                 or PrimitiveType.Integer or PrimitiveType.Long
                 or PrimitiveType.SByte
-                or PrimitiveType.Short
-                or PrimitiveType.UInteger or PrimitiveType.ULong
-                or PrimitiveType.UShort)
+                or PrimitiveType.Int16
+                or PrimitiveType.UInt32 or PrimitiveType.UInt64
+                or PrimitiveType.UInt16)
             {
                 return CreateNumericValuePropertyEditorItemContext(primaryObjectProperty, fullName, propertyDefinition, context, primitiveType);
             }
@@ -1013,11 +1013,11 @@ namespace Bellero.Core.PropertyInspector
                 return (true, isBindingValue, propertyEditorItemContext.Value);
             }
 
-            // Only primitive types whose enum values fall between Byte and ULong get the numeric
+            // Only primitive types whose enum values fall between Byte and UInt64 get the numeric
             // comparison below. Any other type that fails plain Equals counts as a different
             // value. This relies on the numeric members being declared next to each other in
             // PrimitiveType.
-            if ((int)propertyEditorItemContext.PrimitiveType is < (int)PrimitiveType.Byte or > (int)PrimitiveType.ULong)
+            if ((int)propertyEditorItemContext.PrimitiveType is < (int)PrimitiveType.Byte or > (int)PrimitiveType.UInt64)
             {
                 return (false, isBindingValue, GetIntermediateValue());
             }

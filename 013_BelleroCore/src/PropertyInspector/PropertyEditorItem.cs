@@ -145,7 +145,7 @@ namespace Bellero.Core.PropertyInspector
     /// Requires both that reset to default is allowed and that constants can be written, plus at
     /// least one binding type.
     /// </summary>
-    public virtual bool CanShowResetToConstant => CanShowResetToDefault && Context.WriteMode.HasFlag(WriteMode.WriteOnConstant) && SupportedBindingTypes.Count > 0;
+    public virtual bool CanShowResetToConstant => CanShowResetToDefault && Context.WriteMode.HasFlag(WriteMode.Constant) && SupportedBindingTypes.Count > 0;
 
     /// <summary>
     /// With no binding metadata, removing a binding counts as allowed.
@@ -361,7 +361,7 @@ namespace Bellero.Core.PropertyInspector
 
     public virtual bool CanResetToConstant()
     {
-      return !IsList && !IsStruct && IsValueBinding && Context.WriteMode.HasFlag(WriteMode.WriteOnBound);
+      return !IsList && !IsStruct && IsValueBinding && Context.WriteMode.HasFlag(WriteMode.Binding);
     }
 
     public virtual void ApplyApplicationLanguage()

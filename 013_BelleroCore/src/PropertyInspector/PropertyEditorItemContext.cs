@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bellero.Core.Localization;
+using Bellero.Shared.Extensions;
 
 namespace Bellero.Core.PropertyInspector
 {
@@ -200,7 +201,7 @@ namespace Bellero.Core.PropertyInspector
 
       }
 
-      var result = propertyActions.LastOrDefault(a => a.ActionType == ConditionActionType.SetAllowedValue) as SetAllowedValueAction;
+      var result = propertyActions.LastOrDefault(a => a.ActionType == ConditionActionType.SetAllowedEnumValues) as SetAllowedValueAction;
       return result != null ? result.AllowedEnums : EnumDefinition.ValueDefinitions;
     }
 

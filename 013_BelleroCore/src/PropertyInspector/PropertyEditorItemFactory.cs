@@ -121,7 +121,7 @@ namespace Bellero.Core.PropertyInspector
                 {
                     return CreateFontAttributeEditorInfo(fontAttributeEditorContext);
                 }
-                if (propertyEditorItemContext.Type.IsBrush())
+                if (BrushTypes.IsBrush(propertyEditorItemContext.Type))
                 {
                     return CreateEditorInfo(new BrushPropertyEditorItem(propertyEditorItemContext));
                 }

@@ -27,7 +27,7 @@ namespace Bellero.Core.PropertyInspector
     /// <summary>
     /// Store info is required, while the definitions may be null because no check is made.
     /// </summary>
-    public PropertyItemBuildOptions(StoreInfo storeInfo, Guid? screenId, PropertyDefinitionCollection propertyDefinitions)
+    public PropertyItemBuildOptions(StoreInfo storeInfo, Guid? screenId = null, PropertyDefinitionCollection propertyDefinitions = null)
     {
       StoreInfo = storeInfo ?? throw new ArgumentNullException(nameof(storeInfo));
       ScreenId = screenId;

@@ -81,7 +81,7 @@ public class SingleValuePropertyEditorItem : PropertyEditorItem
             // An unrecognized or unsupported binding type keeps the current type instead of
             // rejecting the text.
             BindingType bindingType = this.GetBindingType(value);
-            if (bindingType == BindingType.Undefined)
+            if (bindingType == BindingType.None)
             {
                 // Fallback.
                 bindingType = this.BindingType;
@@ -149,7 +149,7 @@ public class SingleValuePropertyEditorItem : PropertyEditorItem
             return bindingType;
         }
 
-        return BindingType.Undefined;
+        return BindingType.None;
     }
 
     protected override void CopyPropertiesFromOverride(
@@ -229,7 +229,7 @@ public class SingleValuePropertyEditorItem : PropertyEditorItem
             return System.Threading.Tasks.Task.CompletedTask;
         }
 
-        return Bellero.Core.PropertyInspector.PropertyItemCommands.SetValuesAsync(this, this.FullName, resetValues);
+        return PropertyItemCommands.SetValuesAsync(this, this.FullName, resetValues);
     }
 
     /// <summary>

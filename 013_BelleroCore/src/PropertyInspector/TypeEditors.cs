@@ -5,7 +5,6 @@ namespace Bellero.Core.PropertyInspector
     using System.Runtime.CompilerServices;
     using System.Windows;
     using System.Windows.Controls;
-    using Bellero.Core.Messaging;
     using Bellero.Core.TabManagement;
 
     using Caliburn.Micro;

@@ -271,7 +271,7 @@ namespace Bellero.Core.ScreenDesign
                     return CreateRadialGradientBrush(props);
                 case BrushType.Pattern:
                     return CreatePatternBrush(props);
-                case BrushType.Blinking:
+                case BrushType.Blink:
                     return CreateBlinkBrush(props);
                 default:
                     return null;

@@ -6,17 +6,13 @@ using System.Linq;
 using Bellero.ScriptServices;
 using Bellero.ScriptServices.Core;
 using Domain.Core.Common;
-using Domain.Core.Fonts;
 using Bellero.ScriptServices.Interfaces;
 using Bellero.Shared;
 using Domain.Core;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
-using BRASANO.Core.DrawingEngine.ShapeStyle;
-using BRASANO.Core.Fonts;
 using static Domain.Core.PropertySystem.PropertyExtensions;
 
-using Domain.Core.Common.Themes.Style;
 using Bellero.ScriptServices.Interfaces.Services;
 
 namespace Bellero.Core.ScreenDesign
@@ -77,8 +73,8 @@ namespace Bellero.Core.ScreenDesign
             var collection = ConvertToPropertyInfoCollection(propertiesData, actualTypeName);
 
             var defaultSettings = BRASANO.Core.GraphicObjects.ObjectSettings.GetSettings(actualTypeName);
-            collection.SetValue("Width", defaultSettings.DesiredWidth, PrimitiveType.Int4);
-            collection.SetValue("Height", defaultSettings.DesiredHeight, PrimitiveType.Int4);
+            collection.SetValue("Width", defaultSettings.DesiredWidth, PrimitiveType.Int32);
+            collection.SetValue("Height", defaultSettings.DesiredHeight, PrimitiveType.Int32);
             return collection;
         }
 

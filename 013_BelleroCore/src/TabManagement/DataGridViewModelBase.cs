@@ -20,8 +20,8 @@ using Domain.Core.BindingSystem;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.ValidationSystem;
-using Range = Bellero.ThemesShared.Controls.Range;
-using RangeCollection = Bellero.ThemesShared.Controls.RangeCollection;
+using Range = Domain.Core.Common.Range;
+using RangeCollection = Domain.Core.Common.RangeCollection;
 
 #endregion
 
@@ -199,7 +199,7 @@ namespace Bellero.Core.TabManagement
             else if (multiSelectErrorState == MultiSelectErrorState.None)
             {
                 var ids = await GetService().GetIdsByRangeAsync<TModel>(PageSource.GetPageRequest(),
-                    ConvertToDomainObject(selectedItems)).ConfigureAwait(true);
+                    ConvertToDomainObject(selectedItems), false).ConfigureAwait(true);
                 selectedObjects = await GetService().GetByIdsAsync<TModel>(ids).ToListAsync().ConfigureAwait(true);
             }
 
@@ -366,7 +366,7 @@ namespace Bellero.Core.TabManagement
             base.OnDeactivate(close);
         }
 
-        public static Domain.Core.Common.RangeCollection ConvertToDomainObject(Bellero.ThemesShared.Controls.RangeCollection rangeCollection)
+        public static Domain.Core.Common.RangeCollection ConvertToDomainObject(RangeCollection rangeCollection)
         {
             if (rangeCollection == null)
                 return null;
@@ -615,7 +615,7 @@ namespace Bellero.Core.TabManagement
             // subclass lists a changed property, or when a changed property drives sort or filter
             // order. Otherwise rows are updated in place.
             return selectionArg.AlwaysRefresh ||
-                   selectionArg.ChangeType == ChangeType.Adding ||
+                   selectionArg.ChangeType == ChangeType.Add ||
                    !selectionArg.IsFirstTimeExecution ||
                    PropertyChangesRequireRefresh.Any(selectionArg.PropertyNames.Contains) ||
                    IsRefreshRequiredForSortFilters(selectionArg.ChangeInfoCollection);
@@ -662,9 +662,9 @@ namespace Bellero.Core.TabManagement
             // set keeps the user's current ranges; any add or delete may move rows, so the changed
             // ids are reselected by index instead.
             return selectionArg.AlwaysRefresh.IsFalse() &&
-                   selectionArg.ChangeType == ChangeType.Modification &&
+                   selectionArg.ChangeType == ChangeType.Mixed &&
                    selectionArg.IsFirstTimeExecution &&
-                   selectionArg.ChangeInfoCollection.GetChanges(ChangeType.Adding) == null &&
+                   selectionArg.ChangeInfoCollection.GetChanges(ChangeType.Add) == null &&
                    selectionArg.ChangeInfoCollection.GetChanges(ChangeType.Delete) == null;
         }
 

@@ -5,7 +5,6 @@ namespace Bellero.Core.TabManagement
     using Bellero.UI.Shared.Common;
     using Core.Controls;
     using Domain.Core.Common;
-    using Domain.Core.Constants;
     using Domain.Core.PropertySystem;
 
     public abstract class DataGridViewModelBaseWithStateSave<TModel, TService> : DataGridViewModelBase<TModel, TService>

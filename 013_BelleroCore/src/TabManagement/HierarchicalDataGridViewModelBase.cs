@@ -57,7 +57,7 @@ namespace Bellero.Core.TabManagement
             if (!IsFocusedView || selectionArg == null)
                 return System.Threading.Tasks.Task.CompletedTask;
 
-            if (selectionArg.ChangeType == ChangeType.Created ||
+            if (selectionArg.ChangeType == ChangeType.Add ||
                 selectionArg.PropertyNames.Any(x => PropertyNamesAffectExpandRow.Contains(x)))
             {
                 // New objects, or changes to a property listed above, expand their parents so the

@@ -1,5 +1,4 @@
 using Bellero.UI.Shared.Helpers;
-using Bellero.Core.Common;
 using Bellero.Core.PropertyInspector;
 using Bellero.Shared.Helpers;
 using Domain.Core.Common;

@@ -1,4 +1,3 @@
-using Bellero.Core.Helpers;
 using Bellero.Core.ViewManagement;
 using Bellero.Shared.Helpers;
 using Domain.Core.Common;

@@ -24,7 +24,7 @@ namespace Bellero.Core.UndoRedo
         protected IList<TModel> Models { get; private set; }
         protected int Count { get; private set; }
         protected string ObjectName { get; private set; }
-        protected AddOperationOption AddOperationOption = AddOperationOption.Create;
+        protected AddOperationOption AddOperationOption = AddOperationOption.AssignNewNameIfEmpty;
 
         /// <summary>
         /// Models must not be null; they are used for the first redo only and later redos rebuild
@@ -97,7 +97,7 @@ namespace Bellero.Core.UndoRedo
             // first add uses the option set at construction.
             var task = ServiceBase.AddRangeAsync(models, new AddOperationOptions(AddOperationOption) { ProgressReporter = new ProgressReporter(OnProgressChanged) }, cancellationToken: cancellationToken);
             // Reset the option value for subsequent calls in case undo is invoked 
-            AddOperationOption = AddOperationOption.None;
+            AddOperationOption = AddOperationOption.DoNothing;
             return task;
         }
 

@@ -3,6 +3,7 @@ using Bellero.Shared.Extensions;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -17,7 +18,7 @@ namespace Bellero.Core.UndoRedo
         private readonly long _startingOrderForInsert;
 
         protected abstract Task<ChangeInfoCollection> InsertAsync(IList<TModel> models, long startingOrderForInsert,
-            AddOperationOption operationOption = AddOperationOption.None, CancellationToken cancellationToken = default);
+            AddOperationOption operationOption = AddOperationOption.DoNothing, CancellationToken cancellationToken = default);
 
         protected InsertPropertyObjectUndoCommandByBackup(IServiceBase serviceBase, IList<TModel> models,
             long startingOrderForInsert, PropertyObjectBackupData backupData, UndoableAction actionType = UndoableAction.Add) : base(serviceBase, models, backupData, actionType)
@@ -38,7 +39,7 @@ namespace Bellero.Core.UndoRedo
                 UpdateBackupIdsFromChangeInfo(changeInfoCollection);
                 // After the first insert the option is reset, so later redos insert with no
                 // option.
-                AddOperationOption = AddOperationOption.None;
+                AddOperationOption = AddOperationOption.DoNothing;
                 await PerformObjectSelectionAsync(ChangeType.Add, changeInfoCollection, cancellationToken).ConfigureAwait(true);
             }
             else

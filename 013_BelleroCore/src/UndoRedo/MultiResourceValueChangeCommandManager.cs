@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Bellero.Core.Annotations;
+using Bellero.Shared.Extensions;
 using Bellero.Core.CutCopyPaste;
 using Bellero.Core.TabManagement;
 using Caliburn.Micro;

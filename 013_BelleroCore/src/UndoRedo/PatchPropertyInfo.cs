@@ -40,7 +40,7 @@ namespace Bellero.Core.UndoRedo
                 oldValue = model.Name;
             }
 
-            return new PatchPropertyInfo(new PropertyInfo(path, oldValue), oldValue, newValue);
+            return new PatchPropertyInfo(new PropertyInfo(path, oldValue, (string)null), oldValue, newValue);
         }
 
         /// <summary>

@@ -11,5 +11,6 @@ public enum AlarmRecordType
     Change,
     Digital,
     Limit,
-    Threshold
+    Threshold,
+    Discrete
 }

@@ -141,7 +141,18 @@ public enum BindingType
     VariableType,
     ContainerDataSource,
     DirectLink,
-    ExternalViewDataSource
+    ExternalViewDataSource,
+    StaticResource,
+    StyleTrigger,
+    Evaluated,
+    PriorityBinding,
+    MultiBinding,
+    DynamicResource,
+    Project,
+    Kernel,
+    Framework,
+    Resource,
+    Filesystem
 }
 
 [Serializable]

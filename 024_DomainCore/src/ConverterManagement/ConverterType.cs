@@ -16,6 +16,7 @@ namespace Domain.Core.ConverterManagement
 		Generic,
 		Normal,
 		RangeList,
-		ThreeState
+		ThreeState,
+		Format
 	}
 }

@@ -29,5 +29,6 @@ public enum ConditionActionType
     ReadOnly,
     SetPropertyValueFromExpression,
     ShowOnlyValue,
-    ValueToSet
+    ValueToSet,
+    ControlVisibility
 }

@@ -32,6 +32,7 @@ namespace Domain.Core.ValidationSystem
         ValidationWarning,
         WARNING,
         WarningAsError,
-        Warn
+        Warn,
+        Disabled
     }
 }
