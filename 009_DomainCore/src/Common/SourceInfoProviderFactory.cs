@@ -79,33 +79,33 @@ namespace Domain.Core.Common
                 case ObjectType.Screen:
                     return this.GetScreenNavProvider(ObjectType.Screen, storeInfo, screenUniqueId);
 
-                case ObjectType.ConfigScreen:
-                    return this.GetScreenNavProvider(ObjectType.ConfigScreen, storeInfo, screenUniqueId);
+                case ObjectType.Content:
+                    return this.GetScreenNavProvider(ObjectType.Content, storeInfo, screenUniqueId);
 
-                case ObjectType.Overlay:
-                    return this.GetScreenNavProvider(ObjectType.Overlay, storeInfo, screenUniqueId);
+                case ObjectType.MasterScreen:
+                    return this.GetScreenNavProvider(ObjectType.MasterScreen, storeInfo, screenUniqueId);
 
-                case ObjectType.MenuItem:
-                    return this.GetScreenNavProvider(ObjectType.MenuItem, storeInfo, screenUniqueId);
+                case ObjectType.Folder:
+                    return this.GetScreenNavProvider(ObjectType.Folder, storeInfo, screenUniqueId);
 
-                case ObjectType.ContextMenu:
-                    return this.GetScreenNavProvider(ObjectType.ContextMenu, storeInfo, screenUniqueId);
+                case ObjectType.ScreensFolder:
+                    return this.GetScreenNavProvider(ObjectType.ScreensFolder, storeInfo, screenUniqueId);
 
-                case ObjectType.Window:
-                    return this.GetScreenNavProvider(ObjectType.Window, storeInfo, screenUniqueId);
+                case ObjectType.SystemNumericKeypad:
+                    return this.GetScreenNavProvider(ObjectType.SystemNumericKeypad, storeInfo, screenUniqueId);
 
-                case ObjectType.Popup:
-                    return this.GetScreenNavProvider(ObjectType.Popup, storeInfo, screenUniqueId);
+                case ObjectType.SystemStringKeypad:
+                    return this.GetScreenNavProvider(ObjectType.SystemStringKeypad, storeInfo, screenUniqueId);
 
-                case ObjectType.Navigation:
-                    return this.GetScreenNavProvider(ObjectType.Navigation, storeInfo, screenUniqueId);
+                case ObjectType.ContentFolder:
+                    return this.GetScreenNavProvider(ObjectType.ContentFolder, storeInfo, screenUniqueId);
 
                 // Graphic objects, script blocks and script sections are looked up per screen and
                 // throw without a screen id.
                 case ObjectType.GraphicObject:
                     return this.CreateGraphicObjectSourceInfoProvider(screenUniqueId, storeInfo);
 
-                case ObjectType.ScriptBlock:
+                case ObjectType.Block:
                     return this.CreateScriptBlockSourceInfoProvider(screenUniqueId, storeInfo);
 
                 case ObjectType.Converter:
@@ -125,19 +125,19 @@ namespace Domain.Core.Common
                 case ObjectType.Driver:
                     return this.GetDefaultProvider<Driver, IDriverService>(storeInfo);
 
-                case ObjectType.AlarmSummary:
+                case ObjectType.AllAlarm:
                     return new AllAlarmSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
                 case ObjectType.SystemErrorGroup:
                     return this.GetDefaultProvider<SystemErrorGroup, IAlarmService>(storeInfo);
 
-                case ObjectType.OpLog:
+                case ObjectType.OperationLog:
                     return new OperationLogSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
                 case ObjectType.AlarmGroup:
                     return new AlarmGroupSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
-                case ObjectType.AlarmPriority:
+                case ObjectType.Alarm:
                     return new AlarmSourceInfoProvider(this.GetService<IAlarmService>(storeInfo));
 
                 case ObjectType.Variable:
@@ -146,7 +146,7 @@ namespace Domain.Core.Common
                 case ObjectType.VariableType:
                     return new VariableTypeSourceInfoProvider(this.GetService<IVariableService>(storeInfo));
 
-                case ObjectType.ExternalVariable:
+                case ObjectType.VariableFolder:
                     return this.GetDefaultProvider<VariableFolder, IVariableService>(storeInfo);
 
                 case ObjectType.Project:
@@ -155,7 +155,7 @@ namespace Domain.Core.Common
                 case ObjectType.ScanRate:
                     return new ScanRateSourceInfoProvider(this.GetService<IScanRateService>(storeInfo));
 
-                case ObjectType.Accessories:
+                case ObjectType.Accessory:
                     return this.GetDefaultProvider<Accessory, IAccessoryService>(storeInfo);
 
                 // The only provider that also gets the condition checker and the store info
@@ -166,19 +166,19 @@ namespace Domain.Core.Common
                 case ObjectType.UserGroup:
                     return this.GetDefaultProvider<UserGroup, IUserManagementService>(storeInfo);
 
-                case ObjectType.UserName:
+                case ObjectType.User:
                     return this.GetDefaultProvider<User, IUserManagementService>(storeInfo);
 
-                case ObjectType.UserLogin:
+                case ObjectType.UserSetting:
                     return new UserSettingSourceInfoProvider(this.GetService<IUserManagementService>(storeInfo));
 
-                case ObjectType.LoggingRecordSummary:
+                case ObjectType.AllDataLogging:
                     return new AllLoggingSourceInfoProvider(this.GetService<ILoggingService>(storeInfo));
 
                 case ObjectType.LoggingGroup:
                     return this.GetDefaultProvider<LoggingGroup, ILoggingService>(storeInfo);
 
-                case ObjectType.LoggingName:
+                case ObjectType.LoggingRecord:
                     return new LoggingRecordInfoProvider(this.GetService<ILoggingService>(storeInfo));
 
                 case ObjectType.ScriptSection:
@@ -248,9 +248,9 @@ namespace Domain.Core.Common
 
         private ISourceInfoProvider GetScreenNavProvider(ObjectType objectType, StoreInfo storeInfo, Guid? screenUniqueId)
         {
-            // Screen, Overlay and ConfigScreen need a screen id. MenuItem, ContextMenu, Window,
-            // Popup and Navigation pass a null id through to the provider.
-            if (screenUniqueId == null && (objectType == ObjectType.Screen || objectType == ObjectType.Overlay || objectType == ObjectType.ConfigScreen))
+            // Screen, MasterScreen and Content need a screen id. Folder, ScreensFolder, the two
+            // keypads and ContentFolder pass a null id through to the provider.
+            if (screenUniqueId == null && (objectType == ObjectType.Screen || objectType == ObjectType.MasterScreen || objectType == ObjectType.Content))
             {
                 throw ArgumentNull(nameof(screenUniqueId));
             }
@@ -279,10 +279,10 @@ namespace Domain.Core.Common
             switch (objectType)
             {
                 case ObjectType.Target:
-                case ObjectType.UserLogin:
-                case ObjectType.OpLog:
-                case ObjectType.AlarmSummary:
-                case ObjectType.LoggingRecordSummary:
+                case ObjectType.UserSetting:
+                case ObjectType.OperationLog:
+                case ObjectType.AllAlarm:
+                case ObjectType.AllDataLogging:
                     return true;
 
                 default:

@@ -341,6 +341,7 @@ namespace Domain.Core.ValidationSystem
             // Every ErrorLevel value is seeded with zero so that levels with no findings still
             // appear in the result. The grouped counts then overwrite those seeds.
             var errorTypes = ((IEnumerable<ErrorLevel>)Enum.GetValues(typeof(ErrorLevel)))
+                .Distinct()
                 .ToDictionary(e => e, _ => 0);
 
             await dbContext.Validations
@@ -558,12 +559,13 @@ namespace Domain.Core.ValidationSystem
 
         private ValidationDbContext CreateDbContext(StoreInfo? storeInfo = null)
         {
-            // A null storeInfo, or a store type other than Project or ACO, falls back to the
-            // database directly under the project temp path without a store id folder. The paged,
-            // count and property value members all rely on this default.
+            // Read where ValidationRepository writes: a null storeInfo, or a store type other than
+            // PCO or ACO (the project's own), falls back to the database directly under the
+            // project temp path without a store id folder. The paged, count and property value
+            // members all rely on this default.
             var databasePath = storeInfo?.StoreType switch
             {
-                StoreType.Project => Path.Combine(_appEnvService.ProjectTempPath,
+                StoreType.PCO => Path.Combine(_appEnvService.ProjectTempPath,
                     storeInfo.StoreId.ToString(), ValidationDbName),
                 StoreType.ACO => Path.Combine(_appEnvService.ACOTempPath,
                     storeInfo.StoreId.ToString(), ValidationDbName),
@@ -641,7 +643,7 @@ namespace Domain.Core.ValidationSystem
             // example, a section at index 2 outside text script mode gets "SECTION_INDEX"
             // localized with 2 added after a space. Otherwise the stored full name is returned
             // unchanged.
-            if (entity is { ObjectType: ObjectType.SurveyScript, ScriptIndex: { } } || entity.ObjectType == ObjectType.Section && entity.ScriptIndex != null && !ScriptModeConfiguration.IsTextScriptMode)
+            if (entity is { ObjectType: ObjectType.SurveyScript, ScriptIndex: { } } || entity.ObjectType == ObjectType.ScriptSection && entity.ScriptIndex != null && !ScriptModeConfiguration.IsTextScriptMode)
             {
                 // ScriptIndex is known to be non-null here because both branches of the condition
                 // require it, so Value does not throw.
