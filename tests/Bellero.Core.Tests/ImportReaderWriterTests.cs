@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using System.Runtime.CompilerServices;
-using System.Threading;
-using Bellero.Core.CutCopyPaste;
 using Bellero.Core.ImportReaderWriter;
 using Domain.Core.ImportExport;
 using Xunit;
@@ -20,55 +17,34 @@ namespace Bellero.Core.Tests
         public void Dispose() => Directory.Delete(_folder, true);
 
         [Fact]
-        public async Task CsvWriterOutputIsReadBackByTheFactoryReader()
+        public async Task ExportedFilesOfAFolderAreReadBackFileByFile()
         {
-            var path = Path.Combine(_folder, "Variables.csv");
-            using (var writer = new CsvWriter { FilePath = path, Separator = ";", IncludeSeparatorKeyword = true })
+            // Written as Domain.Core's CSV exporter writes: the separator keyword, the file version row, then the
+            // header and rows with each value quoted.
+            foreach (var (file, name) in new[] { ("1.csv", "Speed"), ("2.csv", "Level") })
             {
-                await writer.WriteAsync(new[] { "Name", "DataType" });
-                await writer.WriteAsync(new[] { "Speed", "INT" });
+                using var writer = new CsvWriter { FilePath = Path.Combine(_folder, file), Separator = ";", IncludeSeparatorKeyword = true };
+                await writer.WriteAsync(new[] { "FileVersion", "2.0" });
+                await writer.WriteAsync(new[] { "\"RowType\"", "\"Name\"" });
+                await writer.WriteAsync(new[] { "\"Variable\"", "\"" + name + ";1\"" });
+            }
+            File.WriteAllText(Path.Combine(_folder, "notes.xml"), "<skipped/>");
+
+            var reader = new CsvReaderFactory().CreateReader(_folder, new CsvReaderParams());
+            var rows = new Dictionary<string, List<string>>();
+            var fileStarts = 0;
+            await foreach (var row in reader)
+            {
+                fileStarts += reader.ShouldReset() ? 1 : 0;
+                var file = Path.GetFileName(reader.CurrentPath);
+                rows.TryAdd(file, new List<string>());
+                rows[file].Add(string.Join("|", row));
             }
 
-            var rows = new List<string[]>();
-            await foreach (var row in new CsvReaderFactory().CreateReader(path, new CsvReaderParams()))
-            {
-                rows.Add(row);
-            }
-
-            // The "sep=;" line gives the reader its separator and is read as a row of its own, which
-            // the importers pass over as neither header nor data.
-            Assert.Equal("sep=", rows[0][0]);
-            Assert.Equal(new[] { new[] { "Name", "DataType" }, new[] { "Speed", "INT" } }, rows.GetRange(1, rows.Count - 1));
-        }
-
-        private sealed class NamesBackupData : NonPropertyObjectBackupData
-        {
-            public override Domain.Core.Common.ObjectType ObjectType { get; set; }
-
-            public override Dictionary<string, string> Metadata { get; set; }
-
-            public override ICollection<Guid> Ids { get; set; }
-
-            public override async IAsyncEnumerable<object> GetPropertyObjectsAsync([EnumeratorCancellation] CancellationToken cancellationToken = default)
-            {
-                await Task.Yield();
-                yield return new[] { "Pump1", "Pump2" };
-            }
-        }
-
-        [Fact]
-        public async Task CopiedObjectsAreWrittenAsJsonThatReadsBack()
-        {
-            var root = Path.Combine(_folder, "Clipboard");
-            await BackupDataCreator.PrepareBackup(new NamesBackupData(), root, new BackupOptions
-            {
-                ClearRootFolderBeforeTakingBackup = true,
-                PreferredFileNameForStringSerializedData = "ClipboardData.dat"
-            });
-
-            var pasted = Newtonsoft.Json.JsonConvert.DeserializeObject<string[][]>(File.ReadAllText(Path.Combine(root, "ClipboardData.dat")));
-
-            Assert.Equal(new[] { new[] { "Pump1", "Pump2" } }, pasted);
+            Assert.Equal(2, fileStarts);
+            Assert.Equal(new[] { "sep=|", "FileVersion|2.0", "RowType|Name", "Variable|Speed;1" }, rows["1.csv"]);
+            Assert.Equal(new[] { "sep=|", "FileVersion|2.0", "RowType|Name", "Variable|Level;1" }, rows["2.csv"]);
+            Assert.Equal(1, reader.Progress);
         }
 
         [Fact]

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Threading;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
-using Bellero.Core.ApplicationServices;
+using Bellero.Core.CutCopyPaste;
 using Bellero.Core.Duplicate;
 using Bellero.Core.Events;
 using Bellero.Core.UndoRedo;
 using Domain.Core.Common;
-using Bellero.UI.Shared.Common;
+using Domain.Core.UserManagement;
 using Prism.Events;
 using Xunit;
 
@@ -16,53 +16,44 @@ namespace Bellero.Core.Tests
 {
     public class UndoAndEventTests
     {
-        private static readonly StoreInfo Store = new StoreInfo { StoreType = StoreType.Project, StoreId = Guid.NewGuid() };
-
         /// <summary>
-        /// The shell's progress service is a window; here every call does nothing.
+        /// A user's property edit as the editor records it: the patches of the change, undone and redone through
+        /// the store's service.
         /// </summary>
-        public class SilentProxy : DispatchProxy
+        private sealed class UserPatchCommand : UpdateByPatchUndoCommand<User>
         {
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
-        }
-
-        static UndoAndEventTests()
-        {
-            // The application context the commands read their store from, registered as the
-            // program's start registers it.
-            var provider = UIServiceProvider.Instance;
-            provider.RegisterInstance<IApplicationContext>(new ApplicationContext(
-                new EventManagerImpl(new EventAggregator()), DispatchProxy.Create<IProgressService, SilentProxy>(), provider));
-        }
-
-        private sealed class RecordingCommand : UndoCommand
-        {
-            private readonly string _name;
-            private readonly List<string> _log;
-
-            public RecordingCommand(string name, List<string> log) : base(null, UndoableAction.Update, Store)
+            public UserPatchCommand(IServiceBase service, IList<PatchInfo> patches)
+                : base(service, patches, new UpdateByPatchDescriptionInfo(null, "Description"))
             {
-                _name = name;
-                _log = log;
             }
 
-            public override string CommandDescription => _name;
+            protected override IPatchFactory PatchFactory => DomainServiceProvider.Instance.GetService<IPatchFactory>();
 
-            protected override ObjectType ObjectType => default;
+            protected override ObjectType ObjectType => ObjectType.User;
 
             protected override NavigateToViewEventArgs GetViewToNavigateOverride() => null;
 
-            protected override Task<bool> UndoOverrideAsync(CancellationToken cancellationToken = default)
+            protected override void InternalCleanUp()
             {
-                _log.Add("undo " + _name);
-                return Task.FromResult(true);
+            }
+        }
+
+        /// <summary>
+        /// A delete of users: each redo backs them up before deleting them, each undo adds them back from the backup.
+        /// </summary>
+        private sealed class UserDeleteCommand : DeletePropertyObjectUndoCommandByBackup<User>
+        {
+            public UserDeleteCommand(IServiceBase service, IList<Guid> ids)
+                : base(service, new CommonBackupData<User>(service, ids) { ObjectType = ObjectType.User })
+            {
             }
 
-            protected override Task<bool> RedoOverrideAsync(CancellationToken cancellationToken = default)
+            protected override ObjectType ObjectType => ObjectType.User;
+
+            protected override NavigateToViewEventArgs GetViewToNavigateOverride() => null;
+
+            protected override void InternalCleanUp()
             {
-                _log.Add("redo " + _name);
-                return Task.FromResult(true);
             }
         }
 
@@ -80,20 +71,40 @@ namespace Bellero.Core.Tests
         }
 
         [Fact]
-        public async Task CompositeCommandRedoesAndUndoesItsStepsAndTracksTheFirstRun()
+        public async Task APatchAndABackedUpDeleteAreRedoneAndUndoneTogether()
         {
-            var log = new List<string>();
-            var composite = new Composite(new List<UndoCommand> { new RecordingCommand("a", log), new RecordingCommand("b", log) })
+            var ann = TestHost.Create<User>(ObjectType.User, "Ann", "Description", "Operator");
+            var bob = TestHost.Create<User>(ObjectType.User, "Bob", "Description", "Engineer");
+            var service = InMemoryService.Create<IServiceBase>(ann, bob);
+            var objects = ((InMemoryService)(object)service).Objects;
+            var delete = new UserDeleteCommand(service, new List<Guid> { bob.UniqueId });
+            var composite = new Composite(new List<UndoCommand>
             {
-                StoreInfo = Store
-            };
+                new UserPatchCommand(service, new List<PatchInfo> { PatchInfo.Create(ann, "Description", "Supervisor") }),
+                delete
+            });
+            TestHost.Editor.Selections.Clear();
 
-            Assert.True(composite.IsInitialExecution);
             Assert.True(await composite.RedoAsync());
-            Assert.False(composite.IsInitialExecution);
-            Assert.True(await composite.UndoAsync());
+            Assert.Equal("Supervisor", ann.GetValue("Description"));
+            Assert.Equal(new[] { ann }, objects);
+            // The patched user is selected as a change of mixed kind, on the first run.
+            var selection = TestHost.Editor.Selections[0];
+            Assert.Equal((ChangeType.Mixed, true), (selection.ChangeType, selection.IsFirstTimeExecution));
+            Assert.Equal(new[] { ann.UniqueId }, selection.ChangedIds);
 
-            Assert.Equal(new[] { "redo a", "redo b", "undo a", "undo b" }, log);
+            Assert.True(await composite.UndoAsync());
+            Assert.Equal("Operator", ann.GetValue("Description"));
+            var restored = Assert.IsType<User>(objects.Single(o => o.Name == "Bob"));
+            Assert.Equal((bob.UniqueId, "Engineer"), (restored.UniqueId, restored.Description));
+
+            Assert.True(await composite.RedoAsync());
+            Assert.Equal(new[] { "Supervisor" }, objects.Select(o => o.GetValue("Description")));
+
+            var backupFolder = delete.BackupFolderPath;
+            Assert.True(Directory.Exists(backupFolder));
+            composite.CleanUp();
+            Assert.False(Directory.Exists(backupFolder));
         }
 
         [Fact]

@@ -8,3 +8,6 @@ using System.Runtime.CompilerServices;
 [assembly: InternalsVisibleTo("Domain.Core.Tests")]
 // The stand-in for the IOManager's communication interface library (stubs/IOManager) implements the internal ICppAccessor.
 [assembly: InternalsVisibleTo("CommunicationInterface.x64")]
+// The editor framework (013) reads PathUtils, IDeviceAddressValidator and IPropertyCollection.GetDirectProperty,
+// which are internal.
+[assembly: InternalsVisibleTo("Bellero.Core")]

@@ -11,6 +11,9 @@ namespace BRASANO.Core.Contracts
         RadialGradient = 3,
         LinearGradient = 4,
         Blink = 5,
-        LinePattern = 6
+        LinePattern = 6,
+        // The editor's brush kinds: an image fill, edited with the pattern's properties, and a blinking pattern.
+        Image = 7,
+        BlinkingPattern = 8
     }
 }

@@ -152,7 +152,12 @@ public enum BindingType
     Kernel,
     Framework,
     Resource,
-    Filesystem
+    Filesystem,
+    Section,
+    Regex,
+    // A binding to a recipe ingredient: its text starts with BindingConstants.IngredientKey, a kind the expression
+    // prefixes give as IngredientOrRecipeControl.
+    Ingredient = IngredientOrRecipeControl
 }
 
 [Serializable]

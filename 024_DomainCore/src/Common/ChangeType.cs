@@ -39,6 +39,9 @@ namespace Domain.Core.Common
         Update = PropertyChange,
         Updated = PropertyChange,
         ValueChanged = PropertyChange,
-        ValueUpdated = PropertyChange
+        ValueUpdated = PropertyChange,
+        // Changes of several kinds at once, as applying a set of patches (undo/redo by patch) gives; explicit, as it
+        // follows the aliases.
+        Mixed = 7
     }
 }

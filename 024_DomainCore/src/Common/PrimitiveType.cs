@@ -72,7 +72,9 @@ namespace Domain.Core.Common
 		UserDefinedString,
 		Void,
 		Word,
-		YesNo
+		YesNo,
+		// A value kept encrypted (e.g. a password), edited as text.
+		IsEncrypted
 	}
 
 }

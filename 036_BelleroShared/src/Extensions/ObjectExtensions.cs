@@ -36,5 +36,13 @@ namespace Bellero.Shared.Extensions
         {
             return value != null;
         }
+
+        /// <summary>
+        /// The value as T, or null when it is null or of another type (the as operator written as a call).
+        /// </summary>
+        public static T As<T>(this object value) where T : class
+        {
+            return value as T;
+        }
     }
 }
