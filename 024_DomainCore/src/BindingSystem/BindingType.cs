@@ -141,7 +141,23 @@ public enum BindingType
     VariableType,
     ContainerDataSource,
     DirectLink,
-    ExternalViewDataSource
+    ExternalViewDataSource,
+    StaticResource,
+    StyleTrigger,
+    Evaluated,
+    PriorityBinding,
+    MultiBinding,
+    DynamicResource,
+    Project,
+    Kernel,
+    Framework,
+    Resource,
+    Filesystem,
+    Section,
+    Regex,
+    // A binding to a recipe ingredient: its text starts with BindingConstants.IngredientKey, a kind the expression
+    // prefixes give as IngredientOrRecipeControl.
+    Ingredient = IngredientOrRecipeControl
 }
 
 [Serializable]

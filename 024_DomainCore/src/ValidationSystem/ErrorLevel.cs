@@ -34,6 +34,7 @@ namespace Domain.Core.ValidationSystem
         ValidationWarning = Warning,
         WARNING = Warning,
         WarningAsError = WarningButErrorInDownload,
-        Warn = Warning
+        Warn = Warning,
+        Disabled = SecurityWarning + 1
     }
 }

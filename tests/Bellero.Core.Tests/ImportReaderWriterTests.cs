@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Bellero.Core.ImportReaderWriter;
+using Domain.Core.ImportExport;
+using Xunit;
+
+namespace Bellero.Core.Tests
+{
+    public class ImportReaderWriterTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "BelleroCoreTests_" + Guid.NewGuid().ToString("N"));
+
+        public ImportReaderWriterTests() => Directory.CreateDirectory(_folder);
+
+        public void Dispose() => Directory.Delete(_folder, true);
+
+        [Fact]
+        public async Task ExportedFilesOfAFolderAreReadBackFileByFile()
+        {
+            // Written as Domain.Core's CSV exporter writes: the separator keyword, the file version row, then the
+            // header and rows with each value quoted.
+            foreach (var (file, name) in new[] { ("1.csv", "Speed"), ("2.csv", "Level") })
+            {
+                using var writer = new CsvWriter { FilePath = Path.Combine(_folder, file), Separator = ";", IncludeSeparatorKeyword = true };
+                await writer.WriteAsync(new[] { "FileVersion", "2.0" });
+                await writer.WriteAsync(new[] { "\"RowType\"", "\"Name\"" });
+                await writer.WriteAsync(new[] { "\"Variable\"", "\"" + name + ";1\"" });
+            }
+            File.WriteAllText(Path.Combine(_folder, "notes.xml"), "<skipped/>");
+
+            var reader = new CsvReaderFactory().CreateReader(_folder, new CsvReaderParams());
+            var rows = new Dictionary<string, List<string>>();
+            var fileStarts = 0;
+            await foreach (var row in reader)
+            {
+                fileStarts += reader.ShouldReset() ? 1 : 0;
+                var file = Path.GetFileName(reader.CurrentPath);
+                rows.TryAdd(file, new List<string>());
+                rows[file].Add(string.Join("|", row));
+            }
+
+            Assert.Equal(2, fileStarts);
+            Assert.Equal(new[] { "sep=|", "FileVersion|2.0", "RowType|Name", "Variable|Speed;1" }, rows["1.csv"]);
+            Assert.Equal(new[] { "sep=|", "FileVersion|2.0", "RowType|Name", "Variable|Level;1" }, rows["2.csv"]);
+            Assert.Equal(1, reader.Progress);
+        }
+
+        [Fact]
+        public void FactoryRefusesAPathThatDoesNotExist()
+        {
+            Assert.Throws<ArgumentException>(() => new CsvReaderFactory().CreateReader(Path.Combine(_folder, "missing"), new CsvReaderParams()));
+        }
+
+        [Fact]
+        public async Task SqliteWriterFillsADatabaseThatIsThenCopiedEncrypted()
+        {
+            var dbPath = Path.Combine(_folder, "Users.db");
+            using (var writer = new SqliteDbWriterFactory().GetWriter(dbPath, Bellero.Shared.SecureStringHelper.ConvertToSecureString("pw")))
+            {
+                await writer.CreateTableAsync("Users", new Dictionary<string, string> { ["Name"] = "TEXT", ["Level"] = "INTEGER" });
+                await writer.WriteRangeAsync("Users", new List<IList<string>> { new[] { "Ann", "1" }, new[] { "Bob", "2" } });
+            }
+
+            var copyPath = Path.Combine(_folder, "UsersCopy.db");
+            new DbCryptoService().EncryptDb(dbPath, copyPath);
+
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + copyPath);
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "select Name from Users order by Level";
+            using var reader = command.ExecuteReader();
+            var names = new List<string>();
+            while (reader.Read())
+            {
+                names.Add(reader.GetString(0));
+            }
+
+            Assert.Equal(new[] { "Ann", "Bob" }, names);
+        }
+    }
+}
