@@ -1,0 +1,48 @@
+using System;
+using System.IO;
+using Bellero.Start;
+using Domain.Core.Common;
+using Domain.Core.SystemArchitecture;
+using IOManager;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Domain.Core.Tests
+{
+    /// <summary>
+    /// Domain.Core's container as the program's start fills it (HostServices.Register, the method App.Main calls),
+    /// once per test run: the container is a process-wide singleton, so every test class of this project joins the
+    /// "Domain" collection. The driver manager begins behind its library's signature check, which refuses the
+    /// IOManager stand-in: it is built over the stand-in directly, before any property object reads the device
+    /// address definitions through it. Files the tests write go to Folder, a folder of this test run.
+    /// </summary>
+    public sealed class DomainFixture : IDisposable
+    {
+        public DomainFixture()
+        {
+            Services = HostServices.Register();
+            Services.AddSingleton<IDriverManagerInterface, DriverManagerInterface>(
+                provider => new DriverManagerInterface((IAppEnvService)provider.GetService(typeof(IAppEnvService)), new CommunicationInterface()));
+            Folder = Path.Combine(Path.GetTempPath(), "DomainCoreTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Folder);
+        }
+
+        public IDomainServiceProvider Services { get; }
+
+        public string Folder { get; }
+
+        public T Get<T>() => Services.GetService<T>();
+
+        public void Dispose()
+        {
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    [CollectionDefinition(Name)]
+    public sealed class DomainCollection : ICollectionFixture<DomainFixture>
+    {
+        public const string Name = "Domain";
+    }
+}
