@@ -986,7 +986,7 @@ namespace Domain.Core.BindingSystem
                 (string newFullName, string oldParentName) = Rename(source.ObjectFullName, source.ObjectType, change.ObjectType, change.ObjectFullName, impactIsParent);
 
                 if (impactIsParent
-                    && binding.BindingTarget.ObjectType == ObjectType.BindingTarget)
+                    && binding.BindingTarget.ObjectType == ObjectType.Block)
                 {
                     // Name changes are recorded only for bindings whose target type is
                     // BindingTarget. An empty old name means the old name could not be determined,
@@ -1011,7 +1011,7 @@ namespace Domain.Core.BindingSystem
                 // change updates the source, records the old name and may cascade to the target.
                 if (newFullName != source.ObjectFullName)
                 {
-                    if (binding.BindingTarget.ObjectType == ObjectType.BindingTarget)
+                    if (binding.BindingTarget.ObjectType == ObjectType.Block)
                     {
                         nameChangeInfo.SetName(source.ObjectType, source.ObjectId.Value, source.ObjectFullName, newFullName);
 

@@ -138,7 +138,7 @@ namespace Domain.Core.CodeGeneration
 
         private async Task<bool> IsPropertyAvailableAsync(PropertyObject scriptBlock, string propertyName)
         {
-            return (await _propertyValueCache.GetAvailablePropertyNamesAsync(ObjectType.ScriptBlock,
+            return (await _propertyValueCache.GetAvailablePropertyNamesAsync(ObjectType.Block,
                                 scriptBlock.SubType,
                                 scriptBlock.UniqueId,
                                 _screenId).ConfigureAwait(false)).ToList().Contains(propertyName);

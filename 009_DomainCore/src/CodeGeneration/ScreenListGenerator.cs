@@ -45,7 +45,7 @@ namespace Domain.Core.CodeGeneration
         private Object GenerateOutput()
         {
             var map = GenerateScreensList(_screenDesignService
-                                         .GetRootChildren(NavigationRootFolderType.ScreenContent)
+                                         .GetRootChildren(NavigationRootFolderType.Screen)
                                          .OfType<ScreenObjectInfoBase>(), $"0.{FrameName}", 0);
 
             var output = new ScreenListOutput();

@@ -92,7 +92,7 @@ namespace Domain.Core.CodeGeneration
         {
             // Whether Delay exists depends on what the cache says is available for this block on
             // this screen, not on whether a value is set.
-            var availablePropertyNames = await _propertyValueCache.GetAvailablePropertyNamesAsync(Common.ObjectType.ScriptBlock, scriptBlock.SubType, scriptBlock.UniqueId, _screenId)
+            var availablePropertyNames = await _propertyValueCache.GetAvailablePropertyNamesAsync(Common.ObjectType.Block, scriptBlock.SubType, scriptBlock.UniqueId, _screenId)
                 .ConfigureAwait(false);
 
             return availablePropertyNames.Contains("Delay");

@@ -491,7 +491,7 @@ namespace Domain.Core.Scripting
 		{
 			return constantType switch
 			{
-				"Int" => PrimitiveType.Int,
+				"Int" => PrimitiveType.Int32,
 				"Bool" => PrimitiveType.Bool,
 				"String" => PrimitiveType.UserDefinedString,
 				"Float" => PrimitiveType.Float,

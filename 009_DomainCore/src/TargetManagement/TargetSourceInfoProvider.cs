@@ -138,10 +138,10 @@ namespace Domain.Core.TargetManagement
             // explicitly with their property types.
             var properties = new PropertyInfoCollectionWrapper(target);
 
-            properties.SetValue("TargetInfo.SDCard", target.TargetDeviceInfo.SDCard, PrimitiveType.Int);
-            properties.SetValue("TargetInfo.UsbPortCount", target.TargetDeviceInfo.UsbPortCount, PrimitiveType.Int);
-            properties.SetValue("TargetInfo.ResolutionX", target.TargetDeviceInfo.Resolution.ResolutionX, PrimitiveType.Int);
-            properties.SetValue("TargetInfo.ResolutionY", target.TargetDeviceInfo.Resolution.ResolutionY, PrimitiveType.Int);
+            properties.SetValue("TargetInfo.SDCard", target.TargetDeviceInfo.SDCard, PrimitiveType.Int32);
+            properties.SetValue("TargetInfo.UsbPortCount", target.TargetDeviceInfo.UsbPortCount, PrimitiveType.Int32);
+            properties.SetValue("TargetInfo.ResolutionX", target.TargetDeviceInfo.Resolution.ResolutionX, PrimitiveType.Int32);
+            properties.SetValue("TargetInfo.ResolutionY", target.TargetDeviceInfo.Resolution.ResolutionY, PrimitiveType.Int32);
 
             properties.SetValue("TargetInfo.SioTypes", target.TargetDeviceInfo.SioTypes, "Struct");
             properties.SetValue("TargetInfo.TargetType", target.TargetDeviceInfo.TargetType, PrimitiveType.Enum);

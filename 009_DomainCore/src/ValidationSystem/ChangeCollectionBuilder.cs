@@ -111,11 +111,11 @@ namespace Domain.Core.ValidationSystem
         private static async Task<ChangeInfoCollection> PrepareProjectSpecificScreenChangesAsync(UniqueObjectInfoBase screenInfo, IValidationContext validationContext)
         {
             var screenChanges = new ChangeInfoCollection(validationContext.StoreInfo, screenInfo.UniqueId);
-            // The screen or content object itself goes first, ahead of its entities, bindings and
-            // scripts.
+            // The screen or content object itself goes first, ahead of its graphic objects, local
+            // variables and scripts.
             await screenChanges.AddRangeAsync(ChangeType.Update, CreateNavigationObjectChangesAsync(validationContext, screenInfo.ObjectType, screenInfo.UniqueId)).ConfigureAwait(false);
-            await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.Entity, screenInfo.UniqueId)).ConfigureAwait(false);
-            await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.ControlBinding, screenInfo.UniqueId)).ConfigureAwait(false);
+            await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.GraphicObject, screenInfo.UniqueId)).ConfigureAwait(false);
+            await screenChanges.AddRangeAsync(ChangeType.Update, CreateChangeInfoAsync(validationContext, ObjectType.LocalVariable, screenInfo.UniqueId)).ConfigureAwait(false);
             // Script blocks and groups are left out in text-script mode; all other screen objects
             // are added either way.
             if (!ScriptModeConfiguration.IsTextScriptMode)

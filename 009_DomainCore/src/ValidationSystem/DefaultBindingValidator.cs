@@ -56,9 +56,9 @@ namespace Domain.Core.ValidationSystem
 				return result;
 			}
 
-			// Constant bindings are not validated at all and return null instead of an empty
+			// Expression bindings are not validated here and return null instead of an empty
 			// result, so callers must handle a null result.
-			if (bindingValue.BindingType == Domain.Core.BindingSystem.BindingType.Constant) return null;
+			if (bindingValue.BindingType == Domain.Core.BindingSystem.BindingType.Expression) return null;
 
 			if (bindingValue.BindingType == Domain.Core.BindingSystem.BindingType.AlarmGroups)
 			{

@@ -23,7 +23,7 @@ namespace Domain.Core.ValidationSystem {
             // and the next use of it throws.
             var recipeControl = await ValidationContext.ServiceFactory.GetService<IRecipeService>(ValidationContext.StoreInfo).GetByIdsAsync<RecipeControl>(null, null, cancellationToken).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
             var collection = new ChangeInfoCollection(ValidationContext.StoreInfo, default);
-            collection.AddRange(ChangeType.NEW, new[] { new ChangeInfo(ObjectType.RECIPE_CONTROL, recipeControl.UniqueId, recipeControl.Name) });
+            collection.AddRange(ChangeType.Add, new[] { new ChangeInfo(ObjectType.RecipeControl, recipeControl.UniqueId, recipeControl.Name) });
             return new[] { collection };
         }
 
@@ -33,8 +33,8 @@ namespace Domain.Core.ValidationSystem {
         public override async Task<ICollection<CountValidationInfo>> GetInfoForCountValidationAsync(CancellationToken cancellationToken = default) {
             var parentIds = await GetParentIdsForObjectTypeAsync(cancellationToken).ConfigureAwait(false);
             return new List<CountValidationInfo> {
-                new CountValidationInfo(ObjectType.RECIPE, null, parentIds),
-                new CountValidationInfo(ObjectType.RECIPE_FORMULA, null, parentIds)
+                new CountValidationInfo(ObjectType.Recipe, null, parentIds),
+                new CountValidationInfo(ObjectType.RecipeGroup, null, parentIds)
             };
         }
 

@@ -769,9 +769,9 @@ namespace Domain.Core.ValidationSystem
 
         private async Task ValidateAllByChangeSetAsync(ChangeInfoCollection changes, ValidationResults validationResults)
         {
-            // A full validation treats every object as added; no rename, update or delete sets are
-            // built here.
-            var allChanges = changes.GetChanges(ChangeType.Add) ?? Array.Empty<ChangeInfo>();
+            // A full validation treats every object as added; the builder records every object as an
+            // update, and no rename or delete sets are built here.
+            var allChanges = changes.GetChanges(ChangeType.Update) ?? Array.Empty<ChangeInfo>();
 
             await PerformValidationByChangeTypeAsync(
                 allChanges, ChangeType.Add, changes.ScreenUniqueId, validationResults).ConfigureAwait(false);

@@ -47,7 +47,7 @@ namespace Domain.Core.ValidationSystem
 			{
 				throw new ArgumentNullException(nameof(validationContext));
 			}
-			if (objectType == ObjectType.Language)
+			if (objectType == ObjectType.LanguageTable)
 			{
 				return new LanguageTableValidator(validationContext, _targetLimits);
 			}
@@ -81,7 +81,7 @@ namespace Domain.Core.ValidationSystem
 			{
 				return new DriverValidator(objectType, validationContext, _targetLimits);
 			}
-			if (objectType == ObjectType.Condition)
+			if (objectType == ObjectType.AlarmGroup)
 			{
 				return new AlarmCountValidator(objectType, validationContext, _targetLimits);
 			}
@@ -89,11 +89,11 @@ namespace Domain.Core.ValidationSystem
 			{
 				return new AlarmCountValidator(objectType, validationContext, _targetLimits);
 			}
-			if (objectType == ObjectType.FileDataDestination)
+			if (objectType == ObjectType.LoggingGroup)
 			{
 				return new LoggingCountValidator(objectType, validationContext, _targetLimits);
 			}
-			if (objectType == ObjectType.DataLoggingVariable)
+			if (objectType == ObjectType.LoggingRecord)
 			{
 				return new LoggingCountValidator(objectType, validationContext, _targetLimits);
 			}
@@ -109,21 +109,21 @@ namespace Domain.Core.ValidationSystem
 			{
 				return new UserGroupCountValidator(validationContext, _targetLimits);
 			}
-			if (objectType == ObjectType.Constant)
+			if (objectType == ObjectType.VariableFolder)
 			{
 				return new VariableCountValidator(objectType, validationContext, _targetLimits);
 			}
-			if (objectType == ObjectType.Tag)
+			if (objectType == ObjectType.Variable)
 			{
 				return new VariableCountValidator(objectType, validationContext, _targetLimits);
 			}
 			// Screen-local variables are counted per screen, so this validator takes the screen id
 			// instead of the target limits.
-			if (objectType == ObjectType.ScreenLocalVariable)
+			if (objectType == ObjectType.LocalVariable)
 			{
 				return new LocalVariableCountValidator(validationContext, screenUniqueId);
 			}
-			if (objectType == ObjectType.ScanRateGroup)
+			if (objectType == ObjectType.ScanRate)
 			{
 				return new ScanRateCountValidator(validationContext, _targetLimits);
 			}
@@ -149,11 +149,11 @@ namespace Domain.Core.ValidationSystem
 		/// </summary>
 		public ICrossDataValidator CreateCrossDataValidator(ObjectType objectType, string subType, Guid? screenUniqueId, IValidationContext validationContext)
 		{
-			if (objectType == ObjectType.Condition)
+			if (objectType == ObjectType.AlarmGroup)
 			{
 				return new AlarmDataValidator(validationContext);
 			}
-			if (objectType == ObjectType.SupplementaryAlarmText)
+			if (objectType == ObjectType.AllAlarm)
 			{
 				return new AllAlarmDataValidator(validationContext);
 			}
@@ -161,7 +161,7 @@ namespace Domain.Core.ValidationSystem
 			{
 				return new AlarmDataValidator(validationContext);
 			}
-			if (objectType == ObjectType.DataLoggingVariable)
+			if (objectType == ObjectType.LoggingRecord)
 			{
 				return new LoggingRecordValidator(validationContext);
 			}

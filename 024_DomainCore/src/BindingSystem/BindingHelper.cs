@@ -15,7 +15,7 @@ public static class BindingHelper
         return
             screenId.HasValue && screenId != ScriptBlockHelper.GlobalScriptId ||
             !objectType.IsScreenElementType() &&
-            objectType != ObjectType.Device &&
+            objectType != ObjectType.Equipment &&
             objectType != ObjectType.Target &&
             objectType != ObjectType.MasterScreen;
     }

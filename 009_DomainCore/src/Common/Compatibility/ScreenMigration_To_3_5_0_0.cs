@@ -47,7 +47,7 @@ namespace Domain.Core.Common.Compatibility
             var screenDesignRepository = _migrationDependency.ServiceDependencies.ServiceProvider.GetService<IScreenDesignRepository>();
             var propertyObjectFactory = _migrationDependency.ServiceDependencies.ServiceProvider.GetService<IPropertyObjectFactory>();
             // Only folders with normal navigation are processed.
-            var normalTypeScreenFolder =(screenDesignRepository.GetRootChildren(NavigationRootFolderType.ScreenTypeFolders)).OfType<ScreenFolderInfo>().Where(f => f.NavigationType == NavigationType.Normal);
+            var normalTypeScreenFolder =(screenDesignRepository.GetRootChildren(NavigationRootFolderType.Screen)).OfType<ScreenFolderInfo>().Where(f => f.NavigationType == NavigationType.Normal);
             foreach (var screenFolder in normalTypeScreenFolder)
             {
                 var propertyObject = await screenDesignRepository.GetPropertyObjectAsync(screenFolder.MasterScreenId, ObjectType.MasterScreen).ConfigureAwait(false);

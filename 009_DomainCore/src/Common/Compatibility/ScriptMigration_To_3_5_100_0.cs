@@ -24,7 +24,7 @@ internal class ScriptMigration_To_3_5_100_0 : IMigrationItem, IAfterLoadMigratio
         return Task.CompletedTask;
     }
 
-    public ObjectType ObjectType => ObjectType.Script;
+    public ObjectType ObjectType => ObjectType.Block;
 
     /// <summary>
     /// Does nothing unless the tool is in text-script mode. Each screen, each content item and the

@@ -182,7 +182,7 @@ namespace Domain.Core.Common.Compatibility
 
             binding.ParentIds  = _screen?.UniqueId.ToString() ?? ScriptBlockHelper.GlobalScriptId.ToString();
             binding.ScreenId   = _screen?.UniqueId ?? ScriptBlockHelper.GlobalScriptId;
-            binding.ObjectType = ObjectType.ScriptBlock;
+            binding.ObjectType = ObjectType.Block;
             binding.BindingMode = BindingMode.OneTime;
             binding.BindingType = ScriptBlockBindingHelper.ObjectTypeAndBindingTypeMapper[bindingInfo.Type];
             binding.SubType = block.SubType;

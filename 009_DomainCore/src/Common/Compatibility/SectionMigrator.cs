@@ -103,7 +103,7 @@ namespace Domain.Core.Common.Compatibility
                 Id = Guid.NewGuid(),
                 ParentIds = this.Screen?.UniqueId.ToString() ?? ScriptBlockHelper.GlobalScriptId.ToString(),
                 ScreenId = this.Screen?.UniqueId ?? ScriptBlockHelper.GlobalScriptId,
-                ObjectType = ObjectType.ScriptBlock,
+                ObjectType = ObjectType.Block,
                 BindingMode = BindingMode.PropertyValue,
                 BindingType = bindingType,
                 SubType = block.SubType,

@@ -400,7 +400,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                     Core.BindingSystem.BindingType.Target => "$Target." + bindingObjectData,
                     Core.BindingSystem.BindingType.Equipment => "$Device." + bindingObjectData,
                     Core.BindingSystem.BindingType.Recipe => bindingObjectData.Split('.').Length == 1 ? "$RecipeControl." + bindingObjectData : "$Ingredient." + bindingObjectData,
-                    Core.BindingSystem.BindingType.AlarmManagement => bindingObjectData switch
+                    Core.BindingSystem.BindingType.Alarm => bindingObjectData switch
                     {
                         "OperationLog" => "$" + bindingObjectData,
                         "Alarm" => "$AllAlarm",
