@@ -70,7 +70,7 @@ namespace Domain.Core.BindingSystem
             // is one of the requested TextIds. An empty TextIds list matches nothing.
             return
                 binding =>
-                binding.Type == BindingType.LanguageText &&
+                binding.Type == BindingType.LanguageTableText &&
                 binding.BindingSources.Any(
                     source =>
                     source.ObjectType == ObjectType.LanguageText &&
@@ -252,7 +252,7 @@ namespace Domain.Core.BindingSystem
                     return new[] { ObjectType.ControlAction, ObjectType.ApplicationArea};
                 case BindingType.ControlAction:
                     return new[] { ObjectType.ApplicationMethod, ObjectType.ScreenMethod, ObjectType.ProcedureMethod, ObjectType.PreviousScreenTransition, ObjectType.ControlMethod };
-                case BindingType.LanguageText:
+                case BindingType.LanguageTableText:
                     return new[] {ObjectType.LanguageText};
                 case BindingType.GlobalValue:
                     return new[] { ObjectType.NavigationScreenProperty, ObjectType.ApplicationParameterProperty };

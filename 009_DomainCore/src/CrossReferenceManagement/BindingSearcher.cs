@@ -26,31 +26,31 @@ namespace Domain.Core.CrossReferenceManagement
 
         private static readonly Dictionary<TargetScope, IReadOnlyCollection<ObjectType>> ScopeMappingDictionary = new Dictionary<TargetScope, IReadOnlyCollection<ObjectType>>()
         {
-            {TargetScope.WhereUsedLayouts, new List<ObjectType>{ObjectType.WidgetTemplate, ObjectType.EditorTemplate, ObjectType.Layout, ObjectType.TemplateScreen, ObjectType.Form}},
-            {TargetScope.WhereUsedContents, new List<ObjectType>{ObjectType.Content, ObjectType.EditorTemplate, ObjectType.WidgetTemplate}},
-            {TargetScope.Screen, new List<ObjectType>{ObjectType.Block}},
-            {TargetScope.GlobalVariable, new List<ObjectType>{ObjectType.PdsGlobalVariable}},
+            {TargetScope.AllScreens, new List<ObjectType>{ObjectType.GraphicObject, ObjectType.LocalVariable, ObjectType.Screen, ObjectType.MasterScreen, ObjectType.Form}},
+            {TargetScope.AllContents, new List<ObjectType>{ObjectType.Content, ObjectType.LocalVariable, ObjectType.GraphicObject}},
+            {TargetScope.AllScripts, new List<ObjectType>{ObjectType.Block}},
+            {TargetScope.Variables, new List<ObjectType>{ObjectType.Variable}},
             {TargetScope.Document, new List<ObjectType>{ObjectType.Action, ObjectType.ActionSet, ObjectType.Dictionary, ObjectType.DictionaryJson, ObjectType.DocumentContent}},
             {TargetScope.Service, new List<ObjectType>{ObjectType.REST, ObjectType.REST_Argument, ObjectType.REST_Header, ObjectType.ODataConnectionService, ObjectType.ODataMetadataService, ObjectType.SoapService, ObjectType.WsdlOperation}},
             {TargetScope.BusinessComponent, new List<ObjectType>{ObjectType.BusComp, ObjectType.Method}},
             {TargetScope.BusinessObject, new List<ObjectType>{ObjectType.BusObj}},
             {TargetScope.Pds, new List<ObjectType>{ObjectType.Pds, ObjectType.PlainPds, ObjectType.DataView}},
-            {TargetScope.Converter, new List<ObjectType>{ObjectType.Convertor}},
+            {TargetScope.Converters, new List<ObjectType>{ObjectType.Converter}},
             {TargetScope.Query, new List<ObjectType>{ObjectType.Query, ObjectType.QueryForm}},
         };
 
         private static readonly HashSet<TargetScope> ScopeWithIds = new HashSet<TargetScope>
         {
-            TargetScope.ScreenTemplates,
-            TargetScope.UsedObjectLayouts,
-            TargetScope.UsedObjectContents,
-            TargetScope.LayoutScripts,
-            TargetScope.ContentScripts,
+            TargetScope.GlobalScripts,
+            TargetScope.ScreenId,
+            TargetScope.ContentId,
+            TargetScope.ScriptScreenId,
+            TargetScope.ScriptContentId,
         };
 
         private static readonly Dictionary<TypeKey, IReadOnlyCollection<string>> IgnoreConditionCheckList = new Dictionary<TypeKey, IReadOnlyCollection<string>>()
                                                                                                                 {
-                                                                                                                    {TypeKey.Create(ObjectType.PdsGlobalVariable, null), new List<string>{"Value"}},
+                                                                                                                    {TypeKey.Create(ObjectType.Variable, null), new List<string>{"Value"}},
                                                                                                                 };
 
 
@@ -92,9 +92,9 @@ namespace Domain.Core.CrossReferenceManagement
         private async IAsyncEnumerable<IReferenceItem> SearchCoreAsync(SearchInfoBase searchInfo, [EnumeratorCancellation] CancellationToken cancellationToken)
         {
             var updatedSearchInfo = searchInfo;
-            // Only converter-type binding searches are rewritten into a language-text search;
+            // Only language-text binding searches are rewritten into a search by text ids;
             // every other search info passes through unchanged.
-            if (updatedSearchInfo is BindingSearchInfo bindingSearchInfo && bindingSearchInfo.BindingType == BindingType.Convertor)
+            if (updatedSearchInfo is BindingSearchInfo bindingSearchInfo && bindingSearchInfo.BindingType == BindingType.LanguageTableText)
             {
                 updatedSearchInfo = await GetLanguageIdsToSearch(bindingSearchInfo, cancellationToken).ConfigureAwait(false);
             }
@@ -151,9 +151,9 @@ namespace Domain.Core.CrossReferenceManagement
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                // Only the first source of a converter binding is read as a language-text unique
-                // id; converter bindings without sources would fail here on index 0.
-                if (binding.Type == BindingType.Convertor && binding.BindingSources[0].ObjectId.HasValue)
+                // Only the first source of a language-text binding is read as a language-text unique
+                // id; such bindings without sources would fail here on index 0.
+                if (binding.Type == BindingType.LanguageTableText && binding.BindingSources[0].ObjectId.HasValue)
                 {
                     languageIds.Add(binding.BindingSources[0].ObjectId.Value);
                 }
@@ -161,7 +161,7 @@ namespace Domain.Core.CrossReferenceManagement
                 bindings.Add(binding);
             }
 
-            // The language table is queried only when some converter binding carries an id;
+            // The language table is queried only when some language-text binding carries an id;
             // otherwise the empty dictionary is returned.
             if (languageIds.Any())
             {
@@ -207,18 +207,18 @@ namespace Domain.Core.CrossReferenceManagement
                 return PrimaryFilterResult.Exclude;
             }
 
-            // For expression searches, a global variable's "Source" binding is left out of the
+            // For expression searches, a variable's "Source" binding is left out of the
             // results.
             if (searchInfo is BindingSearchInfo bindingSearchInfo
                 && bindingSearchInfo.BindingType == BindingType.Expression
-                && binding.BindingTarget.ObjectType == ObjectType.PdsGlobalVariable
+                && binding.BindingTarget.ObjectType == ObjectType.Variable
                 && binding.BindingTarget.PropertyFullName == "Source")
             {
                 return PrimaryFilterResult.Exclude;
             }
 
             // Listed properties skip the visibility check entirely and are always reported; for
-            // example a global variable's "Value" binding is included even though it may not be in
+            // example a variable's "Value" binding is included even though it may not be in
             // the visible-property list.
             if (IgnoreConditionCheckList.TryGetValue(TypeKey.Create(binding.BindingTarget.ObjectType, binding.BindingTarget.SubType), out var propertyList) && propertyList.Contains(binding.BindingTarget.PropertyFullName))
             {
@@ -239,14 +239,14 @@ namespace Domain.Core.CrossReferenceManagement
         private bool IsBindingIsInSearchScope(Binding binding, SearchInfoBase searchInfo)
         {
             // A binding is in scope if any scope parameter accepts it. Id-based scopes always
-            // check the concrete screen; mapped scopes accept by object type, except widget
-            // templates, editor templates and script blocks, which must also pass the per-screen
+            // check the concrete screen; mapped scopes accept by object type, except graphic
+            // objects, local variables and script blocks, which must also pass the per-screen
             // check because they live on a screen.
             var res = searchInfo.ScopeParameters.Any(scopeItem =>
                 (ScopeWithIds.Contains(scopeItem.TargetScope) && IsBindingIsInSearchScope(binding, scopeItem))
                     || (ScopeMappingDictionary.TryGetValue(scopeItem.TargetScope, out var scopeObjectTypes)
                         && scopeObjectTypes.Contains(binding.BindingTarget.ObjectType)
-                        && (binding.BindingTarget.ObjectType != ObjectType.WidgetTemplate && binding.BindingTarget.ObjectType != ObjectType.Block && binding.BindingTarget.ObjectType != ObjectType.EditorTemplate
+                        && (binding.BindingTarget.ObjectType != ObjectType.GraphicObject && binding.BindingTarget.ObjectType != ObjectType.Block && binding.BindingTarget.ObjectType != ObjectType.LocalVariable
                         || IsBindingIsInSearchScope(binding, scopeItem))));
 
             // When the type match fails, or the target has no screen, the result stands as is.
@@ -260,18 +260,18 @@ namespace Domain.Core.CrossReferenceManagement
             if (binding.BindingTarget.ObjectType != ObjectType.Block)
             {
                 return IsContent(binding.BindingTarget.ScreenId.Value)
-                    ? searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.UsedObjectContents || x.TargetScope == TargetScope.WhereUsedContents)
-                    : searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.UsedObjectLayouts || x.TargetScope == TargetScope.WhereUsedLayouts);
+                    ? searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.ContentId || x.TargetScope == TargetScope.AllContents)
+                    : searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.ScreenId || x.TargetScope == TargetScope.AllScreens);
             }
 
-            // Script blocks split three ways: global scripts match Screen or ScreenTemplates;
-            // non-global scripts on a content match Screen or ContentScripts; on any other screen,
-            // Screen or LayoutScripts.
+            // Script blocks split three ways: global scripts match AllScripts or GlobalScripts;
+            // non-global scripts on a content match AllScripts or ScriptContentId; on any other
+            // screen, AllScripts or ScriptScreenId.
             return !ScriptBlockHelper.IsGlobalScript(binding.BindingTarget.ScreenId.Value)
                 ? IsContent(binding.BindingTarget.ScreenId.Value)
-                    ? searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.Screen || x.TargetScope == TargetScope.ContentScripts)
-                    : searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.Screen || x.TargetScope == TargetScope.LayoutScripts)
-                : searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.Screen || x.TargetScope == TargetScope.ScreenTemplates);
+                    ? searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.AllScripts || x.TargetScope == TargetScope.ScriptContentId)
+                    : searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.AllScripts || x.TargetScope == TargetScope.ScriptScreenId)
+                : searchInfo.ScopeParameters.Any(x => x.TargetScope == TargetScope.AllScripts || x.TargetScope == TargetScope.GlobalScripts);
         }
 
         private bool IsContent(Guid screenId)
@@ -301,15 +301,15 @@ namespace Domain.Core.CrossReferenceManagement
 
         private bool IsScriptBlockIsInScope(Binding binding, ScopeParameterItem scopeItem)
         {
-            // Screen accepts every script block; scopes not listed here reject it.
+            // AllScripts accepts every script block; scopes not listed here reject it.
             return scopeItem.TargetScope switch
             {
-                TargetScope.WhereUsedLayouts => IsScreenInScope(binding),
-                TargetScope.LayoutScripts => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Layout),
-                TargetScope.WhereUsedContents => IsContentInScope(binding),
-                TargetScope.ContentScripts => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Content),
-                TargetScope.Screen => true,
-                TargetScope.ScreenTemplates => binding.BindingTarget.ScreenId.HasValue && ScriptBlockHelper.IsGlobalScript(binding.BindingTarget.ScreenId.Value),
+                TargetScope.AllScreens => IsScreenInScope(binding),
+                TargetScope.ScriptScreenId => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Screen),
+                TargetScope.AllContents => IsContentInScope(binding),
+                TargetScope.ScriptContentId => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Content),
+                TargetScope.AllScripts => true,
+                TargetScope.GlobalScripts => binding.BindingTarget.ScreenId.HasValue && ScriptBlockHelper.IsGlobalScript(binding.BindingTarget.ScreenId.Value),
                 _ => false
             };
         }
@@ -318,10 +318,10 @@ namespace Domain.Core.CrossReferenceManagement
         {
             return scopeItem.TargetScope switch
             {
-                TargetScope.WhereUsedLayouts => IsScreenInScope(binding),
-                TargetScope.WhereUsedContents => IsContentInScope(binding),
-                TargetScope.UsedObjectContents => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Content),
-                TargetScope.UsedObjectLayouts => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Layout),
+                TargetScope.AllScreens => IsScreenInScope(binding),
+                TargetScope.AllContents => IsContentInScope(binding),
+                TargetScope.ContentId => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Content),
+                TargetScope.ScreenId => IsScreenInScope(scopeItem, binding, NavigationRootFolderType.Screen),
                 _ => false
             };
         }
@@ -343,7 +343,7 @@ namespace Domain.Core.CrossReferenceManagement
             // Dereferences ScreenId and the navigation object without null checks; callers reach
             // here only for bindings on a screen.
             var objectType = _screenDesignService.GetNavigationObject(binding.BindingTarget.ScreenId.Value).ObjectType;
-            return objectType == ObjectType.Layout || objectType == ObjectType.TemplateScreen;
+            return objectType == ObjectType.Screen || objectType == ObjectType.MasterScreen;
         }
 
         private bool IsContentInScope(Binding binding)
@@ -368,7 +368,7 @@ namespace Domain.Core.CrossReferenceManagement
             }
             else
             {
-                sourcePath = binding.Type == BindingType.Convertor && binding.BindingSources[0].ObjectId.HasValue && languageTexts.TryGetValue(binding.BindingSources[0].ObjectId.Value, out var languageText)
+                sourcePath = binding.Type == BindingType.LanguageTableText && binding.BindingSources[0].ObjectId.HasValue && languageTexts.TryGetValue(binding.BindingSources[0].ObjectId.Value, out var languageText)
                     ? languageText.Id.ToString(CultureInfo.InvariantCulture) + ":" + languageText.LanguageText
                     : binding.BindingText;
             }

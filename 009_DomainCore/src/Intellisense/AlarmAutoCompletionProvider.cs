@@ -31,9 +31,9 @@ namespace Domain.Core.Intellisense
             _serviceFactory = serviceFactory ?? throw new ArgumentNullException(nameof(serviceFactory));
         }
         /// <summary>
-        /// This provider works only for the State store.
+        /// This provider works only for the project store.
         /// </summary>
-        public override bool CanUseInStore(StoreType storeType) => storeType == StoreType.State;
+        public override bool CanUseInStore(StoreType storeType) => storeType == StoreType.Project;
 
         public override bool RequireScreenContext() => false;
 
@@ -41,12 +41,12 @@ namespace Domain.Core.Intellisense
         {
             switch (bindingType)
             {
-                case BindingType.OneWay:
-                case BindingType.ToComponent:
+                case BindingType.Alarm:
+                case BindingType.Expression:
                     return true;
                 default:
-                    // Besides OneWay and ToComponent, only Default bindings are supported.
-                    return bindingType == BindingType.Default;
+                    // Besides Alarm and Expression, only AlarmGroups bindings are supported.
+                    return bindingType == BindingType.AlarmGroups;
             }
         }
 

@@ -43,7 +43,7 @@ namespace Domain.Core.Intellisense
 
         public override bool CanUseInStore(StoreType storeType)
         {
-            return (storeType == StoreType.Core);
+            return (storeType == StoreType.Project);
         }
 
         public override bool RequireScreenContext()
@@ -53,7 +53,7 @@ namespace Domain.Core.Intellisense
 
         public override bool CanUseWithBindingType(BindingType bindingType)
         {
-            return bindingType == BindingType.DataLogging || bindingType == BindingType.Default;
+            return bindingType == BindingType.Logging || bindingType == BindingType.Expression;
         }
 
         protected override AutoCompletionProviderCore GetImplementer(AutoCompletionInfo autoCompletionInfo, AutoCompletionRequest autoCompletionRequest)

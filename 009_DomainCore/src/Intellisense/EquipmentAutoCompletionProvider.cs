@@ -26,17 +26,16 @@ internal class EquipmentAutoCompletionProvider : AutoCompletionProviderBase
     public override string ProviderName => "Equipment";
 
     /// <summary>
-    /// Only normal stores are served.
+    /// Only project stores are served.
     /// </summary>
-    public override bool CanUseInStore(StoreType storeType) => storeType == StoreType.Normal;
+    public override bool CanUseInStore(StoreType storeType) => storeType == StoreType.Project;
 
     public override bool RequireScreenContext() => false;
 
     public override bool CanUseWithBindingType(BindingType bindingType)
     {
-        // Unknown binding types are accepted so completion still works before the binding type is
-        // known.
-        return bindingType is BindingType.Equipment or BindingType.Unknown;
+        // Expressions, text scripts included, may name equipment too.
+        return bindingType is BindingType.Equipment or BindingType.Expression;
     }
 
     protected override AutoCompletionProviderCore GetImplementer(AutoCompletionInfo autoCompletionInfo,

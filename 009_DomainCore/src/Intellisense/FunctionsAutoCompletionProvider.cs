@@ -10,7 +10,7 @@ using System.Threading;
 namespace Domain.Core.Intellisense
 {
     /// <summary>
-    /// Suggests operators, math functions and type conversions for boolean, int and real bindings,
+    /// Suggests operators, math functions and type conversions for expression, int and real bindings,
     /// and resolves dotted paths such as "$Math.ab" through a small tree of members.
     /// </summary>
     public class FunctionsAutoCompletionProvider : IAutoCompletionProvider, IExpressionAutoCompletionProvider
@@ -218,12 +218,12 @@ namespace Domain.Core.Intellisense
         }
 
         /// <summary>
-        /// Only boolean, int and real bindings get these suggestions; string bindings are handled
+        /// Only expression, int and real bindings get these suggestions; string bindings are handled
         /// by the language provider.
         /// </summary>
         public bool CanUseWithBindingType(BindingType bindingType)
         {
-            if (bindingType == BindingType.Boolean || bindingType == BindingType.Int || bindingType == BindingType.Real)
+            if (bindingType == BindingType.Expression || bindingType == BindingType.Int || bindingType == BindingType.Real)
             {
                 return true;
             }

@@ -44,7 +44,7 @@ namespace Domain.Core.Intellisense
 
         public override bool CanUseWithBindingType(BindingType bindingType)
         {
-            return bindingType == BindingType.String;
+            return bindingType == BindingType.LanguageTableText;
         }
 
         protected override AutoCompletionProviderCore GetImplementer(AutoCompletionInfo autoCompletionInfo, AutoCompletionRequest autoCompletionRequest)

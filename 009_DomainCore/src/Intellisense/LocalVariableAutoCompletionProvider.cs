@@ -50,10 +50,10 @@ namespace Domain.Core.Intellisense
 		{
 			switch (bindingType)
 			{
-				case Core.BindingSystem.BindingType.Set:
-				case Core.BindingSystem.BindingType.Get:
-				case Core.BindingSystem.BindingType.Condition:
-				case Core.BindingSystem.BindingType.Evaluate:
+				case Core.BindingSystem.BindingType.LanguageTableLocalId:
+				case Core.BindingSystem.BindingType.LocalVariable:
+				case Core.BindingSystem.BindingType.Variable:
+				case Core.BindingSystem.BindingType.Expression:
 				case Core.BindingSystem.BindingType.IFrame:
 				case Core.BindingSystem.BindingType.Execute:
 					return true;
@@ -99,9 +99,9 @@ namespace Domain.Core.Intellisense
 
 			public override async Task<ICollection<AutoCompletionItem>> GetAutoCompletionListOverrideAsync(CancellationToken cancellationToken)
 			{
-				// Suggestions are produced only when the request allows Get-binding items;
+				// Suggestions are produced only when the request allows LocalVariable-binding items;
 				// otherwise null means this provider contributes nothing.
-				if (!AutoCompletionHelper.CanIncludeItems(AutoCompletionRequest, Core.BindingSystem.BindingType.Get))
+				if (!AutoCompletionHelper.CanIncludeItems(AutoCompletionRequest, Core.BindingSystem.BindingType.LocalVariable))
 					return null;
 				// An empty identifier offers the "$Local" keyword with no search text.
 				if (string.IsNullOrEmpty(AutoCompletionInfo.NormalizedIdentifier))

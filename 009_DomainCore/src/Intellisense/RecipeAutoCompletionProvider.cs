@@ -45,11 +45,11 @@ namespace Domain.Core.Intellisense
         #region Base Class Overrides
 
         /// <summary>
-        /// Recipe completion is offered only for the WPF store.
+        /// Recipe completion is offered only for the project store.
         /// </summary>
         public override bool CanUseInStore(StoreType storeType)
         {
-            return storeType == StoreType.WpfStore;
+            return storeType == StoreType.Project;
         }
 
         public override bool RequireScreenContext()
@@ -59,7 +59,7 @@ namespace Domain.Core.Intellisense
 
         public override bool CanUseWithBindingType(BindingType bindingType)
         {
-            return bindingType == BindingType.Panel || bindingType == BindingType.List || bindingType == BindingType.DataPanel;
+            return bindingType == BindingType.Recipe || bindingType == BindingType.Expression || bindingType == BindingType.DataPanel;
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace Domain.Core.Intellisense
 
         public override bool CanUseInStore(StoreType storeType)
         {
-            return storeType == StoreType.DesignTime;
+            return storeType == StoreType.Project;
         }
 
         public override bool RequireScreenContext()

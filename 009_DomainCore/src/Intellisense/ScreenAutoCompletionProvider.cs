@@ -53,8 +53,8 @@ namespace Domain.Core.Intellisense
         {
             switch (bindingType)
             {
-                case BindingType.Screen:
-                case BindingType.Common:
+                case BindingType.GraphicObject:
+                case BindingType.Expression:
                 case BindingType.Color:
                 case BindingType.None:
                     return true;
@@ -98,7 +98,7 @@ namespace Domain.Core.Intellisense
             {
                 // The screen keyword is offered only when the request allows items of the screen
                 // binding type.
-                if (!AutoCompletionHelper.CanIncludeItems(AutoCompletionRequest, BindingType.Screen))
+                if (!AutoCompletionHelper.CanIncludeItems(AutoCompletionRequest, BindingType.GraphicObject))
                 {
                     return null;
                 }

@@ -41,7 +41,7 @@ namespace Domain.Core.Intellisense
 
         public override bool CanUseInStore(StoreType storeType)
         {
-            return storeType == StoreType.DesignTime;
+            return storeType == StoreType.Project;
         }
 
         public override bool RequireScreenContext()
@@ -53,8 +53,8 @@ namespace Domain.Core.Intellisense
         {
             switch (bindingType)
             {
-                case BindingType.Text:
-                case BindingType.Number:
+                case BindingType.Target:
+                case BindingType.Expression:
                     return true;
             }
 

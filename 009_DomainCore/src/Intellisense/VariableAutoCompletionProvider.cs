@@ -47,12 +47,12 @@ namespace Domain.Core.Intellisense
         #region Methods
 
         /// <summary>
-        /// This provider queries the project store's tables, so it is offered only for offline
+        /// This provider queries the project store's tables, so it is offered only for project
         /// stores.
         /// </summary>
         public override bool CanUseInStore(StoreType storeType)
         {
-            return storeType == StoreType.Offline;
+            return storeType == StoreType.Project;
         }
 
         public override bool RequireScreenContext()
@@ -65,8 +65,8 @@ namespace Domain.Core.Intellisense
             switch (bindingType)
             {
                 case BindingType.Variable:
-                case BindingType.QualityCode:
-                case BindingType.ConditionalVariable:
+                case BindingType.LanguageTableId:
+                case BindingType.LocalVariable:
                 case BindingType.Expression:
                 case BindingType.LevelAlarm:
                 case BindingType.DigitalAlarm:

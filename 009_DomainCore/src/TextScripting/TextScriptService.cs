@@ -83,7 +83,7 @@ namespace Domain.Core.TextScripting
                 var validationContext = this._validationContextFactory.CreateDefault(context.StoreInfo);
                 var objectDetails = new List<TextScriptObjectDetails>();
                 await foreach ((var bindingSourceInfo, var sourceMetadata) in this._bindingFactory
-                                   .ParseTextAndGetSourceInfo(BindingType.TextScript, inputText, context.ScreenId, true, validationContext, cancellationToken).ConfigureAwait(false))
+                                   .ParseTextAndGetSourceInfo(BindingType.Expression, inputText, context.ScreenId, true, validationContext, cancellationToken).ConfigureAwait(false))
                 {
                     TextScriptObjectDetails textScriptObjectDetails = new TextScriptObjectDetails();
                     if (sourceMetadata == null)
@@ -137,7 +137,7 @@ namespace Domain.Core.TextScripting
             }
 
             await foreach ((string bindingText, BindingSourceInfo bindingSourceInfo, ObjectMetadata sourceMetadata) in this._bindingFactory
-                               .ParseTextAndGetSourceInfo(BindingType.TextScript, texts, context.ScreenId, true, validationContext, cancellationToken).ConfigureAwait(false))
+                               .ParseTextAndGetSourceInfo(BindingType.Expression, texts, context.ScreenId, true, validationContext, cancellationToken).ConfigureAwait(false))
             {
                 TextScriptObjectDetails textScriptObjectDetails = null;
                 if (bindingSourceInfo != null)
@@ -222,7 +222,7 @@ namespace Domain.Core.TextScripting
             // to that identifier.
             var hasError = !string.IsNullOrEmpty(inputText) && inputText.StartsWith("$SystemErrorGroup", StringComparison.OrdinalIgnoreCase);
 
-            var requestContext = new AutoCompletionRequest(inputText, caretPosition, new BindingTypeCollection { BindingType.Script }, BindingType.Script, true, context.StoreInfo, context.ScreenId);
+            var requestContext = new AutoCompletionRequest(inputText, caretPosition, new BindingTypeCollection { BindingType.Expression }, BindingType.Expression, true, context.StoreInfo, context.ScreenId);
 
             if (hasError)
             {
@@ -243,7 +243,7 @@ namespace Domain.Core.TextScripting
             {
                 ObjectType.Variable => await GetTextScriptVariableObjectInfoAsync(bindingSourceInfo, sourceMetadata, validationContext).ConfigureAwait(false),
                 ObjectType.LocalVariable => await GetTextScriptVariableObjectInfoAsync(bindingSourceInfo, sourceMetadata, validationContext).ConfigureAwait(false),
-                ObjectType.Graphic => await GetTextScriptGraphicObjectInfoAsync(bindingSourceInfo, sourceMetadata, validationContext).ConfigureAwait(false),
+                ObjectType.GraphicObject => await GetTextScriptGraphicObjectInfoAsync(bindingSourceInfo, sourceMetadata, validationContext).ConfigureAwait(false),
                 ObjectType.Equipment => await GetTextScriptEquipmentObjectInfoAsync(bindingSourceInfo, sourceMetadata, validationContext).ConfigureAwait(false),
                 _ => new TextScriptObjectInfo { ObjectType = bindingSourceInfo.ObjectType.ToString(), ObjectFullName = bindingSourceInfo.ObjectFullName },
             };

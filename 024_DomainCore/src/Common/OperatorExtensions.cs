@@ -6,10 +6,11 @@ namespace Domain.Core.Common
     public static class OperatorExtensions
     {
         /// <summary>
-        /// Matches the whole text against a pattern in which '*' stands for any run of characters
-        /// (also none) and '?' for exactly one character; every other character matches itself,
-        /// ignoring letter case unless isCaseSensitive. "Tank*" matches "Tank1" and "Tank", "T?nk"
-        /// matches "Tank". A null text or pattern never matches.
+        /// Matches the whole text against a pattern in which '*' (or '%', as the completion queries
+        /// write it) stands for any run of characters (also none) and '?' for exactly one
+        /// character; every other character matches itself, ignoring letter case unless
+        /// isCaseSensitive. "Tank*" and "Tank%" match "Tank1" and "Tank", "T?nk" matches "Tank". A
+        /// null text or pattern never matches.
         /// </summary>
         public static bool Like(this string text, string pattern, bool isCaseSensitive)
         {
@@ -27,7 +28,7 @@ namespace Domain.Core.Common
 
             while (t < text.Length)
             {
-                if (p < pattern.Length && pattern[p] == '*')
+                if (p < pattern.Length && (pattern[p] == '*' || pattern[p] == '%'))
                 {
                     starPattern = p++;
                     starText = t;
@@ -48,7 +49,7 @@ namespace Domain.Core.Common
                 }
             }
 
-            while (p < pattern.Length && pattern[p] == '*')
+            while (p < pattern.Length && (pattern[p] == '*' || pattern[p] == '%'))
             {
                 p++;
             }
