@@ -21,6 +21,7 @@ namespace SymbolSharing.SymbolSharingModule
     using Domain.Core.VariableManagement;
 
     using JaldeMex.SymbolSharing;
+    using JaldeMex.SymbolSharing.Utility;
 
     public class SymbolDataReader : ISymbolDataReader
     {
@@ -480,7 +481,7 @@ namespace SymbolSharing.SymbolSharingModule
 
                     default:
                         {
-                            string value = element.FullName + "-(" + ((DataTypeBase)element).Kind + ")";
+                            string value = element.FullName + "-(" + ((DataTypeBase)element).Kind.PrimaryName() + ")";
                             yield return SymbolDataReadHelper.GetErrorRawData(ErrorTypes.DataTypeInvalid, value);
                             break;
                         }
@@ -729,7 +730,7 @@ namespace SymbolSharing.SymbolSharingModule
                 }
                 else
                 {
-                    string value = dataType.Name + "-(" + dataType.DataTypeKind + ")";
+                    string value = dataType.Name + "-(" + dataType.DataTypeKind.PrimaryName() + ")";
                     return SymbolDataReadHelper.GetErrorRawData(ErrorTypes.DataTypeInvalid, value);
                 }
             }

@@ -304,9 +304,9 @@ namespace JaldeMex.SymbolSharing.DataExtension
 			{
 				XmlNode nvalue = ToNode.OwnerDocument.CreateElement("Value");
 				XmlAttribute dq = ToNode.OwnerDocument.CreateAttribute("Quality");
-				// The XML form always writes the Quality attribute, even when it is none; a null
+				// The XML form always writes the Quality attribute, even when it is NotSupported; a null
 				// value leaves the element empty.
-				dq.Value = _DataQuality.ToString() ;
+				dq.Value = _DataQuality.PrimaryName() ;
 				nvalue.Attributes.Append(dq);
 				if (_Value != null)
 					nvalue.InnerText = _Value.ToString();

@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using System.Xml;
 using JaldeMex.SymbolSharing.SDKHelpers;
+using JaldeMex.SymbolSharing.Utility;
 // The connection event types named under GenericEventInterface are the engine's own: its connections' events take them.
 using GenericEventInterface = JaldeMex.SymbolSharing;
 
@@ -433,7 +434,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
     {
       // Also depends on the window being open. It is called directly from AttachToLink after the
       // window is created.
-      _DisplayOutputForm.UILInkSourceStatus.Text = "Source Applicative Status: " + _AssociatedLink.SymbolsLinkSourceApplicativeStatus.ToString();
+      _DisplayOutputForm.UILInkSourceStatus.Text = "Source Applicative Status: " + _AssociatedLink.SymbolsLinkSourceApplicativeStatus.PrimaryName();
     }
 
     #region Symbol List Events Handler
@@ -548,7 +549,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
         _AssociatedLink.ResetDataTypeListItemModifiedFlag(TheItem);
       else
         _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
-      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Origin Modified :" + TheItem.Origin.ToString());
+      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Origin Modified :" + TheItem.Origin.PrimaryName());
     }
    
     private void SymbolsGroup_OnNameChanged(IItemCommonProperties TheItem)
@@ -641,7 +642,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
       DataTypeKind Kind = Tsbl.DataTypeKind;
       // Kind Should be Elementarys Only
       if (Kind <= DataTypeKind.ComplexDataType) {
-        this._DisplayOutputForm.AddToDisplay(TheItem.ID + " SymbolTypeKind Modified : " + Tsbl.DataTypeKind.ToString() + " - " + (TheItem as Symbol).Signature);
+        this._DisplayOutputForm.AddToDisplay(TheItem.ID + " SymbolTypeKind Modified : " + Tsbl.DataTypeKind.PrimaryName() + " - " + (TheItem as Symbol).Signature);
       }
 
     }
@@ -717,7 +718,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
       if (_AutoSignature)
         (TheItem as Symbol).Signature = TheItem.GetHashCode();
       _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
-      this._DisplayOutputForm.AddToDisplay(TheItem.ID + " AccessMode Modified : " + (TheItem as Symbol).Access.ToString() + " - " + (TheItem as Symbol).Signature);
+      this._DisplayOutputForm.AddToDisplay(TheItem.ID + " AccessMode Modified : " + (TheItem as Symbol).Access.PrimaryName() + " - " + (TheItem as Symbol).Signature);
     }
 
 
@@ -746,7 +747,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
       if (_AutoSignature)
         (TheItem as Symbol).Signature = TheItem.GetHashCode();
       _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
-      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Origin Modified : " + TheItem.Origin.ToString()  + " - " + (TheItem as Symbol).Signature);
+      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Origin Modified : " + TheItem.Origin.PrimaryName()  + " - " + (TheItem as Symbol).Signature);
     }
 
     private void TheSymbol_OnItemExtensionChanged(IItemCommonProperties TheItem)
@@ -1011,7 +1012,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void DataTypeBase_OnOriginModified(IItemCommonProperties TheItem)
     {
-      this._DisplayOutputForm.AddToDisplay(TheItem.ID + " Origin Modified : " + TheItem.Origin.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheItem.ID + " Origin Modified : " + TheItem.Origin.PrimaryName());
     }
 
     private void DataTypeBase_OnItemExtensionChanged(IItemCommonProperties TheItem)
@@ -1026,14 +1027,14 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void DataTypeBase_OnAccessModeChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " DataType AccessMode Modified : " + TheDataType.Access.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " DataType AccessMode Modified : " + TheDataType.Access.PrimaryName());
     }
 
     private void DataTypeBase_OnDataTypeReplaced(DataTypeBase CurrentDataType, DataTypeBase ByNewDataType)
     {
       // The line carries the old type's ID and the new type's Kind. Handlers stay on the old
       // object.
-      this._DisplayOutputForm.AddToDisplay(CurrentDataType.ID + " DataType Kind Modified : " + ByNewDataType.Kind.ToString());
+      this._DisplayOutputForm.AddToDisplay(CurrentDataType.ID + " DataType Kind Modified : " + ByNewDataType.Kind.PrimaryName());
     }
 
 
@@ -1112,7 +1113,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void Field_OnAccessModeModified(Field TheItem)
     {
-      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Field Access Mode Modified : " + TheItem.Access.ToString());
+      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Field Access Mode Modified : " + TheItem.Access.PrimaryName());
     }
 
     private void Field_OnAddressModified(Field TheItem)
@@ -1141,7 +1142,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void Field_OnDataTypeKindModified(Field TheItem)
     {
-      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Field DataTypeKind Modified : " + TheItem.DataTypeKind.ToString());
+      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Field DataTypeKind Modified : " + TheItem.DataTypeKind.PrimaryName());
     }
 
     private void Enumeration_OnSizeChanged(DataTypeBase TheDataType)
@@ -1155,7 +1156,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void Enumeration_OnBaseTypeChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BaseType Modified : " + (TheDataType as EnumerationDataType).BaseOfType.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BaseType Modified : " + (TheDataType as EnumerationDataType).BaseOfType.PrimaryName());
     }
     private void Enumeration_OnBitsDefinitionChanged(DataTypeBase TheDataType)
     {
@@ -1175,7 +1176,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
     }
     private void NamedBasic_OnOverridenTypeChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " OverridenType Modified : " + (TheDataType as NamedBasicDataType).OverridenType.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " OverridenType Modified : " + (TheDataType as NamedBasicDataType).OverridenType.PrimaryName());
     }
     private void NamedBasic_OnRangeDefinitionChanged(DataTypeBase TheDataType)
     {
@@ -1194,7 +1195,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void Array_OnDataTypeKindChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " DataTypeKind Modified : " + (TheDataType as ArrayDataType).DataTypeKind.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " DataTypeKind Modified : " + (TheDataType as ArrayDataType).DataTypeKind.PrimaryName());
     }
 
     private void Array_OnAttachedTypeChanged(DataTypeBase TheDataType)

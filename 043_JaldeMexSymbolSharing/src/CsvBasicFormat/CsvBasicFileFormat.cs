@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using JaldeMex.SymbolSharing.Utility;
 
 namespace JaldeMex.SymbolSharing.CsvBasicFormat
 {
@@ -587,7 +588,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                 TypeEntry = this.RecordCellStructure.FindByType(RecordCellType.TypeKing);
                 if (TypeEntry != null)
                 {
-                    InItem.Items[TypeEntry.Order] = TheType.Kind.ToString();
+                    InItem.Items[TypeEntry.Order] = TheType.Kind.PrimaryName();
                 }
 
                 TypeEntry = this.RecordCellStructure.FindByType(RecordCellType.AttachedTypeID);

@@ -185,7 +185,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
         //default : enum name based build
         protected virtual string BuildAccessModeString(AccessMode TheAccessMode)
         {
-            return TheAccessMode.ToString();
+            return TheAccessMode.PrimaryName();
         }
         //default : IEC compatible name
         protected virtual bool OnNormalizeNames(string Name, out string Normalized)
@@ -972,7 +972,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
             //ACCESSMODE 
             TheCsvFile.SetSymbolAccessMode(TheCsvLine, BuildAccessModeString(TheSymbol.Access));
             //INDIRECTION
-            TheCsvFile.SetSymbolIndirection(TheCsvLine, TheSymbol.Address.Indirect.ToString());
+            TheCsvFile.SetSymbolIndirection(TheCsvLine, TheSymbol.Address.Indirect.PrimaryName());
             //ADDRESS BASED ON PUBLICATION SUPPORT
             switch (TheSymbol.Address.LocatedType)
             {

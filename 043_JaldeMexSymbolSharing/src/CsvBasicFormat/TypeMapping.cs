@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using JaldeMex.SymbolSharing.Utility;
 
 namespace JaldeMex.SymbolSharing.CsvBasicFormat
 {
@@ -60,9 +61,9 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
             {
                 foreach (TypeMapping TheMap in this)
                 {
-                    // Looks up by the internal kind's enum name, not by OriginTypeName, e.g.
-                    // "EBOOL" rather than the user's "BOOL".
-                    if (TheMap.InternalTypeKind.ToString() == Name)
+                    // Looks up by the internal kind's first declared enum name, not by
+                    // OriginTypeName, e.g. "Bit" rather than the user's "BOOL".
+                    if (TheMap.InternalTypeKind.PrimaryName() == Name)
                     {
                         return TheMap;
                     }

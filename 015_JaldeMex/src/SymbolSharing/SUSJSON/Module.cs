@@ -5,6 +5,7 @@ using JaldeMex.Json;
 using JaldeMex.SymbolSharing;
 using JaldeMex.SymbolSharing.Logging;
 using JaldeMex.SymbolSharing.DataExtension;
+using JaldeMex.SymbolSharing.Utility;
 
 using Json = JaldeMex.Json;
 
@@ -356,7 +357,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 			JsonValue ToolNode = LinkInfoNode.OwnerDocument.CreatesValue("EngineeringTool", _AssociatedLink.EngineeringTool);
             LinkInfoNode.Add(ToolNode);
 
-            JsonValue TypeNode = LinkInfoNode.OwnerDocument.CreatesValue("ApplicativeStatus", _AssociatedLink.SymbolsLinkSourceApplicativeStatus.ToString());
+            JsonValue TypeNode = LinkInfoNode.OwnerDocument.CreatesValue("ApplicativeStatus", _AssociatedLink.SymbolsLinkSourceApplicativeStatus.PrimaryName());
             LinkInfoNode.Add(TypeNode);
         }
 
@@ -396,7 +397,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 
 				GroupNode.Add(Owner.OwnerDocument.CreatesValue("ID", TheGroup.ID));
 				GroupNode.Add(Owner.OwnerDocument.CreatesValue("Name", NamePrefix + TheGroup.Name));
-				GroupNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheGroup.Origin.ToString()));
+				GroupNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheGroup.Origin.PrimaryName()));
 				PublishMultiLanguageStringComment(GroupNode, TheGroup.Comment);
 
 				SaveDataTypeList(GroupNode, TheGroup.DataTypes, NamePrefix);
@@ -411,11 +412,11 @@ namespace JaldeMex.SymbolSharing.SUSJSON
         {
 			JsonObjectList DataTypeNode = Owner.OwnerDocument.CreatesObjectList("DataType");
 
-            DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Type", TheDataType.Kind.ToString()));
+            DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Type", TheDataType.Kind.PrimaryName()));
             DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("ID", TheDataType.ID));
             DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Name", NamePrefix + TheDataType.Name));
-			DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheDataType.Origin.ToString()));
-			DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Access", TheDataType.Access.ToString()));
+			DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheDataType.Origin.PrimaryName()));
+			DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Access", TheDataType.Access.PrimaryName()));
 			DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("Synchronous", TheDataType.Synchronous));
 			DataTypeNode.Add(Owner.OwnerDocument.CreatesValue("ExternDataSize", TheDataType.ExternDataSize));
 
@@ -547,7 +548,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 
 				GroupNode.Add(Owner.OwnerDocument.CreatesValue("ID", TheGroup.ID));
 				GroupNode.Add(Owner.OwnerDocument.CreatesValue("Name", NamePrefix + TheGroup.Name));
-				GroupNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheGroup.Origin.ToString()));
+				GroupNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheGroup.Origin.PrimaryName()));
 
 				PublishMultiLanguageStringComment(GroupNode, TheGroup.Comment);
 
@@ -565,11 +566,11 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 
 			SymbolNode.Add(Owner.OwnerDocument.CreatesValue("ID", TheSymbol.ID));
 			SymbolNode.Add(Owner.OwnerDocument.CreatesValue("Name", NamePrefix + TheSymbol.Name));
-			SymbolNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheSymbol.Origin.ToString()));
+			SymbolNode.Add(Owner.OwnerDocument.CreatesValue("Origin", TheSymbol.Origin.PrimaryName()));
 
 			try
 			{
-				SymbolNode.Add(Owner.OwnerDocument.CreatesValue("DataTypeKind", TheSymbol.DataTypeKind.ToString()));
+				SymbolNode.Add(Owner.OwnerDocument.CreatesValue("DataTypeKind", TheSymbol.DataTypeKind.PrimaryName()));
 
 				// Kinds above LastNativeType are complex types. They refer to their type by ID, so
 				// AttachedType must be set for them.
@@ -585,7 +586,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 					SymbolNode.Add(Owner.OwnerDocument.CreatesValue("UserVisibleType", TheSymbol.UserVisibleTypeName));
 				}
 
-				SymbolNode.Add(Owner.OwnerDocument.CreatesValue("Access", TheSymbol.Access.ToString()));
+				SymbolNode.Add(Owner.OwnerDocument.CreatesValue("Access", TheSymbol.Access.PrimaryName()));
 
 				PublishUnit(SymbolNode, TheSymbol.Unit);
 
@@ -700,7 +701,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 
 			JsonObjectList ValueRateNode = Owner.OwnerDocument.CreatesObjectList("ValueModificationRate");
 
-			ValueRateNode.Add(Owner.OwnerDocument.CreatesValue("RateType", Rate.RateType.ToString()));
+			ValueRateNode.Add(Owner.OwnerDocument.CreatesValue("RateType", Rate.RateType.PrimaryName()));
 			ValueRateNode.Add(Owner.OwnerDocument.CreatesValue("TimeBase", Rate.TimeBase));
 
 			Owner.Add(ValueRateNode);
@@ -714,14 +715,14 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 		{
 			JsonObjectList AddressNode = Owner.OwnerDocument.CreatesObjectList("Address");
 
-			AddressNode.Add(Owner.OwnerDocument.CreatesValue("LocatedType", TheAddress.LocatedType.ToString()));
+			AddressNode.Add(Owner.OwnerDocument.CreatesValue("LocatedType", TheAddress.LocatedType.PrimaryName()));
 
 			if (TheAddress.LocatedType == LocatingType.Full || TheAddress.LocatedType == LocatingType.NetworkOnly)
 			{
 				AddressNode.Add(Owner.OwnerDocument.CreatesValue("NetworkAddress", TheAddress.NetworkAddress));
 			}
 
-			AddressNode.Add(Owner.OwnerDocument.CreatesValue("IndirectAccessMode", TheAddress.Indirect.ToString()));
+			AddressNode.Add(Owner.OwnerDocument.CreatesValue("IndirectAccessMode", TheAddress.Indirect.PrimaryName()));
 
 			if (_OutputUnlocatedAddresses)
 			{
@@ -794,7 +795,7 @@ namespace JaldeMex.SymbolSharing.SUSJSON
 					SimpleRange TheRangeValue = aValue as SimpleRange;
 
 					RangeNode.Add(Owner.OwnerDocument.CreatesValue("Type", "Range"));
-					RangeNode.Add(Owner.OwnerDocument.CreatesValue("LimitsType", TheRangeValue.RangeType.ToString()));
+					RangeNode.Add(Owner.OwnerDocument.CreatesValue("LimitsType", TheRangeValue.RangeType.PrimaryName()));
                                                                                     
                     JsonObjectList StepNode = RangesNode.OwnerDocument.CreatesObjectList("Step");
 					StepNode.Add(Owner.OwnerDocument.CreatesValue("Value", TheRangeValue.Step));
