@@ -23,14 +23,17 @@ namespace Bellero.Core.ScreenDesign
         /// <inheritdoc/>
         public IDefaultValueProvider GetDefaultValueProvider(ObjectType objectType)
         {
-            // Target types get theme colours; all screen-like types share one provider built from
-            // script data.
+            // Target types get theme colours; all screen-like types and the graphic objects on them
+            // share one provider built from script data.
             switch (objectType)
             {
                 case ObjectType.Target:
                     // Instances are created on each call, not cached.
                     return _serviceProvider.CreateInstance<TargetDefaultValueProvider>();
                 case ObjectType.Screen:
+                case ObjectType.MasterScreen:
+                case ObjectType.Content:
+                case ObjectType.GraphicObject:
                 case ObjectType.MultiPageScreen:
                 case ObjectType.PopupScreen:
                 case ObjectType.MediaDataSyncWorkspace:
