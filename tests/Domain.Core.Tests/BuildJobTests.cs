@@ -1,0 +1,159 @@
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Security;
+using System.Threading.Tasks;
+using Bellero.Shared;
+using Domain.Core.CodeGeneration;
+using Domain.Core.Common;
+using Domain.Core.DownloadManagement;
+using Domain.Core.ProjectManagement;
+using Domain.Core.SimulationManagement;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Domain.Core.Tests
+{
+    /// <summary>
+    /// The build jobs on a project made from a template: code generation, the simulation build and the download
+    /// build. Each generates its Lua scripts and SQLite databases, then stops where the Lua compiler's signature
+    /// check refuses the unsigned compiler; the compile itself is run behind that check. The download also stands
+    /// behind its licence check, which no licence passes.
+    /// </summary>
+    [Collection(DomainCollection.Name)]
+    public class BuildJobTests
+    {
+        private static readonly byte[] Lua51Header = { 0x1B, 0x4C, 0x75, 0x61, 0x51 };
+
+        private readonly DomainFixture _fixture;
+
+        public BuildJobTests(DomainFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public async Task GenerateWritesScriptsAndDatabasesAndTheCompilerBehindItsSignatureCheckMakesLua51Chunks()
+        {
+            RequireLuaCompiler();
+            try
+            {
+                var store = await OpenNewProjectAsync("Generate");
+                var outDir = Path.Combine(_fixture.Folder, "GenerateOut");
+                var generator = _fixture.Get<ICodeGeneratorFactory>().CreateGenerator(_fixture.Services, StoreType.Project);
+
+                await Assert.ThrowsAsync<SignatureValidationFailedException>(() =>
+                    generator.GenerateAsync(GenerationType.Code, store, outDir, new ProgressReporter(_ => { })));
+
+                Assert.Empty(Directory.GetFiles(outDir, "*.luac", SearchOption.AllDirectories));
+                Assert.Contains("MaxRecord = 1000", File.ReadAllText(Path.Combine(outDir, "application", "Alarm.lua")));
+                Assert.Contains("Name = \"RecipeControl\"", File.ReadAllText(Path.Combine(outDir, "application", "RecipeControls.lua")));
+                var data = Path.Combine(outDir, "data", "SharedBT");
+                foreach (var db in new[] { "Alarm", "Recipe", "Variables", "Security", "DriverConfig" })
+                {
+                    Assert.True(File.Exists(Path.Combine(data, db + ".db")), db + ".db");
+                }
+
+                Assert.Equal(4L, AlarmStateRows(Path.Combine(data, "Alarm.db")));
+
+                var scripts = Directory.GetFiles(outDir, "*.lua", SearchOption.AllDirectories);
+                LuaCompilerService.PrepareCommandAndCompile(LuaCompilerService.Lua32BitCompilerPath, scripts, new CompilationOptions("X86", outDir));
+                foreach (var script in scripts)
+                {
+                    Assert.Equal(Lua51Header, File.ReadAllBytes(Path.ChangeExtension(script, ".luac")).Take(5).ToArray());
+                }
+            }
+            finally
+            {
+                await _fixture.Get<IProjectService>().CloseProjectAsync();
+            }
+        }
+
+        [Fact]
+        public async Task SimulateGeneratesIntoTheBuildsSimulationFolder()
+        {
+            RequireLuaCompiler();
+            try
+            {
+                var store = await OpenNewProjectAsync("Simulate");
+                var simulation = Path.Combine(_fixture.Get<IAppEnvService>().CurrentBuildFilesPath, "Simulation");
+                var service = _fixture.Get<IServiceFactory<ISimulationService>>().GetService(store);
+
+                await Assert.ThrowsAsync<SignatureValidationFailedException>(() => service.Simulate(new ProgressReporter(_ => { })));
+
+                Assert.Contains("MaxRecord = 1000", File.ReadAllText(Path.Combine(simulation, "application", "Alarm.lua")));
+                Assert.Equal(4L, AlarmStateRows(Path.Combine(simulation, "data", "SharedBT", "Alarm.db")));
+            }
+            finally
+            {
+                await _fixture.Get<IProjectService>().CloseProjectAsync();
+            }
+        }
+
+        [Fact]
+        public async Task DownloadIsRefusedWithoutALicenceAndBehindThatCheckTransferWritesBootDataAndOutput()
+        {
+            RequireLuaCompiler();
+            try
+            {
+                await OpenNewProjectAsync("Download");
+                var appEnv = _fixture.Get<IAppEnvService>();
+                var download = _fixture.Get<IDownloadService>();
+                var kernelFiles = Path.Combine(appEnv.ProjectCacheRootPath, _fixture.Get<IProjectService>().GetProjectSettings().Brand,
+                    $"{ConfigurationManager.AppSettings["AppName"]} V{ConfigurationManager.AppSettings["AppVersion"]}", "kernelfiles");
+                if (Directory.Exists(kernelFiles))
+                {
+                    Directory.Delete(kernelFiles, true);
+                }
+
+                Assert.False(await download.CanTransfer());
+
+                await Assert.ThrowsAsync<SignatureValidationFailedException>(() => download.Transfer(new ProgressReporter(_ => { })));
+
+                // The template's target is an ST-6500WAD, a Zenzai panel: its boot data takes 10324 bytes.
+                Assert.Equal(10324, new FileInfo(Path.Combine(kernelFiles, "boot_data.img")).Length);
+                var transfer = Path.Combine(appEnv.CurrentBuildFilesPath, "Transfer");
+                Assert.Contains("MaxRecord = 1000", File.ReadAllText(Path.Combine(transfer, "application", "Alarm.lua")));
+            }
+            finally
+            {
+                await _fixture.Get<IProjectService>().CloseProjectAsync();
+            }
+        }
+
+        /// <summary>
+        /// The jobs end at the Lua compiler: without it they stop before its signature check, so a missing compiler
+        /// fails the test with its cause.
+        /// </summary>
+        private static void RequireLuaCompiler()
+        {
+            Assert.True(File.Exists(LuaCompilerService.Lua32BitCompilerPath),
+                $"The Lua 5.1 compiler is missing at {LuaCompilerService.Lua32BitCompilerPath} (setting LuaCompiler32BitPath): install Debian's lua5.1 (apt-get install lua5.1), as .ci/run does.");
+        }
+
+        /// <summary>
+        /// Creates a project from the first template, saves, closes and reopens it, so it carries its brand.
+        /// </summary>
+        private async Task<StoreInfo> OpenNewProjectAsync(string name)
+        {
+            var projectService = _fixture.Get<IProjectService>();
+            var path = Path.Combine(_fixture.Folder, name + _fixture.Get<IAppEnvService>().ProjectFileExtension);
+            await projectService.CreateProjectAsync(projectService.GetProjectTemplates("en-US").First());
+            await projectService.SaveProjectAsync(path);
+            await projectService.CloseProjectAsync();
+            var result = await projectService.OpenProjectAsync(path, (ref SecureString password, ref string hint, string error) => false,
+                (from, to) => true, new ProgressReporter(_ => { }));
+            Assert.Equal(ProjectOpenState.Opened, result.Status);
+            return new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
+        }
+
+        private static long AlarmStateRows(string database)
+        {
+            using var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = database, Mode = SqliteOpenMode.ReadOnly }.ToString());
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "SELECT COUNT(*) FROM alarm_state";
+            return (long)command.ExecuteScalar();
+        }
+    }
+}
