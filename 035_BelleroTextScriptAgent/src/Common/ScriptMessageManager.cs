@@ -17,7 +17,6 @@ using Bellero.Shared.Serialization;
 using Domain.Core;
 using Domain.Core.Common;
 using Domain.Core.ProjectManagement;
-using Domain.Core.Resources.Localization;
 using Domain.Core.Scripting;
 using Domain.Core.ScreenDesign;
 using Domain.Core.TextScripting;
@@ -27,14 +26,15 @@ using Bellero.UI.Shared.Common;
 using Bellero.UI.Shared.Events;
 using Bellero.UI.Shared.Helpers;
 using Bellero.UI.Shared.Interfaces;
-using BrandIdentity.Controls.ApplicationLauncher;
 using WPFLocalizeExtension.Engine;
 using TextScriptMessage = Domain.Core.TextScripting.TextScriptMessage;
+using WebViewHandleMessages = Domain.Core.TextScripting.TextScriptMessageType;
+using EditorContentRequestMessages = Domain.Core.TextScripting.TextScriptMessageType;
 
 
 namespace Bellero.TextScriptAgent.Common
 {
-  public class ScriptMessageManager : IScriptMessageManager
+  public class ScriptMessageManager : IScriptMessageManager, ITextScriptValidator, ILegacyTextScriptCodeMigrator
   {
     /// <summary>
     /// Editor UI-state messages that go to the container view rather than being answered.
@@ -252,7 +252,7 @@ namespace Bellero.TextScriptAgent.Common
       _progressService.StartProgress(
         header ?? string.Empty,
         message ?? string.Empty,
-        isIndeterminate: true);
+        indeterminate: true);
     }
 
     /// <summary>
@@ -602,7 +602,7 @@ namespace Bellero.TextScriptAgent.Common
 
       var progressId = _progressService.StartProgress(LocalizationTextProvider.Default.GetLocalizedText(
         "Bellero.Main.Localization",
-        "MSG_VALIDATING"), isIndeterminate: true);
+        "MSG_VALIDATING"), indeterminate: true);
       try
       {
         // From here on the project is changed: undo history is dropped first, so undo cannot step
@@ -650,9 +650,10 @@ namespace Bellero.TextScriptAgent.Common
 
     private async Task RemoveErrorsAsync(StoreInfo storeInfo)
     {
+      // The scripts' errors (screens' and the global script's) are kept under their blocks and sections.
       await _validationServiceFactory
         .CreateValidationService(storeInfo)
-        .RemoveErrorsAsync(new RemoveErrorOptions { ObjectTypes = { ObjectType.Script, ObjectType.GlobalScript } })
+        .RemoveErrorsAsync(new RemoveErrorOptions { ObjectTypes = { ObjectType.Block, ObjectType.ScriptSection } })
         .ConfigureAwait(false);
     }
 
@@ -757,7 +758,7 @@ namespace Bellero.TextScriptAgent.Common
     {
       var progressId = _progressService.StartProgress(LocalizationTextProvider.Default.GetLocalizedText(
         "Bellero.Main.Localization",
-        "MSG_VALIDATING"), isIndeterminate: true);
+        "MSG_VALIDATING"), indeterminate: true);
       try
       {
         var errorInfo = new ScriptModeErrorInfo();

@@ -1,5 +1,4 @@
 using Bellero.Core;
-using Bellero.Core.Scripting;
 using Bellero.Shared.Extensions;
 using Bellero.TextScriptAgent.MessageHandlers;
 using Domain.Core.Common;
@@ -60,8 +59,8 @@ namespace Bellero.TextScriptAgent.Common
                     {
                         // Every block of a section is reported as created, then the section
                         // itself, so validation sees each block before its section.
-                        section.ForEach(x => changes.Add(ChangeType.Created, new ChangeInfo(x.Type, x.SubType, x.UniqueId, x.GetDisplayName(), screenId)));
-                        changes.Add(ChangeType.Created, new ChangeInfo(ObjectType.Section, null, section.UniqueId, string.Empty, screenId));
+                        section.ForEach(x => changes.Add(ChangeType.Add, new ChangeInfo(x.Type, x.SubType, x.UniqueId, x.GetDisplayName(), screenId)));
+                        changes.Add(ChangeType.Add, new ChangeInfo(ObjectType.ScriptSection, null, section.UniqueId, string.Empty, screenId));
                     }
 
                     // A screen with no sections gives no changes, and the service is not called
@@ -80,10 +79,14 @@ namespace Bellero.TextScriptAgent.Common
         private static void InitializeCache(IValidationContext validationContext)
         {
             // should not cover ConfigurationProperty and BusinessDataTags
+#if UNRESOLVED_API
+            // Object types that this project's ObjectType and source info providers don't have.
             validationContext.Cache.RequestToCache(ObjectType.DeviceType);
             validationContext.Cache.RequestToCache(ObjectType.PLCSystem);
+#endif
             validationContext.Cache.RequestToCache(ObjectType.AlarmGroup);
             validationContext.Cache.RequestToCache(ObjectType.Alarm);
+#if UNRESOLVED_API
             validationContext.Cache.RequestToCache(ObjectType.ProcessValue);
             validationContext.Cache.RequestToCache(ObjectType.OpcUaAlarm);
             validationContext.Cache.RequestToCache(ObjectType.OpcUaAlarmGroup);
@@ -91,6 +94,7 @@ namespace Bellero.TextScriptAgent.Common
             validationContext.Cache.RequestToCache(ObjectType.OpcDaAlarm);
             validationContext.Cache.RequestToCache(ObjectType.OpcDaAlarmGroup);
             validationContext.Cache.RequestToCache(ObjectType.OpcDaProcessValue);
+#endif
         }
 
         internal Task ValidateAllTextScriptsAsync(IList<ScriptMessageManager.ScriptInfo> scriptInfos, StoreInfo storeInfo, CancellationToken cancellationToken = default)
@@ -107,7 +111,7 @@ namespace Bellero.TextScriptAgent.Common
         {
             using (_validationContextFactory.CreateShared(storeInfo))
             {
-                return Task.WhenAll(sectionIndices.Select(s => ValidateScreenAsync(s.screenId, s.indices, storeInfo, cancellationToken)));
+                return Task.WhenAll(sectionIndices.Select(s => ValidateScreenAsync(s.screenId, s.sectionIndices, storeInfo, cancellationToken)));
             }
         }
 

@@ -17,6 +17,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using TextScriptEditorMessages = Domain.Core.TextScripting.TextScriptMessageType;
 
 namespace Bellero.TextScriptAgent.Common
 {
@@ -161,7 +162,7 @@ namespace Bellero.TextScriptAgent.Common
                 if (message.MessageType != TextScriptEditorMessages.EditorStatus.ToString() || !communicationManager.Equals(_silentView))
                     return;
 
-                var silentViewStatus = Serializer.Deserialize<TextEditorStatus>(message.Payload.ToString(), allowDefaultValues: false);
+                var silentViewStatus = Serializer.Deserialize<TextEditorStatus>(message.Payload.ToString(), applyConverter: false);
                 // The hidden view's busy state is kept apart because it has no editor to hold it,
                 // and clearing the shared flag depends on it.
                 _isSilentViewProcessing = silentViewStatus.IsBusy;
@@ -172,15 +173,15 @@ namespace Bellero.TextScriptAgent.Common
             switch (message.MessageType)
             {
                 case nameof(TextScriptEditorMessages.IsEditorFocus):
-                    var textEditorFocus = Serializer.Deserialize<TextEditorFocus>(message.Payload.ToString(), allowDefaultValues: false);
+                    var textEditorFocus = Serializer.Deserialize<TextEditorFocus>(message.Payload.ToString(), applyConverter: false);
                     textScriptEditor.HandleIsEditorFocused(textEditorFocus.IsFocus);
                     break;
                 case nameof(TextScriptEditorMessages.ActiveEditorStatus):
-                    var sectionSelectionStatus = Serializer.Deserialize<TextScriptSectionSelectionStatus>(message.Payload.ToString(), allowDefaultValues: false);
+                    var sectionSelectionStatus = Serializer.Deserialize<TextScriptSectionSelectionStatus>(message.Payload.ToString(), applyConverter: false);
                     textScriptEditor.HandleSectionSelection(sectionSelectionStatus.IsActive);
                     break;
                 case nameof(TextScriptEditorMessages.EditorStatus):
-                    var textEditorStatus = Serializer.Deserialize<TextEditorStatus>(message.Payload.ToString(), allowDefaultValues: false);
+                    var textEditorStatus = Serializer.Deserialize<TextEditorStatus>(message.Payload.ToString(), applyConverter: false);
                     textScriptEditor.HandleTextEditorStatus(textEditorStatus.IsBusy);
                     UpdateIsProcessingScript(textEditorStatus.IsBusy);
                     break;
@@ -203,13 +204,13 @@ namespace Bellero.TextScriptAgent.Common
                     textScriptEditor.SetFocusToEditor(true);
                     break;
                 case nameof(TextScriptEditorMessages.DisableMovement):
-                    var textScriptMoveUpDownEnableInfo = Serializer.Deserialize<TextScriptMoveUpDownEnableInfo>(message.Payload.ToString(), allowDefaultValues:false);
+                    var textScriptMoveUpDownEnableInfo = Serializer.Deserialize<TextScriptMoveUpDownEnableInfo>(message.Payload.ToString(), applyConverter: false);
                     if(textScriptMoveUpDownEnableInfo == null)
                         throw Exceptions.InvalidOperation($"{TextScriptEditorMessages.DisableMovement} message should have proper payload");
                     ChangeMoveUpDownStatus(textScriptMoveUpDownEnableInfo.Status, textScriptEditor);
                     break;
                 case nameof(TextScriptEditorMessages.DisableFindAndReplace):
-                    var textScriptFindReplaceEnableInfo = Serializer.Deserialize<TextScriptFindReplaceEnableInfo>(message.Payload.ToString(), allowDefaultValues: false);
+                    var textScriptFindReplaceEnableInfo = Serializer.Deserialize<TextScriptFindReplaceEnableInfo>(message.Payload.ToString(), applyConverter: false);
                     if (textScriptFindReplaceEnableInfo == null)
                         throw Exceptions.InvalidOperation($"{TextScriptEditorMessages.DisableFindAndReplace} message should have proper payload");
                     textScriptEditor.ChangeFindReplaceStatus(!textScriptFindReplaceEnableInfo.IsDisable);

@@ -34,6 +34,13 @@ namespace Bellero.TextScriptAgent.Common
         /// </summary>
         public static readonly Guid GlobalScriptId = Guid.Parse("{7D4FF423-B47E-4DDD-8090-556FB806999C}");
 
+        /// <summary>
+        /// The messages that go to every open editor at once.
+        /// </summary>
+        public const string LanguageChanged = TextScriptMessageType.LanguageChanged;
+
+        public const string ApplicationGotFocusFromEditor = TextScriptMessageType.ApplicationGotFocusFromEditor;
+
         internal static TextScriptConfigurations GetConfigurationsDetailsMessage(
             [NotNull] Context context)
         {
@@ -84,8 +91,8 @@ namespace Bellero.TextScriptAgent.Common
         }
 
         /// <summary>
-        /// Only Script and Event blocks count as tokens; a definition with no availability info, or
-        /// with no brand restriction, is open to every brand.
+        /// Only Operation and Trigger blocks (the script functions and events) count as tokens; a
+        /// definition with no availability info, or with no brand restriction, is open to every brand.
         /// </summary>
         private static bool IsSupportedToken(
             [NotNull] ScriptBlockDefinition scriptBlockDefinition,
@@ -96,8 +103,8 @@ namespace Bellero.TextScriptAgent.Common
                 throw Exceptions.ArgumentNull(nameof(scriptBlockDefinition));
             }
 
-            if (scriptBlockDefinition.Type != ScriptBlockType.Script
-                && scriptBlockDefinition.Type != ScriptBlockType.Event)
+            if (scriptBlockDefinition.Type != ScriptBlockType.Operation
+                && scriptBlockDefinition.Type != ScriptBlockType.Trigger)
             {
                 return false;
             }

@@ -28,7 +28,7 @@ namespace Bellero.TextScriptAgent.Common
             // looked up with no name.
             var messagePayload = Serializer.Deserialize<TextScriptObjectDetailsRequest>(
                                      request.Payload.ToString(),
-                                     suppressException: false)
+                                     applyConverter: false)
                                  ?? throw Exceptions.ArgumentInvalid(
                                      nameof(request),
                                      "payload is not correct for ObjectDetails request from editor");
@@ -61,7 +61,7 @@ namespace Bellero.TextScriptAgent.Common
 
             var messagePayload = Serializer.Deserialize<TextScriptObjectDetailsListRequest>(
                                      request.Payload.ToString(),
-                                     suppressException: false)
+                                     applyConverter: false)
                                  ?? throw Exceptions.ArgumentInvalid(
                                      nameof(request),
                                      "payload is not correct for ObjectDetails request from editor");

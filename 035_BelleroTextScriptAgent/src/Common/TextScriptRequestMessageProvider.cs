@@ -26,6 +26,11 @@ namespace Bellero.TextScriptAgent.Common
     /// </summary>
     internal static class TextScriptRequestMessageProvider
     {
+        // The names of the network and system variable types in the VariableTypes enum definition (Domain.Core's
+        // VariableTypes enum has no members of these names).
+        private const string NetWorkVariableType = "NetWork";
+        private const string SystemVariableType = "System";
+
         internal static async Task<TextScriptMessage> GetRequestResultAsync(
             [NotNull] TextScriptMessage request,
             [NotNull] IServiceClientFactory serviceClientFactory)
@@ -103,7 +108,7 @@ namespace Bellero.TextScriptAgent.Common
 
             var requestPayload = Serializer.Deserialize<TextScriptPreVariableCreationRequest>(
                                      request.Payload.ToString(),
-                                     suppressException: false)
+                                     applyConverter: false)
                                        ?? throw Exceptions.InvalidOperation(
                                            "payload info is not in correct format for preVariableCreationInfo request from editor");
 
@@ -127,7 +132,7 @@ namespace Bellero.TextScriptAgent.Common
             // GetResultAsync is only reached after GetRequestResultAsync has checked it.
             var requestPayload = Serializer.Deserialize<TextScriptVariableTypeRequest>(
                 request.Payload.ToString(),
-                suppressException: false);
+                applyConverter: false);
 
             if (requestPayload == null)
             {
@@ -144,7 +149,7 @@ namespace Bellero.TextScriptAgent.Common
             // Network and System are always removed here; Network is added back further down only
             // for non-local variables when a driver exists.
             variableTypes.VariableTypes.AddRange(valueDefinitions
-                .Where(v => v.Name != VariableTypes.NetWork.ToString() && v.Name != VariableTypes.System.ToString())
+                .Where(v => v.Name != NetWorkVariableType && v.Name != SystemVariableType)
                 .Select(x => x.Name), position: 0);
 
             // Local variables get only the base enum types, without Network or user-defined types.
@@ -165,7 +170,7 @@ namespace Bellero.TextScriptAgent.Common
                 // IndexOf returns -1 otherwise and Insert throws.
                 variableTypes.VariableTypes.Insert(
                     variableTypes.VariableTypes.IndexOf("TIME"),
-                    VariableTypes.NetWork.ToString());
+                    NetWorkVariableType);
             }
 
             var varService = serviceClientFactory.GetInstance<IVariableService>(request.Context.StoreInfo);
@@ -185,7 +190,7 @@ namespace Bellero.TextScriptAgent.Common
         {
             var requestPayload = Serializer.Deserialize<TextScriptIntellisenseRequest>(
                                                  request.Payload.ToString(),
-                                                 suppressException: false)
+                                                 applyConverter: false)
                                   ?? throw Exceptions.ArgumentInvalid(
                                       nameof(request),
                                       "Intellisense message payload is not correct");
@@ -212,7 +217,7 @@ namespace Bellero.TextScriptAgent.Common
 
             var requestPayload = Serializer.Deserialize<TextScriptLocalizedRequest>(
                                      textScriptRequestMessage.Payload.ToString(),
-                                     suppressException: false)
+                                     applyConverter: false)
                                  ?? throw Exceptions.InvalidOperation(
                                      "payload info is not in correct format for localization request from editor");
 

@@ -125,10 +125,11 @@ namespace Bellero.TextScriptAgent.Control
         {
             var taskCompletion = new TaskCompletionSource<TextScriptMessage<T>>();
 
-            // Waiting for initialization first guarantees BrowserControl has a dispatcher; after
-            // that the work runs on the UI thread that owns the browser.
+            // Waiting for initialization first guarantees the browser control has a dispatcher; after
+            // that the work runs on the UI thread that owns the browser. (BrowserControl itself stays
+            // null until navigation completes; until then PostMessageAsync queues the message.)
             await _initializationTask.ConfigureAwait(true);
-            await BrowserControl.Dispatcher.InvokeAsync(async () =>
+            await _browserControl.Dispatcher.InvokeAsync(async () =>
             {
                 try
                 {
