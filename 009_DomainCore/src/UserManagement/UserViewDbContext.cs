@@ -19,6 +19,17 @@ internal class UserViewDbContext : UserManagementDbContext
     #region Methods
 
     /// <summary>
+    /// This context maps users to a view, so a database it created would lack the users table the
+    /// view reads; a database read first through it (a new project's) is created through the table
+    /// context, with its tables and view.
+    /// </summary>
+    protected override void InitializeDb()
+    {
+        using var tableContext = new UserManagementDbContext(DbFullPath) { StoreInfo = StoreInfo };
+        tableContext.Database.EnsureCreated();
+    }
+
+    /// <summary>
     /// Mirrors the base user mapping but keeps GroupName and LastUpdateTime, which the view
     /// supplies, and maps users onto UserView.
     /// </summary>
