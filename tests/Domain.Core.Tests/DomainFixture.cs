@@ -33,6 +33,9 @@ namespace Domain.Core.Tests
                     (ITypeDefinitionStore)provider.GetService(typeof(ITypeDefinitionStore)),
                     new TestHostDefaultValueProviderFactory((IDefaultValueProviderFactory)provider.GetService(typeof(IDefaultValueProviderFactory))),
                     Services));
+            // The program's localization provider looks its texts up through a WPF type as well (see
+            // TestHostLocalizationProvider).
+            Services.AddSingleton<ILocalizationProvider, TestHostLocalizationProvider>();
             Folder = Path.Combine(Path.GetTempPath(), "DomainCoreTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
         }

@@ -186,6 +186,17 @@ namespace Domain.Core.AlarmManagement
         public AlarmViewDbContext(string dbFullPath) : base(dbFullPath)
         {
         }
+
+        /// <summary>
+        /// This context maps alarms to the view, so a database it created would lack the Alarm
+        /// table the view reads; a database read first through it (a new project's) is created
+        /// through the table context, with both tables.
+        /// </summary>
+        protected override void InitializeDb()
+        {
+            using var tableContext = new AlarmDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            tableContext.Database.EnsureCreated();
+        }
         
         protected override void OnModelCreatingAlarm(ModelBuilder modelBuilder)
         {

@@ -13,6 +13,17 @@ internal class LoggingViewDbContext : LoggingDbContext
 
     }
 
+    /// <summary>
+    /// This context maps records to the view, so a database it created would lack the
+    /// LoggingRecords table the view reads; a database read first through it (a new project's) is
+    /// created through the table context, with its tables.
+    /// </summary>
+    protected override void InitializeDb()
+    {
+        using var tableContext = new LoggingDbContext(DbFullPath) { StoreInfo = StoreInfo };
+        tableContext.Database.EnsureCreated();
+    }
+
     protected override void OnLoggingRecordModelCreating(ModelBuilder modelBuilder)
     {
         modelBuilder.Entity<LoggingRecordEntity>(entity =>

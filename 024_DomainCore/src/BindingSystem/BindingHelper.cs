@@ -15,7 +15,7 @@ public static class BindingHelper
         return
             screenId.HasValue && screenId != ScriptBlockHelper.GlobalScriptId ||
             !objectType.IsScreenElementType() &&
-            objectType != ObjectType.Equipment &&
+            objectType != ObjectType.Device &&
             objectType != ObjectType.Target &&
             objectType != ObjectType.MasterScreen;
     }

@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Domain.Core.BindingSystem;
+using Domain.Core.Common;
+using Domain.Core.ImportExport;
+using Domain.Core.PropertySystem;
+using Domain.Core.ScreenDesign;
+using Domain.Core.SystemArchitecture;
+using Domain.Core.VariableManagement;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Domain.Core.Tests
+{
+    /// <summary>
+    /// Variables, variable folders and variable types of a project (add, rename, delete, sizes, device addresses, CSV
+    /// export and import, the name rules), a screen's local variables and the scan rates, through the project's
+    /// services.
+    /// </summary>
+    [Collection(DomainCollection.Name)]
+    public class VariableJobTests : ProjectJobTestBase
+    {
+        public VariableJobTests(DomainFixture fixture) : base(fixture)
+        {
+        }
+
+        private IVariableService Variables => Service<IVariableService>();
+
+        private async Task<Variable> AddVariableAsync(string name, string dataType, Guid? folderId = null)
+        {
+            var variable = Create<Variable>(ObjectType.Variable, null, name);
+            variable.DataType = dataType;
+            variable.FolderId = folderId;
+            await Variables.AddAsync(variable);
+            return variable;
+        }
+
+        [Fact]
+        public async Task AVariableInAFolderIsAddedRenamedByPatchAndDeleted()
+        {
+            var folder = Create<VariableFolder>(ObjectType.VariableFolder, null, "Folder");
+            await Variables.AddAsync(folder);
+            var variable = await AddVariableAsync("Old", "INT", folder.UniqueId);
+
+            await Variables.ApplyPatchAsync(Patch<Variable>(variable.UniqueId).Replace(v => v.Name, "New"));
+            Assert.Equal("Folder.New", (await Variables.GetByIdAsync<Variable>(variable.UniqueId)).FullName);
+
+            await Variables.DeleteByIdAsync<Variable>(variable.UniqueId);
+            Assert.Null(await Variables.GetByIdAsync<Variable>(variable.UniqueId));
+        }
+
+        [Fact]
+        public async Task ADuplicateOrInvalidNameIsRefused()
+        {
+            await AddVariableAsync("Speed", "INT");
+            await Assert.ThrowsAsync<SqliteException>(() => AddVariableAsync("Speed", "INT"));
+
+            var other = await AddVariableAsync("Level", "INT");
+            await Assert.ThrowsAsync<InvalidNameException>(() => Variables.ApplyPatchAsync(Patch<Variable>(other.UniqueId).Replace(v => v.Name, "Speed")));
+
+            var bad = await AddVariableAsync("1 bad.name", "INT");
+            Assert.Contains("ERROR_INVALIDCHARACTERS@Name", await ErrorsAsync(bad.UniqueId));
+        }
+
+        [Fact]
+        public async Task TheSizeOfAStringCountsItsLengthAndHeader()
+        {
+            var text = Create<Variable>(ObjectType.Variable, null, "Text");
+            text.DataType = "STRING";
+            text.Size = 20;
+            await Variables.AddAsync(text);
+
+            Assert.Equal(22, await Variables.CalculateVariableSizeAsync(new[] { text.UniqueId }));
+        }
+
+        [Fact]
+        public async Task ADeviceAddressIsRebuiltWhenItsEquipmentChanges()
+        {
+            var drivers = Service<IDriverService>();
+            var driver = Create<Driver>(ObjectType.Driver, "ModbusTCPDriver", "Drv");
+            await drivers.AddAsync(driver);
+            var equipment = Create<Equipment>(ObjectType.Equipment, "ModbusTCPEquipment", "Eq");
+            equipment.ParentId = driver.UniqueId;
+            await drivers.AddAsync(equipment);
+
+            var variable = Create<Variable>(ObjectType.Variable, null, "Holding");
+            variable.DataType = "INT";
+            variable.Source = new BindingValue(BindingType.Equipment, "$Device.Drv.Eq", BindingMode.Write, null, null, "");
+            variable.DeviceAddress = "hr0100";
+            await Variables.AddAsync(variable);
+
+            await Variables.UpdateDeviceAddressOnEquipmentPropertyChangeAsync(await drivers.GetByIdAsync<Equipment>(equipment.UniqueId));
+
+            Assert.Equal("HR100", (await Variables.GetByIdAsync<Variable>(variable.UniqueId)).DeviceAddress);
+            Assert.Empty(await ErrorsAsync(variable.UniqueId));
+        }
+
+        [Fact]
+        public async Task VariablesExportedToCsvAreImportedBackAndAnInvalidNameIsDropped()
+        {
+            await AddVariableAsync("Speed", "INT");
+            await AddVariableAsync("Level", "REAL");
+            var csv = NewFile("variables.csv");
+            Assert.False((await Variables.Export(new ExportParams(csv) { Separator = "," }, Reporter())).HasError);
+            var ids = await Variables.GetByFilterAsync<Variable>().Select(v => v.UniqueId).ToListAsync();
+            await Variables.DeleteByIdsAsync<Variable>(ids);
+            var speedRow = File.ReadAllLines(csv).Single(l => l.StartsWith("Variable,\"Speed\""));
+            File.AppendAllLines(csv, new[] { speedRow.Replace("\"Speed\"", "\"1 bad.name\"") });
+
+            var result = await Variables.Import(new ImportParams(csv, ImportFileType.Csv, Store, Reporter()) { Separator = "," });
+
+            Assert.Equal(new[] { "Level", "Speed" }, await Variables.GetByFilterAsync<Variable>().Select(v => v.FullName).OrderBy(n => n).ToListAsync());
+            Assert.True(result.Imported && result.HasWarnings);
+        }
+
+        [Fact]
+        public async Task AVariableOfAStructureTypeHasTheTypesMembers()
+        {
+            var type = Create<VariableType>(ObjectType.VariableType, null, "Motor");
+            await Variables.AddAsync(type);
+            foreach (var (name, elementType) in new[] { ("Rpm", "INT"), ("Running", "BOOL") })
+            {
+                var member = Create<VariableType>(ObjectType.VariableType, null, name);
+                member.ParentId = type.UniqueId;
+                member.ElementTypeName = elementType;
+                await Variables.AddAsync(member);
+            }
+
+            var pump = await AddVariableAsync("Pump", type.FullName);
+            var withChildren = await Variables.GetByFilterAsync<Variable>(v => v.UniqueId == pump.UniqueId, new GetOptions { IncludeChildren = true }).SingleAsync();
+
+            Assert.Equal(new[] { "Pump.Rpm", "Pump.Running" }, withChildren.Children.Select(c => c.FullName).OrderBy(n => n));
+        }
+
+        [Fact]
+        public async Task ScreenLocalVariablesAreBackedUpAndRestoredWithTheirIdsOrNewOnes()
+        {
+            var screen = (await Fixture.Get<IScreenDesignService>().AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 1)))
+                .Single(o => o.ObjectType == ObjectType.Screen);
+            var locals = Fixture.Get<IServiceFactory>().GetService<ILocalVariableService>(Store, screen.UniqueId);
+            var counter = Create<LocalVariable>(ObjectType.LocalVariable, null, "Counter");
+            counter.DataType = "DINT";
+            var texts = Create<LocalVariable>(ObjectType.LocalVariable, null, "Texts");
+            texts.DataType = "STRING";
+            texts.IsArray = true;
+            texts.Dimension = "0..2";
+            await locals.AddRangeAsync(new[] { counter, texts });
+            var backup = NewFile("locals.db");
+            await locals.BackupAsync(backup);
+            async Task<Dictionary<string, Guid>> ReadAllAsync() =>
+                await locals.GetByFilterAsync<LocalVariable>().ToDictionaryAsync(v => v.FullName, v => v.UniqueId);
+            var before = await ReadAllAsync();
+            Assert.Equal(new[] { "Counter", "Texts", "Texts[0]", "Texts[1]", "Texts[2]" }, before.Keys.OrderBy(n => n));
+
+            await locals.DeleteByIdsAsync<LocalVariable>(new[] { counter.UniqueId, texts.UniqueId });
+            await locals.RestoreAsync(backup);
+            Assert.Equal(before.OrderBy(p => p.Key), (await ReadAllAsync()).OrderBy(p => p.Key));
+
+            await locals.DeleteByIdsAsync<LocalVariable>(new[] { counter.UniqueId, texts.UniqueId });
+            await locals.RestoreAsync(backup, new LocalVariableRestoreOptions { AssignNewIds = true });
+            var renewed = await ReadAllAsync();
+            Assert.Equal(before.Keys.OrderBy(n => n), renewed.Keys.OrderBy(n => n));
+            Assert.Empty(renewed.Values.Intersect(before.Values));
+        }
+
+        [Fact]
+        public async Task AScanRateIsAddedPatchedBoundAndItsDeletionLeavesTheBindingUndefined()
+        {
+            var scanRates = Service<IScanRateService>();
+            var rate = Create<ScanRate>(ObjectType.ScanRate, null, "Slow");
+            rate.Interval = 1000;
+            await scanRates.AddAsync(rate);
+            await scanRates.ApplyPatchAsync(Patch<ScanRate>(rate.UniqueId).Replace(r => r.Interval, 2000));
+            Assert.Equal(2000, (await scanRates.GetByIdAsync<ScanRate>(rate.UniqueId)).Interval);
+
+            var variable = Create<Variable>(ObjectType.Variable, null, "Polled");
+            variable.DataType = "INT";
+            variable.ScanRate = new BindingValue(BindingType.ScanRate, "Slow");
+            await Variables.AddAsync(variable);
+            await scanRates.DeleteByIdAsync<ScanRate>(rate.UniqueId);
+
+            var binding = (BindingValue)(await Variables.GetByIdAsync<Variable>(variable.UniqueId)).ScanRate;
+            Assert.True(binding.IsUndefined);
+        }
+    }
+}
