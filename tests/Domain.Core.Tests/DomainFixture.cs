@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Bellero.Start;
 using Domain.Core.Common;
+using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
 using IOManager;
 using Xunit;
@@ -15,7 +16,10 @@ namespace Domain.Core.Tests
     /// once per test run: the container is a process-wide singleton, so every test class of this project joins the
     /// "Domain" collection. The driver manager begins behind its library's signature check, which refuses the
     /// IOManager stand-in: it is built over the stand-in directly, before any property object reads the device
-    /// address definitions through it. Files the tests write go to Folder, a folder of this test run.
+    /// address definitions through it. Screens, contents and the graphic objects on them read their default values
+    /// through a WPF type (BRASANO.Core's object settings) that the test host can't load: the property definition store
+    /// is built with TestHostDefaultValueProviderFactory, which hands the target to the program's factory and gives
+    /// those types their property definitions' defaults. Files the tests write go to Folder, a folder of this test run.
     /// </summary>
     public sealed class DomainFixture : IDisposable
     {
@@ -24,6 +28,14 @@ namespace Domain.Core.Tests
             Services = HostServices.Register();
             Services.AddSingleton<IDriverManagerInterface, DriverManagerInterface>(
                 provider => new DriverManagerInterface((IAppEnvService)provider.GetService(typeof(IAppEnvService)), new CommunicationInterface()));
+            Services.AddSingleton<IPropertyDefinitionStore, PropertyDefinitionStore>(
+                provider => new PropertyDefinitionStore((IAppEnvService)provider.GetService(typeof(IAppEnvService)),
+                    (ITypeDefinitionStore)provider.GetService(typeof(ITypeDefinitionStore)),
+                    new TestHostDefaultValueProviderFactory((IDefaultValueProviderFactory)provider.GetService(typeof(IDefaultValueProviderFactory))),
+                    Services));
+            // The program's localization provider looks its texts up through a WPF type as well (see
+            // TestHostLocalizationProvider).
+            Services.AddSingleton<ILocalizationProvider, TestHostLocalizationProvider>();
             Folder = Path.Combine(Path.GetTempPath(), "DomainCoreTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
         }

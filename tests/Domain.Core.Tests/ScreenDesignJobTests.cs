@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security;
+using System.Threading.Tasks;
+using Domain.Core.Common;
+using Domain.Core.ProjectManagement;
+using Domain.Core.PropertySystem;
+using Domain.Core.ScreenDesign;
+using Domain.Core.Scripting;
+using Xunit;
+
+namespace Domain.Core.Tests
+{
+    /// <summary>
+    /// Screen design: screens and contents under their roots, navigation folders with the master screen whose switches
+    /// follow the screens, renames, content folders, backup and restore, persistence with the project, and the themes.
+    /// </summary>
+    [Collection(DomainCollection.Name)]
+    public class ScreenDesignJobTests : ScreenJobTestBase
+    {
+        private const string SwitchPanel = "_MainScreen._LeftGrid._StackPanel";
+
+        public ScreenDesignJobTests(DomainFixture fixture) : base(fixture)
+        {
+        }
+
+        private async Task<ScreenFolderInfo> AddFolderAsync() =>
+            (ScreenFolderInfo)(await Screens.AddNavigationFolderAsync(NavigationType.Left, -1)).First(o => o is ScreenFolderInfo);
+
+        private async Task<int[]> SwitchTargetsAsync(ScreenFolderInfo folder) =>
+            (await Screens.GetPropertyObjectAsync(folder.MasterScreenId, ObjectType.MasterScreen)).Children[SwitchPanel].Children
+            .Select(s => Convert.ToInt32(s.GetValue("NavigationId"))).OrderBy(i => i).ToArray();
+
+        private Guid[] ScreensIn(Guid folderId) =>
+            ((INavigationFolderObjectInfo)Screens.GetNavigationObject(folderId)).GetChildrenObjects()
+            .Where(c => c.ObjectType == ObjectType.Screen).Select(c => c.UniqueId).ToArray();
+
+        [Fact]
+        public async Task AScreenAndAContentAreAddedUnderTheirRootsAndAContentMovesIntoAContentFolder()
+        {
+            await AddScreenAsync(1);
+            var content = await AddScreenAsync(1, isContent: true);
+
+            Assert.Equal(new[] { "Screen1" }, RootNames(NavigationRootFolderType.Screen));
+            Assert.Single(Screens.GetRootChildren(NavigationRootFolderType.Content));
+
+            var contentFolder = (await Screens.AddContentFolderAsync(-1)).Single();
+            await Screens.MoveContentItemAsync(content, contentFolder.UniqueId);
+            var folder = (INavigationFolderObjectInfo)Screens.GetNavigationObject(contentFolder.UniqueId);
+            Assert.Equal(new[] { content }, folder.GetChildrenObjects().Select(c => c.UniqueId));
+            Assert.Equal(new[] { contentFolder.UniqueId }, Screens.GetRootChildren(NavigationRootFolderType.Content).Select(c => c.UniqueId));
+        }
+
+        [Fact]
+        public async Task TheSwitchesOfAFolderMasterScreenFollowItsScreensAddedMovedAndRemoved()
+        {
+            var screen1 = await AddScreenAsync(1);
+            var folder = await AddFolderAsync();
+            await AddScreenAsync(5, folder.UniqueId);
+            Assert.Equal(new[] { 5 }, await SwitchTargetsAsync(folder));
+
+            await Screens.MoveScreenNavigationItemAsync(screen1, folder.UniqueId);
+            Assert.Equal(new[] { 1, 5 }, await SwitchTargetsAsync(folder));
+            Assert.Equal(new[] { folder.UniqueId }, Screens.GetRootChildren(NavigationRootFolderType.Screen).Select(c => c.UniqueId));
+
+            await Screens.RemoveNavigationItemsAsync(new[] { screen1 });
+            Assert.Equal(new[] { 5 }, await SwitchTargetsAsync(folder));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Screens.RemoveNavigationItemsAsync(new[] { folder.MasterScreenId }));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Screens.RemoveNavigationItemsAsync(new[] { Guid.NewGuid() }));
+        }
+
+        [Fact]
+        public async Task AScreenIsRenamedByPatchAndADuplicateNameIsRefused()
+        {
+            var screen1 = await AddScreenAsync(1);
+            var screen2 = await AddScreenAsync(2);
+
+            await SetScreenValueAsync(screen2, "Name", "Main");
+            Assert.Equal("Main", Screens.GetNavigationObject(screen2).Name);
+            Assert.Equal("Main", (await Screens.GetScreenAsync(screen2)).Name);
+
+            await Assert.ThrowsAsync<InvalidNameException>(() => SetScreenValueAsync(screen1, "Name", "Main"));
+            Assert.Equal("Screen1", Screens.GetNavigationObject(screen1).Name);
+        }
+
+        [Fact]
+        public async Task AFolderIsBackedUpRemovedAndRestored()
+        {
+            var folder = await AddFolderAsync();
+            var screen = await AddScreenAsync(5, folder.UniqueId);
+            var backup = NewPath("backup");
+
+            await Screens.TakeBackUpAsync(new[] { folder.UniqueId }, backup, NavigationRootFolderType.Screen);
+            Assert.True(File.Exists(Path.Combine(backup, "Screens", "Hierarchy.dat")));
+            foreach (var file in new[] { "Folder.dat", "Screen.dat", "Metadata.dat", "LocalVariables.dat" })
+            {
+                Assert.NotEmpty(Directory.GetFiles(backup, file, SearchOption.AllDirectories));
+            }
+
+            var folderInfo = Screens.GetNavigationObject(folder.UniqueId);
+            await Screens.RemoveNavigationItemsAsync(new[] { folder.UniqueId });
+            Assert.Empty(Screens.GetRootChildren(NavigationRootFolderType.Screen));
+
+            var restore = new MultiValueDictionary<Guid, UniqueObjectInfoBase>();
+            restore.Add(Guid.Empty, folderInfo);
+            await Screens.RestoreDataFromBackUpAsync(restore, NavigationRootFolderType.Screen, backup, default);
+            Assert.Equal(new[] { folder.UniqueId }, Screens.GetRootChildren(NavigationRootFolderType.Screen).Select(c => c.UniqueId));
+            Assert.Equal(new[] { screen }, ScreensIn(folder.UniqueId));
+            Assert.NotNull(await Screens.GetScreenAsync(screen));
+        }
+
+        [Fact]
+        public async Task TheScreenTreeSwitchesDescriptionsAndScriptsAreKeptThroughSaveAndReopen()
+        {
+            var folder = await AddFolderAsync();
+            var screen = await AddScreenAsync(5, folder.UniqueId);
+            await SetScreenValueAsync(screen, "Description", "pump start");
+            await Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store).AddAsync(Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch"));
+            var projectService = Fixture.Get<IProjectService>();
+            var path = NewPath("Screens" + Fixture.Get<IAppEnvService>().ProjectFileExtension);
+
+            await projectService.SaveProjectAsync(path);
+            await projectService.CloseProjectAsync();
+            var result = await projectService.OpenProjectAsync(path, (ref SecureString password, ref string hint, string error) => false,
+                (from, to) => true, null);
+
+            Assert.Equal(ProjectOpenState.Opened, result.Status);
+            var reopened = Assert.IsType<ScreenFolderInfo>(Screens.GetNavigationObject(folder.UniqueId));
+            Assert.Equal(new[] { screen }, ScreensIn(folder.UniqueId));
+            Assert.Equal(new[] { 5 }, await SwitchTargetsAsync(reopened));
+            Assert.Equal("pump start", (await Screens.GetScreenAsync(screen)).GetValue("Description"));
+            var section = Assert.Single(await Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store).GetSectionsAsync());
+            Assert.Equal("Trigger.Touch", Assert.Single(section).SubType);
+        }
+
+        [Fact]
+        public void TheFlatThemeIsTheCurrentAndOnlyThemeAndAnUnknownThemeIsIgnored()
+        {
+            var themes = Fixture.Get<IThemeService>();
+            Assert.Equal(new[] { "Flat" }, themes.AvailableThemes);
+            Assert.Equal("Flat", themes.CurrentTheme);
+
+            themes.CurrentTheme = "Dark";
+            Assert.Equal("Flat", themes.CurrentTheme);
+            Assert.True(Directory.Exists(themes.GetCurrentThemeScriptPath()));
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Domain.Core.Common;
+using Domain.Core.Scripting;
+using Domain.Core.ValidationSystem;
+using Xunit;
+
+namespace Domain.Core.Tests
+{
+    /// <summary>
+    /// Visual script blocks of a screen, through the script service the factory gives for the screen: blocks are
+    /// added and connected under the connection rules, an unconnected operation is reported, the script is saved to
+    /// the screen's Scripts.dat and backed up and restored into another screen.
+    /// </summary>
+    [Collection(DomainCollection.Name)]
+    public class ScriptJobTests : ScreenJobTestBase
+    {
+        public ScriptJobTests(DomainFixture fixture) : base(fixture)
+        {
+        }
+
+        private IScriptService ScriptsOf(Guid screenId) => Fixture.Get<IScriptBlockServiceFactory>().GetService(screenId, Store);
+
+        private async Task<(ScriptBlock Trigger, ScriptBlock Operation, ScriptBlock Constant)> AddTouchChangeValueAsync(IScriptService scripts)
+        {
+            var trigger = Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch");
+            var operation = Factory.CreateScriptObject(ScriptBlockType.Operation, "ChangeValue");
+            var constant = Factory.CreateScriptObject(ScriptBlockType.Value, "Constant");
+            await scripts.AddAsync(trigger);
+            await scripts.AddAsync(operation, new BlockAddOptions { SectionIndex = 0 });
+            await scripts.AddAsync(constant, new BlockAddOptions { SectionIndex = 0 });
+            return (trigger, operation, constant);
+        }
+
+        [Fact]
+        public async Task AnOperationIsReportedUntilConnectedToItsTriggerAndASecondTriggerIsRefused()
+        {
+            var scripts = ScriptsOf(await AddScreenAsync(1));
+            var (trigger, operation, constant) = await AddTouchChangeValueAsync(scripts);
+            Assert.Contains(await ErrorsAsync(operation.UniqueId), e => e.Contains("BUILD_WARNING_MESSAGE_NOTCONNECTED"));
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() =>
+                scripts.AddAsync(Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch"), new BlockAddOptions { SectionIndex = 0 }));
+            var otherTrigger = Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch");
+            await scripts.AddAsync(otherTrigger);
+            Assert.False(await scripts.ConnectAsync(trigger, otherTrigger, new ConnectionData(0, 0, null, null)));
+
+            Assert.True(await scripts.ConnectAsync(trigger, operation, new ConnectionData(0, 0, null, null)));
+            Assert.True(await scripts.ConnectAsync(operation, constant, new ConnectionData(0, 0, "Value", null)));
+            Assert.Equal(operation.UniqueId, trigger.GetValue("Actions"));
+            Assert.Equal(constant.UniqueId, operation.GetValue("Value"));
+            Assert.DoesNotContain(await ErrorsAsync(operation.UniqueId), e => e.Contains("BUILD_WARNING_MESSAGE_NOTCONNECTED"));
+        }
+
+        [Fact]
+        public async Task AScriptIsSavedToItsScreenAndRestoredIntoAnotherScreenWithNewIds()
+        {
+            var screen = await AddScreenAsync(1);
+            var scripts = ScriptsOf(screen);
+            var (trigger, operation, constant) = await AddTouchChangeValueAsync(scripts);
+            await scripts.ConnectAsync(trigger, operation, new ConnectionData(0, 0, null, null));
+            await scripts.ConnectAsync(operation, constant, new ConnectionData(0, 0, "Value", null));
+
+            await scripts.SaveAsync();
+            Assert.True(File.Exists(Path.Combine(Fixture.Get<IAppEnvService>().ProjectTempPath, "Screens", screen.ToString(), "Scripts.dat")));
+
+            var backup = NewPath("Scripts.bak");
+            await scripts.BackupAsync(backup);
+            var other = ScriptsOf(await AddScreenAsync(2));
+            await other.RestoreAsync(backup, new ScriptBlockRestoreOptions { AssignNewIds = true });
+
+            var restored = (await other.GetSectionsAsync()).SelectMany(s => s).ToList();
+            Assert.Equal(new[] { "Operation.ChangeValue", "Trigger.Touch", "Value.Constant" }, restored.Select(b => b.SubType).OrderBy(s => s));
+            Assert.DoesNotContain(restored, b => b.UniqueId == trigger.UniqueId || b.UniqueId == operation.UniqueId || b.UniqueId == constant.UniqueId);
+            var restoredTrigger = restored.Single(b => b.SubType == "Trigger.Touch");
+            Assert.Equal(restored.Single(b => b.SubType == "Operation.ChangeValue").UniqueId, restoredTrigger.GetValue("Actions"));
+        }
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Domain.Core.Common;
+using Domain.Core.ValidationSystem;
+using Xunit;
+
+namespace Domain.Core.Tests
+{
+    /// <summary>
+    /// Validation of a project's screens: an invalid name is reported as the change is made and cleared when mended,
+    /// a set of changes and the whole project are validated on request, the errors are queried from the project's
+    /// Validations.db and removed by object type.
+    /// </summary>
+    [Collection(DomainCollection.Name)]
+    public class ValidationJobTests : ScreenJobTestBase
+    {
+        private static readonly string BadName = "Screen/Name/ERROR_INVALIDCHARACTERS/" + (int)ErrorLevel.Error;
+
+        public ValidationJobTests(DomainFixture fixture) : base(fixture)
+        {
+        }
+
+        private IValidationService Validation => Fixture.Get<IValidationServiceFactory>().CreateValidationService(Store);
+
+        private IValidationDataProviderService Errors => Fixture.Get<IValidationDataProviderService>();
+
+        [Fact]
+        public async Task AnInvalidScreenNameIsReportedAndListedAndClearedWhenMended()
+        {
+            var screen = await AddScreenAsync(1);
+
+            await SetScreenValueAsync(screen, "Name", "bad name");
+            Assert.Equal(new[] { BadName }, await ErrorsAsync(screen));
+            Assert.True(File.Exists(Path.Combine(Fixture.Get<IAppEnvService>().ProjectTempPath, "Validations.db")));
+            var page = await Errors.GetByPageAsync(new PageRequest(0, 10, null, (IEnumerable<PageFilterItem>)null)).ToListAsync();
+            Assert.Contains(page, e => e.ObjectUniqueId == screen && e.ErrorMessageKey == "ERROR_INVALIDCHARACTERS");
+
+            await SetScreenValueAsync(screen, "Name", "Screen1");
+            Assert.Empty(await ErrorsAsync(screen));
+        }
+
+        [Fact]
+        public async Task ASetOfChangesIsValidatedAndItsErrorsRemovedByObjectType()
+        {
+            var screen = await AddScreenAsync(1);
+            var model = await Screens.GetScreenAsync(screen);
+            model.Name = "bad name";
+            Assert.Empty(await ErrorsAsync(screen));
+
+            // Recorded as the change collection builder records each object of a set it validates.
+            var changes = new ChangeInfoCollection(Store, screen);
+            changes.Add(ChangeType.Update, new ChangeInfo(ObjectType.Screen, null, screen, model.Name, screen));
+            await Validation.ValidateAsync(new ValidationOptions(new List<ChangeInfoCollection> { changes }));
+            Assert.Equal(new[] { BadName }, await ErrorsAsync(screen));
+
+            await Validation.RemoveErrorsAsync(new RemoveErrorOptions { ObjectTypes = { ObjectType.Screen } });
+            Assert.Empty(await ErrorsAsync(screen));
+        }
+
+        [Fact]
+        public async Task TheWholeProjectIsValidatedAndAnInvalidScreenReported()
+        {
+            var screen = await AddScreenAsync(1);
+            (await Screens.GetScreenAsync(screen)).Name = "bad name";
+
+            await Validation.ValidateAsync(new ValidationOptions());
+
+            Assert.Equal(new[] { BadName }, await ErrorsAsync(screen));
+        }
+    }
+}
