@@ -10,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
-using System.Windows;
 using WPFLocalizeExtension.Engine;
 
 namespace WPFLocalizeExtension.Extensions
@@ -24,9 +23,10 @@ namespace WPFLocalizeExtension.Extensions
 
         /// <summary>
         /// A null culture means LocalizeDictionary's culture. The target is the object the value is meant for; the
-        /// lookup doesn't depend on it.
+        /// lookup doesn't depend on it, and the one caller passes none, so it names no WPF type: the domain's
+        /// localization (013's provider) runs where WindowsBase can't be loaded, as under the tests.
         /// </summary>
-        public static T GetLocalizedValue<T>(string key, CultureInfo culture, DependencyObject target)
+        public static T GetLocalizedValue<T>(string key, CultureInfo culture, object target)
         {
             var parts = key?.Split(':');
             if (parts == null || parts.Length != 3 || parts.Any(string.IsNullOrEmpty))
