@@ -36,6 +36,9 @@ namespace Domain.Core.Tests
             // The program's localization provider looks its texts up through a WPF type as well (see
             // TestHostLocalizationProvider).
             Services.AddSingleton<ILocalizationProvider, TestHostLocalizationProvider>();
+            // And the legacy text-script migrator sends its renames to the editor's web view (see
+            // TestHostLegacyTextScriptCodeMigrator).
+            Services.AddSingleton<ILegacyTextScriptCodeMigrator, TestHostLegacyTextScriptCodeMigrator>();
             Folder = Path.Combine(Path.GetTempPath(), "DomainCoreTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
         }
