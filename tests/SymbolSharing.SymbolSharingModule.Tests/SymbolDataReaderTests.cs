@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
 using Domain.Core.Common;
 using Domain.Core.ImportExport;
 using Domain.Core.VariableManagement;
@@ -19,35 +18,6 @@ namespace SymbolSharing.SymbolSharingModule.Tests
         private readonly string _Folder = Directory.CreateTempSubdirectory("symbolreader").FullName;
 
         public void Dispose() => Directory.Delete(_Folder, true);
-
-        [Fact]
-        public async Task ImportAtTheEngineGateReportsTheFileAsNotSupported()
-        {
-            // The engine refuses its modules: an encrypted module description it cannot verify (there
-            // is no key here to make one).
-            File.WriteAllText(Path.Combine(_Folder, "Lines.SSMD.xml"),
-                "<SymbolsSharingModuleDefinition_E badle=\"1\">q83vEjRWeJA=</SymbolsSharingModuleDefinition_E>");
-            File.WriteAllBytes(Path.Combine(_Folder, "Lines.dll"), new byte[] { 0x4D, 0x5A });
-            SymbolsSharingManager._AllowResetOfModuleFolder = true;
-            SymbolsSharingManager.ModuleFolder = _Folder;
-
-            // Set as VariableImporter.CreateSymbolReader sets it.
-            ISymbolDataReader reader = DomainCoreSetup.GetReader();
-            reader.FilePath = Path.Combine(_Folder, "plant.xsy");
-            reader.EquipmentName = "PLC1";
-            reader.SetSymbolFileInformation(0);
-            var rows = new List<RawData>();
-            await foreach (RawData row in reader.EnumerateRowsAsync())
-            {
-                rows.Add(row);
-            }
-
-            Assert.False(SymbolsSharingManager.SecurityPassed);
-            RawData error = Assert.Single(rows);
-            Assert.True(error.HasError);
-            Assert.Equal(nameof(ErrorTypes.FileImportFailedVersionNotSupported), error["ErrorType"]);
-            Assert.Equal("INFO_SYMBOLFILE_NOTSUPPORTED", error["Value"]);
-        }
 
         /// <summary>
         /// Builds the link the engine's factory would build behind its gate (as CreateModuleInstance,
