@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Bellero.Core;
+using Bellero.Core.TabManagement;
+using Bellero.UI.Shared.Common;
+using BelleRo.ScreenDesigner.Core.Contracts;
+using BRASANO.Core.GraphicObjects;
+using Domain.Core.Common;
+using Domain.Core.PropertySystem;
+using Domain.Core.ScreenDesign;
+
+namespace Bellero.Start.Views
+{
+    /// <summary>
+    /// The screen editor's document: the open screen's layout as the visuals GraphicObjectFactory makes, the root
+    /// element of the editor's canvas. Selecting visuals on the canvas selects their models for the property inspector.
+    /// </summary>
+    public sealed class ScreenEditorViewModel : EditableToolViewModelBase, IScreenAssociated
+    {
+        private IContainerElement _rootElement;
+        private string _screenName;
+
+        public ScreenEditorViewModel(IUIServiceProvider uiServiceProvider) : base(uiServiceProvider)
+        {
+        }
+
+        public override string Id => "ScreenEditor";
+
+        public override string DisplayName => string.IsNullOrEmpty(_screenName) ? "Screen" : _screenName;
+
+        public override StoreInfo StoreInfo => ProjectStore.Current;
+
+        public Guid ScreenUniqueId { get; private set; }
+
+        public IContainerElement RootElement
+        {
+            get => _rootElement;
+            private set => SetProperty(ref _rootElement, value);
+        }
+
+        public async Task OpenScreenAsync(Guid screenUniqueId)
+        {
+            var screenDesignService = UiServiceProvider.Resolve<IDomainServiceProvider>().GetService<IScreenDesignService>();
+            var screen = await screenDesignService.GetScreenAsync(screenUniqueId).ConfigureAwait(true);
+            var layout = screen.Children.OfType<GraphicObject>().FirstOrDefault();
+            ScreenUniqueId = screenUniqueId;
+            _screenName = screen.Name;
+            RootElement = layout == null ? null : GraphicObjectFactory.CreateVisual(layout) as IContainerElement;
+            OnPropertyChanged(nameof(DisplayName));
+            AppContextProvider.CurrentContext.SetCurrentEditor(this);
+        }
+
+        public void Close()
+        {
+            RootElement = null;
+            ScreenUniqueId = Guid.Empty;
+            _screenName = null;
+            OnPropertyChanged(nameof(DisplayName));
+        }
+
+        /// <summary>
+        /// The canvas's selection changed: its graphic visuals' models become the selection.
+        /// </summary>
+        public void OnCanvasSelectionChanged(IEnumerable<IElement> selectedElements)
+        {
+            IList<PropertyObject> models = selectedElements.OfType<GraphicVisualBase>().Select(v => (PropertyObject)v.Model).ToList();
+            AppContextProvider.CurrentContext.SetCurrentEditor(this);
+            AppContextProvider.SelectionContext.Select(new SelectedObjectArgs { SelectedObjects = models, ScreenId = ScreenUniqueId });
+        }
+    }
+}
