@@ -1,13 +1,15 @@
 using System;
 using System.Windows;
 using Bellero.UI.Shared.Common;
+using Bellero.UI.Shared.Interfaces;
 using Prism.Modularity;
 
 namespace Bellero.Start
 {
     /// <summary>
     /// The WPF application. Main registers the domain and host services (HostServices), then the UI services
-    /// (UIServices), loads the modules into the main window and runs it.
+    /// (UIServices), lets the text-script editor's views follow the main window, loads the modules into the main window
+    /// and runs it.
     /// </summary>
     public partial class App : Application
     {
@@ -19,6 +21,7 @@ namespace Bellero.Start
             app.InitializeComponent();
             var ui = UIServices.Register(domain);
             var mainWindow = new MainWindow();
+            ui.Resolve<IScriptViewManager>().ConfigureMainWindow(mainWindow);
             LoadModules(ui, new ShellModule(ui, mainWindow));
             app.Run(mainWindow);
         }

@@ -6,19 +6,23 @@ using Bellero.Core.PropertyInspector;
 using Bellero.Core.ScreenDesign;
 using Bellero.Core.ViewManagement;
 using Bellero.Start.Shell;
+using Bellero.TextScriptAgent.Common;
 using Bellero.UI.Shared.Common;
+using Bellero.UI.Shared.Interfaces;
 using BRASANO.Core.Contracts;
 using Domain.Core.Common;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Serialization;
+using Domain.Core.TextScripting;
 using Prism.Events;
 
 namespace Bellero.Start
 {
     /// <summary>
     /// Fills the UI container (UIServiceProvider.Instance) that the editor framework resolves from: the domain's
-    /// provider and the services the editors share, and the shell's services. The graphic objects get their brush
-    /// converter and theme service.
+    /// provider and the services the editors share, the shell's services and the text-script editor's managers (which
+    /// the domain's container hands out as its text-script validator and legacy migrator too). The graphic objects get
+    /// their brush converter and theme service.
     /// </summary>
     public static class UIServices
     {
@@ -46,6 +50,14 @@ namespace Bellero.Start
             ui.RegisterSingleton<IApplicationService, ApplicationService>();
             ui.RegisterSingleton<IAboutBoxService, AboutBoxService>();
             ui.RegisterSingleton<IAppSettings>(() => new AppSettings(domain.GetService<IAppEnvService>().ApplicationData));
+
+            // The text-script editor (035): its views and the manager that answers the page. The domain validates and
+            // migrates text scripts through the same manager.
+            ui.RegisterSingleton<IScriptViewManager, ScriptViewManager>();
+            ui.RegisterSingleton<IScriptMessageManager, ScriptMessageManager>();
+            ui.Register<IVariableAddAction, VariableAddAction>();
+            domain.AddSingleton<ITextScriptValidator, ScriptMessageManager>(_ => (ScriptMessageManager)ui.Resolve<IScriptMessageManager>());
+            domain.AddSingleton<ILegacyTextScriptCodeMigrator, ScriptMessageManager>(_ => (ScriptMessageManager)ui.Resolve<IScriptMessageManager>());
 
             DependencyProvider.SetBrushConverter(new BrushValueConverter(domain.GetService<IColorSetService>()));
             DependencyProvider.SetThemeService(domain.GetService<IThemeService>());
