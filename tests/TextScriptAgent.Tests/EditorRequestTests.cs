@@ -70,6 +70,11 @@ namespace TextScriptAgent.Tests
             var tokens = await RequestAsync("SupportedTokens", string.Empty);
             Assert.Equal(new[] { "ChangeValue", "Touch" }, tokens.Select(token => (string)token["Name"]).OrderBy(name => name));
 
+            // A screen's local variable takes the elementary types only.
+            var types = await RequestAsync("VariableType", "{\"IsLocal\":true}");
+            Assert.Equal(21, types["VariableTypes"].Count());
+            Assert.Equal("BOOL", (string)types["VariableTypes"][0]);
+
             var details = await RequestAsync("ObjectDetailsList", "{\"Objects\":[\"Speed\"]}");
             Assert.True((bool)details["Speed"].Single()["ObjectInfo"]["IsUndefined"]);
         }
