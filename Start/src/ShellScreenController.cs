@@ -3,15 +3,17 @@ using System.Windows.Data;
 using Bellero.Core.ExplorerManagement.Views;
 using Bellero.Core.ViewManagement;
 using Bellero.Start.Views;
+using Bellero.TextScriptAgent.Control;
 using Bellero.UI.Shared.Common;
 using BelleRo.ScreenDesigner.Core.Editor;
 using BelleRo.ScreenDesigner.Core.Extensions;
+using Domain.Core.TextScripting;
 
 namespace Bellero.Start
 {
     /// <summary>
-    /// Shows the shell's views in the main window: the explorer (left), the screen editor (centre) and the property
-    /// inspector (right). The keys are shared in the UI container under their view names.
+    /// Shows the shell's views in the main window: the explorer (left), the screen editor and, in the tab beside it, the
+    /// open screen's text-script editor (centre) and the property inspector (right). The keys are shared in the UI container under their view names.
     /// </summary>
     public sealed class ShellScreenController : ScreenControllerBase
     {
@@ -49,10 +51,28 @@ namespace Bellero.Start
             editorControl.ScreenCanvas.SetBinding(ScreenCanvas.RootElementProperty, new Binding(nameof(ScreenEditorViewModel.RootElement)) { Source = editorViewModel });
             editorControl.ScreenCanvas.SelectionChanged += (_, _) => editorViewModel.OnCanvasSelectionChanged(editorControl.ScreenCanvas.SelectedItems);
             _mainWindow.EditorRegion.Items.Add(new TabItem { Header = editorViewModel.DisplayName, Content = editorControl });
+            var scriptTab = new TabItem { Header = "Script" };
+            _mainWindow.EditorRegion.Items.Add(scriptTab);
+            editorViewModel.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(ScreenEditorViewModel.ScriptContext))
+                {
+                    ShowScriptEditor(scriptTab, editorViewModel.ScriptContext);
+                }
+            };
 
             var properties = CreateViewInfo(PropertiesKey, _uiServiceProvider);
             ((ItemsControl)properties.View).SetBinding(ItemsControl.ItemsSourceProperty, nameof(PropertyInspectorViewModel.Items));
             _mainWindow.PropertiesRegion.Content = properties.View;
+        }
+
+        /// <summary>
+        /// The previous screen's script editor is closed; the opened screen's (if any) takes its place.
+        /// </summary>
+        private void ShowScriptEditor(TabItem scriptTab, Context context)
+        {
+            (scriptTab.Content as TextScriptEditorView)?.Dispose();
+            scriptTab.Content = context == null ? null : new TextScriptEditorView(_uiServiceProvider, context);
         }
     }
 }

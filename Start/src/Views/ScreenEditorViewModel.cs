@@ -10,6 +10,7 @@ using BRASANO.Core.GraphicObjects;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
+using Domain.Core.TextScripting;
 
 namespace Bellero.Start.Views
 {
@@ -20,6 +21,7 @@ namespace Bellero.Start.Views
     public sealed class ScreenEditorViewModel : EditableToolViewModelBase, IScreenAssociated
     {
         private IContainerElement _rootElement;
+        private Context _scriptContext;
         private string _screenName;
 
         public ScreenEditorViewModel(IUIServiceProvider uiServiceProvider) : base(uiServiceProvider)
@@ -40,6 +42,15 @@ namespace Bellero.Start.Views
             private set => SetProperty(ref _rootElement, value);
         }
 
+        /// <summary>
+        /// The open screen's script, for the text-script editor beside the screen editor; null when no screen is open.
+        /// </summary>
+        public Context ScriptContext
+        {
+            get => _scriptContext;
+            private set => SetProperty(ref _scriptContext, value);
+        }
+
         public async Task OpenScreenAsync(Guid screenUniqueId)
         {
             var screenDesignService = UiServiceProvider.Resolve<IDomainServiceProvider>().GetService<IScreenDesignService>();
@@ -49,6 +60,7 @@ namespace Bellero.Start.Views
             _screenName = screen.Name;
             RootElement = layout == null ? null : GraphicObjectFactory.CreateVisual(layout) as IContainerElement;
             OnPropertyChanged(nameof(DisplayName));
+            ScriptContext = new Context { ScreenId = screenUniqueId, StoreInfo = StoreInfo };
             AppContextProvider.CurrentContext.SetCurrentEditor(this);
         }
 
@@ -57,6 +69,7 @@ namespace Bellero.Start.Views
             RootElement = null;
             ScreenUniqueId = Guid.Empty;
             _screenName = null;
+            ScriptContext = null;
             OnPropertyChanged(nameof(DisplayName));
         }
 
