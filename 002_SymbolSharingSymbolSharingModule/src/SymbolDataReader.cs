@@ -1329,7 +1329,7 @@ namespace SymbolSharing.SymbolSharingModule
         {
             // A member address is taken directly only when the resolved sub-symbol, or the parent
             // when the sub-symbol has no type, is a structure.
-            SymbolBase childSymbol = this.GetSubSymbolBase(symbol, childName);
+            SymbolBase childSymbol = GetSubSymbolBase(symbol, childName);
             if (childSymbol != null)
             {
                 if (childSymbol.AttachedType != null
@@ -1349,7 +1349,7 @@ namespace SymbolSharing.SymbolSharingModule
         /// Descends the sub-symbols along the member path. If no step matches, it returns the last
         /// symbol it reached.
         /// </summary>
-        private SymbolBase GetSubSymbolBase(SymbolBase subSymbol, string defaultName)
+        internal static SymbolBase GetSubSymbolBase(SymbolBase subSymbol, string defaultName)
         {
             SymbolBase result = null;
             if (subSymbol.AttachedType is NamedBasicDataType)
@@ -1380,17 +1380,17 @@ namespace SymbolSharing.SymbolSharingModule
 
             if (result != null)
             {
-                return this.GetSubSymbolRecursive(result, defaultName);
+                return GetSubSymbolRecursive(result, defaultName);
             }
 
             return subSymbol;
         }
 
-        private SymbolBase GetSubSymbolRecursive(SymbolBase symbolBase, string defaultName)
+        private static SymbolBase GetSubSymbolRecursive(SymbolBase symbolBase, string defaultName)
         {
             if (symbolBase.SubSymbols != null)
             {
-                return this.GetSubSymbolBase(symbolBase, defaultName);
+                return GetSubSymbolBase(symbolBase, defaultName);
             }
 
             return symbolBase;

@@ -31,7 +31,7 @@ namespace SymbolSharing.SymbolSharingModule
         {
             // subSymbol is dereferenced below without a null check, so it has to exist for
             // childName.
-            SymbolBase subSymbol = SymbolAddressHelper.GetSubSymbolBase(symbol, childName);
+            SymbolBase subSymbol = SymbolDataReader.GetSubSymbolBase(symbol, childName);
 
             // Handling for Array of Stuct 
             var isSymbolVariable = subSymbol.AttachedType?.Kind == ComplexDataTypeKind.ARRAY;
