@@ -13,11 +13,7 @@ namespace Bellero.Shared.Extensions
     /// </summary>
     public static class AsyncEnumerableExtensions
     {
-        public static async IAsyncEnumerable<T> Empty<T>()
-        {
-            await Task.CompletedTask.ConfigureAwait(false);
-            yield break;
-        }
+        public static IAsyncEnumerable<T> Empty<T>() => System.Linq.AsyncEnumerable.Empty<T>();
 
         public static async IAsyncEnumerable<T> AsAsyncEnumerable<T>(this IEnumerable<T> source)
         {
@@ -84,20 +80,9 @@ namespace Bellero.Shared.Extensions
             }
         }
 
-        public static async Task<HashSet<TSource>> ToHashSetAsync<TSource>(this IAsyncEnumerable<TSource> source,
-            CancellationToken cancellationToken)
-        {
-            if (source == null)
-                throw new ArgumentNullException(nameof(source));
-
-            var result = new HashSet<TSource>();
-            await foreach (var item in source.WithCancellation(cancellationToken).ConfigureAwait(false))
-            {
-                result.Add(item);
-            }
-
-            return result;
-        }
+        public static Task<HashSet<TSource>> ToHashSetAsync<TSource>(this IAsyncEnumerable<TSource> source,
+            CancellationToken cancellationToken) =>
+            System.Linq.AsyncEnumerable.ToHashSetAsync(source, cancellationToken: cancellationToken).AsTask();
 
         /// <summary>
         /// A query whose provider runs asynchronously (an Entity Framework query) is read
@@ -135,19 +120,9 @@ namespace Bellero.Shared.Extensions
             }
         }
 
-        public static async Task ForEachAsync<T>(this IAsyncEnumerable<T> source, Action<T> action,
-            CancellationToken cancellationToken = default)
-        {
-            if (source == null)
-                throw new ArgumentNullException(nameof(source));
-            if (action == null)
-                throw new ArgumentNullException(nameof(action));
-
-            await foreach (var item in source.WithCancellation(cancellationToken).ConfigureAwait(false))
-            {
-                action(item);
-            }
-        }
+        public static Task ForEachAsync<T>(this IAsyncEnumerable<T> source, Action<T> action,
+            CancellationToken cancellationToken = default) =>
+            ForEachAsync(source, action, false, cancellationToken);
 
         /// <summary>
         /// Runs the action for each item in turn, resuming on the captured context only when asked.
