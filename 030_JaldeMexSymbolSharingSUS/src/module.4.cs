@@ -34,9 +34,10 @@ namespace JaldeMex.SymbolSharing.SUS
             // A null ItemExtension writes no element.
             if (TheItem.ItemExtension != null)
             {
-                XmlNode Extension= Owner.OwnerDocument.CreateElement("ItemExtension");
+                XmlNode Extension= Owner.OwnerDocument.CreateElement("Extension");
+                AddAttribute(Extension, "Type", TheItem.ItemExtension.SupportedExtension.PrimaryName());
                 // A serializer failure is logged and reported as a module error instead of thrown.
-                // The ItemExtension element is appended anyway, holding whatever was written
+                // The Extension element is appended anyway, holding whatever was written
                 // before the failure.
                 try
                 {

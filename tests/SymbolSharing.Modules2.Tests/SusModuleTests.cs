@@ -83,7 +83,7 @@ namespace SymbolSharing.Modules2.Tests
                 container.SelectNodes("Symbols/Symbol").Cast<XmlElement>().Select(s => s.GetAttribute("Name")));
             Assert.Equal("T_Motor", ((XmlElement)container.SelectSingleNode("Symbols/Symbol[@ID='S_Pump']")).GetAttribute("ComplexDataTypeId"));
 
-            // The kinds, accesses and addresses are written under names the reader takes back.
+            // The kinds, accesses, addresses and values are written under names the reader takes back.
             using (var copy = Open(PathOf("copy.sus")))
             {
                 copy.Link.GetContent();
@@ -93,8 +93,13 @@ namespace SymbolSharing.Modules2.Tests
                 var copied = Assert.IsType<StructureDataType>(copy.Link.DataTypes.GetByID("T_Motor"));
                 Assert.Equal(new[] { ("Speed", DataTypeKind.SInt16), ("Running", DataTypeKind.Bit) },
                     copied.Fields.Cast<Field>().Select(f => (f.Name, f.DataTypeKind)));
-                Assert.Equal(DataTypeKind.Bit, copy.Link.Symbols.GetByID("S_Start").DataTypeKind);
+                Symbol start = copy.Link.Symbols.GetByID("S_Start");
+                Assert.Equal(DataTypeKind.Bit, start.DataTypeKind);
                 Assert.Same(copied, copy.Link.Symbols.GetByID("S_Pump").AttachedType);
+                // The value and its quality come back.
+                var value = Assert.IsAssignableFrom<IValueProvider>(start.ItemExtension);
+                Assert.Equal(1, value.Value);
+                Assert.Equal(DataQuality.Good, value.DataQuality);
             }
         }
 
