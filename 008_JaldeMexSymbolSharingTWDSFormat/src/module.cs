@@ -1399,8 +1399,11 @@ namespace JaldeMex.SymbolSharing.TWDSFormat
             // point to it survive a change of name, type, comment or access.
             TheExistingSymbol.DataTypeKind = TheDataTypeKind;
             // SetMonolanguageString replaces the comment, whereas the first read uses AddString.
-            // An emptied comment in the file therefore clears the old text here.
-            TheExistingSymbol.Comment.SetMonolanguageString(xComment, this._Language);
+            // It refuses an empty text, so an emptied comment in the file clears the old text.
+            if (string.IsNullOrEmpty(xComment))
+                TheExistingSymbol.Comment.DeleteAll();
+            else
+                TheExistingSymbol.Comment.SetMonolanguageString(xComment, this._Language);
             TheExistingSymbol.Access = MyAccessMode;
 
         }

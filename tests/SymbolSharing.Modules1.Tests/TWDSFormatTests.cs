@@ -26,7 +26,8 @@ namespace SymbolSharing.Modules1.Tests
             Symbol count = host.Link.Symbols.GetByName("Count") as Symbol;
             Assert.Equal((DataTypeKind.Word, AccessMode.ReadWrite), (count.DataTypeKind, count.Access));
 
-            host.Write("Line.twds", Table.Replace("{0}",
+            // Count's row now has no comment.
+            host.Write("Line.twds", Table.Replace("<Comment>Parts</Comment>", "").Replace("{0}",
                 "<Symbol><ObjectType>18</ObjectType><SymbolName>Lamp</SymbolName><Address>%Q0.1</Address></Symbol>"));
             Assert.Equal(SubscribeResult.Success, host.Update(module.UpdateFromSource));
 
@@ -34,6 +35,7 @@ namespace SymbolSharing.Modules1.Tests
             Assert.Equal(new[] { "Count", "Lamp", "Start" }, host.Link.Symbols.Select(s => s.Name).OrderBy(n => n));
             Assert.Same(start, host.Link.Symbols.GetByName("Start"));
             Assert.Same(count, host.Link.Symbols.GetByName("Count"));
+            Assert.Equal(0, count.Comment.Count);
         }
 
         [Fact]
