@@ -12,11 +12,17 @@ namespace BRASANO.Core.Tests
         [InlineData(8d, NumericDisplayFormat.NumericDisplayFormat_Octal, VariableType.VariableType_DInt, "10")]
         // The value is masked to the variable's bit width: 300 as 8 bits is 44.
         [InlineData(300d, NumericDisplayFormat.NumericDisplayFormat_Hex, VariableType.VariableType_SInt, "2C")]
+        // A negative value is masked as its two's complement: -1 as 8 bits is FF.
+        [InlineData(-1d, NumericDisplayFormat.NumericDisplayFormat_Hex, VariableType.VariableType_SInt, "FF")]
+        [InlineData(-8d, NumericDisplayFormat.NumericDisplayFormat_Octal, VariableType.VariableType_Int, "177770")]
+        [InlineData(-2d, NumericDisplayFormat.NumericDisplayFormat_Binary, VariableType.VariableType_DInt, "11111111111111111111111111111110")]
         [InlineData(0d, NumericDisplayFormat.NumericDisplayFormat_Hex, VariableType.VariableType_Int, "0")]
         [InlineData(12.7d, NumericDisplayFormat.NumericDisplayFormat_Decimal, VariableType.VariableType_Int, "12")]
         // BCD shows the hex digits (0x1234, 0x1A), a nibble above 9 as '#'.
         [InlineData(4660d, NumericDisplayFormat.NumericDisplayFormat_BCD, VariableType.VariableType_Int, "1234")]
         [InlineData(26d, NumericDisplayFormat.NumericDisplayFormat_BCD, VariableType.VariableType_Int, "1#")]
+        // -60876 as 32 bits is 0xFFFF1234.
+        [InlineData(-60876d, NumericDisplayFormat.NumericDisplayFormat_BCD, VariableType.VariableType_DInt, "#1234")]
         // 64-bit and real types have no radix text.
         [InlineData(255d, NumericDisplayFormat.NumericDisplayFormat_Hex, VariableType.VariableType_LInt, "")]
         [InlineData(255d, NumericDisplayFormat.NumericDisplayFormat_Hex, VariableType.VariableType_Real, "")]

@@ -211,17 +211,18 @@ namespace BRASANO.Core.Internals
           switch (nBitLen)
           {
             case 1:
-              // The value is masked to its bit width, so 300 as 8 bits becomes 44.
-              num1 = (ulong) value & 1UL;
+              // The value is masked to its bit width, so 300 as 8 bits becomes 44 and -1 becomes 255
+              // (through long: a negative double cast straight to ulong is 0).
+              num1 = (ulong) (long) value & 1UL;
               break;
             case 8:
-              num1 = (ulong) value & (ulong) byte.MaxValue;
+              num1 = (ulong) (long) value & (ulong) byte.MaxValue;
               break;
             case 16:
-              num1 = (ulong) value & (ulong) ushort.MaxValue;
+              num1 = (ulong) (long) value & (ulong) ushort.MaxValue;
               break;
             case 32:
-              num1 = (ulong) value & (ulong) uint.MaxValue;
+              num1 = (ulong) (long) value & (ulong) uint.MaxValue;
               break;
             default:
               num1 = 0UL;
