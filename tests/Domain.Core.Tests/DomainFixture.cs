@@ -16,10 +16,11 @@ namespace Domain.Core.Tests
     /// once per test run: the container is a process-wide singleton, so every test class of this project joins the
     /// "Domain" collection. The driver manager begins behind its library's signature check, which refuses the
     /// IOManager stand-in: it is built over the stand-in directly, before any property object reads the device
-    /// address definitions through it. Screens, contents and the graphic objects on them read their default values
-    /// through a WPF type (BRASANO.Core's object settings) that the test host can't load: the property definition store
-    /// is built with TestHostDefaultValueProviderFactory, which hands the target to the program's factory and gives
-    /// those types their property definitions' defaults. Files the tests write go to Folder, a folder of this test run.
+    /// address definitions through it. Screens, contents and the graphic objects on them read their default values from
+    /// the program's scripts, and their global defaults end with a default size read through a WPF type (BRASANO.Core's
+    /// object settings, which holds a PresentationCore type) that the test host can't load: the property definition
+    /// store is built with TestHostDefaultValueProviderFactory, which hands every type to the program's factory and its
+    /// providers and leaves out only that size. Files the tests write go to Folder, a folder of this test run.
     /// </summary>
     public sealed class DomainFixture : IDisposable
     {

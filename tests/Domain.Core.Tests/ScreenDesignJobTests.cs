@@ -115,6 +115,7 @@ namespace Domain.Core.Tests
         {
             var folder = await AddFolderAsync();
             var screen = await AddScreenAsync(5, folder.UniqueId);
+            var content = await AddScreenAsync(1, isContent: true);
             await SetScreenValueAsync(screen, "Description", "pump start");
             await Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store).AddAsync(Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch"));
             var projectService = Fixture.Get<IProjectService>();
@@ -130,6 +131,7 @@ namespace Domain.Core.Tests
             Assert.Equal(new[] { screen }, ScreensIn(folder.UniqueId));
             Assert.Equal(new[] { 5 }, await SwitchTargetsAsync(reopened));
             Assert.Equal("pump start", (await Screens.GetScreenAsync(screen)).GetValue("Description"));
+            Assert.Equal(1, (await Screens.GetScreenAsync(content)).GetValue("ContentID"));
             var section = Assert.Single(await Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store).GetSectionsAsync());
             Assert.Equal("Trigger.Touch", Assert.Single(section).SubType);
         }

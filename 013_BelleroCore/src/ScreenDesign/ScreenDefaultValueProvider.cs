@@ -55,6 +55,21 @@ namespace Bellero.Core.ScreenDesign
 
         public PropertyInfoCollection GetGlobalDefaults(string actualTypeName)
         {
+            var collection = GetGlobalScriptDefaults(actualTypeName);
+
+            // The type's default size (its Settings script), read through BRASANO.Core's ObjectSettings: that type
+            // holds a System.Windows.Media.Stretch (PresentationCore), so this part of the global defaults needs WPF.
+            var defaultSettings = BRASANO.Core.GraphicObjects.ObjectSettings.GetSettings(actualTypeName);
+            collection.SetValue("Width", defaultSettings.DesiredWidth, PrimitiveType.Int32);
+            collection.SetValue("Height", defaultSettings.DesiredHeight, PrimitiveType.Int32);
+            return collection;
+        }
+
+        /// <summary>
+        /// The global defaults that the global GlobalPropertyDefinition script of CommonScripts gives.
+        /// </summary>
+        internal PropertyInfoCollection GetGlobalScriptDefaults(string actualTypeName)
+        {
             if (string.IsNullOrEmpty(actualTypeName))
             {
                 throw Exceptions.ArgumentCannotBeEmpty(nameof(actualTypeName));
@@ -70,12 +85,7 @@ namespace Bellero.Core.ScreenDesign
 
             var propertiesData = GetPropertiesDataFromScript(propertyDefinitions);
 
-            var collection = ConvertToPropertyInfoCollection(propertiesData, actualTypeName);
-
-            var defaultSettings = BRASANO.Core.GraphicObjects.ObjectSettings.GetSettings(actualTypeName);
-            collection.SetValue("Width", defaultSettings.DesiredWidth, PrimitiveType.Int32);
-            collection.SetValue("Height", defaultSettings.DesiredHeight, PrimitiveType.Int32);
-            return collection;
+            return ConvertToPropertyInfoCollection(propertiesData, actualTypeName);
         }
 
         /// <summary>

@@ -1,0 +1,6 @@
+-- A LeftExpander's script property definitions: a function giving a list of { Name = ..., Type = ... }, whose values
+-- the theme's PropertyValues gives by Name. A LeftExpander keeps the values of its property definition (.propDef), so
+-- none is listed.
+return function()
+    return {}
+end
