@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -12,6 +13,7 @@ using Bellero.Start.Shell;
 using Bellero.Start.Views;
 using Bellero.UI.Shared.Common;
 using Bellero.UI.Shared.Helpers;
+using BelleRo.ScreenDesigner.Core.Editor;
 using Domain.Core.Common;
 using Domain.Core.ProjectManagement;
 
@@ -19,7 +21,8 @@ namespace Bellero.Start
 {
     /// <summary>
     /// The main window's commands: create a project from the first template, open a project file, save it (under a
-    /// new name with Save As or when it has none yet). The explorer is reloaded whenever a project opens.
+    /// new name with Save As or when it has none yet), pick the screen editor's tool. The explorer is reloaded whenever a
+    /// project opens.
     /// </summary>
     public sealed class MainWindowViewModel : BindableBase
     {
@@ -49,6 +52,7 @@ namespace Bellero.Start
             OpenProjectCommand = new DelegateCommand(_ => RunAsync(OpenProjectAsync));
             SaveProjectCommand = new DelegateCommand(_ => RunAsync(() => SaveProjectAsync(_projectPath)), _ => _isProjectOpen);
             SaveProjectAsCommand = new DelegateCommand(_ => RunAsync(() => SaveProjectAsync(null)), _ => _isProjectOpen);
+            SelectToolCommand = new DelegateCommand(tool => AdvancedEditManager.Instance.ToolName = (string)tool);
             _eventManager.Subscribe<NavigateToViewEventArgs>(OnNavigateToView);
             StartPage.ShowStartPage();
         }
@@ -60,6 +64,13 @@ namespace Bellero.Start
         public DelegateCommand SaveProjectCommand { get; }
 
         public DelegateCommand SaveProjectAsCommand { get; }
+
+        /// <summary>
+        /// Sets the screen editor's tool: a click on the screen then draws an object of that type there.
+        /// </summary>
+        public DelegateCommand SelectToolCommand { get; }
+
+        public IReadOnlyList<string> Tools => ScreenElementFactory.ToolNames;
 
         public ProgressService Progress { get; }
 

@@ -47,7 +47,7 @@ namespace Bellero.Start
             var screenEditor = CreateViewInfo(ScreenEditorKey, _uiServiceProvider);
             var editorControl = (ScreenEditorControl)screenEditor.View;
             var editorViewModel = (ScreenEditorViewModel)screenEditor.ViewModel;
-            editorControl.Extensions = new EditorExtensions(new EditorCommands(), new UndoRedoStackProvider());
+            editorControl.Extensions = new EditorExtensions(new EditorCommands(), new UndoRedoStackProvider(), new ScreenElementFactory(editorViewModel));
             editorControl.ScreenCanvas.SetBinding(ScreenCanvas.RootElementProperty, new Binding(nameof(ScreenEditorViewModel.RootElement)) { Source = editorViewModel });
             editorControl.ScreenCanvas.SelectionChanged += (_, _) => editorViewModel.OnCanvasSelectionChanged(editorControl.ScreenCanvas.SelectedItems);
             _mainWindow.EditorRegion.Items.Add(new TabItem { Header = editorViewModel.DisplayName, Content = editorControl });

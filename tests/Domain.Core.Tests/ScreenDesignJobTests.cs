@@ -2,19 +2,24 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Bellero.Start.Views;
+using Domain.Core.CodeGeneration;
 using Domain.Core.Common;
 using Domain.Core.ProjectManagement;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;
+using Domain.Core.ValidationSystem;
 using Xunit;
 
 namespace Domain.Core.Tests
 {
     /// <summary>
     /// Screen design: screens and contents under their roots, navigation folders with the master screen whose switches
-    /// follow the screens, renames, content folders, backup and restore, persistence with the project, and the themes.
+    /// follow the screens, renames, content folders, backup and restore, persistence with the project, the graphic objects
+    /// the editor adds (kept with the project and generated into the screen's code), and the themes.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class ScreenDesignJobTests : ScreenJobTestBase
@@ -132,6 +137,44 @@ namespace Domain.Core.Tests
             Assert.Equal("pump start", (await Screens.GetScreenAsync(screen)).GetValue("Description"));
             var section = Assert.Single(await Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store).GetSectionsAsync());
             Assert.Equal("Trigger.Touch", Assert.Single(section).SubType);
+        }
+
+        [Fact]
+        public async Task ARectangleTheEditorAddsIsKeptThroughSaveAndReopenAndGeneratedIntoTheScreensCode()
+        {
+            var screenId = await AddScreenAsync(1);
+            var projectService = Fixture.Get<IProjectService>();
+            var path = NewPath("Rectangle" + Fixture.Get<IAppEnvService>().ProjectFileExtension);
+            await projectService.SaveProjectAsync(path);
+            var screen = await Screens.GetScreenAsync(screenId);
+            var objects = new ScreenGraphicObjects(Fixture.Services, Store, screen);
+            var rectangle = objects.Create("Rectangle", 40, 30);
+            rectangle.SetValue("Fill.Color.Value", 255);
+            // The editor's canvas puts the object into the layout as it adds the object's visual to the layout's.
+            screen.Children[0].Children.Add(rectangle);
+            await objects.AddedAsync(new PropertyObject[] { rectangle });
+
+            await projectService.SaveProjectAsync(path);
+            await projectService.CloseProjectAsync();
+            await projectService.OpenProjectAsync(path, (ref SecureString password, ref string hint, string error) => false, (from, to) => true, null);
+
+            var reopened = Assert.Single((await Screens.GetScreenAsync(screenId)).Children[0].Children);
+            Assert.Equal(("Rectangle1", "Rectangle", rectangle.UniqueId), (reopened.Name, reopened.SubType, reopened.UniqueId));
+            Assert.Equal(new object[] { 40, 30, 255, 1 }, new[] { "Location.Left", "Location.Top", "Fill.Color.Value", "Thickness" }.Select(reopened.GetValue));
+
+            // The screen's own generator, as the project's code generation (ProjectCodeGenerator) sets it up for each screen.
+            var outDir = NewPath("Generate");
+            using var validation = Fixture.Get<IValidationContextFactory>().CreateShared(Store);
+            var context = new CodeGenerationContext
+            {
+                StoreInfo = Store, OutputPath = outDir, SourceRootPath = Fixture.Get<IAppEnvService>().ProjectTempPath, TemplatePath = string.Empty,
+                PropertyValueCache = validation.Current.Cache, GenerationType = GenerationType.Code, ProgressReporter = new ProgressReporter(_ => { })
+            };
+            var services = Fixture.Get<IServiceFactory>();
+            context.BindingGenerator = new BindingGenerator(services, context, services.GetService<IBindingScriptGeneratorFactory>());
+            await new ScreenGenerator(screenId, 1, outDir, services, context).GenerateAsync(default);
+            Assert.Contains("Objects={{Name=\"Rectangle1\",Type=\"Rectangle\",Location={Left=40,Top=30},Fill={Color={Value=255}}}}",
+                Regex.Replace(File.ReadAllText(Path.Combine(outDir, "Panel1.lua")), @"\s", ""));
         }
 
         [Fact]

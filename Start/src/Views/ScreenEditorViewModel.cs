@@ -43,6 +43,12 @@ namespace Bellero.Start.Views
         }
 
         /// <summary>
+        /// The open screen's graphic objects the editor adds (through <see cref="ScreenElementFactory"/>); null when no
+        /// screen is open.
+        /// </summary>
+        public ScreenGraphicObjects GraphicObjects { get; private set; }
+
+        /// <summary>
         /// The open screen's script, for the text-script editor beside the screen editor; null when no screen is open.
         /// </summary>
         public Context ScriptContext
@@ -53,10 +59,11 @@ namespace Bellero.Start.Views
 
         public async Task OpenScreenAsync(Guid screenUniqueId)
         {
-            var screenDesignService = UiServiceProvider.Resolve<IDomainServiceProvider>().GetService<IScreenDesignService>();
-            var screen = await screenDesignService.GetScreenAsync(screenUniqueId).ConfigureAwait(true);
+            var domain = UiServiceProvider.Resolve<IDomainServiceProvider>();
+            var screen = await domain.GetService<IScreenDesignService>().GetScreenAsync(screenUniqueId).ConfigureAwait(true);
             var layout = screen.Children.OfType<GraphicObject>().FirstOrDefault();
             ScreenUniqueId = screenUniqueId;
+            GraphicObjects = new ScreenGraphicObjects(domain, StoreInfo, screen);
             _screenName = screen.Name;
             RootElement = layout == null ? null : GraphicObjectFactory.CreateVisual(layout) as IContainerElement;
             OnPropertyChanged(nameof(DisplayName));
@@ -68,6 +75,7 @@ namespace Bellero.Start.Views
         {
             RootElement = null;
             ScreenUniqueId = Guid.Empty;
+            GraphicObjects = null;
             _screenName = null;
             ScriptContext = null;
             OnPropertyChanged(nameof(DisplayName));
