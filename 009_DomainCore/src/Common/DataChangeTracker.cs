@@ -11,13 +11,17 @@ namespace Domain.Core.Common
     {
         private readonly IEventManager _eventManager;
         /// <summary>
-        /// There are three independent records. Changes are written to all three at once, but each
-        /// can be discarded on its own, so a download or simulation can reset its view without
-        /// losing unsaved edits.
+        /// There is one independent record per ChangeTrackingType. Changes are written to all of
+        /// them at once, but each can be discarded on its own, so a download, simulation or code
+        /// generation can reset its view without losing unsaved edits.
         /// </summary>
         private readonly TrackingData _unsavedChangesTrackingData = new TrackingData();
         private readonly TrackingData _simulationTrackingData = new TrackingData();
         private readonly TrackingData _downloadTrackingData = new TrackingData();
+        private readonly TrackingData _drvCodeChangesTrackingData = new TrackingData();
+        private readonly TrackingData _drvConfigChangesTrackingData = new TrackingData();
+        private readonly TrackingData _screenPropertyChangesTrackingData = new TrackingData();
+        private readonly TrackingData _screenScriptChangesTrackingData = new TrackingData();
 
         public DataChangeTracker(IEventManager eventManager)
         {
@@ -47,6 +51,14 @@ namespace Domain.Core.Common
                     return _simulationTrackingData;
                 case ChangeTrackingType.Download:
                     return _downloadTrackingData;
+                case ChangeTrackingType.DrvCodeChanges:
+                    return _drvCodeChangesTrackingData;
+                case ChangeTrackingType.DrvConfigChanges:
+                    return _drvConfigChangesTrackingData;
+                case ChangeTrackingType.ScreenPropertyChanges:
+                    return _screenPropertyChangesTrackingData;
+                case ChangeTrackingType.ScreenScriptChanges:
+                    return _screenScriptChangesTrackingData;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(changeTrackingType), changeTrackingType, null);
             }
@@ -94,7 +106,7 @@ namespace Domain.Core.Common
         }
 
         /// <summary>
-        /// Every change is written to all three records. Adding a new ChangeTrackingType needs a
+        /// Every change is written to all records. Adding a new ChangeTrackingType needs a
         /// new record here, in PublishAndTrackChanges, in GetTrackingData and in
         /// DiscardChangeTracking.
         /// </summary>
@@ -108,6 +120,10 @@ namespace Domain.Core.Common
             _unsavedChangesTrackingData.TrackChanges(objectType, storeInfo);
             _simulationTrackingData.TrackChanges(objectType, storeInfo);
             _downloadTrackingData.TrackChanges(objectType, storeInfo);
+            _drvCodeChangesTrackingData.TrackChanges(objectType, storeInfo);
+            _drvConfigChangesTrackingData.TrackChanges(objectType, storeInfo);
+            _screenPropertyChangesTrackingData.TrackChanges(objectType, storeInfo);
+            _screenScriptChangesTrackingData.TrackChanges(objectType, storeInfo);
         }
 
         /// <summary>
@@ -130,6 +146,10 @@ namespace Domain.Core.Common
             _unsavedChangesTrackingData.TrackChanges(changes);
             _simulationTrackingData.TrackChanges(changes);
             _downloadTrackingData.TrackChanges(changes);
+            _drvCodeChangesTrackingData.TrackChanges(changes);
+            _drvConfigChangesTrackingData.TrackChanges(changes);
+            _screenPropertyChangesTrackingData.TrackChanges(changes);
+            _screenScriptChangesTrackingData.TrackChanges(changes);
 
             var eventArgs = new ObjectModifiedEventArgs() { ChangeInfo = changes };
             _eventManager.Publish(eventArgs);
@@ -144,6 +164,10 @@ namespace Domain.Core.Common
 
             _simulationTrackingData.DiscardAllTracking(storeInfo);
             _downloadTrackingData.DiscardAllTracking(storeInfo);
+            _drvCodeChangesTrackingData.DiscardAllTracking(storeInfo);
+            _drvConfigChangesTrackingData.DiscardAllTracking(storeInfo);
+            _screenPropertyChangesTrackingData.DiscardAllTracking(storeInfo);
+            _screenScriptChangesTrackingData.DiscardAllTracking(storeInfo);
             _unsavedChangesTrackingData.DiscardAllTracking(storeInfo);
         }
 
@@ -169,6 +193,26 @@ namespace Domain.Core.Common
                 case ChangeTrackingType.UnsavedChanges:
                     {
                         _unsavedChangesTrackingData.DiscardAllTracking(storeInfo);
+                        break;
+                    }
+                case ChangeTrackingType.DrvCodeChanges:
+                    {
+                        _drvCodeChangesTrackingData.DiscardAllTracking(storeInfo);
+                        break;
+                    }
+                case ChangeTrackingType.DrvConfigChanges:
+                    {
+                        _drvConfigChangesTrackingData.DiscardAllTracking(storeInfo);
+                        break;
+                    }
+                case ChangeTrackingType.ScreenPropertyChanges:
+                    {
+                        _screenPropertyChangesTrackingData.DiscardAllTracking(storeInfo);
+                        break;
+                    }
+                case ChangeTrackingType.ScreenScriptChanges:
+                    {
+                        _screenScriptChangesTrackingData.DiscardAllTracking(storeInfo);
                         break;
                     }
                 default:
@@ -315,7 +359,7 @@ namespace Domain.Core.Common
 
             /// <summary>
             /// Removes the store and everything recorded under it from this record only. The other
-            /// two tracking records keep their entries.
+            /// tracking records keep their entries.
             /// </summary>
             public void DiscardAllTracking(StoreInfo storeInfo)
             {
