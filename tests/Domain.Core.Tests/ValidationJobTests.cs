@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Domain.Core.Common;
+using Domain.Core.Scripting;
 using Domain.Core.ValidationSystem;
 using Xunit;
 
@@ -61,10 +62,11 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task TheWholeProjectIsValidatedAndAnInvalidScreenReported()
+        public async Task TheWholeProjectWithAScriptIsValidatedAndAnInvalidScreenReported()
         {
             var screen = await AddScreenAsync(1);
             (await Screens.GetScreenAsync(screen)).Name = "bad name";
+            await Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store).AddAsync(Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch"));
 
             await Validation.ValidateAsync(new ValidationOptions());
 

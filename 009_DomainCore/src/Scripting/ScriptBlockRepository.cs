@@ -351,7 +351,7 @@ namespace Domain.Core.Scripting
             }
 
             var unset = bindingChanges.ChangeType == BindingChangeType.Unregister;
-            var bindings = bindingChanges.GetBindings(ObjectType.PendingChangeScriptBlockReference);
+            var bindings = bindingChanges.GetBindings(ObjectType.Block);
             if (bindings.Count == 0)
             {
                 return Task.CompletedTask;

@@ -88,7 +88,7 @@ namespace Domain.Core.Scripting
 
         private ObjectMetadata CreateMetadata(ScriptBlock block)
         {
-            return new ObjectMetadata(ObjectType.PendingChangeScriptBlockReference,
+            return new ObjectMetadata(ObjectType.Block,
                 block.SubType,
                 block.UniqueId,
                 block.GetDisplayName(),
@@ -123,7 +123,7 @@ namespace Domain.Core.Scripting
             protected override ObjectMetadata CreateMetadata(PropertyObject propertyObject)
             {
                 var block = (ScriptBlock)propertyObject;
-                return new ObjectMetadata(ObjectType.PendingChangeScriptBlockReference,
+                return new ObjectMetadata(ObjectType.Block,
                     block.SubType,
                     block.UniqueId,
                     block.GetDisplayName(),

@@ -44,7 +44,7 @@ namespace Domain.Core.Scripting
 
         private ObjectMetadata CreateMetadata(IScriptSection section)
         {
-            return new ObjectMetadata(ObjectType.TriggerOrOperationBlockSection,
+            return new ObjectMetadata(ObjectType.ScriptSection,
                 null, section.UniqueId
                 , string.Empty,
                 null,
@@ -79,14 +79,14 @@ namespace Domain.Core.Scripting
                 operationCount = model.Count(x => x.ScriptObjectType == ScriptBlockType.Operation
                    || (x is not null && x.ScriptObjectType == ScriptBlockType.Logic && x.SubType is "If" or "IfElse"));
             }
-            var metadata = new ObjectMetadata(ObjectType.TriggerOrOperationBlockSection, null, model.UniqueId, string.Empty);
+            var metadata = new ObjectMetadata(ObjectType.ScriptSection, null, model.UniqueId, string.Empty);
             return new PropertyInfoCollection
             {
                 new PropertyInfo("UniqueId", model.UniqueId,PrimitiveType.Guid),
                 new PropertyInfo("@IgnoreNameValidation", true,PrimitiveType.Boolean),
                 new PropertyInfo("@ObjectMetadata", metadata,PrimitiveType.ObjectMetadata),
-                new PropertyInfo("OperationCount", operationCount,PrimitiveType.Integer),
-                new PropertyInfo("SectionIndex", model.Index,PrimitiveType.Integer)
+                new PropertyInfo("OperationCount", operationCount,PrimitiveType.Int32),
+                new PropertyInfo("SectionIndex", model.Index,PrimitiveType.Int32)
             };
         }
 
