@@ -4,21 +4,27 @@ using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
 using Bellero.Shared;
+using Domain.Core.BindingSystem;
 using Domain.Core.CodeGeneration;
 using Domain.Core.Common;
 using Domain.Core.DownloadManagement;
 using Domain.Core.ProjectManagement;
+using Domain.Core.PropertySystem;
+using Domain.Core.ScreenDesign;
+using Domain.Core.Scripting;
 using Domain.Core.SimulationManagement;
+using Domain.Core.VariableManagement;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
 namespace Domain.Core.Tests
 {
     /// <summary>
-    /// The build jobs on a project made from a template: code generation, the simulation build and the download
-    /// build. Each generates its Lua scripts and SQLite databases, then stops where the Lua compiler's signature
-    /// check refuses the unsigned compiler; the compile itself is run behind that check. The download also stands
-    /// behind its licence check, which no licence passes.
+    /// The build jobs on a project made from a template, with variables, screens and a visual script: code
+    /// generation, the simulation build and the download build. Each generates its Lua scripts (the screens' too)
+    /// and SQLite databases, then stops where the Lua compiler's signature check refuses the unsigned compiler; the
+    /// compile itself is run behind that check. The download also stands behind its licence check, which no licence
+    /// passes.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class BuildJobTests
@@ -46,6 +52,7 @@ namespace Domain.Core.Tests
                     generator.GenerateAsync(GenerationType.Code, store, outDir, new ProgressReporter(_ => { })));
 
                 Assert.Empty(Directory.GetFiles(outDir, "*.luac", SearchOption.AllDirectories));
+                AssertScreensLua(outDir);
                 Assert.Contains("MaxRecord = 1000", File.ReadAllText(Path.Combine(outDir, "application", "Alarm.lua")));
                 Assert.Contains("Name = \"RecipeControl\"", File.ReadAllText(Path.Combine(outDir, "application", "RecipeControls.lua")));
                 var data = Path.Combine(outDir, "data", "SharedBT");
@@ -82,6 +89,7 @@ namespace Domain.Core.Tests
                 await Assert.ThrowsAsync<SignatureValidationFailedException>(() => service.Simulate(new ProgressReporter(_ => { })));
 
                 Assert.Contains("MaxRecord = 1000", File.ReadAllText(Path.Combine(simulation, "application", "Alarm.lua")));
+                AssertScreensLua(simulation);
                 Assert.Equal(4L, AlarmStateRows(Path.Combine(simulation, "data", "SharedBT", "Alarm.db")));
             }
             finally
@@ -114,6 +122,7 @@ namespace Domain.Core.Tests
                 Assert.Equal(10324, new FileInfo(Path.Combine(kernelFiles, "boot_data.img")).Length);
                 var transfer = Path.Combine(appEnv.CurrentBuildFilesPath, "Transfer");
                 Assert.Contains("MaxRecord = 1000", File.ReadAllText(Path.Combine(transfer, "application", "Alarm.lua")));
+                AssertScreensLua(transfer);
             }
             finally
             {
@@ -132,19 +141,69 @@ namespace Domain.Core.Tests
         }
 
         /// <summary>
-        /// Creates a project from the first template, saves, closes and reopens it, so it carries its brand.
+        /// Creates a project from the first template with two variables and two screens, the first with a visual
+        /// script (Touch, ChangeValue, Constant), then saves, closes and reopens it, so it carries its brand.
         /// </summary>
         private async Task<StoreInfo> OpenNewProjectAsync(string name)
         {
             var projectService = _fixture.Get<IProjectService>();
             var path = Path.Combine(_fixture.Folder, name + _fixture.Get<IAppEnvService>().ProjectFileExtension);
             await projectService.CreateProjectAsync(projectService.GetProjectTemplates("en-US").First());
+            var store = new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
+            var factory = _fixture.Get<IPropertyObjectFactory>();
+            foreach (var variableName in new[] { "Speed", "Level" })
+            {
+                var variable = factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, variableName);
+                variable.DataType = "INT";
+                await _fixture.Get<IServiceFactory>().GetService<IVariableService>(store).AddAsync(variable);
+            }
+
+            var screens = _fixture.Get<IScreenDesignService>();
+            var screen = (await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 1))).Single().UniqueId;
+            await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 2));
+            var scripts = _fixture.Get<IScriptBlockServiceFactory>().GetService(screen, store);
+            var trigger = factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch");
+            var source = factory.CreateScriptObject(ScriptBlockType.Value, "ScreenObject");
+            var operation = factory.CreateScriptObject(ScriptBlockType.Operation, "ChangeValue");
+            var target = factory.CreateScriptObject(ScriptBlockType.Value, "Variable");
+            var constant = factory.CreateScriptObject(ScriptBlockType.Value, "Constant");
+            constant.SetValue("Value", 5);
+            await scripts.AddAsync(trigger);
+            foreach (var block in new[] { source, operation, target, constant })
+            {
+                await scripts.AddAsync(block, new BlockAddOptions { SectionIndex = 0 });
+            }
+
+            Assert.True(await scripts.ConnectAsync(trigger, source, new ConnectionData(0, 0, "Source", null)));
+            Assert.True(await scripts.ConnectAsync(trigger, operation, new ConnectionData(0, 0, null, null)));
+            Assert.True(await scripts.ConnectAsync(operation, target, new ConnectionData(0, 0, "Target", null)));
+            Assert.True(await scripts.ConnectAsync(operation, constant, new ConnectionData(0, 0, "Value", null)));
+            var bindings = _fixture.Get<IServiceFactory>().GetService<IBindingService>(store);
+            await bindings.SetBindingAsync(new BindingValue(BindingType.Variable, "Speed", BindingMode.OneWay, null)
+                .CreateBindingInfo(ObjectType.Block, target.SubType, target.UniqueId, target.GetDisplayName(), "Value", new[] { screen }, screen));
+            await bindings.SetBindingAsync(new BindingValue(BindingType.GraphicObject, "$Screen.Screen1", BindingMode.OneWay, null)
+                .CreateBindingInfo(ObjectType.Block, source.SubType, source.UniqueId, source.GetDisplayName(), "Value", new[] { screen }, screen));
+            Assert.Equal("Speed", Assert.IsType<BindingValue>(target.GetValue("Value")).BindingText);
             await projectService.SaveProjectAsync(path);
             await projectService.CloseProjectAsync();
             var result = await projectService.OpenProjectAsync(path, (ref SecureString password, ref string hint, string error) => false,
                 (from, to) => true, new ProgressReporter(_ => { }));
             Assert.Equal(ProjectOpenState.Opened, result.Status);
             return new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
+        }
+
+        /// <summary>
+        /// Each screen has its Lua; the first one's Touch action sets the variable Speed to the constant.
+        /// </summary>
+        private static void AssertScreensLua(string outDir)
+        {
+            var screens = Path.Combine(outDir, "application", "Screens");
+            Assert.Contains("Name = \"Screen2\"", File.ReadAllText(Path.Combine(screens, "Panel2.lua")));
+            var screen1 = File.ReadAllText(Path.Combine(screens, "Panel1.lua"));
+            foreach (var text in new[] { "Name = \"Screen1\"", "Value = \"Press\"", "\"Speed\"", "name = \"setValue\"", "value = 5" })
+            {
+                Assert.Contains(text, screen1);
+            }
         }
 
         private static long AlarmStateRows(string database)

@@ -140,7 +140,7 @@ namespace Domain.Core.CodeGeneration
 
         private async Task<bool> IsDelayPropertyAvailableAsync(PropertyObject scriptBlock)
         {
-            var availablePropName = await _propertyValueCache.GetAvailablePropertyNamesAsync(ObjectType.Trigger, scriptBlock.SubType, scriptBlock.UniqueId, _screenId).ConfigureAwait(false);
+            var availablePropName = await _propertyValueCache.GetAvailablePropertyNamesAsync(ObjectType.Block, scriptBlock.SubType, scriptBlock.UniqueId, _screenId).ConfigureAwait(false);
             return availablePropName.Contains("Delay");
         }
 
