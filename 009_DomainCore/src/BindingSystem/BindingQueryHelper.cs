@@ -162,14 +162,15 @@ namespace Domain.Core.BindingSystem
         {
             var objectTypes = GetSupportedSourceObjectTypes(bindingSearch.BindingType);
             StringComparison comparison = bindingSearch.IsCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-            // ScreenLink bindings are included for every kind here, unlike the wildcard path. A
-            // binding matches if its whole BindingText equals the search text, or if one of its
-            // sources matches exactly.
+            // ScreenLink bindings are included for every kind here, unlike the wildcard path, and a
+            // Variable search also takes Expression bindings. A binding matches if its whole
+            // BindingText equals the search text, or if one of its sources matches exactly.
             return
                 binding =>
                 (binding.Type == bindingSearch.BindingType ||
                  binding.Type == BindingType.LinkValue ||
                  (bindingSearch.BindingType == BindingType.Action && binding.Type == BindingType.ActionParameterValue) ||
+                 (bindingSearch.BindingType == BindingType.Variable && binding.Type == BindingType.Expression) ||
                  binding.Type == BindingType.ScreenLink) &&
                 (binding.BindingText.Equals(searchText, comparison) ||
                     binding.BindingSources.Any(
@@ -234,6 +235,8 @@ namespace Domain.Core.BindingSystem
         {
             switch (searchBindingType)
             {
+                case BindingType.Variable:
+                    return new[] { ObjectType.Variable };
                 case BindingType.PropertyValue:
                     return new[] {ObjectType.ScreenProperty, ObjectType.NavigationScreenProperty, ObjectType.SchemaStatement, ObjectType.ScreenParameterProperty};
                 case BindingType.Action:

@@ -36,6 +36,8 @@ namespace Domain.Core.CrossReferenceManagement
             {TargetScope.BusinessObject, new List<ObjectType>{ObjectType.BusObj}},
             {TargetScope.Pds, new List<ObjectType>{ObjectType.Pds, ObjectType.PlainPds, ObjectType.DataView}},
             {TargetScope.Converters, new List<ObjectType>{ObjectType.Converter}},
+            {TargetScope.Alarm, new List<ObjectType>{ObjectType.Alarm}},
+            {TargetScope.Logging, new List<ObjectType>{ObjectType.LoggingGroup, ObjectType.LoggingRecord}},
             {TargetScope.Query, new List<ObjectType>{ObjectType.Query, ObjectType.QueryForm}},
         };
 
