@@ -84,9 +84,15 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task AnAccessoryIsAddedAndOneBeyondTheLimitIsRefused()
+        public async Task ABatchBeyondTheLimitIsRefusedAnAccessoryAddedAndOneMoreRefused()
         {
             var accessories = Service<IAccessoryService>();
+            await Assert.ThrowsAsync<ApplicationLimitExceededException>(() => accessories.AddRangeAsync(new[]
+            {
+                Create<Accessory>(ObjectType.Accessory, "USBBarcodeReader", "Reader1"), Create<Accessory>(ObjectType.Accessory, "USBBarcodeReader", "Reader2")
+            }));
+            Assert.Equal(0, await accessories.GetAllCountAsync<Accessory>());
+
             var reader = Create<Accessory>(ObjectType.Accessory, "USBBarcodeReader", "Reader1");
             await accessories.AddAsync(reader);
             Assert.NotNull(await accessories.GetByIdAsync<Accessory>(reader.UniqueId));

@@ -24,16 +24,16 @@ namespace Domain.Core.AccessoryManagement
 
             // The check runs for every model type and whole batch at once, so the error names the
             // model type being added.
-            if (!await CanAddUsbBarcodeReader().ConfigureAwait(false))
+            if (!await CanAddUsbBarcodeReader(models.Count).ConfigureAwait(false))
                 throw Exceptions.ApplicationLimitExceeded(typeof(TModel).Name);
         }
 
         /// <summary>
-        /// Strictly less than: with a limit of 2 and 2 readers stored, no further accessory can be
-        /// added.
+        /// The stored readers plus the incoming batch must not exceed the limit: with a limit of 2 and 1 reader
+        /// stored, adding 2 accessories throws while adding 1 passes.
         /// </summary>
-        private async Task<bool> CanAddUsbBarcodeReader()
-            => await GetAccessoryCountByTypeAsync(AccessoryType.USBBarcodeReader).ConfigureAwait(false) < ServiceDependencies.Limits.UsbBarCodeReader;
+        private async Task<bool> CanAddUsbBarcodeReader(int addCount)
+            => await GetAccessoryCountByTypeAsync(AccessoryType.USBBarcodeReader).ConfigureAwait(false) + addCount <= ServiceDependencies.Limits.UsbBarCodeReader;
 
         private async Task<int> GetAccessoryCountByTypeAsync(AccessoryType accessoryType)
           => await GetCountAsync<Accessory>(x => (int)x.AccessoryType == (int)accessoryType).ConfigureAwait(false);
