@@ -80,7 +80,7 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task ConvertersOfEachKindAreAddedAndABindingsConverterIsReplacedByOne()
+        public async Task ConvertersOfEachKindAreAddedAndABindingsConverterIsReplacedByOneAndFollowsItsRename()
         {
             var converters = Service<IConverterService>();
             var scale = Create<Converter>(ObjectType.Converter, "Scale", "Percent");
@@ -98,6 +98,9 @@ namespace Domain.Core.Tests
             await Bindings.ReplaceBindingsAsync(new BindingConverterReplaceInfo { BindingIds = new[] { binding.Id }, ReplaceText = "Percent" });
             binding = await ScanRateBindingAsync(variable);
             Assert.Equal((scale.UniqueId, "Percent"), (binding.ConverterId, binding.ConverterName));
+
+            await converters.ApplyPatchAsync(Patch<Converter>(scale.UniqueId).Replace(c => c.Name, "Ratio"));
+            Assert.Equal("Ratio", (await ScanRateBindingAsync(variable)).ConverterName);
         }
     }
 }

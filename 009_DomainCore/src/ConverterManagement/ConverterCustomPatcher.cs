@@ -95,7 +95,7 @@ namespace Domain.Core.ConverterManagement
 
             var changeInfo = ChangeInfo.FromPropertyObject(converter);
             changeInfo.PropertyFullNames.Add(nameof(converter.Name));
-            patchResult.Changes.Add(ChangeType.Updated, changeInfo);
+            patchResult.Changes.Add(ChangeType.ModelNameChanged, changeInfo);
         }
 
         private static void ApplyPendingPatches(Converter converter, IPatch<Converter> patch, ChangeResult<Converter> patchResult)
