@@ -33,7 +33,7 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task AlarmsOnVariablesAreAddedToAGroupAndFollowAVariablesRename()
+        public async Task AlarmsOnVariablesAreAddedToAGroupFlaggedWhenRepeatedAndFollowAVariablesRename()
         {
             var alarms = Service<IAlarmService>();
             var group = Create<AlarmGroup>(ObjectType.AlarmGroup, null, "Plant");
@@ -48,6 +48,19 @@ namespace Domain.Core.Tests
             open.AlarmGroupId = group.UniqueId;
             open.VariableName = new BindingValue(BindingType.Variable, "Door");
             await alarms.AddRangeAsync(new[] { level, open });
+            Assert.Empty(await ErrorsAsync(level.UniqueId));
+
+            // A second HiHi alarm on Temp in the group: both are flagged.
+            var again = Create<AlarmObject>(ObjectType.Alarm, "LevelAlarm", null);
+            again.AlarmGroupId = group.UniqueId;
+            again.AlarmType = AlarmType.HiHi;
+            again.VariableName = new BindingValue(BindingType.Variable, "Temp");
+            await alarms.AddAsync(again);
+            foreach (var alarm in new[] { level, again })
+            {
+                Assert.Equal(new[] { "ERROR_ALARM_ALREADY_ASSIGN_LEVEL@VariableName" }, await ErrorsAsync(alarm.UniqueId));
+            }
+            await alarms.DeleteByIdAsync<AlarmObject>(again.UniqueId);
 
             await Service<IVariableService>().ApplyPatchAsync(Patch<Variable>(temp.UniqueId).Replace(v => v.Name, "Heat"));
 

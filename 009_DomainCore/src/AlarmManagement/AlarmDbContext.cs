@@ -190,11 +190,13 @@ namespace Domain.Core.AlarmManagement
         /// <summary>
         /// This context maps alarms to the view, so a database it created would lack the Alarm
         /// table the view reads; a database read first through it (a new project's) is created
-        /// through the table context, with both tables.
+        /// through the table context, with both tables. The table context gets no store: the store is
+        /// kept per thread, and its connection's close would clear the one this context's view
+        /// (GetBindingSourceName) reads.
         /// </summary>
         protected override void InitializeDb()
         {
-            using var tableContext = new AlarmDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            using var tableContext = new AlarmDbContext(DbFullPath);
             tableContext.Database.EnsureCreated();
         }
         

@@ -6,11 +6,13 @@ public enum AlarmRecordType
     LevelAlarm = 2,
     AlarmObject,
     Analog,
-    AnalogLevel1,
     Boolean,
     Change,
-    Digital,
     Limit,
     Threshold,
-    Discrete
+    Discrete,
+    // The names the alarm validation gives the two kinds: a digital alarm is a bool alarm, a first-level analog alarm
+    // a level alarm.
+    Digital = BoolAlarm,
+    AnalogLevel1 = LevelAlarm
 }
