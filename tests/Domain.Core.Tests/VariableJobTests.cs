@@ -77,7 +77,7 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task ADeviceAddressIsRebuiltWhenItsEquipmentChanges()
+        public async Task ADeviceAddressIsRebuiltWhenItsEquipmentChangesAndAnInvalidOneReported()
         {
             var drivers = Service<IDriverService>();
             var driver = Create<Driver>(ObjectType.Driver, "ModbusTCPDriver", "Drv");
@@ -95,6 +95,11 @@ namespace Domain.Core.Tests
             await Variables.UpdateDeviceAddressOnEquipmentPropertyChangeAsync(await drivers.GetByIdAsync<Equipment>(equipment.UniqueId));
 
             Assert.Equal("HR100", (await Variables.GetByIdAsync<Variable>(variable.UniqueId)).DeviceAddress);
+            Assert.Empty(await ErrorsAsync(variable.UniqueId));
+
+            await Variables.ApplyPatchAsync(Patch<Variable>(variable.UniqueId).Replace(v => v.DeviceAddress, "hr99999"));
+            Assert.Equal(new[] { "ERROR_MESSAGE_INVALID_DEVICEADDRESS@DeviceAddress" }, await ErrorsAsync(variable.UniqueId));
+            await Variables.ApplyPatchAsync(Patch<Variable>(variable.UniqueId).Replace(v => v.DeviceAddress, "HR42"));
             Assert.Empty(await ErrorsAsync(variable.UniqueId));
         }
 

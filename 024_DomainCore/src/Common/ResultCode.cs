@@ -16,6 +16,7 @@ namespace Domain.Core.Common
 		UnsupportedDataTypeError = 5,
 		MismatchDataTypeError = 6,
 		InvalidAddress,
-		SUCCESS
+		// The name the device-address validation gives success.
+		SUCCESS = Ok
 	}
 }
