@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Bellero.Shared;
 using Bellero.Start.Views;
 using Domain.Core.CodeGeneration;
 using Domain.Core.Common;
@@ -11,7 +12,6 @@ using Domain.Core.ProjectManagement;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;
-using Domain.Core.ValidationSystem;
 using Xunit;
 
 namespace Domain.Core.Tests
@@ -164,19 +164,12 @@ namespace Domain.Core.Tests
             Assert.Equal(("Rectangle1", "Rectangle", rectangle.UniqueId), (reopened.Name, reopened.SubType, reopened.UniqueId));
             Assert.Equal(new object[] { 40, 30, 255, 1 }, new[] { "Location.Left", "Location.Top", "Fill.Color.Value", "Thickness" }.Select(reopened.GetValue));
 
-            // The screen's own generator, as the project's code generation (ProjectCodeGenerator) sets it up for each screen.
+            // The project's code generation writes the screen's Lua, then stops at the Lua compiler's signature check.
             var outDir = NewPath("Generate");
-            using var validation = Fixture.Get<IValidationContextFactory>().CreateShared(Store);
-            var context = new CodeGenerationContext
-            {
-                StoreInfo = Store, OutputPath = outDir, SourceRootPath = Fixture.Get<IAppEnvService>().ProjectTempPath, TemplatePath = string.Empty,
-                PropertyValueCache = validation.Current.Cache, GenerationType = GenerationType.Code, ProgressReporter = new ProgressReporter(_ => { })
-            };
-            var services = Fixture.Get<IServiceFactory>();
-            context.BindingGenerator = new BindingGenerator(services, context, services.GetService<IBindingScriptGeneratorFactory>());
-            await new ScreenGenerator(screenId, 1, outDir, services, context).GenerateAsync(default);
+            await Assert.ThrowsAsync<SignatureValidationFailedException>(() => Fixture.Get<ICodeGeneratorFactory>().CreateGenerator(Fixture.Services, StoreType.Project)
+                .GenerateAsync(GenerationType.Code, Store, outDir, new ProgressReporter(_ => { })));
             Assert.Contains("Objects={{Name=\"Rectangle1\",Type=\"Rectangle\",Location={Left=40,Top=30},Fill={Color={Value=255}}}}",
-                Regex.Replace(File.ReadAllText(Path.Combine(outDir, "Panel1.lua")), @"\s", ""));
+                Regex.Replace(File.ReadAllText(Path.Combine(outDir, "application", "Screens", "Panel1.lua")), @"\s", ""));
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace Domain.Core.ConverterManagement
         /// </summary>
         protected override void InitializeDb()
         {
-            using var tableContext = new ConverterDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            using var tableContext = new ConverterDbContext(DbFullPath);
             tableContext.Database.EnsureCreated();
         }
 

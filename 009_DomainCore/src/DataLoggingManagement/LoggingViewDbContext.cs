@@ -20,7 +20,7 @@ internal class LoggingViewDbContext : LoggingDbContext
     /// </summary>
     protected override void InitializeDb()
     {
-        using var tableContext = new LoggingDbContext(DbFullPath) { StoreInfo = StoreInfo };
+        using var tableContext = new LoggingDbContext(DbFullPath);
         tableContext.Database.EnsureCreated();
     }
 

@@ -256,7 +256,7 @@ JOIN families F ON G.[FamilyId] = F.[UniqueId];");
         /// </summary>
         protected override void InitializeDb()
         {
-            using var tableContext = new RecipeDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            using var tableContext = new RecipeDbContext(DbFullPath);
             tableContext.Database.EnsureCreated();
         }
 

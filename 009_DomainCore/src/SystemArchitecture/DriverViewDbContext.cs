@@ -17,7 +17,7 @@ namespace Domain.Core.SystemArchitecture
         /// </summary>
         protected override void InitializeDb()
         {
-            using var tableContext = new DriverDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            using var tableContext = new DriverDbContext(DbFullPath);
             tableContext.Database.EnsureCreated();
         }
 

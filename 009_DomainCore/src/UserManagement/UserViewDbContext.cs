@@ -25,7 +25,7 @@ internal class UserViewDbContext : UserManagementDbContext
     /// </summary>
     protected override void InitializeDb()
     {
-        using var tableContext = new UserManagementDbContext(DbFullPath) { StoreInfo = StoreInfo };
+        using var tableContext = new UserManagementDbContext(DbFullPath);
         tableContext.Database.EnsureCreated();
     }
 

@@ -20,7 +20,7 @@ namespace Domain.Core.VariableManagement
         /// </summary>
         protected override void InitializeDb()
         {
-            using var tableContext = new VariableDbContext(DbFullPath) { StoreInfo = StoreInfo };
+            using var tableContext = new VariableDbContext(DbFullPath);
             tableContext.Database.EnsureCreated();
         }
 
