@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -13,6 +14,8 @@ using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;
 using Domain.Core.SimulationManagement;
+using Domain.Core.SystemArchitecture;
+using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -62,6 +65,7 @@ namespace Domain.Core.Tests
                 }
 
                 Assert.Equal(4L, AlarmStateRows(Path.Combine(data, "Alarm.db")));
+                await AssertPlantModbusAsync(outDir);
 
                 var scripts = Directory.GetFiles(outDir, "*.lua", SearchOption.AllDirectories);
                 LuaCompilerService.PrepareCommandAndCompile(LuaCompilerService.Lua32BitCompilerPath, scripts, new CompilationOptions("X86", outDir));
@@ -158,6 +162,8 @@ namespace Domain.Core.Tests
                 await _fixture.Get<IServiceFactory>().GetService<IVariableService>(store).AddAsync(variable);
             }
 
+            await AddPlantModbusAsync(store, factory);
+
             var screens = _fixture.Get<IScreenDesignService>();
             var screen = (await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 1))).Single().UniqueId;
             await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 2));
@@ -193,6 +199,26 @@ namespace Domain.Core.Tests
         }
 
         /// <summary>
+        /// The Modbus TCP driver PlantModbus on Ethernet1 with its equipment Press, and the INT variable Pressure it
+        /// reads at HR10.
+        /// </summary>
+        private async Task AddPlantModbusAsync(StoreInfo store, IPropertyObjectFactory factory)
+        {
+            var drivers = _fixture.Get<IServiceFactory>().GetService<IDriverService>(store);
+            var driver = factory.CreatePropertyObject<Driver>(ObjectType.Driver, "ModbusTCPDriver", "PlantModbus", store);
+            driver.PortName = "Ethernet1";
+            await drivers.AddAsync(driver);
+            var equipment = factory.CreatePropertyObject<Equipment>(ObjectType.Equipment, "ModbusTCPEquipment", "Press", store);
+            equipment.ParentId = driver.UniqueId;
+            await drivers.AddAsync(equipment);
+            var pressure = factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, "Pressure");
+            pressure.DataType = "INT";
+            pressure.Source = new BindingValue(BindingType.Equipment, "$Device.PlantModbus.Press", BindingMode.Write, null, null, "");
+            pressure.DeviceAddress = "HR10";
+            await _fixture.Get<IServiceFactory>().GetService<IVariableService>(store).AddAsync(pressure);
+        }
+
+        /// <summary>
         /// Each screen has its Lua; the first one's Touch action sets the variable Speed to the constant.
         /// </summary>
         private static void AssertScreensLua(string outDir)
@@ -204,6 +230,31 @@ namespace Domain.Core.Tests
             {
                 Assert.Contains(text, screen1);
             }
+        }
+
+        /// <summary>
+        /// The driver count is reported without blocking; the driver, its equipment and Pressure are in the databases,
+        /// the driver module's files in the application, and its system errors in Alarm.db under the driver's code.
+        /// </summary>
+        private async Task AssertPlantModbusAsync(string outDir)
+        {
+            var page = await _fixture.Get<IValidationDataProviderService>().GetByPageAsync(new PageRequest(0, 100, null, (IEnumerable<PageFilterItem>)null)).ToListAsync();
+            Assert.Equal(ErrorLevel.Information, page.Single(e => e.ErrorMessageKey == "ERRORS_MAX_DRIVERS").ErrorLevel);
+            var data = Path.Combine(outDir, "data", "SharedBT");
+            Assert.Equal("PlantModbus", Query(Path.Combine(data, "DriverConfig.db"), "SELECT Value FROM Driver_0_Configuration_0 WHERE Name = 'DriverName'"));
+            Assert.Equal("Press", Query(Path.Combine(data, "DriverConfig.db"), "SELECT Value FROM Driver_0_Equipment_0 WHERE Name = 'Name'"));
+            Assert.Equal("PlantModbus.Press HR10", Query(Path.Combine(data, "Variables.db"), "SELECT Source || ' ' || Address FROM variable_root WHERE Name = 'Pressure'"));
+            Assert.Equal(new[] { "ErrorMsg.db", "ModuleInfo.xml" }, Directory.GetFiles(Path.Combine(outDir, "application", "Drivers", "ModbusTCP")).Select(Path.GetFileName).Order());
+            Assert.Equal("COM00101 COM00102", Query(Path.Combine(data, "Alarm.db"), "SELECT group_concat(error_code, ' ') FROM syserr_definition"));
+        }
+
+        private static string Query(string database, string sql)
+        {
+            using var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = database, Mode = SqliteOpenMode.ReadOnly }.ToString());
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            return (string)command.ExecuteScalar();
         }
 
         private static long AlarmStateRows(string database)

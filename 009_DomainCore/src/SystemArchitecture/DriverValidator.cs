@@ -45,11 +45,11 @@ namespace Domain.Core.SystemArchitecture
 
         private async Task<ICollection<ErrorInfo>> ValidateDriverCountAsync()
         {
-            // The error is always returned so the limit is reported; it only becomes critical when
+            // The entry is always returned so the limit is reported; it only becomes an error when
             // the count exceeds the limit.
             var totalDataCountError = new ErrorInfo
             {
-                ErrorLevel = ErrorLevel.Error,
+                ErrorLevel = ErrorLevel.Message,
                 ErrorMessageKey = "ERRORS_MAX_DRIVERS",
                 ObjectType = ObjectType.Driver,
                 Metadata = new Dictionary<string, object> { { "Parameters", new List<object> { _targetLimits.Drivers } } }
@@ -57,11 +57,11 @@ namespace Domain.Core.SystemArchitecture
 
             var driverInTargetCount = await _validationContext.Cache.GetAllCountAsync(ObjectType.Driver).ConfigureAwait(false);
 
-            // Strict comparison: a count equal to the limit stays at Error level, e.g. limit 4
+            // Strict comparison: a count equal to the limit stays at Message level, e.g. limit 4
             // with 4 drivers.
             if (_targetLimits.Drivers < driverInTargetCount)
             {
-                totalDataCountError.ErrorLevel = ErrorLevel.Critical;
+                totalDataCountError.ErrorLevel = ErrorLevel.Error;
             }
 
             return new[] { totalDataCountError };
