@@ -19,7 +19,8 @@ namespace Domain.Core.Tests
     /// <summary>
     /// Screen design: screens and contents under their roots, navigation folders with the master screen whose switches
     /// follow the screens, renames, content folders, backup and restore, persistence with the project, the graphic objects
-    /// the editor adds (kept with the project and generated into the screen's code), and the themes.
+    /// the editor adds (kept with the project and generated into the screen's code), a screen of each layout (generated
+    /// with its layout as the container), and the themes.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class ScreenDesignJobTests : ScreenJobTestBase
@@ -145,6 +146,12 @@ namespace Domain.Core.Tests
         public async Task ARectangleTheEditorAddsIsKeptThroughSaveAndReopenAndGeneratedIntoTheScreensCode()
         {
             var screenId = await AddScreenAsync(1);
+            // A screen of each of the ten layouts (LayoutType's first members), Panel2 (Grid) to Panel11 (GroupObject).
+            var layouts = Enum.GetValues<LayoutType>().Take(10).ToArray();
+            foreach (var layout in layouts)
+            {
+                await Screens.AddScreenOrContentAsync(new ScreenAddOptions(false, layout, (int)layout + 2));
+            }
             var projectService = Fixture.Get<IProjectService>();
             var path = NewPath("Rectangle" + Fixture.Get<IAppEnvService>().ProjectFileExtension);
             await projectService.SaveProjectAsync(path);
@@ -170,6 +177,11 @@ namespace Domain.Core.Tests
                 .GenerateAsync(GenerationType.Code, Store, outDir, new ProgressReporter(_ => { })));
             Assert.Contains("Objects={{Name=\"Rectangle1\",Type=\"Rectangle\",Location={Left=40,Top=30},Fill={Color={Value=255}}}}",
                 Regex.Replace(File.ReadAllText(Path.Combine(outDir, "application", "Screens", "Panel1.lua")), @"\s", ""));
+            foreach (var layout in layouts)
+            {
+                Assert.Contains($"Container={{Name=\"{layout}\",Type=\"{layout}\"",
+                    Regex.Replace(File.ReadAllText(Path.Combine(outDir, "application", "Screens", $"Panel{(int)layout + 2}.lua")), @"\s", ""));
+            }
         }
 
         [Fact]

@@ -1,0 +1,3 @@
+-- A DockPanel's script property values, by the names PropertyDefinition lists: a DockPanel keeps the values of
+-- its own definition.
+return {}
