@@ -9,6 +9,8 @@ namespace Domain.Core.LanguageManagement
 {
     internal class LanguageDbContext : DbContextBase
     {
+        private static readonly object SchemaLock = new object();
+
         [CoverageExclude]
         public DbSet<LanguageTableEntity> LanguageTables { get; set; } = null!;
 
@@ -18,6 +20,19 @@ namespace Domain.Core.LanguageManagement
         public LanguageDbContext(string dbFullPath)
             : base(dbFullPath)
         {
+        }
+
+        /// <summary>
+        /// Each open creates the schema if the database has no tables. The build's generators, run two at a time, are
+        /// the first to open a new project's Language.db (the language table and resource generators): one open at a
+        /// time, so the later one finds the tables the first created instead of creating them again.
+        /// </summary>
+        protected override void InitializeDb()
+        {
+            lock (SchemaLock)
+            {
+                base.InitializeDb();
+            }
         }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)
