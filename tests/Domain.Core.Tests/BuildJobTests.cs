@@ -1,18 +1,22 @@
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
 using Bellero.Shared;
+using Domain.Core.AlarmManagement;
 using Domain.Core.BindingSystem;
 using Domain.Core.CodeGeneration;
 using Domain.Core.Common;
+using Domain.Core.DataLoggingManagement;
 using Domain.Core.DownloadManagement;
 using Domain.Core.ProjectManagement;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;
 using Domain.Core.SimulationManagement;
+using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -62,6 +66,7 @@ namespace Domain.Core.Tests
                 }
 
                 Assert.Equal(4L, AlarmStateRows(Path.Combine(data, "Alarm.db")));
+                AssertAlarmsAndLogging(outDir);
 
                 var scripts = Directory.GetFiles(outDir, "*.lua", SearchOption.AllDirectories);
                 LuaCompilerService.PrepareCommandAndCompile(LuaCompilerService.Lua32BitCompilerPath, scripts, new CompilationOptions("X86", outDir));
@@ -69,6 +74,8 @@ namespace Domain.Core.Tests
                 {
                     Assert.Equal(Lua51Header, File.ReadAllBytes(Path.ChangeExtension(script, ".luac")).Take(5).ToArray());
                 }
+
+                await AssertLoggingTriggerKindsAsync(store, outDir);
             }
             finally
             {
@@ -184,12 +191,50 @@ namespace Domain.Core.Tests
             await bindings.SetBindingAsync(new BindingValue(BindingType.GraphicObject, "$Screen.Screen1", BindingMode.OneWay, null)
                 .CreateBindingInfo(ObjectType.Block, source.SubType, source.UniqueId, source.GetDisplayName(), "Value", new[] { screen }, screen));
             Assert.Equal("Speed", Assert.IsType<BindingValue>(target.GetValue("Value")).BindingText);
+            await AddAlarmsAndLoggingAsync(store, factory);
             await projectService.SaveProjectAsync(path);
             await projectService.CloseProjectAsync();
             var result = await projectService.OpenProjectAsync(path, (ref SecureString password, ref string hint, string error) => false,
                 (from, to) => true, new ProgressReporter(_ => { }));
             Assert.Equal(ProjectOpenState.Opened, result.Status);
             return new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
+        }
+
+        /// <summary>
+        /// INT TankLevel and BOOL MixerOn; an alarm group Line with a bool alarm on MixerOn and a HiHi level alarm (90) on
+        /// TankLevel; a logging group Trend recording TankLevel.
+        /// </summary>
+        private async Task AddAlarmsAndLoggingAsync(StoreInfo store, IPropertyObjectFactory factory)
+        {
+            var services = _fixture.Get<IServiceFactory>();
+            foreach (var (name, dataType) in new[] { ("TankLevel", "INT"), ("MixerOn", "BOOL") })
+            {
+                var variable = factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, name);
+                variable.DataType = dataType;
+                await services.GetService<IVariableService>(store).AddAsync(variable);
+            }
+
+            var alarms = services.GetService<IAlarmService>(store);
+            var line = factory.CreatePropertyObject<AlarmGroup>(ObjectType.AlarmGroup, null, "Line");
+            await alarms.AddAsync(line);
+            var mixerOn = factory.CreatePropertyObject<AlarmObject>(ObjectType.Alarm, "BoolAlarm", null);
+            mixerOn.AlarmGroupId = line.UniqueId;
+            mixerOn.VariableName = new BindingValue(BindingType.Variable, "MixerOn");
+            await alarms.AddAsync(mixerOn);
+            var hiHi = factory.CreatePropertyObject<AlarmObject>(ObjectType.Alarm, "LevelAlarm", null);
+            hiHi.AlarmGroupId = line.UniqueId;
+            hiHi.AlarmType = AlarmType.HiHi;
+            hiHi.Value = "90";
+            hiHi.VariableName = new BindingValue(BindingType.Variable, "TankLevel");
+            await alarms.AddAsync(hiHi);
+
+            var logging = services.GetService<ILoggingService>(store);
+            var trend = factory.CreatePropertyObject<LoggingGroup>(ObjectType.LoggingGroup, null, "Trend");
+            await logging.AddAsync(trend);
+            var record = factory.CreatePropertyObject<LoggingRecord>(ObjectType.LoggingRecord, null, null);
+            record.LoggingGroupId = trend.UniqueId;
+            record.VariableName = new BindingValue(BindingType.Variable, "TankLevel");
+            await logging.AddAsync(record);
         }
 
         /// <summary>
@@ -204,6 +249,76 @@ namespace Domain.Core.Tests
             {
                 Assert.Contains(text, screen1);
             }
+        }
+
+        /// <summary>
+        /// Alarm.db holds Line's two alarms with their bool and level rows; DataLoggingDB.lua has Trend's table with a
+        /// column for TankLevel's variable id; DataLogging.lua records Trend on its trigger variable's value change (the
+        /// default kind).
+        /// </summary>
+        private static void AssertAlarmsAndLogging(string outDir)
+        {
+            var data = Path.Combine(outDir, "data", "SharedBT");
+            // Type 1 is HiHi.
+            Assert.Equal(new[] { "Line.MixerOn bool 1", "Line.TankLevel level 1 90" }, Column(Path.Combine(data, "Alarm.db"),
+                "SELECT g.group_name || '.' || d.variable || IFNULL(' bool ' || b.condition, ' level ' || d.type_id || ' ' || l.level) " +
+                "FROM alarm_definition d JOIN alarm_group g ON g.group_id = d.group_id LEFT JOIN bool_alarm b ON b.alarm_id = d.alarm_id " +
+                "LEFT JOIN level_alarm l ON l.alarm_id = d.alarm_id ORDER BY d.variable"));
+            var tankLevelId = Column(Path.Combine(data, "Variables.db"), "SELECT id FROM variable_root WHERE Name = $name", "TankLevel").Single();
+            var loggingDb = File.ReadAllText(Path.Combine(outDir, "application", "DataLoggingDB.lua"));
+            Assert.Contains("TableName = \"Trend\"", loggingDb);
+            Assert.Contains($"[\"ID{tankLevelId}_value\"]", loggingDb);
+            var logging = File.ReadAllText(Path.Combine(outDir, "application", "DataLogging.lua"));
+            Assert.Contains("Name = \"ValueChanged\"", logging);
+            Assert.Contains("Argument = \"Trend\"", logging);
+        }
+
+        /// <summary>
+        /// Trend set to each other trigger kind, through the data-logging trigger generator alone: a periodic trigger
+        /// script, and for a script-triggered group no trigger.
+        /// </summary>
+        private async Task AssertLoggingTriggerKindsAsync(StoreInfo store, string outDir)
+        {
+            var logging = _fixture.Get<IServiceFactory>().GetService<ILoggingService>(store);
+            var trend = (await logging.GetByFilterAsync<LoggingGroup>().ToListAsync()).Single();
+            using var shared = _fixture.Get<IValidationContextFactory>().CreateShared(store);
+            var context = new CodeGenerationContext
+            {
+                StoreInfo = store, OutputPath = outDir, SourceRootPath = outDir, TemplatePath = outDir,
+                PropertyValueCache = shared.Current.Cache, ProgressReporter = new ProgressReporter(_ => { })
+            };
+            foreach (var (kind, trigger) in new[] { (ConditionType.Periodic, "Type = \"PeriodicTrigger\""), (ConditionType.Script, null) })
+            {
+                trend.ConditionType = kind;
+                await logging.UpdateAsync(trend);
+                var generators = await _fixture.Get<IComponentCodeGeneratorFactory>().GetCodeGeneratorsAsync(ObjectType.DataLogging, context, default);
+                await generators.OfType<DataLoggingLuaGenerator>().Single().GenerateAsync(default);
+
+                var lua = File.ReadAllText(Path.Combine(outDir, "application", "DataLogging.lua"));
+                Assert.Equal(trigger != null, lua.Contains("Argument = \"Trend\""));
+                Assert.True(trigger == null || lua.Contains(trigger), lua);
+            }
+        }
+
+        private static string[] Column(string database, string sql, string name = null)
+        {
+            using var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = database, Mode = SqliteOpenMode.ReadOnly }.ToString());
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            if (name != null)
+            {
+                command.Parameters.AddWithValue("$name", name);
+            }
+
+            using var reader = command.ExecuteReader();
+            var rows = new List<string>();
+            while (reader.Read())
+            {
+                rows.Add(reader.GetString(0));
+            }
+
+            return rows.ToArray();
         }
 
         private static long AlarmStateRows(string database)

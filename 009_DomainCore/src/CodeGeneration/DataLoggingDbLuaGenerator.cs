@@ -155,7 +155,7 @@ namespace Domain.Core.CodeGeneration
                 return variableId;
             }
 
-            var variableProperty = (await CodeGenerationContext.PropertyValueCache.GetPropertiesAsync(ObjectType.VariableConfig, variableUniqueId.Value).ConfigureAwait(false)) ?? throw new ObjectNotFoundException(variableUniqueId.Value, ObjectType.VariableConfig);
+            var variableProperty = (await CodeGenerationContext.PropertyValueCache.GetPropertiesAsync(ObjectType.Variable, variableUniqueId.Value).ConfigureAwait(false)) ?? throw new ObjectNotFoundException(variableUniqueId.Value, ObjectType.Variable);
             if (!variableProperty.TryGetPropertyValue("Id", out variableId))
             {
                 throw new InvalidOperationException("variable id is not found");

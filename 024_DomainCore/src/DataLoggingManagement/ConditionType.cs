@@ -17,9 +17,11 @@ namespace Domain.Core.DataLoggingManagement
 		/// When the script section expression evaluated TRUE.
 		/// </summary>
 		Script,
-		None,
 		OnValueChange,
-		PeriodicTrigger,
-		ValueChangeTrigger
+		// The names the logging generator gives the three kinds: a script-triggered group gets no
+		// generated trigger.
+		None = Script,
+		PeriodicTrigger = Periodic,
+		ValueChangeTrigger = ValueChange
 	}
 }
