@@ -61,16 +61,37 @@ namespace Domain.Core.Tests
             Assert.Empty(await ErrorsAsync(screen));
         }
 
+        /// <summary>
+        /// The script's blocks are all linked (Touch, its ScreenObject source, ChangeValue with a Variable target and a
+        /// Constant value), so none is warned as not connected.
+        /// </summary>
         [Fact]
         public async Task TheWholeProjectWithAScriptIsValidatedAndAnInvalidScreenReported()
         {
             var screen = await AddScreenAsync(1);
             (await Screens.GetScreenAsync(screen)).Name = "bad name";
-            await Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store).AddAsync(Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch"));
+            var scripts = Fixture.Get<IScriptBlockServiceFactory>().GetService(screen, Store);
+            var trigger = Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch");
+            var operation = Factory.CreateScriptObject(ScriptBlockType.Operation, "ChangeValue");
+            var values = new[] { "ScreenObject", "Variable", "Constant" }.Select(v => Factory.CreateScriptObject(ScriptBlockType.Value, v)).ToArray();
+            await scripts.AddAsync(trigger);
+            foreach (var block in values.Prepend(operation))
+            {
+                await scripts.AddAsync(block, new BlockAddOptions { SectionIndex = 0 });
+            }
+
+            Assert.True(await scripts.ConnectAsync(trigger, values[0], new ConnectionData(0, 0, "Source", null)));
+            Assert.True(await scripts.ConnectAsync(trigger, operation, new ConnectionData(0, 0, null, null)));
+            Assert.True(await scripts.ConnectAsync(operation, values[1], new ConnectionData(0, 0, "Target", null)));
+            Assert.True(await scripts.ConnectAsync(operation, values[2], new ConnectionData(0, 0, "Value", null)));
 
             await Validation.ValidateAsync(new ValidationOptions());
 
             Assert.Equal(new[] { BadName }, await ErrorsAsync(screen));
+            foreach (var block in values.Prepend(operation).Prepend(trigger))
+            {
+                Assert.DoesNotContain(await ErrorsAsync(block.UniqueId), e => e.Contains("/" + Scripting.LocalizationTexts.BlockNotConnectedToActionWarning + "/"));
+            }
         }
     }
 }

@@ -35,19 +35,19 @@ namespace Domain.Core.Scripting
 			// PropertyPoints.
 			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Operation, "SetOperationResult", "Operation"), CreatePointCollection(Point(ConnectionPointPosition.Right, true)));
 
-			// UI_EVENT
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.UIEvent), CreatePointCollection(Point(ConnectionPointPosition.Bottom)));
+			// EXPRESSION
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Expression), CreatePointCollection(Point(ConnectionPointPosition.Bottom)));
 
-			// CONDITION
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Condition), CreatePointCollection(Point(ConnectionPointPosition.Bottom)));
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Condition, "If"), CreatePointCollection(Point(ConnectionPointPosition.Left, true), Point(ConnectionPointPosition.Right)));
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Condition, "If", "IfActions"), CreatePointCollection(Point(ConnectionPointPosition.Right)));
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Condition, "IfElse"), CreatePointCollection(Point(ConnectionPointPosition.Left, true), Point(ConnectionPointPosition.Right)));
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Condition, "IfElse", "IfActions"), CreatePointCollection(Point(ConnectionPointPosition.Right)));
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Condition, "IfElse", "ElseActions"), CreatePointCollection(Point(ConnectionPointPosition.Right)));
+			// LOGIC
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Logic), CreatePointCollection(Point(ConnectionPointPosition.Bottom)));
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Logic, "If"), CreatePointCollection(Point(ConnectionPointPosition.Left, true), Point(ConnectionPointPosition.Right)));
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Logic, "If", "IfActions"), CreatePointCollection(Point(ConnectionPointPosition.Right)));
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Logic, "IfElse"), CreatePointCollection(Point(ConnectionPointPosition.Left, true), Point(ConnectionPointPosition.Right)));
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Logic, "IfElse", "IfActions"), CreatePointCollection(Point(ConnectionPointPosition.Right)));
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Logic, "IfElse", "ElseActions"), CreatePointCollection(Point(ConnectionPointPosition.Right)));
 
-			// PROPERTY
-			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Property), CreatePointCollection(Point(ConnectionPointPosition.Bottom)));
+			// VALUE
+			defaultConnectionPoints.Add(Key(Common.ScriptBlockType.Value), CreatePointCollection(Point(ConnectionPointPosition.Bottom)));
 
 			return defaultConnectionPoints;
 		}
@@ -57,8 +57,8 @@ namespace Domain.Core.Scripting
 			return new Dictionary<(Common.ScriptBlockType ScriptBlockType, string SubType), IList<string>>
 			{
 				{ (Common.ScriptBlockType.Operation, "SetOperationResult"), ToReadOnlyCollection(string.Empty, "Operation") },
-				{ (Common.ScriptBlockType.Condition, "If"), ToReadOnlyCollection(string.Empty, "IfActions") },
-				{ (Common.ScriptBlockType.Condition, "IfElse"), ToReadOnlyCollection(string.Empty, "IfActions", "ElseActions") }
+				{ (Common.ScriptBlockType.Logic, "If"), ToReadOnlyCollection(string.Empty, "IfActions") },
+				{ (Common.ScriptBlockType.Logic, "IfElse"), ToReadOnlyCollection(string.Empty, "IfActions", "ElseActions") }
 			};
 		}
 
