@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Security;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Bellero.Shared;
 using Domain.Core.BindingSystem;
@@ -13,6 +15,7 @@ using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;
 using Domain.Core.SimulationManagement;
+using Domain.Core.ValidationSystem;
 using Domain.Core.VariableManagement;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -32,6 +35,11 @@ namespace Domain.Core.Tests
         private static readonly byte[] Lua51Header = { 0x1B, 0x4C, 0x75, 0x61, 0x51 };
 
         private readonly DomainFixture _fixture;
+
+        /// <summary>
+        /// The navigation folders of the project at the root; a folder's master screen's Lua is named by its id.
+        /// </summary>
+        private readonly Dictionary<NavigationType, ScreenFolderInfo> _folders = new();
 
         public BuildJobTests(DomainFixture fixture)
         {
@@ -141,13 +149,17 @@ namespace Domain.Core.Tests
         }
 
         /// <summary>
-        /// Creates a project from the first template with two variables and two screens, the first with a visual
-        /// script (Touch, ChangeValue, Constant), then saves, closes and reopens it, so it carries its brand.
+        /// Creates a project from the first template with two variables, two screens, the first with a visual script
+        /// (Touch, ChangeValue, Constant), and a Left (with a Left folder in it), an Icon and a Slide navigation folder
+        /// with screens, then saves, closes and reopens it, so it carries its brand, and validates it whole. The target
+        /// resolution an earlier project may have left is cleared first: the Icon folder lays out its rows by the new
+        /// project's own.
         /// </summary>
         private async Task<StoreInfo> OpenNewProjectAsync(string name)
         {
             var projectService = _fixture.Get<IProjectService>();
             var path = Path.Combine(_fixture.Folder, name + _fixture.Get<IAppEnvService>().ProjectFileExtension);
+            PropertyHelper.CurrentTargetResolution = null;
             await projectService.CreateProjectAsync(projectService.GetProjectTemplates("en-US").First());
             var store = new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
             var factory = _fixture.Get<IPropertyObjectFactory>();
@@ -161,6 +173,18 @@ namespace Domain.Core.Tests
             var screens = _fixture.Get<IScreenDesignService>();
             var screen = (await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 1))).Single().UniqueId;
             await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 2));
+            foreach (var (type, ids) in new[] { (NavigationType.Left, new[] { 63, 64 }), (NavigationType.Icon, new[] { 65 }), (NavigationType.Slide, new[] { 67 }) })
+            {
+                var folder = (await screens.AddNavigationFolderAsync(type, -1)).OfType<ScreenFolderInfo>().Single();
+                _folders[type] = folder;
+                foreach (var id in ids)
+                {
+                    await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, id) { ParentId = folder.UniqueId });
+                }
+            }
+
+            var nested = (await screens.AddNavigationFolderAsync(NavigationType.Left, -1, _folders[NavigationType.Left].UniqueId)).OfType<ScreenFolderInfo>().Single();
+            await screens.AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 66) { ParentId = nested.UniqueId });
             var scripts = _fixture.Get<IScriptBlockServiceFactory>().GetService(screen, store);
             var trigger = factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch");
             var source = factory.CreateScriptObject(ScriptBlockType.Value, "ScreenObject");
@@ -189,13 +213,18 @@ namespace Domain.Core.Tests
             var result = await projectService.OpenProjectAsync(path, (ref SecureString password, ref string hint, string error) => false,
                 (from, to) => true, new ProgressReporter(_ => { }));
             Assert.Equal(ProjectOpenState.Opened, result.Status);
-            return new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
+            store = new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
+            await _fixture.Get<IValidationServiceFactory>().CreateValidationService(store).ValidateAsync(new ValidationOptions());
+            return store;
         }
 
         /// <summary>
-        /// Each screen has its Lua; the first one's Touch action sets the variable Speed to the constant.
+        /// Each screen has its Lua; the first one's Touch action sets the variable Speed to the constant. Each navigation
+        /// folder's master screen has its actions: the Left one's toggle switch opens and shuts the panel, its entries
+        /// uncheck it and the nested Left folder's panel, merged into it, has its back switch; the Icon one's S_Home
+        /// shows the icons; the Slide one's S_Next and S_Prev slide.
         /// </summary>
-        private static void AssertScreensLua(string outDir)
+        private void AssertScreensLua(string outDir)
         {
             var screens = Path.Combine(outDir, "application", "Screens");
             Assert.Contains("Name = \"Screen2\"", File.ReadAllText(Path.Combine(screens, "Panel2.lua")));
@@ -204,6 +233,20 @@ namespace Domain.Core.Tests
             {
                 Assert.Contains(text, screen1);
             }
+
+            string Master(NavigationType type) => Regex.Replace(File.ReadAllText(Path.Combine(screens, $"Panel{_folders[type].Id}.lua")), @"\s", "");
+            var left = Master(NavigationType.Left);
+            foreach (var text in new[] { "Trigger={Event=\"Checked\",Object={\"Container\",\"_ToggleSwitch\"}}",
+                         "Trigger={Event=\"UnChecked\",Object={\"Container\",\"_ToggleSwitch\"}}", "Property={\"IsChecked\"},Value=false",
+                         "Trigger={Event=\"Click\",Object={\"Container\",\"_BackSwitch" })
+            {
+                Assert.Contains(text, left);
+            }
+
+            Assert.Contains("Trigger={Event=\"Click\",Object={\"Container\",\"S_Home\"}}", Master(NavigationType.Icon));
+            var slide = Master(NavigationType.Slide);
+            Assert.Contains("\"S_Next\"},OperationLogTarget=true},Operations={{Object={\"Scripts\",\"ScreenChange\"},Method={Name=\"slideNext\"}", slide);
+            Assert.Contains("\"S_Prev\"},OperationLogTarget=true},Operations={{Object={\"Scripts\",\"ScreenChange\"},Method={Name=\"slidePrev\"}", slide);
         }
 
         private static long AlarmStateRows(string database)

@@ -69,7 +69,7 @@ namespace Domain.Core.CodeGeneration
 
         private static void ChangeOperationOfBackNavigationSwitch(MasterScreen parent, Guid id)
         {
-            parent.SystemOperation.Add(NavigationGeneratorHelper.GetBackSwitchOperation(id, NavigationType.SubMasterToMainMaster));
+            parent.SystemOperation.Add(NavigationGeneratorHelper.GetBackSwitchOperation(id, NavigationType.Icon));
         }
     }
 }

@@ -78,7 +78,7 @@ namespace Domain.Core.CodeGeneration
             var operations = new List<TriggerOperation>();
             var childOperation = child.SystemOperation;
             operations.AddRange(childOperation.Skip(ToggleSwitchActionCount));
-            operations.Add(NavigationGeneratorHelper.GetBackSwitchOperation(child.UniqueId, NavigationType.MainMasterToSubMaster));
+            operations.Add(NavigationGeneratorHelper.GetBackSwitchOperation(child.UniqueId, NavigationType.Left));
             childOperation.Clear();
             return operations;
         }

@@ -31,8 +31,8 @@ namespace Domain.Core.CodeGeneration
         private static readonly Dictionary<ListItemPropertyName, string> Mapper =
             new()
             {
-                { new ListItemPropertyName(ObjectType.SlideContentDisplay, "SlideContentDisplay", "ContentIdList"), "ContentId" },
-                { new ListItemPropertyName(ObjectType.SlideContentDisplay, "DropdownList", "Items"), "Item" },
+                { new ListItemPropertyName(ObjectType.GraphicObject, "SlideContentDisplay", "ContentIdList"), "ContentId" },
+                { new ListItemPropertyName(ObjectType.GraphicObject, "DropdownList", "Items"), "Item" },
             };
     }
 }

@@ -63,10 +63,10 @@ namespace Domain.Core.CodeGeneration
                 MasterScreen screenCopy = this.GetClonedMasterScreen(screen, screenInfo);
 
                 // Only folders directly under the parent folder are searched, one level deep, and
-                // only their View children are kept; folders are taken in Order, and items outside
+                // only their master screens are kept; folders are taken in Order, and items outside
                 // folders are ignored.
                 IEnumerable<ScreenObjectInfoBase> viewInfos = screenInfo.Parent.Children.OrderBy(x => x.Order)
-                    .OfType<ScreenFolderInfo>().SelectMany(x => x.Children).Where(x => x.ObjectType == ObjectType.View);
+                    .OfType<ScreenFolderInfo>().SelectMany(x => x.Children).Where(x => x.ObjectType == ObjectType.MasterScreen);
 
                 await this.GenerateMasterScreensAsync(screenCopy, screenInfo.Parent.Id, viewInfos, cancellationToken).ConfigureAwait(false);
             }
@@ -108,12 +108,12 @@ namespace Domain.Core.CodeGeneration
                 MasterScreen childScreenCopy = this.GetClonedMasterScreen(masterScreen, child);
 
                 // A child is merged with its parent only when both use the same navigation type;
-                // any other pairing, and Modal parents, generate the child unchanged.
+                // any other pairing, and Blank parents, generate the child unchanged.
                 switch (parentMasterScreen.MasterScreenType)
                 {
-                    case NavigationType.LeftIcon:
+                    case NavigationType.Icon:
 
-                        if (childScreenCopy.MasterScreenType == NavigationType.LeftIcon)
+                        if (childScreenCopy.MasterScreenType == NavigationType.Icon)
                         {
                             idsWithCommonType.Add(child.UniqueId, child.Parent.Id);
                             IconNavigationHelper.CreateIconIconScreens(parentMasterScreen, childScreenCopy, child.Parent.Id);
@@ -157,7 +157,7 @@ namespace Domain.Core.CodeGeneration
 
         /// <summary>
         /// Adds one trigger to the parent that runs statements for each matched child; Left hooks
-        /// the toggle switch's Checked event and LeftIcon hooks the home button's Click. With no
+        /// the toggle switch's Checked event and Icon hooks the home button's Click. With no
         /// matches, or another type, the parent is left untouched.
         /// </summary>
         private static void AddConditionalOperations(Dictionary<Guid, int> commonTypeIds, MasterScreen parentScreen)
@@ -176,10 +176,10 @@ namespace Domain.Core.CodeGeneration
 
                     break;
 
-                case NavigationType.LeftIcon:
+                case NavigationType.Icon:
 
                     Trigger iconTrigger = NavigationGeneratorHelper.GetEventTrigger("S_Home", "Click");
-                    OperationGroup statements = NavigationGeneratorHelper.GetStatementsOperations(commonTypeIds, NavigationType.LeftIcon);
+                    OperationGroup statements = NavigationGeneratorHelper.GetStatementsOperations(commonTypeIds, NavigationType.Icon);
 
                     var iconOperations = new TriggerOperation(iconTrigger, statements);
                     parentScreen.SystemOperation.Add(iconOperations);

@@ -118,7 +118,7 @@ namespace Domain.Core.CodeGeneration
 
         /// <summary>
         /// Builds the back-switch click action: the main panel gets visibility 0 and this child's
-        /// panel gets 2. For SlideNavigation both names stay empty, so the operations target an
+        /// panel gets 2. For Slide both names stay empty, so the operations target an
         /// empty name.
         /// </summary>
         internal static TriggerOperation GetBackSwitchOperation(Guid childId, NavigationType navigationType)
@@ -134,11 +134,11 @@ namespace Domain.Core.CodeGeneration
 
             switch (navigationType)
             {
-                case NavigationType.StayNavigation:
+                case NavigationType.Left:
                     stayPanelName = $"_StackPanel";
                     panelName = $"_StackPanel{childId}";
                     break;
-                case NavigationType.IconNavigation:
+                case NavigationType.Icon:
                     stayPanelName = "ScrollViewer1";
                     panelName = $"ScrollViewer1{childId}";
                     break;
@@ -181,9 +181,9 @@ namespace Domain.Core.CodeGeneration
         {
             switch (masterScreen.MasterScreenType)
             {
-                case NavigationType.StayNavigation: return new LeftSystemOperationAndExpressionProvider(masterScreen);
-                case NavigationType.IconNavigation: return new IconSystemOperationAndExpressionProvider(masterScreen);
-                case NavigationType.SlideNavigation: return new SlideSystemOperationAndExpressionProvider(masterScreen);
+                case NavigationType.Left: return new LeftSystemOperationAndExpressionProvider(masterScreen);
+                case NavigationType.Icon: return new IconSystemOperationAndExpressionProvider(masterScreen);
+                case NavigationType.Slide: return new SlideSystemOperationAndExpressionProvider(masterScreen);
             }
             return null;
         }
@@ -306,7 +306,7 @@ namespace Domain.Core.CodeGeneration
             {
                 // Only icon navigation gets a final fallback branch, shown when no expression
                 // matches.
-                if (type != NavigationType.IconNavigation)
+                if (type != NavigationType.Icon)
                 {
                     return status;
                 }
@@ -324,11 +324,11 @@ namespace Domain.Core.CodeGeneration
             var operations = new List<Operation>();
             switch (navigationType)
             {
-                case NavigationType.StayNavigation:
+                case NavigationType.Left:
                     operations.Add(GetVisibilityChangeOperation("_StackPanel", 1));
                     operations.Add(GetVisibilityChangeOperation("_StackPanel" + id, 0));
                     break;
-                case NavigationType.IconNavigation:
+                case NavigationType.Icon:
                     operations.Add(GetVisibilityChangeOperation("ScrollViewer1" + id, 0));
                     operations.Add(GetVisibilityChangeOperation("Blank1", 1));
                     operations.Add(GetVisibilityChangeOperation("ScrollViewer1", 1));

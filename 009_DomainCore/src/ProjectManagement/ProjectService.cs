@@ -19,6 +19,7 @@ using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Serialization;
 using Domain.Core.SystemArchitecture;
+using Domain.Core.TargetManagement;
 using Domain.Core.ValidationSystem;
 
 using static Bellero.Shared.Exceptions;
@@ -239,6 +240,9 @@ namespace Domain.Core.ProjectManagement
                 _appEnvServiceInternal.MarkStoreAsOpened(_storeInfo);
                 // A static, process-wide flag; it reflects the last project created or opened.
                 ScriptModeConfiguration.IsTextScriptMode = _settings.ScriptMode == ScriptMode.Text;
+                // Getting the project's own target sets the process-wide PropertyHelper.CurrentTargetResolution to its
+                // resolution, so none is left from another project.
+                await _serviceProvider.GetService<IServiceFactory>().GetService<ITargetService>(_storeInfo).GetCurrentTargetAsync().ConfigureAwait(false);
 
                 // validate settings
                 await ValidateSettingsAsync().ConfigureAwait(false);
@@ -524,6 +528,9 @@ namespace Domain.Core.ProjectManagement
                 _appEnvService.ProjectTempPath);
             var storeInfo = GetStoreInfo();
             var serviceFactory = _serviceProvider.GetService<IServiceFactory>();
+            // Getting the project's own target sets the process-wide PropertyHelper.CurrentTargetResolution to its
+            // resolution, so none is left from another project.
+            await serviceFactory.GetService<ITargetService>(storeInfo).GetCurrentTargetAsync().ConfigureAwait(false);
 
             var driverServiceInternal = serviceFactory.GetService<IDriverService>(storeInfo) as IDriverServiceInternal;
             if (driverServiceInternal != null)

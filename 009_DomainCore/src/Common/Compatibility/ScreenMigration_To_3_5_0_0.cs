@@ -46,8 +46,8 @@ namespace Domain.Core.Common.Compatibility
             var storeInfo = _migrationDependency.ServiceDependencies.ProjectStoreInfo;
             var screenDesignRepository = _migrationDependency.ServiceDependencies.ServiceProvider.GetService<IScreenDesignRepository>();
             var propertyObjectFactory = _migrationDependency.ServiceDependencies.ServiceProvider.GetService<IPropertyObjectFactory>();
-            // Only folders with normal navigation are processed.
-            var normalTypeScreenFolder =(screenDesignRepository.GetRootChildren(NavigationRootFolderType.Screen)).OfType<ScreenFolderInfo>().Where(f => f.NavigationType == NavigationType.Normal);
+            // Only folders with slide navigation are processed.
+            var normalTypeScreenFolder =(screenDesignRepository.GetRootChildren(NavigationRootFolderType.Screen)).OfType<ScreenFolderInfo>().Where(f => f.NavigationType == NavigationType.Slide);
             foreach (var screenFolder in normalTypeScreenFolder)
             {
                 var propertyObject = await screenDesignRepository.GetPropertyObjectAsync(screenFolder.MasterScreenId, ObjectType.MasterScreen).ConfigureAwait(false);

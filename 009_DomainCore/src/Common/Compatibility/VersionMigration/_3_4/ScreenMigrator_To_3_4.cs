@@ -462,7 +462,7 @@ internal class ScreenMigrator_To_3_4 : MigrationItemBase
         var folderName = screenDict["FolderName"].ToString();
         var screenId = 0;
         var initialScreenId = -1;
-        var navigation = NavigationType.Normal;
+        var navigation = NavigationType.Slide;
 
         foreach (var propertiesDict in ((IEnumerable)screenDict["Properties"]).OfType<IDictionary<string, object>>())
         {
