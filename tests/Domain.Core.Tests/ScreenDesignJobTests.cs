@@ -6,12 +6,16 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Bellero.Shared;
 using Bellero.Start.Views;
+using Domain.Core.BindingSystem;
 using Domain.Core.CodeGeneration;
 using Domain.Core.Common;
+using Domain.Core.ConverterManagement;
 using Domain.Core.ProjectManagement;
 using Domain.Core.PropertySystem;
 using Domain.Core.ScreenDesign;
 using Domain.Core.Scripting;
+using Domain.Core.ValidationSystem;
+using Domain.Core.VariableManagement;
 using Xunit;
 
 namespace Domain.Core.Tests
@@ -19,7 +23,8 @@ namespace Domain.Core.Tests
     /// <summary>
     /// Screen design: screens and contents under their roots, navigation folders with the master screen whose switches
     /// follow the screens, renames, content folders, backup and restore, persistence with the project, the graphic objects
-    /// the editor adds (kept with the project and generated into the screen's code), and the themes.
+    /// the editor adds (bound to a variable, validated, kept with the project and generated into the screen's code), and
+    /// the themes.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class ScreenDesignJobTests : ScreenJobTestBase
@@ -142,19 +147,38 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task ARectangleTheEditorAddsIsKeptThroughSaveAndReopenAndGeneratedIntoTheScreensCode()
+        public async Task ARectangleTheEditorAddsIsBoundToAVariableValidatedKeptThroughSaveAndReopenAndGeneratedIntoTheScreensCode()
         {
-            var screenId = await AddScreenAsync(1);
+            var screenId = await AddScreenAsync(62);
+            var shade = Factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, "Shade");
+            shade.DataType = "DINT";
+            await Service<IVariableService>().AddAsync(shade);
+            // An expression converter's input is written [FromData], as the expression editor offers it.
+            var twice = Factory.CreatePropertyObject<Converter>(ObjectType.Converter, "Expression", "Twice");
+            twice.SetValue("Expression", "[FromData] * 2");
+            await Service<IConverterService>().AddAsync(twice);
             var projectService = Fixture.Get<IProjectService>();
             var path = NewPath("Rectangle" + Fixture.Get<IAppEnvService>().ProjectFileExtension);
             await projectService.SaveProjectAsync(path);
             var screen = await Screens.GetScreenAsync(screenId);
             var objects = new ScreenGraphicObjects(Fixture.Services, Store, screen);
-            var rectangle = objects.Create("Rectangle", 40, 30);
-            rectangle.SetValue("Fill.Color.Value", 255);
+            var rectangle = objects.Create("Rectangle", 10, 20);
             // The editor's canvas puts the object into the layout as it adds the object's visual to the layout's.
             screen.Children[0].Children.Add(rectangle);
             await objects.AddedAsync(new PropertyObject[] { rectangle });
+
+            // Bound as the property inspector's binding editor writes a variable: its name, then its property.
+            var validation = Fixture.Get<IValidationServiceFactory>().CreateValidationService(Store);
+            Task BindAsync(string property, string text, string converter = null) => Service<IBindingService>().SetBindingAsync(
+                new BindingValue(BindingType.Variable, text, BindingMode.OneWay, converter)
+                    .CreateBindingInfo(ObjectType.GraphicObject, "Rectangle", rectangle.UniqueId, rectangle.Name, property, rectangle.ParentIds, screenId));
+            await BindAsync("Fill.Color.Value", "Unknown.Value");
+            await validation.ValidateAsync(new ValidationOptions());
+            Assert.Equal(new[] { "GraphicObject/Fill.Color.Value/ERROR_MESSAGE_UNDEFINED/" + (int)ErrorLevel.Error }, await ErrorsAsync(rectangle.UniqueId));
+            await BindAsync("Fill.Color.Value", "Shade.Value");
+            await BindAsync("Border.Color.Value", "Shade.Value", "Twice");
+            await validation.ValidateAsync(new ValidationOptions());
+            Assert.Empty(await ErrorsAsync(rectangle.UniqueId));
 
             await projectService.SaveProjectAsync(path);
             await projectService.CloseProjectAsync();
@@ -162,14 +186,20 @@ namespace Domain.Core.Tests
 
             var reopened = Assert.Single((await Screens.GetScreenAsync(screenId)).Children[0].Children);
             Assert.Equal(("Rectangle1", "Rectangle", rectangle.UniqueId), (reopened.Name, reopened.SubType, reopened.UniqueId));
-            Assert.Equal(new object[] { 40, 30, 255, 1 }, new[] { "Location.Left", "Location.Top", "Fill.Color.Value", "Thickness" }.Select(reopened.GetValue));
+            Assert.Equal(("Shade.Value", "Twice"), (((BindingValue)reopened.GetValue("Fill.Color.Value")).BindingText, ((BindingValue)reopened.GetValue("Border.Color.Value")).ConverterName));
 
             // The project's code generation writes the screen's Lua, then stops at the Lua compiler's signature check.
             var outDir = NewPath("Generate");
             await Assert.ThrowsAsync<SignatureValidationFailedException>(() => Fixture.Get<ICodeGeneratorFactory>().CreateGenerator(Fixture.Services, StoreType.Project)
                 .GenerateAsync(GenerationType.Code, Store, outDir, new ProgressReporter(_ => { })));
-            Assert.Contains("Objects={{Name=\"Rectangle1\",Type=\"Rectangle\",Location={Left=40,Top=30},Fill={Color={Value=255}}}}",
-                Regex.Replace(File.ReadAllText(Path.Combine(outDir, "application", "Screens", "Panel1.lua")), @"\s", ""));
+            var lua = Regex.Replace(File.ReadAllText(Path.Combine(outDir, "application", "Screens", "Panel62.lua")), @"\s", "");
+            Assert.Contains("Objects={{Name=\"Rectangle1\",Type=\"Rectangle\",Location={Left=10,Top=20}", lua);
+            Assert.Contains("Bindings={{Target={Object={\"Container\",\"Rectangle1\"},Property={\"Fill\",\"Color\",\"Value\"},Mode=nil},"
+                + "Source={Object={\"Variables\",\"Shade\"},Property={\"Value\"},Mode=nil},Mode=\"OneWay\"},"
+                + "{Target={Object={\"Container\",\"Rectangle1\"},Property={\"Border\",\"Color\",\"Value\"},Mode=nil},"
+                + "Source={Object={\"Expressions\",\"Expression1\"},Property={\"ResultValue\"},Mode=nil},Mode=\"OneWay\"}}", lua);
+            Assert.Contains("Expressions={{Type=\"ExpressionConverter\",Values={{Object={\"Variables\",\"Shade\"},Property={\"Value\"}}},Name=\"Expression1\","
+                + "ExpressionConverter={Formula=\"Values[1]*2\"", lua);
         }
 
         [Fact]

@@ -41,10 +41,10 @@ namespace Domain.Core.CodeGeneration
             }
 
             var propertyInfoCollection
-                = await bindingContext.Context.PropertyValueCache.GetPropertiesAsync(ObjectType.AlarmObject, source.ObjectId.Value).ConfigureAwait(false);
+                = await bindingContext.Context.PropertyValueCache.GetPropertiesAsync(ObjectType.Alarm, source.ObjectId.Value).ConfigureAwait(false);
             if (propertyInfoCollection is null)
             {
-                throw new ObjectNotFoundException(source.ObjectId.Value, ObjectType.AlarmObject);
+                throw new ObjectNotFoundException(source.ObjectId.Value, ObjectType.Alarm);
             }
 
             if (!propertyInfoCollection.TryGetPropertyValue("VariableName", out BindingValue variableName))

@@ -98,9 +98,8 @@ namespace Domain.Core.CodeGeneration
                 throw CodeGenerationExceptionHelper.CreateException("ConverterId cannot be null", screenOutput);
             }
 
-            // Converter settings are stored as properties of a ConverterScript object keyed by the
-            // converter id.
-            var propertyInfoCollection = await bindingContext.Context.PropertyValueCache.GetPropertiesAsync(ObjectType.ConverterScript, bindingContext.ConverterId.Value).ConfigureAwait(false);
+            // Converter settings are the properties of the Converter object with the converter id.
+            var propertyInfoCollection = await bindingContext.Context.PropertyValueCache.GetPropertiesAsync(ObjectType.Converter, bindingContext.ConverterId.Value).ConfigureAwait(false);
 
             return await UpdateConverterDataFromPropertiesAndGetExpressionNameAsync(bindingContext, propertyInfoCollection, sourceInfo, screenOutput).ConfigureAwait(false);
         }

@@ -17,7 +17,7 @@ namespace Domain.Core.CodeGeneration
                     bindingScriptGenerator = new AllAlarmBindingScriptGenerator();
                     break;
 
-                case ObjectType.OperationLogs:
+                case ObjectType.OperationLog:
                     bindingScriptGenerator = new OperationLogBindingScriptGenerator();
                     break;
 
@@ -25,7 +25,7 @@ namespace Domain.Core.CodeGeneration
                     bindingScriptGenerator = new AlarmGroupBindingScriptGenerator();
                     break;
 
-                case ObjectType.DataLoggingGroup:
+                case ObjectType.LoggingGroup:
                     bindingScriptGenerator = new LoggingGroupBindingScriptGenerator();
                     break;
 
@@ -45,12 +45,12 @@ namespace Domain.Core.CodeGeneration
                     bindingScriptGenerator = new RecipeControlBindingScriptGenerator();
                     break;
 
-                case ObjectType.AlarmObject:
+                case ObjectType.Alarm:
                     bindingScriptGenerator = new AlarmObjectBindingScriptGenerator();
                     break;
 
-                // Logging objects and logging groups share one generator.
-                case ObjectType.DataLoggingObject:
+                // Logging records and logging groups share one generator.
+                case ObjectType.LoggingRecord:
                     bindingScriptGenerator = new LoggingGroupBindingScriptGenerator();
                     break;
 
@@ -59,7 +59,7 @@ namespace Domain.Core.CodeGeneration
                     bindingScriptGenerator = new TargetBindingScriptGenerator();
                     break;
 
-                case ObjectType.GraphicsObject:
+                case ObjectType.GraphicObject:
                     bindingScriptGenerator = new GraphicObjectBindingScriptGenerator();
                     break;
 
@@ -71,8 +71,7 @@ namespace Domain.Core.CodeGeneration
                     bindingScriptGenerator = new ContentBindingScriptGenerator();
                     break;
 
-                // Popup screens are handled by the master screen generator.
-                case ObjectType.PopupScreen:
+                case ObjectType.MasterScreen:
                     bindingScriptGenerator = new MasterScreenBindingScriptGenerator();
                     break;
 

@@ -1216,7 +1216,7 @@ namespace Domain.Core.CodeGeneration
             // object type needs its own case.
             switch (bindingSource.ObjectType)
             {
-                case ObjectType.Variables:
+                case ObjectType.Variable:
                     return await GetVariablePropertiesAsync(bindingSource).ConfigureAwait(false);
                 case ObjectType.Source:
                     return GetTargetProperties(bindingSource);

@@ -224,7 +224,7 @@ namespace Domain.Core.ValidationSystem
 			// only when that check passed and no converter is set.
 			ErrorInfo dataTypeError = await ValidatePropertyTypeMismatchAsync(propertyInfo, bindingValue, targetPropDef, targetType, sourceType).ConfigureAwait(false);
 
-			if (_objectType is ObjectType.Member or ObjectType.MemberArray)
+			if (_objectType is ObjectType.Variable)
 			{
 				if (!bindingValue.ConverterId.HasValue && dataTypeError == null)
 				{
@@ -320,8 +320,7 @@ namespace Domain.Core.ValidationSystem
 						switch (primarySource.ObjectType)
 						{
 							// Case of "Property To Property" or "Source Property To Property"
-							case ObjectType.Member:
-							case ObjectType.MemberArray:
+							case ObjectType.Variable:
 								// OneWay uses its own map. Every other mode uses the two-way map.
 								IBindingTypeErrorMap map = bindingValue.BindingMode == BindingMode.OneWay
 									? BindingTypeErrorMapCollection.VariableToVariableOneWayMap
@@ -618,9 +617,7 @@ namespace Domain.Core.ValidationSystem
 		{
 			switch (bindingSource.ObjectType)
 			{
-				case ObjectType.Member:
-					return GetVariableTypeAsync(sourceDefinition, bindingSource);
-				case ObjectType.MemberArray:
+				case ObjectType.Variable:
 					return GetVariableTypeAsync(sourceDefinition, bindingSource);
 				case ObjectType.Ingredient:
 					return GetIngredientTypeAsync(sourceDefinition, bindingSource);

@@ -491,11 +491,11 @@ namespace Domain.Core.ValidationSystem
 
 		private static AvailabilityCacheEntry CreateAvailabilityCacheEntry(IDictionary<string, PropertyStatusInfo> propertiesWithStatus, ObjectType objectType)
 		{
-			// Names with Default status are available. For arrays, DataType and NoOfElements are
+			// Names with Enabled status are available. For arrays, DataType and NoOfElements are
 			// always treated as available, whatever their status. Matching is ordinal and
 			// case-sensitive.
 			HashSet<string> availablePropertyNames = (from info in propertiesWithStatus
-				where info.Value.PropertyStatus == PropertyStatus.Default || (objectType == ObjectType.Array && info.Key switch
+				where info.Value.PropertyStatus == PropertyStatus.Enabled || (objectType == ObjectType.Array && info.Key switch
 				{
 					"DataType" => true, 
 					"NoOfElements" => true, 
