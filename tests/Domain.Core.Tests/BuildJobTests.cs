@@ -158,8 +158,8 @@ namespace Domain.Core.Tests
         /// <summary>
         /// Creates a project from the first template with variables, a driver, two screens, the first with a visual
         /// script (Touch, ChangeValue, Constant), a Left (with a Left folder in it), an Icon and a Slide navigation folder
-        /// with screens, an alarm group and a logging group, then saves, closes and reopens it, so it carries its brand,
-        /// and validates it whole. The target resolution an earlier project may have left is cleared first: the Icon
+        /// with screens, an alarm group and a logging group, validates it whole, then saves, closes and reopens it, so it
+        /// carries its brand. The target resolution an earlier project may have left is cleared first: the Icon
         /// folder lays out its rows by the new project's own.
         /// </summary>
         private async Task<StoreInfo> OpenNewProjectAsync(string name)
@@ -218,14 +218,13 @@ namespace Domain.Core.Tests
                 .CreateBindingInfo(ObjectType.Block, source.SubType, source.UniqueId, source.GetDisplayName(), "Value", new[] { screen }, screen));
             Assert.Equal("Speed", Assert.IsType<BindingValue>(target.GetValue("Value")).BindingText);
             await AddAlarmsAndLoggingAsync(store, factory);
+            await _fixture.Get<IValidationServiceFactory>().CreateValidationService(store).ValidateAsync(new ValidationOptions());
             await projectService.SaveProjectAsync(path);
             await projectService.CloseProjectAsync();
             var result = await projectService.OpenProjectAsync(path, (ref SecureString password, ref string hint, string error) => false,
                 (from, to) => true, new ProgressReporter(_ => { }));
             Assert.Equal(ProjectOpenState.Opened, result.Status);
-            store = new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
-            await _fixture.Get<IValidationServiceFactory>().CreateValidationService(store).ValidateAsync(new ValidationOptions());
-            return store;
+            return new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
         }
 
         /// <summary>
