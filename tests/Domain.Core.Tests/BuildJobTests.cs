@@ -170,10 +170,10 @@ namespace Domain.Core.Tests
             await projectService.CreateProjectAsync(projectService.GetProjectTemplates("en-US").First());
             var store = new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
             var factory = _fixture.Get<IPropertyObjectFactory>();
-            foreach (var variableName in new[] { "Speed", "Level" })
+            foreach (var (variableName, dataType) in new[] { ("Speed", "INT"), ("Level", "INT"), ("TankLevel", "INT"), ("MixerOn", "BOOL") })
             {
                 var variable = factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, variableName);
-                variable.DataType = "INT";
+                variable.DataType = dataType;
                 await _fixture.Get<IServiceFactory>().GetService<IVariableService>(store).AddAsync(variable);
             }
 
@@ -248,19 +248,12 @@ namespace Domain.Core.Tests
         }
 
         /// <summary>
-        /// INT TankLevel and BOOL MixerOn; an alarm group Line with a bool alarm on MixerOn and a HiHi level alarm (90) on
-        /// TankLevel; a logging group Trend recording TankLevel.
+        /// An alarm group Line with a bool alarm on MixerOn and a HiHi level alarm (90) on TankLevel; a logging group Trend
+        /// recording TankLevel.
         /// </summary>
         private async Task AddAlarmsAndLoggingAsync(StoreInfo store, IPropertyObjectFactory factory)
         {
             var services = _fixture.Get<IServiceFactory>();
-            foreach (var (name, dataType) in new[] { ("TankLevel", "INT"), ("MixerOn", "BOOL") })
-            {
-                var variable = factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, name);
-                variable.DataType = dataType;
-                await services.GetService<IVariableService>(store).AddAsync(variable);
-            }
-
             var alarms = services.GetService<IAlarmService>(store);
             var line = factory.CreatePropertyObject<AlarmGroup>(ObjectType.AlarmGroup, null, "Line");
             await alarms.AddAsync(line);
@@ -401,13 +394,6 @@ namespace Domain.Core.Tests
             return rows.ToArray();
         }
 
-        private static long AlarmStateRows(string database)
-        {
-            using var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = database, Mode = SqliteOpenMode.ReadOnly }.ToString());
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = "SELECT COUNT(*) FROM alarm_state";
-            return (long)command.ExecuteScalar();
-        }
+        private static long AlarmStateRows(string database) => long.Parse(Column(database, "SELECT COUNT(*) FROM alarm_state").Single());
     }
 }
