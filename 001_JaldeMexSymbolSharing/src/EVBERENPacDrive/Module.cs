@@ -484,7 +484,7 @@ namespace JaldeMex.SymbolSharing.EVBERENPacDrive
 
                 NewDataField.Address.UnlocatedAddress.Name = "." + NewDataField.Name;
                 // Any field whose type entry is a pointer is read through one indirection.
-                if (FieldData.IsPointer) NewDataField.Address.Indirect = IndirectAccessMode.Pointer_Simple;
+                if (FieldData != null && FieldData.IsPointer) NewDataField.Address.Indirect = IndirectAccessMode.Pointer_Simple;
 
                 FieldOrder++;
             }
@@ -543,7 +543,7 @@ namespace JaldeMex.SymbolSharing.EVBERENPacDrive
                 }
 
                 NewDataField.Address.UnlocatedAddress.Name = "." + NewDataField.Name;
-                if (FieldData.IsPointer) NewDataField.Address.Indirect = IndirectAccessMode.Pointer_Simple;
+                if (FieldData != null && FieldData.IsPointer) NewDataField.Address.Indirect = IndirectAccessMode.Pointer_Simple;
 
                 FieldOrder++;
             }
@@ -883,10 +883,10 @@ namespace JaldeMex.SymbolSharing.EVBERENPacDrive
                 // "Axis.Speed". Only the name is split.
                 NewSymbol.Address.UnlocatedAddress.Name = FullName;
 
-                if (DataTypeDefinition.IsPointer) NewSymbol.Address.Indirect = IndirectAccessMode.Pointer_Simple;
+                if (DataTypeDefinition != null && DataTypeDefinition.IsPointer) NewSymbol.Address.Indirect = IndirectAccessMode.Pointer_Simple;
 
                 // Array are sub-element according to EVBEREN PacDrive.
-                if (NewSymbol.ManageSubElements) UpdateSubSymbolAddress(NewSymbol, PotentialFieldKind, DataTypeDefinition.IsPointer);
+                if (NewSymbol.ManageSubElements) UpdateSubSymbolAddress(NewSymbol, PotentialFieldKind, DataTypeDefinition != null && DataTypeDefinition.IsPointer);
             }
 
             return;
@@ -1816,13 +1816,13 @@ namespace JaldeMex.SymbolSharing.EVBERENPacDrive
 
             // Indirect is reset on every update so a symbol that stopped being a pointer drops
             // Pointer_Simple.
-            if (DataTypeDefinition.IsPointer)
+            if (DataTypeDefinition != null && DataTypeDefinition.IsPointer)
                 TheExistingBasicSymbol.Address.Indirect = IndirectAccessMode.Pointer_Simple;
             else
                 TheExistingBasicSymbol.Address.Indirect = IndirectAccessMode.None;
 
             // Array are sub-element according to EVBEREN PacDrive.
-            if (TheExistingBasicSymbol.ManageSubElements) UpdateSubSymbolAddress(TheExistingBasicSymbol, PotentialFieldKind, DataTypeDefinition.IsPointer);
+            if (TheExistingBasicSymbol.ManageSubElements) UpdateSubSymbolAddress(TheExistingBasicSymbol, PotentialFieldKind, DataTypeDefinition != null && DataTypeDefinition.IsPointer);
         }
     }
 }
