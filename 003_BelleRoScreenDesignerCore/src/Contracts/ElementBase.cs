@@ -830,7 +830,17 @@ namespace BelleRo.ScreenDesigner.Core.Contracts
 		{
 			// A maximum is never below the minimum or below 0; with MinWidth 40, setting MaxWidth
 			// 10 gives 40.
-			return baseValue.HasValue ? Math.Max(MinWidth.ToValidMin(0), Math.Max(0, baseValue.Value)) : (int?)null;
+			return baseValue.HasValue ? Math.Max(GetUncoercedLimit(nameof(MinWidth)).ToValidMin(0), Math.Max(0, baseValue.Value)) : (int?)null;
+		}
+
+		/// <summary>
+		/// Reads a size limit as stored, without coercing it against the opposite limit.
+		/// </summary>
+		/// <param name="propertyName">Name of the limit property.</param>
+		/// <returns>Stored or default limit.</returns>
+		private int? GetUncoercedLimit(string propertyName)
+		{
+			return ToNullOrInt(GetValueOverride(propertyName) ?? GetDefaultValue(propertyName));
 		}
 
 		/// <summary>
@@ -840,7 +850,7 @@ namespace BelleRo.ScreenDesigner.Core.Contracts
 		/// <returns></returns>
 		private int? CoerceMaxHeight(int? baseValue)
 		{
-			return baseValue.HasValue ? Math.Max(MinHeight.ToValidMin(0), Math.Max(0, baseValue.Value)) : (int?)null;
+			return baseValue.HasValue ? Math.Max(GetUncoercedLimit(nameof(MinHeight)).ToValidMin(0), Math.Max(0, baseValue.Value)) : (int?)null;
 		}
 
 		/// <summary>
@@ -850,7 +860,7 @@ namespace BelleRo.ScreenDesigner.Core.Contracts
 		/// <returns></returns>
 		private int? CoerceMinWidth(int? baseValue)
 		{
-			return baseValue.HasValue ? Math.Min(MaxWidth.ToValidMax(int.MaxValue), Math.Max(0, baseValue.Value)) : (int?)null;
+			return baseValue.HasValue ? Math.Min(GetUncoercedLimit(nameof(MaxWidth)).ToValidMax(int.MaxValue), Math.Max(0, baseValue.Value)) : (int?)null;
 		}
 
 		/// <summary>
@@ -862,7 +872,7 @@ namespace BelleRo.ScreenDesigner.Core.Contracts
 		{
 			// A minimum height below 5 is raised to 5, while a minimum width only has a floor of
 			// 0.
-			return baseValue.HasValue ? Math.Min(MaxHeight.ToValidMax(int.MaxValue), Math.Max(5, baseValue.Value)) : (int?)null;
+			return baseValue.HasValue ? Math.Min(GetUncoercedLimit(nameof(MaxHeight)).ToValidMax(int.MaxValue), Math.Max(5, baseValue.Value)) : (int?)null;
 		}
 
 		/// <summary>
