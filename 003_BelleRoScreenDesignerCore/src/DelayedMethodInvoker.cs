@@ -142,6 +142,7 @@ namespace BelleRo.ScreenDesigner.Core
         /// </summary>
         private async void OnTimerTick(object sender, EventArgs e)
         {
+            var tcs = _taskCompletionSource;
             try
             {
                 // Unsubscribe and stop before running the action, so the action can call
@@ -167,10 +168,10 @@ namespace BelleRo.ScreenDesigner.Core
             }
             finally
             {
-                // This runs even when the action throws, so waiters still see a completed task. If
-                // the action called InvokeDelayed again, this completes that new task early.
-                _taskCompletionSource?.SetResult(true);
-                _taskCompletionSource = null;
+                // This runs even when the action throws, so waiters still see a completed task. A
+                // task scheduled again by InvokeDelayed during the action is left pending.
+                tcs?.TrySetResult(true);
+                if (_taskCompletionSource == tcs) _taskCompletionSource = null;
             }
         }
     }
