@@ -132,9 +132,9 @@ namespace BelleRo.ScreenDesigner.Core.Editor
         {
             lock (_editors)
             {
-                // Only the first registered factory is asked; a null result from it throws even if
-                // later factories exist.
-                return _editors.Select(e => e.CreateEditor(element, parameters)).FirstOrDefault() ??
+                // Factories are asked in registration order; the first non-null editor is used, and
+                // the call throws only if none can create one.
+                return _editors.Select(e => e.CreateEditor(element, parameters)).FirstOrDefault(x => x != null) ??
                        throw new NotSupportedException("Unable to create the editor from parameters.");
             }
         }
