@@ -112,7 +112,7 @@ namespace BelleRo.ScreenDesigner.Core.Editor
                             yield return childElement;
                         }
                     }
-                    yield break;
+                    continue;
                 }
                 yield return element;
             }
