@@ -78,7 +78,7 @@ namespace BelleRo.ScreenDesigner.Core.Editor
                 typeof(int),
                 typeof(PixelRuler),
                 new FrameworkPropertyMetadata(DefaultMinorScaleStep, FrameworkPropertyMetadataOptions.AffectsRender,
-                    null, (d, v) => Coerce(0, (int) d.GetValue(MajorScaleProperty), (int) v)));
+                    null, (d, v) => Coerce(1, (int) d.GetValue(MajorScaleProperty), (int) v)));
 
         public static readonly DependencyProperty MousePositionProperty =
             System.Windows.DependencyProperty.Register(
