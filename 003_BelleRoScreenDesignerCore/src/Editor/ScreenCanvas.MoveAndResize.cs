@@ -471,8 +471,8 @@ public sealed partial class ScreenCanvas
         menuItem.Parameters["CommandName"] = "AddElement";
         CleanupContextMenuData();
 
-        // FirstOrDefault runs on the whole list, not on the item found above.
-        var result = handlePath!.ExecuteContextMenuItemCommand(hitTestInfo, menuItems!.FirstOrDefault());
+        // The item found above is executed.
+        var result = handlePath!.ExecuteContextMenuItemCommand(hitTestInfo, menuItem);
         if (result is not null)
         {
             if (result.HandleIndexToSelect != null)
