@@ -122,16 +122,16 @@ public sealed partial class ScreenCanvas
         // The undo data is taken on the first press of a sequence and kept for the later presses.
         _arrowKeyActionInfo = PrepareArrowKeyActionInfo(isResize);
 
-        // A new key direction commits the sequence so far as its own undo step. The new info is
-        // only made on the next press, so this press is applied with no pending data.
+        // A new key direction commits the sequence so far as its own undo step. A new info is
+        // made at once, so this press starts the next sequence.
         if (_arrowKeyActionInfo.LastKey != Key.None && _arrowKeyActionInfo.LastKey != e.Key)
         {
             // User started moving using arrow key on one axis, moved to other one or other direction changed.
             PushArrowKeyChangesToUndoStack(delayed: false);
-            // Set on the info that was just pushed and then set to null, so LastKey is never set
-            // for the next sequence.
-            _arrowKeyActionInfo.LastKey = e.Key;
+            _arrowKeyActionInfo = PrepareArrowKeyActionInfo(isResize);
         }
+
+        _arrowKeyActionInfo.LastKey = e.Key;
 
         switch (e.Key)
         {
@@ -243,8 +243,11 @@ public sealed partial class ScreenCanvas
             {
                 cancellationSource.Dispose();
                 // Runs on every path, also after cancellation. It sets the Cancellation of the
-                // current info to null, which may already belong to a newer wait.
-                SetArrowKeyAction();
+                // current info to null only while it still belongs to this wait.
+                if (ReferenceEquals(_arrowKeyActionInfo?.Cancellation, cancellationSource))
+                {
+                    SetArrowKeyAction();
+                }
             }
         }
 
