@@ -308,7 +308,7 @@ namespace BelleRo.ScreenDesigner.Core.Editor
         /// <returns>The actual container.</returns>
         private IContainerElement? GetContainerFromPosition(Point position)
         {
-            var hitTestInfo = GetHitTestInfo(position);
+            var hitTestInfo = GetHitTestInfo(position, TranslatePoint(position, _selectionLayer));
             IContainerElement? container = null;
             if (hitTestInfo?.Element is not null)
             {
@@ -373,7 +373,7 @@ namespace BelleRo.ScreenDesigner.Core.Editor
             if ((bool)baseValue)
             {
                 // Coalesce selections when IsSelected is updated.
-                GetCanvas(d).SelectedItems.ClearIfCollectionHasNonSiblings(element);
+                GetCanvas(d)?.SelectedItems.ClearIfCollectionHasNonSiblings(element);
             }
 
             return baseValue;
@@ -411,9 +411,9 @@ namespace BelleRo.ScreenDesigner.Core.Editor
             }
             else
             {
-                // Only when several items are selected is the selection cleared before the new
-                // item is added.
-                if (SelectedItems.Count > 1)
+                // Unless the new item is already the only selected item, the selection is cleared
+                // before the new item is added.
+                if (SelectedItems.Count > 1 || (SelectedItems.Count == 1 && !Equals(SelectedItems[0], SelectedItem)))
                 {
                     SelectedItems.Clear();
                 }
