@@ -1127,9 +1127,9 @@ namespace BelleRo.ScreenDesigner.Core.Editor
             }
 
             Dispatcher.VerifyAccess();
-            // Assigned, not combined with the old value: a call with measure false clears a
-            // pending bounds update set by an earlier call.
-            _elementBoundsChanged = measure;
+            // Combined with the old value: a call with measure false keeps a pending bounds
+            // update set by an earlier call.
+            _elementBoundsChanged |= measure;
             // The queue is created on first use and emptied in ArrangeLayers.
             if (_renderingQueue == null)
             {
@@ -1207,10 +1207,10 @@ namespace BelleRo.ScreenDesigner.Core.Editor
             }
 
             _renderDirty = false;
-            // Both calls invalidate the same layer; the secondary selection layer is not
-            // invalidated in this method.
+            // The primary selection layer and, when enabled, the secondary selection handles are
+            // invalidated.
             _selectionLayer.Invalidate();
-            _selectionLayer.Invalidate();
+            InvalidateHandles();
             _actionControlLayer.Invalidate();
             InvalidateMeasure();
             InvalidateArrange();
