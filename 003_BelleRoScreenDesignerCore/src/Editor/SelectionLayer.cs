@@ -22,8 +22,8 @@ namespace BelleRo.ScreenDesigner.Core.Editor
         public (IElement? Element, HandleId HandleId) GetElementAndHandleFromPoint(Point point)
         {
             // Returns (null, None) when handles are not drawn or none of the selection can be
-            // resized. So a rotatable but non-resizable selection gets no hit here.
-            if (!IsEnabled || ScreenCanvas.IsSecondarySelection || ScreenCanvas.SelectedItems.Count == 0 || ScreenCanvas.SelectedItems.ResizableObjectCount == 0)
+            // resized or rotated.
+            if (!IsEnabled || ScreenCanvas.IsSecondarySelection || ScreenCanvas.SelectedItems.Count == 0 || (ScreenCanvas.SelectedItems.ResizableObjectCount == 0 && !ScreenCanvas.SelectedItems.Any(e => e.IsRotatable)))
                 return default;
             if (ScreenCanvas.IsAdvancedEdit)
                 return default;
