@@ -201,19 +201,18 @@ namespace BelleRo.ScreenDesigner.Core.Editor
             // second press while scrolling stops it.
             if (e.MiddleButton == MouseButtonState.Pressed)
             {
-                // CaptureMouse returns false when capture is already held, which is how a second
-                // press is told apart from a first.
-                if (_screenCanvas.CaptureMouse())
+                // The auto-scroll flag tells a second press apart from a first.
+                if (_autoScrolling)
+                {
+                    // Use the mouse down position to stop the scrolling
+                    StopAutoScrolling(releaseCapture: true);
+                }
+                else if (_screenCanvas.CaptureMouse())
                 {
                     _startPos = e.GetPosition(_screenCanvas);
                     _autoScrolling = true;
                     _screenCanvas.Cursor = Cursors.ScrollAll;
                     _screenCanvas.ForceCursor = true;
-                }
-                else if (_autoScrolling)
-                {
-                    // Use the mouse down position to stop the scrolling
-                    StopAutoScrolling(releaseCapture: false);
                 }
 
                 e.Handled = true;
