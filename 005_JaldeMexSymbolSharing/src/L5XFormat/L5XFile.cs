@@ -123,9 +123,10 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                 string DataTypeName = TheXmlNode.Attributes["AliasFor"].Value;
                 AccessMode AM = GetAccessMode(TheXmlNode);
                 XmlNode parentNode = TheXmlNode.ParentNode;
-                // A tag whose direct parent element is named PROGRAM is treated as a subsection
-                // symbol; any other parent, including the controller level, is not.
-                bool IsSubSect = parentNode.Name == "PROGRAM";
+                // A tag whose parent element is named PROGRAM, or whose tags collection belongs to a
+                // Program element, is treated as a subsection symbol; the controller level is not.
+                bool IsSubSect = parentNode.Name == "PROGRAM" ||
+                    (parentNode.ParentNode != null && string.Equals(parentNode.ParentNode.Name, "Program", StringComparison.OrdinalIgnoreCase));
                 FutureSymbol aliasSymbol = new FutureSymbol
                 {
                     SymbolName = key,
@@ -156,13 +157,13 @@ namespace JaldeMex.SymbolSharing.L5XFormat
         /// <param name="fileName">target filename</param>
         public static void SetSignature(XmlDocument document, string xPath, string fileName)
         {
-            // One attribute instance is created and set on every matched node; SetNamedItem
+            // A new attribute instance is created and set on each matched node; SetNamedItem
             // replaces any Signature attribute already on a node.
-            XmlAttribute attribute = document.CreateAttribute("Signature");
-            attribute.Value = "V1";
             // The XPath is evaluated relative to the root element, not the document node.
             foreach (XmlNode node in document.DocumentElement.SelectNodes(xPath))
             {
+                XmlAttribute attribute = document.CreateAttribute("Signature");
+                attribute.Value = "V1";
                 node.Attributes.SetNamedItem(attribute as XmlNode);
             }
             // The file is saved even when the XPath matches no node, so the document is always
