@@ -1170,7 +1170,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
             }
 
             // Local tags
-            foreach (XmlNode ALocalTag in TheInstructionNode.SelectSingleNode("LocalTags").ChildNodes)
+            foreach (XmlNode ALocalTag in TheInstructionNode.SelectNodes("LocalTags/node()"))
             {
                 string LocalTagName = ALocalTag.Attributes["Name"].Value;
                 string LocalTagTypeName = ALocalTag.Attributes["DataType"].Value;
@@ -2495,12 +2495,17 @@ namespace JaldeMex.SymbolSharing.L5XFormat
 
 				string TypeName = SymbolTypeKindToUserType(AField.DataTypeKind);
 
-                if (string.IsNullOrWhiteSpace(TypeName) == true && AField.AttachedType != null)
+                if (string.IsNullOrWhiteSpace(TypeName) == false || AField.AttachedType != null)
                 {
-					// The member is exported only when its type has no elementary name and it is
+					// The member is exported when its type has an elementary name, or when it is
 					// attached to a non-array type or an array with no dimensions.
-					if (AField.AttachedType.Kind != ComplexDataTypeKind.BaseOfArray || ((ArrayDataType)AField.AttachedType).NumberOfDimensions <= 0)
+					if (string.IsNullOrWhiteSpace(TypeName) == false || AField.AttachedType.Kind != ComplexDataTypeKind.BaseOfArray || ((ArrayDataType)AField.AttachedType).NumberOfDimensions <= 0)
 					{
+                        if (string.IsNullOrWhiteSpace(TypeName) == true)
+                        {
+                            TypeName = AField.AttachedType.Name;
+                        }
+
                         ExportedFields++;
 
 						AddAttribute(MemberNode, "Name", AField.Name);
@@ -3297,11 +3302,13 @@ namespace JaldeMex.SymbolSharing.L5XFormat
             {
                 foreach ( string ASymboleName in _NewFields)
                 {
-                    ExistingSymbolListItem TheOwningSymbol = _ExistingSymbols.Values.FirstOrDefault(v => v.TheSymbol.AttachedType != null && v.TheSymbol.AttachedType.ID == ASymboleName); 
-                    if ( TheOwningSymbol != null )
+                    foreach ( ExistingSymbolListItem TheOwningSymbol in _ExistingSymbols.Values.Where(v => v.TheSymbol.AttachedType != null && v.TheSymbol.AttachedType.ID == ASymboleName).ToList() )
                     {
-                        // The address is rebuilt from the type ID with no program prefix.
-                        UpdateSymbolAddress(TheOwningSymbol.TheSymbol, ASymboleName , false);
+                        // Sub-addresses are rebuilt from the symbol's own address.
+                        if ( TheOwningSymbol.TheSymbol.ManageSubElements == true )
+                        {
+                            UpdateSubSymbolAddress(TheOwningSymbol.TheSymbol);
+                        }
                     }
                 }
                 _NewFields.Clear();
@@ -3333,9 +3340,13 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                     TheExistingSymbol.HasBeenUpdated = true;
                 }
 
-                // This recurses with the current module as the parent so that child modules'
-                // symbols are processed after their parent's.
-                UpdateModuleSymbolsByGroup(ASymbol.Module.ModuleName);
+            }
+
+            // This recurses once per child module, with that module as the parent, so that child
+            // modules' symbols are processed after their parent's.
+            foreach ( string AModuleName in _FutureSymbols.Values.Where(f=>f.Module != null && f.Module.ModuleParentName == TheGroupName && f.Module.ModuleName != TheGroupName).Select(f=>f.Module.ModuleName).Distinct().ToList() )
+            {
+                UpdateModuleSymbolsByGroup(AModuleName);
             }
         }
 
