@@ -1033,14 +1033,13 @@ namespace JaldeMex.SymbolSharing
 
         private void CollectExistingSymbols(SymbolList TheList, SymbolsGroup TheOwner)
         {
-            // This runs again for every nested group, so the group map is cleared on each
-            // recursive call. After the outer call returns, it holds only the groups added after
-            // the last recursion.
+            // This runs again for every nested group, so the group map is cleared only on the
+            // outer call. After the outer call returns, it holds the groups of every level.
             if (_ExistingSymbolGroups == null)
             {
                 _ExistingSymbolGroups = new Dictionary<string, SymbolsGroup>();
             }
-            else
+            else if (TheOwner == null)
             {
                 _ExistingSymbolGroups.Clear();
             }
@@ -1193,7 +1192,7 @@ namespace JaldeMex.SymbolSharing
             this.GetModuleSettings();
 
             object Doc;
-            if (this.OpenDocument(out Doc, this._ConnectionInfo.IdentifierName) != SubscribeResult.Success)
+            if (this.OpenDocument(out Doc, FileName) != SubscribeResult.Success)
             {
                 return Result;
             }
