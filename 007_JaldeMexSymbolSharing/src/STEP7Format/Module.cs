@@ -627,12 +627,13 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 					// The IEC attribute is either "Parameter", which lets AddressInIEC be set from
 					// outside and starts it at true, or a fixed value where only "true" turns IEC
 					// addressing on.
+					bool WasParameter = _AddressInIECAsParameter;
 					_AddressInIECAsParameter = (TheAttributeValue.Value == "Parameter");
 					if (_AddressInIECAsParameter == false)
 					{
 						_AddressInIEC = (TheAttributeValue.Value == "true");
 					}
-					else
+					else if (WasParameter == false)
 					{
 						_AddressInIEC = true;
 					}
@@ -1185,9 +1186,10 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 					ManageReadInteruptedOnReadError("Duplicate Symbol " + TheFutureSymbol.Name + " from " + TheFutureSymbol.ResolvingKey, 
 						ErrorCodes.CollectSymbolFailedBricksReachesItsLimits, 
 						DataExchangeErrorCode.NoSuccessfulDataExchangeWithMissingData);
+					return true;
 				}
-				// If the Symbol constructor threw, NewSymbol is still null here and this line
-				// throws NullReferenceException, which Read handles in its general catch.
+				// If the Symbol constructor threw, the symbol was skipped in the catch above, so
+				// NewSymbol is set here.
 				NewSymbol.Address.LocatedType = LocatingType.Parameterized;
 				NewSymbol.Address.NetworkAddress = FormatSymbolNetworkAddress(TheFutureSymbol.Address);
 				// The access right depends on the first letter of the address with its spaces
@@ -1381,6 +1383,10 @@ namespace JaldeMex.SymbolSharing.STEP7Format
 						{
 							AGL4Sym.SetLanguage(0);
 						}
+						_DataTypesToProcess = new Dictionary<string, SourceDataTypeElement>();
+						_FutureSymbols = new Dictionary<string, FutureSymbol>();
+						_ExistingSymbols = new Dictionary<string, ExistingSymbol>();
+						_ExistingDataTypes = new Dictionary<string, ExistingDataType>();
 						try
 						{
 							UpdateLinkInformation();
