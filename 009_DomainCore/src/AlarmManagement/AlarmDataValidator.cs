@@ -31,12 +31,7 @@ namespace Domain.Core.AlarmManagement
         private async Task<ICollection<ErrorInfo>> ValidateCoreAsync()
         {
             var alarmService = _validationContext.ServiceFactory.GetService<IAlarmService>(_validationContext.StoreInfo);
-            List<ErrorInfo> errors = new List<ErrorInfo>
-            {
-                new ErrorInfo { ErrorMessageKey = "ERROR_ALARM_ALREADY_ASSIGN_LEVEL" },
-                new ErrorInfo { ErrorMessageKey = "ERROR_ALARM_ALREADY_ASSIGN_BOOL" },
-                new ErrorInfo { ErrorMessageKey = "ERROR_ALARM_LEVEL_SEQUENCES" }
-            };
+            List<ErrorInfo> errors = new List<ErrorInfo>();
             // Keys are compared ordinally, so names that differ only in case count as different
             // variables.
             Dictionary<string, ErrorInfo> duplicates = new Dictionary<string, ErrorInfo>(StringComparer.Ordinal);
