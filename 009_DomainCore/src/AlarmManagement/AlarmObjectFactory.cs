@@ -135,6 +135,7 @@ namespace Domain.Core.AlarmManagement
             model.CurrentACKCount = entity.CurrentAckCount;
             model.CurrentUNACKCount = entity.CurrentUnAckCount;
             model.CurrentActiveCount = entity.CurrentActiveCount;
+            model.CumulativeActiveCount = entity.CumulativeActiveCount;
             model.CurrentLogCount = entity.CurrentLogCount;
             model.CurrentRTNCount = entity.CurrentRtnCount;
             model.Enable = entity.Enable;
