@@ -37,7 +37,7 @@ internal class BindingSourceEntity
     public string ObjectFullName { get; set; }
     public string PropertyFullName { get; set; }
     [ExcludeFromCodeCoverage]
-    [ForeignKey(nameof(Binding.Id))]
+    [ForeignKey(nameof(Binding))]
     public Guid BindingId { get; set; }
     public BindingEntity Binding { get; set; }
     /// <summary>
