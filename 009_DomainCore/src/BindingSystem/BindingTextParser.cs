@@ -173,7 +173,12 @@ namespace Domain.Core.BindingSystem
             if (sourceInfo is null)
             {
                 // The object type comes only from the binding type, so a binding type missing from
-                // the mapping throws here.
+                // the mapping, other than a binding expression, throws here.
+                if (bindingType == BindingType.Expression)
+                {
+                    return BindingTextParseResult.Error(new ExpressionErrorSpan(-1, -1), InvalidBindingTextError);
+                }
+
                 sourceInfo = new BindingSourceInfo
                 {
                     IsPrimarySource = true,
@@ -395,6 +400,11 @@ namespace Domain.Core.BindingSystem
             }
 
             var objectInfo = ExpressionHelper.GetBindingSourceInfo(bindingText, bindingType);
+
+            if (objectInfo is null)
+            {
+                return bindingText;
+            }
 
             // Text is left unchanged when the source type differs, except that a renamed Interface
             // also touches SimpleParameter sources.
