@@ -61,10 +61,10 @@ namespace Domain.Core.BindingSystem
                 constantValue = constantValue.Trim('"');
             }
 
-            // Removes every single quote, not only the ones at the ends, so a char literal such as
+            // Strips single quotes only at the two ends of the value, so a char literal such as
             // 'a' becomes a.
             if (constantValue.Contains("'")) {
-                constantValue = constantValue.Replace("'", string.Empty);
+                constantValue = constantValue.Trim('\'');
             }
 
             // Writes the trimmed value back under the same key; this is why the dictionary is
