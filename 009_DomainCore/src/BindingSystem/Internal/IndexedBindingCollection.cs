@@ -902,7 +902,7 @@ namespace Domain.Core.BindingSystem.Internal
         private void RemoveSourceEntries(SourceEntry sourceEntry)
         {
             _sources.Remove(new SourceKey(sourceEntry.ObjectType, sourceEntry.ObjectFullName, sourceEntry.PropertyFullName, sourceEntry.ScreenId));
-            _sourcesByObjectName.Remove(new ObjectName(sourceEntry.ObjectType, sourceEntry.ObjectFullName, sourceEntry.ScreenId));
+            _sourcesByObjectName.Remove(new ObjectName(sourceEntry.ObjectType, sourceEntry.ObjectFullName, sourceEntry.ScreenId), sourceEntry);
         }
 
         private void RemoveTargetEntries(TargetEntry targetEntry)
