@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Bellero.Shared.Extensions;
 using Microsoft.CodeAnalysis;
 
@@ -40,9 +42,18 @@ namespace Domain.Core.BindingSystem
             // Text with no decimal point is treated as an integer and stored as Int64, for example
             // "42" gives 42L.
             if (!Expression.Contains(".")) {
-                // The parse result is ignored, so text that fails to parse leaves intValue at its
-                // default.
-                Expression.TryParseToInt64(out var intValue);
+                // Hex and suffixed integers give their value (for example "0x1F" or "10L"), other
+                // text is read as a double (for example "1e5"), and text that parses as neither is
+                // rejected.
+                var digits = Expression.TrimEnd('u', 'U', 'l', 'L');
+                var isHex = digits.StartsWith("0x", StringComparison.OrdinalIgnoreCase);
+                if (!(isHex ? long.TryParse(digits.Substring(2), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var intValue)
+                            : digits.TryParseToInt64(out intValue))) {
+                    if (double.TryParse(Expression, NumberStyles.Float, CultureInfo.InvariantCulture, out var expValue))
+                        return new Dictionary<string, object> { { "ConstantValue", expValue } };
+
+                    throw new FormatException("Unsupported numeric literal: " + Expression);
+                }
 
                 return new Dictionary<string, object> { { "ConstantValue", intValue } };
             }
