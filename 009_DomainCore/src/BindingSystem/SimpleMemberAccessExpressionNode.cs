@@ -48,7 +48,7 @@ namespace Domain.Core.BindingSystem
             else if (leftNodes.ElementAtOrDefault(1) != null)
                 return base.ToExpressionString();
             else
-                return string.Empty;
+                return base.ToExpressionString();
         }
     }
 }
