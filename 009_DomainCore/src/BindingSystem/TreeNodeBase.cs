@@ -82,13 +82,15 @@ public abstract class TreeNodeBase<T> : ITreeNode<TreeNodeBase<T>>, IStringify
         }
 
         // Detaches this node from its own parent first; Parent must be non-null or RemoveChild is
-        // called on null. Children stay in this node's list while also being added to the target.
+        // called on null. Children are added to the target and then cleared from this node's list.
         RemoveOwn();
 
         foreach(TreeNodeBase<T> child in Children)
         {
             targetParent.AddChild(child);
         }
+
+        ClearChildren();
 
         return targetParent;
     }
