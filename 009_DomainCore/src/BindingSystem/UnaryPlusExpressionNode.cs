@@ -33,8 +33,8 @@ internal class UnaryPlusExpressionNode : IntermediateNode
     {
         Debug.Assert(Children is not null);
 
-        // Lua output keeps the leading plus, e.g. "+x".
-        return $"+{Children.First().As<ScriptNode>()!.ToLuaString(0)}";
+        // Lua has no unary plus, so the operand is emitted as is, e.g. "x".
+        return Children.First().As<ScriptNode>()!.ToLuaString(0);
     }
 
     public override string ToNormalizedString()
