@@ -11,13 +11,18 @@ namespace Domain.Core.BindingSystem
     internal class VariableSimpleMemberAccessExpressionNode : SimpleMemberAccessExpressionNode
     {
         /// <summary>
-        /// Set only by the syntax constructor; a node loaded from data keeps false.
+        /// Set by the syntax constructor, or read back from saved data.
         /// </summary>
         readonly bool isNamespace;
 
         public VariableSimpleMemberAccessExpressionNode(IDictionary<string, object> data, IExpressionParser parser)
             : base(data, parser)
-        { }
+        {
+            if (data.TryGetValue("VariableId", out object savedId) && Guid.TryParse(savedId?.ToString(), out Guid varId))
+                VariableId = varId;
+            if (data.TryGetValue("IsNamespace", out object savedNamespace) && savedNamespace != null)
+                isNamespace = Convert.ToBoolean(savedNamespace);
+        }
 
         /// <summary>
         /// The base constructor first sets Expression from the node text; it is then overwritten
