@@ -74,7 +74,8 @@ namespace Domain.Core.CodeGeneration
             Operation action;
 
             // should handle momentary action
-            if (operation == (int)BitClickTriggerOperation.MomentaryOn || operation == (int)BitClickTriggerOperation.MomentaryOff)
+            if ((ClickTriggerOperationType)(int)clickTriggerValue.GetValue("OperationType") == ClickTriggerOperationType.Bit &&
+                (operation == (int)BitClickTriggerOperation.MomentaryOn || operation == (int)BitClickTriggerOperation.MomentaryOff))
             {
                 // This returns true when Operation, OperationType, Destination or Source is
                 // missing, or when the collection is null. In that case no momentary actions are
