@@ -71,9 +71,8 @@ namespace Domain.Core.CodeGeneration
                         break;
                     }
 
-                    // Whichever of the three column properties is selected, the data always comes
-                    // from "Columns".
-                    if (PropertyObject.GetValue("Columns") is not IEnumerable columns)
+                    // The data comes from whichever of the three column properties is selected.
+                    if (PropertyObject.GetValue(property.Name) is not IEnumerable columns)
                     {
                         throw Exceptions.NotSupported("Columns cannot be null ");
                     }
