@@ -129,7 +129,7 @@ namespace Domain.Core.CodeGeneration
                 throw new ArgumentNullException(nameof(screenOutput));
             }
 
-            if (targetProperty.GetValue() is not BindingValue bindingValue) return null;
+            if (targetProperty.GetValue() is not BindingValue bindingValue) return Task.FromResult<BindingPointItem>(null!);
 
             return GenerateSourceInternalAsync(targetProperty, targetPropertyObject, screenOutput, bindingValue, screenId, getSourceWithoutExpression);
         }
