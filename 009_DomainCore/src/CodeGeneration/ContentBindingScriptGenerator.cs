@@ -28,7 +28,7 @@ namespace Domain.Core.CodeGeneration
             var properties = GetProperties(source.PropertyFullName);
 
             // A "Parent" path must carry a second segment, otherwise the index of 1 throws.
-            if (properties.Any() && PrimitiveValueConverter.ConvertToString(properties[0]).Equals("Parent", StringComparison.OrdinalIgnoreCase))
+            if (properties.Count() > 1 && PrimitiveValueConverter.ConvertToString(properties[0]).Equals("Parent", StringComparison.OrdinalIgnoreCase))
             {
                 // Any casing of "ScreenID" is written as "ScreenId"; other names pass through
                 // unchanged.
