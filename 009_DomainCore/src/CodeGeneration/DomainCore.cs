@@ -607,12 +607,14 @@ namespace Domain.Core.CodeGeneration
 
             process.Start();
 
-            // Both output streams are redirected but read only after the process exits. If the
-            // compiler writes enough to fill a pipe buffer, the wait does not return.
+            // Both output streams are redirected and drained while the process runs, before the
+            // wait for exit.
+            var errorTask = process.StandardError.ReadToEndAsync();
+            var output = process.StandardOutput.ReadToEnd();
+
             process.WaitForExit();
 
-            var output = process.StandardOutput.ReadToEnd();
-            var error = process.StandardError.ReadToEnd();
+            var error = errorTask.Result;
 
             // A nonzero exit code stops the whole compile, so files and batches after the failing
             // one are never compiled.
