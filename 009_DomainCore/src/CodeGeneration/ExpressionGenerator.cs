@@ -274,12 +274,13 @@ namespace Domain.Core.CodeGeneration
 
             var childNode = scriptNode.Children.FirstOrDefault()?.As<ScriptNode>();
             var identifierDictionary = await GenerateScriptNodeInfoAsync(childNode).ConfigureAwait(false);
-            // At the root, a non-constant operand must already carry the IsUnaryMinus flag in
-            // boolean form, or generation fails. The flag is then inverted, so a double negation
-            // cancels out.
+            // At the root, an IsUnaryMinus flag on a non-constant operand must be in boolean form,
+            // or generation fails. A missing flag counts as false. The flag is then inverted, so a
+            // double negation cancels out.
             if (!identifierDictionary.ContainsKey(CodeGeneratorHelper.ConstantValue))
             {
-                if (!identifierDictionary.TryGetValue(CodeGeneratorHelper.IsUnaryMinus, out var value) || !PrimitiveValueConverter.TryConvert(value, out bool isUnaryMinus))
+                bool isUnaryMinus = false;
+                if (identifierDictionary.TryGetValue(CodeGeneratorHelper.IsUnaryMinus, out var value) && !PrimitiveValueConverter.TryConvert(value, out isUnaryMinus))
                 {
                     throw CodeGenerationExceptionHelper.CreateException("Property IsUnaryMinus is not of the expected type",
                                                                         scriptNode,
