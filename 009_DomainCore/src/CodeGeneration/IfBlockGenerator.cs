@@ -99,7 +99,7 @@ namespace Domain.Core.CodeGeneration
             var conditionValueInfo = CodeGeneratorHelper.GetValueInfoForAttachedBlock(conditionObject);
             // IfActions must be present, so an empty if-branch fails in
             // GetAttachedOperationsAsync.
-            var ifOperations = await GetAttachedOperationsAsync(scriptBlock, screenOutput, "IfActions").ConfigureAwait(false);
+            var ifOperations = await GetAttachedOperationsAsync(scriptBlock, scriptName, screenOutput, "IfActions").ConfigureAwait(false);
             if (_ifBlockType.Equals("If", StringComparison.OrdinalIgnoreCase))
             {
                 // A plain If yields a single conditional entry with no else entry.
@@ -108,7 +108,7 @@ namespace Domain.Core.CodeGeneration
 
             // For If-Else, ElseActions is required as well, and the else entry has no Condition,
             // so it acts as the fallback.
-            var elseOperations = await GetAttachedOperationsAsync(scriptBlock, screenOutput, "ElseActions").ConfigureAwait(false);
+            var elseOperations = await GetAttachedOperationsAsync(scriptBlock, scriptName, screenOutput, "ElseActions").ConfigureAwait(false);
             return new { Value = new List<object>() { new { Condition = conditionValueInfo, Actions = ifOperations }, new { Actions = elseOperations } } };
         }
 
@@ -116,10 +116,11 @@ namespace Domain.Core.CodeGeneration
         /// Gets Action Info Asynchronously for if else blocks.
         /// </summary>
         /// <param name="scriptBlock">ScriptBlock instance.</param>
+        /// <param name="blockScriptName">The if block's own script name.</param>
         /// <param name="screenOutput">ScreenOutput instance.</param>
         /// <param name="propertyName">propertyName instance.</param>
         /// <returns>list of object.</returns>
-        private async Task<List<object>> GetAttachedOperationsAsync(ScriptBlock scriptBlock, ScreenOutput screenOutput, string propertyName)
+        private async Task<List<object>> GetAttachedOperationsAsync(ScriptBlock scriptBlock, string blockScriptName, ScreenOutput screenOutput, string propertyName)
         {
             // The first linked block is required, so a branch must hold at least one action.
             var attachedOperationObject = await _scriptService.GetScriptObjectPropertyValueAsync(scriptBlock, propertyName).ConfigureAwait(false);
@@ -133,9 +134,10 @@ namespace Domain.Core.CodeGeneration
             // until a block has no successor.
             while (attachedOperationObject != null)
             {
-                // The name uses the current action count plus one; for example, with 3 actions
-                // already registered the name becomes ScriptTypeName + "4".
-                var scriptName = attachedOperationObject.ScriptTypeName + (screenOutput.Actions.Count + 1).ToString();
+                // The name is the if block's own name, the branch and the action's position in it;
+                // for example, the second action of "IfBlock1_2"'s if branch becomes
+                // "IfBlock1_2_IfActions_Delay2".
+                var scriptName = blockScriptName + "_" + propertyName + "_" + attachedOperationObject.ScriptTypeName + (operations.Count + 1).ToString();
                 var scriptGenerator = _scriptGeneratorFactory.GetScriptGenerator(attachedOperationObject.ScriptTypeName);
                 if (scriptGenerator == null)
                 {
