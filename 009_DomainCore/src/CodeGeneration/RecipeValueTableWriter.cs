@@ -1,6 +1,7 @@
 using Domain.Core.Common;
 using Domain.Core.Internals;
 using System.Data.Common;
+using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.EntityFrameworkCore;
 
 namespace Domain.Core.CodeGeneration
@@ -61,6 +62,7 @@ namespace Domain.Core.CodeGeneration
         {
             SqlHelper.CheckForSqlInjection(tableName);
             using var command = dbContext.Database.GetDbConnection().CreateCommand();
+            command.Transaction = dbContext.Database.CurrentTransaction?.GetDbTransaction();
             command.CommandText = $@"
                   CREATE TABLE IF NOT EXISTS [{tableName}] (
 	                'ingredient_name' TEXT NOT NULL,
@@ -76,6 +78,7 @@ namespace Domain.Core.CodeGeneration
         private static async Task InsertValuesAsync(CancellationToken cancellationToken, KeyValuePair<string, IList<RecipeValueGenEntity>> recipeTableValue, DbContextBase dbContext)
         {
             using var command = dbContext.Database.GetDbConnection().CreateCommand();
+            command.Transaction = dbContext.Database.CurrentTransaction?.GetDbTransaction();
             var ingredientName = command.CreateParameter("@P1", DBNull.Value);
             command.Parameters.Add(ingredientName);
             var value = command.CreateParameter("@P2", DBNull.Value);
