@@ -1015,7 +1015,7 @@ namespace Domain.Core.CodeGeneration
             // a grid property object.
             var isContainerGird = property.ParentPropertyObject.Parent != null &&
                                   property.ParentPropertyObject.Parent.Type == ObjectType.ContentContainer;
-            var isGridProperty = property.ParentPropertyObject.FullName == GridType;
+            var isGridProperty = property.ParentPropertyObject.SubType == GridType;
 
             return isGridSize && isContainerGird && isGridProperty;
         }
