@@ -86,10 +86,9 @@ namespace Domain.Core.CodeGeneration
                     // operation, and the loop ends at the first null.
                     while (connectedOperationObject != null)
                     {
-                        // Operation names count actions, not scripts, and that count only grows
-                        // after the whole chain is added, so every operation of one chain gets the
-                        // same suffix, e.g. "Delay1" for each of them in the first chain.
-                        scriptName = connectedOperationObject.ScriptTypeName + (screenOutput.Actions.Count + 1);
+                        // Operation names count actions, not scripts, plus the operation's position
+                        // in its chain, e.g. "Delay1_1" and "Delay1_2" for two delays in the first chain.
+                        scriptName = connectedOperationObject.ScriptTypeName + (screenOutput.Actions.Count + 1) + "_" + (actionItem.Operations.Count + 1);
                         scriptGenerator = scriptGeneratorFactory.GetScriptGenerator(connectedOperationObject.ScriptTypeName);
 
                         if (scriptGenerator == null)
