@@ -224,6 +224,7 @@ namespace Domain.Core.CodeGeneration
         /// </summary>
         private static void CopyTempFilesToDestination(Object filePaths, String projectCertificateTempFolderPath, IResourceProviderService resourceProviderService)
         {
+            PathUtils.DeleteDirectoryIfExists(projectCertificateTempFolderPath);
             if (!(filePaths is IListProperty listProperty))
             {
                 return;
