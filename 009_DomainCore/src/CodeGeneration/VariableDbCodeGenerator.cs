@@ -552,7 +552,7 @@ internal class VariableDbCodeGenerator : ComponentCodeGenerator
 
         // Only internal variables keep an initial value. An internal variable with no value gets
         // the default for its data type.
-        if (!entity.Source.Equals(Internal, StringComparison.OrdinalIgnoreCase))
+        if (!string.Equals(entity.Source, Internal, StringComparison.OrdinalIgnoreCase))
         {
             entity.InitialValue = string.Empty;
         }
