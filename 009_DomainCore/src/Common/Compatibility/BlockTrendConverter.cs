@@ -77,8 +77,8 @@ namespace Domain.Core.Common.Compatibility
                 return;
             }
 
-            if ((version.Major <= 3 && version.Minor <= 1 && version.Build < 100)
-                || (version.Major <= 3 && version.Minor <= 1 && version.Build == 100 && version.Revision < 101))
+            if (version.Major < 3 || (version.Major == 3 && version.Minor < 1)
+                || (version.Major == 3 && version.Minor == 1 && (version.Build < 100 || (version.Build == 100 && version.Revision < 101))))
             {
                 // Records the object name so later binding conversion can adjust channel indexes
                 // for this trend.
