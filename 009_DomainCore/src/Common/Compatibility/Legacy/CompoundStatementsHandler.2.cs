@@ -25,7 +25,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
 
             // Options are read from the argument list, which is the second child of the first
             // child. Positions 2, 3 and 4 hold zero suppression, data format and integer digits.
-            if (rootNode is ExpressionStatementNode && rootNode.Children.FirstOrDefault().As<ScriptNode>() is { } minNode)
+            if (rootNode is ExpressionStatementNode && rootNode.Children.FirstOrDefault().As<ScriptNode>() is { Children.Count: > 1 } minNode)
             {
                 var nodeParameters = minNode.Children[1].As<ScriptNode>();
                 if (nodeParameters.Children.OfType<ScriptNode>().Count() > 3)
@@ -39,7 +39,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAt(3), out NumericDataFormats dataFormatValue))
                         numericToStringOperatorProperties["DataFormat"] = PrimitiveValueConverter.ConvertToString(dataFormatValue);
 
-                    if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAt(4), out int integerDigitValue))
+                    if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAtOrDefault(4), out int integerDigitValue))
                         numericToStringOperatorProperties["IntegerDigits"] = integerDigitValue;
                 }
             }
@@ -83,7 +83,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAt(3), out int sourceFloatDecimalPlacesValue))
                         floatToStringOperatorProperties["SourceFloatDecimalPlaces"] = sourceFloatDecimalPlacesValue;
 
-                    if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAt(4), out int integerDigitValue))
+                    if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAtOrDefault(4), out int integerDigitValue))
                         floatToStringOperatorProperties["IntegerDigits"] = integerDigitValue;
                 }
             }
@@ -115,7 +115,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                 if (nodeParameters.Children.OfType<ScriptNode>().Count() > 1)
                 {
                     // Only the data format option is read here, taken from argument position 2.
-                    if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAt(2), out NumericDataFormats dataFormatValue))
+                    if (PrimitiveValueConverter.TryConvert(nodeParameters.Children.OfType<ScriptNode>().ElementAtOrDefault(2), out NumericDataFormats dataFormatValue))
                         stringToNumericOperatorProperties["DataFormat"] = PrimitiveValueConverter.ConvertToString(dataFormatValue);
                 }
             }
@@ -402,13 +402,13 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     // Argument 1 gives the operation. If it does not convert, the name defaults to
                     // "Clear".
                     blockTrendOperatorProperties["Operation"] = PrimitiveValueConverter.TryConvert(
-                    nodeParameters.Children?.OfType<ScriptNode>().ElementAt(1),
+                    nodeParameters.Children?.OfType<ScriptNode>().ElementAtOrDefault(1),
                     out BlockTrendOperations operation)
                         ? PrimitiveValueConverter.ConvertToString(operation)
                         : "Clear";
 
                     // Argument 2 lists the channels. Without it, "-1" is used.
-                    string channels = nodeParameters.Children?.OfType<ScriptNode>().ElementAt(2)
+                    string channels = nodeParameters.Children?.OfType<ScriptNode>().ElementAtOrDefault(2)
                                             ?.ToString() ?? "-1";
                     // Brackets are stripped so that a list written as "[1,2]" is stored as "1,2".
                     channels = channels.Replace("[", "").Replace("]", "");

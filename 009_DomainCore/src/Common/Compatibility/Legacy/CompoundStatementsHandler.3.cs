@@ -347,12 +347,11 @@ namespace Domain.Core.Common.Compatibility.Legacy
                         ?? string.Empty;
                     properties["SelectedObjectName"] = selectedObjectName;
 
-                    // ElementAt throws when fewer than three script-node arguments exist. A failed
-                    // conversion leaves the flags false.
-                    var values = arguments.Children?.OfType<ScriptNode>().ElementAt(1);
+                    // A missing argument or a failed conversion leaves the flag false.
+                    var values = arguments.Children?.OfType<ScriptNode>().ElementAtOrDefault(1);
                     PrimitiveValueConverter.TryConvert<bool>(values, out isLatest);
 
-                    var lastValue = arguments.Children?.OfType<ScriptNode>().ElementAt(2);
+                    var lastValue = arguments.Children?.OfType<ScriptNode>().ElementAtOrDefault(2);
                     PrimitiveValueConverter.TryConvert<bool>(lastValue, out enableAppend);
                 }
             }

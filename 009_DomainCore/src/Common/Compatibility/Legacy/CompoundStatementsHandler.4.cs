@@ -155,22 +155,22 @@ namespace Domain.Core.Common.Compatibility.Legacy
             var objectName = castedNameNode.Children?.OfType<ScriptNode>().FirstOrDefault()?.ToStringExcludingNameSpace() ?? string.Empty;
             parameters["SelectedObjectName"] = objectName;
             // If conversion fails the default enum value is used for the operation.
-            PrimitiveValueConverter.TryConvert<TrendGraphOperations>(castedNameNode.Children?.OfType<ScriptNode>().ElementAt(1), out var trendGraphOperations);
+            PrimitiveValueConverter.TryConvert<TrendGraphOperations>(castedNameNode.Children?.OfType<ScriptNode>().ElementAtOrDefault(1), out var trendGraphOperations);
             parameters["Operation"] = PrimitiveValueConverter.ConvertToString(trendGraphOperations);
             switch (trendGraphOperations)
             {
                 case TrendGraphOperations.SetDataPointSize:
                 case TrendGraphOperations.SetMaxDataPoints:
                     // A data point count that cannot be read defaults to 1.
-                    parameters["DataPoint"] = PrimitiveValueConverter.TryConvert<int>(castedNameNode.Children?.OfType<ScriptNode>().ElementAt(2), out var dataPoint) ? dataPoint : 1;
+                    parameters["DataPoint"] = PrimitiveValueConverter.TryConvert<int>(castedNameNode.Children?.OfType<ScriptNode>().ElementAtOrDefault(2), out var dataPoint) ? dataPoint : 1;
                     break;
                 case TrendGraphOperations.SetRefreshFrequency:
                 case TrendGraphOperations.SetSampleFrequency:
                 {
                     // A frequency that cannot be read defaults to 1; the unit falls back to the
                     // enum default on failure.
-                    parameters["Frequency"] = PrimitiveValueConverter.TryConvert<int>(castedNameNode.Children?.OfType<ScriptNode>().ElementAt(2), out var frequency) ? frequency : 1;
-                    PrimitiveValueConverter.TryConvert<FrequencyUnits>(castedNameNode.Children?.OfType<ScriptNode>().ElementAt(3), out var unit);
+                    parameters["Frequency"] = PrimitiveValueConverter.TryConvert<int>(castedNameNode.Children?.OfType<ScriptNode>().ElementAtOrDefault(2), out var frequency) ? frequency : 1;
+                    PrimitiveValueConverter.TryConvert<FrequencyUnits>(castedNameNode.Children?.OfType<ScriptNode>().ElementAtOrDefault(3), out var unit);
                     parameters["Unit"] = PrimitiveValueConverter.ConvertToString(unit);
                     break;
                 }

@@ -427,7 +427,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                 {
                     var children = expression.Children[1].As<ScriptNode>();
                     properties["SelectedObjectName"] = children.Children?.OfType<ScriptNode>().FirstOrDefault()?.ToStringExcludingNameSpace() ?? string.Empty;
-                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAt(1),
+                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAtOrDefault(1),
                         out PictureDisplayOperations operation);
                     // A failed conversion stores the enum default.
                     properties["Operation"] = operation;
@@ -449,7 +449,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     // argument 1 the operation.
                     var children = expression.Children[1].As<ScriptNode>();
                     properties["SelectedObjectName"] = children.Children?.OfType<ScriptNode>().FirstOrDefault()?.ToStringExcludingNameSpace() ?? string.Empty;
-                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAt(1), out SlideFrameOperations operation);
+                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAtOrDefault(1), out SlideFrameOperations operation);
                     properties["Operation"] = operation;
                 }
             }

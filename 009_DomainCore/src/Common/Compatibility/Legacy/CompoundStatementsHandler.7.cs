@@ -377,9 +377,9 @@ namespace Domain.Core.Common.Compatibility.Legacy
         /// <returns>A bool value.</returns>
         private static bool GetBoolPropertiesFromNode(ScriptNode arguments, int elementNumber)
         {
-            // Children being null yields null and the conversion fails, giving false; an index
-            // past the end makes ElementAt throw.
-            _ = PrimitiveValueConverter.TryConvert(arguments.Children?.OfType<ScriptNode>().ElementAt(elementNumber), out bool propertyResult);
+            // Children being null or an index past the end yields null and the conversion fails,
+            // giving false.
+            _ = PrimitiveValueConverter.TryConvert(arguments.Children?.OfType<ScriptNode>().ElementAtOrDefault(elementNumber), out bool propertyResult);
 
             return propertyResult;
         }
@@ -394,8 +394,8 @@ namespace Domain.Core.Common.Compatibility.Legacy
         /// <returns>An integer value.</returns>
         private int GetIntPropertiesFromNode(ScriptNode arguments, int elementNumber)
         {
-            // Children being null gives zero; an index past the end makes ElementAt throw.
-            _ = PrimitiveValueConverter.TryConvert(arguments.Children?.OfType<ScriptNode>().ElementAt(elementNumber), out int propertyResult);
+            // Children being null or an index past the end gives zero.
+            _ = PrimitiveValueConverter.TryConvert(arguments.Children?.OfType<ScriptNode>().ElementAtOrDefault(elementNumber), out int propertyResult);
 
             return propertyResult;
         }
@@ -410,8 +410,8 @@ namespace Domain.Core.Common.Compatibility.Legacy
         /// <returns>A string value.</returns>
         private static string GetStringPropertiesFromNode(ScriptNode arguments, int elementNumber)
         {
-            // The ?? applies only when Children is null; an out-of-range index still throws.
-            return arguments.Children?.OfType<ScriptNode>().ElementAt(elementNumber).ToString() ?? string.Empty;
+            // A null Children or an out-of-range index gives an empty string.
+            return arguments.Children?.OfType<ScriptNode>().ElementAtOrDefault(elementNumber)?.ToString() ?? string.Empty;
         }
 
         /// <summary>

@@ -334,9 +334,8 @@ internal partial class CompoundStatementsHandler
         block["SelectedObjectName"] = obj.Children?.OfType<ScriptNode>().FirstOrDefault()?.ToStringExcludingNameSpace() ?? string.Empty;
         if (cond == AlarmConditionTypes.SetHideFlag)
         {
-            // The hide flag is the second parameter. ElementAt throws when fewer than two
-            // parameters are present.
-            var value = obj.Children?.OfType<ScriptNode>().ElementAt(1);
+            // The hide flag is the second parameter; a missing one is stored as 0.
+            var value = obj.Children?.OfType<ScriptNode>().ElementAtOrDefault(1);
             // A value that cannot be converted to a long is stored as 0.
             block["SetHideFlag"] = PrimitiveValueConverter.TryConvert(value, out long lValue) ? lValue : default;
         }
