@@ -189,7 +189,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
             // invocation counts only when the first child reads "StringAdd".
             if (expression.GetType().Name == "AddAssignmentExpressionNode" ||
                 expression.GetType().Name == "InvocationExpressionNode" &&
-                node.Children.Count > 0 && node.Children[0].ToString() == "StringAdd")
+                expression.Children.Count > 0 && expression.Children[0].ToString() == "StringAdd")
             {
                 
                 type = "StringAddTo";
