@@ -187,6 +187,7 @@ internal partial class CompoundStatementsHandler
             ["NumericToString.ConvertNumericToString"] = CreateNumericToString,
             ["FloatToString.ConvertFloatToString"] = CreateFloatToString,
             ["StringToNumeric.ConvertStringToNumeric"] = CreateStringToNumeric,
+            ["ExtractString.ExtractStringLeft"] = ExtractStringLeftRightToString,
             ["ExtractString.ExtractStringRight"] = ExtractStringLeftRightToString,
             ["ExtractString.ExtractStringMiddle"] = ExtractStringMiddleToString,
             ["StringLength.GetStringLength"] = CreateStringLength,
