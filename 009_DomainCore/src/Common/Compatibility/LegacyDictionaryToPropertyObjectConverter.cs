@@ -75,7 +75,7 @@ namespace Domain.Core.Common.Compatibility
 			}
 
 			// Only process the ImagePath property.
-			if (!propDictionary.TryGetValue<string>(Constants.Name, out var propName) &&
+			if (!propDictionary.TryGetValue<string>(Constants.Name, out var propName) ||
 				propName != "ImagePath")
 			{
 				return;
