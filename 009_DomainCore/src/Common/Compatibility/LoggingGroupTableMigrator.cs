@@ -139,7 +139,7 @@ internal class LoggingGroupTableMigrator :
         string loggingGroupName)
     {
         if (propertyInfo.GetValueOrDefault(Constants.Name).ConvertToString() != "ExportData" ||
-            propertyInfo.GetValueOrDefault(Constants.Value) is not List<object> propertyConfigs)
+            propertyInfo.GetValueOrDefault(Constants.Value) is not List<IDictionary<string, object>> propertyConfigs)
         {
             return;
         }
@@ -247,7 +247,7 @@ internal class LoggingGroupTableMigrator :
         if (properties.TryGetValue("GroupId", out var id)) return new LegacyId(Convert.ToInt64(id, CultureInfo.InvariantCulture));
 
         //new structure
-        if (properties[Constants.Children] is IList<object> loggingRecords
+        if (properties.TryGetValue(Constants.Children, out var children) && children is IList<object> loggingRecords
             && loggingRecords.FirstOrDefault() is IDictionary<string, object> records
             && records.TryGetValue("LoggingGroupId", out id))
             return new LegacyId(Convert.ToInt64(id, CultureInfo.InvariantCulture));
