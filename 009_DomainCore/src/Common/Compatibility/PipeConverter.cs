@@ -40,10 +40,10 @@ namespace Domain.Core.Common.Compatibility
                         case "Height":
                             structProperty.SetValue(name, value1);
                             break;
-                        // Reaching OriginData stops the whole Path conversion. Entries that come
-                        // after it in the list are never applied.
+                        // OriginData is not converted. Entries that come after it in the list are
+                        // still applied.
                         case "OriginData":
-                            return SetValueResult.Ignore;
+                            break;
                         case "Data":
                             if (!(value1 is Dictionary<string, object> oldDataValue))
                                 break;
