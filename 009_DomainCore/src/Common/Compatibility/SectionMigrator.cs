@@ -203,10 +203,15 @@ namespace Domain.Core.Common.Compatibility
                             {
                                 var actionBlock = this.CreateActionBlock(actionDictionary);
 
+                                // An action that gives no block is skipped; the chain goes on
+                                // from the last block.
+                                if (actionBlock == null)
+                                {
+                                    return;
+                                }
+
                                 // Set the chain
                                 lastBlock?.SetValue("Actions", actionBlock.UniqueId);
-                                // When CreateActionBlock returns null, the chain restarts from the
-                                // next action, because lastBlock?.SetValue is skipped.
                                 lastBlock = actionBlock;
                             }
                         });
@@ -532,9 +537,9 @@ namespace Domain.Core.Common.Compatibility
                     var sourceDictionary = result as IDictionary<string, object>;
                     if (sourceDictionary != null)
                     {
-                        // Dictionary.Add throws if the source already holds a "TargetNode" entry,
-                        // for example when the same panel binding is used twice.
-                        sourceDictionary.Add("TargetNode", targetNode);
+                        // An existing "TargetNode" entry is replaced, for example when the same
+                        // panel binding is used twice.
+                        sourceDictionary["TargetNode"] = targetNode;
                     }
                 }
             }
