@@ -332,10 +332,9 @@ namespace Domain.Core.Common.Compatibility
 					targetValueInfo.Add(GetModelDict(model));
 				}
 			}
-
-			// A non-empty baseboard id also appends provider-derived entries, even when entries
-			// were just set from TargetId.
-			if (!string.IsNullOrEmpty(baseboardId))
+			// When TargetId gives no series and model, a non-empty baseboard id appends
+			// provider-derived entries.
+			else if (!string.IsNullOrEmpty(baseboardId))
 			{
 				var deviceProvider = _migrationContext.ServiceDependencies.ServiceFactory.GetService<ITargetProvider>();
 				var baseBoardInfo = deviceProvider.GetTargetDeviceInfo(baseboardId);
