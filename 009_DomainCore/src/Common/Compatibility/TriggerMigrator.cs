@@ -175,7 +175,7 @@ namespace Domain.Core.Common.Compatibility
         {
             if (triggerDictionary.TryGetValue("Months", out var monthsStr) && monthsStr is not null)
             {
-                var monthsStrArray = monthsStr.ToString().Split(',');
+                var monthsStrArray = monthsStr.ToString().Split(',').Where(x => !string.IsNullOrWhiteSpace(x));
                 // Full English month names become numbers, so "January, March" becomes "1,3"; any
                 // other text makes ParseExact throw a FormatException.
                 var months = monthsStrArray.Select(x => DateTime.ParseExact(x.Trim(), "MMMM", CultureInfo.InvariantCulture).Month);
@@ -209,7 +209,7 @@ namespace Domain.Core.Common.Compatibility
         {
             // Only the literal "All", ignoring case, is kept as a plain value; any other selection
             // is migrated as an alarm binding.
-            if (triggerDictionary.TryGetValue("SelectedObjectName", out var selectedObjectName) && selectedObjectName.ToString().Equals("All", StringComparison.OrdinalIgnoreCase))
+            if (triggerDictionary.TryGetValue("SelectedObjectName", out var selectedObjectName) && string.Equals(selectedObjectName?.ToString(), "All", StringComparison.OrdinalIgnoreCase))
             {
                 block.SetPropertyValueIfExist("SelectedObjectName", "AlarmSourceType", triggerDictionary);
             }
