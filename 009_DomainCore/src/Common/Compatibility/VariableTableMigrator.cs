@@ -294,10 +294,13 @@ namespace Domain.Core.Common.Compatibility
                 folderId = typeFolder.UniqueId;
                 folderName = typeFolder.Name;
                 // Everything up to and including "FullName." is removed. For example, with
-                // FullName "A.B", the name "A.B.x" becomes "x". If the prefix is missing, IndexOf
-                // returns -1 and the slice starts at FullName.Length, not at 0.
-                name = name[(name.IndexOf(typeFolder.FullName + ".", StringComparison.InvariantCulture)
-                    + typeFolder.FullName.Length + 1)..];
+                // FullName "A.B", the name "A.B.x" becomes "x". If the prefix is missing, the name
+                // is kept as it is.
+                var prefixIndex = name.IndexOf(typeFolder.FullName + ".", StringComparison.InvariantCulture);
+                if (prefixIndex >= 0)
+                {
+                    name = name[(prefixIndex + typeFolder.FullName.Length + 1)..];
+                }
                 isSymbolVariable = true;
             }
             else
