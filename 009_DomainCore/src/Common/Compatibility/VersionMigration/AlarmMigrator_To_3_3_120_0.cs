@@ -197,7 +197,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                         }
 
                         property["Sort"] = sort;
-                        UpdateBindingValue(property);
+                        UpdateBindingValue(property, ref isModified);
                     }
                 }
             }
@@ -207,7 +207,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         /// Casts Value to List&lt;object&gt; directly and throws if the key is missing or holds
         /// another type.
         /// </summary>
-        private static void UpdateBindingValue(IDictionary<string, object> property)
+        private static void UpdateBindingValue(IDictionary<string, object> property, ref bool isModified)
         {
             foreach (var item in (List<object>)property["Value"])
             {
@@ -226,6 +226,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                             {
                                 var newValue = arrValue[0] + "." + (index + 1) + "." + arrValue[2];
                                 bindingDictionary["FullName"] = newValue;
+                                isModified = true;
                             }
                         }
                     }
