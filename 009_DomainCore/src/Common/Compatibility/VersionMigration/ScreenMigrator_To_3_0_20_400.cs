@@ -184,8 +184,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         }
 
         /// <summary>
-        /// Binding files are assumed to be named panel1 through panelN, where N is the number of
-        /// *.binding.dat files. Other names are not visited.
+        /// Every *.binding.dat file in the folder is visited, whatever its name.
         /// </summary>
         private void MigrateScreenAndContent_HMI_47613(string screenPath)
         {
@@ -196,17 +195,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
             string[] bindingFiles = Directory.GetFiles(screenPath, "*.binding.dat");
 
-            var numScreens = bindingFiles.Length; // Number of screens in the current folder
-
-            for (int i = 1; i <= numScreens; i++)
+            foreach (string path in bindingFiles)
             {
-                string path = Path.Combine(screenPath, $"panel{i}.binding.dat");
                 var document = LegacyFileMigrator.Read(path);
 
-                // A missing or unreadable file stops the loop for all later panels in this folder.
+                // A missing or unreadable file is skipped; later panels in this folder are still migrated.
                 if (document is null)
                 {
-                    return;
+                    continue;
                 }
 
                 bool migrated = false;
