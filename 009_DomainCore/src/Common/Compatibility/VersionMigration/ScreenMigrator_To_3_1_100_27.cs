@@ -1482,10 +1482,8 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				UpdateSortColumnName(isActiveAlarmMode, item, ref isModified);
 				if (isActiveAlarmMode)
 				{
-					// These renames do not set isModified, so they are saved only if another
-					// change in the same file also happened.
-					ChangeDateToActiveDate(item, "Columns");
-					ChangeDateToActiveDate(item, "ColumnsActive");
+					ChangeDateToActiveDate(item, "Columns", ref isModified);
+					ChangeDateToActiveDate(item, "ColumnsActive", ref isModified);
 				}
 			}
 		}
@@ -1530,7 +1528,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			}
 		}
 
-		private void ChangeDateToActiveDate(IDictionary<string, object> property, string propertyName)
+		private void ChangeDateToActiveDate(IDictionary<string, object> property, string propertyName, ref bool isModified)
 		{
 			if (!property.TryGetValue("Name", out var value) || !value.Equals(propertyName))
 			{
@@ -1545,10 +1543,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					if (item3.TryGetValue("Name", out var value2) && value2.ToString() == "Name" && item3.TryGetValue("Value", out var value3) && string.Equals(value3.ToString(), "Date", StringComparison.Ordinal))
 					{
 						item3["Value"] = "Active Date";
+						isModified = true;
 					}
 					if (item3.TryGetValue("Name", out var value4) && value4.ToString() == "Title" && item3.TryGetValue("Value", out var value5) && string.Equals(value5.ToString(), "Date", StringComparison.Ordinal))
 					{
 						item3["Value"] = "Active Date";
+						isModified = true;
 					}
 				}
 			}
