@@ -145,7 +145,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                         }
                     }
                     // For Linux target projects, the target device doesn't support to have window and page settings at target
-                    if (migrated || RemoveWindowSettingsForLinuxTargets(targetPropertyDictonary))
+                    if (RemoveWindowSettingsForLinuxTargets(targetPropertyDictonary) || migrated)
                     {
                         LegacyFileMigrator.Write(FileName, dictonary, IsLastStep);
                     }
@@ -611,6 +611,17 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                 }
             }
 
+            if (preferencesValues == null && (!present || !ethernetDownloadPresent))
+            {
+                preferencesValues = new List<object>();
+                targetProperties.Add(new Dictionary<string, object>
+                {
+                    {Name, Preferences},
+                    {Type, Struct},
+                    {Value, preferencesValues}
+                });
+            }
+
             if (!present)
             {
                 var enableHardwareConfiguration = new Dictionary<string, object>
@@ -632,8 +643,8 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                     {Type, "Bool"},
                     {Value, true}
                 };
-                // If no Preferences list existed, both this call and the previous one create
-                // separate Preferences structs.
+                // Both settings go into the same Preferences list, created above when none
+                // existed.
                 AddProperty(targetProperties, preferencesValues, enableEthernetDownload);
             }
         }
