@@ -173,30 +173,29 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
             if (CompatibilityHelper.TableExists(variableDbMigrator, "BT_SPECIFIC_TABLE_VARIABLES"))
             {
-                // When the counts differ, ids from the folder tables are inserted. Rows that
-                // already exist are not filtered out, so a partly filled table may receive
-                // duplicate inserts.
+                // When the counts differ, ids from the folder tables are inserted. Ids that
+                // already exist in the shared table are skipped.
                 if (variableDbMigrator.ExecuteScalar<long>(@"select count(*) FROM BT_SPECIFIC_TABLE_VARIABLES") != totalVariableCount)
                 {
                     foreach (var tableName2 in tableList)
                     {
                         SqlHelper.CheckForSqlInjectionLegacy(tableName2);
-                        var queryString = "Insert into BT_SPECIFIC_TABLE_VARIABLES(id)   SELECT Id FROM " + tableName2;
+                        var queryString = "Insert into BT_SPECIFIC_TABLE_VARIABLES(id)   SELECT Id FROM " + tableName2 + " WHERE Id NOT IN (SELECT id FROM BT_SPECIFIC_TABLE_VARIABLES)";
                         variableDbMigrator.ExecuteNonQuery(queryString);
                     }
                 }
 
-                // The FolderId column must exist before the updates below. If
-                // BT_SPECIFIC_TABLE_VARIABLES is missing, those updates will fail.
+                // The FolderId column must exist before the updates below. The updates run
+                // only when BT_SPECIFIC_TABLE_VARIABLES exists.
                 AddFolderIdColumIfNotExists(variableDbMigrator);
-            }
 
-            foreach (var idTablePair in idTablemapper)
-            {
-                SqlHelper.CheckForSqlInjectionLegacy(idTablePair.Value);
-                // The key is an int and the table name has already been checked, so string
-                // formatting here inserts only those two values into the SQL.
-                variableDbMigrator.ExecuteNonQuery(string.Format("Update BT_SPECIFIC_TABLE_VARIABLES  set FolderId = {0}  where EXISTS (SELECT Id FROM {1} WHERE Id = BT_SPECIFIC_TABLE_VARIABLES.Id)", idTablePair.Key, idTablePair.Value));
+                foreach (var idTablePair in idTablemapper)
+                {
+                    SqlHelper.CheckForSqlInjectionLegacy(idTablePair.Value);
+                    // The key is an int and the table name has already been checked, so string
+                    // formatting here inserts only those two values into the SQL.
+                    variableDbMigrator.ExecuteNonQuery(string.Format("Update BT_SPECIFIC_TABLE_VARIABLES  set FolderId = {0}  where EXISTS (SELECT Id FROM {1} WHERE Id = BT_SPECIFIC_TABLE_VARIABLES.Id)", idTablePair.Key, idTablePair.Value));
+                }
             }
         }
 
