@@ -304,7 +304,8 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
                         if (masterGraphicalObject != null)
                         {
                             var blankObject = GetBlankObject(masterGraphicalObject);
-                            if (blankObject != null && GetFrameDictionary(blankObject).TryGetValue("Properties", out var screenProperties))
+                            if (blankObject != null && GetFrameDictionary(blankObject) is IDictionary<string, object> frameDictionary &&
+                                frameDictionary.TryGetValue("Properties", out var screenProperties))
                             {
                                 if (screenProperties is IList<object> propertyList)
                                 {
@@ -382,9 +383,8 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
                 hierarchy.TryGetValue("FolderName", out object name) && name.ToString() == "Screens")
             {
                 hierarchy.TryGetValue("Children", out object childrenValue);
-                // Only a concrete List<IDictionary<string, object>> passes this test; other list
-                // types are skipped silently.
-                var children = childrenValue as List<IDictionary<string, object>>;
+                // Any enumerable of objects passes this test; other types are skipped silently.
+                var children = childrenValue as IEnumerable<object>;
 
                 if (children != null)
                 {
