@@ -87,8 +87,8 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
                         webFunctionProperties.Add(webPortNumber);
                     }
 
-                    // The original WebServer property stays in targetProperties as well, so the
-                    // same object appears in both places.
+                    // The original WebServer property moves from targetProperties into the struct.
+                    targetProperties.Remove(webServerProperty);
                     webFunctionProperties.Add(webServerProperty);
 
                     var webFunctionKey = new Dictionary<string, object>
