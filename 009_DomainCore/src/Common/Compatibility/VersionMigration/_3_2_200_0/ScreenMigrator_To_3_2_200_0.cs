@@ -87,8 +87,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_2_200_0
             var panelsFileNames = Directory.GetFiles(directory, "*.dat").Where(f => !f.Contains("binding")).ToArray();
             foreach (var panel in panelsFileNames)
             {
-                // This step always saves the file, even when nothing was added, and even when
-                // deserialization returned null.
+                // This step saves every file that deserializes, even when nothing was added.
                 var deserializeDataSourceFile = LegacyPropertyObjectDeserializer.Deserialize(panel)as IDictionary<string, object>;
                 if (deserializeDataSourceFile != null 
                     && deserializeDataSourceFile.TryGetValue("GraphicalObjects", out IDictionary<string, object> graphics)
@@ -98,7 +97,10 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_2_200_0
                 }
 
                 // save all modifications
-                Serializer.SerializeToFile(deserializeDataSourceFile, panel);
+                if (deserializeDataSourceFile != null)
+                {
+                    Serializer.SerializeToFile(deserializeDataSourceFile, panel);
+                }
             }
         }
 
@@ -202,7 +204,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_2_200_0
                 }
 
                 // save all modifications
-                if (this._isModified)
+                if (this._isModified && deserializeDataSourceFile != null)
                 {
                     Serializer.SerializeToFile(deserializeDataSourceFile, panel);
                 }
