@@ -316,7 +316,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
         /// <summary>
         /// Walks the whole tree depth-first. For every identifier that yields a prefix, the prefix
         /// is inserted before each whole-word occurrence of that identifier in bindingText. If an
-        /// identifier appears more than once in the tree, its prefix is inserted again.
+        /// identifier appears more than once in the tree, occurrences already prefixed are skipped.
         /// </summary>
         private static void CheckTerminalNodeAndUpdateForScreen(ScriptNode node, ref string bindingText)
         {
@@ -351,8 +351,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
             var offset = 0;
             while (match.Success)
             {
-                updatedBindingText = updatedBindingText.Insert(match.Index + offset, prefixToInsert);
-                offset += prefixToInsert.Length;
+                if (!bindingText.Substring(0, match.Index).EndsWith(prefixToInsert, StringComparison.Ordinal))
+                {
+                    updatedBindingText = updatedBindingText.Insert(match.Index + offset, prefixToInsert);
+                    offset += prefixToInsert.Length;
+                }
+
                 match = match.NextMatch();
             }
 
@@ -1153,13 +1157,17 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
                 bindingSourceEntity.ObjectId = textItem.UniqueId;
             }
 
-            // This rewrites the source dictionary, not binding.BindingMode, so the mode already
-            // set on the binding is not changed here.
+            // A TwoWay mode, in the source dictionary or on the binding, is set to OneWay here.
             if (sourceDictionary.TryGetValue("Mode", out var modeObj) &&
                 modeObj.ToString().Equals(BindingMode.TwoWay.ToString(), StringComparison.OrdinalIgnoreCase))
             {
                 // change to oneway as languagetableText supports only oneway binding
                 sourceDictionary["Mode"] = BindingMode.OneWay.ToString();
+            }
+
+            if (binding.BindingMode == BindingMode.TwoWay)
+            {
+                binding.BindingMode = BindingMode.OneWay;
             }
 
             return new List<BindingSourceEntity>(1) { bindingSourceEntity };
