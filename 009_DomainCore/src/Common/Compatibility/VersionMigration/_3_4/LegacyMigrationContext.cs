@@ -14,12 +14,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
         public void AddAfterLoadLegacyItem(ObjectType objectType, LegacyItem legacyItem)
         {
             // The check and TryAdd together ensure a list exists. The List itself is not thread
-            // safe, so concurrent adds to the same type are not protected.
+            // safe, so adds to it are made under a lock on the list.
             if (!_concurrentDictionary.ContainsKey(objectType))
             {
                 _concurrentDictionary.TryAdd(objectType, new List<LegacyItem>());
             }
-            _concurrentDictionary[objectType].Add(legacyItem);
+            var legacyItems = _concurrentDictionary[objectType];
+            lock (legacyItems)
+            {
+                legacyItems.Add(legacyItem);
+            }
         }
 
         /// <summary>
