@@ -296,8 +296,8 @@ internal class ScreenMigrator_To_3_4 : MigrationItemBase
     {
         var legacyBindingParser = new LegacyBindingParser(_migrationContext);
         var itemsToRemove = new List<object>();
-        // Every property whose value is a dictionary is treated as a binding, except FontType.
-        // That includes the case where the dictionary is a resource value. The converted entries
+        // Every property whose value is a binding dictionary is converted, except FontType.
+        // Other dictionary values, such as resource values, are left in place. The converted entries
         // are removed afterwards, so the deserializer does not see them as plain values.
         if (!systemKeyPadDictionary.TryGetValue("Properties", out List<object> propertiesList))
         {
@@ -317,6 +317,12 @@ internal class ScreenMigrator_To_3_4 : MigrationItemBase
             }
 
             if (!dicItem.TryGetValue("Value", out Dictionary<string, object> valueObj))
+            {
+                return;
+            }
+
+            if (!valueObj.TryGetValue(Constants.Type, out var valueType)
+                || !valueType.ToString().Equals(Constants.Binding, StringComparison.Ordinal))
             {
                 return;
             }
