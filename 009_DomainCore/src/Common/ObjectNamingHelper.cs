@@ -66,9 +66,10 @@ namespace Domain.Core.Common
         private static (string changedNameWithParent, string oldName) ReplaceVariableFolderName(string currentFullName, ObjectType objectType,
             string changedObjectName)
         {
-            // Only discrete internal members under a folder are rewritten; any other type just
-            // takes the changed name outright.
-            if (objectType != ObjectType.VariableDescreteInternalMember)
+            // Only discrete and analog internal members under a folder are rewritten; any other
+            // type just takes the changed name outright.
+            if (objectType != ObjectType.VariableDescreteInternalMember &&
+                objectType != ObjectType.VariableAnalogInternalMember)
             {
                 return (changedNameWithParent: changedObjectName, oldName: string.Empty);
             }
