@@ -214,12 +214,13 @@ namespace Domain.Core.Common
         /// <inheritdoc />
         public IPatch<TModel> Clone()
         {
-            // Operations are re-added through AddOperation, so the clone keeps only the first
-            // operation for each path even when the source holds duplicates.
+            // Operations are copied straight into the list, so the clone keeps every operation,
+            // including several for the same path, along with the recorded paths.
             var patch = new Patch<TModel>(ObjectId);
 
             foreach (var operation in _operations)
-                patch.AddOperation(operation.Clone());
+                patch._operations.Add(operation.Clone());
+            patch._paths.UnionWith(_paths);
 
             return patch;
         }
@@ -295,9 +296,9 @@ namespace Domain.Core.Common
                 case ExpressionType.ArrayIndex:
                     var expr1 = (BinaryExpression)expression;
                     list.AddRange(GetPathSegments(expr1.Left));
-                    // Right.ToString() gives the text of the index expression, which is a plain
-                    // number only when the index is a constant.
-                    list.Add(expr1.Right.ToString());
+                    // The index expression is evaluated, so constants and captured variables both
+                    // give their current value.
+                    list.Add(EvaluateExpression(expr1.Right));
                     break;
                 case ExpressionType.Call:
                     var expr2 = (MethodCallExpression)expression;
