@@ -516,14 +516,18 @@ namespace Domain.Core.Common
                         results.Changes.Add(ChangeType.Updated, CreateChangeInfo(model));
                     }
                     
-                    // The index advances only when preparation returns an entity; if it returns
-                    // null the same model is prepared again on the next pass.
+                    // The index advances whether or not preparation returns an entity; a null
+                    // result skips the model.
                     idx++;
 
                     results.Models.Add(model.UniqueId, model);
                     PrepareBindingInfos(model, results, true);
                     entities.Add(entity);
                     operationOptions.ReportProgress(progress, totalCount, "PREPARING_DATA");
+                }
+                else
+                {
+                    idx++;
                 }
             }
 
