@@ -533,13 +533,13 @@ namespace Domain.Core.Common
 		}
 
 		/// <summary>
-		/// Builds a request narrowed to one index and expects exactly one row; SingleAsync throws
-		/// when the index yields zero or several rows instead of returning null.
+		/// Builds a request narrowed to one index and expects at most one row; SingleOrDefaultAsync
+		/// returns null when the index yields zero rows and throws when it yields several.
 		/// </summary>
 		private async Task<TModel?> GetByIndexCoreAsync(PageRequest pageRequest, int index, CancellationToken cancellationToken)
 		{
 			PageRequest modifiedPageRequest = pageRequest.WithIndex(index);
-			TModel pageModel = await GetByPageCoreAsync(modifiedPageRequest, cancellationToken).SingleAsync(cancellationToken).ConfigureAwait(false);
+			TModel? pageModel = await GetByPageCoreAsync(modifiedPageRequest, cancellationToken).SingleOrDefaultAsync(cancellationToken).ConfigureAwait(false);
 
 			return pageModel;
 		}
