@@ -36,10 +36,10 @@ namespace Domain.Core.Common
             {
                 DirectoryInfo folderPath = new DirectoryInfo(Path.Combine(generatedFilesRootDirectory, subFolder));
                 // Each file counts as a whole number of PageSize blocks, found by dividing its
-                // length by PageSize + 1 and rounding up, and an empty file counts as 0.
+                // length by PageSize and rounding up, and an empty file counts as 0.
                 totalSize += folderPath.EnumerateFiles("*.*", SearchOption.AllDirectories)
                     .Select(f => (long)f.Length)
-                    .Select(actualFileSize => Math.Ceiling(actualFileSize / (PageSize + 1d)) * PageSize)
+                    .Select(actualFileSize => Math.Ceiling(actualFileSize / (double)PageSize) * PageSize)
                     .Sum();
             }
             // A total exactly equal to ProjectFileSize still fits.
