@@ -437,6 +437,8 @@ namespace Domain.Core.ConverterManagement
                 case UnaryOperatorExpression unaryOperatorExpression:
                 {
                     expressionInfo.ExpressionOperators.Add(unaryOperatorExpression.Operator);
+                    if (await IsExpressionInvalid(unaryOperatorExpression.Children.FirstOrDefault() as ScriptNode, expressionValue, validationContext, expressionInfo).ConfigureAwait(false))
+                        return true;
                     break;
                 }
                 case NumericLiteralExpressionNode:
