@@ -41,11 +41,12 @@ namespace Domain.Core.CrossReferenceManagement
             var properties = new List<PropertyObject>();
             foreach (var navigationObject in navigationObjectDic)
             {
-                // A screen folder gets its property set added here and again below with its own
-                // object type, so it appears twice in the searched list.
+                // A screen folder gets its property set added here with its own object type,
+                // so it appears once in the searched list.
                 if (navigationObject.Value is ScreenFolderInfo screenFolderInfo)
                 {
                     properties.Add(await screenDesignService.GetPropertyObjectAsync(screenFolderInfo.UniqueId, screenFolderInfo.ObjectType, cancellationToken).ConfigureAwait(false));
+                    continue;
                 }
 
                 // Every navigation object is added, whatever its type, so an empty master tree
