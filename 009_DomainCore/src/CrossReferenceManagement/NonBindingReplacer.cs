@@ -67,20 +67,26 @@ namespace Domain.Core.CrossReferenceManagement
             {
                 var actualReplacers =
                     _replaceDataOrganizer.GetOrganizedDataCollection(nonBindingReplaceInfo.TargetInfo);
-                // Only the first organized batch is examined; the method returns from inside the
-                // loop.
-                foreach (var data in actualReplacers)
-                {
-                    var replacer = _nonBindingReplacerFactory.GetReplacers(data, replaceInfo.StoreInfo,
-                        nonBindingReplaceInfo.SourceType);
+                // Every organized batch is examined in turn; batches with no matching replacer are
+                // skipped.
+                return GetInconsistentItemsOfBatches();
 
-                    nonBindingReplaceInfo.TargetInfo = data.Data.ToList();
-                    return replacer.GetInconsistentItems(nonBindingReplaceInfo);
+                async IAsyncEnumerable<IReferenceItem> GetInconsistentItemsOfBatches()
+                {
+                    foreach (var data in actualReplacers)
+                    {
+                        var replacer = _nonBindingReplacerFactory.GetReplacers(data, replaceInfo.StoreInfo,
+                            nonBindingReplaceInfo.SourceType);
+                        if (replacer == null) continue;
+
+                        nonBindingReplaceInfo.TargetInfo = data.Data.ToList();
+                        await foreach (var item in replacer.GetInconsistentItems(nonBindingReplaceInfo).ConfigureAwait(false))
+                            yield return item;
+                    }
                 }
             }
 
-            // Returns null, not an empty sequence, when there are no batches or the info is not
-            // non-binding.
+            // Returns null, not an empty sequence, when the info is not non-binding.
             return null;
         }
 
