@@ -137,7 +137,7 @@ namespace Domain.Core.DataLoggingManagement.ImportExport
             }
             // The variable lookup is done only when AddToExisting is off, so with it on, rows
             // whose variable the group already logs are converted and saved again.
-            if (!initializationData.AddToExisting && initializationData.VariablesUnderLoggingGroup[loggingGroupId].Contains(variableName))
+            if (!initializationData.AddToExisting && initializationData.VariablesUnderLoggingGroup[loggingGroupId].Contains(variableName.RemoveIfEndsWith(".Value", StringComparison.InvariantCultureIgnoreCase)))
             {
                 return ConversionResult.CreateIgnore(row);
             }
