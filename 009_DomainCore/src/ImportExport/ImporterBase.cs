@@ -40,6 +40,8 @@ namespace Domain.Core.ImportExport
             // Flags and the summary are reset for each import, so one instance can run several
             // imports.
             ResetStatus();
+            if (!CanImport(out string errorMessage))
+                throw new InvalidOperationException(errorMessage);
             object state = await InitializeImportAsync(args, cancellationToken).ConfigureAwait(false);
             // The read sequence is lazy. The data reader is created only when ImportOverrideAsync
             // enumerates it, and it is disposed when that enumeration ends.
