@@ -62,7 +62,7 @@ namespace Domain.Core.ImportExport
                 // loop, and the files written before it stay on disk.
                 return ExportResult.Success;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 return CreateExportFailedWarningMessage(ex);
             }
