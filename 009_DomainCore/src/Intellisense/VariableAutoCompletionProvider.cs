@@ -436,14 +436,16 @@ namespace Domain.Core.Intellisense
                         {
                             Id = f.UniqueId, Name = f.Name, FullName = f.FullName
                         }, cancellationToken)
-                    .ToDictionaryAsync(f => f.Name, StringComparer.Ordinal,
-                        cancellationToken).ConfigureAwait(false);
+                    .ToListAsync(cancellationToken).ConfigureAwait(false);
 
                 // 匹配时，只要匹配到一个等于变量路径所包含的文件夹的数量即为匹配目录成功。
                 // 如 M1.X.V1，可能会匹配到 M1，M1.X，那么从右往左先寻找 X。
                 for (var i = names.Count - 1; i >= 0; i--)
                 {
-                    if (folderNames.TryGetValue(names[i], out var folder))
+                    var folder = folderNames.FirstOrDefault(f =>
+                        string.Equals(f.Name, names[i], StringComparison.Ordinal) &&
+                        f.FullName.SplitPropertyNames().SequenceEqual(names.Take(i + 1), StringComparer.Ordinal));
+                    if (folder != null)
                     {
                         return (folder, i);
                     }
