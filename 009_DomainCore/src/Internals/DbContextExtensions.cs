@@ -321,9 +321,9 @@ namespace Domain.Core.Internals
             if (rawSql == null) throw Exceptions.ArgumentNull(nameof(rawSql));
             if (dbContext == null) throw Exceptions.ArgumentNull(nameof(dbContext));
 
-            // The context's own connection is disposed at the end, so later use of the context
-            // must be able to reopen it.
-            using var connection = dbContext.Database.GetDbConnection();
+            // The context's own connection is left open or closed as it was found, so the
+            // context stays usable afterwards.
+            var connection = dbContext.Database.GetDbConnection();
             using var command = connection.CreateCommand();
             command.CommandText = rawSql;
             if (parameters != null)
@@ -333,10 +333,18 @@ namespace Domain.Core.Internals
                 command.Parameters.AddRange(parameters);
             }
 
-            // OpenAsync is called unconditionally, so the connection must not already be open.
-            await connection.OpenAsync().ConfigureAwait(false);
+            // The context opens the connection only if it is not already open.
+            await dbContext.Database.OpenConnectionAsync().ConfigureAwait(false);
 
-            object rawValue = await command.ExecuteScalarAsync().ConfigureAwait(false);
+            object rawValue;
+            try
+            {
+                rawValue = await command.ExecuteScalarAsync().ConfigureAwait(false);
+            }
+            finally
+            {
+                dbContext.Database.CloseConnection();
+            }
 
             // DBNull and an empty result are both turned into null.
             return rawValue == null || rawValue == DBNull.Value ? null : rawValue;
