@@ -579,7 +579,7 @@ namespace Domain.Core.Internals
         }
 
         [ExcludeFromCodeCoverage]
-        public static Boolean FromUnixTime(this DbFunctions a, UInt32 value)
+        public static String FromUnixTime(this DbFunctions a, UInt32 value)
         {
             throw Exceptions.InvalidOperation(Error);
         }
