@@ -219,10 +219,13 @@ namespace Domain.Core.Internals
                 // resolves to the same new parameter object, matched by name. A second parameter
                 // object with an equal name would not be bound by the lambda and would fail at
                 // compile time.
-                _parameters = VisitAndConvert(node.Parameters, nameof(VisitLambda));
+                var outerParameters = _parameters;
+                var parameters = VisitAndConvert(node.Parameters, nameof(VisitLambda));
+                _parameters = outerParameters == null ? parameters : new ReadOnlyCollection<ParameterExpression>(parameters.Concat(outerParameters).ToList());
 
                 var visitBody = Visit(node.Body) ?? throw Exceptions.InvalidOperation("Unable to translate the expression.", null);
-                var expression = Expression.Lambda(visitBody, _parameters);
+                _parameters = outerParameters;
+                var expression = Expression.Lambda(visitBody, parameters);
 
                 return expression;
             }
