@@ -446,7 +446,7 @@ UNION ALL
 
             sqlBuilder.Append(sortInfo.PrimarySortBy == DefaultOrderColumn ? $"ORDER BY [all].[OrderKey] {sortOrder}" : GetPrimarySortText("[all].[OrderKey]", sortOrder));
 
-            sqlBuilder.AppendLine($", [all].[SecondaryOrder] {sortOrder}, [all].[TernaryOrder] {sortOrder}, [all].{GetTernaryOrderKey(sortInfo)} ASC, [all].[Order] ASC");
+            sqlBuilder.AppendLine($", [all].[SecondaryOrder] {sortOrder}, [all].[TernaryOrder] {sortOrder}, [all].{GetTernaryOrderKey(sortInfo)} ASC, [all].[{DefaultOrderColumn}] ASC");
 
             if (sortInfo.OrderSql != null)
             {
@@ -593,27 +593,28 @@ UNION ALL
                 }
 
                 var metadata = _dbContext.GetColumnMetadata(EntityType, filter.PropertyName) ?? CreateColumnMetadataFromType(filter.PropertyName);
+                string columnName = $"[{EnsureBracketableName(metadata.ColumnName)}]";
                 bool isNumeric = IsPropertyNumeric(metadata);
                 switch (filter.ConditionType)
                 {
                     case FilterConditionType.IsNotNull:
                     case FilterConditionType.IsNull:
                         condition.Append(tableAlias);
-                        condition.Append(metadata.ColumnName);
+                        condition.Append(columnName);
                         condition = AppendNullConditions(condition, filter.ConditionType);
                         break;
                     default:
                         if (filter.Values.Count > 1 || filter.ConditionType == FilterConditionType.In)
                         {
                             string strOperator = filter.ConditionType == FilterConditionType.NotIn ? "NOT IN" : "IN";
-                            condition.Append("IFNULL(").Append(tableAlias).Append('[').Append(metadata.ColumnName).Append("],'')")
+                            condition.Append("IFNULL(").Append(tableAlias).Append(columnName).Append(",'')")
                                      .Append($" {strOperator} (")
                                      .Append(GetDelimitedString(filter.Values, isNumeric))
                                      .Append(')');
                         }
                         else if (filter.Values.Count == 1)
                         {
-                            condition = AppendNonNullSingleValueFilter(condition, filter.ConditionType, filter, isNumeric, metadata.ColumnName, tableAlias);
+                            condition = AppendNonNullSingleValueFilter(condition, filter.ConditionType, filter, isNumeric, columnName, tableAlias);
                         }
 
                         break;
@@ -710,7 +711,7 @@ UNION ALL
         private static StringBuilder AppendEqualityOperator(StringBuilder condition, object value, bool isNumeric, FilterConditionType filterConditionType)
         {
             string strOperator = filterConditionType == FilterConditionType.NotIn ? " <> " : " = ";
-            bool includeQuotes = !isNumeric && !(value is bool);
+            bool includeQuotes = (!isNumeric || value is string) && !(value is bool);
             object convertedValue = value is bool b ? (b ? "1" : "0") : value is string s ? s.ToDbString() : value;
             return condition.Append(strOperator)
                             .AppendIf("'", includeQuotes)
@@ -782,7 +783,7 @@ UNION ALL
 
         private string TableName => _tableName ?? (_tableName = _dbContext.GetTableName<TEntity>());
 
-        private string IdColumn => _idColumn ?? (_idColumn = _dbContext.GetIdColumn<TEntity>() ?? IdColumn);
+        private string IdColumn => _idColumn ?? (_idColumn = _dbContext.GetIdColumn<TEntity>() ?? throw InvalidOperation("Id column is not defined."));
 
         private string ParentIdColumn
         {
