@@ -818,6 +818,8 @@ namespace Domain.Core.LanguageManagement
 			{
 				var cmd = connection.CreateCommand();
 				cmd.CommandText = paginationQueryString?.QueryString;
+				if (paginationQueryString != null)
+					cmd.Parameters.AddRange(paginationQueryString.Parameters);
 
 				return cmd;
 			}
