@@ -299,7 +299,7 @@ namespace Domain.Core.PackageManagement
         private static string GetRelativePath(string file, string folder)
         {
             return file
-                .Substring(folder.Length)
+                .Substring(Path.GetFullPath(Path.Combine(folder, ".")).Length)
                 .Trim(Path.DirectorySeparatorChar);
         }
 
