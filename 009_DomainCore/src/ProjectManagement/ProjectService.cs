@@ -745,10 +745,10 @@ namespace Domain.Core.ProjectManagement
         {
             var lockFile = false;
 
+            CheckReEntryAndUpdateState(ProjectState.Saving, ProjectState.Opened);
+
             try
             {
-                CheckReEntryAndUpdateState(ProjectState.Saving, ProjectState.Opened);
-
                 var packageService = _serviceProvider.GetService<IPackageService>();
 
                 var projectId = _appEnvService.CurrentProjectId ?? throw InvalidOperation("Project Id is not set in AppEnvService.");
@@ -819,8 +819,6 @@ namespace Domain.Core.ProjectManagement
                 }
 
                 // Always returns to Opened, even when saving fails, so the project stays usable.
-                // If the state check at the start threw because another operation was running,
-                // this also overwrites that operation's state.
                 UpdateState(ProjectState.Opened);
             }
         }
@@ -1097,10 +1095,10 @@ namespace Domain.Core.ProjectManagement
 
             var applicationLimit = _serviceProvider.GetService<IApplicationLimits>();
 
+            CheckReEntryAndUpdateState(ProjectState.Closing, ProjectState.Opened);
+
             try
             {
-                CheckReEntryAndUpdateState(ProjectState.Closing, ProjectState.Opened);
-
                 if (!_appEnvService.CurrentProjectId.HasValue)
                 {
                     throw InvalidOperation("Project Id is not set in AppEnvService.");
