@@ -500,7 +500,7 @@ namespace Domain.Core.PropertySystem {
             isCloned = false;
             ValueInfo valueInfo = null;
             if (condition.Value != null) { valueInfo = CloneValueInfoFromBase(condition.Value, copyContext, validationCondition, out isCloned); }
-            string propertyName = null;
+            string propertyName = condition.PropertyFullName;
             if (!string.IsNullOrEmpty(condition.PropertyFullName) && IsLocalPropertyName(condition.PropertyFullName, out var localPropertyName)) {
                 propertyName = FindPathInRoot(copyContext, localPropertyName);
                 FindAndAddImpactedProperty(copyContext, validationCondition, propertyName);
