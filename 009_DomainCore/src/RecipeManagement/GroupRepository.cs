@@ -273,13 +273,12 @@ namespace Domain.Core.RecipeManagement
                     case nameof(RecipeGroup.Name):
                         var name = PrimitiveValueConverter.ConvertToString(operation.Value);
                         // A name equal to the stored one is not a rename, so no uniqueness check
-                        // applies; note this returns from the whole validation, so any operations
-                        // after it in the same patch are not checked.
+                        // applies; later operations in the same patch are still checked.
                         if (name == entity.Name)
                         {
-                            // Returning here also skips an Id operation that follows the Name
-                            // operation, which would otherwise throw.
-                            return;
+                            // Only this operation is skipped; an Id operation that follows the
+                            // Name operation still throws.
+                            break;
                         }
 
                         // Names were loaded only for families of the patched groups; a family with
