@@ -85,7 +85,13 @@ namespace Domain.Core.RecipeManagement
                 .ConfigureAwait(false);
 
             await dbContext.Set<RecipeEntity>().AsNoTracking().Where(e => groupIds.Contains(e.GroupId))
-                .Select(e => new { e.UniqueId, e.Id }).ForEachAsync(e => existingInfo.RecipeIdMap[e.Id] = e.UniqueId, cancellationToken).ConfigureAwait(false);
+                .Select(e => new { e.UniqueId, e.Id, e.GroupId }).ForEachAsync(e =>
+                {
+                    existingInfo.RecipeIdMap[e.Id] = e.UniqueId;
+                    if (!existingInfo.RecipeIdMapByGroup.TryGetValue(e.GroupId, out var groupMap))
+                        existingInfo.RecipeIdMapByGroup[e.GroupId] = groupMap = new Dictionary<long, Guid>();
+                    groupMap[e.Id] = e.UniqueId;
+                }, cancellationToken).ConfigureAwait(false);
 
             await dbContext.Set<IngredientEntity>().AsNoTracking().Where(e => groupIds.Contains(e.GroupId))
                 .Select(e => new { e.Name, e.GroupId }).ForEachAsync(info => existingInfo.Generators[info.GroupId].NameGenerator.AddUsedName(info.Name), cancellationToken).ConfigureAwait(false);
@@ -154,7 +160,9 @@ namespace Domain.Core.RecipeManagement
                 ingredient.Label = ingredient.Name + "Label";
             }
 
-            PrepareRecipeData(ingredient, existingInfo.RecipeIdMap, initialValue, generateRecipeIngredientName);
+            if (!existingInfo.RecipeIdMapByGroup.TryGetValue(ingredient.GroupId, out var groupRecipeIdMap))
+                groupRecipeIdMap = new Dictionary<long, Guid>();
+            PrepareRecipeData(ingredient, groupRecipeIdMap, initialValue, generateRecipeIngredientName);
             results.Changes.Add(ChangeType.Added, CreateChangeInfo(ingredient));
             return Task.FromResult(ConvertToEntity(ingredient));
         }
@@ -561,6 +569,8 @@ UPDATE ingredients SET [Order] = {ingredient1.Order} WHERE [UniqueId] = {ingredi
             public IDictionary<Guid, GroupInfo> GroupInfoById { get; } = new Dictionary<Guid, GroupInfo>();
 
             public IDictionary<long, Guid> RecipeIdMap { get; } = new Dictionary<long, Guid>();
+
+            public Dictionary<Guid, Dictionary<long, Guid>> RecipeIdMapByGroup { get; } = new Dictionary<Guid, Dictionary<long, Guid>>();
 
             public IDictionary<Guid, ExistingEntityInfo> Generators { get; } = new Dictionary<Guid, ExistingEntityInfo>();
 
