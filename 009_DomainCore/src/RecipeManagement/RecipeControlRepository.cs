@@ -69,14 +69,17 @@ internal class RecipeControlRepository : RepositoryBase<RecipeControl, RecipeCon
         IAsyncEnumerable<RecipeControl> recipeControls, DbContext dbContext,
         [EnumeratorCancellation] CancellationToken cancellationToken)
     {
-        var recipeControl = await recipeControls.FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
-        if (recipeControl == null)
+        var recipeControlList = await recipeControls.ToListAsync(cancellationToken).ConfigureAwait(false);
+        foreach (var recipeControl in recipeControlList)
         {
-            yield break;
-        }
+            if (recipeControl == null)
+            {
+                continue;
+            }
 
-        await FillRecipeControlIdInfoAsync(recipeControl, dbContext, cancellationToken).ConfigureAwait(false);
-        yield return recipeControl;
+            await FillRecipeControlIdInfoAsync(recipeControl, dbContext, cancellationToken).ConfigureAwait(false);
+            yield return recipeControl;
+        }
     }
 
     /// <summary>
