@@ -145,8 +145,8 @@ namespace Domain.Core.RecipeManagement
             if (props.PropertyValues.TryGetValue("Label", out PropertyInfo label))
             {
                 // The limit counts UTF-16 chars of ToString(), so 513 chars fails and exactly 512
-                // passes. A null Label value throws here.
-                if (label.Value.ToString().Length > RecipeFamilyLabelMaxLength)
+                // passes. A null Label value yields no error.
+                if (label?.Value != null && label.Value.ToString().Length > RecipeFamilyLabelMaxLength)
                 {
                     return new ErrorInfo
                     {
