@@ -54,7 +54,7 @@ namespace Domain.Core.ScreenDesign.Internals
             int addIndex = index;
             // If there is a back navigation switch, it should be the first child.
             // In this case, increase the index by 1.
-            if (backNavigationSwitch != null)
+            if (backNavigationSwitch != null && index >= 0)
             {
                 addIndex += 1;
             }
