@@ -24,7 +24,7 @@ namespace Domain.Core.ScreenDesign.Internals
                 "Text",
                 "ImagePath",
                 "SecurityLevel",
-                "ScreenID"
+                "NavigationId"
             });
 
         protected MasterScreenModifier(MasterScreen masterScreen, StoreInfo storeInfo, IPropertyObjectFactory propertyObjectFactory)
