@@ -1078,16 +1078,15 @@ namespace Domain.Core.ScreenDesign
                 {
                     (var navigationSwitchControl, var masterScreenId) = await NavigationSwitchHelper.GetNavigationSwitchInfoAsync(this,
                        existingFolder.Type, existingFolder.UniqueId, cancellationToken).ConfigureAwait(false);
-                    if (navigationSwitchControl == null)
+                    // Without a navigation switch there is nothing to patch on the master screen.
+                    if (navigationSwitchControl != null)
                     {
-                        // This return also skips the Update change and the notification below.
-                        return;
-                    }
-                    ICollection<IPatch<PropertyObject>> navigationPatches = new List<IPatch<PropertyObject>>();
-                    navigationPatches.AddRange(NavigationSwitchHelper.CreatePatch(_patchFactory, navigationSwitchControl.UniqueId, NavigationSwitchHelper.ScreenAndNavigationSwitchPropertyMapper["NavigationSwitch.SecurityLevel"], existingFolder.GetValue("NavigationSwitch.SecurityLevel")));
-                    navigationPatches.AddRange(NavigationSwitchHelper.CreatePatch(_patchFactory, navigationSwitchControl.UniqueId, NavigationSwitchHelper.ScreenAndNavigationSwitchPropertyMapper["NavigationSwitch.IconPath"], existingFolder.GetValue("NavigationSwitch.IconPath")));
+                        ICollection<IPatch<PropertyObject>> navigationPatches = new List<IPatch<PropertyObject>>();
+                        navigationPatches.AddRange(NavigationSwitchHelper.CreatePatch(_patchFactory, navigationSwitchControl.UniqueId, NavigationSwitchHelper.ScreenAndNavigationSwitchPropertyMapper["NavigationSwitch.SecurityLevel"], existingFolder.GetValue("NavigationSwitch.SecurityLevel")));
+                        navigationPatches.AddRange(NavigationSwitchHelper.CreatePatch(_patchFactory, navigationSwitchControl.UniqueId, NavigationSwitchHelper.ScreenAndNavigationSwitchPropertyMapper["NavigationSwitch.IconPath"], existingFolder.GetValue("NavigationSwitch.IconPath")));
 
-                    await GetScreenService(masterScreenId).ApplyPatchesAsync(navigationPatches, cancellationToken).ConfigureAwait(false);
+                        await GetScreenService(masterScreenId).ApplyPatchesAsync(navigationPatches, cancellationToken).ConfigureAwait(false);
+                    }
                 }
                 // These names are added even when the values did not change, so listeners always
                 // re-read them after a replace.
