@@ -155,11 +155,11 @@ namespace Domain.Core.ScreenDesign
 
             foreach (var listPropertyName in changedLists)
             {
-                // The method returns at the first list that is not Channels on a trend object, so
-                // any later list names are not checked.
+                // Lists that are not Channels on a trend object are skipped, and the later list
+                // names are still checked.
                 if (!IsChannelsProperty(propertyObject, listPropertyName))
                 {
-                    return;
+                    continue;
                 }
 
                 UpdateChannelsDataSourceProperty(propertyObject, changeResult);
