@@ -220,9 +220,8 @@ namespace Domain.Core.Scripting
                 case TypeCode.UInt32:
                 case TypeCode.Int64:
                 case TypeCode.UInt64:
-                    // Integers are written through TextWriter.Write(object), which formats them
-                    // with the writer's FormatProvider.
-                    _writer.Write(value);
+                    // Integers are formatted with the invariant culture, like floating-point values.
+                    _writer.Write(((IFormattable) value).ToString(null, CultureInfo.InvariantCulture));
                     break;
                 case TypeCode.Single:
                     WriteSingle((float) value);
