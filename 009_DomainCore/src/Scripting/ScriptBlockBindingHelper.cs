@@ -73,13 +73,14 @@ namespace Domain.Core.Scripting
 
         /// <summary>
         /// Ingredient and RecipeControl both map to Recipe, GraphicObject and Screen to
-        /// GraphicObject. SystemErrorGroup has no entry here, so a lookup for it fails.
+        /// GraphicObject. SystemErrorGroup maps to Alarm.
         /// </summary>
         internal static readonly IDictionary<string, BindingType> ObjectTypeAndBindingTypeMapper = new Dictionary<string, BindingType>
         {
             {AlarmGroup, BindingType.Alarm},
             {Alarm, BindingType.Alarm},
             {AllAlarm, BindingType.Alarm},
+            {SystemErrorGroup, BindingType.Alarm},
             {LoggingGroup, BindingType.Datalog},
             //because user can add a wholeEquipment, but no variable
             {Equipment, BindingType.Equipment},
