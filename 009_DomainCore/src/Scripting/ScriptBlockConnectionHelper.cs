@@ -332,8 +332,10 @@ namespace Domain.Core.Scripting
 			var action = rootBlock;
 
 			// This follows the "Actions" Guid chain and stops at the first missing value, non-Guid
-			// value or unknown id. A chain that loops back never ends.
+			// value or unknown id. A chain that loops back stops before the repeated block.
+			var visitedIds = new HashSet<Guid> { rootBlock.UniqueId };
 			while (action.GetValue("Actions") is Guid actionId
+				&& visitedIds.Add(actionId)
 				&& (action = sections.TryGetObject(actionId)) != null)
 			{
 				actions.Add(action);
