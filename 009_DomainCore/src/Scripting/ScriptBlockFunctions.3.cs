@@ -26,9 +26,9 @@ namespace Domain.Core.Scripting
         private static async Task<object> ValidateArrayOperatorSourcePropertyInternalAsync(FunctionParameter props)
         {
 
-            // Delegates to the shared target/source type check; the array-operator rules listed
-            // above are applied there and in the helpers it calls, not in this method.
-            return await ScriptBlockFunctions.ValidateTypeMismatchInternalAsync(props).ConfigureAwait(false);
+            // Same lookups as the shared target/source type check; the array-operator rules listed
+            // above are applied by the UDT-aware struct type check.
+            return await ScriptBlockFunctions.ValidateUdtTypeMismatchInternalAsync(props).ConfigureAwait(false);
         }
 
         /// <summary>
