@@ -574,14 +574,16 @@ namespace Domain.Core.Scripting
 			var leftOperandPrimitiveTypesToVerify = await GetPrimitiveTypesToVerifyAnyTypeAsync( leftOperandBlock, props, scriptService, screenId ).ConfigureAwait( false );
 			var rightOperandPrimitiveTypesToVerify = await GetPrimitiveTypesToVerifyAnyTypeAsync( rightOperandBlock, props, scriptService, screenId ).ConfigureAwait( false );
 
-			var leftOperandType = await GetScriptBlockTypeWithErrorInfoAsync( leftOperandBlock, props, screenId ).ConfigureAwait( false );
+			var leftOperandType = await GetScriptBlockTypeWithErrorInfoAsync( leftOperandBlock, props, screenId ).ConfigureAwait( false )
+				?? new TypeValidationResult( null, PrimitiveType.Undefined, null );
 
 			if( leftOperandType?.ErrorInfo != null )
 			{
 				return leftOperandType;
 			}
 
-			var rightOperandType = await GetScriptBlockTypeWithErrorInfoAsync( rightOperandBlock, props, screenId ).ConfigureAwait( false );
+			var rightOperandType = await GetScriptBlockTypeWithErrorInfoAsync( rightOperandBlock, props, screenId ).ConfigureAwait( false )
+				?? new TypeValidationResult( null, PrimitiveType.Undefined, null );
 			if( rightOperandType?.ErrorInfo != null )
 			{
 				return rightOperandType;
