@@ -26,7 +26,7 @@ namespace Domain.Core.Scripting
             // Both operand blocks must be present. If either lookup fails, the check stops with a
             // single not-connected error before any type checks run.
             if (!props.PropertyValues.TryGetPropertyValue(propName, out ScriptBlock leftOperand) ||
-                !props.PropertyValues.TryGetPropertyValue("LeftOperand", out ScriptBlock rightOperand))
+                !props.PropertyValues.TryGetPropertyValue("RightOperand", out ScriptBlock rightOperand))
             {
                 return new ErrorInfo
                 {
