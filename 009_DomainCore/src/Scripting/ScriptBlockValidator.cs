@@ -111,7 +111,7 @@ namespace Domain.Core.Scripting
 
             // An empty OS on an "iPC" target counts as "Window". For example, OS "" with type
             // "iPC" blocks the Talviza operation.
-            var targetOsTypeName = string.IsNullOrEmpty(targetOs.Value.ToString()) && targetType.Value.ToString().Equals("iPC", StringComparison.Ordinal) ? "Window" : targetOs.Value.ToString();
+            var targetOsTypeName = string.IsNullOrEmpty(targetOs.Value?.ToString()) && targetType.Value.ToString().Equals("iPC", StringComparison.Ordinal) ? "Window" : targetOs.Value?.ToString() ?? string.Empty;
 
             // The OS name is compared ignoring case, but the "iPC" type match above is
             // case-sensitive.
