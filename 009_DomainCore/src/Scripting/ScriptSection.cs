@@ -61,9 +61,17 @@ namespace Domain.Core.Scripting
             }
 
             // The owner add runs first, so a duplicate id throws before the list changes. A second
-            // trigger throws after the id is already registered.
+            // trigger throws after its id is released again.
             Owner?.AddToDictionary(this, item);
-            CheckAndSetTrigger(item);
+            try
+            {
+                CheckAndSetTrigger(item);
+            }
+            catch
+            {
+                Owner?.RemoveFromDictionary(item.UniqueId);
+                throw;
+            }
             base.InsertItem(index, item);
             item.SetParentSection(this);
         }
@@ -98,24 +106,27 @@ namespace Domain.Core.Scripting
             // The old block is unregistered before the new one is added, so replacing a block with
             // itself does not clash on its id. On failure the old block is put back and the error
             // rethrown.
-            if (Owner != null)
+            var existingItem = this[index];
+            Owner?.RemoveFromDictionary(existingItem.UniqueId);
+            existingItem.SetParentSection(null);
+            CheckAndRemoveTrigger(existingItem);
+            var added = false;
+            try
             {
-                var existingItem = this[index];
-                Owner.RemoveFromDictionary(existingItem.UniqueId);
-                existingItem.SetParentSection(null);
-                CheckAndRemoveTrigger(existingItem);
-                try
+                Owner?.AddToDictionary(this, item);
+                added = true;
+                CheckAndSetTrigger(item);
+            }
+            catch
+            {
+                if (added)
                 {
-                    Owner.AddToDictionary(this, item);
-                    CheckAndSetTrigger(item);
+                    Owner?.RemoveFromDictionary(item.UniqueId);
                 }
-                catch
-                {
-                    Owner.AddToDictionary(this, existingItem);
-                    existingItem.SetParentSection(this);
-                    CheckAndSetTrigger(existingItem);
-                    throw;
-                }
+                Owner?.AddToDictionary(this, existingItem);
+                existingItem.SetParentSection(this);
+                CheckAndSetTrigger(existingItem);
+                throw;
             }
             base.SetItem(index, item);
             item.SetParentSection(this);
