@@ -124,7 +124,10 @@ namespace Domain.Core.Scripting
             {
                 foreach (var dependance in item)
                 {
-                    RemoveFromDictionary(dependance.UniqueId);
+                    if (_dictionary.TryGetValue(dependance.UniqueId, out var entry) && ReferenceEquals(entry.section, item))
+                    {
+                        RemoveFromDictionary(dependance.UniqueId);
+                    }
                 }
                 _sectionsDictionary.Remove(item.UniqueId);
                 throw;
