@@ -386,14 +386,20 @@ internal class ScriptSectionsSerializer : IScriptSectionsSerializer
     private void ConvertAndAddToSection(ScriptSection section, IDictionary<string, object?> objInfo, PropertyObjectDeserializationOptions options)
     {
         // A single-key object holding an Actions list is a wrapped chain of actions written by
-        // TransformRootBlock. Any other object, including an Actions value that is not a list, is
-        // read as a single block.
+        // TransformRootBlock. An Actions value holding one object is read as that single action.
+        // Any other object is read as a single block.
         if (objInfo.Count == 1 && objInfo.TryGetValue("Actions", out var actionsArr))
         {
             // Json converts single item array to object, so need to check it.
             if (actionsArr is IList { } list)
             {
                 ConvertAndAddActions(section, list, options);
+                return;
+            }
+
+            if (actionsArr is IDictionary<string, object?> singleAction)
+            {
+                ConvertAndAddBlock(section, singleAction, options);
                 return;
             }
         }
