@@ -79,9 +79,10 @@ namespace Domain.Core.Serialization
                             obj.UniqueId = Guid.Parse(item.Value.ToString());
                         break;
                     case "Name":
-                        // A null Name throws NullReferenceException here, unlike UniqueId and
+                        // A null Name is skipped, like UniqueId and
                         // Children.
-                        obj.Name = item.Value.ToString();
+                        if (item.Value != null)
+                            obj.Name = item.Value.ToString();
                         break;
                     case "Children":
                         if (item.Value != null)
