@@ -417,8 +417,9 @@ namespace Domain.Core.SimulationManagement
                     // "#FF0000" and 255 gives "#0000FF".
                     str.Append($"--{keyValue}: #{defaultColor.ToString("X6", CultureInfo.InvariantCulture)};\n");
                     break;
-                // Any string value for a picture maps to the fixed file names used by
-                // CopyHeaderAndFooterFilesToTempLocation; the string itself is not written.
+                // Any string value or packaged resource for a picture maps to the fixed file names
+                // used by CopyHeaderAndFooterFilesToTempLocation; the value itself is not written.
+                case ResourceValue resourceValue when resourceValue.Type == ResourceType.Packaged:
                 case string _:
                     if (propertyName.Contains("HeaderPicture"))
                     {
