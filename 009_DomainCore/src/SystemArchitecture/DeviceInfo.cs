@@ -203,10 +203,10 @@ namespace Domain.Core.SystemArchitecture
             var seriesInfo = _seriesInfoList.Value
                 .FirstOrDefault(seriesInfo => seriesInfo.DisplayName.Equals(displayName, StringComparison.OrdinalIgnoreCase));
 
-            // Models with no driver have a null SeriesInternalName, and Equals on them throws
-            // while the search is still looking for a match.
+            // Models with no driver have a null SeriesInternalName and never match
+            // during the search.
             return seriesInfo?.ModelInfoList.FirstOrDefault(modelInfo =>
-                modelInfo.SeriesInternalName.Equals(internalName, StringComparison.OrdinalIgnoreCase));
+                string.Equals(modelInfo.SeriesInternalName, internalName, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>
