@@ -96,8 +96,8 @@ namespace Domain.Core.SystemArchitecture
                                                          ChangeInfo propertyChange)
         {
             // Each pass applies only the actions raised by the properties changed in the pass
-            // before, and stops on the first pass that sets nothing. Actions that keep setting
-            // each other's properties keep this loop running.
+            // before, and stops on the first pass that sets nothing. A value equal to the
+            // property's current value is not set and does not count as modified.
             while (true)
             {
                 var modifiedProperties = new List<string>();
@@ -133,6 +133,12 @@ namespace Domain.Core.SystemArchitecture
                                             valueToSet = isDefaultValueAnAllowedValue
                                                 ? defaultValue
                                                 : allowedValues.FirstOrDefault()?.Value;
+                                        }
+
+                                        if (Equals(propertyObject.GetValue(setAction.Item1),
+                                                   valueToSet))
+                                        {
+                                            return;
                                         }
 
                                         propertyObject.SetValue(setAction.Item1, valueToSet);
