@@ -159,6 +159,7 @@ internal static class DriverFunctions
         }
 
         if (!props.PropertyValues.TryGetPropertyValue<string>("PortName", out var portName) 
+            || portName is null
             || !flowTypes.TryGetValue(portName, out var flowTypeData))
         {
             return Array.Empty<string>();
