@@ -21,6 +21,7 @@ namespace Domain.Core.SystemArchitecture
     {
         private readonly DriverConfigData _driverConfigData;
         private readonly IDriverManagerInterface _driverManagerInterface;
+        private readonly AsyncLocal<HashSet<string>> _batchPorts = new AsyncLocal<HashSet<string>>();
 
         public DriverService(IDriverManagerInterface driverManagerInterface, IServiceDependencies serviceDependencies)
             : base(null, new DriverRepositoryFactory(serviceDependencies.ServiceProvider), serviceDependencies)
@@ -38,6 +39,7 @@ namespace Domain.Core.SystemArchitecture
             // limit check counts every driver of the same kind in this batch, not just itself.
             var drivers = new MultiValueDictionary<(string internalName, string displayName), Driver>();
             var equipments = new MultiValueDictionary<string, Equipment>();
+            _batchPorts.Value = new HashSet<string>();
             foreach (var model in models)
             {
                 if (model is Driver driver)
@@ -64,6 +66,7 @@ namespace Domain.Core.SystemArchitecture
                     // validation. With IgnoreLimits and every port taken, the original list is
                     // kept unchanged.
                     driver.PortName = newPortValue;
+                    _batchPorts.Value.Add(newPortValue);
                 }
             }
         }
@@ -206,13 +209,13 @@ namespace Domain.Core.SystemArchitecture
             for(var i = 0; i < ports.Length; i++)
             {
                 var port = ports[i];
-                // A serial or additional port is usable only when no stored driver uses it at all.
-                // It is skipped as soon as any driver occupies it.
+                // A serial or additional port is usable only when no stored driver uses it at all
+                // and no earlier driver in this batch took it. It is skipped as soon as any driver occupies it.
                 if (port.Contains(PortType.Serial.ToString()) || port.Contains("ADDITIONALPORT"))
                 {
                     serialDriverCount = await GetCountAsync<Driver>(x => x.PortName == port).ConfigureAwait(false);
 
-                    if (serialDriverCount != 0)
+                    if (serialDriverCount != 0 || _batchPorts.Value?.Contains(port) == true)
                     {
                         continue;
                     }
