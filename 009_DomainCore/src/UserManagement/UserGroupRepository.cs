@@ -168,6 +168,11 @@ namespace Domain.Core.UserManagement
                     user.Order = ++userGroupexistingEntityInfo.UserMaxOrder;
                 }
 
+                // User names are made unique against stored user names and those handed out earlier
+                // in this same add.
+                user.Name = userGroupexistingEntityInfo.UserNameGenerator.GetNextName(user.Name,
+                    ObjectType.User.ToString(), operationOptions.AddOperationOption);
+
                 var userEntity = UserModelFactory.ConvertToEntity(user);
                 groupEntity.Users.Add(userEntity);
 
