@@ -147,6 +147,11 @@ namespace Domain.Core.UserManagement
             PatchHelper.ApplyPatches(model, patch, () => CreateChangeInfo(model), patchResults);
             model.LastUpdate = DateTime.Now;
             entity = UserModelFactory.UpdateEntity(entity, model);
+            var targetChange = await GetTargetChangeInfoToValidateAsync().ConfigureAwait(false);
+            if (targetChange != null)
+            {
+                patchResults.Changes.Add(ChangeType.Update, targetChange);
+            }
             return entity;
         }
 
