@@ -24,9 +24,9 @@ namespace Domain.Core.ValidationSystem
         [Function]
         public static object NowShortString()
         {
-            // The "u" format does not convert to UTC. The trailing Z is added to local time even
-            // when the local offset is not zero.
-            return DateTime.Now.ToString("u", System.Globalization.DateTimeFormatInfo.InvariantInfo);
+            // The "u" format does not convert to UTC. The trailing Z is added whatever the Kind,
+            // so the current time is taken in UTC.
+            return DateTime.UtcNow.ToString("u", System.Globalization.DateTimeFormatInfo.InvariantInfo);
         }
     }
 }
