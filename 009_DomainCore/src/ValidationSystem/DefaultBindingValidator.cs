@@ -328,9 +328,9 @@ namespace Domain.Core.ValidationSystem
 
 								ErrorLevel errorLevel = map.GetErrorLevel(sourceType, targetType);
 
-								// The map's level is passed through even when no mismatch is
-								// found, so the created error may carry a level below Error.
-								return CreateError(propertyInfo, "ERROR_MESSAGE_TYPE_MISMATCH", errorLevel);
+								// The map's level is passed through when a mismatch is found, so
+								// the created error may carry a level below Error.
+								return errorLevel == ErrorLevel.None ? null : CreateError(propertyInfo, "ERROR_MESSAGE_TYPE_MISMATCH", errorLevel);
 						}
 						break;
 					}
