@@ -307,31 +307,39 @@ namespace Domain.Core.ValidationSystem
 		}
 
 		private int _registrationStatus;
+		private readonly object _registrationLock = new object();
 		private void AutoRegisterFunctions()
 		{
-			// A cheap read skips the interlocked call once registration has started.
-			if (_registrationStatus != 0)
+			// A cheap read skips the lock once registration has finished.
+			if (Volatile.Read(ref _registrationStatus) == 2)
 				return;
 
-			// Only the first caller scans the assembly; concurrent callers return at once and may
-			// look up functions before the scan finishes.
-			if (Interlocked.CompareExchange(ref _registrationStatus, 1, 0) != 0)
-				return;
-
-			// Only types in this assembly are scanned; a failure part way leaves the status set,
-			// so registration is never retried.
-			foreach (var type in GetType().Assembly.GetTypes())
+			// Only the first caller scans the assembly; concurrent callers wait on the lock until
+			// the scan finishes.
+			lock (_registrationLock)
 			{
-				var customFunctionProviderAttribute = type.GetCustomAttribute<CustomFunctionProviderAttribute>();
-				if (customFunctionProviderAttribute != null)
+				if (_registrationStatus != 0)
+					return;
+
+				_registrationStatus = 1;
+
+				// Only types in this assembly are scanned; a failure part way leaves the status set,
+				// so registration is never retried.
+				foreach (var type in GetType().Assembly.GetTypes())
 				{
-					// Types needing an instance are built through the domain service provider;
-					// others must expose only static attributed methods.
-					if (customFunctionProviderAttribute.NeedInstance)
-						Register(type, DomainServiceProvider.Instance.CreateInstance(type));
-					else
-						Register(type);
+					var customFunctionProviderAttribute = type.GetCustomAttribute<CustomFunctionProviderAttribute>();
+					if (customFunctionProviderAttribute != null)
+					{
+						// Types needing an instance are built through the domain service provider;
+						// others must expose only static attributed methods.
+						if (customFunctionProviderAttribute.NeedInstance)
+							Register(type, DomainServiceProvider.Instance.CreateInstance(type));
+						else
+							Register(type);
+					}
 				}
+
+				Volatile.Write(ref _registrationStatus, 2);
 			}
 		}
 	}
