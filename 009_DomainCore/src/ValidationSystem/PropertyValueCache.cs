@@ -216,29 +216,29 @@ namespace Domain.Core.ValidationSystem
 		{
 			// Requests are already keyed by (type, screen) in the queue, so each group normally
 			// holds one request. The grouping still lets an entry that is fully cached skip every
-			// request in its group at once.
+			// load-all request in its group at once.
 			IEnumerable<IGrouping<ObjectCacheKey, CacheRequest>> enumerable = cacheRequests.GroupBy((CacheRequest x) => new ObjectCacheKey(x.ObjectType, x.ScreenId));
 			foreach (IGrouping<ObjectCacheKey, CacheRequest> group in enumerable)
 			{
 				ObjectCacheKey cacheKey = group.Key;
 				ObjectCacheEntry? cacheEntry = _objectCache.GetCacheEntry(cacheKey);
-				if (cacheEntry?.AllCached ?? false)
-				{
-					continue;
-				}
+				bool allCached = cacheEntry?.AllCached ?? false;
 				bool isGlobalType = _sourceInfoProviderFactory.IsGlobalType(cacheKey.ObjectType);
 				foreach (CacheRequest request in group)
 				{
 					if (request.CacheAll)
 					{
-						await LoadAllToCacheAsync(cacheKey).ConfigureAwait(continueOnCapturedContext: false);
+						if (!allCached)
+						{
+							await LoadAllToCacheAsync(cacheKey).ConfigureAwait(continueOnCapturedContext: false);
+						}
 						continue;
 					}
-					// When an entry exists, ids already cached or already known to be missing are
-					// filtered out, so repeated requests do not refetch them. With no entry yet,
-					// every requested id is fetched.
+					// When an entry exists, ids already known to be missing are filtered out.
+					// Ids already cached are fetched again, so changed objects are reloaded. With
+					// no entry yet, every requested id is fetched.
 					ICollection<Guid> pendingIds = ((cacheEntry != null) ? (from id in request.ObjectIds
-						where !cacheEntry.IsCached(id) && !cacheEntry.IsMissing(id)
+						where !cacheEntry.IsMissing(id)
 						select id).ToList(request.ObjectIds.Count) : request.ObjectIds);
 					if (pendingIds.Count != 0)
 					{
