@@ -20,8 +20,11 @@ namespace Domain.Core.ValidationSystem {
 
         public override async Task<ICollection<ChangeInfoCollection>> GetObjectInfoToValidateAsync(CancellationToken cancellationToken = default) {
             // Only the first recipe control is taken; if the store has none, the result is null
-            // and the next use of it throws.
+            // and nothing is reported.
             var recipeControl = await ValidationContext.ServiceFactory.GetService<IRecipeService>(ValidationContext.StoreInfo).GetByIdsAsync<RecipeControl>(null, null, cancellationToken).FirstOrDefaultAsync(cancellationToken).ConfigureAwait(false);
+            if (recipeControl == null) {
+                return Array.Empty<ChangeInfoCollection>();
+            }
             var collection = new ChangeInfoCollection(ValidationContext.StoreInfo, default);
             collection.AddRange(ChangeType.Add, new[] { new ChangeInfo(ObjectType.RecipeControl, recipeControl.UniqueId, recipeControl.Name) });
             return new[] { collection };
