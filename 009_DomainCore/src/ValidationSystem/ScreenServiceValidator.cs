@@ -297,10 +297,8 @@ namespace Domain.Core.ValidationSystem
         private Task<(int screenObjectCount, int contentCount, int resolution, List<ValidationModel> errors)>
             GetScreenObjectCountAsync(PropertyObject screenModel, List<ValidationModel> errors, bool webBrowserNotSupported)
         {
-            // Starts at -1, so the first non-system graphic object brings the count to zero and
-            // the value reported is one less than the number of such objects. An empty screen
-            // therefore reports -1, and the comparison against NumberOfObjectsPerPage is shifted
-            // by one.
+            // Starts at -1, so the root layout object every screen is created with (see
+            // ScreenDesignFactory) is not counted against NumberOfObjectsPerPage.
             var screenObjectCount = -1;
             var contentCount = 0;
             var resourceValues = new HashSet<ResourceValue>();
@@ -505,10 +503,10 @@ namespace Domain.Core.ValidationSystem
         {
             var targetService = ValidationContext.ServiceFactory.GetService<ITargetService>();
             var target = await targetService.GetCurrentTargetAsync().ConfigureAwait(false);
-            // Throws if TargetDeviceInfo is null. ValidateAsync tolerates a null TargetDeviceInfo,
-            // but reaching here with one fails. This runs once per GetValidationModel call, so
+            // A null TargetDeviceInfo yields no limits, so no limit check is made, as ValidateAsync
+            // also tolerates it. This runs once per GetValidationModel call, so
             // each screen queries the current target twice.
-            return target.TargetDeviceInfo.Limits;
+            return target.TargetDeviceInfo?.Limits ?? new Dictionary<string, int>();
         }
     }
 
