@@ -268,9 +268,10 @@ AND [{objIdColumn}] in ({ids});");
                     }).ConfigureAwait(false);
             }
 
+            var dbData = new List<ValidationEntity>();
             if (scriptErrorsInfo.ErrorsToAdd?.Any() == true)
             {
-                var dbData = scriptErrorsInfo.ErrorsToAdd.Select(model => new ValidationEntity
+                dbData = scriptErrorsInfo.ErrorsToAdd.Select(model => new ValidationEntity
                 {
                     Id = Guid.NewGuid(),
                     ObjectType = ObjectType.Block,
@@ -282,11 +283,14 @@ AND [{objIdColumn}] in ({ids});");
                     IsInlineValidation = true,
                     ScriptIndex = model.SectionId
                 }).ToList();
+            }
 
-                // These rows are mapped from their own models, so they keep their ids, types and
-                // parents instead of the Block defaults used above.
-                dbData.AddRange(scriptErrorsInfo.ErrorsToRemoveAndAdd.Select(x => CreateEntityFromModel(x.ToValidationModel())));
+            // These rows are mapped from their own models, so they keep their ids, types and
+            // parents instead of the Block defaults used above.
+            dbData.AddRange(scriptErrorsInfo.ErrorsToRemoveAndAdd.Select(x => CreateEntityFromModel(x.ToValidationModel())));
 
+            if (dbData.Count > 0)
+            {
                 await dbContext.InsertBulk(dbData).ExecuteAsync().ConfigureAwait(false);
             }
         }
