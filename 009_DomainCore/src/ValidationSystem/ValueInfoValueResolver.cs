@@ -60,7 +60,7 @@ namespace Domain.Core.ValidationSystem
 
 			PropertyInfoCollection collection = await ResolvePropertiesFromSourceAsync(objectType).ConfigureAwait(false);
 
-			return collection.TryGetValue(parameter.PropertyName, out PropertyInfo info) ? info : null;
+			return collection != null && collection.TryGetValue(parameter.PropertyName, out PropertyInfo info) ? info : null;
 		}
 
 		/// <summary>
