@@ -661,8 +661,7 @@ namespace Domain.Core.VariableManagement.ImportExport
 
             var oldNameNewName = new Dictionary<string, string>();
             var i = 1;
-            variableTypes.Select(x => x.FullName).ToList().ForEach(
-                async existingTypeName =>
+            foreach (var existingTypeName in variableTypes.Select(x => x.FullName).ToList())
                 {
                     var isUpdated = false;
                     await _dbSet
@@ -676,7 +675,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                     if (existingVariableInStructType == null)
                     {
                         i++;
-                        return;
+                        continue;
                     }
 
                     //This is to populate the structVariable.Children
@@ -712,7 +711,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                         // Scales progress to a 0..10 band over the number of types.
                         progressReporter.UpdateProgression((int)(((decimal)i++ / (decimal)variableTypes.Count) * 10));
                     }
-                });
+                }
 
             return oldNameNewName;
         }
