@@ -279,8 +279,9 @@ namespace Domain.Core.VariableManagement.ImportExport
             // cancelled rather than imported. The container is chosen through a row that the
             // reader emits, so an empty value here means the selection never happened.
             if (args.FileType == ImportFileType.CompactSymbol
-                && ((SymbolImportParams)args).GetSelectedEquipment().InternalName == "SiemensTIAEquipment"
-                && string.IsNullOrEmpty(((SymbolImportParams)args).SelectedContainer))
+                && args is SymbolImportParams selectedSymbolParams
+                && selectedSymbolParams.GetSelectedEquipment().InternalName == "SiemensTIAEquipment"
+                && string.IsNullOrEmpty(selectedSymbolParams.SelectedContainer))
             {
                 return ImportResult.Cancel();
             }
