@@ -189,7 +189,7 @@ namespace Domain.Core.VariableManagement
                 if (!isArray)
                 {
                     // could be an element in an existing LocalVariable
-                    newChildrenToCreate -= elementCount;
+                    newChildrenToCreate -= varModel.Model.Children.Count;
                     continue;
                 }
 
@@ -650,6 +650,7 @@ namespace Domain.Core.VariableManagement
             foreach (var child in variable.Children)
             {
                 child.DataType = dateType;
+                patchResult.ChildrenToUpdate.Add(child);
                 patchResult.Changes.Add(ChangeType.ValueChanged, new ChangeInfo(child.Type, child.SubType, child.UniqueId, child.FullName, variable.UniqueId).WithScreen(_screenId));
             }
         }
