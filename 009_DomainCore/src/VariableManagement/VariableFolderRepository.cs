@@ -393,7 +393,7 @@ namespace Domain.Core.VariableManagement
                 // All descendants point at the outermost variable as their root, whatever their
                 // depth.
                 variable.RootParentId = parent.RootParentId ?? parent.UniqueId;
-                variable.ParentId = parent.ParentId;
+                variable.ParentId = parent.UniqueId;
                 variable.FolderName = folder.FullName;
                 variable.SetFullName(folder.FullName + "." + variable.Name);
                 variable.SetFolderIds(folderIds);
@@ -485,7 +485,7 @@ namespace Domain.Core.VariableManagement
                 var model = VariableModelFactory.CreateModel(v, _propertyObjectFactory);
                 foreach (var pv in model.EnumerateSelfAndAllChildren())
                 {
-                    var bindings = bindingQueryProvider.GetByTargetId(model.UniqueId);
+                    var bindings = bindingQueryProvider.GetByTargetId(pv.UniqueId);
                     if (bindings.Count > 0)
                         ServiceHelper.FillBindingValues(pv, bindings);
                 }
