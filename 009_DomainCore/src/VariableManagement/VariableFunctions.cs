@@ -26,7 +26,7 @@ namespace Domain.Core.VariableManagement
         [Function]
         public static object IsParentNull(FunctionParameter props)
         {
-            return props.GetValueOrDefault<Guid?>("ParentId") == null;
+            return (props.GetValueOrDefault<Guid?>("ParentId") ?? Guid.Empty) == Guid.Empty;
         }
 
         /// <summary>
