@@ -475,7 +475,7 @@ namespace Domain.Core.VariableManagement
                 return 0;
             }
 
-            var dimension = dimensionOperation?.Value.ToString() ?? variable.Dimension;
+            var dimension = dimensionOperation?.Value?.ToString() ?? variable.Dimension;
             var expectedElementCount = VariableHelper.GetArrayElementCount(dimension);
             // A variable with no children yet already counts as one, so the first element reuses
             // it. For example, a dimension of 5 elements with no children gives 4, and with 3
@@ -1107,6 +1107,7 @@ namespace Domain.Core.VariableManagement
                 variable.IsArray = false;
                 variable.Dimension = null;
                 DeleteChildren(variable, patchResult);
+                SetDataTypeAndMinMax(dataType, variable);
                 return;
             }
 
