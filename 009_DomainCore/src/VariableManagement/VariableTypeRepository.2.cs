@@ -245,9 +245,8 @@ namespace Domain.Core.VariableManagement
                 childNode.Name = $"Symbol[{childNode.Id}]";
                 updatedNode.Name = childNode.Name;
                 
-                // Only the first matching variable is retargeted for each child node.
-                var variableToModify = variablesToModify.FirstOrDefault(v => v.DataType == updatedModelNode.Name);
-                if (variableToModify != null)
+                // Every matching variable is retargeted for each child node.
+                foreach (var variableToModify in variablesToModify.Where(v => v.DataType == updatedModelNode.Name).ToList())
                 {
                     variableToModify.DataType = updatedNode.Name;
                     dbContext.Set<VariableEntity>().Update(variableToModify);
