@@ -377,7 +377,7 @@ namespace Domain.Core.VariableManagement
 
             // An element is checked against its parent structure, since that is the type that
             // would contain itself.
-            var parentType = variableType.Parent != null ? variableType.Parent.Name : variableType.Name;
+            var parentType = variableType.Parent != null ? variableType.Parent.FullName : variableType.FullName;
             ThrowIfCyclicReference(parentType, newElementType, allExistingItems);
             if (!variableType.IsUdtStructureElement)
             {
@@ -606,7 +606,7 @@ namespace Domain.Core.VariableManagement
                     {
                         // The first segment of the element type name is the old equipment name.
                         // The segments after it are joined onto the new name.
-                        foreach (var objectName in entity.ElementTypeName.Split('.').Skip(1))
+                        foreach (var objectName in entity.ElementTypeName.Split(new[] {'.'}, 2).Skip(1))
                         {
                             entity.ElementTypeName = equipmentReplacedNames.NewName.AppendObjectName(objectName);
                             var folderName = string.Empty;
