@@ -39,7 +39,7 @@ namespace Domain.Core.VariableManagement
                     // Segments after the module name are re-attached to the new module name. For
                     // "Pump.Valve" with NewName "Motor", the path is built from "Motor" and
                     // "Valve".
-                    foreach (var item in entity.DataType.Split('.').Skip(1))
+                    var item = entity.DataType.Substring(oldFolderNameSearchString.Length);
                     {
                         // Поле DataType хранит информацию по всему пути к шаблону данных
                         entity.DataType = equipmentReplacedNames.NewName.AppendObjectName(item);
