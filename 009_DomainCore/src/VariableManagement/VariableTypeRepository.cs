@@ -467,7 +467,7 @@ namespace Domain.Core.VariableManagement
 
             var parentsByItsFullName = await GetAllExistingUdtTypes(dbContext, _propertyObjectFactory, variableFolders, x => uniqueIds.Contains(x.UniqueId), cancellationToken).ConfigureAwait(false);
 
-            var udtTypeWithChildren = parentsByItsFullName.Values.SelectMany(item => item.Flatten(type => type.Children)).ToList();
+            var udtTypeWithChildren = (await GetAllExistingUdtTypes(dbContext, _propertyObjectFactory, variableFolders, cancellationToken: cancellationToken).ConfigureAwait(false)).Values.ToList();
             // The flattened set includes children, so members can be patched by their own id.
             // ToDictionary throws if an id appears twice.
             var modelPairByUniqueId = parentsByItsFullName.Values.SelectMany(item => item.Flatten(type => type.Children)).ToDictionary(model => model.UniqueId);
