@@ -22,7 +22,7 @@ namespace Domain.Core.VariableManagement
       properties.SetValue("IsUdtStructure", model.IsUdtStructure, PropertyTypeMapper.ToPrimitiveType(VariableTypes.Boolean));
       properties.SetValue("IsUdtStructureElement", model.IsUdtStructureElement, PropertyTypeMapper.ToPrimitiveType(VariableTypes.Boolean));
       properties.SetValue("IsSymbolType", model.IsSymbolType, PropertyTypeMapper.ToPrimitiveType(VariableTypes.Boolean));
-      properties.SetValue("FullName", model.FullName, PropertyTypeMapper.ToPrimitiveType(VariableTypes.Guid));
+      properties.SetValue("FullName", model.FullName, PropertyTypeMapper.ToPrimitiveType(VariableTypes.String));
     }
   }
 }
