@@ -1406,7 +1406,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             // find the UUID containing the versionning reflecting the Applicative contents
             LocalCandidateNode = LocalNode.SelectSingleNode("GlobalProperties/Signature");
             if (LocalCandidateNode != null)
-                _AssociatedLink.ApplicativeID = LocalCandidateNode.Value;
+                _AssociatedLink.ApplicativeID = LocalCandidateNode.InnerText;
 
 
             LocalCandidateNode = LocalNode.SelectSingleNode("SoftwareConfiguration");
@@ -2222,7 +2222,8 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 }
                 catch
                 {
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached)
+                        System.Diagnostics.Debugger.Break();
                 }
             }
             // The unit is read last because it may replace or clear any unit already on the
@@ -2877,7 +2878,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 // is created.
                 if (LocalTypeKind == DataTypeKind.Undefined)
                     return;
-                if (LocalTypeKind == DataTypeKind.Unknown)
+                if (LocalTypeKind == DataTypeKind.FunctionBlock)
                 {
                     if (AttachedDataType == null)
                         LocalSymbol = new Symbol(_AssociatedLink, Parent, LocalTypeKind);
@@ -3042,7 +3043,8 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     default:
                         if (TheItem.Unit != null)
                             TheItem.Unit = null;
-                        System.Diagnostics.Debugger.Break();
+                        if (System.Diagnostics.Debugger.IsAttached)
+                            System.Diagnostics.Debugger.Break();
                         break;
                 }
             }
@@ -3151,7 +3153,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 ExistingDataType LocalDataType;
                 if (_ExistingDataTypes.TryGetValue(_TimerID, out LocalDataType) == true)
                 {
-                    LocalDataType.HasBeenUpdated = this._SupportCounters;
+                    LocalDataType.HasBeenUpdated = this._SupportTimers;
                 }
                 else
                     GenerateTimerDataType();
