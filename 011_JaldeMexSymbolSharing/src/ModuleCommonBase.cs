@@ -393,8 +393,8 @@ namespace JaldeMex.SymbolSharing
 
 				string DataTypeKey = "";
 				// The key follows the resolution mode: ID when ID-driven, otherwise Name. Two data
-				// types with the same key throw ArgumentException from Add, and so does a
-				// duplicate Name in the by-name index.
+				// types with the same key throw ArgumentException from Add. The by-name index
+				// keeps the first data type found for a given Name.
 				if (_ResolutionDrivenType == ResolutionDrivenType.IdDriven)
 				{
 					DataTypeKey = CurrentDataType.ID;
@@ -405,7 +405,10 @@ namespace JaldeMex.SymbolSharing
 				}
 
 				_ExistingDataTypes.Add(DataTypeKey, NewExistingDataType);
-				_ExistingDataTypesByName.Add(CurrentDataType.Name, NewExistingDataType);
+				if (!_ExistingDataTypesByName.ContainsKey(CurrentDataType.Name))
+				{
+					_ExistingDataTypesByName.Add(CurrentDataType.Name, NewExistingDataType);
+				}
 			}
 		}
 
@@ -1061,9 +1064,8 @@ namespace JaldeMex.SymbolSharing
 			GetModuleSettings();
 
 			dynamic TheSourceDocument;
-			// The FileName argument is not used. The document is always opened from the
-			// connection's own identifier.
-			if (OpenDocument(out TheSourceDocument, _ConnectionInfo.IdentifierName) != SubscribeResult.Successful)
+			// The document is opened from the cached file given by the FileName argument.
+			if (OpenDocument(out TheSourceDocument, FileName) != SubscribeResult.Successful)
 			{
 				return false;
 			}
