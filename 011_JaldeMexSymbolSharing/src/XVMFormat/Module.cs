@@ -1048,8 +1048,8 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                     }
 
                     // Only the text before the first space of the product version is parsed. A
-                    // missing product attribute leaves UPInformation null, and the dereference
-                    // further down then fails.
+                    // missing product attribute leaves UPInformation null, and an empty version
+                    // is then recorded.
                     XVMVersion = new Version(authorizedVersion);
 
                 }
@@ -1105,8 +1105,8 @@ namespace JaldeMex.SymbolSharing.XVMFormat
 
             if (!_IsInUpdate)
             {
-                _AssociatedLink.SpecificLinkProperties.SetOtherProperty("CreatedWithUnityProVersion", UPInformation.Item2);
-                _AssociatedLink.SpecificLinkProperties.SetOtherProperty("UnityProVersionUsed", UPInformation.Item2);
+                _AssociatedLink.SpecificLinkProperties.SetOtherProperty("CreatedWithUnityProVersion", (UPInformation != null ? UPInformation.Item2 : String.Empty));
+                _AssociatedLink.SpecificLinkProperties.SetOtherProperty("UnityProVersionUsed", (UPInformation != null ? UPInformation.Item2 : String.Empty));
 
                 // ID resolution needs a file from tool version 13.1 or later. On update it also
                 // needs the link to have been created by such a version, which is recorded in
@@ -1115,7 +1115,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
             else
             {
-                _AssociatedLink.SpecificLinkProperties.SetOtherProperty("UnityProVersionUsed", UPInformation.Item2);
+                _AssociatedLink.SpecificLinkProperties.SetOtherProperty("UnityProVersionUsed", (UPInformation != null ? UPInformation.Item2 : String.Empty));
 
                 if (String.IsNullOrEmpty(_AssociatedLink.SpecificLinkProperties.GetOtherProperties("CreatedWithUnityProVersion")))
                 {
@@ -1123,7 +1123,14 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                 }
                 else
                 {
-                    _CanSupportIDResolution = (XVMVersion >= new Version("13.1"));
+                    string createdVersionText = _AssociatedLink.SpecificLinkProperties.GetOtherProperties("CreatedWithUnityProVersion").Trim();
+                    int createdSpacePos = createdVersionText.IndexOf(' ');
+                    if (createdSpacePos > 0)
+                    {
+                        createdVersionText = createdVersionText.Substring(0, createdSpacePos);
+                    }
+                    Version createdVersion;
+                    _CanSupportIDResolution = Version.TryParse(createdVersionText, out createdVersion) && (createdVersion >= new Version("13.1")) && (XVMVersion >= new Version("13.1"));
                 }
             }
 
@@ -3044,9 +3051,8 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                 {
                     foreach (SubSymbol NextField in TheSubSymbol.SubSymbols)
                     {
-                        // Children receive the original ParentAsIndirectAddressing value, not
-                        // IsIndirectVariable, unlike the unlocated walk below.
-                        CalculateBothAddressSubElements((FieldSubSymbol)NextField, LocatedAddressPrefix, LocatedBaseOffset, MainSymbolAreaBlock, RelativeOffsetInBlock, RelativeOffsetInIndirectionBlock, ref SubElementsAddressCalculationInError, RelativeFieldOffsetOnAttachedType, ParentAsIndirectAddressing);
+                        // Children receive IsIndirectVariable, as in the unlocated walk below.
+                        CalculateBothAddressSubElements((FieldSubSymbol)NextField, LocatedAddressPrefix, LocatedBaseOffset, MainSymbolAreaBlock, RelativeOffsetInBlock, RelativeOffsetInIndirectionBlock, ref SubElementsAddressCalculationInError, RelativeFieldOffsetOnAttachedType, IsIndirectVariable);
                     }
                 }
                 else
