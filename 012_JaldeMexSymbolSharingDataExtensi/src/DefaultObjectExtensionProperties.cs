@@ -60,11 +60,12 @@ namespace JaldeMex.SymbolSharing.DataExtension
 
         /// <summary>
         /// The finalizer clears the list without unsubscribing. After Dispose has set the field to
-        /// null, this line throws in the finalizer thread.
+        /// null, there is nothing left to clear.
         /// </summary>
         ~DefaultObjectExtensionProperties()
         {
-            _InternalList.Clear();
+            if (_InternalList != null)
+                _InternalList.Clear();
             _InternalList = null;
         }
 
@@ -370,24 +371,26 @@ namespace JaldeMex.SymbolSharing.DataExtension
             {
                 // with format [Name:Value,Name:Value, ...]
 
-                string filteredData = Data.Substring(1, Data.Length - 2);
-                // Split runs on Data, not on filteredData, and the loop takes every second piece.
-                // For the ToSerializer output the "Name" pieces sit at even indexes.
-                string[] filterByProperty = Data.Split(',');
+                string filteredData = Data.Substring(Data.IndexOf('[') + 1, Data.LastIndexOf(']') - Data.IndexOf('[') - 1);
+                // Split runs on filteredData, and the loop takes the pieces in pairs.
+                // For the ToSerializer output the "Name" pieces sit at even indexes, each followed by its "Value" piece.
+                string[] filterByProperty = filteredData.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                 for (int idx = 0; idx < filterByProperty.Length; idx++, idx++)
                 {
                     string subExpr = filterByProperty[idx];
+                    string valueExpr = filterByProperty[idx + 1];
                     int wIdx = subExpr.IndexOf(':');
+                    int vIdx = valueExpr.IndexOf(':');
 
-                    if (wIdx > 0)
+                    if (wIdx > 0 && vIdx > 0)
                     {
-                        // The name is taken between the first character (a quote or brace) and the
-                        // colon.
-                        string propertyName = subExpr.Substring(1, wIdx - 1);
+                        // The name is taken after the colon and its opening quote, dropping the
+                        // closing quote.
+                        string propertyName = subExpr.Substring(wIdx + 2, subExpr.Length - wIdx - 3);
                         // The value skips the colon and its opening quote, then drops two trailing
                         // characters. For example, "Value:\"ab\"}" gives "ab".
-                        string propertyValue = subExpr.Substring(wIdx + 2, subExpr.Length - wIdx - 3);
+                        string propertyValue = valueExpr.Substring(vIdx + 2, valueExpr.Length - vIdx - 4);
 
                         ExtensionNameValue anExtensionNameValue = new ExtensionNameValue();
                         anExtensionNameValue.Name = propertyName;
@@ -415,12 +418,12 @@ namespace JaldeMex.SymbolSharing.DataExtension
                 throw new SymbolsSharingException("Can't get IObjectPropertiesExtension for requested Extension Type");
             }
 
-            // The list is cleared before the owner check, so a refused read still empties the
+            // The list is cleared only after the owner check, so a refused read keeps the
             // existing entries.
-            Clear();
             
             if (Owner != null && !Owner.AttachedToLink.ReadOnly)
             {
+                Clear();
                 XmlNode propertyNode = FromNode.SelectSingleNode("Properties");
 
                 if (propertyNode != null)
