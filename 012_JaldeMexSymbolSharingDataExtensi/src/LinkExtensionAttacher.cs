@@ -374,17 +374,19 @@ namespace JaldeMex.SymbolSharing.DataExtension
             // value it had when the subtree was attached.
             if(TheSymbolBase.ManageSubElements)
             {
-
-                foreach (SubSymbol ThisSubSymbol in TheSymbolBase.SubSymbols)
-                {
-                    ThisSubSymbol.ItemExtension = null;
-                    DetachFromSubSymbols(ThisSubSymbol);
-                    ThisSubSymbol.OnManageSubElementsChanged-=new SymbolsListItemEventHandler(TheSymbol_OnManageSubElementsChanged);
-
-                }
-                TheSymbolBase.SubSymbols.OnSubSymbolAdded -= new SubSymbolListEventHandler(SubSymbols_OnSubSymbolAdded);
-                TheSymbolBase.SubSymbols.OnSubSymbolRemoving -= new SubSymbolListEventHandler(SubSymbols_OnSubSymbolRemoving);
+                DetachSubSymbolTree(TheSymbolBase);
             }
+        }
+        private void DetachSubSymbolTree(SymbolBase TheSymbolBase)
+        {
+            foreach (SubSymbol ThisSubSymbol in TheSymbolBase.SubSymbols)
+            {
+                ThisSubSymbol.ItemExtension = null;
+                DetachFromSubSymbols(ThisSubSymbol);
+                ThisSubSymbol.OnManageSubElementsChanged-=new SymbolsListItemEventHandler(TheSymbol_OnManageSubElementsChanged);
+            }
+            TheSymbolBase.SubSymbols.OnSubSymbolAdded -= new SubSymbolListEventHandler(SubSymbols_OnSubSymbolAdded);
+            TheSymbolBase.SubSymbols.OnSubSymbolRemoving -= new SubSymbolListEventHandler(SubSymbols_OnSubSymbolRemoving);
         }
 
         /// <summary>
@@ -417,7 +419,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
             }
             else
             {
-                DetachFromSubSymbols(ThisSubSymbol);
+                DetachSubSymbolTree(ThisSubSymbol);
             }
         }
         #endregion Symbol subElement
