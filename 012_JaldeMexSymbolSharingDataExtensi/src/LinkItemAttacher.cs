@@ -320,6 +320,11 @@ namespace JaldeMex.SymbolSharing.DataExtension
 		private void DetachFromSubSymbols(SymbolBase TheSymbolBase)
 		{
 			if (TheSymbolBase.ManageSubElements)
+				DetachFromSubSymbolsAlways(TheSymbolBase);
+		}
+
+		private void DetachFromSubSymbolsAlways(SymbolBase TheSymbolBase)
+		{
 			{
 				foreach (SubSymbol ASub in TheSymbolBase.SubSymbols) 
 				{
@@ -354,7 +359,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
 			if (TheSymbol.ManageSubElements)
 				AttachToSubSymbols(TheSymbol);
 			else
-				DetachFromSubSymbols(TheSymbol);
+				DetachFromSubSymbolsAlways(TheSymbol);
 		}
 	}
 }
