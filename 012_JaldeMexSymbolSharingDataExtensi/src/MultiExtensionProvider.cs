@@ -165,19 +165,19 @@ namespace JaldeMex.SymbolSharing.DataExtension
             }
             if (ExtensionType == IItemExtensionType.RemoteControlExtension)
             {
-                if (_ObjectPropertiesExtensionProvider == null)
+                if (_RemoteControleProvider == null)
                 {
-                    _ObjectPropertiesExtensionProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.ObjectPropertiesExtension, Owner) as IObjectPropertiesExtension;
+                    _RemoteControleProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.RemoteControlExtension, Owner) as IRemoteControlExtension;
                 }
-                _ObjectPropertiesExtensionProvider.FromSerializer(Data, IItemExtensionType.ObjectPropertiesExtension);
+                _RemoteControleProvider.FromSerializer(Data, IItemExtensionType.RemoteControlExtension);
             }
             if (ExtensionType == IItemExtensionType.RemoteFeedbackExtension)
             {
-                if (_ObjectPropertiesExtensionProvider == null)
+                if (_RemoteFeedBackProvider == null)
                 {
-                    _ObjectPropertiesExtensionProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.ObjectPropertiesExtension, Owner) as IObjectPropertiesExtension;
+                    _RemoteFeedBackProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.RemoteFeedbackExtension, Owner) as IRemoteFeedbackExtension;
                 }
-                _ObjectPropertiesExtensionProvider.FromSerializer(Data, IItemExtensionType.ObjectPropertiesExtension);
+                _RemoteFeedBackProvider.FromSerializer(Data, IItemExtensionType.RemoteFeedbackExtension);
             }
             if (ExtensionType == IItemExtensionType.MappingReferenceExtension)
             {
