@@ -223,8 +223,8 @@ namespace Bellero.Core
             // overlap.
             using var _ = await GetCommandLock(true).ConfigureAwait(true);
             // This check runs again after the lock wait, because the editor can be cleared while
-            // waiting. So a command-supplied store alone is never enough at this point.
-            if (this.CurrentEditor is null)
+            // waiting. A command-supplied store is enough only when the command is recorded.
+            if (this.CurrentEditor is null && (!addToStack || undoableCommand.StoreInfo is null))
             {
                 throw new InvalidOperationException($"Unexpected invocation.");
             }
