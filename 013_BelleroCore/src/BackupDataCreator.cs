@@ -166,13 +166,13 @@ namespace Bellero.Core
     }
 
     /// <summary>
-    /// Missing files are skipped, but GetFileSystemInfo throws for a missing path before that check
-    /// is reached.
+    /// Missing files and directories are skipped before GetFileSystemInfo is called.
     /// </summary>
     private static void BackupFileSystem(string rootPath, BackupOptions backupOptions, PathBackupData pathBackupData)
     {
       foreach (var path in pathBackupData.Paths)
       {
+        if (!File.Exists(path) && !Directory.Exists(path)) continue;
         var fileSystemInfo = GetFileSystemInfo(path);
 
         switch (fileSystemInfo)
