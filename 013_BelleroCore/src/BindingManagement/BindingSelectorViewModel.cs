@@ -286,7 +286,7 @@ namespace Bellero.Core.BindingManagement
         /// </summary>
         private bool IsTwoWayValidForUnitConverter(ConverterInfo converter)
         {
-            var result = !converter.UnitDisplay || _targetDefinition.PropertyType != "String";
+            var result = !converter.UnitDisplay || _targetDefinition?.PropertyType != "String";
             if (!result)
             {
                 result = _options.TargetType == ObjectType.ObjectItemProperty ||
