@@ -143,7 +143,7 @@ namespace Bellero.Core.BindingManagement
             // When binding to an object, or for local variables and local language ids, the
             // parser's IsValid decides; otherwise a property name in the first source is enough.
             var isBindingToPropertyOrEnumerator = !this.IsBindingToProperty() || this.Options.BindingType == BindingType.LocalVariable || this.Options.BindingType == BindingType.LanguageTableLocalId;
-            if (!isBindingToPropertyOrEnumerator)
+            if (isBindingToPropertyOrEnumerator)
             {
                 return parseResult.IsValid;
             }
