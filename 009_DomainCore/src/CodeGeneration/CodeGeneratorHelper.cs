@@ -426,7 +426,7 @@ namespace Domain.Core.CodeGeneration
 
         internal static string TrimStringLiteral(string stringToBeTrimmed)
         {
-            return stringToBeTrimmed.Trim('\"').Replace("'", string.Empty);
+            return stringToBeTrimmed.Trim('\"').Trim('\'');
         }
 
         internal static async Task<long> PopulateVariableSectionAndGetVariableIdAsync(ScreenOutput screenOutput, IPropertyValueCache propertyValueCache, Guid bindingSourceObjectId, string objectFullName)
