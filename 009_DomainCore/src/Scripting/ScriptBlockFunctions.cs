@@ -82,7 +82,7 @@ namespace Domain.Core.Scripting
 
             // The type lookup also yields the error info, and only that error is returned here.
             var validationResultInfo = await GetScriptBlockTypeWithErrorInfoAsync(scriptBlock, props, screenId).ConfigureAwait(false);
-            return validationResultInfo.ErrorInfo;
+            return validationResultInfo?.ErrorInfo;
         }
 
         /// <summary>
