@@ -79,7 +79,7 @@ namespace Domain.Core.ImportExport
             {
                 return new ExportResult(true, "EXPORT_ERROR_MESSAGE_ACCESS_DENIED");
             }
-            catch (Exception)
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
                 return new ExportResult(true, "ERROR_MESSAGE_INVALID_PATH");
             }
