@@ -41,7 +41,7 @@ namespace Domain.Core.ScreenDesign.Internals
             // A back switch occupies slot zero, so caller indices are shifted by one to count only
             // real switches; e.g. index 0 becomes slot 1 when a back switch exists.
             var i = index;
-            if (backSwitch != null) i++;
+            if (backSwitch != null && index >= 0) i++;
             // A negative or past-the-end index appends the switch instead of throwing.
             if (i < 0 || i >= stackPanel.Children.Count)
             {
