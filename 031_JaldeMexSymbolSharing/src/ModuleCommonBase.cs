@@ -255,7 +255,7 @@ namespace JaldeMex.SymbolSharing
 			{
 				_ExistingSymbolGroups = new Dictionary<string, SymbolsGroup>();
 			}
-			else
+			else if (TheOwner == null)
 			{
 				_ExistingSymbolGroups.Clear();
 			}
@@ -267,8 +267,7 @@ namespace JaldeMex.SymbolSharing
 					// group
 					var Group = (SymbolsGroup)TheItem;
 					CollectExistingSymbols(Group.Symbols, Group);
-					// The group is registered after its children have been recursed, so the clear
-					// done inside that recursion does not remove it.
+					// The group is registered after its children have been recursed.
 					_ExistingSymbolGroups.Add(Group.ID, Group);
 				}
 				else
@@ -884,7 +883,7 @@ namespace JaldeMex.SymbolSharing
 			GetModuleSettings();
 
 			object TheSourceDocument;
-			if (OpenDocument(out TheSourceDocument, _ConnectionInfo.IdentifierName) != SubscribeResult.Success)
+			if (OpenDocument(out TheSourceDocument, FileName) != SubscribeResult.Success)
 				return false;
 			try
 			{
