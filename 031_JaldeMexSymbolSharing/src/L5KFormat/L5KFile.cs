@@ -193,7 +193,8 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                     }
                     else
                     {
-                        Debugger.Break();
+                        if (Debugger.IsAttached)
+                            Debugger.Break();
                         if (_ParentSection == null)
                             _Owner.AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.NoError, "Parent section is null");
                         else
