@@ -1315,9 +1315,8 @@ namespace JaldeMex.SymbolSharing
 			GetModuleSettings();
 
 			object SourceContent;
-			// The FileName argument is not used; the document is always opened from the
-			// connection's identifier.
-			if (OpenDocument(out SourceContent, _ConnectionInfo.IdentifierName) != SubscribeResult.Success)
+			// The document is opened from the cached file given by the FileName argument.
+			if (OpenDocument(out SourceContent, FileName) != SubscribeResult.Success)
 			{    // open failed :
 				return result;
 			}
