@@ -720,8 +720,8 @@ namespace JaldeMex .SymbolSharing
 		}
 
 		/// <summary>
-		/// The document is opened from the connection's identifier, and the connection is marked as
-		/// established before the content is updated.
+		/// The document is opened from the cached file given by FileName, and the connection is marked
+		/// as established before the content is updated.
 		/// </summary>
 		public bool UpdateWithCachedFile( string FileName )
 		{
@@ -731,7 +731,7 @@ namespace JaldeMex .SymbolSharing
 
 			GetModuleSettings();
 
-			if (OpenDocument( out object DocIns , _ConnectionInfo.IdentifierName ) != SubscribeResult.OK) {
+			if (OpenDocument( out object DocIns , FileName ) != SubscribeResult.OK) {
 				return false ;
 			}
 
