@@ -258,7 +258,7 @@ namespace JaldeMex.SymbolSharing
 			{
 				_ExistingSymbolGroups = new Dictionary<string, SymbolsGroup>();
 			}
-			else
+			else if (TheOwner == null)
 			{
 				_ExistingSymbolGroups.Clear();
 			}
@@ -270,8 +270,7 @@ namespace JaldeMex.SymbolSharing
 					// group
 					var Group = (SymbolsGroup)TheItem;
 					CollectExistingSymbols(Group.Symbols, Group);
-					// The group is registered after its children have been recursed, so the clear
-					// done inside that recursion does not remove it.
+					// The group is registered after its children have been recursed.
 					_ExistingSymbolGroups.Add(Group.ID, Group);
 				}
 				else
@@ -887,7 +886,7 @@ namespace JaldeMex.SymbolSharing
 			GetModuleSettings();
 
 			object TheSourceDocument;
-			if (OpenDocument(out TheSourceDocument, _ConnectionInfo.IdentifierName) != SubscribeResult.Success)
+			if (OpenDocument(out TheSourceDocument, FileName) != SubscribeResult.Success)
 				return false;
 			try
 			{
