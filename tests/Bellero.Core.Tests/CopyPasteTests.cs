@@ -78,5 +78,24 @@ namespace Bellero.Core.Tests
 
             Assert.Equal(new[] { new[] { "Pump1", "Pump2" } }, pasted);
         }
+
+        // A listed file that was deleted before the backup runs is skipped; the others are still
+        // copied.
+        [Fact]
+        public async Task PathBackupSkipsAMissingFileAndCopiesTheRest()
+        {
+            var source = Path.Combine(_folder, "source");
+            var target = Path.Combine(_folder, "backup");
+            Directory.CreateDirectory(source);
+            var present = Path.Combine(source, "Present.png");
+            File.WriteAllText(present, "image");
+
+            await BackupDataCreator.PrepareBackup(
+                new PathBackupData { Paths = new List<string> { Path.Combine(source, "Deleted.png"), present } },
+                target,
+                new BackupOptions { ClearRootFolderBeforeTakingBackup = true });
+
+            Assert.Equal("image", File.ReadAllText(Path.Combine(target, "Present.png")));
+        }
     }
 }

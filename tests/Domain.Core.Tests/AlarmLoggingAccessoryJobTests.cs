@@ -15,7 +15,8 @@ namespace Domain.Core.Tests
 {
     /// <summary>
     /// Alarms and data logging records bound to variables (the binding listeners update them when a variable is
-    /// renamed), the logging CSV export and import, and the accessories with their limit.
+    /// renamed), an alarm group's cumulative active count read back, the logging CSV export and import, and the
+    /// accessories with their limit.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class AlarmLoggingAccessoryJobTests : ProjectJobTestBase
@@ -33,11 +34,13 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task AlarmsOnVariablesAreAddedToAGroupFlaggedWhenRepeatedAndFollowAVariablesRename()
+        public async Task AGroupKeepsItsCumulativeActiveCountAndAlarmsOnVariablesAddedToItAreFlaggedWhenRepeatedAndFollowAVariablesRename()
         {
             var alarms = Service<IAlarmService>();
             var group = Create<AlarmGroup>(ObjectType.AlarmGroup, null, "Plant");
+            group.CumulativeActiveCount = 7;
             await alarms.AddAsync(group);
+            Assert.Equal(7, (await alarms.GetByIdAsync<AlarmGroup>(group.UniqueId)).CumulativeActiveCount);
             var temp = await AddVariableAsync("Temp", "INT");
             await AddVariableAsync("Door", "BOOL");
             var level = Create<AlarmObject>(ObjectType.Alarm, "LevelAlarm", null);

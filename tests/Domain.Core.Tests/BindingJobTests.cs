@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Domain.Core.BindingSystem;
@@ -12,7 +13,8 @@ namespace Domain.Core.Tests
 {
     /// <summary>
     /// Bindings of a project through its binding service (set, read, replace, follow a rename, remove), binding text
-    /// parsed into script nodes that print as Lua, and converters that bindings name.
+    /// parsed (or refused as an error) into script nodes that print as Lua or as expression text and read as a
+    /// constant, and converters that bindings name.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class BindingJobTests : ProjectJobTestBase
@@ -69,14 +71,20 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public void BindingTextIsParsedIntoSourcesAndScriptNodesThatPrintAsLua()
+        public void BindingTextIsParsedIntoSourcesOrAnErrorAndItsScriptNodesPrintAsLuaOrExpressionTextAndReadAsConstants()
         {
             var result = Fixture.Get<IBindingTextParser>().TryParseBindingText(BindingType.Expression, "Speed + 1", null);
 
             Assert.True(result.IsValid);
             var source = Assert.Single(result.BindingSources);
             Assert.Equal((ObjectType.Variable, "Speed"), (source.ObjectType, source.ObjectFullName));
+            Assert.False(Fixture.Get<IBindingTextParser>().TryParseBindingText(BindingType.Expression, "$Unknown +", null, true).IsValid);
             Assert.Equal("A == 1 and not B", ExpressionHelper.GetScriptNodeByExpression("A == 1 && !B", out _).ToExpressionString());
+
+            IEnumerable<T> Nodes<T>(string expression) => ExpressionHelper.GetScriptNodeByExpression(expression, out _).Flatten().OfType<T>();
+            Assert.Equal("true", Nodes<UnaryPlusExpressionNode>("A == +true").Single().ToLuaString(0));
+            Assert.Equal("\"abc\".Length", Nodes<SimpleMemberAccessExpressionNode>("\"abc\".Length == 3").First().ToExpressionString());
+            Assert.Equal(31L, Nodes<NumericLiteralExpressionNode>("A == 0x1F").Single().GetArrayIndirectSourceDictionary()["ConstantValue"]);
         }
 
         [Fact]

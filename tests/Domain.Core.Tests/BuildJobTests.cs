@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -30,7 +31,7 @@ namespace Domain.Core.Tests
     /// and data logging: code generation, the simulation build and the download build. Each generates its Lua scripts
     /// (the screens' too) and SQLite databases, then stops where the Lua compiler's signature check refuses the unsigned compiler; the
     /// compile itself is run behind that check. The download also stands behind its licence check, which no licence
-    /// passes.
+    /// passes. The Lua writer writes a negative integer with the ASCII minus whatever its culture.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class BuildJobTests
@@ -143,6 +144,20 @@ namespace Domain.Core.Tests
             {
                 await _fixture.Get<IProjectService>().CloseProjectAsync();
             }
+        }
+
+        [Fact]
+        public void ANegativeIntegerIsWrittenWithTheAsciiMinusWhateverTheWritersCulture()
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.NumberFormat.NegativeSign = "\u2212";
+            var text = new StringWriter(culture);
+            using (var writer = new LuaWriter(text))
+            {
+                writer.WriteObject(-5);
+            }
+
+            Assert.EndsWith("-5", text.ToString());
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Domain.Core.BindingSystem;
@@ -11,8 +12,9 @@ namespace Domain.Core.Tests
 {
     /// <summary>
     /// Intellisense and the text-script backend the text-script editor calls: the identifier under the caret, the
-    /// highlight tokens from the syntax parser, completion lists from the providers, and the text-script object
-    /// details and completion over the project's variables.
+    /// highlight tokens from the syntax parser, completion lists from the providers (a variable folder path lists its
+    /// own variables when another branch has a folder of the same name), and the text-script object details and
+    /// completion over the project's variables.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class IntellisenseJobTests : ScreenJobTestBase
@@ -59,6 +61,33 @@ namespace Domain.Core.Tests
 
             Assert.Equal(new[] { "Screen2" }, (await CompleteAsync("$Screen.")).Select(i => i.Value));
             Assert.Contains("Description", (await CompleteAsync("$Screen.Screen2.")).Select(i => i.Value));
+        }
+
+        [Fact]
+        public async Task AFolderPathListsItsOwnVariablesWhenAnotherBranchHasAFolderOfTheSameName()
+        {
+            async Task<Guid> AddFolderAsync(string name, Guid? parentId = null)
+            {
+                var folder = Factory.CreatePropertyObject<VariableFolder>(ObjectType.VariableFolder, null, name);
+                folder.ParentId = parentId;
+                await Service<IVariableService>().AddAsync(folder);
+                return folder.UniqueId;
+            }
+
+            // Branches A and B each hold a folder X with a variable of its own.
+            foreach (var branch in new[] { "A", "B" })
+            {
+                var variable = Factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, "In" + branch);
+                variable.DataType = "INT";
+                variable.FolderId = await AddFolderAsync("X", await AddFolderAsync(branch));
+                await Service<IVariableService>().AddAsync(variable);
+            }
+
+            async Task<string[]> CompleteAsync(string text) => (await Completion.GetAutoCompletionListAsync(new AutoCompletionRequest(text, text.Length,
+                new BindingTypeCollection { BindingType.Variable }, BindingType.Variable, false, Store))).Select(i => i.Value).ToArray();
+
+            Assert.Equal(new[] { "InA" }, await CompleteAsync("A.X."));
+            Assert.Equal(new[] { "InB" }, await CompleteAsync("B.X."));
         }
 
         [Fact]

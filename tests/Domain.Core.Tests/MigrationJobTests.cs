@@ -3,10 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Domain.Core.AlarmManagement;
 using Domain.Core.BindingSystem;
 using Domain.Core.Common;
+using Domain.Core.Common.Compatibility;
+using Domain.Core.Common.Compatibility.VersionMigration;
 using Domain.Core.ConverterManagement;
 using Domain.Core.DataLoggingManagement;
 using Domain.Core.Internals;
@@ -26,7 +29,9 @@ namespace Domain.Core.Tests
     /// The migration job: a project saved by an older version, built here in the shape its version wrote (its version
     /// stamp in Project.dat, its databases and files), packed and opened; OpenProjectAsync asks the migration callback,
     /// backs the project file up, converts the working copy and opens the result. A project older than 3.4 takes the
-    /// legacy steps; a 3.5.0 project takes the 3.5.100 step, which rewrites values in its databases and its files.
+    /// legacy steps; a 3.5.0 project takes the 3.5.100 step, which rewrites values in its databases and its files. A
+    /// legacy step is also run by itself on a working folder: the 3.0.20.400 screen step clears the ClickTrigger
+    /// converters of every panel binding file, also when the numbering has a gap (a screen was deleted).
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class MigrationJobTests
@@ -160,6 +165,48 @@ namespace Domain.Core.Tests
             Assert.Null(_fixture.Get<IAppEnvService>().CurrentProjectId);
             Assert.Equal(bytes, File.ReadAllBytes(file));
             Assert.False(File.Exists(Path.Combine(_fixture.Folder, "Declined_backup_1" + Extension)));
+        }
+
+        [Fact]
+        public async Task The3_0_20_400StepClearsTheClickTriggerConvertersOfEveryPanelAfterADeletedScreen()
+        {
+            var project = NewFolder("Gap");
+            var screens = NewFolder(Path.Combine("Gap", "Screens"));
+            foreach (var panel in new[] { "panel1", "panel3" })
+            {
+                Write(screens, panel + ".binding.dat", "{'Screen':{'Bindings':[{'Properties':[{'Name':'ClickTrigger','Value':[{'Value':{'Converter':{'Name':'Double'}}}]}]}]}}");
+            }
+
+            await new ScreenMigrator_To_3_0_20_400(new LegacyStepDependency(project)).PerformMigrationAsync();
+
+            foreach (var panel in new[] { "panel1", "panel3" })
+            {
+                Assert.Contains("\"Converter\":null", Regex.Replace(File.ReadAllText(Path.Combine(screens, panel + ".binding.dat")), @"\s", string.Empty));
+            }
+        }
+
+        /// <summary>
+        /// What a legacy step reads of a 3.0.20 project in its working folder.
+        /// </summary>
+        private sealed class LegacyStepDependency : IMigrationDependency
+        {
+            public LegacyStepDependency(string project)
+            {
+                CurrentProjectCachePath = project;
+                LegacyFileMigrator = new LegacyFileMigrator(project);
+            }
+
+            public string CurrentProjectCachePath { get; }
+
+            public IServiceDependencies ServiceDependencies => null;
+
+            public ILegacyDbMigratorFactory LegacyDbMigratorFactory => null;
+
+            public ILegacyFileMigrator LegacyFileMigrator { get; }
+
+            public Version ProjectVersion => new Version(3, 0, 20, 0);
+
+            public ProgressReporter ProgressReporter => new ProgressReporter(_ => { });
         }
 
         /// <summary>

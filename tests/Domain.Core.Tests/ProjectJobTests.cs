@@ -11,8 +11,9 @@ using Xunit;
 namespace Domain.Core.Tests
 {
     /// <summary>
-    /// Project jobs: templates, create (empty and from a template), save under the brand's extension, close and reopen
-    /// with the password and migration callbacks, the disk and lock errors, the project settings.
+    /// Project jobs: templates, create (empty and from a template), save under the brand's extension (refused while no
+    /// project is open, which leaves the service closed), close and reopen with the password and migration callbacks,
+    /// the disk and lock errors, the project settings.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class ProjectJobTests
@@ -41,9 +42,11 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task AnEmptyProjectIsSavedUnderTheBrandsExtensionOnlyAndReopens()
+        public async Task SavingWithNoProjectOpenFailsAndAnEmptyProjectIsSavedUnderTheBrandsExtensionOnlyAndReopens()
         {
             var blue = Path.Combine(_fixture.Folder, "Empty.blu");
+            // Saving with no project open fails and leaves the service closed, so a project can be created.
+            await Assert.ThrowsAsync<InvalidOperationException>(() => _projectService.SaveProjectAsync(blue));
             await _projectService.CreateProjectAsync(null);
             var projectId = _projectService.GetProjectSettings().UniqueId;
             try

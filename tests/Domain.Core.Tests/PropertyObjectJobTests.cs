@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Domain.Core.Common;
 using Domain.Core.PropertySystem;
@@ -10,7 +11,8 @@ namespace Domain.Core.Tests
     /// <summary>
     /// Property objects built by the property object factory from the shipped definitions: the screen-design types as
     /// their own classes, a grid's list of rows with its default elements, copies and a change of subtype, and an
-    /// unknown subtype refused.
+    /// unknown subtype refused; and the patches from the patch factory that change models: an indexed element's path,
+    /// and a clone that keeps every operation.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class PropertyObjectJobTests
@@ -23,6 +25,13 @@ namespace Domain.Core.Tests
         }
 
         private IPropertyObjectFactory Factory => _fixture.Get<IPropertyObjectFactory>();
+
+        public class Model
+        {
+            public int[] Values { get; set; }
+
+            public List<string> Items { get; set; } = new List<string> { "a" };
+        }
 
         [Theory]
         [InlineData(ObjectType.Screen, typeof(Screen))]
@@ -61,6 +70,21 @@ namespace Domain.Core.Tests
             Assert.Equal("Canvas", copy.SubType);
             Assert.DoesNotContain(copy.EnumerateAllProperties(), p => p.FullName.StartsWith("Rows", StringComparison.Ordinal));
             Assert.Equal(2, grid.GetListItemCount("Rows"));
+        }
+
+        [Fact]
+        public void APatchTargetsTheIndexedElementAndItsCloneKeepsEveryOperation()
+        {
+            var patches = _fixture.Get<IPatchFactory>();
+            var index = 1;
+            // The array element's path holds the index's value.
+            Assert.Equal("Values.1", Assert.Single(patches.CreatePatch<Model>(Guid.NewGuid()).Replace(x => x.Values[index], 7).Operations).Path);
+
+            // Two operations on the same path, "Items.0": the first item is removed, then "b" is put in its place.
+            var patch = patches.CreatePatch<Model>(Guid.NewGuid()).Remove(x => x.Items, 0).Add(x => x.Items, "b", 0);
+            var model = new Model();
+            patch.Clone().ApplyTo(model);
+            Assert.Equal(new[] { "b" }, model.Items);
         }
 
         [Fact]

@@ -14,7 +14,8 @@ namespace Domain.Core.Tests
 {
     /// <summary>
     /// Recipes of a project made from the template (which carries the recipe control): a family, a group, ingredients
-    /// bound to variables and a recipe with values, exported and imported as a group and as a family.
+    /// bound to variables and a recipe with values, exported and imported as a group and as a family; ingredients of
+    /// two groups added in one call get recipe values for their own group's recipes only.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class RecipeJobTests : ProjectJobTestBase
@@ -73,6 +74,33 @@ namespace Domain.Core.Tests
             Assert.True((await Recipes.ImportFamilyAsync(new ImportFamilyInfo(familyFile, ImportOption.Create, family.UniqueId, Reporter()))).Imported);
             Assert.Equal("Mix.Dough", (await Recipes.GetByFilterAsync<RecipeGroup>().SingleAsync()).FullName);
             Assert.Equal(expected, await RecipeValuesAsync("Bread"));
+        }
+
+        [Fact]
+        public async Task IngredientsOfTwoGroupsAddedTogetherGetOnlyTheirGroupsRecipes()
+        {
+            var family = Create<RecipeFamily>(ObjectType.RecipeFamily, null, "Mix");
+            await Recipes.AddAsync(family);
+            var ingredients = new List<Ingredient>();
+            foreach (var name in new[] { "Dough", "Cream" })
+            {
+                var group = Create<RecipeGroup>(ObjectType.RecipeGroup, null, name);
+                group.FamilyId = family.UniqueId;
+                await Recipes.AddAsync(group);
+                var recipe = Create<Recipe>(ObjectType.Recipe, null, name + "Recipe");
+                recipe.GroupId = group.UniqueId;
+                await Recipes.AddAsync(recipe);
+                var ingredient = Create<Ingredient>(ObjectType.Ingredient, null, name + "Part");
+                ingredient.GroupId = group.UniqueId;
+                ingredients.Add(ingredient);
+            }
+
+            await Recipes.AddRangeAsync(ingredients);
+
+            foreach (var name in new[] { "Dough", "Cream" })
+            {
+                Assert.Equal(new[] { name + "Part" }, (await RecipeValuesAsync(name + "Recipe")).Keys);
+            }
         }
     }
 }

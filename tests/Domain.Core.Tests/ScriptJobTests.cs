@@ -12,7 +12,8 @@ namespace Domain.Core.Tests
     /// <summary>
     /// Visual script blocks of a screen, through the script service the factory gives for the screen: blocks are
     /// added and connected under the connection rules, an unconnected operation is reported, the script is saved to
-    /// the screen's Scripts.dat and backed up and restored into another screen.
+    /// the screen's Scripts.dat and backed up and restored into another screen. A section whose block clashes with
+    /// another section's is refused and leaves that block in the sections' lookup.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class ScriptJobTests : ScreenJobTestBase
@@ -76,6 +77,24 @@ namespace Domain.Core.Tests
             Assert.DoesNotContain(restored, b => b.UniqueId == trigger.UniqueId || b.UniqueId == operation.UniqueId || b.UniqueId == constant.UniqueId);
             var restoredTrigger = restored.Single(b => b.SubType == "Trigger.Touch");
             Assert.Equal(restored.Single(b => b.SubType == "Operation.ChangeValue").UniqueId, restoredTrigger.GetValue("Actions"));
+        }
+
+        [Fact]
+        public void ARefusedSectionLeavesTheBlockOfAnotherSectionInTheLookup()
+        {
+            var id = Guid.NewGuid();
+            var kept = new ScriptBlock(ScriptBlockType.Operation, "ChangeValue") { UniqueId = id };
+            var first = new ScriptSection { UniqueId = Guid.NewGuid() };
+            first.Add(kept);
+            var sections = new ScriptSectionCollection { first };
+
+            // A second section whose block has the same id is refused.
+            var clashing = new ScriptSection { UniqueId = Guid.NewGuid() };
+            clashing.Add(new ScriptBlock(ScriptBlockType.Operation, "ChangeValue") { UniqueId = id });
+            Assert.ThrowsAny<ArgumentException>(() => sections.Add(clashing));
+
+            Assert.Single(sections);
+            Assert.Same(kept, sections.TryGetObject(id));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Domain.Core.AlarmManagement;
@@ -10,7 +11,8 @@ using Xunit;
 namespace Domain.Core.Tests
 {
     /// <summary>
-    /// The target: the current target, a change of target, the storage info and its size calculation.
+    /// The target: the current target, a change of target, the storage info and its size calculation, the generated
+    /// files' size counted in whole pages against the target's limit.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class TargetJobTests
@@ -75,6 +77,21 @@ namespace Domain.Core.Tests
             {
                 await _projectService.CloseProjectAsync();
             }
+        }
+
+        [Fact]
+        public void AGeneratedFileJustOverOnePageTakesTwoPages()
+        {
+            var root = Path.Combine(_fixture.Folder, "TargetLimits");
+            Directory.CreateDirectory(Path.Combine(root, "application"));
+            Directory.CreateDirectory(Path.Combine(root, "data", "SharedBT"));
+            File.WriteAllBytes(Path.Combine(root, "application", "screen.bin"), new byte[4097]);
+            var limits = new TargetLimits(null) { PageSize = 4096, ProjectFileSize = 3 * 4096 };
+
+            Assert.True(limits.IsGeneratedFileSizeWithinTargetLimit(root));
+            File.WriteAllBytes(Path.Combine(root, "data", "SharedBT", "table.bin"), new byte[4097]);
+            // 2 + 2 pages are more than the 3 pages the target holds.
+            Assert.False(limits.IsGeneratedFileSizeWithinTargetLimit(root));
         }
 
         private async Task<StoreInfo> CreateProjectAsync()

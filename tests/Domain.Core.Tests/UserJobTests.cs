@@ -13,8 +13,8 @@ using Xunit;
 namespace Domain.Core.Tests
 {
     /// <summary>
-    /// Users, groups and passwords: create, read, update, delete, the password complexity rule, security levels, the
-    /// user database export and import, the user settings.
+    /// Users, groups and passwords: create, read, update, delete, a pasted group's clashing user name made unique, the
+    /// password complexity rule, security levels, the user database export and import, the user settings.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class UserJobTests
@@ -50,6 +50,33 @@ namespace Domain.Core.Tests
                 Assert.Null(await service.GetByIdAsync<User>(user.UniqueId));
                 await service.DeleteByIdAsync<UserGroup>(group.UniqueId);
                 Assert.Equal(0, await service.GetAllCountAsync<UserGroup>());
+            }
+            finally
+            {
+                await _projectService.CloseProjectAsync();
+            }
+        }
+
+        [Fact]
+        public async Task APastedGroupWithAUserNameAlreadyStoredGetsAUniqueUserName()
+        {
+            var service = await CreateProjectAsync();
+            try
+            {
+                UserGroup GroupWith(string name, string userName)
+                {
+                    var group = _fixture.Get<IPropertyObjectFactory>().CreatePropertyObject<UserGroup>(ObjectType.UserGroup, null, name, StoreInfo());
+                    group.Users.Add(_fixture.Get<IPropertyObjectFactory>().CreatePropertyObject<User>(ObjectType.User, null, userName, StoreInfo()));
+                    return group;
+                }
+
+                await service.AddAsync(GroupWith("Operators", "alice"));
+                // A paste renames what clashes with stored names.
+                await service.AddAsync(GroupWith("Shift", "alice"), new AddOperationOptions(AddOperationOption.CopyPaste));
+
+                var names = (await service.GetByFilterAsync<User>().ToListAsync()).Select(u => u.Name).ToList();
+                Assert.Equal(2, names.Count);
+                Assert.Equal(2, names.Distinct(StringComparer.OrdinalIgnoreCase).Count());
             }
             finally
             {

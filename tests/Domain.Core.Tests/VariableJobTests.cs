@@ -17,8 +17,9 @@ namespace Domain.Core.Tests
 {
     /// <summary>
     /// Variables, variable folders and variable types of a project (add, rename, delete, sizes, device addresses, CSV
-    /// export and import, the name rules), a screen's local variables and the scan rates, through the project's
-    /// services.
+    /// export and import, the name rules, a filter with an inner lambda, a type's rename reaching the array types,
+    /// structure members and variables that use it), a screen's local variables (an array's new data type reaching
+    /// its elements) and the scan rates, through the project's services.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class VariableJobTests : ProjectJobTestBase
@@ -36,6 +37,28 @@ namespace Domain.Core.Tests
             variable.FolderId = folderId;
             await Variables.AddAsync(variable);
             return variable;
+        }
+
+        private async Task<VariableType> AddStructureAsync(string name)
+        {
+            var type = Create<VariableType>(ObjectType.VariableType, null, name);
+            await Variables.AddAsync(type);
+            foreach (var (member, elementType) in new[] { ("Rpm", "INT"), ("Running", "BOOL") })
+            {
+                var element = Create<VariableType>(ObjectType.VariableType, null, member);
+                element.ParentId = type.UniqueId;
+                element.ElementTypeName = elementType;
+                await Variables.AddAsync(element);
+            }
+
+            return type;
+        }
+
+        private async Task<ILocalVariableService> LocalsOfANewScreenAsync()
+        {
+            var screen = (await Fixture.Get<IScreenDesignService>().AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 1)))
+                .Single(o => o.ObjectType == ObjectType.Screen);
+            return Fixture.Get<IServiceFactory>().GetService<ILocalVariableService>(Store, screen.UniqueId);
         }
 
         [Fact]
@@ -122,30 +145,45 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
-        public async Task AVariableOfAStructureTypeHasTheTypesMembers()
+        public async Task AVariableOfAStructureTypeHasTheTypesMembersFoundByAFilterWithAnInnerLambda()
         {
-            var type = Create<VariableType>(ObjectType.VariableType, null, "Motor");
-            await Variables.AddAsync(type);
-            foreach (var (name, elementType) in new[] { ("Rpm", "INT"), ("Running", "BOOL") })
-            {
-                var member = Create<VariableType>(ObjectType.VariableType, null, name);
-                member.ParentId = type.UniqueId;
-                member.ElementTypeName = elementType;
-                await Variables.AddAsync(member);
-            }
-
+            var type = await AddStructureAsync("Motor");
             var pump = await AddVariableAsync("Pump", type.FullName);
-            var withChildren = await Variables.GetByFilterAsync<Variable>(v => v.UniqueId == pump.UniqueId, new GetOptions { IncludeChildren = true }).SingleAsync();
+            await AddVariableAsync("Fan", "INT");
+            // The outer parameter is used inside the inner lambda and after it, which Fan fails.
+            var withChildren = await Variables.GetByFilterAsync<Variable>(v => new[] { "Pump", "Fan" }.Any(n => n == v.Name) && v.UniqueId == pump.UniqueId,
+                new GetOptions { IncludeChildren = true }).SingleAsync();
 
             Assert.Equal(new[] { "Pump.Rpm", "Pump.Running" }, withChildren.Children.Select(c => c.FullName).OrderBy(n => n));
         }
 
         [Fact]
+        public async Task RenamingATypeRetargetsTheTypesAndVariablesThatUseIt()
+        {
+            var motor = await AddStructureAsync("Motor");
+            var motors = Create<VariableType>(ObjectType.VariableType, null, "Motors");
+            motors.ElementTypeName = motor.FullName;
+            motors.Dimension = "0..2";
+            await Variables.AddAsync(motors);
+            var line = await AddStructureAsync("Line");
+            var drive = Create<VariableType>(ObjectType.VariableType, null, "Drive");
+            drive.ParentId = line.UniqueId;
+            drive.ElementTypeName = motor.FullName;
+            await Variables.AddAsync(drive);
+            var pump = await AddVariableAsync("Pump", motor.FullName);
+
+            await Variables.ApplyPatchAsync(Patch<VariableType>(motor.UniqueId).Replace(t => t.Name, "Engine"));
+
+            var types = await Variables.GetByFilterAsync<VariableType>().ToListAsync();
+            Assert.Equal("Engine", types.Single(t => t.UniqueId == motors.UniqueId).ElementTypeName);
+            Assert.Equal("Engine", types.Single(t => t.UniqueId == drive.UniqueId).ElementTypeName);
+            Assert.Equal("Engine", (await Variables.GetByIdAsync<Variable>(pump.UniqueId)).DataType);
+        }
+
+        [Fact]
         public async Task ScreenLocalVariablesAreBackedUpAndRestoredWithTheirIdsOrNewOnes()
         {
-            var screen = (await Fixture.Get<IScreenDesignService>().AddScreenOrContentAsync(new ScreenAddOptions(false, LayoutType.Canvas, 1)))
-                .Single(o => o.ObjectType == ObjectType.Screen);
-            var locals = Fixture.Get<IServiceFactory>().GetService<ILocalVariableService>(Store, screen.UniqueId);
+            var locals = await LocalsOfANewScreenAsync();
             var counter = Create<LocalVariable>(ObjectType.LocalVariable, null, "Counter");
             counter.DataType = "DINT";
             var texts = Create<LocalVariable>(ObjectType.LocalVariable, null, "Texts");
@@ -169,6 +207,23 @@ namespace Domain.Core.Tests
             var renewed = await ReadAllAsync();
             Assert.Equal(before.Keys.OrderBy(n => n), renewed.Keys.OrderBy(n => n));
             Assert.Empty(renewed.Values.Intersect(before.Values));
+        }
+
+        [Fact]
+        public async Task AScreenArrayVariablesNewDataTypeIsStoredOnItsElements()
+        {
+            var locals = await LocalsOfANewScreenAsync();
+            var values = Create<LocalVariable>(ObjectType.LocalVariable, null, "Values");
+            values.DataType = "INT";
+            values.IsArray = true;
+            values.Dimension = "0..2";
+            await locals.AddAsync(values);
+
+            await locals.ApplyPatchAsync(Patch<LocalVariable>(values.UniqueId).Replace(v => v.DataType, "DINT"));
+
+            var stored = await locals.GetByFilterAsync<LocalVariable>().ToListAsync();
+            Assert.Equal(4, stored.Count);
+            Assert.All(stored, v => Assert.Equal("DINT", v.DataType));
         }
 
         [Fact]

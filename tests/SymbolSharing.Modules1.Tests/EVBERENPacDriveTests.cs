@@ -19,7 +19,7 @@ namespace SymbolSharing.Modules1.Tests
 <SymbolTypeList>
   <TypeSimple TypeId=""T_INT"">INT</TypeSimple>
   <TypeString TypeId=""T_STR"" Size=""81"">STRING(80)</TypeString>
-  <TypeUserdef TypeId=""T_AXIS""><Name>AXIS</Name><Var Type=""T_INT"" Flags=""259"">Pos</Var><Var Type=""T_STR"" Flags=""259"">Label</Var></TypeUserdef>
+  <TypeUserdef TypeId=""T_AXIS""><Name>AXIS</Name><Var Type=""T_INT"" Flags=""259"">Pos</Var><Var Type=""T_STR"" Flags=""259"">Label</Var><Var Type=""T_GONE"" Flags=""259"">Lost</Var></TypeUserdef>
   <TypeArray TypeId=""T_ARR""><BaseType><TypeSimple>INT</TypeSimple></BaseType><Dimension Lower=""0"" Upper=""9""/></TypeArray>
 </SymbolTypeList>
 </CoDeSysSymbolTable>";
@@ -38,7 +38,9 @@ namespace SymbolSharing.Modules1.Tests
             Symbol axis = (Symbol)host.Link.Symbols.GetByName("Axis1");
             Assert.Equal(("Main", "Main.Axis1"), (axis.GroupOwner.Name, axis.Address.UnlocatedAddress.Name));
             StructureDataType axisType = Assert.IsType<StructureDataType>(axis.AttachedType);
-            Assert.Equal(new[] { "Pos", "Label" }, axisType.Fields.Cast<Field>().Select(f => f.Name));
+            Assert.Equal(new[] { "Pos", "Label", "Lost" }, axisType.Fields.Cast<Field>().Select(f => f.Name));
+            // A field of a type the table does not list is read as Unknown.
+            Assert.Equal(DataTypeKind.Unknown, axisType.Fields.Cast<Field>().Single(f => f.Name == "Lost").DataTypeKind);
             ArrayDataType speeds = Assert.IsType<ArrayDataType>(((Symbol)host.Link.Symbols.GetByName("Speeds")).AttachedType);
             Assert.Equal((DataTypeKind.INT, 0, 10), (speeds.DataTypeKind, speeds.Dimensions[0].StartIndex, speeds.Dimensions[0].Size));
 

@@ -55,7 +55,7 @@ namespace SymbolSharing.Modules1.Tests
             var step = (Symbol)host.Link.Symbols.GetByName("Step");
             Assert.Equal(("MainProgram", "Program:MainProgram.Step"), (step.GroupOwner.Name, step.Address.UnlocatedAddress.Name));
 
-            // Publish to another L5X file: the controller's elementary tags come back as tags.
+            // Publish to another L5X file: the controller's tags come back as tags, a user type of elementary members with its members.
             string output = Path.Combine(host.Folder, "Out.L5X");
             IConnectionTo destination = module.CreatesNewConnection(SymbolsFormatAccess.Publisher);
             destination.IdentifierName = output;
@@ -65,6 +65,9 @@ namespace SymbolSharing.Modules1.Tests
             XmlElement tag = (XmlElement)published.SelectSingleNode("/RSLogix5000Content/Controller/Tags/Tag[@Name='Counter']");
             Assert.Equal(("DINT", "Read/Write"), (tag.GetAttribute("DataType"), tag.GetAttribute("ExternalAccess")));
             Assert.Equal("Parts counter", tag.SelectSingleNode("Description/LocalizedComment").InnerText);
+            Assert.Equal(new[] { ("Speed", "DINT"), ("Running", "BOOL") }, published.SelectNodes("/RSLogix5000Content/Controller/DataTypes/DataType[@Name='Motor']/Members/Member")
+                .Cast<XmlElement>().Select(m => (m.GetAttribute("Name"), m.GetAttribute("DataType"))));
+            Assert.Equal("Motor", ((XmlElement)published.SelectSingleNode("/RSLogix5000Content/Controller/Tags/Tag[@Name='Pump']"))?.GetAttribute("DataType"));
         }
 
         [Theory]

@@ -1,0 +1,25 @@
+using JaldeMex.SymbolSharing;
+using JaldeMex.SymbolSharing.DataExtension;
+using Xunit;
+
+namespace SymbolSharing.Tests
+{
+    public class DataExtensionTests
+    {
+        [Fact]
+        public void PropertiesSerializedToTextReadBackIntoTheSameEntries()
+        {
+            var written = new DefaultObjectExtensionProperties();
+            written.Add(new ExtensionNameValue("Unit", "mm"));
+            written.Add(new ExtensionNameValue("Scale", "10"));
+            string text = written.ToSerializer(IItemExtensionType.Properties);
+
+            var read = new DefaultObjectExtensionProperties();
+            read.FromSerializer(text, IItemExtensionType.Properties);
+
+            Assert.Equal(2, read.Count);
+            Assert.Equal(("Unit", "mm"), (read[0].Name, read[0].Value));
+            Assert.Equal(("Scale", "10"), (read[1].Name, read[1].Value));
+        }
+    }
+}
