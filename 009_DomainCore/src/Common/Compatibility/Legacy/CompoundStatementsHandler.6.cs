@@ -189,7 +189,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
             // invocation counts only when the first child reads "StringAdd".
             if (expression.GetType().Name == "AddAssignmentExpressionNode" ||
                 expression.GetType().Name == "InvocationExpressionNode" &&
-                node.Children.Count > 0 && node.Children[0].ToString() == "StringAdd")
+                expression.Children.Count > 0 && expression.Children[0].ToString() == "StringAdd")
             {
                 
                 type = "StringAddTo";
@@ -427,7 +427,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                 {
                     var children = expression.Children[1].As<ScriptNode>();
                     properties["SelectedObjectName"] = children.Children?.OfType<ScriptNode>().FirstOrDefault()?.ToStringExcludingNameSpace() ?? string.Empty;
-                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAt(1),
+                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAtOrDefault(1),
                         out PictureDisplayOperations operation);
                     // A failed conversion stores the enum default.
                     properties["Operation"] = operation;
@@ -449,7 +449,7 @@ namespace Domain.Core.Common.Compatibility.Legacy
                     // argument 1 the operation.
                     var children = expression.Children[1].As<ScriptNode>();
                     properties["SelectedObjectName"] = children.Children?.OfType<ScriptNode>().FirstOrDefault()?.ToStringExcludingNameSpace() ?? string.Empty;
-                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAt(1), out SlideFrameOperations operation);
+                    PrimitiveValueConverter.TryConvert(children.Children?.OfType<ScriptNode>().ElementAtOrDefault(1), out SlideFrameOperations operation);
                     properties["Operation"] = operation;
                 }
             }
