@@ -45,10 +45,7 @@ namespace Domain.Core.BindingSystem
             // A single child stands for the whole access and is rendered alone.
             if (Children.Count == 1)
                 return Children.First().As<ScriptNode>().ToExpressionString();
-            else if (leftNodes.ElementAtOrDefault(1) != null)
-                return base.ToExpressionString();
-            else
-                return base.ToExpressionString();
+            return base.ToExpressionString();
         }
     }
 }

@@ -42,24 +42,6 @@ namespace Domain.Core.BindingSystem
         public Guid VariableId { get; }
 
         /// <summary>
-        /// Same rendering rules as the base member access node.
-        /// </summary>
-        public override string ToExpressionString()
-        {
-            List<IdentifierNameNode> leftNodes = this.Flatten().OfType<IdentifierNameNode>().ToList();
-
-            if (leftNodes.FirstOrDefault() == default)
-                return base.ToExpressionString();
-
-            if (Children.Count == 1)
-                return Children.First().As<ScriptNode>().ToExpressionString();
-            else if (leftNodes.ElementAtOrDefault(1) != null)
-                return base.ToExpressionString();
-            else
-                return base.ToExpressionString();
-        }
-
-        /// <summary>
         /// Base entries are written first, so the keys set here overwrite any base entries with the
         /// same names.
         /// </summary>
