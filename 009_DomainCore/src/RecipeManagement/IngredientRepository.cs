@@ -87,7 +87,6 @@ namespace Domain.Core.RecipeManagement
             await dbContext.Set<RecipeEntity>().AsNoTracking().Where(e => groupIds.Contains(e.GroupId))
                 .Select(e => new { e.UniqueId, e.Id, e.GroupId }).ForEachAsync(e =>
                 {
-                    existingInfo.RecipeIdMap[e.Id] = e.UniqueId;
                     if (!existingInfo.RecipeIdMapByGroup.TryGetValue(e.GroupId, out var groupMap))
                         existingInfo.RecipeIdMapByGroup[e.GroupId] = groupMap = new Dictionary<long, Guid>();
                     groupMap[e.Id] = e.UniqueId;
@@ -567,8 +566,6 @@ UPDATE ingredients SET [Order] = {ingredient1.Order} WHERE [UniqueId] = {ingredi
         private sealed class IngredientExistingInfo : ExistingEntityInfo
         {
             public IDictionary<Guid, GroupInfo> GroupInfoById { get; } = new Dictionary<Guid, GroupInfo>();
-
-            public IDictionary<long, Guid> RecipeIdMap { get; } = new Dictionary<long, Guid>();
 
             public Dictionary<Guid, Dictionary<long, Guid>> RecipeIdMapByGroup { get; } = new Dictionary<Guid, Dictionary<long, Guid>>();
 
