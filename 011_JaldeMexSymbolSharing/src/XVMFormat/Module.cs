@@ -1006,6 +1006,16 @@ namespace JaldeMex.SymbolSharing.XVMFormat
 
         #region Update Data Type Utilities
 
+        /// <summary>
+        /// The trimmed product version up to its first space, the part that is parsed as a version.
+        /// </summary>
+        private static string VersionTextBeforeSpace(string productVersion)
+        {
+            string versionText = productVersion.Trim();
+            int firstSpacePos = versionText.IndexOf(' ');
+            return firstSpacePos > 0 ? versionText.Substring(0, firstSpacePos) : versionText;
+        }
+
         protected override bool OnFillLinkInformationInfoFromSource(object SourceContent)
         {
             XmlNode rootNode = ((SourceContent as XmlDocument).DocumentElement) as XmlNode;
@@ -1040,12 +1050,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                 {
                     UPInformation = CalculateUnityProNameAndVersion(AttributeData.Value);                    
                     _AssociatedLink.EngineeringTool = UPInformation.Item1;
-                    string authorizedVersion = UPInformation.Item2.Trim();
-                    int firstSpacePos = authorizedVersion.IndexOf(' ');
-                    if (firstSpacePos > 0)
-                    {
-                        authorizedVersion = authorizedVersion.Substring(0, firstSpacePos);
-                    }
+                    string authorizedVersion = VersionTextBeforeSpace(UPInformation.Item2);
 
                     // Only the text before the first space of the product version is parsed. A
                     // missing product attribute leaves UPInformation null, and an empty version
@@ -1123,12 +1128,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                 }
                 else
                 {
-                    string createdVersionText = _AssociatedLink.SpecificLinkProperties.GetOtherProperties("CreatedWithUnityProVersion").Trim();
-                    int createdSpacePos = createdVersionText.IndexOf(' ');
-                    if (createdSpacePos > 0)
-                    {
-                        createdVersionText = createdVersionText.Substring(0, createdSpacePos);
-                    }
+                    string createdVersionText = VersionTextBeforeSpace(_AssociatedLink.SpecificLinkProperties.GetOtherProperties("CreatedWithUnityProVersion"));
                     Version createdVersion;
                     _CanSupportIDResolution = Version.TryParse(createdVersionText, out createdVersion) && (createdVersion >= new Version("13.1")) && (XVMVersion >= new Version("13.1"));
                 }
