@@ -27,7 +27,7 @@ namespace Bellero.Core
                 }
 
                 // The most recently started message wins until its Dispose removes it.
-                return _messages[_messages.Count - 1];
+                return _messages.FindLast(m => m != null);
             }
         }
 
@@ -35,12 +35,16 @@ namespace Bellero.Core
 
         public void Dispose()
         {
-            // _hasMessage stays true once any message was given, so a later Start without a
-            // message still pops the last message on Dispose.
-            if (_hasMessage)
+            // Every Start pushes one entry (null when no message was given), so each Dispose
+            // pops only the entry of its own Start.
+            if (_messages?.Count > 0)
             {
+                var removed = _messages[_messages.Count - 1];
                 _messages.RemoveAt(_messages.Count - 1);
-                OnPropertyChanged(nameof(BusyMessage));
+                if (removed != null)
+                {
+                    OnPropertyChanged(nameof(BusyMessage));
+                }
             }
 
             // IsBusy is only announced when the count returns to zero, e.g. after two Starts the
@@ -72,14 +76,14 @@ namespace Bellero.Core
                 OnPropertyChanged(nameof(IsBusy));
             }
 
-            if (message == null) return this;
-            _hasMessage = true;
             if (_messages == null)
             {
                 _messages = new List<string>();
             }
 
             _messages.Add(message);
+            if (message == null) return this;
+            _hasMessage = true;
             OnPropertyChanged(nameof(BusyMessage));
 
             return this;
