@@ -25,10 +25,9 @@ namespace Bellero.Core.Controls
     {
         public static readonly DependencyProperty PagedItemsSourceProperty = DependencyProperty.Register(nameof(PagedItemsSource), typeof(IPagedItemsSource), typeof(BaseGridView));
         /// <summary>
-        /// The registered name "IsReadOnlyProperty" differs from the CLR property name, so bindings
-        /// by path must use that exact string.
+        /// The registered name matches the CLR property name, so bindings by path use "IsReadOnly".
         /// </summary>
-        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnlyProperty", typeof(bool), typeof(BaseGridView), new PropertyMetadata(false, OnDataGridIsReadOnlyChanged));
+        public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register(nameof(IsReadOnly), typeof(bool), typeof(BaseGridView), new PropertyMetadata(false, OnDataGridIsReadOnlyChanged));
         public static readonly DependencyProperty DataGridHeadersVisibilityProperty = DependencyProperty.Register("DataGridHeadersVisibility", typeof(DataGridHeadersVisibility), typeof(BaseGridView), new PropertyMetadata(DataGridHeadersVisibility.All, OnDataGridHeadersChanged));
         public static readonly DependencyProperty DataGridSelectionInfoProperty = DependencyProperty.Register("DataGridSelectionInfo", typeof(SelectionInfo), typeof(BaseGridView), new PropertyMetadata(OnDataGridSelectionInfoChanged));
         public static readonly DependencyProperty SelectionModeProperty = DependencyProperty.Register("SelectionMode", typeof(DataGridSelectionMode), typeof(BaseGridView), new PropertyMetadata(DataGridSelectionMode.Extended, OnSelectionModeChanged));
