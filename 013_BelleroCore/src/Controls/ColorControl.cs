@@ -187,6 +187,7 @@ namespace Bellero.Core.Controls
                 return;
             }
 
+            _isColorChangedByColorSetChanged = true;
             SelectedColor = _colorSetControl.SelectedColor;
             _isColorChangedByColorSetChanged = false;
 
