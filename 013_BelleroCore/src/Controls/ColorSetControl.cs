@@ -142,9 +142,9 @@ namespace Bellero.Core.Controls
             if (SelectedColor.UseColorId)
             {
                 _isColorChangedByColorSetChanged = true;
-                // This uses ColorIndex as a list position. The new palette must have at least
-                // colorIndex + 1 entries, or ToList()[colorIndex] throws.
-                SelectedColor = new ColorElement(ColorList.ToList()[colorIndex].Color, colorIndex) { UseColorId = true };
+                // The setter resolves ColorIndex against the new palette by index, not by list
+                // position.
+                SelectedColor = new ColorElement(SelectedColor.Color, colorIndex) { UseColorId = true };
                 _isColorChangedByColorSetChanged = false;
             }
         }
