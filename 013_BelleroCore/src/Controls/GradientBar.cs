@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -391,6 +392,21 @@ namespace Bellero.Core.Controls
         protected override DependencyObject GetContainerForItemOverride()
         {
             return new GradientBarItem();
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+
+            // Removal raises no generator status change, so the matching stops are dropped here
+            // to keep stop indices in line with item indices.
+            if (e.Action == NotifyCollectionChangedAction.Remove && _brush != null && e.OldItems != null && e.OldStartingIndex >= 0)
+            {
+                for (int i = 0; i < e.OldItems.Count && e.OldStartingIndex < _brush.GradientStops.Count; i++)
+                {
+                    _brush.GradientStops.RemoveAt(e.OldStartingIndex);
+                }
+            }
         }
 
         #endregion Protected Methods
