@@ -684,9 +684,8 @@ namespace Bellero.Core.Controls
                 var result = new StringBuilder(this.Text);
                 result.Remove(this.SelectionStart, this.SelectionLength);
 
-                // After removing a selection the caret goes to the end of the shortened text,
-                // before the padding dots.
-                var startIndex = result.Length;
+                // After removing a selection the caret goes to where the selection started.
+                var startIndex = this.SelectionStart;
 
                 // get the '.' count
                 var count = result.ToString().Count(x => x == '.');
@@ -702,6 +701,7 @@ namespace Bellero.Core.Controls
 
                 this.Text = result.ToString();
                 this.CaretIndex = startIndex;
+                e.Handled = true;
             }
 
             // move to previous octet
@@ -868,13 +868,8 @@ namespace Bellero.Core.Controls
                 return;
             }
 
-            // The length minus one skips the dot's share of the offset; octet 0 adds it back, so
-            // each selection covers just the octet's characters.
-            var selectionEndIndex = this.SelectionStart + octets[octet].Length - 1;
-            if (octet == 0)
-            {
-                selectionEndIndex++;
-            }
+            // Each selection covers just the octet's characters.
+            var selectionEndIndex = this.SelectionStart + octets[octet].Length;
 
             selectionEndIndex = selectionEndIndex > this.Text.Length ? this.Text.Length : selectionEndIndex < this.SelectionStart ? this.SelectionStart : selectionEndIndex;
             this.SelectionLength = selectionEndIndex - this.SelectionStart;
