@@ -38,7 +38,9 @@ namespace Bellero.Core.Controls
             // A zero factor would divide by zero, so the value is passed back unchanged.
             if (!scale.Equals(0.0) && PrimitiveValueConverter.TryConvert(value, out double sourceValue))
             {
-                return (int)Math.Round(sourceValue / scale);
+                return targetType == typeof(int) || targetType == typeof(int?)
+                    ? (object)(int)Math.Round(sourceValue / scale)
+                    : sourceValue / scale;
             }
 
             return value;
