@@ -1034,9 +1034,9 @@ namespace Bellero.Core.Controls
 					return;
 				}
 
-				// The cursor wraps back to the first undefined source once it reaches the last,
+				// The cursor wraps back to the first undefined source once it passes the last,
 				// making repeated Go To cycle through them.
-				if (_navigationIndex >= undefinedSources.Count - 1)
+				if (_navigationIndex >= undefinedSources.Count)
 				{
 					_navigationIndex = 0;
 				}
@@ -1660,8 +1660,10 @@ namespace Bellero.Core.Controls
 
 		private async void OnTimerTick(object s, EventArgs e)
 		{
+			var pendingTask = _intellisensePopupTask;
+			_intellisensePopupTask = null;
 			await ShowIntellisense(false).ConfigureAwait(true);
-			_intellisensePopupTask?.TrySetResult(true);
+			pendingTask?.TrySetResult(true);
 		}
 
 		private async Task ShowIntellisense(bool dropDownButtonClicked)
