@@ -21,7 +21,7 @@ namespace Bellero.Core.Controls
 
         static Rotate()
         {
-            ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<RoutedPropertyChangedEventArgs<int?>>), typeof(Rotate));
+            ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<int?>), typeof(Rotate));
             AngleProperty = DependencyProperty.Register("Angle", typeof(int?), typeof(Rotate), new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, AngleChange, CoerceValueCallback));
 
             DefaultStyleKeyProperty.OverrideMetadata(typeof(Rotate), new FrameworkPropertyMetadata(typeof(Rotate)));
@@ -35,7 +35,7 @@ namespace Bellero.Core.Controls
         /// <summary>
         /// Occurs when Value property is changed.
         /// </summary>
-        public event RoutedPropertyChangedEventHandler<RoutedPropertyChangedEventArgs<int>> ValueChanged
+        public event RoutedPropertyChangedEventHandler<int?> ValueChanged
         {
             add => AddHandler(ValueChangedEvent, value);
             remove => RemoveHandler(ValueChangedEvent, value);
