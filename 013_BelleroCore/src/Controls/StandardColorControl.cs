@@ -179,7 +179,7 @@ namespace Bellero.Core.Controls
 
             // When the index is changed from outside, the current color is re-applied. The setter
             // then resets the index to that color's palette match, or to -1.
-            if (control.SelectedIndex != -1)
+            if (control.SelectedIndex != -1 && control.SelectedColor != null)
             {
                 control.SelectedColor = new ColorElement(control.SelectedColor.Color);
             }
