@@ -165,6 +165,11 @@ namespace Bellero.Core.CutCopyPaste
             await variableService.GetByFilterAsync<VariableFolder>(v => copiedFolderNames.Contains(v.Name), GetOptions.Backup(),
                 cancellationToken: cancellationToken).ForEachAsync(v =>
             {
+                // An existing folder that matches by name but not by full name is not a copied
+                // folder and is left alone.
+                if (copiedFolders.All(g => g.FullName != v.FullName))
+                    return;
+
                 // An existing symbol folder with the same name is not reused. The copy gets a
                 // unique name, and the mapping from old to new name is kept so bindings can be
                 // rewritten.
@@ -172,9 +177,8 @@ namespace Bellero.Core.CutCopyPaste
                 {
                     var name = generator.GetNextName(v.FullName);
 
-                    // First() throws if no copied folder has this full name. The filter matched on
-                    // Name, so a folder with the same name but a different full name would fail
-                    // here.
+                    // First() throws if no copied folder has this full name. Folders with the same
+                    // name but a different full name were skipped above.
                     copiedFolders.First(g => g.FullName == v.FullName).SetFullName(name);
                     // Dictionary.Add throws if the same full name is returned twice.
                     rlt.RenamedFolderNames.Add(v.FullName, name);
