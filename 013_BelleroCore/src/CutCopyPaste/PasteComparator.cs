@@ -78,12 +78,11 @@ namespace Bellero.Core.CutCopyPaste
         }
 
         /// <summary>
-        /// Hashes folder name, not folder id, so two variables with equal folder id and name still
-        /// hash alike only if their folder names agree too.
+        /// Hashes folder id and name, the same fields Equals compares, so equal variables hash alike.
         /// </summary>
         public int GetHashCode(Variable obj)
         {
-            return HashCode.Combine(obj.FolderName, obj.Name);
+            return HashCode.Combine(obj.FolderId, obj.Name);
         }
 
         #endregion IComparer
