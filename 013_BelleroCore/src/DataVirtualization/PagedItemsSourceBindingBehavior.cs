@@ -284,7 +284,7 @@ namespace Bellero.Core.DataVirtualization
             }
             // Runs at Loaded priority so columns and filters reflect the latest UI state when they
             // are read.
-            await associatedObject.Dispatcher.InvokeAsync(async () =>
+            await await associatedObject.Dispatcher.InvokeAsync(async () =>
             {
                 ApplyFiltersAndSortDescriptions(currentCollection);
                 await currentCollection.RefreshAsync();
