@@ -112,6 +112,8 @@ namespace Bellero.Core.DataVirtualization
             {
             }
 
+            IsLoading = false;
+
             // On a zero count the caller raises the notifications itself, on its own thread.
             if (Count == 0)
             {
@@ -212,11 +214,17 @@ namespace Bellero.Core.DataVirtualization
         private async void LoadPage(int pageIndex)
         {
             IsLoading = true;
+            _pages.TryGetValue(pageIndex, out var requestedPage);
             try
             {
                 var pageRequest = new PageRequest(pageIndex * PageSize, PageSize, SortDescriptions, Filters);
 
                 var items = await ItemsSourceProvider.GetItemsAsync(pageRequest).ConfigureAwait(true);
+                // A newer page object for this index means the cache was rebuilt; these rows are stale.
+                if (_pages.TryGetValue(pageIndex, out var currentPage) && !ReferenceEquals(currentPage, requestedPage))
+                {
+                    return;
+                }
                 // The item type comes from the first non-empty page only.
                 if (_itemType == null && items.Count > 0)
                 {
