@@ -143,9 +143,9 @@ namespace Bellero.Core
                 }
                 else
                 {
-                    // An empty or null value is written as '' for a column named "label" and as
-                    // null otherwise.
-                    sql.Append(item.Key == "label" ? "''," : "null,");
+                    // An empty value is written as ''; a null value is written as '' for a column
+                    // named "label" and as null otherwise.
+                    sql.Append(item.Key == "label" || item.Value != null ? "''," : "null,");
                 }
             }
 
