@@ -14,11 +14,14 @@ namespace Bellero.Core.ExplorerManagement
             var itemsToBeCleared = new List<ExplorerItemBase>(this);
             itemsToBeCleared.ForEach(item => item.IsSelected = false);
 
-            base.ClearItems();
-
-            // Raises an extra Remove carrying the cleared items, because the Reset that
+            // Removes the items one at a time so that each Remove carries its item, because the Reset that
             // base.ClearItems raises does not list what was removed.
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, itemsToBeCleared));
+            for (int i = Count - 1; i >= 0; i--)
+            {
+                base.RemoveItem(i);
+            }
+
+            base.ClearItems();
         }
 
         protected override void InsertItem(int index, ExplorerItemBase item)
