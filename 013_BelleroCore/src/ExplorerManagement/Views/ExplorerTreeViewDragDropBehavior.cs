@@ -20,8 +20,8 @@ namespace Bellero.Core.ExplorerManagement.Views
         protected override bool CanDrag(TreeViewItem treeViewItem)
         {
             var exItem = treeViewItem?.DataContext as ExplorerItemBase;
-            // Both the item and its Root must allow the drag; a null Root would throw here.
-            return exItem != null && exItem.CanDrag() && exItem.Root.CanDrag(exItem);
+            // Both the item and its Root must allow the drag; a null Root refuses it.
+            return exItem != null && exItem.CanDrag() && exItem.Root != null && exItem.Root.CanDrag(exItem);
         }
 
         protected override void Drop(TreeViewItem sourceNode, TreeViewItem targetNode, int dropIndex = -1)
