@@ -244,7 +244,7 @@ namespace Bellero.Core.ExplorerManagement.Views
             var dropIndex = dropTarget.ItemContainerGenerator.IndexFromContainer(targetItem);
             // For example, in the top half of the child at index 3 the result is 2; in either half
             // of index 0 it stays 0.
-            if (dropIndex != 0 && IsPositionAboveDropTargetTreeViewItem(
+            if (dropIndex > 0 && IsPositionAboveDropTargetTreeViewItem(
                 dropTarget, e.GetPosition(dropTarget)) )
             {
                 //only check positon if item index is not 0, so the first
