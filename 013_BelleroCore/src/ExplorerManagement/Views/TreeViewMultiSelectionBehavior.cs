@@ -201,8 +201,11 @@ namespace Bellero.Core.ExplorerManagement.Views
             var selectedItems = GetSelectedItems(treeView);
             if (selectedItems != null)
             {
-                // Clearing the list directly does not run the change callback, so items already
-                // flagged as selected keep that flag.
+                // Flags are reset first so each deselected item runs the change callback; the list
+                // is then cleared of anything left over.
+                ICollection<TreeViewItem> allItems = new List<TreeViewItem>();
+                GetAllItems(treeView, null, allItems);
+                DeSelectAllItems(allItems);
                 selectedItems.Clear();
             }
             else
