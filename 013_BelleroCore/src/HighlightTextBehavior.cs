@@ -58,7 +58,7 @@ namespace Bellero.Core
 
         private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((HighlightTextBehavior)d).UpdateText();
+            (d as HighlightTextBehavior)?.UpdateText();
         }
 
         private void UpdateText()
