@@ -5,8 +5,8 @@ namespace Bellero.Core
     using System.Windows.Controls;
 
     /// <summary>
-    /// Unlike the attached helper, this behavior also writes plain text when either value is empty,
-    /// so the TextBlock never keeps old inlines.
+    /// Like the attached helper, this behavior writes plain text when either value is empty, so the
+    /// TextBlock never keeps old inlines.
     /// </summary>
     public class HighlightTextBehavior : Behavior<TextBlock>
     {

@@ -73,10 +73,11 @@ namespace Bellero.Core
 
         private static void SetTextBlockTextAndHighlightTerm(TextBlock textBlock, string text, string textToBeHighlighted)
         {
-            // With an empty term or empty text the TextBlock is left as it was, so stale inlines
-            // from an earlier highlight stay visible.
+            // With an empty term or empty text the TextBlock shows the plain text, which also
+            // drops inlines from an earlier highlight.
             if (string.IsNullOrEmpty(textToBeHighlighted) || string.IsNullOrEmpty(text))
             {
+                textBlock.Text = text ?? string.Empty;
                 return;
             }
 
