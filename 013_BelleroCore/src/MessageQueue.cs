@@ -85,6 +85,8 @@ namespace Bellero.Core
                 {
                     _messageQueue = null;
                     _queueFlushTimer?.Dispose();
+                    _dispatcherOperation?.Abort();
+                    _dispatcherOperation = null;
 
                     _messages.Clear();
                     OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
@@ -279,8 +281,8 @@ namespace Bellero.Core
                 }
 
                 MessageHolder messageHolder;
-                // An entry already queued just has its direction changed, so add followed by
-                // remove before a flush becomes a single remove.
+                // An entry already queued in the opposite direction is dropped, so add followed by
+                // remove before a flush cancels out.
                 if (_messageQueue.TryGetValue(message, out messageHolder))
                 {
                     // if there is no actual action change (add=present or remove=removed), return
@@ -300,6 +302,9 @@ namespace Bellero.Core
                             return;
                         }
                     }
+
+                    _messageQueue.Remove(message);
+                    return;
                 }
                 else
                 {
