@@ -66,9 +66,9 @@ namespace Bellero.Core
                     return;
                 }
 
-                if (element is FrameworkElement frameworkElement && frameworkElement.Focusable)
+                if (focusableSource == null && element is FrameworkElement frameworkElement && frameworkElement.Focusable)
                 {
-                    // The last focusable element found is the one highest up the tree, and it
+                    // The first focusable element found is the one nearest the click, and it
                     // receives focus after the commit.
                     focusableSource = frameworkElement;
                 }
