@@ -59,7 +59,7 @@ namespace Bellero.Core.PropertyInspector
                         }
                         _oldTransparencyValues = null;
                     }
-                    PropertyItemCommands.SetValueAsync(this, Context.FullName, transparencyValue);
+                    PropertyItemCommands.SetValueAsync(this, Context.FullName, value);
                 });
             }
         }
