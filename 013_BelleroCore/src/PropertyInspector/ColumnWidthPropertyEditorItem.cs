@@ -15,6 +15,6 @@ namespace Bellero.Core.PropertyInspector
             return value is string strValue && strValue.Length > 0 && StarSizePattern.IsMatch(strValue);
         }
 
-        private static readonly Regex StarSizePattern = new Regex(@"^([1-9][0-9]*)*\*?$", RegexOptions.Compiled);
+        private static readonly Regex StarSizePattern = new Regex(@"^([1-9][0-9]*)?\*?$", RegexOptions.Compiled);
     }
 }
