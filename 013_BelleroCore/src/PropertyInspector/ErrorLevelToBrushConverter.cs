@@ -41,9 +41,9 @@ namespace Bellero.Core.PropertyInspector
             {
                 switch (errorLevel)
                 {
-                    // Info shares the error brush.
+                    // Info uses the default brush.
                     case ErrorLevel.Info:
-                        return this.ErrorBrush;
+                        return null;
                     case ErrorLevel.Error:
                         return this.ErrorBrush;
                     case ErrorLevel.Warning:
