@@ -276,6 +276,7 @@ namespace Bellero.Core.PropertyInspector
                     string transparencyPropertyFullName = GetTransparencyPropertyFullName();
 
                     SetValueInternally(transparencyPropertyFullName, value.Value);
+                    int editedIndex = _selectedIndex;
 
                     // After the delay, the original values captured by the first preview are put
                     // back before committing. This way the committed change goes from the original
@@ -297,7 +298,10 @@ namespace Bellero.Core.PropertyInspector
                             _oldTransparencyValues = null;
                         }
 
+                        int currentIndex = _selectedIndex;
+                        _selectedIndex = editedIndex < GradientStops.Count ? editedIndex : -1;
                         SetTransparencyValueAsync(transparencyPropertyFullName, value.Value);
+                        _selectedIndex = currentIndex;
                     });
                 }
             }
@@ -725,6 +729,10 @@ namespace Bellero.Core.PropertyInspector
                 }
             }
 
+            // The selection is cleared before the list changes, so the editors no longer write to
+            // a stop index that is being removed.
+            SelectedIndex = -1;
+
             // The stop is removed locally first; a failed patch is undone by RevertValue.
             GradientStops.RemoveAt(selectedIndex);
 
@@ -751,6 +759,8 @@ namespace Bellero.Core.PropertyInspector
 
             GradientStops = sourcePropertyItem.Context.Cast<GradientBrushColorStopsPropertyEditorItemContext>().GradientStops.ToObservableCollection();
             OnPropertyChanged("GradientStops");
+
+            _selectedIndex = -1;
 
             // If the stop count changed, the last stop is selected; otherwise the previous index
             // is kept, falling back to the last stop.
