@@ -51,10 +51,12 @@ namespace Bellero.Core.PropertyInspector
                 var internalValue = bindingValue != null ? bindingValue.FallbackValue : value;
                 // The value is previewed on the objects at once; a value that is not an int is not
                 // previewed.
-                if ( internalValue.TryConvert( out int transparencyValue ) )
+                if ( !internalValue.TryConvert( out int transparencyValue ) )
                 {
-                    SetValueInternally( transparencyValue );
+                    return;
                 }
+
+                SetValueInternally( transparencyValue );
                 // The setter is called repeatedly while the slider is dragged or the up/down buttons are held.
                 // In order to report only the final value, value changes are sent to the model once the user stopped moving the slider.
 
@@ -75,8 +77,8 @@ namespace Bellero.Core.PropertyInspector
                         _oldTransparencyValues = null;
                     }
 
-                    // If the value was not an int, transparencyValue is 0 here, so 0 is sent to
-                    // the model.
+                    // Only values that converted to an int reach this point, so that value is sent
+                    // to the model.
                     PropertyItemCommands.SetValueAsync( this, Context.FullName, transparencyValue );
                 } );
             }
