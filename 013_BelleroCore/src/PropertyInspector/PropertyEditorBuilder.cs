@@ -413,7 +413,7 @@ namespace Bellero.Core.PropertyInspector
 
             // Every selected object must have the same presentation, categories, list shape, write
             // mode and binding metadata. If any one differs, the row is dropped.
-            if (!IsDefinitionMatching(propertyEditorItemContext, nextPropertyDefinition))
+            if (nextPropertyDefinition == null || !IsDefinitionMatching(propertyEditorItemContext, nextPropertyDefinition))
             {
                 return false;
             }
