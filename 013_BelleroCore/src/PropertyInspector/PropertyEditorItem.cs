@@ -406,7 +406,7 @@ namespace Bellero.Core.PropertyInspector
         var oldValue = propertyObject.GetValue(FullName);
 
         var binding = bindingValue.Clone();
-        binding.FallbackValue = (oldValue as BindingValue)?.FallbackValue ?? oldValue;
+        binding.FallbackValue = oldValue is BindingValue oldBinding ? oldBinding.FallbackValue : oldValue;
 
         valueCollection.SetValue(propertyObject.UniqueId, binding);
       }
