@@ -744,7 +744,7 @@ namespace Bellero.Core.ScreenDesign
 
                 // Solid
                 var solid = new GeometryGroup();
-                solid.Children.Add(GetRectangleGeometry(1, 1, 1, 1));
+                solid.Children.Add(GetRectangleGeometry(0, 0, 1, 1));
                 solid.Freeze();
                 hatchStyles.Add((int)HatchStyle.Solid, solid);
 
