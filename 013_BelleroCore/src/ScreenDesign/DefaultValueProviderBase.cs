@@ -94,7 +94,7 @@ namespace Bellero.Core.ScreenDesign
                 var value = data[idx];
 
                 // A table at list position idx passes idx as its index, so its name is built as
-                // container[idx] rather than container.Name.
+                // container[idx].Name rather than container.Name.
                 if (value is Dictionary<string, object> propertyDictionary)
                 {
                     foreach (var property in EnumeratePropertyValues(propertyDictionary, containerName, idx))
@@ -223,11 +223,13 @@ namespace Bellero.Core.ScreenDesign
                 return value.ToString();
             }
 
-            // When an index is given the value is ignored, so the name is container plus index
-            // only.
+            // When an index is given the name is container plus index, followed by the value
+            // when one is available.
             if (index != null)
             {
-                return $"{containerName}[{index.ToString()}]";
+                return value == null
+                    ? $"{containerName}[{index.ToString()}]"
+                    : $"{containerName}[{index.ToString()}].{value}";
             }
 
             containerName += $".{value}";
