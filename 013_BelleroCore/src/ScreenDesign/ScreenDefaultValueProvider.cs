@@ -437,11 +437,11 @@ namespace Bellero.Core.ScreenDesign
                 }
                 else
                 {
-                    // When numbering starts at 1, every element is also written under index 0, so
-                    // index 0 ends up holding the last element.
+                    // When numbering starts at 1, every element is also written under its
+                    // zero-based position.
                     if (startIndex > 0)
                     {
-                        yield return new PropertyInfo(name.AppendPropertyName(0), listElement.ToValue(), subType);
+                        yield return new PropertyInfo(name.AppendPropertyName(idx), listElement.ToValue(), subType);
                     }
 
                     yield return new PropertyInfo(name.AppendPropertyName(propIndex), listElement.ToValue(), subType);
