@@ -42,7 +42,7 @@ namespace Bellero.Core.TabManagement
                     return;
 
                 _flags[key] = value;
-                OnPropertyChanged(key);
+                OnPropertyChanged("Item[]");
             }
         }
 
