@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 namespace Bellero.Core.UndoRedo
 {
     /// <summary>
-    /// Groups several steps into one; both undo and redo run the children in list order and wait
-    /// for each before starting the next.
+    /// Groups several steps into one; redo runs the children in list order and undo in reverse order,
+    /// waiting for each before starting the next.
     /// </summary>
     public abstract class CompositeUndoCommand : UndoCommand
     {
@@ -44,9 +44,9 @@ namespace Bellero.Core.UndoRedo
         /// </summary>
         protected virtual async Task<bool> ConcreteUndo(CancellationToken cancellationToken = default)
         {
-            foreach (var command in _undoableCommands)
+            for (var i = _undoableCommands.Count - 1; i >= 0; i--)
             {
-                await command.UndoAsync(cancellationToken).ConfigureAwait(true);
+                await _undoableCommands[i].UndoAsync(cancellationToken).ConfigureAwait(true);
             }
 
             return true;
