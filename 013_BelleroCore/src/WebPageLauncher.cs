@@ -53,8 +53,8 @@ namespace Bellero.Core
 			if (pathBuilder.Length > 1) {
 				var exePath = pathBuilder[1];
 				// Each %1 placeholder is replaced with the file path; pieces are joined with
-				// single spaces and the quotes are not put back.
-				var args = string.Join(" ", pathBuilder.Skip(2).Select(arg => arg.Replace("%1", filePath)));
+				// the quotes put back, so quoted arguments stay whole.
+				var args = string.Join("\"", pathBuilder.Skip(2).Select(arg => arg.Replace("%1", filePath)));
 				return TryLaunchWithPath(exePath, args);
 			}
 			// Without quotes the whole command is taken as the executable and the file path is the
