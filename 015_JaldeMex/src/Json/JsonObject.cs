@@ -58,7 +58,7 @@ namespace JaldeMex.Json
                 return _ParentNode;
             }
 
-            // Only assigned by list Add, so users cannot attach a node to a parent directly.
+            // Only assigned by the list methods, so users cannot attach a node to a parent directly.
             internal set
             {
                 _ParentNode = value;

@@ -27,11 +27,14 @@ namespace JaldeMex.Json
         }
 
         /// <summary>
-        /// These constructors ignore the collection argument, and this one leaves _InternalList
-        /// null, so later list calls on such an instance throw.
+        /// These constructors fill the list from the collection argument through Add, so each
+        /// item gets this list as its parent.
         /// </summary>
         internal JsonObjectList(JsonDocument ForOwnerDocument, IEnumerable<JsonObject> collection): base(ForOwnerDocument)
         {
+            _InternalList = new List<JsonObject>();
+            foreach (JsonObject vItem in collection)
+                Add(vItem);
         }
 
         internal JsonObjectList(JsonDocument ForOwnerDocument, string WithName) : base(ForOwnerDocument)
@@ -44,6 +47,8 @@ namespace JaldeMex.Json
         {
             _Name = WithName;
             _InternalList = new List<JsonObject>();
+            foreach (JsonObject vItem in collection)
+                Add(vItem);
         }
 
         #region IList
@@ -73,6 +78,7 @@ namespace JaldeMex.Json
             set
             {
                 _InternalList[Index] = value;
+                value.ParentNode = this;
             }
         }
 
@@ -80,7 +86,7 @@ namespace JaldeMex.Json
         {
             _InternalList.Add(TheItem);
             // Setting the parent is what makes the child write its own "name": prefix; items
-            // placed through Insert or the indexer do not get a parent.
+            // placed through Insert or the indexer get a parent as well.
             TheItem.ParentNode = this;
         }
 
@@ -99,12 +105,12 @@ namespace JaldeMex.Json
         }
 
         /// <summary>
-        /// Always returns false, so even an instance compared with itself is unequal, and list
-        /// lookups by equality never match a JsonObjectList.
+        /// Uses reference equality, so an instance is equal only to itself, and list lookups by
+        /// equality match the same JsonObjectList instance.
         /// </summary>
         public override bool Equals(object obj)
         {
-            return false;
+            return ReferenceEquals(this, obj);
         }
 
         public IEnumerator<JsonObject> GetEnumerator()
@@ -130,6 +136,7 @@ namespace JaldeMex.Json
         public void Insert(int AtIndex, JsonObject TheItem)
         {
             _InternalList.Insert(AtIndex, TheItem);
+            TheItem.ParentNode = this;
         }
 
         public bool Remove(JsonObject TheItem)
