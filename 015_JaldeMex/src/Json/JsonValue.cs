@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Text;
 
 
 namespace JaldeMex.Json
@@ -106,9 +108,9 @@ namespace JaldeMex.Json
                 return;
             }
 
-            // Uses the current culture's ToString, so numbers may be written with a comma as
+            // Formattable values use the invariant culture, so numbers always use a dot as
             // decimal separator.
-            _Representation = _Value.ToString();
+            _Representation = _Value is IFormattable ? ((IFormattable)_Value).ToString(null, CultureInfo.InvariantCulture) : _Value.ToString();
             if (_Value is bool)
             {
                 // Turns True and False into the lowercase true and false.
@@ -116,10 +118,34 @@ namespace JaldeMex.Json
             }
             if (_Value is string)
             {
-                // Strings are quoted but their content is not escaped, so embedded quotes or
-                // backslashes pass through unchanged.
-                _Representation = "\"" + _Representation + "\"";
+                // Strings are quoted and their content is escaped.
+                _Representation = "\"" + EscapeString(_Representation) + "\"";
             }
+        }
+
+        private static string EscapeString(string Text)
+        {
+            StringBuilder vBuilder = new StringBuilder(Text.Length + 2);
+            foreach (char vChar in Text)
+            {
+                switch (vChar)
+                {
+                    case '"': vBuilder.Append("\\\""); break;
+                    case '\\': vBuilder.Append("\\\\"); break;
+                    case '\n': vBuilder.Append("\\n"); break;
+                    case '\r': vBuilder.Append("\\r"); break;
+                    case '\t': vBuilder.Append("\\t"); break;
+                    case '\b': vBuilder.Append("\\b"); break;
+                    case '\f': vBuilder.Append("\\f"); break;
+                    default:
+                        if (vChar < ' ')
+                            vBuilder.Append("\\u").Append(((int)vChar).ToString("x4", CultureInfo.InvariantCulture));
+                        else
+                            vBuilder.Append(vChar);
+                        break;
+                }
+            }
+            return vBuilder.ToString();
         }
     }
 }
