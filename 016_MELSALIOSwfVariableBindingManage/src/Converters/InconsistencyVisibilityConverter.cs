@@ -19,10 +19,11 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.Converters
             }
             else
             {
-                // values[0] is parsed from its string form, so a null first value throws and a
-                // non-boolean string throws a FormatException.
-                var consistent = bool.Parse(values[0].ToString());
-                var validationResult = (ValidationResult)values[1];
+                // values[0] is parsed from its string form; a null or non-boolean first value
+                // counts as not consistent.
+                bool consistent;
+                bool.TryParse(System.Convert.ToString(values[0], CultureInfo.InvariantCulture), out consistent);
+                var validationResult = values[1] as ValidationResult;
                 // The warning shows only when the link is flagged consistent yet the validation
                 // result still carries messages.
                 if (!consistent)
