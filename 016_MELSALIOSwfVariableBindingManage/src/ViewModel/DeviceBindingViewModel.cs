@@ -742,10 +742,10 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.ViewModel
 
             if (binding != null)
             {
-                // Binding state is filled in only while the "CODESYS_Strategy" strategy is
-                // selected. Under any other strategy a matching device keeps FlagBind false and
-                // has no DestinationBinding.
-                if (SelectedCommunicationStrategy.StrategyId == new CommunicationStrategyId("CODESYS_Strategy"))
+                // Binding state is filled in only while a communication strategy is selected.
+                // With none selected a matching device keeps FlagBind false and has no
+                // DestinationBinding.
+                if (SelectedCommunicationStrategy != null)
                 {
                     binding.DataBinding = dataBinding;
                     binding.FlagBind = true;
@@ -758,7 +758,7 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.ViewModel
                             SourceDevice = binding,
                             TargetProjectReference = ObjectHolder.ParticipantProjectReference,
                             TargetDevice = SourceDevice,
-                            CommunicationStrategyId = new CommunicationStrategyId("CODESYS_Strategy")
+                            CommunicationStrategyId = SelectedCommunicationStrategy.StrategyId
                         }).ToList();
                     // Despite its name, this is true when at least one bound instance is invalid.
                     // The device-level binding is valid only when no bound instance is invalid,
