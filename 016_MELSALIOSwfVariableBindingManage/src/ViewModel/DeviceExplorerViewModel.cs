@@ -88,9 +88,9 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.ViewModel
         {
             try
             {
-                // With no devices loaded, nothing is sent, so the next view is never asked to load
-                // without a target.
-                if (Devices.Count > 0)
+                // With no devices loaded or none selected, nothing is sent, so the next view is
+                // never asked to load without a target.
+                if (Devices.Count > 0 && SelectedDevice != null)
                 {
                     // Only the target device is filled in here; the other model properties stay
                     // unset for the next view to use.
