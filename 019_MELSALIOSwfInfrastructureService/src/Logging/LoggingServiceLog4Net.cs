@@ -125,9 +125,9 @@ namespace MELSALIO.Swf.Infrastructure.Services.Logging
         /// </summary>
         private string LogFormat(object message, string source, string service, string method, string user, string correlationId, string typeOfError)
         {
-            // The builder is an instance field reused across calls, so concurrent calls on one
-            // instance can mix their entries.
-            _logMessage = new StringBuilder();
+            // The builder is local to each call, so concurrent calls on one instance build
+            // separate entries.
+            var _logMessage = new StringBuilder();
             _logMessage.AppendLine("---------------------------------------");
 
             if (!string.IsNullOrEmpty(_timestamp))
@@ -178,7 +178,7 @@ namespace MELSALIO.Swf.Infrastructure.Services.Logging
         private string LogFormatForException(object message, string source, string service, string method,
                                                       Exception exception, string user, string correlationId, string typeOfError)
         {
-            _logMessage = new StringBuilder();
+            var _logMessage = new StringBuilder();
             _logMessage.AppendLine("---------------------------------------");
 
             if (!string.IsNullOrEmpty(_timestamp))
