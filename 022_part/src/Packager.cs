@@ -180,7 +180,7 @@ public class Packager : IDisposable
                 // With overwrite set to false, a file that already exists in the destination
                 // throws. The empty catch skips that file and the copy carries on with the next
                 // one.
-                fileInfo.CopyTo(Path.Combine(destFolder, fileInfo.Name), false);
+                fileInfo.CopyTo(Path.Combine(destFolder, fileInfo.Name), overwrite);
             }
             catch
             {
@@ -557,7 +557,7 @@ public class Packager : IDisposable
                         {
                             if (str13.StartsWith("data"))
                             {
-                                str13 = str13.Replace("data", addedDataPath).Replace("\\", "/");
+                                str13 = string.Concat(addedDataPath, str13.Substring("data".Length)).Replace("\\", "/");
                             }
                             long length = fileInfo.Length;
                             str = string.Format("{0},{1},{2}", str13, length.ToString(), str14);
