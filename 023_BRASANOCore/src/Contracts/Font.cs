@@ -150,6 +150,11 @@ namespace BRASANO.Core.Contracts
             // Apply vertical
             Vertical = accessor.GetValue<bool>(FontPropertyKey.Vertical);
 
+            // Select the family that supports the type code, keeping the default otherwise.
+            var familyInfo = FontList.FirstOrDefault(i => i.IsSupportTypeCode(Type));
+            if (familyInfo != null)
+                SetFamily(familyInfo.GetFontFamilyName(Vertical));
+
             // A missing attribute entry is still wrapped, and its flags read as false.
             var attributes = PropertyAccessor.Create(attributeValue);
             Bold = attributes.GetValue<bool>(AttributePropertyKey.Bold);
