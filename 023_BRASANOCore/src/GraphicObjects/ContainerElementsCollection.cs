@@ -105,7 +105,7 @@ namespace BRASANO.Core.GraphicObjects
         _changeSource = ChangeSource.Local;
 
         if ( oldItem is GraphicVisualBase visual && visual.Model != null )
-          _owner.Model.Children.RemoveAt( index );
+          _owner.Model.Children.Remove( visual.Model );
       }
       finally
       {
