@@ -233,10 +233,10 @@ namespace BRASANO.Core.GraphicObjects
             if (_stateParams == null)
                 return null;
 
-            PathUndoRedoData redoData = new PathUndoRedoData(_graphicVisual.Id);
             // If no first-time undo object exists, an empty one is used, which CommitChanges then
             // treats as an edit with no data.
             PathUndoRedoData undoData = _moveUndoData ?? new PathUndoRedoData(_graphicVisual.Id);
+            PathUndoRedoData redoData = (PathUndoRedoData?)CreateRedoDataFromUndoData(undoData, "MovePoint")?.RedoData[0] ?? new PathUndoRedoData(_graphicVisual.Id);
 
             return CommitChanges(undoData, redoData);
         }
