@@ -72,9 +72,11 @@ namespace BRASANO.Core.GraphicObjects
             }
         }
         /// <summary>
-        /// The dictionary's own hash is used here, so two instances that compare equal can still
-        /// give different hashes.
+        /// The hash is built from every key and value without regard to order, so two instances
+        /// that compare equal give the same hash.
         /// </summary>
-        protected override int GetHashCodeInternal() => _propertyValues.GetHashCode();
+        protected override int GetHashCodeInternal()
+            => _propertyValues.Aggregate(0, (hash, item) =>
+                unchecked(hash + ((item.Key.GetHashCode() * 397) ^ (item.Value?.GetHashCode() ?? 0))));
     }
 }
