@@ -308,7 +308,7 @@ namespace BRASANO.Core.GraphicObjects
 			else if (!target.HasPrevious) // first
 				Push(point, new Tuple<IPipePointsElement, IPipePointsElement>(null, target));
 
-			if (!point.HasPrevious) // now, first
+			if (!point.HasPrevious && point.HasNext) // now, first
 				Root = point;
 
 			return point;
