@@ -85,6 +85,7 @@ namespace BRASANO.Core.Internals
         private static BitmapImage CreateImage(Stream stream, bool useOriginalSize = true, int width = 0, int height = 0)
         {
             var bitmapImage = new BitmapImage();
+            stream.Seek(0, SeekOrigin.Begin);
             bitmapImage.BeginInit();
             bitmapImage.StreamSource = stream;
             // OnLoad decodes fully during EndInit, so the stream can be disposed afterwards.
