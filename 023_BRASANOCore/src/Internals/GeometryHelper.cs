@@ -470,7 +470,7 @@ internal static class GeometryHelper
         if (source is null)
             return null;
 
-        var result = new PathGeometry(source.Figures, source.FillRule, null);
+        var result = new PathGeometry(source.Figures.Clone(), source.FillRule, null);
 
         if (source.Transform is null)
             return result;
