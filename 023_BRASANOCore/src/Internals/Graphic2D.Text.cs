@@ -312,7 +312,7 @@ namespace BRASANO.Core.Internals
 
         private static Brush ShadowBrush(Brush? brush, BRASANO.Core.Contracts.IBrush shadowBrush)
         {
-            if (!(shadowBrush.ForeBrush is SolidColorBrush shadowScolor))
+            if (!(shadowBrush?.ForeBrush is SolidColorBrush shadowScolor))
             { return Brushes.Transparent; }
             // Packing the colour into an int and reading its bytes back gives the same A, R, G and
             // B.
