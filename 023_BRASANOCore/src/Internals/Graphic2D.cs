@@ -904,10 +904,9 @@ namespace BRASANO.Core.Internals
 
         private bool HasMarker()
         {
-            // strokePen is checked only with the start arrow; an end arrow alone makes this true
-            // even when there is no pen.
+            // Either arrow style counts only when a stroke pen is set.
             return
-            ((strokePen is not null) && HasMarker(startArrow)) || HasMarker(endArrow);
+            (strokePen is not null) && (HasMarker(startArrow) || HasMarker(endArrow));
         }
 
         private bool IsStrokePattern()
