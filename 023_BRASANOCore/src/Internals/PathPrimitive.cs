@@ -249,7 +249,7 @@ namespace BRASANO.Core.Internals
         {
             // Acts on path, which can be a scaled copy; its figures are shared with the parsed
             // geometry, so the close applies to both.
-            var lastFigure = path.Figures.LastOrDefault();
+            var lastFigure = Path.Figures.LastOrDefault();
             if (lastFigure != null)
             {
                 lastFigure.IsClosed = true;
@@ -289,7 +289,7 @@ namespace BRASANO.Core.Internals
         {
             // Reads raw coordinate pairs from data, not figure points, so points added later by
             // LineTo or CubicTo are not counted; an index past the end returns 0,0.
-            var indexes = data.Skip(index * 2).Take(2);
+            var indexes = (data ?? new int[0]).Skip(index * 2).Take(2);
             return new System.Drawing.Point(indexes.ElementAtOrDefault(0), indexes.ElementAtOrDefault(1));
         }
 
@@ -302,13 +302,13 @@ namespace BRASANO.Core.Internals
         public int GetElementCount()
         {
             // An odd trailing value is not counted.
-            return data.Length / 2;
+            return (data?.Length ?? 0) / 2;
         }
 
         public int GetFillRule()
         {
             // Maps Nonzero to 1 and everything else to 0, matching SetFillRule.
-            return path.FillRule == FillRule.Nonzero ? 1 : 0;
+            return Path.FillRule == FillRule.Nonzero ? 1 : 0;
         }
 
         public IList<Point> GetPoints(int width, int height, bool isTransform)
