@@ -80,9 +80,9 @@ namespace BRASANO.Core.Internals
 
             if ((int) imageLayout["HorizontalAlignment"] == HorizontalAlignmentRight)
             {
-                // Right and bottom alignment ignore pointX and pointY; the result is measured from
-                // 0.
-                startX = width - imageSize.Width;
+                // Right and bottom alignment are measured from pointX and pointY like the other
+                // alignments.
+                startX += width - imageSize.Width;
             }
             else if ((int) imageLayout["HorizontalAlignment"] == HorizontalAlignmentCenter)
             {
@@ -91,7 +91,7 @@ namespace BRASANO.Core.Internals
 
             if ((int) imageLayout["VerticalAlignment"] == VerticalAlignmentBottom)
             {
-                startY = height - imageSize.Height;
+                startY += height - imageSize.Height;
             }
             else if ((int) imageLayout["VerticalAlignment"] == VerticalAlignmentCenter)
             {
@@ -154,7 +154,7 @@ namespace BRASANO.Core.Internals
 
                 if ((int) imageLayout["HorizontalAlignment"] == HorizontalAlignmentRight)
                 {
-                    startX = width - w;
+                    startX += width - w;
                 }
                 else if ((int) imageLayout["HorizontalAlignment"] == HorizontalAlignmentCenter)
                 {
@@ -167,7 +167,7 @@ namespace BRASANO.Core.Internals
 
                 if ((int) imageLayout["VerticalAlignment"] == VerticalAlignmentBottom)
                 {
-                    startY = height - h;
+                    startY += height - h;
                 }
                 else if ((int) imageLayout["VerticalAlignment"] == VerticalAlignmentCenter)
                 {
@@ -199,11 +199,11 @@ namespace BRASANO.Core.Internals
 
                 if ((int) imageLayout["VerticalAlignment"] == VerticalAlignmentBottom)
                 {
-                    startY = -(h - height);
+                    startY += -(h - height);
                 }
                 else if ((int) imageLayout["VerticalAlignment"] == VerticalAlignmentCenter)
                 {
-                    startY = -(h - height) / 2;
+                    startY += -(h - height) / 2;
                 }
             }
             else
@@ -212,11 +212,11 @@ namespace BRASANO.Core.Internals
 
                 if ((int) imageLayout["HorizontalAlignment"] == HorizontalAlignmentRight)
                 {
-                    startX = -(w - width);
+                    startX += -(w - width);
                 }
                 else if ((int) imageLayout["HorizontalAlignment"] == HorizontalAlignmentCenter)
                 {
-                    startX = -(w - width) / 2;
+                    startX += -(w - width) / 2;
                 }
             }
 
