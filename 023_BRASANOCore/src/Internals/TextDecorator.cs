@@ -105,8 +105,8 @@ namespace BRASANO.Core.Internals
         private string adjustDigits(string text)
         {
             // For FloatAuto, integerDigits acts as a total digit count. Missing digits are added
-            // as a ".0" decimal part, then as zeros appended to the integer part. Example: "12"
-            // with 5 gives "12.000"... as built here, dest becomes "12.000" before dec is added.
+            // as a ".0" decimal part, then as zeros appended to the decimal part. Example: "12"
+            // with 5 gives "12.000"... as built here, dest becomes "12.0" and dec becomes "00".
             string dest, sign, dec; ;
             removeUnit(text, out dest, out sign, out dec);
             int digits = dest.Length + dec.Length;
@@ -120,7 +120,7 @@ namespace BRASANO.Core.Internals
                 if (_integerDigits > digits)
                 {
                     string fill = string.Concat(Enumerable.Repeat("0", _integerDigits - digits));
-                    dest += fill;
+                    dec += fill;
                 }
             }
             return sign + dest + dec;
@@ -202,10 +202,10 @@ namespace BRASANO.Core.Internals
         {
             string dest, dec, sign;
             removeUnit(text, out dest, out sign, out dec);
-            // Only the first character of dec, the '.', is fed to int.Parse. The check is meant
+            // The characters of dec after the '.' must all be zero. The check is meant
             // for text such as "0" or "-0".
-            dec = (dec.Length > 0) ? dec.Substring(0, 1) : "0";
-            if (dest.TryParseToInt32OrDefault(0) == 0 && int.Parse(dec, CultureInfo.InvariantCulture) == 0)
+            dec = (dec.Length > 1) ? dec.Substring(1) : "0";
+            if (dest.TryParseToInt32OrDefault(0) == 0 && dec.All(c => c == '0'))
             {
                 text = "";
             }
@@ -246,7 +246,7 @@ namespace BRASANO.Core.Internals
                 char chr = text[i];
                 // Decimal points and separators survive masking, so the masked text keeps its
                 // shape.
-                if (chr == '.' || chr == _separator)
+                if (chr == '.' || (_separator != '0' && chr == _separator))
                 {
                     result.Append(chr);
                 }
