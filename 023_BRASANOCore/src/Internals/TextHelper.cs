@@ -503,7 +503,7 @@ namespace BRASANO.Core.Internals
                         {
                             lines.Add(s.Substring(lineStart, (lastWordBreak - lineStart)));
                             widths.Add(lastWordWidth);
-                            height += lineHeight + lineSpacing;
+                            height += lineSpacing + lsp;
                             // The carried-over text keeps its measured width minus the part moved
                             // to the finished line.
                             lineWidth -= lastWordWidth;
