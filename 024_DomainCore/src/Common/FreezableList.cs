@@ -128,8 +128,25 @@ namespace Domain.Core.Common
 		/// <param name="context">Specify context of serialization.</param>
 		/// <param name="info">Specify serialization info.</param>
 		protected FreezableList(SerializationInfo info, StreamingContext context) :
-			this(info?.GetValue("Items", typeof(IEnumerable<T>)) as IEnumerable<T> ?? Enumerable.Empty<T>())
+			this(ReadItems(info) ?? Enumerable.Empty<T>())
 		{
+		}
+
+		/// <summary>
+		/// Reads the serialized items, or returns <c>null</c> when no items were written.
+		/// </summary>
+		private static IEnumerable<T> ReadItems(SerializationInfo info)
+		{
+			if (info == null)
+				return null;
+
+			foreach (var entry in info)
+			{
+				if (entry.Name == "Items")
+					return info.GetValue("Items", typeof(IEnumerable<T>)) as IEnumerable<T>;
+			}
+
+			return null;
 		}
 
 		/// <summary>
@@ -402,7 +419,7 @@ namespace Domain.Core.Common
 		/// <summary>
 		/// Gets a value indicating whether the <see cref="T:System.Collections.IList" /> is read-only.
 		/// </summary>
-		bool IList.IsReadOnly => ((IList)Items).IsReadOnly;
+		bool IList.IsReadOnly => IsFrozen || ((IList)Items).IsReadOnly;
 
 		/// <summary>
 		/// Gets a value indicating whether the <see cref="T:System.Collections.IList" /> has a fixed size.
