@@ -113,7 +113,10 @@ namespace Domain.Core.Common
                     _items.RemoveAt(i);
                     newIndex = new IndexRange(currentIndex.StartIndex, newIndex.EndIndex);
                 } else
-                    ++i;
+                {
+                    _items.RemoveAt(i);
+                    newIndex = new IndexRange(newIndex.StartIndex, currentIndex.EndIndex);
+                }
             }
 
             // The merged range goes at the end, so Count can drop after an Add that merges several
