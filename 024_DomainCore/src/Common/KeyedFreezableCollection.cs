@@ -163,10 +163,15 @@ namespace Domain.Core.Common
 			if (info == null)
 				throw new ArgumentNullException(nameof(info));
 
-			// Dictionary<TKey,TValue> is used as the type hint, but the value written is
-			// Items.Values. The as-cast turns any mismatch into null, and the constructor then
-			// treats null as empty.
-			return info.GetValue("Items", InternalType) as IEnumerable<TValue>;
+			// The value written is Items.Values. A missing entry or a value that is not a
+			// sequence of TValue gives null, and the constructor then treats null as empty.
+			foreach (SerializationEntry entry in info)
+			{
+				if (entry.Name == "Items")
+					return entry.Value as IEnumerable<TValue>;
+			}
+
+			return null;
 		}
 
 		/// <summary>
