@@ -184,6 +184,11 @@ namespace Domain.Core.Common
                         return 1;
                     }
 
+                    if (orderY.MoveNext())
+                    {
+                        return -1;
+                    }
+
                     return result;
                 }
             }
