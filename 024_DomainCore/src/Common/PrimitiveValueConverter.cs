@@ -128,7 +128,7 @@ namespace Domain.Core.Common
                 result = default;
                 return false;
             }
-            result = (T)providedValue;
+            result = (T)Enum.ToObject(tType, providedValue);
             return true;
         }
 
