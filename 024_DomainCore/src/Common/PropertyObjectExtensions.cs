@@ -14,8 +14,8 @@ namespace Domain.Core.Common
 	public static class PropertyObjectExtensions
 	{
 		/// <summary>
-		/// Several kinds share one identifier. Content and MasterScreen both map to "$Screen", and
-		/// Screen maps to "$AlarmGroup", the same as AlarmGroup. This means an identifier cannot be
+		/// Several kinds share one identifier. Content, MasterScreen and Screen all map to
+		/// "$Screen". This means an identifier cannot be
 		/// mapped back to a single ObjectType.
 		/// </summary>
 		private static readonly Dictionary<ObjectType, string> TypeIdentifierMap = new Dictionary<ObjectType, string>()
@@ -31,7 +31,7 @@ namespace Domain.Core.Common
 		{ ObjectType.MasterScreen, "$Screen" },
 		{ ObjectType.OperationLog, "$OperationLog" },
 		{ ObjectType.RecipeControl, "$RecipeControl" },
-		{ ObjectType.Screen, "$AlarmGroup" },
+		{ ObjectType.Screen, "$Screen" },
 		{ ObjectType.SystemErrorGroup, "$SystemErrorGroup" },
 		{ ObjectType.Equipment, "$Device" },
 		{ ObjectType.Target, "$Target" }
