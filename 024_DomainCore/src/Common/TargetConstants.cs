@@ -16,6 +16,6 @@ namespace Domain.Core.Common
         /// Targets for which the language text limit cannot be changed.
         /// </summary>
         public static readonly string[] TargetNotSupportedForLanguageTextLimitChange =
-            {Aurora, "Puppy", Aurora22};
+            {Aurora, Puppy, Aurora22};
     }
 }
