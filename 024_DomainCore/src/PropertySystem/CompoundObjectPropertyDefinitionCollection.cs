@@ -121,10 +121,7 @@ namespace Domain.Core.PropertySystem
                 
                 // The children already attached to the item are registered in the id map
                 // recursively, so the whole subtree can be found by id.
-                foreach (var propertyDefinition in item.Children)
-                {
-                    Add(propertyDefinition, item.Id);
-                }
+                AddChildrenToMap(item);
             }
             catch (Exception)
             {
@@ -165,6 +162,7 @@ namespace Domain.Core.PropertySystem
             try
             {
                 items.Remove(item);
+                RemoveChildrenFromMap(item);
                 return true;
             }
             catch (Exception)
@@ -173,6 +171,24 @@ namespace Domain.Core.PropertySystem
                 // structures consistent.
                 _idDefinitionMap.Add(item.Id.Value, item);
                 throw;
+            }
+        }
+
+        private void AddChildrenToMap(PropertyDefinition item)
+        {
+            foreach (var child in item.Children)
+            {
+                _idDefinitionMap.Add(child.Id.Value, child);
+                AddChildrenToMap(child);
+            }
+        }
+
+        private void RemoveChildrenFromMap(PropertyDefinition item)
+        {
+            foreach (var child in item.Children)
+            {
+                _idDefinitionMap.Remove(child.Id.Value);
+                RemoveChildrenFromMap(child);
             }
         }
 
