@@ -659,6 +659,7 @@ namespace Domain.Core.PropertySystem
                    BasePropertyDefinition.SecondLevelCategory == SecondLevelCategory &&
                    BasePropertyDefinition.ShowAtInstance == ShowAtInstance &&
                    BasePropertyDefinition.SupportedBindingMode == SupportedBindingMode &&
+                   BasePropertyDefinition.Description == Description &&
                    BasePropertyDefinition.DescriptionLocalizationKey == DescriptionLocalizationKey &&
                    BasePropertyDefinition.AltDescriptionLocalizationKey == AltDescriptionLocalizationKey;
         }
