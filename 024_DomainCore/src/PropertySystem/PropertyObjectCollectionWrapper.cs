@@ -118,10 +118,10 @@ namespace Domain.Core.PropertySystem
         public bool Remove(TObject item) => _source.Remove(item);
 
         /// <summary>
-        /// The double cast through object is needed because the source type is not statically known
-        /// to implement ICollection of TObject.
+        /// Read through the non-generic IList, because the source is not known to implement
+        /// ICollection of TObject.
         /// </summary>
-        public bool IsReadOnly => ((ICollection<TObject>)(object)_source).IsReadOnly;
+        public bool IsReadOnly => ((IList)_source).IsReadOnly;
 
         object IList.this[int index]
         {
