@@ -114,7 +114,7 @@ namespace Domain.Core.SystemArchitecture
 
         public static void UpdateFramesBasedOnMode(Equipment equipment, IListProperty framesProperty, bool iecMode)
         {
-            var addressingMode = GetAddressingMode(equipment, iecMode);
+            var addressingMode = GetAddressingMode(equipment, true);
             var index = 0;
 
             // The index advances only when UpdateFrame keeps the frame. After a removal, the next
