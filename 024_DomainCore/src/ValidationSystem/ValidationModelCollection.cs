@@ -46,7 +46,7 @@ public class ValidationModelCollection : ICollection<ValidationModel>
     {
         get
         {
-            if (!Items.TryGetValue(propertyName, out var validationModels))
+            if (!Items.TryGetValue(propertyName ?? string.Empty, out var validationModels))
             {
                 return null;
             }
