@@ -72,6 +72,10 @@ namespace Bellero.UI.Shared.Behaviors
             // An explicitly set container type wins; otherwise one is picked from the control
             // type, and for unlisted controls this is null.
             var containerType = this.ItemContainerType ?? this.GetKnownContainerType();
+            if (containerType is null)
+            {
+                return;
+            }
 
             // Walks up from the clicked element to the nearest container, so clicks on empty space
             // between items are ignored.
