@@ -173,8 +173,8 @@ namespace Bellero.UI.Shared.Download
 
             for (int heightIndex = 0; heightIndex < mLSplashHeight; heightIndex++)
             {
-                // Rows are walked from the bottom, so the last image row is written first.
-                int bitmapArrayIndex = (mLSplashHeight - heightIndex - 1) * bitmapStride;
+                // Rows are walked from the top, matching the 24 bpp writer.
+                int bitmapArrayIndex = heightIndex * bitmapStride;
 
                 for (int widthIndex = 0; widthIndex < mLSplashWidth; widthIndex++)
                 {
