@@ -178,8 +178,12 @@ namespace Bellero.UI.Shared.Helpers
             _action = null;
             _actionAsync = null;
 
-            // The caller's task ends as cancelled and is not left pending forever.
-            _taskCompletionSource?.TrySetCanceled();
+            // A pending caller's task ends as cancelled and is not left pending forever; a call
+            // whose action is already running is completed by OnTimerTick.
+            if (_timer != null && _timer.IsEnabled)
+            {
+                _taskCompletionSource?.TrySetCanceled();
+            }
             _taskCompletionSource = null;
 
             if (_timer == null)
