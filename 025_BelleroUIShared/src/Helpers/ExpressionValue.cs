@@ -97,7 +97,13 @@ namespace Bellero.UI.Shared.Helpers
             }
 
             // Rebuilt from the string so the leading zeros are parsed again for the new value.
-            return new ExpressionValue(GetStringValue(offset), parent, NextSeparator)
+            var text = offset?.ToString();
+            if (text != null && !string.IsNullOrEmpty(_leadingZeros))
+            {
+                text = text.PadLeft(StringValue.Length, '0');
+            }
+
+            return new ExpressionValue(text, parent, NextSeparator)
             {
                 Increment = Increment
             };
