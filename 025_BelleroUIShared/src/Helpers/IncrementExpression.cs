@@ -110,13 +110,17 @@ namespace Bellero.UI.Shared.Helpers
             var numbers = new StringBuilder();
             while (end > 0)
             {
-                if (!IsNumberToken(input[end - 1]))
+                if (!IsNumberToken(input[end - 1]) || (input[end - 1] == '-' && numbers.Length == 0))
                 {
                     break;
                 }
 
                 numbers.Insert(0, input[end - 1]);
                 end--;
+                if (input[end] == '-')
+                {
+                    break;
+                }
             }
 
             if (numbers.Length > 0)
