@@ -57,7 +57,7 @@ namespace MELSALIO.Swf.DeviceExplorer.ViewModels
             _participantProjectService = participantProjectService;
             _dataExchangeService = dataExchangeService;
             _deviceFilter = deviceFilter;
-            // The tree field is static and set by the first LoadProject command. Once it is set,
+            // The tree field is static and set by each LoadProject command. Once it is set,
             // every later view model fills that tree during construction.
             if (_tempTree != null)
             {
@@ -122,9 +122,9 @@ namespace MELSALIO.Swf.DeviceExplorer.ViewModels
 
         internal void GetLoadProject(object send)
         {
-            // Only the first tree passed is kept; later calls with a different tree still reload
-            // the first one.
-            if (_tempTree == null)
+            // The latest tree passed is kept and reloaded; a call without a tree reloads the
+            // previous one.
+            if (send is TreeList)
             {
                 _tempTree = send as TreeList;
             }
@@ -188,7 +188,7 @@ namespace MELSALIO.Swf.DeviceExplorer.ViewModels
                 rootNode.Children.Add(root);
 
                 // Devices inside a project are ordered by name.
-                var rootCollection = devices.Where(d => d.ParticipantProjectName.Equals(projectName)).OrderBy(d => d.Name);
+                var rootCollection = devices.Where(d => string.Equals(d.ParticipantProjectName, projectName)).OrderBy(d => d.Name);
 
                 // adding Device Root contents to project BusRoot
                 foreach (var rootDeviceNodes in rootCollection)
