@@ -341,9 +341,9 @@ namespace JaldeMex.SymbolSharing.OmronCXR
 			// The connection must be a CsvBasicFileConnection, otherwise the cast yields null and
 			// this line throws.
 			_AssociatedLink.Name = (_ConnectionInfo as CsvBasicFileConnection).ConnectionLinkName;
-			// PLCType and Comment are null when their nodes were absent, which makes these calls
-			// throw.
-			_AssociatedLink.ApplicativeVersion = csvSpecificSource.PLCType.Replace("\r\n", "").Trim();
+			// PLCType is null when its node was absent and then gives an empty version; Comment is
+			// null when its node was absent, which makes its call throw.
+			_AssociatedLink.ApplicativeVersion = (csvSpecificSource.PLCType ?? "").Replace("\r\n", "").Trim();
 			_AssociatedLink.Comment.SetString(csvSpecificSource.Comment.Replace("\r\n", "").Trim(), _Language);
 			return true;
 		}
