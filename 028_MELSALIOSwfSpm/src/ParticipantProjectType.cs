@@ -35,6 +35,17 @@ namespace MELSALIO.Swf.Spm
             return string.Equals(ToolId, other?.ToolId, StringComparison.Ordinal);
         }
 
+        public override bool Equals(object obj)
+        {
+            var other = obj as IParticipantProjectType;
+            return other != null && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return ToolId?.GetHashCode() ?? 0;
+        }
+
         #endregion
     }
 }
