@@ -516,7 +516,6 @@ namespace JaldeMex.SymbolSharing.SUS
                         }
                         else DoAcceptThisVersion = false;
                     }
-                    else DoAcceptThisVersion = false;
                 }
             }
             else
@@ -529,7 +528,7 @@ namespace JaldeMex.SymbolSharing.SUS
             bool DoAcceptThisVersion = true;
             XmlAttribute attr;
             // Only an encrypted child element is accepted here; if the node has no such child,
-            // root stays null, nothing is checked and the method returns true with FromNode set to
+            // root stays null, nothing is checked and the method returns false with FromNode set to
             // null.
             XmlNode root = FromNode.SelectSingleNode("JaldeMexUnifiedSymbolDump_E");
 
@@ -568,9 +567,10 @@ namespace JaldeMex.SymbolSharing.SUS
                         }
                         else DoAcceptThisVersion = false;
                     }
-                    else DoAcceptThisVersion = false;
                 }
             }
+            else
+                DoAcceptThisVersion = false;
 
             // Callers continue from the decrypted dump root, not from the node they passed in.
             FromNode = root;
@@ -699,6 +699,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 SymbolsFormatAccess FormatAccessValue = SymbolsFormatAccess.All;
 
                 string IDRef = LinkNode.Attributes[IDRefString].Value;
+                string DumpedIDRef = IDRef;
                 _ExceptionLinkID = IDRef;
                 string Name = LinkNode.Attributes["Name"].Value;
                 attr = LinkNode.Attributes["FormatID"];
@@ -775,8 +776,8 @@ namespace JaldeMex.SymbolSharing.SUS
 
                 _ExceptionLocation = "RestoreSymbolsLink.FindExistingLink";
                 IInternalSymbolsLink existingLink = (IInternalSymbolsLink)ListOfLinkInTheEngine.GetLinkAssociatedWithID(IDRef);
-                // A link whose ID is already in the engine is restored under a free ID; the new ID
-                // is also used below to find its symbol content in the dump.
+                // A link whose ID is already in the engine is restored under a free ID; the dumped
+                // ID is still used below to find its symbol content in the dump.
                 if (existingLink != null)
                 {
                     // bad link, encountered a link with same ID ?
@@ -842,9 +843,9 @@ namespace JaldeMex.SymbolSharing.SUS
                     containerName = LinkNode.Attributes["SourceSymbolContainer"].Value;
                 RestoredLink.RetriveSymbolsContainersAndSelectFromSerial(containerName);
                 _ExceptionLocation = "RestoreSymbolsLink.LoadSymbolsContainerContent";
-                // Symbol content is read from the whole dump document, looked up by the link ID,
-                // so the ID used at creation must match the ID the content was saved under.
-                _Dumpper.LoadSymbolsContainerContent(LinkNode.OwnerDocument.DocumentElement, IDRef);
+                // Symbol content is read from the whole dump document, looked up by the ID the
+                // content was saved under.
+                _Dumpper.LoadSymbolsContainerContent(LinkNode.OwnerDocument.DocumentElement, DumpedIDRef);
                 // Enum.Parse throws on an unknown mode, which ends up as a DumpException for this
                 // link.
                 RestoredLink.UpdateMode = (SymbolsLinkUpdateMode)Enum.Parse(typeof(SymbolsLinkUpdateMode), UpdateMode);
