@@ -876,9 +876,12 @@ namespace JaldeMex.SymbolSharing.SUS
           if ((TheSymbol.AttachedType != null) && (TheSymbol.AttachedType.ManageSubElements ))
           {
             XmlNode TheSubSymbolsNodeList = TheNode.SelectSingleNode("SubSymbols");
-            foreach (XmlNode TheChildNode in TheSubSymbolsNodeList)
+            if (TheSubSymbolsNodeList != null)
             {
-              UpdateASubSymbol(TheChildNode, TheSymbol);
+              foreach (XmlNode TheChildNode in TheSubSymbolsNodeList)
+              {
+                UpdateASubSymbol(TheChildNode, TheSymbol);
+              }
             }
           }
         }
