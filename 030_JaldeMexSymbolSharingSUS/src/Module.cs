@@ -459,7 +459,7 @@ namespace JaldeMex.SymbolSharing.SUS
 
                     if (XmlFile == null)
                     {
-                        Result = PublishResult.Error;
+                        return PublishResult.Error;
                     }
                 }
 
