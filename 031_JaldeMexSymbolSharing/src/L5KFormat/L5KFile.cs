@@ -33,7 +33,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         /// Matches "key := value" one per line, with an optional trailing comma; keys may contain
         /// ':' so language-tagged keys such as "Description:fr-FR" stay whole.
         /// </summary>
-        private const string RegexPattern_SectionAttributes = "(?m)^(?<key>[\\w:-]+)\\s*:=\\s*(?<value>.*|\\b\\w+\\b)\\s*,?\\r?(?=\\n|$)";
+        private const string RegexPattern_SectionAttributes = "(?m)^(?<key>[\\w:-]+)\\s*:=\\s*(?<value>.*?|\\b\\w+\\b)\\s*,?\\r?(?=\\n|$)";
         private const string RegexPattern_SectionPropString = "^(\\((?<prop>[^\\(]+)\\)\\r){0,1}\\n(.|\\n)*";
         private const string RegexPattern_SectionPropStringWithParenthsies = "^(\\((?<prop>(.|\\n)+)\\)\\r){0,1}\\n(.|\\n)*";
         /// <summary>
@@ -167,14 +167,15 @@ namespace JaldeMex.SymbolSharing.L5KFormat
 
             // Extract data
             Match match = Regex.Match(TheLine, RegexPattern_EndSection);
-            // Recursively processes the two halves, then still appends the whole line below, so
-            // Text holds both the split and joined forms and offsets include all three.
+            // Recursively processes the two halves and returns, so the joined line is not
+            // processed again.
             if (match.Length > 0)
             {
                 string first = match.Groups["first"].Value;
                 string end = match.Groups["end"].Value;
                 AddLine(first);
                 AddLine(end);
+                return;
             }
 
             Text.Append(TheLine).Append("\r\n");
@@ -714,7 +715,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 _ModuleRackInfoList.Clear();
                 _ModuleRackInfoList = null;
             }
-            if (WorkingSection != null)
+            if (_SectionList.Count > 0 && WorkingSection != null)
                 WorkingSection.Dispose();
             _SectionList.Clear();
             _SectionList = null;
@@ -723,7 +724,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         }
 
         /// <summary>
-        /// One attribute instance is reused for every selected node and the file is saved
+        /// A copy of one attribute is set on every selected node and the file is saved
         /// afterwards.
         /// </summary>
         public static void SetSignature(XmlDocument document, string xPath, string fileName)
@@ -733,7 +734,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
 
             foreach (var dataType in document.DocumentElement.SelectNodes(xPath))
             {
-                ((XmlNode)dataType).Attributes.SetNamedItem(attribute);
+                ((XmlNode)dataType).Attributes.SetNamedItem((XmlAttribute)attribute.Clone());
             }
             document.Save(fileName);
 
