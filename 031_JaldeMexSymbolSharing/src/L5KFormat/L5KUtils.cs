@@ -23,6 +23,27 @@ namespace JaldeMex.SymbolSharing.L5KFormat
             return false;
         }
 
+        private static List<string> SplitOutsideQuotes(string text)
+        {
+            List<string> parts = new List<string>();
+            bool inQuotes = false;
+            int start = 0;
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '"')
+                {
+                    inQuotes = !inQuotes;
+                }
+                else if (text[i] == ',' && !inQuotes)
+                {
+                    parts.Add(text.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(text.Substring(start));
+            return parts;
+        }
+
         public static List<L5KAttribute> ExtractAttributes(string TheLine)
         {
             List<L5KAttribute> theAttributeList = new List<L5KAttribute>();
@@ -33,16 +54,18 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 Attributes = TheLine.Substring(BeginningParenthesisPosition + 1);
                 int EndingParenterisPosition = Attributes.IndexOf(')');
                 // in case of description; the ')' could be part of the description tag ; so we must take only that one that isn't inside "
-                while (IsSeparatorInComment(Attributes, EndingParenterisPosition)) // we must find teh next ')' occurence
+                while (EndingParenterisPosition != -1 && IsSeparatorInComment(Attributes, EndingParenterisPosition)) // we must find teh next ')' occurence
                 {
-                    // If no later ')' exists, the index becomes -1 and the Substring below throws.
-                    EndingParenterisPosition = Attributes.IndexOf(')', EndingParenterisPosition + 1);//we don't check for the end while      
+                    // If no later ')' exists, the index becomes -1 and the rest of the line is kept.
+                    EndingParenterisPosition = Attributes.IndexOf(')', EndingParenterisPosition + 1);//the while condition checks for the end      
                 }
-                Attributes = Attributes.Substring(0, EndingParenterisPosition).Trim();
+                if (EndingParenterisPosition != -1)
+                    Attributes = Attributes.Substring(0, EndingParenterisPosition);
+                Attributes = Attributes.Trim();
             }
 
-            // Splits on every comma, so a quoted value containing a comma is cut apart.
-            foreach (string theAttributeString in Attributes.Split(new char[] { ',' }))
+            // Splits on commas outside quotes, so a quoted value keeps its commas.
+            foreach (string theAttributeString in SplitOutsideQuotes(Attributes))
             {
                 int attributeDelimiterPosition = theAttributeString.IndexOf(":=");
                 if (attributeDelimiterPosition != -1)
@@ -70,8 +93,8 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         }
 
         /// <summary>
-        /// Expands escape codes, e.g. "$N" becomes two newlines; "$$" is replaced first, so an
-        /// escaped dollar followed by a letter is read again as an escape.
+        /// Expands escape codes, e.g. "$N" becomes two newlines; "$$" is held aside until the
+        /// other codes are expanded, so an escaped dollar is not read again as an escape.
         /// </summary>
         public static string ExpendDescription(string OriginalText)
         {
@@ -80,7 +103,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
             OriginalText = OriginalText.TrimStart(new[] { '"' });
             OriginalText = OriginalText.TrimEnd(new[] { '"' });
             StringBuilder output = new StringBuilder(OriginalText);
-            return output.Replace(@"$$", "$")
+            return output.Replace(@"$$", "\0")
                 .Replace(@"$'", "'")
                 .Replace(@"$Q", "\"")
                 .Replace(@"$L", "\n")
@@ -93,6 +116,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 .Replace(@"$r", "\n")
                 .Replace(@"$T", "\t")
                 .Replace(@"$t", "\t")
+                .Replace("\0", "$")
                 .ToString();
         }
 
