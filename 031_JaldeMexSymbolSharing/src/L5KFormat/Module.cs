@@ -304,11 +304,14 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                  ((ISymbolsLinkInformation)_AssociatedLink).Name = (_ConnectionInfo as L5KFormatFileConnection).ConnectionLinkName;
             }
 
-            L5k.ParseSection(L5k.WorkingSection);
+            if (L5k.WorkingSection != null)
+            {
+                L5k.ParseSection(L5k.WorkingSection);
 
-            // Called after ParseSection so that the description read from the working section is
-            // available.
-            L5k.WorkingSection.UpdateDescriptionTo(((ISymbolsLinkInformation)_AssociatedLink).Comment);
+                // Called after ParseSection so that the description read from the working section is
+                // available.
+                L5k.WorkingSection.UpdateDescriptionTo(((ISymbolsLinkInformation)_AssociatedLink).Comment);
+            }
 
             return true;
         }
@@ -1443,7 +1446,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                                 string iNodeTypeFormat = iNode.Attributes["TypeFormat"].Value;
 
                                 string configurationPrefix = rackInfoNode.Attributes["ConfigPrefix"].Value;
-                                string outputPrefix = rackInfoNode.Attributes["IOPrefix"].Value;
+                                string outputPrefix = (rackInfoNode.Attributes["IOPrefix"] != null) ? rackInfoNode.Attributes["IOPrefix"].Value : string.Empty;
 
                                 if (iNodeName == "C")
                                 {
@@ -1492,9 +1495,9 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                                 string iNodeTypeFormat = iNode.Attributes["TypeFormat"].Value;
                                 string iNodeName = iNode.Attributes["NameSuffix"].Value;
                                 // Formats with the I/O prefix as {0} and the chassis size as {1}.
-                                // This reads outputPrefixAttr.Value even when only ConfigPrefix
-                                // exists, which throws on a null attribute.
-                                string iNodeTypeName = string.Format(iNodeTypeFormat, outputPrefixAttr.Value, chassisSize);
+                                // When only ConfigPrefix exists, the I/O prefix is empty.
+                                string ioPrefix = (outputPrefixAttr != null) ? outputPrefixAttr.Value : string.Empty;
+                                string iNodeTypeName = string.Format(iNodeTypeFormat, ioPrefix, chassisSize);
 
                                 if (!_DataTypesToProcess.ContainsKey(iNodeTypeName))
                                 {
@@ -1521,7 +1524,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                                                 // alone.
                                                 if (memberTypeName.Contains("{1}"))
                                                 {
-                                                    memberTypeName = string.Format(memberTypeName, outputPrefixAttr.Value, chassisSize);
+                                                    memberTypeName = string.Format(memberTypeName, ioPrefix, chassisSize);
                                                 }
                                                 else if (memberTypeName.Contains("{0}"))
                                                 {
@@ -2266,11 +2269,10 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                     if (TheSymbolBase.AttachedType.Kind == ComplexDataTypeKind.Array)
                     {
                         string address = TheSymbolBase.Address.UnlocatedAddress.Name;
-                        // Array elements take the parent address up to and including its first
-                        // '.', followed by the element name without its indices. For example,
-                        // parent "Local:1:I.Data" and element "Data[0]" give "Local:1:I.Data".
-                        // With no '.' in the address, only the element name is kept.
-                        subSymbol.Address.UnlocatedAddress.Name = address.Substring(0, address.IndexOf('.') + 1) + subSymbol.Name.Substring(0, subSymbol.Name.IndexOf('['));
+                        // Array elements take the whole parent address. For example, parent
+                        // "Local:1:I.Data" and element "Data[x]" give "Local:1:I.Data", and parent
+                        // "Tag.Member.Data" gives "Tag.Member.Data".
+                        subSymbol.Address.UnlocatedAddress.Name = address;
                     }
                     else
                     {
@@ -2501,9 +2503,14 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                         if ((field.AttachedType.Kind != ComplexDataTypeKind.Array) || ((field.AttachedType as ArrayDataType).NumberOfDimensions <= 0))
                         {
                             publishingCount++;
-                            dataType += "\t" + userType + " " + name + ";" + "\n\r";
+                            dataType += "\t" + field.AttachedType.Name + " " + name + ";" + "\n\r";
                         }
                     }
+                }
+                else
+                {
+                    publishingCount++;
+                    dataType += "\t" + userType + " " + name + ";" + "\n\r";
                 }
             }
             dataType += "\tEND_DATATYPE" + "\n\r";
@@ -2705,7 +2712,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         {
             bool result = true;
 
-            foreach (SourceDataTypeElement newDataTypes in _DataTypesToProcess.Values)
+            foreach (SourceDataTypeElement newDataTypes in _DataTypesToProcess.Values.ToList())
             {
                 bool isUserDataType = ((newDataTypes.DataTypeOrigin == OriginOfDataType.UserDefined) || (newDataTypes.DataTypeOrigin == OriginOfDataType.AddOnInstructionDefined));
                 ExistingDataType existingDataType;
@@ -3179,13 +3186,11 @@ namespace JaldeMex.SymbolSharing.L5KFormat
             {
                 foreach (string newFieldToSymbol in _NewFields)
                 {
-                    ExistingSymbolListItem sSymbol = _ExistingSymbols.Values.FirstOrDefault(
-                                            v => (v.TheSymbol.AttachedType != null) && (v.TheSymbol.AttachedType.ID == newFieldToSymbol));
-                    if (sSymbol != null)
+                    foreach (ExistingSymbolListItem sSymbol in _ExistingSymbols.Values.Where(
+                                            v => (v.TheSymbol.AttachedType != null) && (v.TheSymbol.AttachedType.ID == newFieldToSymbol)).ToList())
                     {
-                        // Passes the type ID as the address name, and only the first symbol of
-                        // that type is updated.
-                        UpdateSymbolAddress(sSymbol.TheSymbol, newFieldToSymbol, false);
+                        // Keeps the symbol's own address and refreshes its sub element addresses.
+                        UpdateSymbolAddress(sSymbol.TheSymbol, sSymbol.TheSymbol.Address.UnlocatedAddress.Name, false);
                     }
                 }
                 _NewFields.Clear();
@@ -3208,6 +3213,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         private void UpdateModuleSymbolsByGroup(string TheGroupName)
         {
             var list = _FutureSymbols.Values.Where(f => (f.Module != null) && (f.Module.ModuleParentName == TheGroupName) && !f.Module.IsUpdated);
+            HashSet<string> walkedModules = new HashSet<string>();
             foreach (FutureSymbol fSymbol in list.ToList())
             {
                 SymbolsGroup theProgramTagSymbolGroup = GetSymbolsGroup(_AssociatedLink, _CreatesGroups, fSymbol.Module);
@@ -3228,7 +3234,10 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                     fSymbol.Module.IsUpdated = true;
                 }
 
-                UpdateModuleSymbolsByGroup(fSymbol.Module.ModuleName);
+                if (walkedModules.Add(fSymbol.Module.ModuleName))
+                {
+                    UpdateModuleSymbolsByGroup(fSymbol.Module.ModuleName);
+                }
             }
         }
 
@@ -3323,7 +3332,11 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 {
                     if (pFutureSymbol.IsAlias)
                     {
-                        UpdateASymbol(pFutureSymbol, TheExistingSymbol, TheSymbolsGroup);
+                        ExistingSymbolListItem pExistingSymbol;
+                        if (_ExistingSymbols.TryGetValue(pFutureSymbol.ResolvingKey, out pExistingSymbol))
+                        {
+                            UpdateASymbol(pFutureSymbol, pExistingSymbol, TheSymbolsGroup);
+                        }
                     }
                     resolved = ResolveDataType(pFutureSymbol.DataTypeName, null, out newBaseType, out newAttachedType);
                 }
