@@ -22,7 +22,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
 			this.Parent = TheParent;
 			// Offset just past "<type> <name> " from TheIndex; with IgnoreNameLength the name
 			// counts as -1. E.g. index 0, name "Motor", type TAG: 0+5+3+2 = 10.
-			this.AttributBeginIndex = (TheIndex + (IgnoreNameLength ? -1 : TheName.Length) + TheType.ToString().Length + 2);
+			this.AttributBeginIndex = (TheIndex + (IgnoreNameLength ? -1 : (TheName ?? string.Empty).Length) + TheType.ToString().Length + 2);
 		}
 
 		/// <summary>
