@@ -84,11 +84,10 @@ namespace JaldeMex.SymbolSharing
             // 2. Then check for candidates with a name with blank spaces, this is probably because of a previous choice
             foreach (SourceDataTypeElement RenamedCandidate in ARenamingItem.RenamedItems)
             {
-                if (RenamedCandidate.TIAName.Contains(" "))
+                if (LeadingSymbol == null && RenamedCandidate.TIAName.Contains(" "))
                 {
-                    // This candidate still gets renamed; it is only taken out of the remaining
-                    // list so step 3 does not rename it again.
-                    RenameCandidate(RenamedCandidate, ref RenamingCpt);
+                    // This candidate keeps the name; it is only taken out of the remaining
+                    // list so step 3 does not rename it.
                     LeadingSymbol = RenamedCandidate;
                     break;
                 }
@@ -132,6 +131,7 @@ namespace JaldeMex.SymbolSharing
                 AnItem.RenamedItems = new List<SourceDataTypeElement>();
                 _RenamingList.Add(inMapName, AnItem);
             }
+            AFutureDataType.Renamed = true;
             // Overwrites IECName, so TIAName follows unless one was set explicitly.
             AFutureDataType.IECName = name;
         }
