@@ -80,9 +80,8 @@ namespace JaldeMex.SymbolSharing
             foreach (FutureSymbol RenamedCandidate in ARenamingItem.RenamedItems)
             {
                 // TIAName falls back to IECName, so a source name with a space also matches here.
-                if (RenamedCandidate.TIAName.Contains(" "))
+                if (LeadingSymbol == null && RenamedCandidate.TIAName.Contains(" "))
                 {
-                    RenameCandidate(RenamedCandidate, ref RenamingCpt);
                     LeadingSymbol = RenamedCandidate;
                     break;
                 }
@@ -122,6 +121,7 @@ namespace JaldeMex.SymbolSharing
                 AnItem.RenamedItems = new List<FutureSymbol>();
                 _RenamingList.Add(inMapName, AnItem);
             }
+            AFutureSymbol.Renamed = true;
             AFutureSymbol.IECName = name;
         }
 
