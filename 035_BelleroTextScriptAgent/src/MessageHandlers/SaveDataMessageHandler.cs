@@ -193,7 +193,7 @@ namespace Bellero.TextScriptAgent.MessageHandlers
                 ErrorsToAdd = new List<TextScriptValidationItemInfo>(),
                 ErrorsToRemoveAndAdd = new List<ErrorInfo>()
             };
-            foreach (var payload in payloadData)
+            foreach (var payload in payloadData ?? Enumerable.Empty<Dictionary<string, object>>())
             {
                 // -1 marks feedback whose entry has no usable SectionIndex.
                 var sectionIndex = -1;
