@@ -29,16 +29,16 @@ namespace Bellero.Shared
 
         public static Exception ArgumentOutOfRange(string argumentName, string property = null)
         {
-            // This overload passes the message first, so ParamName is the argument name and
-            // message order differs from the framework constructor.
-            return new ArgumentOutOfRangeException($"Value for '{property ?? argumentName}' is out of range.",
-                  argumentName);
+            // This overload passes the argument name first, so ParamName is the argument name,
+            // matching the framework constructor's parameter order.
+            return new ArgumentOutOfRangeException(argumentName,
+                  $"Value for '{property ?? argumentName}' is out of range.");
         }
 
         public static Exception ArgumentOutOfRange(string argumentName, object min, object max, string property = null)
         {
             return new ArgumentOutOfRangeException(
-                  $"Value for '{property ?? argumentName}' must be between {min} and {max}.", argumentName);
+                  argumentName, $"Value for '{property ?? argumentName}' must be between {min} and {max}.");
         }
 
         public static Exception ArgumentOutOfRange(string argumentName, object actualValue, string message)
