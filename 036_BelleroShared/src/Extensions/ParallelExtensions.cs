@@ -65,7 +65,9 @@ namespace Bellero.Shared.Extensions
                                                     }
                                             }, parallelOptions.CancellationToken)))
                        .ContinueWith(task => { if(task.Exception != null)
-                                                    exceptions.Add(task.Exception);})
+                                                    exceptions.Add(task.Exception);
+                                               else if(task.IsCanceled)
+                                                    exceptions.Add(new OperationCanceledException(parallelOptions.CancellationToken));})
                        .ContinueWith(_ => { if(exceptions.Count > 0)
                                                 throw exceptions.Count == 1
                                                           ? exceptions.First()
