@@ -106,7 +106,11 @@ namespace Bellero.Shared.Serialization
                 throw new ArgumentNullException(nameof(filePath));
             }
             // Creates any missing parent folders; existing ones are left as they are.
-            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            string directory = Path.GetDirectoryName(filePath);
+            if (!string.IsNullOrEmpty(directory))
+            {
+                Directory.CreateDirectory(directory);
+            }
             // An existing file at filePath is overwritten, not appended to.
             using (StreamWriter streamWriter = new StreamWriter(filePath))
             {
