@@ -10,9 +10,13 @@ namespace MELSALIO.Swf.VariableManagement
     public class DefinedLengthStringType : DataType
     {
         /// <summary>
-        /// This Id is its own auto-property and does not write through to base.Id.
+        /// The getter returns null when the stored id is not a DefinedLengthStringTypeId.
         /// </summary>
-        public new DefinedLengthStringTypeId Id { get; internal set; }
+        public new DefinedLengthStringTypeId Id
+        {
+            get { return base.Id as DefinedLengthStringTypeId; }
+            internal set { base.Id = value; }
+        }
 
         public DataTypeId BasedOnDataType { get; set; }
 
