@@ -622,9 +622,8 @@ namespace JaldeMex.SymbolSharing.OmronClipboard
                         }
                     }
                     ++CurrentLine;
-                    // The scan stops before the last line of the file, so the last line is never
-                    // read here.
-                    if (CurrentLine < (Source.NumberOfLine - 1))
+                    // The scan stops at the end of the file.
+                    if (CurrentLine < Source.ElementList.Count)
                     {
                         buffer = Source.ElementList[CurrentLine].Items[(int)_ReadStrategy.NameColumn];
                     }
@@ -1182,13 +1181,15 @@ namespace JaldeMex.SymbolSharing.OmronClipboard
                 {
                     StructTyp.Fields.Remove(item);
                 }
-                // If sorting or checking fails, all fields are cleared. The method still returns
-                // true.
+                // If sorting or checking fails, all fields are cleared and the method returns
+                // false.
                 if (!FieldsToProcess.SortAndCheck())
                 {
                     // fatal
                     StructTyp.Fields.Clear();
-                    return true;
+                    DataTypeToUpdate.InProgress = false;
+                    DataTypeToUpdate.Done = true;
+                    return false;
                 }
                 foreach (FieldSetting Setting in FieldsToProcess)
                 {
