@@ -51,7 +51,7 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                     // disabled so they are not imported as symbols.
                     if (_DataTypesToProcess.TryGetValue(DataTypeName, out AlreadyReadDataTypeDescription))
                     {   // And skip data type subfields definition
-                        for (int l = 0; l < AlreadyReadDataTypeDescription.NbLines; l++)
+                        for (int l = 0; l < AlreadyReadDataTypeDescription.NbLines - 1; l++)
                         {
                             // The skip stops early if the file has fewer "S" lines here than the
                             // recorded definition.
@@ -206,7 +206,8 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
             NewDataType.SourceLocation = StartDataTypeSubElementIndex;
             NewDataType.ID = ResolutionRootName;
             NewDataType.TypeName = ResolutionRootName;
-            NewDataType.NbLines = LastValidElement - StartDataTypeSubElementIndex;
+            // NbLines includes the header line above the first element line.
+            NewDataType.NbLines = LastValidElement - StartDataTypeSubElementIndex + 1;
             ArrayCreationInformation NewArrayCreationData = new ArrayCreationInformation();
             NewDataType.Data = NewArrayCreationData;
             NewArrayCreationData.InitialIndex = InitialIndex;
@@ -454,14 +455,19 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
             DataTypeBase CorrespondingComplexDataType;
             DataTypeKind ElementTypeKind = ConvertSourceTypeKindToInternalTypeKind(ArrayCreationData.TypeName, out CorrespondingComplexDataType);
             int ExternDataSizeForElement = 0;
-            // Element kinds at or above dt_DataTypeBlock keep an element size of 0, so the array
-            // size is also 0.
+            // Element kinds at or above dt_DataTypeBlock take the known element type and its size.
+            // With no known element type, the element size stays 0.
             if (ElementTypeKind < DataTypeKind.dt_DataTypeBlock)
             {
                 NewArray.DataTypeKind = ElementTypeKind;
                 NewArray.ElementUserVisibleTypeName = ArrayCreationData.TypeName;
 
                 ExternDataSizeForElement = (int)this.GetExternDataSizeForType(ElementTypeKind, 0);
+            }
+            else if (CorrespondingComplexDataType != null)
+            {
+                NewArray.AttachedType = CorrespondingComplexDataType;
+                ExternDataSizeForElement = (int)CorrespondingComplexDataType.ExternDataSize;
             }
 
             if (ArrayCreationData.Generated)
@@ -578,6 +584,11 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
 
                     ExternDataSizeForElement = (int)this.GetExternDataSizeForType(ElementTypeKind, 0);
                 }
+                else if (CorrespondingComplexDataType != null)
+                {
+                    TargetedArrayType.AttachedType = CorrespondingComplexDataType;
+                    ExternDataSizeForElement = (int)CorrespondingComplexDataType.ExternDataSize;
+                }
                 // Bounds and element type are rewritten in place on the existing array type, and
                 // its origin is set to user.
                 TargetedArrayType.Origin = OriginType.otUser;
@@ -600,11 +611,10 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
             SourceDataTypeElement DataTypeToLoad, CSVFile InSource, string WithStructureName)
         {
             ReadStructure Result = new ReadStructure();
-            // SourceLocation is the header line. The scan ends at SourceLocation + NbLines
-            // inclusive, so it reaches one line past the definition. That extra line is only used
-            // if it carries the same tag.
+            // SourceLocation is the header line. The scan ends at SourceLocation + NbLines - 1
+            // inclusive, the last line of the definition.
             int DataTypeLine = DataTypeToLoad.SourceLocation + 1;// Skip title line
-            int EndOfStructureFields = DataTypeLine + DataTypeToLoad.NbLines;
+            int EndOfStructureFields = DataTypeToLoad.SourceLocation + DataTypeToLoad.NbLines;
             while (DataTypeLine < EndOfStructureFields)
             {
                 CsvElement ElementLine = InSource.ElementList[DataTypeLine];
@@ -713,11 +723,12 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 // Sort the list and check if order information may be handled
                 if (TypeFieldsList.SortAndCheck() == false)
                 {
-                    // When SortAndCheck fails, all fields are cleared and the method returns at
-                    // once. The steps that set Done and clear InProgress further down are not
-                    // reached on this path.
+                    // When SortAndCheck fails, all fields are cleared and the method returns false
+                    // at once, with the entry marked done and no longer in progress.
                     ResultingType.Fields.Clear();
-                    return true;
+                    DataTypeToUpdate.InProgress = false;
+                    DataTypeToUpdate.Done = true;
+                    return false;
                 }
 
                 // Amend existing fields and create new fields as required
@@ -793,14 +804,16 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
 
         /// <summary>
         /// Returns the number between the parentheses of a type such as "STRING(n)". The substring
-        /// length is ParenthesisEnd - ParenthesisStart - 2, which leaves out the character just
-        /// before ')'.
+        /// covers every digit between the parentheses; a letter just before ')', such as the c of
+        /// "TEXT(16c)", is left out.
         /// </summary>
         protected override int GetStringLengthFromDataType(string TypeName)
         {
             int ParenthesisStart = TypeName.IndexOf('(');
             int ParenthesisEnd = TypeName.IndexOf(')');
-            return Convert.ToInt32(TypeName.Substring(ParenthesisStart + 1, ParenthesisEnd - ParenthesisStart - 2));
+            if (!char.IsDigit(TypeName[ParenthesisEnd - 1]))
+                ParenthesisEnd--;
+            return Convert.ToInt32(TypeName.Substring(ParenthesisStart + 1, ParenthesisEnd - ParenthesisStart - 1));
         }
 
         /// <summary>
@@ -852,7 +865,7 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
             SquareIndex = NumberString.IndexOf('.');
             Int16 lowerIndex = Convert.ToInt16(NumberString.Substring(0, SquareIndex));
             NumberString = NumberString.Substring(SquareIndex + 2);
-            Int16 upperIndex = Convert.ToInt16(NumberString.Substring(0, NumberString.Length - 1));
+            Int16 upperIndex = Convert.ToInt16(NumberString.Substring(0, NumberString.IndexOf(']')));
 
             // The constructor attaches the dimension to TheType, so the result of new is not kept.
             new ArrayDimension(TheType, lowerIndex, upperIndex - lowerIndex + 1);
