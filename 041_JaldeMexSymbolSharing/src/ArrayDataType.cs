@@ -742,8 +742,15 @@ namespace JaldeMex.SymbolSharing
 			ElementUserVisibleTypeName = WithSourceArrayType._ElementUserVisibleTypeName;
 
 			// Copy the attach element first
-			if (WithSourceArrayType._DataTypeKind <= DataTypeKind.Array)
+			if (WithSourceArrayType._DataTypeKind <= DataTypeKind.Array && WithSourceArrayType._DataTypeKind != DataTypeKind.NotDefined)
 				DataTypeKind = WithSourceArrayType._DataTypeKind;
+			else if (WithSourceArrayType._AttachedType == null)
+			{
+				if (_AttachedType != null)
+					AttachedType = null;
+				else
+					ValidateTypeFromAttachedType();
+			}
 			else
 			{
 				DataTypeBase ExistingTypeFound;
