@@ -83,7 +83,7 @@ namespace JaldeMex.SymbolSharing
         }
 
         /// <summary>
-        /// This overload registers its cache type as DataTypeSubItem, not ArrayDimension. That
+        /// This overload registers its cache type as ArrayDimension. That
         /// value is later passed to ReplaceID when the ID changes.
         /// </summary>
         public ArrayDimension(ArrayDataType TheOwner, int WithStartIndex, int WithSize)
@@ -92,15 +92,14 @@ namespace JaldeMex.SymbolSharing
                 throw new ArgumentNullException("TheOwner", "TheOwner argument cannot be null!");
             if (TheOwner.AttachedToLink.ReadOnly)
                 throw new LinkAccessException(TheOwner.AttachedToLink);
-            _IDCacheType = IDCacheType.DataTypeSubItem;
+            _IDCacheType = IDCacheType.ArrayDimension;
             _Owner = TheOwner;
             _ID = (_Owner.AttachedToLink as BaseSymbolsLink).IdGenerator.UsesNextArrayDimensionID(TheOwner.ID, this);
             _Comment = new MultiLanguageString(1);
             _Comment.OnModified += WhenCommentModified;
             _StartIndex = WithStartIndex;
-            // This tests the field before it is assigned. The field is still 0 here, so a negative
-            // WithSize is accepted.
-            if (_Size < 0)
+            // A negative WithSize is refused before it is assigned.
+            if (WithSize < 0)
                 throw new ArgumentOutOfRangeException("WithSize", "ArrayDimension Size can't be negative");
             _Size = WithSize;
             _Owner.Dimensions.Add(this);
@@ -117,7 +116,7 @@ namespace JaldeMex.SymbolSharing
                 throw new ArgumentNullException("TheOwner", "TheOwner argument cannot be null!");
             if (TheOwner.AttachedToLink.ReadOnly)
                 throw new LinkAccessException(TheOwner.AttachedToLink);
-            _IDCacheType = IDCacheType.DataTypeSubItem;
+            _IDCacheType = IDCacheType.ArrayDimension;
             _Owner = TheOwner;
             if (WithID == null)
                 _ID = (_Owner.AttachedToLink as BaseSymbolsLink).IdGenerator.UsesNextArrayDimensionID(TheOwner.ID, this);
@@ -129,9 +128,8 @@ namespace JaldeMex.SymbolSharing
             _Comment = new MultiLanguageString(1);
             _Comment.OnModified += WhenCommentModified;
             _StartIndex = WithStartIndex;
-            // As in the overload above, this tests the field before assignment, so it does not see
-            // WithSize.
-            if (_Size < 0)
+            // As in the overload above, WithSize is tested before assignment.
+            if (WithSize < 0)
                 throw new ArgumentOutOfRangeException("WithSize", "ArrayDimension Size can't be negative");
             _Size = WithSize;
             _Order = TheOrder;
@@ -286,9 +284,8 @@ namespace JaldeMex.SymbolSharing
                     throw new LinkAccessException(_Owner.AttachedToLink);
                 if (_Size != value)
                 {
-                    // This tests the current size, not the new value, so a negative value can be
-                    // stored.
-                    if (_Size < 0)
+                    // The new value is tested before it is stored.
+                    if (value < 0)
                         throw new ArgumentOutOfRangeException("Size", "ArrayDimension Size can't be negative");
                     _Size = value;
                     if (OnSizeChanged != null)
