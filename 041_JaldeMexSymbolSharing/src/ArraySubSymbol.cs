@@ -223,9 +223,8 @@ namespace JaldeMex.SymbolSharing
                 return false;
             }
 
-            // This cast throws for a non-ArraySubSymbol argument rather than returning false, so
-            // the null check below never succeeds.
-            ArraySubSymbol T = (ArraySubSymbol)With;
+            // A non-ArraySubSymbol argument gives null here, so the check below returns false.
+            ArraySubSymbol T = With as ArraySubSymbol;
 
             if (T == null)
             {
@@ -303,6 +302,7 @@ namespace JaldeMex.SymbolSharing
                 {
                     // Apply the udpdated AccessLevel
                     ArraySubSymbolToModify._SetAccess = this._SetAccess;
+                    ArraySubSymbolToModify.WhenAttachedToDimensionAccessChanged(ArraySubSymbolToModify._AttachedToDimension.BelongsTo);
 
                     // Apply the updated address forced
                     ArraySubSymbolToModify._Address.CloneFrom(this._Address);
