@@ -648,16 +648,16 @@ namespace JaldeMex.SymbolSharing
             }
         }
         /// <summary>
-        /// Destructor, not supposed to be called if link has been Disposed otherwise throw an exception
+        /// Destructor, not supposed to be called if link has been Disposed otherwise log an error
         /// </summary>
         ~BaseSymbolsLink()
         {
-            // The finalizer throws when Dispose was never reached, so every link must go through
+            // The finalizer logs an error when Dispose was never reached, so every link must go through
             // Dispose, which is itself only allowed while SymbolsSharingManager.AllowLinkDispose
             // is true.
             if (!_Invalid)
             {
-                throw new SymbolsSharingException("A ISymbolsLink is garbaged but it has not be Disposed before :" + _ID.ToString());
+                LogHelper.Error("A ISymbolsLink is garbaged but it has not be Disposed before :" + _ID);
             }
         }
 
@@ -857,6 +857,7 @@ namespace JaldeMex.SymbolSharing
                         TemptyModule.AssociatedLink = this as IInternalSymbolsLink;
                         TemptyModule.ListOfDataTypes = _DataTypes; // module Caches the dataTypes (no copy)
                         TemptyModule.ListOfSymbols = _Symbols; // module Caches the symbols (no copy)
+                        TemptyModule.ConnectionInfo = WithConnection;
                     }
                     catch 
                     {
@@ -1878,7 +1879,9 @@ namespace JaldeMex.SymbolSharing
         {
             // ignore event while publishing
             if (_UseAsInternalSource
-                && (_InternalLinkState != InternalLinkState.Publishing))
+                && (_InternalLinkState != InternalLinkState.Publishing)
+                && (_InternalLinkState != InternalLinkState.Initial)
+                && (_InternalLinkState != InternalLinkState.Restoring))
             {
 
 
