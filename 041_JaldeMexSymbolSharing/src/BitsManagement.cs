@@ -17,10 +17,9 @@ namespace JaldeMex.SymbolSharing
 
         public BitsManagement(ISymbolsLink AttachedToLink)
         {
-            // The default range is a single bit: StartBit 0, Length 1. EndBit is set to 1 here,
-            // not 0.
+            // The default range is a single bit: StartBit 0, Length 1, EndBit 0.
             _EndBitCalculated = true;
-            _EndBit = 1;
+            _EndBit = 0;
             _Lenght = 1;
             _AttachedToLink = AttachedToLink;
         }
@@ -33,9 +32,8 @@ namespace JaldeMex.SymbolSharing
             {
                 if (_AttachedToLink.ReadOnly)
                     throw new LinkAccessException(_AttachedToLink);
-                // This compares the current values, not the new one. When EndBit was set
-                // explicitly, the new StartBit is not checked against it.
-                if (!_EndBitCalculated && _EndBit <= _StartBit)
+                // When EndBit was set explicitly, the new StartBit is checked against it.
+                if (!_EndBitCalculated && _EndBit < value)
                     throw new ArgumentException("StartBit can't be greater than EndBit");
                 if (_StartBit != value)
                 {
@@ -94,7 +92,7 @@ namespace JaldeMex.SymbolSharing
                     _Lenght = value;
                     // Length 0 at StartBit 0 wraps EndBit to 65535 through the UInt16 cast.
                     _EndBit = (UInt16)(_StartBit + _Lenght - 1);
-                    _EndBitCalculated = false;
+                    _EndBitCalculated = true;
                     this.HasBeenModified();
                 }
             }
