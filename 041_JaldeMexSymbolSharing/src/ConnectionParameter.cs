@@ -387,7 +387,7 @@ namespace JaldeMex.SymbolSharing
                 return false;
             }
 
-            if (!_ValueList.Equals(OtherConnectionParameter._ValueList))
+            if (!(_ValueList == null ? OtherConnectionParameter._ValueList == null : OtherConnectionParameter._ValueList != null && _ValueList.SequenceEqual(OtherConnectionParameter._ValueList)))
             {
                 return false;
             }
