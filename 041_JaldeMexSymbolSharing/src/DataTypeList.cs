@@ -626,10 +626,12 @@ namespace JaldeMex.SymbolSharing
         /// Adds internally an element to list
         /// </summary>
         /// <param name="TheItem">Element to add</param>
-        internal void InternalAdd(DataTypeListItem TheItem)
+        internal void InternalAdd(DataTypeListItem TheItem, bool CheckName = true)
         {
-            // Ensure uniqueness of topological name
-            EnsureUniqueDataTypeName(TheItem);
+            // Ensure uniqueness of topological name, unless the item is put back into the list it
+            // left (CheckName false)
+            if (CheckName)
+                EnsureUniqueDataTypeName(TheItem);
 
             // Insert item in list
             _InternalList.Add(TheItem.ID, TheItem);
@@ -838,6 +840,7 @@ namespace JaldeMex.SymbolSharing
                         }
                     }
 
+                    DataTypesGroup OldGroupOwner = _GroupOwner;
                     _GroupOwner = value;
                     // The full name is rebuilt before insertion, so the target list checks
                     // uniqueness against the new owner path.
@@ -846,16 +849,33 @@ namespace JaldeMex.SymbolSharing
                     if (_GroupOwnerInitialized)
                     {
                         // Inserting in memory of new parent
-                        if (_GroupOwner != null)
+                        try
                         {
-                            // Add runs the name and reference checks. A duplicate name in the new
-                            // group throws after the item has already left its old list and after
-                            // _GroupOwner has changed.
-                            _GroupOwner.DataTypes.Add(this);
+                            if (_GroupOwner != null)
+                            {
+                                // Add runs the name and reference checks. If it throws, the item
+                                // goes back to its old owner and list before the exception is rethrown.
+                                _GroupOwner.DataTypes.Add(this);
+                            }
+                            else
+                            {
+                                _AttachedToLink.DataTypes.Add(this);
+                            }
                         }
-                        else
+                        catch
                         {
-                            _AttachedToLink.DataTypes.Add(this);
+                            _GroupOwner = OldGroupOwner;
+                            BuildFullName();
+                            if (_GroupOwner != null)
+                            {
+                                _GroupOwner.DataTypes.InternalAdd(this, false);
+                            }
+                            else
+                            {
+                                _AttachedToLink.DataTypes.InternalAdd(this, false);
+                            }
+                            _OwnerIsChanging = false;
+                            throw;
                         }
                         _GroupOwnerInitialized = true;
                     }
@@ -866,8 +886,8 @@ namespace JaldeMex.SymbolSharing
                         OnGroupOwnerChanged.Invoke(this);
                     }
                     HasBeenModified();
-                    // The flag is reset only on a normal exit. If an exception is thrown above, it
-                    // stays set.
+                    // The flag is reset here on a normal exit, and before rethrowing when the
+                    // insertion into the new list fails.
                     _OwnerIsChanging = false;
                 }
             }
