@@ -691,7 +691,7 @@ namespace JaldeMex.SymbolSharing
             if (With == null)
                 return false;
 
-            DataTypeListItem WithDataType = (DataTypeListItem)With;
+            DataTypeListItem WithDataType = With as DataTypeListItem;
 
             if (WithDataType == null)
                 return false;
