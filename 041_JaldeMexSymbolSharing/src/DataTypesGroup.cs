@@ -40,6 +40,8 @@ namespace JaldeMex.SymbolSharing
 
             // This constructor set ModifiedFlag to true
             DataTypesGroup NewGroup = new DataTypesGroup(DestinationLink, DestinationGroup, null, Name);
+
+            NewGroup.CopyPropertiesFrom(this, UsingDataTypeCopyResolver, UsingAddressCopyResolver);
         }
 
         // Updated at v2.2
@@ -419,7 +421,7 @@ namespace JaldeMex.SymbolSharing
 
             // The group ID is released here, and base.Dispose then releases _ID through the data
             // type release calls as well.
-            _AttachedToLink.IdGenerator.ReleaseSymbolsGroupID(_ID);
+            _AttachedToLink.IdGenerator.ReleaseDataTypesGroupID(_ID);
 
             // _GroupOwnerInitialized can be false if FindSimilarDataTypesGroups() is called BEFORE AddGroup() in Extension
 
@@ -472,9 +474,8 @@ namespace JaldeMex.SymbolSharing
             if (With == null)
                 return false;
 
-            // The cast throws InvalidCastException when the object is not a group; it never yields
-            // null.
-            DataTypesGroup WithDataTypes = (DataTypesGroup)With;
+            // The conversion yields null when the object is not a group.
+            DataTypesGroup WithDataTypes = With as DataTypesGroup;
             if (WithDataTypes == null)
                 return false;
 
