@@ -43,6 +43,8 @@ namespace JaldeMex.SymbolSharing
                 // The value is cast to ulong before comparing with the owner's maximum, so it must
                 // be a boxed ulong or the cast throws InvalidCastException.
                 if ((ulong)value.Value > _Owner.MaximumValue) throw new ArgumentException("value", "ValueOfEnumerationDataType can't be represented by the Enumeration; value is to hight!");
+                if (Index > 0 && !Utilities.TypedValue1IsLowerThanValue2(_InternalList[Index - 1].Value, value.Value, _Owner.BaseOfType)) throw new ArgumentException("Enumeration value out of order or already in the list");
+                if (Index < _InternalList.Count - 1 && !Utilities.TypedValue1IsLowerThanValue2(value.Value, _InternalList[Index + 1].Value, _Owner.BaseOfType)) throw new ArgumentException("Enumeration value out of order or already in the list");
 
                 ValueOfEnumerationDataType item = _InternalList[Index];
                 // The replaced item is unsubscribed and disposed before the new one takes its
@@ -79,9 +81,9 @@ namespace JaldeMex.SymbolSharing
         {
             foreach (ValueOfEnumerationDataType item in _InternalList)
             {
-                // The == operator on object compares references, so a boxed value equal in content
-                // to an item's value but boxed separately is not found.
-                if (item.Value == TheValueToFind) return item;
+                // object.Equals compares content, so a boxed value equal to an item's value is
+                // found even when boxed separately.
+                if (object.Equals(item.Value, TheValueToFind)) return item;
             }
             return null;
         }
@@ -125,15 +127,20 @@ namespace JaldeMex.SymbolSharing
             }
             if (SomethingChanged)
             {
-                // Items copied in here are not subscribed to element-change events, and the old
-                // items are neither unsubscribed nor disposed; order and duplicate checks are also
-                // not applied.
+                // Old items are unsubscribed and disposed unless reused, and items copied in here
+                // are subscribed; order and duplicate checks are not applied.
+                foreach (ValueOfEnumerationDataType old in _InternalList)
+                {
+                    UnsubscribeToElementChangedEvent(old);
+                    if (!ListOfValues.Cast<object>().Any(o => ReferenceEquals(o, old))) old.Dispose();
+                }
                 _InternalList.Clear();
                 // Every entry of ListOfValues must be a ValueOfEnumerationDataType, or the foreach
                 // cast throws.
                 foreach (ValueOfEnumerationDataType item in ListOfValues)
                 {
                     _InternalList.Add(item);
+                    SubscribeToElementChangedEvent(item);
                 }
                 RaiseEventOnElementChanged();
             }
