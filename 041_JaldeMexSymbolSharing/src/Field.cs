@@ -928,8 +928,10 @@ namespace JaldeMex.SymbolSharing
         _BitsDefinition.CloneFrom (SourceField._BitsDefinition);
       }
 
-      // Only the user-set access is copied. The effective _Access is not recombined here.
+      // The user-set access is copied and the effective _Access is recombined from it.
       _SetAccess = SourceField._SetAccess;
+      _Access = Utilities.CalculateAccessConbinaison (_OwnerList.FieldsAccessMode, _SetAccess);
+      _Access = Utilities.CalculateAccessConbinaison (_OwnerList.Owner.Access, _Access);
 
       // Since the datatypekind may create the _RangeDefinition internally, if it's not cloned here,
       // the creation of the rangedefinition is not accessible outside so that its available in the DataGrid.
@@ -1003,23 +1005,31 @@ namespace JaldeMex.SymbolSharing
       }
 
       _SetAccess = SourceField._SetAccess;
+      _Access = Utilities.CalculateAccessConbinaison (_OwnerList.FieldsAccessMode, _SetAccess);
+      _Access = Utilities.CalculateAccessConbinaison (_OwnerList.Owner.Access, _Access);
 
       // Since the datatypekind may create the _RangeDefinition internally, if it's not cloned here,
       // the creation of the rangedefinition is not accessible outside so that its available in the DataGrid.
       if (SourceField._RangeDefinition != null)
       {
-        // A new range is built from the source's value type and replaces the current one without
-        // unsubscribing it. The new one is not subscribed, so its changes raise no event on this
+        // A new range is built from the source's value type and replaces the current one, which is
+        // unsubscribed and disposed. The new one is subscribed, so its changes are reported on this
         // field.
+        if (_RangeDefinition != null)
+        {
+          _RangeDefinition.OnRangeDefinitionChanged -= OnRangeDefinitionModified;
+          _RangeDefinition.Dispose ();
+        }
         _RangeDefinition = new RangeDefinition (this, SourceField.RangeDefinition.RangeValueDataType);
         _RangeDefinition.CloneFrom (SourceField.RangeDefinition);
+        _RangeDefinition.OnRangeDefinitionChanged += OnRangeDefinitionModified;
       }
 
       if (SourceField._Unit != null)
       {
-        // The unit is replaced directly, not through the Unit property, so the new unit is not
-        // subscribed either.
-        _Unit = new Unit ();
+        // The unit is replaced through the Unit property, so the new unit is subscribed and the old
+        // one released.
+        Unit = new Unit ();
         _Unit.CloneFrom (SourceField.Unit);
       }
 
