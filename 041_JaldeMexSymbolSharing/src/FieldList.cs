@@ -178,8 +178,8 @@ namespace JaldeMex.SymbolSharing
 
         public void Remove(Field TheItem)
         {
-            // The flag is set before the argument checks, so a null argument or a field not in the
-            // list leaves IsRemovingFields true.
+            // The flag is set before the argument checks, so a null argument leaves
+            // IsRemovingFields true.
             IsRemovingFields = true;
 
             if (TheItem == null)
@@ -187,6 +187,7 @@ namespace JaldeMex.SymbolSharing
 
             if (_InternalList.Contains(TheItem) == false)
             {
+                IsRemovingFields = false;
                 return;
             }
 
@@ -251,10 +252,12 @@ namespace JaldeMex.SymbolSharing
                 throw new System.ArgumentOutOfRangeException("ToOrder index out of range");
             }
 
-            // Moving to the same position is a no-op and raises no OnFieldMoved, but it also
-            // leaves IsMovingField set.
+            // Moving to the same position is a no-op and raises no OnFieldMoved.
             if (AtOrder == ToOrder)
+            {
+                IsMovingField = false;
                 return;
+            }
 
             Field TheField = _InternalList[(int)AtOrder];
 
@@ -326,12 +329,30 @@ namespace JaldeMex.SymbolSharing
             IsRemovingFields = true;
 
             // FindAll gives a separate list, so the internal list can be changed while looping
-            // over it. No removing events are raised, no handlers are unsubscribed, IsInList is
-            // not cleared and the remaining fields are not renumbered.
+            // over it. Each removed field is detached as in Remove, then the remaining fields are
+            // renumbered from zero.
             System.Collections.Generic.List<Field> RemoveItems = _InternalList.FindAll(Match);
             foreach (Field iField in RemoveItems)
             {
+                RaiseRemovingEvent(iField);
+                UnsubscribeFromItemModifiedEvent(iField);
                 _InternalList.Remove(iField);
+                iField.IsInList = null;
+            }
+
+            if (RemoveItems.Count > 0)
+            {
+                System.UInt32 TheNumber = 0;
+                IsInternalReorderingField = true;
+                foreach (Field Ifld in _InternalList)
+                {
+                    Ifld.FieldOrder = TheNumber;
+                    TheNumber++;
+                }
+                IsInternalReorderingField = false;
+
+                if (OnFieldListModified != null)
+                    OnFieldListModified(null);
             }
             RemoveItems.Clear();
 
