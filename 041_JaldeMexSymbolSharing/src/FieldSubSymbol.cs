@@ -237,9 +237,9 @@ namespace JaldeMex.SymbolSharing
 
         public override Int32 GetHashCode()
         {
-            int SortSafeHash = _AttachedToField.Name.GetHashCode();
+            int SortSafeHash = _AttachedToField.ID.GetHashCode();
 
-            // Parsed as (base + h) ^ h, with h being the hash of the field name.
+            // Parsed as (base + h) ^ h, with h being the hash of the field ID.
             int LocalHash = base.GetHashCode() + SortSafeHash ^ SortSafeHash;
 
             return LocalHash;
@@ -252,11 +252,16 @@ namespace JaldeMex.SymbolSharing
                 return false;
             }
 
-            // This throws for an argument of another type instead of returning false.
-            FieldSubSymbol T = (FieldSubSymbol)With;
+            // An argument of another type is never equal.
+            FieldSubSymbol T = With as FieldSubSymbol;
+
+            if (T == null)
+            {
+                return false;
+            }
 
             // Identity is the field ID rather than the name, so renaming a field keeps instances
-            // equal; the hash, however, uses the name.
+            // equal; the hash uses the ID as well.
             bool R = base.Equals(With) && _AttachedToField.ID == T._AttachedToField.ID;
 
             return (R);
@@ -433,8 +438,8 @@ namespace JaldeMex.SymbolSharing
 
         private void WhenRangeDefinitionChanged(Field TheField)
         {
-            // This is raised only while a local range exists.
-            if (_RangeDefinition == null)
+            // This is raised only while no local range hides the field's range.
+            if (_RangeDefinition != null && _RangeDefinition.Count > 0)
             {
                 return;
             }
@@ -455,11 +460,6 @@ namespace JaldeMex.SymbolSharing
 
         private void WhenUnitModified(Field TheField)
         {
-            if (_Unit == null)
-            {
-                return;
-            }
-
             RaiseOnUnitModified();
         }
 
