@@ -265,15 +265,17 @@ namespace JaldeMex.SymbolSharing
                     break;
 
                 // The machine waits for WaitForConnected to report Connected. A format reselection
-                // is ignored in this state.
+                // rebuilds the temporary link and the connection for the new format.
                 case MachineStates.ConnectionConfigurationPending: // We wait that the connection have been done - an authentication may be necessary
                     switch (TheTransition)
                     {
                         case MachineTransitions.NeedToSelectLinkContainer:
-                        case MachineTransitions.LinkFormatSelected:
                         case MachineTransitions.Linkopened:
                         case MachineTransitions.ContainerSelected:
                             break; // We do nothing.
+                        case MachineTransitions.LinkFormatSelected:
+                            EnterState_LinkFormatSelected();
+                            break;
                         case MachineTransitions.ManufaturerFilterChanged:
                         case MachineTransitions.ConnectionTypeFilterChanged:
                         case MachineTransitions.NetworkFilterChanged:
@@ -722,11 +724,13 @@ namespace JaldeMex.SymbolSharing
                 throw new System.InvalidOperationException(" Not Supposed to Debug that code");
             }
 
-            // A blank ID undoes the selection. Initialize has an effect only in the Initial state;
-            // in any other state it is ignored.
+            // A blank ID undoes the selection and, past the Initial state, drops the temporary
+            // link and the connection. Initialize has an effect only in the Initial state.
             if (string.IsNullOrWhiteSpace(FormatID))
             {
                 SelectedLinkFormat = null;
+                if (_MachineState != MachineStates.Initial && _MachineState != MachineStates.Terminated)
+                    FilterChange();
                 _FormatSelectionOpenFilterDefaultIndex = -1;
                 DoMachineStep(MachineTransitions.Initialize);
                 return false;
@@ -1560,13 +1564,14 @@ namespace JaldeMex.SymbolSharing
                 {
                     if (_MachineState == MachineStates.Terminated)
                         throw new InvalidOperationException("It is not allowed to change ForNetworkOnly filter in Terminated state!");
-                    // Null is replaced with a new empty list. The OnElementAdded handler stays on
-                    // the list given to the constructor, so additions to a replacement list do not
-                    // trigger a refilter.
+                    // Null is replaced with a new empty list. The OnElementAdded handler moves
+                    // from the old list to the new one, so additions to it trigger a refilter.
+                    _ForNetworkOnly.OnElementAdded -= OnForNetworkOnlyModified;
                     if (value == null)
                         _ForNetworkOnly = new NetworkFilteringList();
                     else
                         _ForNetworkOnly = value;
+                    _ForNetworkOnly.OnElementAdded += OnForNetworkOnlyModified;
                     DoMachineStep(MachineTransitions.NetworkFilterChanged);
                     if (OnNetworkFilterChanged != null)
                         OnNetworkFilterChanged(this, null);
