@@ -272,6 +272,17 @@ namespace JaldeMex.SymbolSharing
                 }
                 return aResult;
             }
+            private set
+            {
+                _Strings = new List<StringEntry>(value == null ? 1 : value.Length);
+                if (value != null)
+                {
+                    foreach (string s in value)
+                    {
+                        _Strings.Add(new StringEntry(s, null));
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -289,6 +300,17 @@ namespace JaldeMex.SymbolSharing
                     aResult[t] = _Strings[t].Value;
                 }
                 return aResult;
+            }
+            private set
+            {
+                if (_Strings == null)
+                {
+                    _Strings = new List<StringEntry>(1);
+                }
+                for (int t = 0; value != null && t < value.Length && t < _Strings.Count; t++)
+                {
+                    _Strings[t] = new StringEntry(_Strings[t].LanguageCode, value[t]);
+                }
             }
         }
         #endregion
@@ -332,7 +354,7 @@ namespace JaldeMex.SymbolSharing
 
             // try find the parent culture
 
-            OResult = this[TheCulture.Parent.Name];
+            OResult = string.IsNullOrEmpty(TheCulture.Parent.Name) ? null : this[TheCulture.Parent.Name];
             if (OResult != null)
             {
                 return OResult.ToString();
@@ -362,7 +384,7 @@ namespace JaldeMex.SymbolSharing
             // try to find the parent culture for the languageCode
             CultureInfo ctInfo = new CultureInfo(TheLanguageCode);
 
-            OResult = this[ctInfo.Parent.Name];
+            OResult = string.IsNullOrEmpty(ctInfo.Parent.Name) ? null : this[ctInfo.Parent.Name];
             if (OResult != null)
             {
                 return OResult.ToString();
