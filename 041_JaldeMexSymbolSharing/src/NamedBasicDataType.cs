@@ -131,8 +131,11 @@ namespace JaldeMex.SymbolSharing
         {
             // The handler is detached before disposal so that events raised while the range is
             // disposed do not reach this object.
-            _RangeDefinition.OnRangeDefinitionChanged -= WhenRangeDefinitionChanged;
-            _RangeDefinition.Dispose();
+            if (_RangeDefinition != null)
+            {
+                _RangeDefinition.OnRangeDefinitionChanged -= WhenRangeDefinitionChanged;
+                _RangeDefinition.Dispose();
+            }
             base.Dispose();
         }
 
