@@ -107,12 +107,11 @@ namespace JaldeMex.SymbolSharing
         }
 
         /// <summary>
-        /// Equals is overridden but the hash stays the base one, so equal connections may hash
-        /// differently.
+        /// The hash is built from the identifier and direction, so equal connections hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (IdentifierName == null ? 0 : IdentifierName.GetHashCode()) ^ Direction.GetHashCode();
         }
 
 
