@@ -299,6 +299,8 @@ namespace JaldeMex.SymbolSharing
          */
         internal void InvalidateList()
         {
+            ClearList();
+            AttachToDataType();
             BuildSubSymbolList();
         }
 
@@ -797,9 +799,9 @@ namespace JaldeMex.SymbolSharing
 
         private void ForFunctionBlock_OnOutputFieldListClear(FieldList FromList)
         {
-            // This goes from the end of the list down to the outputs start, so it passes through
-            // the parameters section as well. Each pass lowers the parameters start by one.
-            int ListIndex = this.Count - 1;
+            // This goes from the last output down to the outputs start, so the parameters section
+            // is left untouched. Each pass lowers the parameters start by one.
+            int ListIndex = _ParametersStartIndex - 1;
 
             for (int i = ListIndex; i >= _OutputFieldsStartIndex; i--)
             {
