@@ -20,9 +20,8 @@ namespace JaldeMex.SymbolSharing
             _IsRelative = true;
             _TopSymbolOwner = TopSymbolOwner;
             _TopSymbolOwner.OnSynchronousChanged += TopSymbolOwner_OnSynchronousChanged;
-            // Passing null leaves TopOwnerOnly false until the owner raises the event with a real
-            // Symbol.
-            TopSymbolOwner_OnSynchronousChanged(null);
+            // Initialise TopOwnerOnly from the owner's current Synchronous state.
+            TopSymbolOwner_OnSynchronousChanged(_TopSymbolOwner);
         }
 
         public override ValueModificationRateType RateType
@@ -38,9 +37,8 @@ namespace JaldeMex.SymbolSharing
                 else
                 {
                     _LocalSetting = true;
-                    // This returns the base field, not the _RateType assigned by this class's
-                    // setter.
-                    return base.RateType;
+                    // This returns the _RateType assigned by this class's setter.
+                    return _RateType;
                 }
             }
             set
@@ -68,7 +66,7 @@ namespace JaldeMex.SymbolSharing
                 else
                 {
                     _LocalSetting = true;
-                    return base.TimeBase;
+                    return _TimeBase;
                 }
             }
             set
