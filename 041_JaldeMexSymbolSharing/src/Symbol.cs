@@ -45,10 +45,10 @@ namespace JaldeMex.SymbolSharing
 		}
 
 		/// <summary>
-		/// TheParentGroup is not passed on here, so the symbol always lands in the root list of the
-		/// link.
+		/// TheParentGroup is passed on, so the symbol lands in the given group, or in the root list
+		/// of the link when it is null.
 		/// </summary>
-		public Symbol(ISymbolsLink AttachedToLink, SymbolsGroup TheParentGroup) : this(AttachedToLink, null, null, null, false, DataTypeKind.Invalid, false)
+		public Symbol(ISymbolsLink AttachedToLink, SymbolsGroup TheParentGroup) : this(AttachedToLink, TheParentGroup, null, null, false, DataTypeKind.Invalid, false)
 		{
 		}
 
@@ -74,10 +74,10 @@ namespace JaldeMex.SymbolSharing
 		}
 
 		/// <summary>
-		/// TheParentGroup is not passed on here either, so the symbol is added to the root list of
-		/// the link, never to the given group.
+		/// TheParentGroup is passed on here too, so the symbol is added to the given group, or to
+		/// the root list of the link when it is null.
 		/// </summary>
-		public Symbol(ISymbolsLink AttachedToLink, SymbolsGroup TheParentGroup, DataTypeBase WithDataType) : this(AttachedToLink, null, WithDataType, null)
+		public Symbol(ISymbolsLink AttachedToLink, SymbolsGroup TheParentGroup, DataTypeBase WithDataType) : this(AttachedToLink, TheParentGroup, WithDataType, null)
 		{
 	
 		}
@@ -378,6 +378,8 @@ namespace JaldeMex.SymbolSharing
 					// moved, so the remove and add below do not each report a modification.
 					_OwnerIsChanging = true;
 
+					SymbolsGroup			OldParentGroup = _ParentGroup;
+
 					if (_GroupOwnerInitialized)
 					{
 						if (_ParentGroup != null)
@@ -401,16 +403,33 @@ namespace JaldeMex.SymbolSharing
 
 					if (_GroupOwnerInitialized)
 					{
-						if (_ParentGroup != null)
+						try
 						{
-							// If Add throws on a duplicate name or reference, the symbol has
-							// already left its old list and _ParentGroup already points to the new
-							// group, with _OwnerIsChanging left true.
-							_ParentGroup.Symbols.Add(this);
+							if (_ParentGroup != null)
+							{
+								// If Add throws on a duplicate name or reference, the symbol is
+								// put back in its old list with its old parent before rethrowing.
+								_ParentGroup.Symbols.Add(this);
+							}
+							else
+							{
+								_AttachedToLink.Symbols.Add(this);
+							}
 						}
-						else
+						catch
 						{
-							_AttachedToLink.Symbols.Add(this);
+							_ParentGroup = OldParentGroup;
+							BuildFullName();
+							if (_ParentGroup != null)
+							{
+								_ParentGroup.Symbols.InternalAdd(this, false);
+							}
+							else
+							{
+								_AttachedToLink.Symbols.InternalAdd(this, false);
+							}
+							_OwnerIsChanging = false;
+							throw;
 						}
 
 						_GroupOwnerInitialized = true;
@@ -740,13 +759,13 @@ namespace JaldeMex.SymbolSharing
 				}
 			}
         
-			// Copy builds the symbol in the root list of DestinationLink; adding it to
-			// TheParentGroup afterwards leaves it also in the root list.
+			// Copy builds the symbol in the root list of DestinationLink; setting GroupOwner
+			// afterwards moves it from the root list into TheParentGroup.
 			Symbol							Value = Copy(DestinationLink);
 
 			if (TheParentGroup != null)
 			{
-				TheParentGroup.Symbols.Add(Value);
+				Value.GroupOwner = TheParentGroup;
 			}
 			return Value;
 		}

@@ -597,11 +597,13 @@ namespace JaldeMex.SymbolSharing
             _InternalList.Remove(TheItem.ID);
 		}
 
-		internal void InternalAdd(SymbolsListItem Item)
+		internal void InternalAdd(SymbolsListItem Item, bool CheckName = true)
 		{
 			// Unlike Add there is no unique reference check, and UpdateAfterOwnerAdded runs after
-			// the item is stored but before the added event fires.
-			EnsureUniqueSymbolName(Item);
+			// the item is stored but before the added event fires. An item put back into the list
+			// it left (CheckName false) skips the name check too.
+			if (CheckName)
+				EnsureUniqueSymbolName(Item);
 
 			_InternalList.Add(Item.ID, Item);
 
