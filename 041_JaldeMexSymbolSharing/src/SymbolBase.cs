@@ -324,10 +324,9 @@ namespace JaldeMex.SymbolSharing
                     throw new LinkAccessException(_AttachedToLink);
                 // Combine DataType Access and Local Access
                 AccessMode Access_l = _Access;
-                // The comparison is made against the combined access, not against the last
-                // requested value, so asking again for the current combined mode does not update
-                // _SetAccess.
-                if (_Access != value)
+                // The comparison is made against the last requested value, so a new request is
+                // stored even when the combined mode stays the same.
+                if (_SetAccess != value)
                 {
                     _SetAccess = value;
                     if (_AttachedType != null)
@@ -667,17 +666,26 @@ namespace JaldeMex.SymbolSharing
                     _SetAccess = SourceSymbol._SetAccess;
                 else
                     _SetAccess = AccessMode.NotSet;
-                // A new range and a new unit are built from the source, replacing any current ones
-                // without detaching or disposing them and without notifying.
+                // A new range and a new unit are built from the source; the current ones are
+                // detached first, and the replacement itself is not notified.
                 if (SourceSymbol._RangeDefinition != null)
                 {
+                    if (_RangeDefinition != null)
+                    {
+                        _RangeDefinition.OnRangeDefinitionChanged -= WhenSymbolRangeDefinitionAsChanged;
+                        _RangeDefinition.Dispose();
+                    }
                     _RangeDefinition = new RangeDefinition(this, SourceSymbol.RangeDefinition.RangeValueDataType);
                     _RangeDefinition.CloneFrom(SourceSymbol.RangeDefinition);
+                    _RangeDefinition.OnRangeDefinitionChanged += WhenSymbolRangeDefinitionAsChanged;
                 }
                 if (SourceSymbol._Unit != null)
                 {
+                    if (_Unit != null)
+                        _Unit.OnUnitChanged -= WhenUnitAsChanged;
                     _Unit = new Unit();
                     _Unit.CloneFrom(SourceSymbol.Unit);
+                    _Unit.OnUnitChanged += WhenUnitAsChanged;
                 }
                 // An address resolver, when given, copies the address; otherwise the source
                 // address is cloned.
@@ -939,9 +947,13 @@ namespace JaldeMex.SymbolSharing
             AvoidMultipleNotification = true;
             if (_AttachedType == null)
             {
-                // Going through the property raises the NotDefined exception, so a null attached
-                // type cannot be turned into NotDefined this way.
-                DataTypeKind = DataTypeKind.NotDefined;
+                // The kind is set on the field, since the property rejects NotDefined.
+                if (_DataTypeKind != DataTypeKind.NotDefined)
+                {
+                    _DataTypeKind = DataTypeKind.NotDefined;
+                    ValidateTypeFromDataTypeKind();
+                    RaiseOnDataTypeKindModified();
+                }
                 if (_BitsDefinition != null)
                 {
                     _BitsDefinition.OnElementChanged -= WhenBitsDefinitionAsChanged;
