@@ -513,8 +513,16 @@ namespace JaldeMex.SymbolSharing
                 string fileName = fileextension + DateTime.Now.ToString(@"yyyyMMddHmmssffff");
                 fileName += Path.GetExtension(this._SymbolsLink.Connection.IdentifierName);
                 string tempFileToUse = Path.Combine(Path.GetTempPath(), fileName);
-                File.Copy(this._SymbolsLink.Connection.IdentifierName, tempFileToUse, false);
-                this._CachedFileNames.Add(tempFileToUse);
+                try
+                {
+                    File.Copy(this._SymbolsLink.Connection.IdentifierName, tempFileToUse, false);
+                    this._CachedFileNames.Add(tempFileToUse);
+                }
+                catch (IOException)
+                {
+                    // The file may still be held by the writing process; the next change event
+                    // gives another chance to copy it.
+                }
             }
         }
         #endregion
