@@ -195,6 +195,11 @@ namespace JaldeMex.SymbolSharing
                         {
                             // Become Unlocated - this cause a SymbolAddress internal logic reset
                             _LocatedType = LocatingType.UnLocated;
+                            if (_UnlocatedAddress == null)
+                            {
+                                _UnlocatedAddress = new UnlocatedAddress();
+                                _UnlocatedAddress.OnElementChanged += new InternalSubElementEventHandler(WhenUnlocatedAddressChanged);
+                            }
 
                             // Update network address only if SymbolAddress can car about it
                             _NetworkAddress = value;
@@ -412,8 +417,9 @@ namespace JaldeMex.SymbolSharing
                 Copy._UnlocatedAddress = new UnlocatedAddress();
                 Copy._UnlocatedAddress.Name = _UnlocatedAddress.Name;
                 Copy._UnlocatedAddress.InternalAddressing = _UnlocatedAddress.InternalAddressing;
-                Copy._UnlocatedAddress.Base = _UnlocatedAddress.Base;
-                Copy._UnlocatedAddress.Offset = _UnlocatedAddress.Offset;
+                uint aBase, aOffset, aIndirectOffset;
+                _UnlocatedAddress.RetriveInternalAddressingData(out aBase, out aOffset, out aIndirectOffset);
+                Copy._UnlocatedAddress.StoreInternalAddressingData(aBase, aOffset, aIndirectOffset);
                 Copy._UnlocatedAddress.OnElementChanged += new InternalSubElementEventHandler(Copy.WhenUnlocatedAddressChanged);
             }
 
@@ -1083,6 +1089,12 @@ namespace JaldeMex.SymbolSharing
                     {
                         EngineCurrentVersion = EngineCurrentVersion.Insert(0, "0"); //prepend "0" to engine version
                     }
+
+                System.Version aCurrentVersion, aMinimalVersion;
+                if (System.Version.TryParse(EngineCurrentVersion, out aCurrentVersion) && System.Version.TryParse(_MinimalEngineVersion, out aMinimalVersion))
+                {
+                    return aCurrentVersion >= aMinimalVersion;
+                }
 
                 return (EngineCurrentVersion.CompareTo(_MinimalEngineVersion) >= 0);
             }
