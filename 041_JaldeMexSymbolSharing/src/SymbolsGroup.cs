@@ -382,7 +382,7 @@ namespace JaldeMex.SymbolSharing {
 				throw new InvalidOperationException("The group already contains Symbols");
 
 			foreach (var xSymbolItem in SourceSymbolsGroup.Symbols)
-				DataCopy.CopyAsNewFrom(SourceSymbolsGroup, _AttachedToLink, this, xFullNamePortion, UsingDataTypeCopyResolver, UsingAddressCopyResolver);
+				DataCopy.CopyAsNewFrom(xSymbolItem, _AttachedToLink, this, xFullNamePortion, UsingDataTypeCopyResolver, UsingAddressCopyResolver);
 		}
 
 
