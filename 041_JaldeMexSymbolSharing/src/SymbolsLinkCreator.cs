@@ -92,8 +92,8 @@ namespace JaldeMex.SymbolSharing
             try
             {
                 TheLink = new SymbolsLinkCreator(ID, WithLinkFormat);
-                // A failure here is caught below, and the link is disposed but still returned, so
-                // callers get a disposed link rather than an exception.
+                // A failure here is caught below; the link is disposed and the exception is
+                // passed on to the caller.
                 SymbolsSharingManager.LoadModuleForLink(TheLink);
 
 
@@ -109,6 +109,7 @@ namespace JaldeMex.SymbolSharing
                     TheLink.Dispose();
                     SymbolsSharingManager.AllowLinkDispose = false;
                 }
+                throw;
             }
 
             return TheLink;
