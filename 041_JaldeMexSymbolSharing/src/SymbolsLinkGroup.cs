@@ -182,11 +182,10 @@ namespace JaldeMex.SymbolSharing
         /// </summary>
         ~SymbolsLinkGroup()
         {
-            // Throwing from a finalizer ends the process, so every group must be disposed before
-            // it is collected.
+            // Throwing from a finalizer ends the process, so a missing dispose is only reported.
             if (!this._Disposed)
             {
-                throw new SymbolsSharingException("SymbolsLinkGroup " + this._ID + " not disposed while garbage collected");
+                System.Diagnostics.Debug.WriteLine("SymbolsLinkGroup " + this._ID + " not disposed while garbage collected");
             }
         }
         #endregion
