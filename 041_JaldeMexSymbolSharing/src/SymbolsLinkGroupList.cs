@@ -154,9 +154,9 @@ namespace JaldeMex.SymbolSharing
 
         public new void RemoveRange(int TheIndex, int WithCount)
         {
-            // TheIndex + WithCount must stay below Count, so a range that ends at the last element
-            // is rejected. For example, with Count 5, index 3 and count 2 throws.
-            if (WithCount < 0 || WithCount > this.Count || TheIndex + WithCount >= this.Count)
+            // TheIndex + WithCount must not exceed Count, so a range may end at the last element.
+            // For example, with Count 5, index 3 and count 2 removes the last two items.
+            if (WithCount < 0 || WithCount > this.Count || TheIndex + WithCount > this.Count)
             {
                 throw new ArgumentException("WithCount is invalid!", "WithCount");
             }
