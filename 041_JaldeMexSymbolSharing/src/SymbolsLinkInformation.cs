@@ -23,7 +23,7 @@ namespace JaldeMex.SymbolSharing
         /// <summary>
         /// Textual description of the symbols link content and author()
         /// </summary>
-        protected readonly MultiLanguageString _Comment;
+        protected MultiLanguageString _Comment;
         
         /// <summary>
         /// Manufacturer name of the symbols link
@@ -136,12 +136,16 @@ namespace JaldeMex.SymbolSharing
         {
             get
             {
-                // The setter below ignores assignments, so the same instance is always returned
-                // and callers edit it in place.
+                // The setter below only fills a missing instance, so the same instance is always
+                // returned and callers edit it in place.
                 return _SpecificLinkProperties;
             }
             set
             {
+                if (_SpecificLinkProperties == null)
+                {
+                    _SpecificLinkProperties = value;
+                }
             }
         }
 
@@ -191,6 +195,10 @@ namespace JaldeMex.SymbolSharing
             {
                 // Copies content into the existing object so references held elsewhere stay valid;
                 // a null value depends on how CloneFrom handles null.
+                if (_Comment == null)
+                {
+                    _Comment = new MultiLanguageString(1);
+                }
                 _Comment.CloneFrom(value);
             }
         }
