@@ -42,6 +42,10 @@ namespace JaldeMex.SymbolSharing
                 {
                     throw new LinkAccessException("SymbolsLinkList is read only and cannot be modified!");
                 }
+                else if (!SymbolsSharingManager.AllowLinkAdd)
+                {
+                    throw new SymbolsSharingException("Adding link directly to the list is forbiden!");
+                }
 
                 CheckWhetherItemIsOfInternalSymbolsLinkType(value);                
                 ISymbolsLink TheSymbolsLink = _InternalList[Index];
@@ -56,9 +60,9 @@ namespace JaldeMex.SymbolSharing
                 SymbolsSharingManager.AllowLinkDispose = false;
                 RaiseOnLinkRemovedEvent(TheSymbolsLink);
                 _InternalList[Index] = value;               
-                // The new link is subscribed but no added event is raised for it, unlike Add and
-                // Insert.
+                // The new link is subscribed and reported as added, like Add and Insert.
                 SubscribeToSymbolLinkModifiedEvents(value);
+                RaiseOnLinkAddedEvent(value);
             }
         }
 
@@ -270,22 +274,29 @@ namespace JaldeMex.SymbolSharing
             // disposed.
             _ListClearing = true;
             SymbolsSharingManager.AllowLinkDispose = true;
-            // Enumeration is safe here because the list is only emptied after the loop; every link
-            // is prepared, disposed and reported as removed one by one.
-            foreach (ISymbolsLink l in this)
+            try
             {
-                PrepareRemoving(l);
-                l.Dispose();
-                if (this.OnLinkRemoved != null)
+                // Enumeration is safe here because the list is only emptied after the loop; every link
+                // is prepared, disposed and reported as removed one by one.
+                foreach (ISymbolsLink l in this)
                 {
-                    this.OnLinkRemoved(this, l);
+                    PrepareRemoving(l);
+                    l.Dispose();
+                    if (this.OnLinkRemoved != null)
+                    {
+                        this.OnLinkRemoved(this, l);
+                    }
                 }
+                SymbolsSharingManager.AllowLinkDispose = false;
+                // Items are dropped only after all links have been disposed. An exception inside the
+                // loop leaves the list still filled, while both flags are always reset.
+                _InternalList.Clear();
             }
-            SymbolsSharingManager.AllowLinkDispose = false;
-            // Items are dropped only after all links have been disposed. An exception inside the
-            // loop leaves both flags set and the list still filled.
-            _InternalList.Clear();
-            _ListClearing = false;
+            finally
+            {
+                SymbolsSharingManager.AllowLinkDispose = false;
+                _ListClearing = false;
+            }
         }
 
         internal event SymbolsLinkListEventHandler OnLinkRemoved;
