@@ -430,12 +430,9 @@ namespace JaldeMex.SymbolSharing {
 		/// </summary>
 		/// <returns>The hash code</returns>
 		public override int GetHashCode() {
-			// base.GetHashCode is the reference-based hash, so two instances that Equals calls
-			// equal almost never share a hash.
-			int xHash = base.GetHashCode() + _ID.GetHashCode();
+			// Only the values compared in Equals are hashed, so equal instances share a hash.
+			int xHash = _ID.GetHashCode();
 
-			// Origin is hashed but not compared in Equals.
-			xHash += ((int)_Origin) << 12;
 			// Include all the properties that participate with Equals
 			if (!string.IsNullOrWhiteSpace(_Name))
 				xHash += _Name.GetHashCode();
