@@ -791,12 +791,16 @@ namespace JaldeMex.SymbolSharing
         {
             if (FormatIDsToLimitTo == null)
                 throw (new ArgumentNullException("FormatIDsToLimitTo", "FormatIDsToLimitTo cannot be null!"));
-            // An empty list restores the full set. The working list then becomes the same instance
-            // as the original list, not a copy.
+            // An empty list restores the full set. The working list then becomes a copy of the
+            // original list, sharing its LinkFormat instances.
             int lastCount = Manager._WorkingListOfSupportedFormats.Count;
             if (FormatIDsToLimitTo.Count == 0)
             {
-                Manager._WorkingListOfSupportedFormats = Manager._OriginalListOfSupportedFormats;
+                Manager._WorkingListOfSupportedFormats = new LinkFormatList();
+                foreach (LinkFormat format in Manager._OriginalListOfSupportedFormats)
+                {
+                    Manager._WorkingListOfSupportedFormats.Add(format);
+                }
             }
             else
             {
@@ -948,8 +952,14 @@ namespace JaldeMex.SymbolSharing
                 // A synchronous restore suspends internal events around the whole operation, so
                 // module and file-watcher events do not fire while links are rebuilt.
                 InternalSuspendEvents();
-                DoRestoreSharingContent(FileName, InGroup, ForGroup, RaiseExceptionOnFail);
-                InternalResumeEvents();
+                try
+                {
+                    DoRestoreSharingContent(FileName, InGroup, ForGroup, RaiseExceptionOnFail);
+                }
+                finally
+                {
+                    InternalResumeEvents();
+                }
             }
         }
 
@@ -1023,12 +1033,18 @@ namespace JaldeMex.SymbolSharing
             else
             {
                 InternalSuspendEvents();
-                // restore the settings for The given group
-                DoRestoreSharingContent(FileName, InGroup, ForGroup, RaiseExceptionOnFail);
-                // The version check runs after all links are restored, while events are still
-                // suspended.
-                CheckForNewVersion();
-                InternalResumeEvents();
+                try
+                {
+                    // restore the settings for The given group
+                    DoRestoreSharingContent(FileName, InGroup, ForGroup, RaiseExceptionOnFail);
+                    // The version check runs after all links are restored, while events are still
+                    // suspended.
+                    CheckForNewVersion();
+                }
+                finally
+                {
+                    InternalResumeEvents();
+                }
             }
         }
         /// <summary>
@@ -2060,10 +2076,10 @@ namespace JaldeMex.SymbolSharing
             try
             {
                 // The file's directory becomes the reference location for relative connections.
-                // This overload passes no RaiseExceptionOnFail, so stream-level failures are
-                // reported here only by error code.
+                // This overload passes RaiseExceptionOnFail on, so stream-level failures are
+                // rethrown here when the caller asked for it.
                 fileStream = new FileStream(FileName, FileMode.Open);
-                DoRestoreSharingContent(fileStream, InGroup, ForGroup, Path.GetDirectoryName(FileName));
+                DoRestoreSharingContent(fileStream, InGroup, ForGroup, Path.GetDirectoryName(FileName), RaiseExceptionOnFail);
             }
             catch (Exception exp)
             {
