@@ -54,8 +54,7 @@ namespace JaldeMex.SymbolSharing
         /// </summary>
         public void ClearCache()
         {
-            // The array dimension cache is not cleared here, so its IDs and items survive a
-            // ClearCache call, and the counters are not reset either, so counter IDs keep
+            // The counters are not reset here, so counter IDs keep
             // increasing after a clear.
             _SymbolIDCache.Clear();
             _SymbolsGroupIDCache.Clear();
@@ -64,6 +63,7 @@ namespace JaldeMex.SymbolSharing
             _DataTypeIDCache.Clear();
             _DataTypesGroupIDCache.Clear();
             _DataTypeSubItemIDCache.Clear();
+            _ArrayDimensionIDCache.Clear();
         }
 
         /// <summary>
