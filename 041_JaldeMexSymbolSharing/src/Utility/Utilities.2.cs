@@ -68,10 +68,10 @@ namespace JaldeMex.SymbolSharing.Utility
                 case DataTypeKind.IECTimeOfDay:
                 case DataTypeKind.IECDateAndTime:                    
                     // String.CompareTo returns a negative number rather than exactly -1 for "less
-                    // than", so this test relies on the value it gives. The comparison is
+                    // than", so this test relies only on the sign of the value it gives. The comparison is
                     // culture-sensitive, so date and time text orders by characters, not by the
                     // moment it names.
-                    return ((string)(dynamic)Value1).CompareTo((string)(dynamic)Value2) == -1;
+                    return ((string)(dynamic)Value1).CompareTo((string)(dynamic)Value2) < 0;
 
                 default:                   
                     // An unknown type never counts as lower, so callers get false rather than an
