@@ -110,7 +110,7 @@ namespace JaldeMex.SymbolSharing.Utility
                         // Clamping depends on comparing Value itself with zero, because the
                         // converted result does not exist when the conversion overflows. A value
                         // of 200 for SInt8 gives 127, and -200 gives -128.
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return SByte.MinValue;
                         return SByte.MaxValue;
                     }
@@ -129,7 +129,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return Int16.MinValue;
                         return Int16.MaxValue;
                     }
@@ -148,7 +148,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return Int32.MinValue;
                         return Int32.MaxValue;
                     }
@@ -167,7 +167,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return Int64.MinValue;
                         return Int64.MaxValue;
                     }
@@ -188,7 +188,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     {
                         // For unsigned kinds, any negative input overflows and clamps to zero
                         // rather than being rejected. For example, -5 gives 0 and 300 gives 255.
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return Byte.MinValue;
                         return Byte.MaxValue;
                     }
@@ -207,7 +207,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return System.UInt16.MinValue;
                         return System.UInt16.MaxValue;
                     }
@@ -226,7 +226,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return System.UInt32.MinValue;
                         return System.UInt32.MaxValue;
                     }
@@ -245,7 +245,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return System.UInt64.MinValue;
                         return System.UInt64.MaxValue;
                     }
@@ -269,7 +269,7 @@ namespace JaldeMex.SymbolSharing.Utility
                         // Converting a Double that is too large to Single gives infinity rather
                         // than raising OverflowException. Such input therefore does not reach this
                         // clamp.
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return Single.MinValue;
                         return Single.MaxValue;
                     }
@@ -288,7 +288,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return Single.MinValue;
                         return Single.MaxValue;
                     }
@@ -309,7 +309,7 @@ namespace JaldeMex.SymbolSharing.Utility
                     }
                     catch (OverflowException)
                     {
-                        if (Value < 0)
+                        if (IsNegativeValue(Value))
                             return Double.MinValue;
                         return Double.MaxValue;
                     }
@@ -328,6 +328,13 @@ namespace JaldeMex.SymbolSharing.Utility
                     // rejected rather than passed through.
                     throw new ArgumentOutOfRangeException("ForType", "Bad DataTypeKind Value");
             }
+        }
+
+        private static bool IsNegativeValue(dynamic Value)
+        {
+            if (Value is string)
+                return ((string)Value).TrimStart().StartsWith(System.Globalization.NumberFormatInfo.CurrentInfo.NegativeSign, StringComparison.Ordinal);
+            return Value < 0;
         }
     }
 }
