@@ -69,6 +69,8 @@ namespace JaldeMex.SymbolSharing.Utility
                     return ((TheValue >= UInt32.MinValue) && (TheValue <= UInt32.MaxValue));
 
                 case DataTypeKind.UInt64:
+                    if (TheValue is sbyte || TheValue is short || TheValue is int || TheValue is long)
+                        return (TheValue >= 0);
                     return ((TheValue >= UInt64.MinValue) && (TheValue <= UInt64.MaxValue));
 
                 case DataTypeKind.SInt8:
