@@ -34,10 +34,9 @@ namespace JaldeMex.SymbolSharing.Utility
 				case "BOOL":
 					Kind = DataTypeKind.Bit;
 					break;
-				// BITSTRING maps to UInt16, while BitSize gives 64 for the BitString kind, so a
-				// value converted from this name is not treated as a BitString.
+				// BITSTRING maps to the BitString kind, for which BitSize gives 64.
 				case "BITSTRING":
-					Kind = DataTypeKind.UInt16;
+					Kind = DataTypeKind.BitString;
 					break;
 				case "BYTE":
 					Kind = DataTypeKind.UInt8;
