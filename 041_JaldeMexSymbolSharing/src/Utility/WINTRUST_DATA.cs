@@ -80,9 +80,9 @@ namespace JaldeMex.SymbolSharing.Utility
     internal class WINTRUST_DATA_UICHOICE
     {
         public const UInt32 WTD_UI_ALL = 1;
-        public const UInt32 WTD_UI_NOBAD = 2;
-        public const UInt32 WTD_UI_NOGOOD = 3;
-        public const UInt32 WTD_UI_NONE = 4;
+        public const UInt32 WTD_UI_NOBAD = 3;
+        public const UInt32 WTD_UI_NOGOOD = 4;
+        public const UInt32 WTD_UI_NONE = 2;
     }
 
     internal class WINTRUST_DATA_REVOCATION_CHECKS
