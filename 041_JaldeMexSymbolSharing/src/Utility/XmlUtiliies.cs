@@ -67,8 +67,8 @@ namespace JaldeMex.SymbolSharing.Utility
             // Null is turned into an empty string, so it does not survive a round trip.
             if (string.IsNullOrEmpty(Data))
                 return string.Empty;
-            // Ampersands and apostrophes are left as they are.
-            return Data.Replace("<", "&lt;").Replace("\"", "&quot;").Replace(">", "&gt;");
+            // Apostrophes are left as they are.
+            return Data.Replace("&", "&amp;").Replace("<", "&lt;").Replace("\"", "&quot;").Replace(">", "&gt;");
         }
 
 
@@ -81,9 +81,9 @@ namespace JaldeMex.SymbolSharing.Utility
         {
             if (string.IsNullOrEmpty(Data))
                 return string.Empty;
-            // Only the three entities that EscapeToXml writes are restored; other entity
+            // Only the four entities that EscapeToXml writes are restored; other entity
             // references stay literal.
-            return Data.Replace("&lt;", "<").Replace("&quot;", "\"").Replace("&gt;", ">");
+            return Data.Replace("&lt;", "<").Replace("&quot;", "\"").Replace("&gt;", ">").Replace("&amp;", "&");
         }
     }
 }
