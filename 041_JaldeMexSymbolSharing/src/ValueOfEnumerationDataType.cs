@@ -144,8 +144,8 @@ namespace JaldeMex.SymbolSharing
             {
                 return false;
             }
-            // Throws if this value holds null, since Equals is called on it directly.
-            return (this._Name == With._Name) && _Value.Equals(With._Value) && this._Description.Equals(With._Description);
+            // Values are compared through the static Equals, so a null value compares without throwing.
+            return (this._Name == With._Name) && object.Equals((object)this._Value, (object)With._Value) && this._Description.Equals(With._Description);
         }
         #endregion
 
