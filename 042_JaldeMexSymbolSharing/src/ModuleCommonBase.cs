@@ -283,11 +283,9 @@ namespace JaldeMex.SymbolSharing
 						if (File.Exists(TheSimpleFileConnection.IdentifierName))
 						{
 							FileAttributes sourceAttributes = File.GetAttributes(TheSimpleFileConnection.IdentifierName);
-							// Only an attribute set equal to Directory or ReadOnly alone is
-							// rejected. A file that is read-only and also archived, for example,
-							// still counts as ValidSource.
-							if ((sourceAttributes != FileAttributes.Directory)
-								&& (sourceAttributes != FileAttributes.ReadOnly))
+							// A file with the Directory or the ReadOnly attribute set is rejected,
+							// whatever other attributes it has.
+							if ((sourceAttributes & (FileAttributes.Directory | FileAttributes.ReadOnly)) == 0)
 							{   // valid file,not directory or read only
 								IsSourceValid = SourceValidateConnectionStatus.ValidSource;
 							}
@@ -494,15 +492,14 @@ namespace JaldeMex.SymbolSharing
 
 							// clean unused symbols and datatypes
 							CleanRemainingSymbols();
+							CleanRemainingDataTypes();
 
 							// call for format specific update after Symbol cleaning
 							updated = updated & AfterCleaningSymbols(); // is calling derived function to post update
 						}
 					}
-					// Data types are cleaned after the symbol step, even when UpdateDataTypes or
-					// CollectFutureSymbols failed, so unmarked data types are disposed whenever
-					// collecting source data types succeeded.
-					CleanRemainingDataTypes();
+					// Data types are cleaned only after the symbol step, so a failed
+					// UpdateDataTypes or CollectFutureSymbols leaves existing data types in place.
 				}
 			}
 			catch (UserCodeException)
