@@ -2514,7 +2514,8 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                     else
                     {
                         TheTargetField.AttachedType = FieldType.CorrespondingLoadedType;
-                        FinalSize += TheTargetField.AttachedType.ExternDataSize;
+                        if (TheTargetField.AttachedType != null)
+                            FinalSize += TheTargetField.AttachedType.ExternDataSize;
                     }
                     if (FieldType.IsPointer)
                         TheTargetField.Address.Indirect = IndirectAccessMode.UsesPointer;
@@ -2992,7 +2993,10 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                     else
                     {
                         FullRawName = NodeNameRaw;
-                        AddressDataName = AddressRootPath + "." + NodeNameRaw;
+                        if (String.IsNullOrEmpty(AddressRootPath))
+                            AddressDataName = NodeNameRaw;
+                        else
+                            AddressDataName = AddressRootPath + "." + NodeNameRaw;
 
                     }
                 }
