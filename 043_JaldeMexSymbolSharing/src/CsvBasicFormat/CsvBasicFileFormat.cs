@@ -311,7 +311,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                     if (TreatingIndex > 0 && TheRecord[TreatingIndex - 1] == '\\')
                     {
                         //This special sting end-with "\. Remove Backslash and don't take account of the next quote
-                        Analysing[Analysing.Length - 2] = '\"';
+                        Analysing[Analysing.Length - 1] = '\"';
                         TreatingIndex++;
                         continue;
                     }
@@ -333,11 +333,14 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                         ParseBody = false;
                     }
                     else
+                    {
+                        InQuote = false;
                         ParseBody = true; //Consume it But Close a Quote !
+                    }
                 }
 
-                // Note InQuote is never reset, so after the first closing quote ParseBody stays
-                // true for the rest of the line.
+                // After a closing quote InQuote is reset, so ParseBody stays true until the next
+                // opening quote.
                 if (CurrentChar == this.Separator && ParseBody)
                 {
                     //We can store result
