@@ -768,10 +768,11 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                     {
                         // The other symbol kept the name after its own update, so the two rows
                         // really do collide.
-                        if (ExistingFutureSymbol.UpdatedSymbol.Name == WithSymbolName)
+                        if (ExistingFutureSymbol.UpdatedSymbol == null || ExistingFutureSymbol.UpdatedSymbol.Name == WithSymbolName)
                         {
                             ManageReadInteruptedOnReadError("Several Symbols have the same name: " + WithSymbolName, ErrorCodes.ErrorRequestId, DataExchangeErrorCode.DuplicateItemNameError);
                             _StopReadOnError = true;
+                            return false;
                         }
                     }
                     else
@@ -1125,6 +1126,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
         private void ProcessUpdateOnFutureSymbol(FutureSymbol AFutureSymbol)
         {
             ExistingSymbolListItem TheExistingSymbol;
+            AFutureSymbol.Processed = true;
             if (_ExistingSymbols.TryGetValue(AFutureSymbol.ResolvingKey, out TheExistingSymbol) == false)
             {
                 AFutureSymbol.UpdatedSymbol = ProcessASymbol(AFutureSymbol.TheSymbolDefinition, AFutureSymbol);
@@ -1361,7 +1363,7 @@ namespace JaldeMex.SymbolSharing.CsvBasicFormat
                         ProcessUpdateOnFutureSymbol(ExistingFutureSymbol);
                         // After its own update the other symbol still holds the wanted name, so
                         // the rename cannot go ahead.
-                        if (ExistingFutureSymbol.UpdatedSymbol.Name == WithSymbolName)
+                        if (ExistingFutureSymbol.UpdatedSymbol == null || ExistingFutureSymbol.UpdatedSymbol.Name == WithSymbolName)
                         {
                             ManageReadInteruptedOnReadError(WithSymbolName + " duplicated update resolution key", ErrorCodes.ErrorRequestId, DataExchangeErrorCode.DuplicateItemNameError);
                             if (_ContinueOnSymbolReadError == false)
