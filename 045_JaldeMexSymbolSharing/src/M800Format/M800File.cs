@@ -10,7 +10,7 @@ namespace JaldeMex.SymbolSharing.M800Format
         /// Captures "key := value" pairs one per line, allowing a trailing comma and an optional
         /// carriage return before the line end.
         /// </summary>
-        private const string RegexPattern_SectionAttributes = @"(?m)^(?<key>[\w:-]+)\s*:=\s*(?<value>.*|\b\w+\b)\s*,?\r?(?=\n|$)";
+        private const string RegexPattern_SectionAttributes = @"(?m)^(?<key>[\w:-]+)\s*:=\s*(?<value>.*?|\b\w+\b)\s*,?\r?(?=\n|$)";
         private const string RegexPattern_SectionPropString = @"^(\((?<prop>[^\(]+)\)\r){0,1}\n(.|\n)*";
         private const string RegexPattern_DataTypeString = @"^(\((?<prop>(.|\n)+)\))?\r?\n(?<member>(.|\n)*)";
         /// <summary>
