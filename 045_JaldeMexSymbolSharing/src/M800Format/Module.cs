@@ -781,13 +781,11 @@ namespace JaldeMex.SymbolSharing.M800Format
             {
                 if (TheSymbolBase.AttachedType != null)
                 {
-                    // For an array parent, the element address is the parent address up to and
-                    // including its first '.', followed by the element name up to '['. If the
-                    // parent has no '.', IndexOf gives -1, so the prefix is empty.
+                    // For an array parent, the element address is the whole parent address.
                     if (TheSymbolBase.AttachedType.Kind == ComplexDataTypeKind.ArrayDataType)
                     {
                         string TmpSymbolName = TheSymbolBase.Address.UnlocatedAddress.Name;
-                        AnElement.Address.UnlocatedAddress.Name = TmpSymbolName.Substring(0, TmpSymbolName.IndexOf('.') + 1) + AnElement.Name.Substring(0, AnElement.Name.IndexOf('['));
+                        AnElement.Address.UnlocatedAddress.Name = TmpSymbolName;
                     }
                     else
                     {
@@ -963,9 +961,13 @@ namespace JaldeMex.SymbolSharing.M800Format
                 {
                     if (FieldDefinition.AttachedType.Kind != ComplexDataTypeKind.ArrayDataType || ((ArrayDataType)FieldDefinition.AttachedType).NumberOfDimensions <= 0)
                     {
-                        ++NbOfComponent;
-                        AnExportedStructureType += "\t" + ItemTypeName + " " + ComponentName + ";\n\r";
+                        ItemTypeName = FieldDefinition.AttachedType.Name;
                     }
+                }
+                if (!string.IsNullOrWhiteSpace(ItemTypeName))
+                {
+                    ++NbOfComponent;
+                    AnExportedStructureType += "\t" + ItemTypeName + " " + ComponentName + ";\n\r";
                 }
             }
             AnExportedStructureType += "\tEND_DATATYPE\n\r";
