@@ -77,9 +77,9 @@ namespace Bellero.Core.PropertyInspector
                         _oldTransparencyValues = null;
                     }
 
-                    // Only values that converted to an int reach this point, so that value is sent
-                    // to the model.
-                    PropertyItemCommands.SetValueAsync( this, Context.FullName, transparencyValue );
+                    // Only values that converted to an int reach this point; a bound value is sent
+                    // to the model as given, any other as that int.
+                    PropertyItemCommands.SetValueAsync( this, Context.FullName, (object)bindingValue ?? transparencyValue );
                 } );
             }
         }
