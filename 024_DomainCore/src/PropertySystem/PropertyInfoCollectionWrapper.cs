@@ -94,7 +94,7 @@ namespace Domain.Core.PropertySystem {
             // A new binding inherits the previous fallback, or the previous plain value, so the
             // old value survives if the binding fails.
             if ( value is BindingValue newBindingValue )
-                newBindingValue.FallbackValue = ( oldValue as BindingValue )?.FallbackValue ?? oldValue;
+                newBindingValue.FallbackValue = oldValue is BindingValue oldBinding ? oldBinding.FallbackValue : oldValue;
 
             singleValueProperty.SetValue( value );
 
