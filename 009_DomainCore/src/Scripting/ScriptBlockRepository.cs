@@ -409,7 +409,7 @@ namespace Domain.Core.Scripting
             // When rebinding an already bound property, the original fallback is kept, so bindings
             // never nest. For example, a bound "5" rebound keeps fallback "5", not the old
             // binding.
-            var fallbackValue = (value as BindingValue)?.FallbackValue ?? value;
+            var fallbackValue = value is BindingValue oldBinding ? oldBinding.FallbackValue : value;
             var newValue = binding.ToBindingValue(fallbackValue);
             property.SetValue(newValue);
         }
