@@ -112,8 +112,29 @@ namespace Domain.Core.Common
         /// <param name="info">Serialization info.</param>
         /// <param name="context">Streaming context.</param>
         protected FreezableCollection(SerializationInfo info, StreamingContext context)
-            : this(info?.GetValue("Items", typeof(IEnumerable<T>)) as IEnumerable<T>)
+            : this(ReadItems(info))
         {
+        }
+
+        /// <summary>
+        /// Reads the serialized items, or returns <c>null</c> when no items were written.
+        /// </summary>
+        private static IEnumerable<T> ReadItems(SerializationInfo info)
+        {
+            if (info == null)
+            {
+                return null;
+            }
+
+            foreach (var entry in info)
+            {
+                if (entry.Name == "Items")
+                {
+                    return info.GetValue("Items", typeof(IEnumerable<T>)) as IEnumerable<T>;
+                }
+            }
+
+            return null;
         }
 
         /// <summary>
@@ -123,8 +144,8 @@ namespace Domain.Core.Common
         /// <param name="context">Streaming context.</param>
         void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)
         {
-            // An empty collection writes no "Items" entry. On deserialize GetValue then throws
-            // SerializationException, which ties the two methods together.
+            // An empty collection writes no "Items" entry; the serialization constructor then
+            // gives an empty collection.
             if (Items.Count > 0)
             {
                 info.AddValue("Items", Items);
