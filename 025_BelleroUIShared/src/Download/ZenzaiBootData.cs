@@ -198,15 +198,14 @@ namespace Bellero.UI.Shared.Download
         }
 
         /// <summary>
-        /// Writes rows bottom to top, unlike the other two models, with RGB555 rewritten as RGB565.
+        /// Writes rows top to bottom, as the 24 bpp writer does, with RGB555 rewritten as RGB565.
         /// </summary>
         private void Create_BitmapData16(byte[] data)
         {
             int stride = (((this.mLSplashWidth * this.mLSplashBitPerPixelTimes) + 3) / 4) * 4;
             for (int i = 0; i < this.mLSplashHeight; i++)
             {
-                // The last stored row is read first: with height 4 the rows go 3, 2, 1, 0.
-                int index = (this.mLSplashHeight - i - 1) * stride;
+                int index = i * stride;
                 for (int j = 0; j < this.mLSplashWidth; j++)
                 {
                     if (this.mSplashData.PixelFormat == PixelFormat.Format16bppRgb555)
