@@ -47,8 +47,8 @@ namespace BelleRo.ScreenDesigner.Core
 
             Dispatcher.VerifyAccess();
 
-            // Cancelling first marks the task handed out by the previous call as cancelled, so
-            // only the newest caller's task ever completes.
+            // Cancelling first marks the task handed out by a previous call that has not run yet
+            // as cancelled, so of the calls still waiting only the newest one's task completes.
             CancelImpl();
 
             _taskCompletionSource = new TaskCompletionSource<bool>();
@@ -124,7 +124,11 @@ namespace BelleRo.ScreenDesigner.Core
         {
             _action = null;
             _actionAsync = null;
-            _taskCompletionSource?.TrySetCanceled();
+            // A call whose action is already running is completed by OnTimerTick.
+            if (_timer != null && _timer.IsEnabled)
+            {
+                _taskCompletionSource?.TrySetCanceled();
+            }
             _taskCompletionSource = null;
 
             if (_timer == null)
