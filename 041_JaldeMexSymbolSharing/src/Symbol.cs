@@ -603,9 +603,8 @@ namespace JaldeMex.SymbolSharing
 				return false;
 			}
 
-			// A hard cast: a non-Symbol argument throws InvalidCastException instead of returning
-			// false, so the null check after it only matters if a conversion yields null.
-			Symbol					Value = (Symbol)With;
+			// A non-Symbol argument gives null here, so the check below returns false.
+			Symbol					Value = With as Symbol;
 
 			if (Value == null)
 			{
