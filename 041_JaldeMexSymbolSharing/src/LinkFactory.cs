@@ -152,15 +152,15 @@ namespace JaldeMex.SymbolSharing
         }
 
         /// <summary>
-        /// The finalizer throws when Dispose was never called. Every factory must be disposed,
+        /// The finalizer logs an error when Dispose was never called. Every factory must be disposed,
         /// including one whose link was already created.
         /// </summary>
         ~LinkFactory()
         {
             // _Disposed is set only by Dispose, so a factory left to the garbage collector always
-            // reaches the throw.
+            // reaches the error.
             if (_Disposed == false)
-                throw new SymbolsSharingException("A LinkFactory instance is garbaged but has not be Disposed before.");
+                LogHelper.Error("A LinkFactory instance is garbaged but has not be Disposed before.");
         }
 
         /// <summary>
