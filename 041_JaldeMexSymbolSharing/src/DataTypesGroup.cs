@@ -312,6 +312,7 @@ namespace JaldeMex.SymbolSharing
                             _AttachedToLink.DataTypes.Remove(this);
                     }
 
+                    DataTypesGroup OldParentGroup = _ParentGroup;
                     _ParentGroup = value;
                     // FullName must follow the new parent before the group is added to the new
                     // list, so lookups by full name match.
@@ -319,10 +320,26 @@ namespace JaldeMex.SymbolSharing
 
                     if (_GroupOwnerInitialized)
                     {
-                        if (_ParentGroup != null)
-                            _ParentGroup.DataTypes.Add(this);
-                        else
-                            _AttachedToLink.DataTypes.Add(this);
+                        // If Add throws, the group goes back to its old parent and list before
+                        // the exception is rethrown.
+                        try
+                        {
+                            if (_ParentGroup != null)
+                                _ParentGroup.DataTypes.Add(this);
+                            else
+                                _AttachedToLink.DataTypes.Add(this);
+                        }
+                        catch
+                        {
+                            _ParentGroup = OldParentGroup;
+                            BuildFullName();
+                            if (_ParentGroup != null)
+                                _ParentGroup.DataTypes.InternalAdd(this, false);
+                            else
+                                _AttachedToLink.DataTypes.InternalAdd(this, false);
+                            _OwnerIsChanging = false;
+                            throw;
+                        }
                         _GroupOwnerInitialized = true;
                     }
 
