@@ -188,14 +188,17 @@ namespace JaldeMex.SymbolSharing.SUS
             UpdateComment(TheSubSymbolNode, TheSub.LocalComment);
             UpdateRangeDefinition(TheSubSymbolNode, TheSub.RangeDefinition);
 
-            // Recursion happens only when the attached type manages its sub-elements. The
-            // SubSymbols child node is then expected to be present.
+            // Recursion happens only when the attached type manages its sub-elements and the
+            // SubSymbols child node is present.
             if ((TheSub.AttachedType != null) && ((TheSub.AttachedType as DataTypeListItem).ManageSubElements))
             {
                 var SubASub = TheSubSymbolNode.SelectSingleNode("SubSymbols");
-                foreach (XmlNode SubASubNode in SubASub)
+                if (SubASub != null)
                 {
-                    UpdateASubSymbol(SubASubNode, TheSub);
+                    foreach (XmlNode SubASubNode in SubASub)
+                    {
+                        UpdateASubSymbol(SubASubNode, TheSub);
+                    }
                 }
             }
 
