@@ -912,15 +912,14 @@ namespace JaldeMex .SymbolSharing
 					if (UpdateDataTypes(TheSourceDocument))   {				
 						if (CollectFutureSymbols(TheSourceDocument))    {
 							ret = UpdateSymbols(TheSourceDocument);
-							// Symbols are cleaned only after CollectFutureSymbols succeeds, and
-							// data types only after UpdateDataTypes succeeds. If an earlier step
-							// fails, the old items stay in place.
+							// Symbols and data types are cleaned only after CollectFutureSymbols
+							// succeeds. If an earlier step fails, the old items stay in place.
 							CleanRemainingSymbols();
 							// A failing AfterCleaningSymbols turns the update result false even if
 							// every symbol was updated.
 							ret &= AfterCleaningSymbols();
+							CleanRemainingDataTypes();
 						}						
-						CleanRemainingDataTypes();
 					}
 
 				}
