@@ -1088,8 +1088,7 @@ namespace JaldeMex.SymbolSharing
 
                 // Update order matters. Existing items are collected first, then source types are
                 // merged, then symbols. Anything not marked HasBeenUpdated during the merge is
-                // disposed afterward. Data types are cleaned even when the symbol steps fail, as
-                // long as collecting the source types succeeded.
+                // disposed afterward. Data types are cleaned only when the symbol steps ran.
                 if (this.CollectSourceDataTypes(TheSourceDocument))
                 {
                     if (this.UpdateDataTypes(TheSourceDocument))
@@ -1102,9 +1101,9 @@ namespace JaldeMex.SymbolSharing
                             this.CleanRemainingSymbols();
 
                             Ok &= this.AfterCleaningSymbols();
+                            this.CleanRemainingDataTypes();
                         }
                     }
-                    this.CleanRemainingDataTypes();
                 }
             }
             catch (UserCodeException)
