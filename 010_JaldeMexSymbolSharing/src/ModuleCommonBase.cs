@@ -502,12 +502,11 @@ namespace JaldeMex.SymbolSharing
 
 							// call for format specific update after Symbol cleaning
 							updated = updated & AfterCleaningSymbols(); // is calling derived function to post update
+							// Data types are cleaned only after the symbol step, so a failed
+							// UpdateDataTypes or CollectFutureSymbols leaves existing data types in place.
+							CleanRemainingDataTypes();
 						}
 					}
-					// Data types are cleaned after the symbol step, even when UpdateDataTypes or
-					// CollectFutureSymbols failed, so unmarked data types are disposed whenever
-					// collecting source data types succeeded.
-					CleanRemainingDataTypes();
 				}
 			}
 			catch (UserCodeException)
