@@ -1593,12 +1593,11 @@ namespace JaldeMex.SymbolSharing
 							// is left referenced by a surviving symbol during clean-up.
 							CleanRemainingSymbols();
 							UpdateSucceeded &= AfterCleaningSymbols();
+							// This runs only once the data types were updated and the symbols collected;
+							// every unmarked existing data type is then disposed.
+							CleanRemainingDataTypes();
 						}
 					}
-					// This runs whenever source data types were collected, even if updating them
-					// or the symbols failed. In that case every unmarked existing data type is
-					// disposed.
-					CleanRemainingDataTypes();
 				}
 			}
 			catch (UserCodeException)
