@@ -1315,12 +1315,11 @@ namespace JaldeMex.SymbolSharing
 							// disposed while the data types they may reference still exist.
 							CleanRemainingSymbols();
 							Ok &= AfterCleaningSymbols();
+							// Data types are cleaned only once the data types were updated and
+							// the symbols collected; any type not marked as updated is disposed.
+							CleanRemainingDataTypes();
 						}
 					}
-					// Data types are cleaned whenever collection succeeded, even when the data
-					// type or symbol update failed; any type the failed step did not mark as
-					// updated is then disposed.
-					CleanRemainingDataTypes();
 				}
 			}
 			catch (UserCodeException)
