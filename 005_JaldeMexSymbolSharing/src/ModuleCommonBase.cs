@@ -838,9 +838,9 @@ namespace JaldeMex.SymbolSharing
                         {
                             System.IO.FileAttributes attributes = System.IO.File.GetAttributes(((ConnectionBase)Info).IdentifierName);
 
-                            // Attributes are compared for equality, not tested as flags, so a file
-                            // that is read-only and also archived passes this check.
-                            if ((attributes != System.IO.FileAttributes.Directory) && (attributes != System.IO.FileAttributes.ReadOnly))
+                            // Attributes are tested as flags, so a file that is read-only and also
+                            // archived fails this check.
+                            if ((attributes & (System.IO.FileAttributes.Directory | System.IO.FileAttributes.ReadOnly)) == 0)
                             {
                                 Status = SourceValidateConnectionStatus.Success;
                             }
