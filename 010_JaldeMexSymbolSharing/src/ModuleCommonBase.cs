@@ -288,11 +288,9 @@ namespace JaldeMex.SymbolSharing
 						if (File.Exists(TheSimpleFileConnection.IdentifierName))
 						{
 							FileAttributes sourceAttributes = File.GetAttributes(TheSimpleFileConnection.IdentifierName);
-							// Only an attribute set equal to Directory or ReadOnly alone is
-							// rejected. A file that is read-only and also archived, for example,
-							// still counts as ValidSource.
-							if ((sourceAttributes != FileAttributes.Directory)
-								&& (sourceAttributes != FileAttributes.ReadOnly))
+							// A file with the Directory or the ReadOnly attribute set is rejected,
+							// whatever other attributes it has.
+							if ((sourceAttributes & (FileAttributes.Directory | FileAttributes.ReadOnly)) == 0)
 							{   // valid file,not directory or read only
 								IsSourceValid = SourceValidateConnectionStatus.ValidSource;
 							}
