@@ -416,12 +416,11 @@ namespace JaldeMex .SymbolSharing
 				try {				
 					Path.GetFileName(myConnection.IdentifierName);
 					// Saving is allowed for a new file in an existing directory. An existing file
-					// is allowed only when its attribute value is neither exactly Directory nor
-					// exactly ReadOnly.
+					// is allowed only when neither its Directory nor its ReadOnly attribute is set.
 					if (Directory.Exists(Path.GetDirectoryName(myConnection.IdentifierName))) {
 						if (File.Exists(myConnection.IdentifierName)) {
 							var atts = File.GetAttributes(myConnection.IdentifierName);
-							if (atts != FileAttributes.Directory && atts != FileAttributes.ReadOnly)
+							if ((atts & (FileAttributes.Directory | FileAttributes.ReadOnly)) == 0)
 								result = SourceValidateConnectionStatus.CanSave;
 						}
 						else {
