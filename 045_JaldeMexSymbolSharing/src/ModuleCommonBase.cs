@@ -1132,10 +1132,9 @@ namespace JaldeMex.SymbolSharing
 						if (System.IO.File.Exists(Connection.IdentifierName))
 						{
 							var attr = System.IO.File.GetAttributes(Connection.IdentifierName);
-							// The attributes are compared for equality, so only a value that is
-							// exactly ReadOnly or exactly Directory is rejected; ReadOnly combined
-							// with Archive passes.
-							if (attr != FileAttributes.Directory && attr != FileAttributes.ReadOnly)
+							// The attributes are tested as flags, so a file with ReadOnly or
+							// Directory set is rejected whatever other attributes it has.
+							if ((attr & (FileAttributes.Directory | FileAttributes.ReadOnly)) == 0)
 							{
 								res = SourceValidateConnectionStatus.Valid;
 							}
