@@ -2055,10 +2055,9 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                     if (TheSymbolBase.AttachedType.Kind == ComplexDataTypeKind.BaseOfArray)
                     {
                         string Value = TheSymbolBase.Address.UnlocatedAddress.Name;
-                        // For array sub-elements, the address keeps the owner's text up to and
-                        // including the first '.', plus the element name without its index. For
-                        // "Program:P.Arr" and the element "Arr[3]" this gives "Program:P.Arr".
-                        ASubSymbol.Address.UnlocatedAddress.Name = Value.Substring(0, Value.IndexOf('.') + 1) + ASubSymbol.Name.Substring(0, ASubSymbol.Name.IndexOf('['));
+                        // For array sub-elements, the address is the owner's whole address. For
+                        // "Program:P.Arr" and the element "Arr[x]" this gives "Program:P.Arr".
+                        ASubSymbol.Address.UnlocatedAddress.Name = Value;
                     }
                     else
                     {
