@@ -80,10 +80,9 @@ namespace JaldeMex.SymbolSharing.L5XFormat
             OriginalText = OriginalText.TrimStart(new Char[] { '\"' });
             OriginalText = OriginalText.TrimEnd(new Char[] { '\"' });
             System.Text.StringBuilder f = new System.Text.StringBuilder(OriginalText);
-            // "$$" is replaced first so an escaped dollar is collapsed before the other rules run;
-            // the resulting "$" can still join the next character, so "$$N" ends up as two
-            // newlines rather than "$N".
-            return f.Replace("$$", "$").
+            // "$$" is held aside until the other rules have run, so an escaped dollar is not read
+            // again as an escape and "$$N" ends up as "$N".
+            return f.Replace("$$", "\0").
                 Replace("$\'", "\'").
                 Replace("$Q", "\"").
                 Replace("$L", "\n").
@@ -96,6 +95,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                 Replace("$r", "\n").
                 Replace("$T", "\t").
                 Replace("$t", "\t").
+                Replace("\0", "$").
                 ToString();
         }
 
