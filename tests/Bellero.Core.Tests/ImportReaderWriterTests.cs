@@ -79,5 +79,28 @@ namespace Bellero.Core.Tests
 
             Assert.Equal(new[] { "Ann", "Bob" }, names);
         }
+
+        // An empty text is copied as an empty text, so a row of a NOT NULL text column is kept.
+        [Fact]
+        public void EncryptedCopyKeepsARowWhoseTextIsEmpty()
+        {
+            var dbPath = Path.Combine(_folder, "Labels.db");
+            using (var source = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath))
+            {
+                source.Open();
+                using var create = source.CreateCommand();
+                create.CommandText = "create table Texts (Id INTEGER, Comment TEXT NOT NULL); insert into Texts values (1, '');";
+                create.ExecuteNonQuery();
+            }
+
+            var copyPath = Path.Combine(_folder, "LabelsCopy.db");
+            new DbCryptoService().EncryptDb(dbPath, copyPath);
+
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + copyPath);
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "select Comment from Texts where Id = 1";
+            Assert.Equal("", command.ExecuteScalar());
+        }
     }
 }
