@@ -50,6 +50,28 @@ namespace Bellero.Core.Tests
             Assert.Equal(new[] { "$Local.Level" }, toCreate.Names);
         }
 
+        [Fact]
+        public async Task CopiedFolderIsCreatedWhenAFolderOfTheSameNameLiesElsewhere()
+        {
+            var motors = TestHost.Create<VariableFolder>(ObjectType.VariableFolder, "Motors", "SymbolFilePath", null);
+            var source = InMemoryService.Create<IVariableService>(motors);
+            var serializer = DomainServiceProvider.Instance.GetService<IPropertyObjectSerializer>();
+            await BackupDataCreator.PrepareBackup(
+                new CommonBackupData<VariableFolder>(source, new List<Guid> { motors.UniqueId }) { ObjectType = ObjectType.VariableFolder },
+                _folder,
+                new BackupOptions { ClearRootFolderBeforeTakingBackup = true, PreferredFileNameForStringSerializedData = "ClipboardData.dat", PropertyObjectSerializer = serializer });
+
+            // The target has a Motors folder, but inside Plant, not at the top.
+            var plantMotors = TestHost.Create<VariableFolder>(ObjectType.VariableFolder, "Motors", "SymbolFilePath", null);
+            plantMotors.SetFullName("Plant.Motors");
+            var target = InMemoryService.Create<IVariableService>(plantMotors);
+            var toCreate = await CopyPasteWithBindingHelper.GetVariableFolderToCreate(Path.Combine(_folder, "ClipboardData.dat"), serializer, target, CancellationToken.None);
+
+            Assert.Equal("Motors", Assert.Single(toCreate.NewFoldersToCreate).FullName);
+            Assert.Empty(toCreate.ExistingFolderMapping);
+            Assert.Empty(toCreate.RenamedFolderNames);
+        }
+
         private sealed class NamesBackupData : NonPropertyObjectBackupData
         {
             public override ObjectType ObjectType { get; set; }
