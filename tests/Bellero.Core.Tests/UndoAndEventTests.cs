@@ -108,6 +108,27 @@ namespace Bellero.Core.Tests
         }
 
         [Fact]
+        public async Task TheStepsOfACompositeAreUndoneLastFirst()
+        {
+            var ann = TestHost.Create<User>(ObjectType.User, "Ann", "Description", "Operator");
+            var service = InMemoryService.Create<IServiceBase>(ann);
+            var first = PatchInfo.Create(ann, "Description", "Supervisor");
+            ann.SetValue("Description", "Supervisor");
+            var second = PatchInfo.Create(ann, "Description", "Manager");
+            var composite = new Composite(new List<UndoCommand>
+            {
+                new UserPatchCommand(service, new List<PatchInfo> { first }),
+                new UserPatchCommand(service, new List<PatchInfo> { second })
+            });
+
+            Assert.True(await composite.RedoAsync());
+            Assert.Equal("Manager", ann.GetValue("Description"));
+            // The second step is undone first, so the first step's old value is the one left.
+            Assert.True(await composite.UndoAsync());
+            Assert.Equal("Operator", ann.GetValue("Description"));
+        }
+
+        [Fact]
         public void DuplicateNamesCountOnFromTheTrailingNumberAndTheContextKeepsOneError()
         {
             var parser = new NameParser("Pump9");
