@@ -46,5 +46,16 @@ namespace BRASANO.Core.Tests
             // A decimal with fraction digits has no text.
             Assert.Equal("", NumericPresentation.GetConverter(12, NumericDisplayFormat.NumericDisplayFormat_Decimal, 0, 2, VariableType.VariableType_Int));
         }
+
+        [Theory]
+        // Zero display off hides a zero, with or without a decimal part, and keeps a fraction of one.
+        [InlineData("0.5", false, false, "0.5")]
+        [InlineData("0.00", false, false, "")]
+        // Asterisks hide every digit, zeros too, when the digits are not grouped.
+        [InlineData("1000", true, true, "****")]
+        public void DecoratorHidesZerosAndMasksDigits(string text, bool displayZero, bool asterisk, string expected)
+        {
+            Assert.Equal(expected, TextDecoratorHelper.Decorator(text, displayZero, true, NumericDisplayFormat.NumericDisplayFormat_FloatFixed, 0, asterisk, false));
+        }
     }
 }
