@@ -58,6 +58,16 @@ namespace Transfer.Tests
         }
 
         [Fact]
+        public void CopyWithOverwriteReplacesOlderFiles()
+        {
+            Write("source/main.luac", "new");
+            string old = Write("dest/main.luac", "old");
+
+            Assert.Equal(string.Empty, Packager.CopyAndAssembleFiles(Path.Combine(_root, "source"), Path.Combine(_root, "dest"), true, false));
+            Assert.Equal("new", File.ReadAllText(old));
+        }
+
+        [Fact]
         public void RefusesProjectOverTargetLimit()
         {
             Packager.Init();
