@@ -46,5 +46,19 @@ namespace UI.Shared.Tests
             Assert.Equal("00", new ExpressionValue("00", null, '[').StringValue);
             Assert.Null(new ExpressionValue(string.Empty, null, '.').StringValue);
         }
+
+        [Fact]
+        public void ACarryKeepsTheWidthOfAZeroPaddedNumber()
+        {
+            Assert.Equal("Pump010.Speed", new IncrementExpression("Pump009.Speed", 0, "Variable").NextString(1));
+        }
+
+        [Theory]
+        [InlineData("Line-")]
+        [InlineData("Step1-2")]
+        public void ATrailingDashIsKeptInTheName(string name)
+        {
+            Assert.Equal(name, new IncrementExpression(name, 0, "Variable").ToString());
+        }
     }
 }
