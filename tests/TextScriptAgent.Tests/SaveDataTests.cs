@@ -69,6 +69,20 @@ namespace TextScriptAgent.Tests
             Assert.Equal("EDITOR_MAX_OPERATION", errors[1].Single().ErrorKey);
         }
 
+        [Fact]
+        public async Task DeleteWithoutDataRemovesTheSectionAndRebuildsTheErrors()
+        {
+            await SaveAsync("EditorWithCode", Section(0, "a = 1"), Section(1, "b = "));
+            await SaveAsync("NoSave", Feedback(1, "Unexpected token (1:4)", 1));
+
+            var handler = new SaveDataMessageHandler(Domain, Services, new ScriptViewManager(Ui));
+            await handler.ProcessMessageAsync(new InteropCommunicationManager(new PageCallback()),
+                PageMessage("SaveData", ScreenContext, new { Type = "Delete", DeletedIndex = new[] { 1 } }));
+
+            Assert.Equal(new[] { "a = 1" }, await TextsAsync());
+            Assert.Empty(await Services.GetInstance<ITextScriptService>().GetErrorsInfoAsync(null, ScreenContext));
+        }
+
         private Task SaveAsync(string type, params Dictionary<string, object>[] data) =>
             SaveAsync(type, new { Data = data });
 
