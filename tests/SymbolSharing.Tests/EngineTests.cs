@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -44,6 +45,83 @@ namespace SymbolSharing.Tests
             Assert.False(SymbolsSharingManager.SecurityPassed);
             Assert.Empty(SymbolsSharingManager.ListOfSupportedFormat);
             Assert.Contains((ErrorCodes.Undefined, "Access to features not secured"), errors);
+        }
+
+        /// <summary>
+        /// Runs Body over a new writable link (of the program's own content) of no module, then disposes the link as the engine does.
+        /// </summary>
+        private static void WithLink(Action<InternalSymbolsLink> Body)
+        {
+            var link = new InternalSymbolsLink(null, null, new LinkFormat { FormatAccess = SymbolsFormatAccess.Subscriber }, true);
+            try
+            {
+                Body(link);
+            }
+            finally
+            {
+                SymbolsSharingManager.AllowLinkDispose = true;
+                link.Dispose();
+                SymbolsSharingManager.AllowLinkDispose = false;
+            }
+        }
+
+        [Fact]
+        public void SymbolOfADataTypeMadeInAGroupLandsInThatGroup()
+        {
+            WithLink(link =>
+            {
+                var motor = new StructureDataType(link, null, "T_Motor", "MOTOR");
+                var line = new SymbolsGroup(link, null, "G_Line", "Line");
+
+                var pump = new Symbol(link, line, motor);
+
+                Assert.Contains(pump, line.Symbols.Cast<SymbolsListItem>());
+                Assert.DoesNotContain(pump, link.Symbols.Cast<SymbolsListItem>());
+            });
+        }
+
+        [Fact]
+        public void SymbolMovedIntoAGroupHoldingItsNameStaysInItsList()
+        {
+            WithLink(link =>
+            {
+                link.EnsureUniqueSymbolNames = true;
+                var start = new Symbol(link, DataTypeKind.Bit, "Start");
+                var line = new SymbolsGroup(link, null, "G_Line", "Line");
+                new Symbol(link, line, DataTypeKind.Bit, "Start");
+
+                Assert.Throws<ArgumentException>(() => start.GroupOwner = line);
+
+                Assert.Null(start.GroupOwner);
+                Assert.Same(start, link.Symbols.GetLocalSymbolByName("Start"));
+                Assert.False(start.OwnerIsChanging);
+            });
+        }
+
+        [Fact]
+        public void ArrayWhoseElementTypeWasClearedIsClonedToAnotherLink()
+        {
+            WithLink(source => WithLink(destination =>
+            {
+                var motor = new StructureDataType(source, null, "T_Motor", "MOTOR");
+                var motors = new ArrayDataType(source, null, "T_Motors", "MOTORS");
+                motors.AttachedType = motor;
+                motors.AttachedType = null;
+
+                motors.SimpleCloneTo(destination);
+
+                var copy = Assert.IsType<ArrayDataType>(destination.DataTypes.GetByID("T_Motors"));
+                Assert.Equal((DataTypeKind.NotDefined, (DataTypeBase)null), (copy.DataTypeKind, copy.AttachedType));
+            }));
+        }
+
+        [Fact]
+        public void TextReadForANeutralLanguageItDoesNotHoldIsEmpty()
+        {
+            var comment = new MultiLanguageString("Start button", "en");
+
+            Assert.Equal(string.Empty, comment.ToString(new CultureInfo("fr")));
+            Assert.Equal(string.Empty, comment.ToString("fr"));
         }
 
         /// <summary>
