@@ -47,6 +47,14 @@ namespace SymbolSharing.Tests
             Assert.Contains((ErrorCodes.Undefined, "Access to features not secured"), errors);
         }
 
+        [Fact]
+        public void MakeValueForTypeClampsOutOfRangeNumericText()
+        {
+            // A stored range value (an object) holding text, converted to a smaller kind, clamps like a number does.
+            Assert.Equal((sbyte)-128, JaldeMex.SymbolSharing.Utility.Utilities.MakeValueForType((object)"-200", DataTypeKind.SInt8));
+            Assert.Equal((sbyte)127, JaldeMex.SymbolSharing.Utility.Utilities.MakeValueForType((object)"200", DataTypeKind.SInt8));
+        }
+
         /// <summary>
         /// Runs Body over a new writable link (of the program's own content) of no module, then disposes the link as the engine does.
         /// </summary>
