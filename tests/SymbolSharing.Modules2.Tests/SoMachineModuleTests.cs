@@ -74,6 +74,19 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void ReadsACommentWithAnAmpersand()
+        {
+            File.WriteAllText(PathOf("symbols.xml"), Content.Replace("Start button", "Start &amp; stop"));
+            using (var read = new ModuleLink(new SoMachineModule(), PathOf("symbols.xml"), Parameters))
+            {
+                Assert.Equal(SubscribeResult.Success, read.Read(((SoMachineModule)read.Module).ReadContent));
+
+                var start = (Symbol)read.Link.Symbols.GetSymbolsGroupByID("GVL").Symbols.GetByName("Start");
+                Assert.Equal("Start & stop", start.Comment.ToString());
+            }
+        }
+
+        [Fact]
         public void ReportsAFileThatIsNotXml()
         {
             File.WriteAllText(PathOf("symbols.xml"), Content.Substring(0, 200));
