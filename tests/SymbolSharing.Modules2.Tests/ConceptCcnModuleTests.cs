@@ -67,6 +67,37 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void ReadsEveryDigitOfADerivedStringLength()
+        {
+            File.WriteAllText(PathOf("plant.ccn"), "V,Recipe1,RECIPE,400100,\r\nS,Title,TEXT(10),,\r\nS,Count,INT,,\r\n");
+            using (var read = new ModuleLink(new ConceptModule(), PathOf("plant.ccn"),
+                Parameters.Replace("<RowDefinition>", "<TypeMapping StringLengthInType=\"true\" /><RowDefinition>")))
+            {
+                Assert.Equal(SubscribeResult.OK, read.Read(((ConceptModule)read.Module).ReadContent));
+
+                var recipe = Assert.IsType<StructureDataType>(read.Link.DataTypes.GetByName("RECIPE"));
+                Assert.Equal(new[] { ("Title", 10, 0u), ("Count", 0, 5u) },
+                    recipe.Fields.Cast<Field>().Select(f => (f.Name, f.StringLength, f.Address.UnlocatedAddress.Offset)));
+            }
+        }
+
+        [Fact]
+        public void ReadsAnArrayTypeDescribedUnderTwoVariablesAsOneType()
+        {
+            File.WriteAllText(PathOf("plant.ccn"),
+                "V,Tab1,TAB,400100,\r\nS,[0],INT,,\r\nS,[1],INT,,\r\nV,Tab2,TAB,400200,\r\nS,[0],INT,,\r\nS,[1],INT,,\r\nV,Stop,BOOL,000002,\r\n");
+            using (var read = new ModuleLink(new ConceptModule(), PathOf("plant.ccn"), Parameters))
+            {
+                Assert.Equal(SubscribeResult.OK, read.Read(((ConceptModule)read.Module).ReadContent));
+
+                Assert.Empty(read.Errors);
+                var tab = Assert.IsType<ArrayDataType>(Assert.Single(read.Link.DataTypes.Cast<DataTypeBase>()));
+                Assert.Equal("TAB", tab.Name);
+                Assert.Equal(new[] { "Tab1", "Tab2", "Stop" }, read.Link.Symbols.Cast<Symbol>().Select(s => s.Name));
+            }
+        }
+
+        [Fact]
         public void ReportsAnElementLineWithNoDataTypeAboveIt()
         {
             File.WriteAllText(PathOf("plant.ccn"), "S,Speed,INT,,\r\nV,Start,BOOL,000001,\r\n");
