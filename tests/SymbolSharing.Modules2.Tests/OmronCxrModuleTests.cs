@@ -49,5 +49,27 @@ namespace SymbolSharing.Modules2.Tests
                 CultureInfo.CurrentUICulture = culture;
             }
         }
+
+        [Fact]
+        public void ReadsALibraryFileWithoutAPlcType()
+        {
+            File.WriteAllText(PathOf("line.cxr"), "<LIBRARY><COMMENT>Line 1</COMMENT><SYMBOL>\r\nStart\tBOOL\tOUT\r\n</SYMBOL></LIBRARY>");
+            CultureInfo culture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
+            try
+            {
+                using (var read = new ModuleLink(new CxrModule(), PathOf("line.cxr"), Parameters))
+                {
+                    Assert.Equal(SubscribeResult.OK, read.Read(((CxrModule)read.Module).ReadContent));
+
+                    Assert.Equal(("", "Line 1"), (read.Link.ApplicativeVersion, read.Link.Comment.ToString()));
+                    Assert.Equal("Start", Assert.Single(read.Link.Symbols.Cast<Symbol>()).Name);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = culture;
+            }
+        }
     }
 }
