@@ -87,6 +87,29 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void PublishesALocalStructureOfBasicFields()
+        {
+            using (var source = Open(PathOf("out.l5k"), InternalSource: true))
+            {
+                source.Link.Manufacturer = "Plant";
+                var motor = new StructureDataType(source.Link, null, null, "Motor") { Origin = OriginType.Local };
+                new Field(motor.Fields, null, "Speed") { DataTypeKind = DataTypeKind.SInt16 };
+                new Field(motor.Fields, null, "Count") { DataTypeKind = DataTypeKind.SInt32 };
+
+                var module = (L5KModule)source.Module;
+                Assert.Equal(PublishResult.Success, module.PublishContent(source.Format, source.PublisherConnection(PathOf("out.l5k"))));
+            }
+
+            using (var again = Open(PathOf("out.l5k")))
+            {
+                Assert.Equal(SubscribeResult.Success, again.Read(((L5KModule)again.Module).ReadContent));
+                var motor = Assert.IsType<StructureDataType>(again.Link.DataTypes.GetByName("Motor"));
+                Assert.Equal(new[] { ("Speed", DataTypeKind.SInt16), ("Count", DataTypeKind.SInt32) },
+                    motor.Fields.Cast<Field>().Select(f => (f.Name, f.DataTypeKind)));
+            }
+        }
+
+        [Fact]
         public void RefusesAFileWhoseSectionsAreNotClosed()
         {
             File.WriteAllText(PathOf("line.l5k"), Content.Replace("\tEND_TAG\r\n", ""));
