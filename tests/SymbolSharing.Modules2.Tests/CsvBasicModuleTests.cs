@@ -66,6 +66,19 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void ReadsASecondQuotedCellThatHoldsTheSeparator()
+        {
+            File.WriteAllText(PathOf("line.csv"), "Name;Type;Address;Comment\r\nStart;BOOL;\"%M0\";\"Pump; main\"\r\n");
+            using (var read = Open(PathOf("line.csv"), "ASCII"))
+            {
+                Assert.Equal(SubscribeResult.OK, read.Read(((CsvModule)read.Module).ReadContent));
+
+                var start = Assert.Single(read.Link.Symbols.Cast<Symbol>());
+                Assert.Equal(("%M0", "Pump; main"), (start.Address.NetworkAddress, start.Comment.ToString()));
+            }
+        }
+
+        [Fact]
         public void StopsAtASymbolNameGivenTwice()
         {
             File.WriteAllText(PathOf("line.csv"), "Name;Type;Address;Comment\r\nStart;BOOL;%M0;\r\nStart;INT;%MW10;\r\nStop;BOOL;%M1;\r\n");
