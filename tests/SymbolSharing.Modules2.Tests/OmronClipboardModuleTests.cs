@@ -52,6 +52,21 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void ReadsAnArrayOfStructuresOnTheLastLines()
+        {
+            File.WriteAllText(PathOf("clip.txt"),
+                "Start\tBOOL\tRW\r\nFans[1].Speed\tINT\tRW\r\nFans[1].Running\tBOOL\tRW\r\nFans[2].Speed\tINT\tRW\r\nFans[2].Running\tBOOL\tRW\r\n");
+            using (var read = new ModuleLink(new OmronModule(), PathOf("clip.txt"), Parameters))
+            {
+                Assert.Equal(SubscribeResult.OK, read.Read(((OmronModule)read.Module).ReadContent));
+
+                Assert.Empty(read.Errors);
+                var fans = Assert.IsType<ArrayDataType>(((Symbol)read.Link.Symbols.GetByName("Fans")).AttachedType);
+                Assert.Equal((1, 2), (fans.Dimensions.Cast<ArrayDimension>().Single().StartIndex, fans.Dimensions.Cast<ArrayDimension>().Single().Size));
+            }
+        }
+
+        [Fact]
         public void ReportsAnAccessItDoesNotKnow()
         {
             File.WriteAllText(PathOf("clip.txt"), "Start\tBOOL\tRW\r\nStop\tBOOL\tX\r\n");
