@@ -142,17 +142,30 @@ namespace JaldeMex.SymbolSharing {
                   _AttachedToLink.Symbols.Remove(this);
               }
 
+              SymbolsGroup OldParentGroup = _ParentGroup;
               _ParentGroup = value;
 
               BuildFullName();
 
               // The group is added to the new owner only after BuildFullName, so listeners on the
-              // new list see the updated full name.
+              // new list see the updated full name. If Add throws, the group goes back to its old
+              // parent and list before the exception is rethrown.
               if (_GroupOwnerInitialized) {
-                if (_ParentGroup != null)
-                  _ParentGroup.Symbols.Add(this);
-                else
-                  _AttachedToLink.Symbols.Add(this);
+                try {
+                  if (_ParentGroup != null)
+                    _ParentGroup.Symbols.Add(this);
+                  else
+                    _AttachedToLink.Symbols.Add(this);
+                } catch {
+                  _ParentGroup = OldParentGroup;
+                  BuildFullName();
+                  if (_ParentGroup != null)
+                    _ParentGroup.Symbols.InternalAdd(this, false);
+                  else
+                    _AttachedToLink.Symbols.InternalAdd(this, false);
+                  _OwnerIsChanging = false;
+                  throw;
+                }
 					
 				_GroupOwnerInitialized = true;
 				}
