@@ -838,9 +838,9 @@ namespace JaldeMex.SymbolSharing
                         {
                             System.IO.FileAttributes attributes = System.IO.File.GetAttributes(((ConnectionBase)Info).IdentifierName);
 
-                            // Attributes are compared for equality, not tested as flags, so a file
-                            // that is read-only and also archived passes this check.
-                            if ((attributes != System.IO.FileAttributes.Directory) && (attributes != System.IO.FileAttributes.ReadOnly))
+                            // Attributes are tested as flags, so a file that is read-only and also
+                            // archived fails this check.
+                            if ((attributes & (System.IO.FileAttributes.Directory | System.IO.FileAttributes.ReadOnly)) == 0)
                             {
                                 Status = SourceValidateConnectionStatus.Success;
                             }
@@ -1088,8 +1088,7 @@ namespace JaldeMex.SymbolSharing
 
                 // Update order matters. Existing items are collected first, then source types are
                 // merged, then symbols. Anything not marked HasBeenUpdated during the merge is
-                // disposed afterward. Data types are cleaned even when the symbol steps fail, as
-                // long as collecting the source types succeeded.
+                // disposed afterward. Data types are cleaned only when the symbol steps ran.
                 if (this.CollectSourceDataTypes(TheSourceDocument))
                 {
                     if (this.UpdateDataTypes(TheSourceDocument))
@@ -1102,9 +1101,9 @@ namespace JaldeMex.SymbolSharing
                             this.CleanRemainingSymbols();
 
                             Ok &= this.AfterCleaningSymbols();
+                            this.CleanRemainingDataTypes();
                         }
                     }
-                    this.CleanRemainingDataTypes();
                 }
             }
             catch (UserCodeException)

@@ -40,6 +40,8 @@ namespace JaldeMex.SymbolSharing
 
             // This constructor set ModifiedFlag to true
             DataTypesGroup NewGroup = new DataTypesGroup(DestinationLink, DestinationGroup, null, Name);
+
+            NewGroup.CopyPropertiesFrom(this, UsingDataTypeCopyResolver, UsingAddressCopyResolver);
         }
 
         // Updated at v2.2
@@ -310,6 +312,7 @@ namespace JaldeMex.SymbolSharing
                             _AttachedToLink.DataTypes.Remove(this);
                     }
 
+                    DataTypesGroup OldParentGroup = _ParentGroup;
                     _ParentGroup = value;
                     // FullName must follow the new parent before the group is added to the new
                     // list, so lookups by full name match.
@@ -317,10 +320,26 @@ namespace JaldeMex.SymbolSharing
 
                     if (_GroupOwnerInitialized)
                     {
-                        if (_ParentGroup != null)
-                            _ParentGroup.DataTypes.Add(this);
-                        else
-                            _AttachedToLink.DataTypes.Add(this);
+                        // If Add throws, the group goes back to its old parent and list before
+                        // the exception is rethrown.
+                        try
+                        {
+                            if (_ParentGroup != null)
+                                _ParentGroup.DataTypes.Add(this);
+                            else
+                                _AttachedToLink.DataTypes.Add(this);
+                        }
+                        catch
+                        {
+                            _ParentGroup = OldParentGroup;
+                            BuildFullName();
+                            if (_ParentGroup != null)
+                                _ParentGroup.DataTypes.InternalAdd(this, false);
+                            else
+                                _AttachedToLink.DataTypes.InternalAdd(this, false);
+                            _OwnerIsChanging = false;
+                            throw;
+                        }
                         _GroupOwnerInitialized = true;
                     }
 
@@ -419,7 +438,7 @@ namespace JaldeMex.SymbolSharing
 
             // The group ID is released here, and base.Dispose then releases _ID through the data
             // type release calls as well.
-            _AttachedToLink.IdGenerator.ReleaseSymbolsGroupID(_ID);
+            _AttachedToLink.IdGenerator.ReleaseDataTypesGroupID(_ID);
 
             // _GroupOwnerInitialized can be false if FindSimilarDataTypesGroups() is called BEFORE AddGroup() in Extension
 
@@ -472,9 +491,8 @@ namespace JaldeMex.SymbolSharing
             if (With == null)
                 return false;
 
-            // The cast throws InvalidCastException when the object is not a group; it never yields
-            // null.
-            DataTypesGroup WithDataTypes = (DataTypesGroup)With;
+            // The conversion yields null when the object is not a group.
+            DataTypesGroup WithDataTypes = With as DataTypesGroup;
             if (WithDataTypes == null)
                 return false;
 

@@ -413,12 +413,11 @@ namespace JaldeMex .SymbolSharing
 				try {				
 					Path.GetFileName(myConnection.IdentifierName);
 					// Saving is allowed for a new file in an existing directory. An existing file
-					// is allowed only when its attribute value is neither exactly Directory nor
-					// exactly ReadOnly.
+					// is allowed only when neither its Directory nor its ReadOnly attribute is set.
 					if (Directory.Exists(Path.GetDirectoryName(myConnection.IdentifierName))) {
 						if (File.Exists(myConnection.IdentifierName)) {
 							var atts = File.GetAttributes(myConnection.IdentifierName);
-							if (atts != FileAttributes.Directory && atts != FileAttributes.ReadOnly)
+							if ((atts & (FileAttributes.Directory | FileAttributes.ReadOnly)) == 0)
 								result = SourceValidateConnectionStatus.CanSave;
 						}
 						else {
@@ -903,15 +902,14 @@ namespace JaldeMex .SymbolSharing
 					if (UpdateDataTypes(TheSourceDocument))   {				
 						if (CollectFutureSymbols(TheSourceDocument))    {
 							ret = UpdateSymbols(TheSourceDocument);
-							// Symbols are cleaned only after CollectFutureSymbols succeeds, and
-							// data types only after UpdateDataTypes succeeds. If an earlier step
-							// fails, the old items stay in place.
+							// Symbols and data types are cleaned only after CollectFutureSymbols
+							// succeeds. If an earlier step fails, the old items stay in place.
 							CleanRemainingSymbols();
 							// A failing AfterCleaningSymbols turns the update result false even if
 							// every symbol was updated.
 							ret &= AfterCleaningSymbols();
+							CleanRemainingDataTypes();
 						}						
-						CleanRemainingDataTypes();
 					}
 
 				}

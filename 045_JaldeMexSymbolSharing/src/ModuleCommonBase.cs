@@ -1132,10 +1132,9 @@ namespace JaldeMex.SymbolSharing
 						if (System.IO.File.Exists(Connection.IdentifierName))
 						{
 							var attr = System.IO.File.GetAttributes(Connection.IdentifierName);
-							// The attributes are compared for equality, so only a value that is
-							// exactly ReadOnly or exactly Directory is rejected; ReadOnly combined
-							// with Archive passes.
-							if (attr != FileAttributes.Directory && attr != FileAttributes.ReadOnly)
+							// The attributes are tested as flags, so a file with ReadOnly or
+							// Directory set is rejected whatever other attributes it has.
+							if ((attr & (FileAttributes.Directory | FileAttributes.ReadOnly)) == 0)
 							{
 								res = SourceValidateConnectionStatus.Valid;
 							}
@@ -1315,12 +1314,11 @@ namespace JaldeMex.SymbolSharing
 							// disposed while the data types they may reference still exist.
 							CleanRemainingSymbols();
 							Ok &= AfterCleaningSymbols();
+							// Data types are cleaned only once the data types were updated and
+							// the symbols collected; any type not marked as updated is disposed.
+							CleanRemainingDataTypes();
 						}
 					}
-					// Data types are cleaned whenever collection succeeded, even when the data
-					// type or symbol update failed; any type the failed step did not mark as
-					// updated is then disposed.
-					CleanRemainingDataTypes();
 				}
 			}
 			catch (UserCodeException)
