@@ -112,29 +112,8 @@ namespace Domain.Core.Common
         /// <param name="info">Serialization info.</param>
         /// <param name="context">Streaming context.</param>
         protected FreezableCollection(SerializationInfo info, StreamingContext context)
-            : this(ReadItems(info))
+            : this(info?.GetValueOrNull("Items", typeof(IEnumerable<T>)) as IEnumerable<T>)
         {
-        }
-
-        /// <summary>
-        /// Reads the serialized items, or returns <c>null</c> when no items were written.
-        /// </summary>
-        private static IEnumerable<T> ReadItems(SerializationInfo info)
-        {
-            if (info == null)
-            {
-                return null;
-            }
-
-            foreach (var entry in info)
-            {
-                if (entry.Name == "Items")
-                {
-                    return info.GetValue("Items", typeof(IEnumerable<T>)) as IEnumerable<T>;
-                }
-            }
-
-            return null;
         }
 
         /// <summary>

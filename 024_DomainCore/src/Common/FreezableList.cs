@@ -128,25 +128,8 @@ namespace Domain.Core.Common
 		/// <param name="context">Specify context of serialization.</param>
 		/// <param name="info">Specify serialization info.</param>
 		protected FreezableList(SerializationInfo info, StreamingContext context) :
-			this(ReadItems(info) ?? Enumerable.Empty<T>())
+			this(info?.GetValueOrNull("Items", typeof(IEnumerable<T>)) as IEnumerable<T> ?? Enumerable.Empty<T>())
 		{
-		}
-
-		/// <summary>
-		/// Reads the serialized items, or returns <c>null</c> when no items were written.
-		/// </summary>
-		private static IEnumerable<T> ReadItems(SerializationInfo info)
-		{
-			if (info == null)
-				return null;
-
-			foreach (var entry in info)
-			{
-				if (entry.Name == "Items")
-					return info.GetValue("Items", typeof(IEnumerable<T>)) as IEnumerable<T>;
-			}
-
-			return null;
 		}
 
 		/// <summary>

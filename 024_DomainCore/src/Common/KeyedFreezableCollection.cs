@@ -21,11 +21,6 @@ namespace Domain.Core.Common
 		ICollection<TValue>, IFreezableCollection, ICollection, IFreezable, IReadOnlyCollection<TValue>
 	{
 		/// <summary>
-		/// Gets the type of inner dictionary.
-		/// </summary>
-		private static readonly Type InternalType = typeof(Dictionary<TKey, TValue>);
-
-		/// <summary>
 		/// Gets inner dictionary capacity.
 		/// </summary>
 		private readonly int _initialCapacity;
@@ -165,13 +160,7 @@ namespace Domain.Core.Common
 
 			// The value written is Items.Values. A missing entry or a value that is not a
 			// sequence of TValue gives null, and the constructor then treats null as empty.
-			foreach (SerializationEntry entry in info)
-			{
-				if (entry.Name == "Items")
-					return entry.Value as IEnumerable<TValue>;
-			}
-
-			return null;
+			return info.GetValueOrNull("Items", typeof(object)) as IEnumerable<TValue>;
 		}
 
 		/// <summary>

@@ -59,16 +59,16 @@ namespace Domain.Core.Common
                 throw new ArgumentNullException(nameof(info));
 
             // Get the ObjectId.
-            object? storedObject = HasEntry(info, nameof(ObjectId)) ? info.GetValue(nameof(ObjectId), typeof(Guid)) : null;
+            object? storedObject = info.GetValueOrNull(nameof(ObjectId), typeof(Guid));
             if (storedObject is Guid)
             {
                 var id = (Guid)storedObject;
                 ObjectId = id;
             }
 
-            ObjectName = HasEntry(info, nameof(ObjectName)) ? info.GetString(nameof(ObjectName)) : null;
+            ObjectName = info.GetValueOrNull(nameof(ObjectName), typeof(string)) as string;
 
-            storedObject = HasEntry(info, nameof(ObjectType)) ? info.GetValue(nameof(ObjectType), typeof(ObjectType)) : null;
+            storedObject = info.GetValueOrNull(nameof(ObjectType), typeof(ObjectType));
             if (storedObject is ObjectType)
             {
                 var id = (ObjectType) storedObject;
@@ -76,16 +76,6 @@ namespace Domain.Core.Common
             }
         }
         #endregion
-
-        private static bool HasEntry(SerializationInfo info, string name)
-        {
-            foreach (SerializationEntry entry in info)
-            {
-                if (entry.Name == name)
-                    return true;
-            }
-            return false;
-        }
 
         [ExcludeFromCodeCoverage]
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
