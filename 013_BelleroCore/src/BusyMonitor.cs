@@ -13,8 +13,6 @@ namespace Bellero.Core
     {
         private int _busyCount;
 
-        private bool _hasMessage;
-
         private List<string> _messages;
 
         public string BusyMessage
@@ -83,7 +81,6 @@ namespace Bellero.Core
 
             _messages.Add(message);
             if (message == null) return this;
-            _hasMessage = true;
             OnPropertyChanged(nameof(BusyMessage));
 
             return this;

@@ -36,7 +36,6 @@ namespace MELSALIO.Swf.Infrastructure.Services.Logging
         private static string _method;
         private static string _user;
         private static string _exception;
-        private StringBuilder _logMessage;
         #endregion Constructor & Private Variables
 
         /// <summary>

@@ -114,7 +114,7 @@ namespace Domain.Core.SystemArchitecture
 
         public static void UpdateFramesBasedOnMode(Equipment equipment, IListProperty framesProperty, bool iecMode)
         {
-            var addressingMode = GetAddressingMode(equipment, true);
+            var addressingMode = GetAddressingMode(equipment);
             var index = 0;
 
             // The index advances only when UpdateFrame keeps the frame. After a removal, the next
@@ -128,12 +128,12 @@ namespace Domain.Core.SystemArchitecture
             }
         }
 
-        private static Enums.AddressingMode GetAddressingMode(Equipment equipment, bool isIecMode)
+        private static Enums.AddressingMode GetAddressingMode(Equipment equipment)
         {
             var addressingMode = Enums.AddressingMode.OneBased;
-            // Classic mode always uses one-based addressing. In IEC mode, AddressBase is clamped
-            // to 0 or 1, so for example 5 becomes OneBased and -2 becomes ZeroBased.
-            if (isIecMode && equipment.TryGetValue("Addressing.AddressBase", out int addressBase))
+            // In either mode, AddressBase is clamped to 0 or 1, so for example 5 becomes OneBased
+            // and -2 becomes ZeroBased.
+            if (equipment.TryGetValue("Addressing.AddressBase", out int addressBase))
             {
                 addressingMode = (Enums.AddressingMode)Math.Max(Math.Min(1, addressBase), 0);
             }
