@@ -5,23 +5,22 @@ using Domain.Core.PropertySystem;
 namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
 {
     /// <summary>
-    /// Holds a binding entity whose mode, type and target are set, together with the raw legacy
-    /// dictionary it came from, so its sources can be filled in later by ConvertToBinding.
+    /// Holds a parsed binding together with the screen it belongs to until it can be finally
+    /// converted.
     /// </summary>
-    public class IntermediateBinding
+    internal class IntermediateBinding
     {
-        public IntermediateBinding(
-            BindingEntity bindingEntity,
-            IDictionary<string, object> bindingDictionary,
-            PropertyObject panel)
+        public IntermediateBinding(BindingEntity bindingEntity, IDictionary<string, object> bindingDictionary, PropertyObject screen)
         {
-            BindingEntity = bindingEntity;
-            BindingDictionary = bindingDictionary;
-            Panel = panel;
+            this.BindingEntity = bindingEntity;
+            this.BindingDictionary = bindingDictionary;
+            this.Screen = screen;
         }
 
-        public BindingEntity BindingEntity { get; set; }
-        public IDictionary<string, object> BindingDictionary { get; set; }
-        public PropertyObject Panel { get; set; }
+        public BindingEntity BindingEntity { get; }
+
+        public IDictionary<string, object> BindingDictionary { get; }
+
+        public PropertyObject Screen { get; }
     }
 }
