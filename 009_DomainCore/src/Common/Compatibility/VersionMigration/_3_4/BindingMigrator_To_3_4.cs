@@ -75,31 +75,31 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_4
 
             var legacyBindingParser = new LegacyBindingParser(_migrationContext);
 
-            foreach (var object1 in bindingDictionaryValue)
+            foreach (var bindingItem in bindingDictionaryValue)
             {
-                IDictionary<string, object> dictionary1 = object1 as IDictionary<string, object>;
-                if (dictionary1 == null)
+                IDictionary<string, object> bindingItemDictionary = bindingItem as IDictionary<string, object>;
+                if (bindingItemDictionary == null)
                 {
                     throw new InvalidOperationException("Binding item should be a dictionary");
                 }
 
                 // The legacy numeric id is used to look up the migrated item in the cache, giving
                 // its unique id, full name and parent ids.
-                var id = Convert.ToInt64(dictionary1[Constants.Id], CultureInfo.InvariantCulture);
+                var id = Convert.ToInt64(bindingItemDictionary[Constants.Id], CultureInfo.InvariantCulture);
 
-                (dictionary1[Constants.Properties] as IList<object>).ForEach(p =>
+                (bindingItemDictionary[Constants.Properties] as IList<object>).ForEach(p =>
                 {
-                    var dictionary2 = p as IDictionary<string, object>;
+                    var propertyItemDictionary = p as IDictionary<string, object>;
                     if ((p is IDictionary<string, object>) == false)
                     {
                         throw new InvalidOperationException("Property item should be a dictionary");
                     }
 
-                    var propertyName = dictionary2[Constants.Name] as string;
+                    var propertyName = propertyItemDictionary[Constants.Name] as string;
                     // The binding sits two levels down, under Value and then Value again. When
                     // either level is not a dictionary the result is null and it is still passed
                     // on to the parser.
-                    var bindingPropertyValue = ((dictionary2[Constants.Value] as IDictionary<string, object>)?[Constants.Value] as IDictionary<string, object>);
+                    var bindingPropertyValue = ((propertyItemDictionary[Constants.Value] as IDictionary<string, object>)?[Constants.Value] as IDictionary<string, object>);
 
                     var item = _migrationContext.Cache.GetItemById(objectType, new LegacyId(id));
                     bindings.Add(legacyBindingParser.ConvertToBinding(objectType, item.UniqueId, item.FullName, propertyName, bindingPropertyValue, null, item.ParentIds));
