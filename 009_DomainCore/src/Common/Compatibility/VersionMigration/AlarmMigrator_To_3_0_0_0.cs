@@ -23,8 +23,8 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         {
             using (var dbMigrator = GeLegacyDbMigrator())
             {
-                Compatibility_HMI_45120(dbMigrator);
-                Compatibility_HMI_46149(dbMigrator);
+                AddSystemError148(dbMigrator);
+                AddSystemError149(dbMigrator);
             }
 
             return Task.CompletedTask;
@@ -32,7 +32,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         public override ObjectType ObjectType => ObjectType.Alarm;
 
-        private static void Compatibility_HMI_45120(ILegacyDbMigrator alarmDbMigrator)
+        private static void AddSystemError148(ILegacyDbMigrator alarmDbMigrator)
         {
             // If the defaults list has no entry with id 148, nothing is inserted.
             var systemError = SystemError.Defaults.FirstOrDefault(x => x.Id == 148);
@@ -66,7 +66,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             });
         }
 
-        private static void Compatibility_HMI_46149(ILegacyDbMigrator alarmDbMigrator)
+        private static void AddSystemError149(ILegacyDbMigrator alarmDbMigrator)
         {
             // This insert relies on INSERT OR IGNORE rather than a prior count, so running it
             // again on a migrated project leaves the table unchanged.
