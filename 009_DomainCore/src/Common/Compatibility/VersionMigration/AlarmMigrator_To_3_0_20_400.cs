@@ -14,7 +14,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         {
             using (var dbMigrator = GeLegacyDbMigrator())
             {
-                Compatibility_HMI_47362(dbMigrator);
+                RemoveFormatPrefixFromDetailMessages(dbMigrator);
             }
 
             return Task.CompletedTask;
@@ -24,7 +24,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         /// Removes every "%s:" from the detail message of these three error codes; rows with other
         /// codes are not touched.
         /// </summary>
-        private void Compatibility_HMI_47362(ILegacyDbMigrator alarmDbMigrator)
+        private void RemoveFormatPrefixFromDetailMessages(ILegacyDbMigrator alarmDbMigrator)
         {
             alarmDbMigrator.ExecuteNonQuery("UPDATE syserr_definition set detail_msg= replace(detail_msg,'%s:','') where error_code in ('COM00084','COM00085','COM00086')");
         }
