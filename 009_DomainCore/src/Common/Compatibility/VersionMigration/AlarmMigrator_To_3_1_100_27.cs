@@ -21,12 +21,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         protected override Task MigrateAsync()
         {
-            Compatibility_HMIIMG_SystemErrorGroup();
+            CreateSystemErrorGroupFile();
 
             return Task.CompletedTask;
         }
 
-        private void Compatibility_HMIIMG_SystemErrorGroup()
+        private void CreateSystemErrorGroupFile()
         {
             var systemErrorGroupPath = Path.Combine(_currentProjectCachePath, "SystemErrorGroup.dat");
 
