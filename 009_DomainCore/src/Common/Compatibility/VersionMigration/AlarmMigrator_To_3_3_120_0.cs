@@ -41,13 +41,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                     return Task.CompletedTask;
                 }
 
-                Compatibility_HMIIMG_6206();
-                Compatibility_HMIIMG_13069(dbMigrator);
+                AddHiLoStatusBehaviorProperty();
+                AddAlarmGroupingColumns(dbMigrator);
                 return Task.CompletedTask;
             }
         }
 
-        private void Compatibility_HMIIMG_6206()
+        private void AddHiLoStatusBehaviorProperty()
         {
             string alarmPath = Path.Combine(_currentProjectCachePath, "AllAlarm.dat");
             if (!File.Exists(alarmPath))
@@ -73,7 +73,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             LegacyFileMigrator.Write(alarmPath, properties, IsLastStep);
         }
 
-        private void Compatibility_HMIIMG_13069(ILegacyDbMigrator dbMigrator)
+        private void AddAlarmGroupingColumns(ILegacyDbMigrator dbMigrator)
         {
             // Add new columns to support the new features of grouping in alarm summary
             dbMigrator.ExecuteNonQuery("ALTER TABLE alarm_group ADD COLUMN group_alarm_behavior INTEGER NOT NULL DEFAULT 0;");
