@@ -19,14 +19,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         protected override Task MigrateAsync()
         {
-            Compatibility_HMI_45496();
+            RemoveInvalidCharactersFromEquipmentNames();
 
             return Task.CompletedTask;
         }
 
         public override ObjectType ObjectType => ObjectType.Driver;
 
-        private void Compatibility_HMI_45496()
+        private void RemoveInvalidCharactersFromEquipmentNames()
         {
             var equipmentNames = new List<string>();
             using (var driverDbMigrator = GeLegacyDbMigrator())
