@@ -17,7 +17,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         {
             using (var dbMigrator = GeLegacyDbMigrator())
             {
-                Compatibility_HMI_46319(dbMigrator);
+                CorrectHungarianGothicLanguageName(dbMigrator);
             }
 
             return Task.CompletedTask;
@@ -25,7 +25,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         public override ObjectType ObjectType => ObjectType.Language;
 
-        private void Compatibility_HMI_46319(ILegacyDbMigrator languageDbMigrator)
+        private void CorrectHungarianGothicLanguageName(ILegacyDbMigrator languageDbMigrator)
         {
             // Skips projects that have no region_table.
             var tableExists = languageDbMigrator.ExecuteScalar<string>("SELECT name FROM sqlite_master WHERE type='table' AND name='region_table'");
