@@ -26,16 +26,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         protected override Task MigrateAsync()
         {
-            Compatibility_HMI_47177();
+            EditMasterScreenFiles();
 
-            Compatibility_HMI_47613();
+            ClearClickTriggerConverters();
 
-            Compatibility_HMI_44791();
+            AddPictureDisplayOperationSettings();
 
             return Task.CompletedTask;
         }
 
-        private void Compatibility_HMI_47177()
+        private void EditMasterScreenFiles()
         {
             var path = GetScreenPath();
 
@@ -82,14 +82,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             }
         }
 
-        private void Compatibility_HMI_47613()
+        private void ClearClickTriggerConverters()
         {
-            MigrateScreenAndContent_HMI_47613(GetScreenPath());
+            ClearClickTriggerConvertersInFolder(GetScreenPath());
 
-            MigrateScreenAndContent_HMI_47613(GetContentsPath());
+            ClearClickTriggerConvertersInFolder(GetContentsPath());
         }
 
-        private void Compatibility_HMI_44791()
+        private void AddPictureDisplayOperationSettings()
         {
             var path = GetScreenPath();
 
@@ -186,7 +186,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         /// <summary>
         /// Every *.binding.dat file in the folder is visited, whatever its name.
         /// </summary>
-        private void MigrateScreenAndContent_HMI_47613(string screenPath)
+        private void ClearClickTriggerConvertersInFolder(string screenPath)
         {
             if (!Directory.Exists(screenPath))
             {
