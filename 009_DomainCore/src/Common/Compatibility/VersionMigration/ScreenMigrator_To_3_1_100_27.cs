@@ -134,29 +134,29 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		protected override Task MigrateAsync()
 		{
-			Compatibility_HMIIMG_2444();
-			Compatibility_HMIIMG_121();
-			Compatibility_HMIIMG_1642();
-			Compatibility_HMIIMG_2333();
-			Compatibility_HMIIMG_3162();
-			Compatibility_HMIIMG_766();
+			RemoveOrphanBindingFiles();
+			WriteScriptTokenBindings();
+			WriteFontBindings();
+			UpdateAlarmSummarySortColumns();
+			AddFullNamesToScreenObjects();
+			UpdateChannelNumbers();
 			return Task.CompletedTask;
 		}
 
-		private void Compatibility_HMIIMG_2444()
+		private void RemoveOrphanBindingFiles()
 		{
 			CorrectProjectCorruptedPanelFile(GetScreenPath());
 			CorrectProjectCorruptedPanelFile(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_121()
+		private void WriteScriptTokenBindings()
 		{
-			WriteBindingInFile_HMIIMG_121(GetScreenPath());
-			WriteBindingInFile_HMIIMG_121(GetContentsPath());
-			WriteBindingInFile_HMIIMG_121(GetScriptsPath());
+			WriteScriptTokenBindingsInFolder(GetScreenPath());
+			WriteScriptTokenBindingsInFolder(GetContentsPath());
+			WriteScriptTokenBindingsInFolder(GetScriptsPath());
 		}
 
-		private void Compatibility_HMIIMG_766()
+		private void UpdateChannelNumbers()
 		{
 			// The channel renumbering stays gated here; while the gate is false, none of the four
 			// calls below run.
@@ -170,19 +170,19 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			UpdateChannelsNoInScriptBinding(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_1642()
+		private void WriteFontBindings()
 		{
-			WriteBindingInFile_HMIIMG_1642(GetScreenPath());
-			WriteBindingInFile_HMIIMG_1642(GetContentsPath());
+			WriteFontBindingsInFolder(GetScreenPath());
+			WriteFontBindingsInFolder(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_2333()
+		private void UpdateAlarmSummarySortColumns()
 		{
 			UpdateAlarmSummarySortColumnName(GetScreenPath());
 			UpdateAlarmSummarySortColumnName(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_3162()
+		private void AddFullNamesToScreenObjects()
 		{
 			AddFullNameScreenObjectProperties(GetScreenPath());
 			AddFullNameScreenObjectProperties(GetContentsPath());
@@ -247,7 +247,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// missing. Constant and logging type renames, found during the same walk, are saved back
 		/// into the source file.
 		/// </summary>
-		private void WriteBindingInFile_HMIIMG_121(string directory)
+		private void WriteScriptTokenBindingsInFolder(string directory)
 		{
 			if (!Directory.Exists(directory))
 			{
@@ -1191,7 +1191,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// Replaces raw font numbers on supported controls with font resource references, and
 		/// records each font in the matching binding file's resources.
 		/// </summary>
-		public void WriteBindingInFile_HMIIMG_1642(string directory)
+		public void WriteFontBindingsInFolder(string directory)
 		{
 			if (!Directory.Exists(directory))
 			{
