@@ -54,13 +54,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         protected override Task MigrateAsync()
         {
-            Compatibility_HMI_1079();
+            MigrateTargetSeriesAndSettings();
             return Task.CompletedTask;
         }
 
         public override ObjectType ObjectType => ObjectType.Target;
 
-        private void Compatibility_HMI_1079()
+        private void MigrateTargetSeriesAndSettings()
         {
             var migrated = false;
             var dictonary = LegacyFileMigrator.Read(FileName);
@@ -184,7 +184,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         }
 
-        #region Compatibility_HMI_1079 Helpers
+        #region MigrateTargetSeriesAndSettings Helpers
 
         private IList<TargetResolution> Resolutions { get; set; }
 
@@ -305,13 +305,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         protected override Task MigrateAsync()
         {
-            Compatibility_HMI_46090();
+            FillEnableAutoLogout();
             return Task.CompletedTask;
         }
 
         public override ObjectType ObjectType => ObjectType.Target;
 
-        private void Compatibility_HMI_46090()
+        private void FillEnableAutoLogout()
         {
             var migrated = false;
             var dictonary = LegacyFileMigrator.Read(FileName);
@@ -408,16 +408,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             if (dictonary != null && dictonary.ContainsKey(Properties))
             {
                 var targetProperties = TypeExtensions.Cast<List<object>>(dictonary[Properties]);
-                Compatibility_HMI_46090(targetProperties);
-                Compatibility_HMI_46087(targetProperties);
-                Compatibility_HMI_47824(targetProperties);
-                Compatibility_HMI_47682(targetProperties);
+                AddEnableAutoLogout(targetProperties);
+                AddOpcSecurityPolicies(targetProperties);
+                AddTransferType(targetProperties);
+                AddDownloadPreferences(targetProperties);
             }
 
             return Task.CompletedTask;
         }
         
-        private static void Compatibility_HMI_47824(List<object> targetProperties)
+        private static void AddTransferType(List<object> targetProperties)
         {
             var isPresent = false;
             List<object> transferValues = null;
@@ -461,7 +461,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             }
         }
 
-        private static void Compatibility_HMI_46090(List<object> targetProperties)
+        private static void AddEnableAutoLogout(List<object> targetProperties)
         {
             var isPresent = false;
             List<object> securityValues = null;
@@ -502,7 +502,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             }
         }
 
-        private static void Compatibility_HMI_46087(List<object> targetProperties)
+        private static void AddOpcSecurityPolicies(List<object> targetProperties)
         {
             // Every policy defaults to enabled. Existing values overwrite these defaults, and the
             // full set is then appended.
@@ -585,7 +585,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             }
         }
 
-        private static void Compatibility_HMI_47682(List<object> targetProperties)
+        private static void AddDownloadPreferences(List<object> targetProperties)
         {
             var present = false;
             var ethernetDownloadPresent = false;
