@@ -29,15 +29,15 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             {
                 // Table renames must happen first, because folder-id assignment below reads
                 // TableName from VariableFolderList and queries those tables by name.
-                Compatibility_HMI_45496(variableDbMigrator);
-                Compatibility_HMI_45498(variableDbMigrator);
+                RemoveInvalidCharactersFromVariableNames(variableDbMigrator);
+                UpdateFolderIdsAndVariableTypeBindings(variableDbMigrator);
                 return Task.CompletedTask;
             }
         }
 
         public override ObjectType ObjectType { get => ObjectType.Variable; }
 
-        private void Compatibility_HMI_45496(ILegacyDbMigrator variableDbMigrator)
+        private void RemoveInvalidCharactersFromVariableNames(ILegacyDbMigrator variableDbMigrator)
         {
             // This probe only decides whether any variable_ table is listed at all; when none is,
             // the whole cleanup, including the BT_SPECIFIC_VARIABLETYPES steps, is skipped.
@@ -124,7 +124,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         }
 
         //When saving project only folderroot has valid entry, FolderId is not used in every table.
-        private void Compatibility_HMI_45498(ILegacyDbMigrator variableDbMigrator)
+        private void UpdateFolderIdsAndVariableTypeBindings(ILegacyDbMigrator variableDbMigrator)
         {
             // Folder ids must be assigned before type names are rewritten; both steps depend on
             // BT_SPECIFIC_VARIABLETYPES existing.
@@ -278,7 +278,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                 return;
             }
 
-            //HMIIMG-2571::Add FolderName for existing project
+            //Add FolderName for existing project
 
             var isFolderNameExist = false;
 
