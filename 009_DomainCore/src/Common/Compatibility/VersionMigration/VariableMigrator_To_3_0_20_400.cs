@@ -17,12 +17,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
         {
             using (var variableDbMigrator = GeLegacyDbMigrator())
             {
-                Compatibility_HMI_47166(variableDbMigrator);
+                DisableBaseAddressForTopLevelVariables(variableDbMigrator);
                 return Task.CompletedTask;
             }
         }
 
-        private static void Compatibility_HMI_47166(ILegacyDbMigrator variableDbMigrator)
+        private static void DisableBaseAddressForTopLevelVariables(ILegacyDbMigrator variableDbMigrator)
         {
             if (CompatibilityHelper.TableExists(variableDbMigrator, "BT_SPECIFIC_TABLE_VARIABLES"))
             {
