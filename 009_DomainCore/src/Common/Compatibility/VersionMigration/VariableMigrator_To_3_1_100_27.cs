@@ -24,11 +24,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
         protected override Task MigrateAsync()
         {
-            this.Compatibility_HMIIMG_2348();
+            this.ClearNestedBindingValues();
             return Task.CompletedTask;
         }
 
-        private void Compatibility_HMIIMG_2348()
+        private void ClearNestedBindingValues()
         {
             var bindingFile = Path.Combine(_currentProjectCachePath, "Variable.Binding.dat");
             // A missing or unreadable file, or content that is not a list, leaves the file
