@@ -31,14 +31,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
             // One migrator instance serves both steps and is disposed after both have run.
             using (ILegacyDbMigrator alarmDbMigrator = this.GeLegacyDbMigrator())
             {
-                Compatibility_HMIIMG_6826(alarmDbMigrator);
-                this.Compatibility_HMIIMG_6530(alarmDbMigrator);
+                AddSystemError159(alarmDbMigrator);
+                this.MigrateAlarmBindingFile(alarmDbMigrator);
             }
 
             return Task.CompletedTask;
         }
 
-        private static void Compatibility_HMIIMG_6826(ILegacyDbMigrator alarmDbMigrator)
+        private static void AddSystemError159(ILegacyDbMigrator alarmDbMigrator)
         {
             // Only proceeds when 159 is among the built-in defaults; otherwise nothing is
             // inserted.
@@ -71,7 +71,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
             }
         }
 
-        private void Compatibility_HMIIMG_6530(ILegacyDbMigrator alarmDbMigrator)
+        private void MigrateAlarmBindingFile(ILegacyDbMigrator alarmDbMigrator)
         {
             // A null result means there is nothing to migrate; an empty list simply runs no
             // updates.
