@@ -24,13 +24,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
         {
             using (ILegacyDbMigrator languageDbMigrator = this.GeLegacyDbMigrator())
             {
-                Compatibility_HMIIMG_4887(languageDbMigrator);
+                AddMissingRegionTexts(languageDbMigrator);
             }
 
             return Task.CompletedTask;
         }
 
-        private void Compatibility_HMIIMG_4887(ILegacyDbMigrator dbMigrator)
+        private void AddMissingRegionTexts(ILegacyDbMigrator dbMigrator)
         {
             if (dbMigrator.ExecuteScalar<string>(
                     "SELECT name FROM sqlite_master WHERE type='table' AND name='region_table'") == null)
