@@ -21,13 +21,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
         {
             using (ILegacyDbMigrator _ = this.GeLegacyDbMigrator())
             {
-                this.Compatibility_HMIIMG_1011_RecipeDbUpdate(_);
+                this.UpdateRecipeDb(_);
             }
 
             return Task.CompletedTask;
         }
 
-        private void Compatibility_HMIIMG_1011_RecipeDbUpdate(ILegacyDbMigrator recipeDbMigrator)
+        private void UpdateRecipeDb(ILegacyDbMigrator recipeDbMigrator)
         {
             // A SQLite error is logged and swallowed, so the remaining migration continues.
             // Statements that already ran stay applied.
