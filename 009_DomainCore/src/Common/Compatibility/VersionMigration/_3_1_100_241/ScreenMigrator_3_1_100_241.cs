@@ -29,12 +29,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
         {
             // Must run first: it fills _map, and without it UpdateFrameScreenId finds no matching
             // panel files and changes nothing.
-            Compatibility_HMIIMG_6829();
-            Compatibility_HMIIMG_4249();
+            UpdateInitialAndFrameScreenIds();
+            RemoveHiddenProperties();
             return System.Threading.Tasks.Task.CompletedTask;
         }
 
-        private void Compatibility_HMIIMG_4249()
+        private void RemoveHiddenProperties()
         {
             RemoveHiddenProperty("Screens", true);
             RemoveHiddenProperty("Contents", false);
@@ -185,7 +185,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
             return isDataUpdated;
         }
 
-        private void Compatibility_HMIIMG_6829()
+        private void UpdateInitialAndFrameScreenIds()
         {
             var data = LegacyFileMigrator.Read(FileName);
             // A file with no Hierarchy entry, or no file at all, leaves the hierarchy untouched
