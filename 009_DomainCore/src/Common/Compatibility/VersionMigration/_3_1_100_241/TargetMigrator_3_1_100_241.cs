@@ -21,11 +21,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
 
         protected override System.Threading.Tasks.Task MigrateAsync()
         {
-            Compatibility_HMIIMG_4000();
+            MigrateTargetProperties();
             return System.Threading.Tasks.Task.CompletedTask;
         }
 
-        private void Compatibility_HMIIMG_4000()
+        private void MigrateTargetProperties()
         {
             var data = LegacyFileMigrator.Read(FileName);
 
@@ -38,12 +38,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
 
             UpdateWebServerProperties(targetProperties);
             RemovePasswordManagementProperty(targetProperties);
-            Compatibility_HMIIMG_5053(targetProperties);
+            UpdateDrawingMode(targetProperties);
 
             LegacyFileMigrator.Write(FileName, data, IsLastStep);
         }
 
-        private void Compatibility_HMIIMG_5053(List<object> targetProperties)
+        private void UpdateDrawingMode(List<object> targetProperties)
         {
             UpdateDrawingModeProperty(targetProperties);
         }
