@@ -23,12 +23,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
         protected override System.Threading.Tasks.Task MigrateAsync()
         {
             using var userOperatingTableMigrator = GeLegacyDbMigrator();
-            Compatibility_HMIIMG_5685(userOperatingTableMigrator);
-            Compatibility_HMIIMG_5685_RemoteAccess(userOperatingTableMigrator);
+            UpdateDbVersion(userOperatingTableMigrator);
+            AddRemoteAccessRightColumn(userOperatingTableMigrator);
             return System.Threading.Tasks.Task.CompletedTask;
         }
 
-        private static void Compatibility_HMIIMG_5685_RemoteAccess(ILegacyDbMigrator userGroupMigrator)
+        private static void AddRemoteAccessRightColumn(ILegacyDbMigrator userGroupMigrator)
         {
             if (CompatibilityHelper.TableExists(userGroupMigrator, UsersGroupTableName))
             {
@@ -52,7 +52,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
             }
         }
 
-        private void Compatibility_HMIIMG_5685(ILegacyDbMigrator dbMigrator)
+        private void UpdateDbVersion(ILegacyDbMigrator dbMigrator)
         {
             if (CompatibilityHelper.TableExists(dbMigrator, "db_information"))
             {
