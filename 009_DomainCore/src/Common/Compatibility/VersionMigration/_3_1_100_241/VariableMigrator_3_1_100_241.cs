@@ -23,7 +23,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
 
             variableBatchDbMigrator.ExecuteNonQuery(CreateScanRateTableQuery());
 
-            Compatibility_HMIIMG_4229(variableBatchDbMigrator);
+            AddScanRateColumns(variableBatchDbMigrator);
 
             return System.Threading.Tasks.Task.CompletedTask;
         }
@@ -40,7 +40,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_1_100_241
             INSERT OR IGNORE INTO scanrate(id, Name, Interval) VALUES(0, 'DefaultScanRate' , 100);";
         }
 
-        private void Compatibility_HMIIMG_4229(ILegacyDbMigrator dbMigrator)
+        private void AddScanRateColumns(ILegacyDbMigrator dbMigrator)
         {
             foreach (var tableName in GetTableNames(dbMigrator))
             {
