@@ -22,12 +22,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_2_200_0
         {
             using (var legacyDb = this.GeLegacyDbMigrator())
             {
-                this.Compatibility_HMIIMG_7321(legacyDb);
+                this.AddSystemError160(legacyDb);
                 return Task.CompletedTask;
             }
         }
 
-        private void Compatibility_HMIIMG_7321(ILegacyDbMigrator alarmDbMigrator)
+        private void AddSystemError160(ILegacyDbMigrator alarmDbMigrator)
         {
             var systemError = SystemError.Defaults.FirstOrDefault(x => x.Id == 160);
 
