@@ -62,21 +62,21 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_2_200_0
 
         protected override Task MigrateAsync()
         {
-            this.Compatibility_HMIIMG_7318();
-            this.Compatibility_HMIIMG_6657();
-            this.Compatibility_HMIIMG_8609();
+            this.ManageSelectedColor();
+            this.ManageOutOfRange();
+            this.ManageTextVerticalAlignment();
             return Task.CompletedTask;
         }
 
         #region Manage SelectedColor
 
-        private void Compatibility_HMIIMG_7318()
+        private void ManageSelectedColor()
         {
-            this.MigratePanels_HMIIMG_7318("Screens");
-            this.MigratePanels_HMIIMG_7318("Contents");
+            this.ManageSelectedColorInFolder("Screens");
+            this.ManageSelectedColorInFolder("Contents");
         }
 
-        private void MigratePanels_HMIIMG_7318(string panelType)
+        private void ManageSelectedColorInFolder(string panelType)
         {
             var directory = Path.Combine(this._currentProjectCachePath, panelType);
             if (!Directory.Exists(directory))
@@ -173,13 +173,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_2_200_0
 
         #region Manage OutOfRange
 
-        public void Compatibility_HMIIMG_6657()
+        public void ManageOutOfRange()
         {
-            this.MigratePanels_HMIIMG_6657("Screens");
-            this.MigratePanels_HMIIMG_6657("Contents");
+            this.ManageOutOfRangeInFolder("Screens");
+            this.ManageOutOfRangeInFolder("Contents");
         }
 
-        private void MigratePanels_HMIIMG_6657(string panelType)
+        private void ManageOutOfRangeInFolder(string panelType)
         {
             // The flag is reset once per directory, not per file, so after the first change every
             // later file in the same directory is also saved.
@@ -263,7 +263,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_2_200_0
 
         #region Text Vertical Alignment
 
-        public void Compatibility_HMIIMG_8609()
+        public void ManageTextVerticalAlignment()
         {
             this._isModified = false;
             this.MigrateScreen("Screens");
