@@ -30,13 +30,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration._3_3_0_0
         {
             if (this.MigrationDependency.ProjectVersion < MigrateVersion_To_3_3_0_0.VersionNo)
             {
-                this.Compatibility_HMIIMG_134_ScriptUniqueId();
+                this.AssignScriptUniqueIds();
             }
 
             return Task.CompletedTask;
         }
 
-        private void Compatibility_HMIIMG_134_ScriptUniqueId()
+        private void AssignScriptUniqueIds()
         {
             this.AssignUniqueIdToTokenAndUpdateBindingName(GetScreenPath(this._currentProjectCachePath));
             this.AssignUniqueIdToTokenAndUpdateBindingName(GetContentsPath(this._currentProjectCachePath));
