@@ -105,7 +105,7 @@ namespace Domain.Core.CodeGeneration
             Trigger trigger = GetTriggerDataForClickTrigger(propertyObject.Name);
 
             // generate value for Property 'Action' - 'Object' and 'Method'
-            action = await GetActionsDataForClickTrigger(propertyObject, (PropertyCollection)clickTriggerValue).ConfigureAwait(false);
+            action = await GetActionsDataForClickTrigger(propertyObject, clickTriggerValue).ConfigureAwait(false);
 
             return new List<TriggerOperation>
             {
