@@ -819,7 +819,7 @@ namespace Domain.Core.CodeGeneration
                     {
                         if (b.TryGetValue(CodeGeneratorHelper.ConstantValue, out var key))
                         {
-                            bracketedElements.Add(key as object);
+                            bracketedElements.Add(key);
                         }
                     });
                 }
