@@ -49,8 +49,7 @@ namespace Domain.Core.BindingSystem
 
             // Case-insensitive search uses ordinal ignore-case, not culture rules, so results do
             // not depend on the current culture.
-            StringComparison comparison1 = converterSearchInfo.IsCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-            StringComparison comparison = comparison1;
+            StringComparison comparison = converterSearchInfo.IsCaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
             return binding => binding.ConverterName != null && binding.ConverterName.Equals(searchText, comparison);
         }
 
