@@ -41,11 +41,10 @@ namespace Domain.Core.CodeGeneration
             screenOutput.Scripts.Add(CreateDefaultContentChangeScript());
 
             // Sections without a trigger contribute nothing.
-            foreach (var group in scriptSections
+            foreach (var trigger in scriptSections
                 .Where(s => s.Trigger != null)
                 .Select(x => x.Trigger))
             {
-                var trigger = group;
                 var connectedOperationObject = await _scriptService
                     .GetScriptObjectPropertyValueAsync(trigger, "Actions")
                     .ConfigureAwait(false);
