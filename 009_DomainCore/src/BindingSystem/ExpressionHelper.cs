@@ -925,9 +925,8 @@ namespace Domain.Core.BindingSystem
                     expressionWrapperNode = GetSimpleMemberExpressionNode(
                         scriptNode, bindingType, simpleMemberAccessNode);
                     break;
-                case IdentifierNameNode identifier:
+                case IdentifierNameNode identifierNameNode:
                     {
-                        var identifierNameNode = identifier;
                         // Named constants pass through unchanged; every other identifier is
                         // resolved to a binding source.
                         if (!identifierNameNode.IdentifierType.Equals(ObjectTypeHelper.ObjectType.NamedConstant))
