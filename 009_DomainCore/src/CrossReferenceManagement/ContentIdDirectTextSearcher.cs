@@ -44,10 +44,9 @@ namespace Domain.Core.CrossReferenceManagement
             
             foreach (var item in infoList)
             {
-                var currentObject = propertyObjectList;
                 // Objects are loaded one at a time in navigation order, and the token passed here
                 // can abort loading before any result is produced.
-                currentObject.Add(await screenDesignService.GetPropertyObjectAsync(item.Value.UniqueId, item.Value.ObjectType, cancellationToken).ConfigureAwait(false));
+                propertyObjectList.Add(await screenDesignService.GetPropertyObjectAsync(item.Value.UniqueId, item.Value.ObjectType, cancellationToken).ConfigureAwait(false));
             }
 
             // Matching runs only after every object in the folder is loaded, so nothing is yielded
