@@ -567,9 +567,8 @@ namespace Domain.Core.CodeGeneration
             properties.TryGetPropertyValue(nameof(PropertyObject.Name), out string name);
             var lastIndex = GetLastIndex(name);
 
-            var variableService = _variableService;
-            var allChildren = await variableService.GetByFilterAsync<Variable>(v => v.ParentId == parentId.Value, new GetOptions { IncludeChildren = false }, CancellationToken.None)
-                                                   .ToListAsync().ConfigureAwait(false);
+            var allChildren = await _variableService.GetByFilterAsync<Variable>(v => v.ParentId == parentId.Value, new GetOptions { IncludeChildren = false }, CancellationToken.None)
+                                                    .ToListAsync().ConfigureAwait(false);
             var boundChild = allChildren.FirstOrDefault(c => c.Name == name);
 
             if (boundChild is null)
@@ -608,12 +607,10 @@ namespace Domain.Core.CodeGeneration
 
         private async Task FindFirstChildAndWriteAsync(ScreenOutput screenOutput, Guid objectId, PropertyOutput listOutput)
         {
-            var variableService = _variableService;
-
             var variable =
-                (await variableService.GetByFilterAsync<Variable>(v => v.ParentId == objectId, new GetOptions { IncludeChildren = false }, CancellationToken.None)
-                                      .ToListAsync().ConfigureAwait(false)).OrderBy(c => c.Order)
-                                                                           .FirstOrDefault();
+                (await _variableService.GetByFilterAsync<Variable>(v => v.ParentId == objectId, new GetOptions { IncludeChildren = false }, CancellationToken.None)
+                                       .ToListAsync().ConfigureAwait(false)).OrderBy(c => c.Order)
+                                                                            .FirstOrDefault();
             if (variable is null)
             {
                 return;
