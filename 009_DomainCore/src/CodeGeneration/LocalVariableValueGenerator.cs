@@ -138,13 +138,13 @@ namespace Domain.Core.CodeGeneration
             // A null property name targets the variable's "Value"; otherwise the path is split on
             // dots, and the full object name is kept as the object name.
             var propertiesName = propertyFullName == null ? new[] {"Value"} : propertyFullName.Split(new[] {'.'});
-            var result2 = new ValueBlockActionItem()
+            var actionItem = new ValueBlockActionItem()
             {
                 ObjectType = objectType,
                 ObjectName = objectFullName
             };
-            result2.PropertyNames.AddRange(propertiesName);
-            return result2;
+            actionItem.PropertyNames.AddRange(propertiesName);
+            return actionItem;
         }
     }
 }
