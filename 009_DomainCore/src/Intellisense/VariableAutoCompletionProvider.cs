@@ -346,11 +346,11 @@ namespace Domain.Core.Intellisense
                 {
                     // Copied into a local because the lambda must capture this level's map, and
                     // parentIds is reassigned at the end of the pass.
-                    var parentIds1 = parentIds;
+                    var levelParentIds = parentIds;
                     secondCollection = new();
                     thirdCollection = new();
                     await foreach (var item in _variableService.GetByFilterAsync<Variable, VInfo>(
-                            v => v.ParentId != null && parentIds1.Keys.Contains(v.ParentId.Value),
+                            v => v.ParentId != null && levelParentIds.Keys.Contains(v.ParentId.Value),
                             v => new VInfo
                             {
                                 IsArray = v.IsArray, VariableId = v.UniqueId, ParentVariableId = v.ParentId,
