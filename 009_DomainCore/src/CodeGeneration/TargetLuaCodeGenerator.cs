@@ -334,10 +334,10 @@ internal class TargetLuaCodeGenerator : LuaCodeGenerator
         var ipParts = ipAddress.Replace("'", "").Split('.');
 
         // 입력받은 ip주소 int(10진수)로 변환 
-        var ip2 = GetParsedValue(ipParts[2]) + (GetParsedValue(ipParts[3]) * 256);
-        ip2 = GetParsedValue(ipParts[1]) + (ip2 * 256);
-        ip2 = GetParsedValue(ipParts[0]) + (ip2 * 256);
-        return ip2;
+        var ipNumber = GetParsedValue(ipParts[2]) + (GetParsedValue(ipParts[3]) * 256);
+        ipNumber = GetParsedValue(ipParts[1]) + (ipNumber * 256);
+        ipNumber = GetParsedValue(ipParts[0]) + (ipNumber * 256);
+        return ipNumber;
     }
 
     /// <summary>
