@@ -155,15 +155,15 @@ namespace Domain.Core.CodeGeneration
                 ? "AlarmMessage"
                 : objectFullName.Substring(index + 1) + propertyFullName;
 
-            var index1 = objectFullName.IndexOf('.');
+            var firstDotIndex = objectFullName.IndexOf('.');
             // At least two dots are needed so a middle segment exists. "X.Grp.Alm" gives
             // objectName "Grp". "X.Alm" is rejected.
-            if (index1 == -1 || index1 >= index)
+            if (firstDotIndex == -1 || firstDotIndex >= index)
             {
                 throw CodeGenerationExceptionHelper.CreateException("Object name is not in the expected format. ObjectFullName: " + objectFullName, scriptBlock, screenOutput);
             }
 
-            var objectName = objectFullName.Substring(index1 + 1, index - index1 - 1);
+            var objectName = objectFullName.Substring(firstDotIndex + 1, index - firstDotIndex - 1);
 
             var propertyNames = propertyFullName.Split('.');
 
