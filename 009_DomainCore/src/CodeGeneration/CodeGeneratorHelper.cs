@@ -565,7 +565,7 @@ namespace Domain.Core.CodeGeneration
             var finalPropertyNames = new object[propertyNames.Length];
             for (var index = 0; index < propertyNames.Length; index++)
             {
-                if (propertyNames[index].TryParseToInt32(out int index1))
+                if (propertyNames[index].TryParseToInt32(out int parsedIndex))
                 {
                     /* The Index in LogViewer DataGrid is different from the Index in Json
                      * ie. Index value 0 in DataGrid is 1 in Json. 
@@ -573,9 +573,9 @@ namespace Domain.Core.CodeGeneration
                      * but should not be incremented for VC runtime, since the TrendGridWidgetCustomizableView used in VC is with zero based index.
                      */
                      if (index > 0 && propertyNames[index - 1] != "Channels")
-                        finalPropertyNames[index] = index1 + 1;
+                        finalPropertyNames[index] = parsedIndex + 1;
                     else
-                        finalPropertyNames[index] = index1;
+                        finalPropertyNames[index] = parsedIndex;
                 }
                 else
                 {
