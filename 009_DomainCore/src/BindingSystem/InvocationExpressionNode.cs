@@ -202,9 +202,9 @@ namespace Domain.Core.BindingSystem
                 return string.Empty;
             }
 
-            var temp = node.ToLuaString(0);
+            var luaString = node.ToLuaString(0);
             var objName = ObjectNameWithoutProperties(node);
-            return temp.Replace(objName + ".", string.Empty);
+            return luaString.Replace(objName + ".", string.Empty);
         }
 
     }
