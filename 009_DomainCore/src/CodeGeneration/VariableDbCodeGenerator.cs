@@ -123,7 +123,7 @@ internal class VariableDbCodeGenerator : ComponentCodeGenerator
             // starts at 262141. For example, symbolFolderId 1 gives ids from 262141 and
             // symbolFolderId 2 gives ids from 524281. Plain variables are numbered from 1 upward,
             // so they sit below every symbol block.
-            var folderStartIndex = (symbolFolderId * 262140) + 1;
+            var folderStartIndex = (symbolFolderId * CodeGenerationConstants.VariableConstants.MaxFolderLimit) + 1;
 
             var equipment = await _driverService!.GetEquipmentByName(symbolFolder.Name).FirstOrDefaultAsync(cancellationToken)
                 .ConfigureAwait(false);
