@@ -557,9 +557,9 @@ namespace Domain.Core.CodeGeneration
         {
             return storageType switch
             {
-                "USBStorage" => 0,
-                "SDCard" => 1,
-                "LocalStorage" => 2,
+                "USBStorage" => ScriptBlockConstants.TargetOperation.IntUsbStorage,
+                "SDCard" => ScriptBlockConstants.TargetOperation.IntSdCard,
+                "LocalStorage" => ScriptBlockConstants.TargetOperation.IntLocalStorage,
                 _ => throw new InvalidOperationException("Not a valid storage type"),
             };
         }
@@ -571,9 +571,9 @@ namespace Domain.Core.CodeGeneration
         {
             return operationType switch
             {
-                OperationType.CopyPaste => 0,
-                OperationType.CutPaste => 1,
-                OperationType.Delete => 2,
+                OperationType.CopyPaste => ScriptBlockConstants.TargetOperation.IntCopyPaste,
+                OperationType.CutPaste => ScriptBlockConstants.TargetOperation.IntCutPaste,
+                OperationType.Delete => ScriptBlockConstants.TargetOperation.IntDelete,
                 _ => throw new InvalidOperationException("Not a valid operation type"),
             };
         }
@@ -586,10 +586,10 @@ namespace Domain.Core.CodeGeneration
         {
             return whenConflictType switch
             {
-                WhenConflictType.Overwrite => 0,
-                WhenConflictType.Skip => 1,
-                WhenConflictType.KeepBoth => 2,
-                WhenConflictType.ConfirmationMessage => 3,
+                WhenConflictType.Overwrite => ScriptBlockConstants.TargetOperation.IntOverwrite,
+                WhenConflictType.Skip => ScriptBlockConstants.TargetOperation.IntSkip,
+                WhenConflictType.KeepBoth => ScriptBlockConstants.TargetOperation.IntKeepBoth,
+                WhenConflictType.ConfirmationMessage => ScriptBlockConstants.TargetOperation.IntConfirmationMessage,
                 _ => throw new InvalidOperationException("Not a valid whenConflict type"),
             };
         }
@@ -598,8 +598,8 @@ namespace Domain.Core.CodeGeneration
         {
             return modeType switch
             {
-                "Active" => 0,
-                "PASV" => 1,
+                "Active" => ScriptBlockConstants.TargetOperation.IntSelfDownloadActive,
+                "PASV" => ScriptBlockConstants.TargetOperation.IntPasv,
                 _ => throw new InvalidOperationException("Not a valid mode type")
             };
         }
