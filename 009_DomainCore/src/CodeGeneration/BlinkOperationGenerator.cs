@@ -120,19 +120,19 @@ namespace Domain.Core.CodeGeneration
 			switch (speedType)
 			{
 				case "High":
-					return 0;
+					return ScriptBlockConstants.BlinkOperation.IntHigh;
 
 				case "HighMedium":
-					return 1;
+					return ScriptBlockConstants.BlinkOperation.IntHighMedium;
 
 				case "Medium":
-					return 2;
+					return ScriptBlockConstants.BlinkOperation.IntMedium;
 
 				case "MediumLow":
-					return 3;
+					return ScriptBlockConstants.BlinkOperation.IntMediumLow;
 
 				case "Low":
-					return 4;
+					return ScriptBlockConstants.BlinkOperation.IntLow;
 
 				default:
 					throw new InvalidOperationException("Not a valid speed type");
