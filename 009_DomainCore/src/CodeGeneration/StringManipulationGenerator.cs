@@ -465,11 +465,11 @@ namespace Domain.Core.CodeGeneration
             switch (formatType)
             {
                 case "Decimal":
-                    return 0;
+                    return ScriptBlockConstants.StringManipulationOperation.IntDecimal;
                 case "Hex":
-                    return 1;
+                    return ScriptBlockConstants.StringManipulationOperation.IntHex;
                 case "Float":
-                    return 2;
+                    return ScriptBlockConstants.StringManipulationOperation.IntFloat;
                 default:
                     throw new System.InvalidOperationException("Not a valid format type");
             }
