@@ -73,9 +73,9 @@ namespace Domain.Core.CodeGeneration
             switch (unit)
             {
                 case "OneHundredMSecs":
-                    return 100;
+                    return ScriptBlockConstants.PeriodicTrigger.OneHundredMillisecondFactor;
                 case "Seconds":
-                    return 1000;
+                    return ScriptBlockConstants.PeriodicTrigger.SecondFactor;
                 case "Minutes":
                     return 60000;
                 case "Hours":
