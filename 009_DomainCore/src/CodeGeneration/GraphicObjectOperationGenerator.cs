@@ -254,16 +254,16 @@ namespace Domain.Core.CodeGeneration
 			switch (timeUnit)
 			{
 				case "Second":
-					return 0;
+					return ScriptBlockConstants.GraphicObjectOperation.IntSecond;
 
 				case "Minutes":
-					return 1;
+					return ScriptBlockConstants.GraphicObjectOperation.IntMinute;
 
 				case "Hour":
-					return 2;
+					return ScriptBlockConstants.GraphicObjectOperation.IntHour;
 
 				default:
-					return 3;
+					return ScriptBlockConstants.GraphicObjectOperation.IntDay;
 			}
 		}
 
