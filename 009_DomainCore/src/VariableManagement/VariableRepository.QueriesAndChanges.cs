@@ -98,7 +98,7 @@ namespace Domain.Core.VariableManagement
         }
 
         // Left out of the build (UNRESOLVED_API is never defined): written against a CreateDbContextScope member
-        // this code base does not have. GetByNamesCoreAsync in VariableRepository.4.cs does this job, and also
+        // this code base does not have. GetByNamesCoreAsync in VariableRepository.ByNames.cs does this job, and also
         // takes the default options when none are given.
 #if UNRESOLVED_API
         protected override async IAsyncEnumerable<Variable> GetByNamesCoreAsync(ICollection<string> fullNames,
@@ -325,7 +325,7 @@ namespace Domain.Core.VariableManagement
 
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
         // does not have (DbContextBase.GetByIdsAsync, DriverByVariableAsync, DriverIOType, WherePath, WithUdtType,
-        // a five-argument VariableUpdateEntityInfo...). GetExistingEntityInfoForUpdateAsync in VariableRepository.7.cs does this job.
+        // a five-argument VariableUpdateEntityInfo...). GetExistingEntityInfoForUpdateAsync in VariableRepository.ExistingInfoForUpdate.cs does this job.
 #if UNRESOLVED_API
         protected override async Task<UpdateEntityInfo<VariableEntity>> GetExistingEntityInfoForUpdateAsync(ICollection<Guid> uniqueIds,
             DbContextBase dbContext, CancellationToken cancellationToken)
@@ -495,7 +495,7 @@ namespace Domain.Core.VariableManagement
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
         // does not have (GetVariableWithUdtTypeAndDriverInfoAsync, DriverByVariableAsync, VariableFolder.RootFolderId,
         // ExistingVariableInfo.LoadExistingData, CacheManager...). GetExistingEntityInfoForAddAsync in
-        // VariableRepository_PropertiesFromModel_LatestType_LatestDataStore_UdtHandling_Dapper.cs does this job.
+        // VariableRepository.ExistingInfoForAdd.cs does this job.
 #if UNRESOLVED_API
         protected override async Task<ExistingEntityInfo> GetExistingEntityInfoForAddAsync(DbContext dbContext,
             IList<Variable> models, CancellationToken cancellationToken)

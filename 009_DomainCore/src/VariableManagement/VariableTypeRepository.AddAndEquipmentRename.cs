@@ -85,7 +85,7 @@ namespace Domain.Core.VariableManagement
 
         // Left out of the build (UNRESOLVED_API is never defined): it calls helpers this code base does not
         // have (GetExistingVariableFoldersAsync, GetExistingVariableTypesAsync, GetVariableTypesWithArrayDimensionAsync).
-        // GetExistingEntityInfoForAddAsync in VariableTypeRepository.5.cs does this job.
+        // GetExistingEntityInfoForAddAsync in VariableTypeRepository.TypeInfoAndExistingInfoForAdd.cs does this job.
 #if UNRESOLVED_API
         protected override async Task<ExistingEntityInfo> GetExistingEntityInfoForAddAsync(DbContext dbContext, IList<VariableType> models, CancellationToken cancellationToken)
         {
@@ -303,7 +303,7 @@ namespace Domain.Core.VariableManagement
 
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
         // does not have (CreatePagingScope, VariableTypeFullOrderedQuery, ReferenceInfo).
-        // GetAllVariableTypeInfoAsync in VariableTypeRepository.5.cs does this job.
+        // GetAllVariableTypeInfoAsync in VariableTypeRepository.TypeInfoAndExistingInfoForAdd.cs does this job.
 #if UNRESOLVED_API
         /// <summary>
         ///     Gets <see cref="IVariableTypeCollection" /> for entire project.

@@ -110,7 +110,7 @@ namespace Domain.Core.VariableManagement
         // Left out of the build (UNRESOLVED_API is never defined): nothing calls it, and it was written against
         // members this code base does not have (VariableTypeUpdateEntityInfo.VariableTypeNewNameByOldName,
         // VariablesToModified, ImpactedVariableTotalCountAfterUpdate, a constructor taking model pairs).
-        // GetExistingEntityInfoForUpdateAsync in VariableTypeRepository.7.cs does this job.
+        // GetExistingEntityInfoForUpdateAsync in VariableTypeRepository.ExistingInfoForUpdate.cs does this job.
 #if UNRESOLVED_API
         /// <summary>
         /// Same gathering as the patch path, but without folder names or existing full names, and

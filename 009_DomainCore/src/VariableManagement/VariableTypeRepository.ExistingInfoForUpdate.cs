@@ -119,7 +119,7 @@ namespace Domain.Core.VariableManagement
         // Left out of the build (UNRESOLVED_API is never defined): RepositoryBase has no PerformDeleteAsync to
         // override and nothing calls it; it was written against members this code base does not have
         // (VariableTypeBeforeAfterJsonView, DataTypeKind, IFolderService, ChangeResult.Errors/Hints/ViewTypesToLog).
-        // DeleteByIdsOverrideAsync in VariableTypeRepository.2.cs does the delete.
+        // DeleteByIdsOverrideAsync in VariableTypeRepository.PatchDeleteAndGet.cs does the delete.
 #if UNRESOLVED_API
         protected override async Task PerformDeleteAsync(IQueryable<VariableTypeEntity> deleteQuery,
             DbContext dbContext, ChangeResult changeResult, CancellationToken cancellationToken)

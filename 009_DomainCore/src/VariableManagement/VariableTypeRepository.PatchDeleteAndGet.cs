@@ -215,7 +215,7 @@ namespace Domain.Core.VariableManagement
 
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
         // does not have (VariableTypeEntity.DateLastModified, Id, ToModel). ReportDeletedVariableTypesAsync in
-        // VariableTypeRepository.8.cs reports what the deletion affects when dependent items are ignored.
+        // VariableTypeRepository.DeletedTypesReport.cs reports what the deletion affects when dependent items are ignored.
 #if UNRESOLVED_API
         private static async Task UpdateDependentItemsAsync(IQueryable<VariableTypeEntity> deleteQuery, DbContext dbContext, ChangeResult changeResult, CancellationToken cancellationToken)
         {
@@ -320,7 +320,7 @@ namespace Domain.Core.VariableManagement
 
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
         // does not have (VariableEntity.FunctionType, Attributes, UsageKeywordSymbols, Symbol, ToModel(usageKeywords),
-        // a three-argument ExistingVariableTypeEntityInfo). GetImpacts in VariableTypeRepository.9.cs does this job.
+        // a three-argument ExistingVariableTypeEntityInfo). GetImpacts in VariableTypeRepository.Impacts.cs does this job.
 #if UNRESOLVED_API
         private async Task<ExistingVariableTypeEntityInfo> ValidateAndPrepareInfoForDeleteAsync(ICollection<Guid> idsToDelete, DbContext dbContext, CancellationToken cancellationToken = default)
         {

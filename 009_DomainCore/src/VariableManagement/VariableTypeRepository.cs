@@ -33,7 +33,7 @@ namespace Domain.Core.VariableManagement
 
         // Left out of the build (UNRESOLVED_API is never defined): it hands the types by name to the
         // constructor that takes the entities by id. GetExistingEntityInfoForUpdateAsync in
-        // VariableTypeRepository.7.cs does this job and also fills the variables the update reads.
+        // VariableTypeRepository.ExistingInfoForUpdate.cs does this job and also fills the variables the update reads.
 #if UNRESOLVED_API
         protected override async Task<UpdateEntityInfo<VariableTypeEntity>> GetExistingEntityInfoForUpdateAsync(ICollection<System.Guid> uniqueIds, DbContextBase dbContext, CancellationToken cancellationToken)
         {
@@ -455,7 +455,7 @@ namespace Domain.Core.VariableManagement
 
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base
         // does not have (T.Flatten, a three-argument VariableTypeExistingInfoForPatch). GetExistingEntityInfoForPatchAsync
-        // in VariableTypeRepository.6.cs does this job and also fills the dependent variables the patch reads.
+        // in VariableTypeRepository.ExistingInfoForPatch.cs does this job and also fills the dependent variables the patch reads.
 #if UNRESOLVED_API
         protected override async Task<PatchEntityInfo<VariableTypeEntity, VariableType>> GetExistingEntityInfoForPatchAsync(ICollection<System.Guid> uniqueIds, DbContext dbContext, CancellationToken cancellationToken)
         {

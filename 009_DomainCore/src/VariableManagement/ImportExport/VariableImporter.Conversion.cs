@@ -652,8 +652,8 @@ namespace Domain.Core.VariableManagement.ImportExport
 
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base does
         // not have (_dbSet, LoadAllDescendingsAsync, Repopulate, RemoveAndAddToModelCollection, ToVariable).
-        // ReplaceExistingData(IList<VariableType>, ProgressReporter) in VariableImporter.4.cs adds the types and
-        // returns the renames, which AddOrUpdateVariableTypesAsync in VariableImporter.5.cs uses.
+        // ReplaceExistingData(IList<VariableType>, ProgressReporter) in VariableImporter.TypesAndSaving.cs adds the types and
+        // returns the renames, which AddOrUpdateVariableTypesAsync in VariableImporter.AddOrUpdate.cs uses.
 #if UNRESOLVED_API
         private async Task<IDictionary<string, string>> AddToExistingData(IList<VariableType> variableTypes, ProgressReporter progressReporter)
         {
@@ -756,7 +756,7 @@ namespace Domain.Core.VariableManagement.ImportExport
 
         // Left out of the build (UNRESOLVED_API is never defined): written against members this code base does
         // not have (_eventPublisher, RemoveEntityRequestsEvent, ImportReplaceEnities). AddOrUpdateVariableTypesAsync
-        // in VariableImporter.7.cs does this job.
+        // in VariableImporter.ExistingData.cs does this job.
 #if UNRESOLVED_API
         private async Task ReplaceExistingData(ICollection<VariableType> variableTypesToAdd, VariableImportInitializeData variableImportInitializeData, ProgressReporter progressReporter)
         {

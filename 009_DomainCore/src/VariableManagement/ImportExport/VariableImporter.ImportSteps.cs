@@ -230,7 +230,7 @@ namespace Domain.Core.VariableManagement.ImportExport
 
         // Left out of the build (UNRESOLVED_API is never defined): written against a data source this code
         // base does not have (IServiceDependencies.DataSource, ImportAction, VariableImportAction, VariableTypeFolders).
-        // ImportDataAsync uses AddOrUpdateVariableTypesAsync in VariableImporter.5.cs for this job.
+        // ImportDataAsync uses AddOrUpdateVariableTypesAsync in VariableImporter.AddOrUpdate.cs for this job.
 #if UNRESOLVED_API
         private async Task ImportVariableTypeDataAsync(VariableImportActionContext context, ProgressReporter progressReporter)
         {
@@ -303,7 +303,7 @@ namespace Domain.Core.VariableManagement.ImportExport
 
         // Left out of the build (UNRESOLVED_API is never defined): written against a data source this code
         // base does not have (IServiceDependencies.DataSource, VariableImportActionContext.VariableFolders).
-        // ImportDataAsync uses AddOrUpdateVariableFoldersAsync in VariableImporter.5.cs for this job.
+        // ImportDataAsync uses AddOrUpdateVariableFoldersAsync in VariableImporter.AddOrUpdate.cs for this job.
 #if UNRESOLVED_API
         /// <summary>
         /// After saving, each new folder is also added to its parent's Children so the folder tree
@@ -351,7 +351,7 @@ namespace Domain.Core.VariableManagement.ImportExport
         // Left out of the build (UNRESOLVED_API is never defined): written against a data source this code
         // base does not have (IServiceDependencies.DataSource, ImportAction, VariableImportAction, AlarmImportAction,
         // LoggerImportAction, OperationOption, LoggersToAdd...). ImportDataAsync uses AddOrUpdateVariablesAsync,
-        // AddOrUpdateAlarmsAsync and AddOrUpdateLoggingGroupsAsync in VariableImporter.5.cs for these jobs.
+        // AddOrUpdateAlarmsAsync and AddOrUpdateLoggingGroupsAsync in VariableImporter.AddOrUpdate.cs for these jobs.
 #if UNRESOLVED_API
         private async Task ImportVariableDataAsync(VariableImportActionContext context, ProgressReporter progressReporter)
         {
