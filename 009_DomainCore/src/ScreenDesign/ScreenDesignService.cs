@@ -848,7 +848,7 @@ namespace Domain.Core.ScreenDesign
                 var objectInfo = await TakeBackUpAtBackUpLocationAsync(unqiueId, objectRootFolder, resourceProviderService,
                     includeChildren, cancellationToken).ConfigureAwait(false);
 
-                var parentFolder = ((UniqueObjectInfoBase)objectInfo).GetParentFolder();
+                var parentFolder = objectInfo.GetParentFolder();
                 Hierarchy? hierarchy;
                 // Without children, an object whose parent folder is also in the list is skipped
                 // here. Its hierarchy is already saved through that parent, and saving it again

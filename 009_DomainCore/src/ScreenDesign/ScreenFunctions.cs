@@ -864,7 +864,7 @@ namespace Domain.Core.ScreenDesign
 
             var screenDesignService = props.ValidationContext.ServiceFactory.GetService<IScreenDesignService>(props.ValidationContext.StoreInfo);
             // Integer division: a height of 1080 with 7 rows gives 154 per row.
-            var heightOfEachRow = (int)PropertyHelper.CurrentTargetResolution.ResolutionY / iconNumberOfRows;
+            var heightOfEachRow = PropertyHelper.CurrentTargetResolution.ResolutionY / iconNumberOfRows;
             var screenDesignBaseChildren = screenDesignService.GetRootChildren(NavigationRootFolderType.Screen).OfType<ScreenFolderInfo>();
             var failedParentList = new List<string>();
             foreach (var parentFolder in screenDesignBaseChildren)

@@ -153,7 +153,7 @@ namespace Domain.Core.Scripting
                 }
                 // An unparsable Quality type is treated as a hard failure and throws rather than
                 // being reported as a build error.
-                if (!((string)property.Type).TryParseToEnum<PrimitiveType>(out var primitiveType))
+                if (!property.Type.TryParseToEnum<PrimitiveType>(out var primitiveType))
                 {
                     throw new InvalidOperationException("Not able to convert to Primitive Type");
                 }

@@ -722,8 +722,8 @@ namespace Domain.Core.Scripting
 
             // The first function argument is expected to be a PropertyInfo that holds the exe
             // path. A missing value, or one that is not a PropertyInfo, becomes an empty string,
-            // so the warning text never receives null. A non-array Args throws an invalid cast.
-            var objectExePath = ((((object[])props.Args)[0] as PropertyInfo)?.Value)?.ToString() ?? "";
+            // so the warning text never receives null.
+            var objectExePath = ((props.Args[0] as PropertyInfo)?.Value)?.ToString() ?? "";
             var propertyName = props.PropertyToBeValidated.PropertyFullName;
             // The security warning is raised only when command line parameters are present. A
             // launch without parameters produces no message. The metadata lists the parameters

@@ -700,7 +700,7 @@ namespace Domain.Core.ValidationSystem
             {
                 ErrorLevel = error.ErrorLevel,
                 ErrorMessageKey = error.ErrorMessageKey,
-                Metadata = (Dictionary<string, object>)error.Metadata,
+                Metadata = error.Metadata,
                 PropertyFullName = error.PropertyFullName,
                 ParentIds = change.ParentIds,
                 ObjectType = change.ObjectType,

@@ -73,7 +73,7 @@ namespace Domain.Core.ValidationSystem
 			FunctionParameter args = new FunctionParameter(_validationContext, _availablePropertyValues, propertyToBeValidated, parameters);
 			prepareParams?.Invoke(args);
 
-			return await _functionProvider.InvokeAsync((string)functionName, args).ConfigureAwait(false);
+			return await _functionProvider.InvokeAsync(functionName, args).ConfigureAwait(false);
 		}
 
 		/// <summary>

@@ -361,7 +361,7 @@ namespace Domain.Core.ScreenDesign.Internals
         /// </summary>
         private int GetInitialId()
         {
-            var slider = (PropertyObject) GetSlider();
+            var slider = GetSlider();
             var currentSlide = (int)slider.GetValue("SlideNumber");
             var list = (IListProperty) slider.GetValue("ContentIdList");
             if (list.Count < currentSlide) return -1;

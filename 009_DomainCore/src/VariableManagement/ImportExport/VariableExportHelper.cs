@@ -114,7 +114,7 @@ namespace Domain.Core.VariableManagement.ImportExport
                 targetName.GetExportableString(),
                 variable.Source is BindingValue ? 
                     ((BindingValue)variable.Source).BindingSources.First().ObjectFullName.TrimEquipmentNameFromBinding().GetExportableString() : 
-                    ((object)variable.Source).ToString().GetExportableString(),
+                    variable.Source.ToString().GetExportableString(),
                 (variable.ScanRate as BindingValue) != null ? ((BindingValue) variable.ScanRate).BindingText.GetExportableString() : string.Empty,
                 (variable.ScanRate is BindingValue scanRate2 ? scanRates.FirstOrDefault(x => x.Name == scanRate2.BindingText)?.Interval.ToString(CultureInfo.InvariantCulture) : string.Empty),
                 variable.BaseAddress ? bool.TrueString : bool.FalseString,
