@@ -277,9 +277,9 @@ namespace Domain.Core.Scripting
             }
 
             // A missing flag on either side counts as a mismatch, the same as differing values.
-            if (!props.PropertyValues.TryGetPropertyValue<bool>("Color1.ColorIndexEnabled", out var isNumberFormat)
-                || !props.PropertyValues.TryGetPropertyValue<bool>("Color2.ColorIndexEnabled", out var isNumberFormat1)
-                || isNumberFormat != isNumberFormat1)
+            if (!props.PropertyValues.TryGetPropertyValue<bool>("Color1.ColorIndexEnabled", out var isColor1IndexEnabled)
+                || !props.PropertyValues.TryGetPropertyValue<bool>("Color2.ColorIndexEnabled", out var isColor2IndexEnabled)
+                || isColor1IndexEnabled != isColor2IndexEnabled)
             {
                 return new ErrorInfo
                 {
@@ -310,8 +310,8 @@ namespace Domain.Core.Scripting
             else
             {
                 if (!propCollection.TryGetPropertyValue<bool>($"{color2PrimarySource.PropertyFullName}.Color.ColorIndexEnabled",
-                    out var isNumberFormatScriptBlock)
-                    || isNumberFormatScriptBlock != isNumberFormat)
+                    out var isBoundColorIndexEnabled)
+                    || isBoundColorIndexEnabled != isColor1IndexEnabled)
                 {
                     return new ErrorInfo
                     {
