@@ -68,10 +68,9 @@ namespace Domain.Core.Scripting
 				return errorInfo;
 			}
 
-			// The flag is read from HasExternalChildren even though the local is named
-			// isInternalArray. An array with external children is the case that gets rejected.
-			if( propertyValues.TryGetPropertyValue<bool>( "HasExternalChildren", out bool isInternalArray )
-				&& isInternalArray
+			// An array with external children is the case that gets rejected.
+			if( propertyValues.TryGetPropertyValue<bool>( "HasExternalChildren", out bool hasExternalChildren )
+				&& hasExternalChildren
 			)
 			{
 				return new ErrorInfo()
