@@ -49,7 +49,7 @@ namespace Domain.Core.Scripting
             // The else-if means at most one of the two operands adds this error, even when both
             // are Bool constants.
             if ((leftOperand.ScriptTypeName == "Constant" &&
-                 leftOperand.TryGetValue("DataType", out string temp) && temp.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
+                 leftOperand.TryGetValue("DataType", out string leftDataType) && leftDataType.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
             {
                 result.Add(new ErrorInfo
                 {
@@ -60,7 +60,7 @@ namespace Domain.Core.Scripting
                 });
             }
             else if ((rightOperand.ScriptTypeName == "Constant" &&
-                 rightOperand.TryGetValue("DataType", out string temp1) && temp1.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
+                 rightOperand.TryGetValue("DataType", out string rightDataType) && rightDataType.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
             {
                 result.Add(new ErrorInfo
                 {
