@@ -252,15 +252,15 @@ namespace Domain.Core.VariableManagement.ImportExport
         {
             foreach (var child in childNames)
             {
-                var child1 = _propertyObjectFactory.CreatePropertyObject<Variable>(ObjectType.Variable, name: child.Name);
-                child1.DataType = child.DataType;
-                child1.Dimension = child.Dimension;
-                variableEntity.Children.Add(child1);
+                var childVariable = _propertyObjectFactory.CreatePropertyObject<Variable>(ObjectType.Variable, name: child.Name);
+                childVariable.DataType = child.DataType;
+                childVariable.Dimension = child.Dimension;
+                variableEntity.Children.Add(childVariable);
                 // Recurses so that nested UDT members and array elements become a child tree of
                 // the same depth.
                 if (child.Children.Count > 0)
                 {
-                    UpdateArrayElements(child1, child.Children);
+                    UpdateArrayElements(childVariable, child.Children);
                 }
             }
         }
