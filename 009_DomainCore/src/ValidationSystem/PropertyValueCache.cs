@@ -126,10 +126,8 @@ namespace Domain.Core.ValidationSystem
 			{
 				throw new ArgumentNullException("objectProperties");
 			}
-			ObjectCacheKey objectCacheKey = new ObjectCacheKey(objectType, screenUniqueId);
-			ObjectCache objectCache = _objectCache;
-			ObjectCacheKey cacheCacheKey = objectCacheKey;
-			objectCache.Add(in cacheCacheKey, objectProperties);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenUniqueId);
+			_objectCache.Add(in cacheKey, objectProperties);
 		}
 
 		public void AddToCache(IEnumerable<PropertyInfoCollection> objectProperties, ObjectType objectType, Guid? screenUniqueId)
@@ -138,10 +136,8 @@ namespace Domain.Core.ValidationSystem
 			{
 				throw new ArgumentNullException("objectProperties");
 			}
-			ObjectCacheKey objectCacheKey = new ObjectCacheKey(objectType, screenUniqueId);
-			ObjectCache objectCache = _objectCache;
-			ObjectCacheKey cacheCacheKey = objectCacheKey;
-			objectCache.AddRange(in cacheCacheKey, objectProperties, includesAll: false);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenUniqueId);
+			_objectCache.AddRange(in cacheKey, objectProperties, includesAll: false);
 		}
 
 		public async Task<PropertyInfoCollection> GetGlobalPropertiesAsync(ObjectType objectType)
