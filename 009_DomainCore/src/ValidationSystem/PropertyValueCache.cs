@@ -276,8 +276,8 @@ namespace Domain.Core.ValidationSystem
 
 		private async Task<PropertyInfoCollection?> GetPropertiesFromSourceAsync(ObjectType objectType, Guid objectId, Guid? screenId)
 		{
-			ObjectCacheKey cacheCacheKey = new ObjectCacheKey(objectType, screenId);
-			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheCacheKey);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenId);
+			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheKey);
 			PropertyInfoCollection? propertyInfoCollection = cacheEntry.GetById(objectId);
 			if (propertyInfoCollection != null)
 			{
@@ -304,8 +304,8 @@ namespace Domain.Core.ValidationSystem
 
 		private async Task<ICollection<NamedPropertyValues>> GetPropertiesByNameFromSourceAsync(ObjectType objectType, ICollection<string> objectFullNames, Guid? screenId)
 		{
-			ObjectCacheKey cacheCacheKey = new ObjectCacheKey(objectType, screenId);
-			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheCacheKey);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenId);
+			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheKey);
 			// With the complete set cached, names are resolved from memory only, including
 			// array-indirect names.
 			if (cacheEntry.AllCached)
@@ -538,8 +538,8 @@ namespace Domain.Core.ValidationSystem
 		{
 			foreach (Binding binding in bindings)
 			{
-				ObjectCacheKey cacheCacheKey = new ObjectCacheKey(binding.BindingTarget.ObjectType, binding.BindingTarget.ScreenId);
-				PropertyInfoCollection? byId = _objectCache.GetCacheEntry(cacheCacheKey)?.GetById(binding.BindingTarget.ObjectId);
+				ObjectCacheKey cacheKey = new ObjectCacheKey(binding.BindingTarget.ObjectType, binding.BindingTarget.ScreenId);
+				PropertyInfoCollection? byId = _objectCache.GetCacheEntry(cacheKey)?.GetById(binding.BindingTarget.ObjectId);
 				if (byId == null)
 				{
 					continue;
@@ -711,14 +711,14 @@ namespace Domain.Core.ValidationSystem
 				});
 			}
 
-			public ObjectCacheEntry? GetCacheEntry(ObjectCacheKey cacheCacheKey)
+			public ObjectCacheEntry? GetCacheEntry(ObjectCacheKey cacheKey)
 			{
-				return LinqExtensions.GetValueOrDefault<ObjectCacheKey, ObjectCacheEntry>(_cache, cacheCacheKey);
+				return LinqExtensions.GetValueOrDefault<ObjectCacheKey, ObjectCacheEntry>(_cache, cacheKey);
 			}
 
-			public ObjectCacheEntry GetOrCreateCacheEntry(ObjectCacheKey cacheCacheKey)
+			public ObjectCacheEntry GetOrCreateCacheEntry(ObjectCacheKey cacheKey)
 			{
-				return _cache.GetOrAdd(cacheCacheKey, (ObjectCacheKey _) => new ObjectCacheEntry());
+				return _cache.GetOrAdd(cacheKey, (ObjectCacheKey _) => new ObjectCacheEntry());
 			}
 		}
 
