@@ -290,8 +290,8 @@ namespace Domain.Core.ValidationSystem
 				return null;
 			}
 			IList<PropertyInfoCollection> list = await _sourceInfoProviderFactory.GetSourceInfoProvider(objectType, _validationContext.StoreInfo, screenId).GetPropertyValuesAsync(new Guid[1] { objectId }).ConfigureAwait(continueOnCapturedContext: false);
-			PropertyInfoCollection propertyInfoCollection2 = list.FirstOrDefault();
-			if (propertyInfoCollection2 == null)
+			PropertyInfoCollection sourcePropertyInfoCollection = list.FirstOrDefault();
+			if (sourcePropertyInfoCollection == null)
 			{
 				// An empty result is recorded as missing, so repeated lookups of an unknown id
 				// stay local.
@@ -299,7 +299,7 @@ namespace Domain.Core.ValidationSystem
 				return null;
 			}
 			cacheEntry.AddRange(list, includesAll: false);
-			return propertyInfoCollection2;
+			return sourcePropertyInfoCollection;
 		}
 
 		private async Task<ICollection<NamedPropertyValues>> GetPropertiesByNameFromSourceAsync(ObjectType objectType, ICollection<string> objectFullNames, Guid? screenId)
