@@ -35,8 +35,7 @@ namespace Domain.Core.VariableManagement
       };
 
       IServiceFactory<IDriverService> serviceFactory = ServiceDependencies.ServiceProvider.GetService<IServiceFactory<IDriverService>>();
-      StoreInfo targetStoreInfo = StoreInfo;
-      IDriverService driverService = serviceFactory.GetService(targetStoreInfo, null);
+      IDriverService driverService = serviceFactory.GetService(StoreInfo, null);
 
       existingInfo.DriversById = await driverService.GetByFilterAsync<Driver>(null, null, cancellationToken).ToDictionaryAsync(x => x.UniqueId, null, cancellationToken).ConfigureAwait(false);
       // Equipment is loaded only when at least one driver exists.
