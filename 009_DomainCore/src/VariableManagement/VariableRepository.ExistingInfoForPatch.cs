@@ -75,16 +75,14 @@ namespace Domain.Core.VariableManagement
                    cancellationToken)
                 .ConfigureAwait(false);
 
-            var entityInfo = new VariableExistingInfoForPatch(entitiesAndModels)
+            var existingInfoForPatch = new VariableExistingInfoForPatch(entitiesAndModels)
             {
                 AllExistingVariableTypes = allUdtTypes
             };
 
             // Only non-array variables whose data type is one of the primitive type names are
             // counted.
-            entityInfo.ExistingCount = await GetCountAsync(v => !v.IsArray && VariableType.PrimitiveTypeNames.Contains(v.DataType), cancellationToken).ConfigureAwait(false);
-
-            var existingInfoForPatch = entityInfo;
+            existingInfoForPatch.ExistingCount = await GetCountAsync(v => !v.IsArray && VariableType.PrimitiveTypeNames.Contains(v.DataType), cancellationToken).ConfigureAwait(false);
 
             var driverService = ServiceDependencies.ServiceProvider
                 .GetService<IServiceFactory<IDriverService>>()
