@@ -112,8 +112,7 @@ namespace Domain.Core.VariableManagement
         private async Task<Dictionary<Guid, ModelPair<Variable, VariableEntity>>> GetExistingVariableEntitiesAndModels(ICollection<Guid> uniqueIds, DbContext dbContext,
             VariableFoldersFullNameInfo foldersInfo, IDictionary<string, VariableType> allExistingVariableTypes, CancellationToken cancellationToken)
         {
-            var bindings = await GetBindingsForPatchAsync(uniqueIds, cancellationToken).ConfigureAwait(false);
-            var allBindings = bindings;
+            var allBindings = await GetBindingsForPatchAsync(uniqueIds, cancellationToken).ConfigureAwait(false);
 
             IList<VariableEntity> variableEntities = await GetVariablesIncludingNestedChildrenAsync(
                 x => uniqueIds.Contains(x.UniqueId),
