@@ -456,10 +456,9 @@ namespace Domain.Core.VariableManagement
             var dbContext = CreateViewDbContext();
             await using (dbContext.ConfigureAwait(false))
             {
-                var metadataContext = dbContext;
                 // Every entity is loaded and only the names are kept; children are returned as
                 // bare names with no parent prefix.
-                var userDefinedTypeNames = (await metadataContext.Set<VariableTypeEntity>().ToListAsync(cancellationToken)).Select(x => x.Name).ToList();
+                var userDefinedTypeNames = (await dbContext.Set<VariableTypeEntity>().ToListAsync(cancellationToken)).Select(x => x.Name).ToList();
                 return userDefinedTypeNames;
             }
         }
