@@ -299,12 +299,11 @@ namespace Domain.Core.ScreenDesign.Internals
                     ? GetContentFolderInfo().Select(x => x.Order).ToList()
                     : GetScreenFolderInfo().Select(x => x.Order).ToList());
 
-            var availableOrders = orders;
-            if (availableOrders.Count == 0)
+            if (orders.Count == 0)
             {
                 return 0;
             }
-            return availableOrders.Max() + 1;
+            return orders.Max() + 1;
         }
 
         /// <summary>
