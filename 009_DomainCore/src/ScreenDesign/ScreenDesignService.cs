@@ -948,7 +948,6 @@ namespace Domain.Core.ScreenDesign
             }
 
             MultiValueDictionary<Guid, PropertyFileNameMap> propertyResourceFileMap = new MultiValueDictionary<Guid, PropertyFileNameMap>();
-            var resourceProvider = resourceProviderService;
             foreach (var graphicObject in objectData.EnumerateSelfAndAllChildren())
             {
                 // Navigation switches are skipped here; their icon resources are handled through
@@ -977,7 +976,7 @@ namespace Domain.Core.ScreenDesign
                     propertyResourceFileMap.Add(graphicObject.UniqueId, propertyNameMapping);
 
                     var pathToSave = Path.Combine(objectInfoPath, Internals.Constants.ResourceValueFolder, propertyNameMapping.FileName);
-                    resourceProvider.CopyFile(propertyNameMapping.ResourceValue, pathToSave);
+                    resourceProviderService.CopyFile(propertyNameMapping.ResourceValue, pathToSave);
                 });
             }
 
