@@ -334,12 +334,11 @@ namespace Domain.Core.VariableManagement
             //apply the same naming logic to all
             model.Name = existingEntityInfo.NameGenerator.GetNextName(model.Name, GetNamePrefix(model), operationOptions.AddOperationOption);
 
-            var variable = model;
-            results.Changes.Add(ChangeType.Added, CreateChangeInfo(variable));
+            results.Changes.Add(ChangeType.Added, CreateChangeInfo(model));
             // Must run before ConvertToEntity so the entity includes the children and their
             // changes as prepared here.
-            _patcher.PrepareParentAndChildrenWithChangesForAdd(variable, operationOptions.AddOperationOption, results);
-            LocalVariableEntity entity = ConvertToEntity(variable);
+            _patcher.PrepareParentAndChildrenWithChangesForAdd(model, operationOptions.AddOperationOption, results);
+            LocalVariableEntity entity = ConvertToEntity(model);
             return Task.FromResult<LocalVariableEntity?>(entity);
         }
 
