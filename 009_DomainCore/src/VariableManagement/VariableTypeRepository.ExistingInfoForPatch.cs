@@ -73,38 +73,37 @@ namespace Domain.Core.VariableManagement
                 .CountAsync(v => !v.IsArray && VariableType.PrimitiveTypeNames.Contains(v.DataType), cancellationToken)
                 .ConfigureAwait(false);
             updateEntityInfo.ExistingFullNamesByParent = existingFullNamesByParents;
-            var existingVariableTypesInfo = updateEntityInfo;
             var udtTypeNewNameByOldName = GetImpactedVariableTypeParents(modelPairsToPatch.Values.Select(x => x.Model), dependentModelsToPatch);
             // Keys and values here are the same impacted type names, so old and new names match at
             // this stage and the map only carries the set of names to look up.
-            existingVariableTypesInfo.VariableTypeNewNameByOldName = udtTypeNewNameByOldName.Values.ToDictionary(x => x);
-            var variables = await GetVariablesByDataTypes(existingVariableTypesInfo.VariableTypeNewNameByOldName.Keys, foldersInfo, modelInfoForPatch, dbContext, cancellationToken).ConfigureAwait(false);
+            updateEntityInfo.VariableTypeNewNameByOldName = udtTypeNewNameByOldName.Values.ToDictionary(x => x);
+            var variables = await GetVariablesByDataTypes(updateEntityInfo.VariableTypeNewNameByOldName.Keys, foldersInfo, modelInfoForPatch, dbContext, cancellationToken).ConfigureAwait(false);
             foreach(var dependentVariable in variables)
             {
-                existingVariableTypesInfo.VariablesToModified.Add(dependentVariable);
+                updateEntityInfo.VariablesToModified.Add(dependentVariable);
                 // Only the descendants of each dependent variable are counted, not the variable
                 // itself. A variable with two primitive children and one array child adds 2.
-                existingVariableTypesInfo.ExistingImpactedVariableTotalCount += dependentVariable.Children.EnumerateHierarchy(x => x.Children)
+                updateEntityInfo.ExistingImpactedVariableTotalCount += dependentVariable.Children.EnumerateHierarchy(x => x.Children)
                     .Count(x => !x.IsArray && VariableType.PrimitiveTypeNames.Contains(x.DataType));
             }
-            if(existingVariableTypesInfo.VariablesToModified.Any())
+            if(updateEntityInfo.VariablesToModified.Any())
             {
                 // The driver service comes from the factory for this repository's store, so
                 // drivers and equipment belong to the same store as the types.
                 var driverService = this.ServiceDependencies.ServiceProvider.GetService<IServiceFactory<IDriverService>>().GetService(this.StoreInfo);
-                existingVariableTypesInfo.DriversById = await driverService.GetByFilterAsync<Driver>(cancellationToken: cancellationToken)
+                updateEntityInfo.DriversById = await driverService.GetByFilterAsync<Driver>(cancellationToken: cancellationToken)
                     .ToDictionaryAsync(x => x.UniqueId, cancellationToken: cancellationToken)
                     .ConfigureAwait(false);
                 // Equipment is loaded only when at least one driver exists, so EquipmentsByName
                 // stays unset when there are no drivers or no affected variables.
-                if(existingVariableTypesInfo.DriversById.Any())
+                if(updateEntityInfo.DriversById.Any())
                 {
-                    existingVariableTypesInfo.EquipmentsByName = await driverService.GetByFilterAsync<Equipment>(cancellationToken: cancellationToken)
+                    updateEntityInfo.EquipmentsByName = await driverService.GetByFilterAsync<Equipment>(cancellationToken: cancellationToken)
                         .ToDictionaryAsync(x => x.Name, cancellationToken: cancellationToken)
                         .ConfigureAwait(false);
                 }
             }
-            return existingVariableTypesInfo;
+            return updateEntityInfo;
         }
 
         // Left out of the build (UNRESOLVED_API is never defined): nothing calls it, and it was written against
