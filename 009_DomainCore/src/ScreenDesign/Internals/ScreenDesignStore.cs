@@ -606,7 +606,7 @@ namespace Domain.Core.ScreenDesign.Internals
             }
 
             // A requested or generated id above 19999 gives -1 instead of an id.
-            if (id > 19999)
+            if (id > Constants.MaxScreenId)
             {
                 return -1;
             }
