@@ -136,7 +136,7 @@ namespace Domain.Core.Scripting
         /// </summary>
         /// <param name="props">The props.</param>
         /// <returns>Task&lt;System.Object&gt;.</returns>
-        public static async Task<object> ValidateCondition_1(FunctionParameter props)
+        public static async Task<object> ValidateSearchStringOperand(FunctionParameter props)
         {
             var propertyName = props.PropertyToBeValidated.PropertyFullName;
             if (!props.PropertyValues.TryGetPropertyValue(propertyName, out ScriptBlock scriptBlock))

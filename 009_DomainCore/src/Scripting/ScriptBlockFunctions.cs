@@ -284,7 +284,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateCondition_1(props);
+            return ValidateSearchStringOperand(props);
         }
 
         /// <summary>
