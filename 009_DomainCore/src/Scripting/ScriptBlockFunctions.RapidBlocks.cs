@@ -169,7 +169,7 @@ namespace Domain.Core.Scripting
             }
 
             // An unresolved (Void) type without a Critical error is accepted here, unlike in
-            // ValidateExpression_1.
+            // ValidateSearchStringArraySource.
             if (result.PrimitiveType == PrimitiveType.Void) return null;
 
             // For "~" only a Boolean operand is rejected, and its message asks for a Number. Any
@@ -207,7 +207,7 @@ namespace Domain.Core.Scripting
         /// </summary>
         /// <param name="props">The props.</param>
         /// <returns>Task&lt;System.Object&gt;.</returns>
-        public static async Task<object> ValidateExpression_1(FunctionParameter props)
+        public static async Task<object> ValidateSearchStringArraySource(FunctionParameter props)
         {
             var propertyName = props.PropertyToBeValidated.PropertyFullName;
             if (!props.PropertyValues.TryGetPropertyValue(propertyName, out ScriptBlock scriptBlock))

@@ -315,7 +315,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateExpression_1(props);
+            return ValidateSearchStringArraySource(props);
         }
 
         /// <summary>
