@@ -356,7 +356,7 @@ namespace Domain.Core.Scripting
         /// </summary>
         /// <param name="props">The props.</param>
         /// <returns>Task&lt;System.Object&gt;.</returns>
-        public static async Task<object> ValidateExpression_2(FunctionParameter props)
+        public static async Task<object> ValidateSearchResultType(FunctionParameter props)
         {
             // Any exception thrown during validation, including from the async type lookup, is
             // swallowed. In that case the block is reported as having no error.

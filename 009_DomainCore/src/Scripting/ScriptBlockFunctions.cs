@@ -299,7 +299,7 @@ namespace Domain.Core.Scripting
                 throw new ArgumentNullException(nameof(props));
             }
 
-            return ValidateExpression_2(props);
+            return ValidateSearchResultType(props);
         }
 
         /// <summary>
