@@ -67,11 +67,11 @@ namespace Domain.Core.ScreenDesign.Internals
             // The switches live on the parent's master screen, so that screen id is the one
             // returned with the switch.
             var screen = (MasterScreen)await screenDesignService.GetScreenAsync(obj.Parent.MasterScreenId, cancellationToken).ConfigureAwait(false);
-            var x = screen.GetNavigationSwitchById(obj.Id);
-            if (x == null)
+            var navigationSwitch = screen.GetNavigationSwitchById(obj.Id);
+            if (navigationSwitch == null)
                 throw Exceptions.InvalidOperation($"Navigation Switch not found for {obj.Name} folder/Screen", null);
 
-            return (x, obj.Parent.MasterScreenId);
+            return (navigationSwitch, obj.Parent.MasterScreenId);
         }
 
         private static async Task<(PropertyObject navigationSwitch, string navigationSwitchPropertyName, Guid navigationSwitchScreenId)> GetNavigationSwitchInfoCoreAsync(
