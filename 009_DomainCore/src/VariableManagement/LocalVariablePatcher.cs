@@ -379,9 +379,9 @@ namespace Domain.Core.VariableManagement
             // Prepare to add 'Value' binding
             if (newValue is BindingValue bindingValue)
             {
-                var b = PatchHelper.CreateBindingInfo(bindingValue, variable, nameof(variable.Value), _screenId);
-                b.ScreenId = _screenId;
-                patchResult.BindingsToCreate.Add(b);
+                var bindingInfo = PatchHelper.CreateBindingInfo(bindingValue, variable, nameof(variable.Value), _screenId);
+                bindingInfo.ScreenId = _screenId;
+                patchResult.BindingsToCreate.Add(bindingInfo);
                 return;
             }
 
