@@ -7,7 +7,7 @@ using Domain.Core.ScreenDesign.Internals;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using VariableController = Domain.Core.VariableManagement.VariableBase;
+using VariableBase = Domain.Core.VariableManagement.VariableBase;
 
 namespace Domain.Core.ValidationSystem
 {
@@ -276,10 +276,10 @@ namespace Domain.Core.ValidationSystem
         {
             // Only Value, Max, Min and InitialValue take the variable's own data type; other
             // properties keep their definition type.
-            if (propertyFullName != nameof(VariableController.Value) &&
-                propertyFullName != nameof(VariableController.Max) &&
-                propertyFullName != nameof(VariableController.Min) &&
-                propertyFullName != nameof(VariableController.InitialValue))
+            if (propertyFullName != nameof(VariableBase.Value) &&
+                propertyFullName != nameof(VariableBase.Max) &&
+                propertyFullName != nameof(VariableBase.Min) &&
+                propertyFullName != nameof(VariableBase.InitialValue))
             {
                 return propDefPropertyType;
             }
