@@ -848,7 +848,7 @@ namespace Domain.Core.ScreenDesign
                 var objectInfo = await TakeBackUpAtBackUpLocationAsync(unqiueId, objectRootFolder, resourceProviderService,
                     includeChildren, cancellationToken).ConfigureAwait(false);
 
-                var parentFolder = ((UniqueObjectInfoBase)objectInfo).GetParentFolder();
+                var parentFolder = objectInfo.GetParentFolder();
                 Hierarchy? hierarchy;
                 // Without children, an object whose parent folder is also in the list is skipped
                 // here. Its hierarchy is already saved through that parent, and saving it again
@@ -948,7 +948,6 @@ namespace Domain.Core.ScreenDesign
             }
 
             MultiValueDictionary<Guid, PropertyFileNameMap> propertyResourceFileMap = new MultiValueDictionary<Guid, PropertyFileNameMap>();
-            var resourceProvider = resourceProviderService;
             foreach (var graphicObject in objectData.EnumerateSelfAndAllChildren())
             {
                 // Navigation switches are skipped here; their icon resources are handled through
@@ -977,7 +976,7 @@ namespace Domain.Core.ScreenDesign
                     propertyResourceFileMap.Add(graphicObject.UniqueId, propertyNameMapping);
 
                     var pathToSave = Path.Combine(objectInfoPath, Internals.Constants.ResourceValueFolder, propertyNameMapping.FileName);
-                    resourceProvider.CopyFile(propertyNameMapping.ResourceValue, pathToSave);
+                    resourceProviderService.CopyFile(propertyNameMapping.ResourceValue, pathToSave);
                 });
             }
 

@@ -126,10 +126,8 @@ namespace Domain.Core.ValidationSystem
 			{
 				throw new ArgumentNullException("objectProperties");
 			}
-			ObjectCacheKey objectCacheKey = new ObjectCacheKey(objectType, screenUniqueId);
-			ObjectCache objectCache = _objectCache;
-			ObjectCacheKey cacheCacheKey = objectCacheKey;
-			objectCache.Add(in cacheCacheKey, objectProperties);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenUniqueId);
+			_objectCache.Add(in cacheKey, objectProperties);
 		}
 
 		public void AddToCache(IEnumerable<PropertyInfoCollection> objectProperties, ObjectType objectType, Guid? screenUniqueId)
@@ -138,10 +136,8 @@ namespace Domain.Core.ValidationSystem
 			{
 				throw new ArgumentNullException("objectProperties");
 			}
-			ObjectCacheKey objectCacheKey = new ObjectCacheKey(objectType, screenUniqueId);
-			ObjectCache objectCache = _objectCache;
-			ObjectCacheKey cacheCacheKey = objectCacheKey;
-			objectCache.AddRange(in cacheCacheKey, objectProperties, includesAll: false);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenUniqueId);
+			_objectCache.AddRange(in cacheKey, objectProperties, includesAll: false);
 		}
 
 		public async Task<PropertyInfoCollection> GetGlobalPropertiesAsync(ObjectType objectType)
@@ -280,8 +276,8 @@ namespace Domain.Core.ValidationSystem
 
 		private async Task<PropertyInfoCollection?> GetPropertiesFromSourceAsync(ObjectType objectType, Guid objectId, Guid? screenId)
 		{
-			ObjectCacheKey cacheCacheKey = new ObjectCacheKey(objectType, screenId);
-			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheCacheKey);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenId);
+			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheKey);
 			PropertyInfoCollection? propertyInfoCollection = cacheEntry.GetById(objectId);
 			if (propertyInfoCollection != null)
 			{
@@ -294,8 +290,8 @@ namespace Domain.Core.ValidationSystem
 				return null;
 			}
 			IList<PropertyInfoCollection> list = await _sourceInfoProviderFactory.GetSourceInfoProvider(objectType, _validationContext.StoreInfo, screenId).GetPropertyValuesAsync(new Guid[1] { objectId }).ConfigureAwait(continueOnCapturedContext: false);
-			PropertyInfoCollection propertyInfoCollection2 = list.FirstOrDefault();
-			if (propertyInfoCollection2 == null)
+			PropertyInfoCollection sourcePropertyInfoCollection = list.FirstOrDefault();
+			if (sourcePropertyInfoCollection == null)
 			{
 				// An empty result is recorded as missing, so repeated lookups of an unknown id
 				// stay local.
@@ -303,13 +299,13 @@ namespace Domain.Core.ValidationSystem
 				return null;
 			}
 			cacheEntry.AddRange(list, includesAll: false);
-			return propertyInfoCollection2;
+			return sourcePropertyInfoCollection;
 		}
 
 		private async Task<ICollection<NamedPropertyValues>> GetPropertiesByNameFromSourceAsync(ObjectType objectType, ICollection<string> objectFullNames, Guid? screenId)
 		{
-			ObjectCacheKey cacheCacheKey = new ObjectCacheKey(objectType, screenId);
-			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheCacheKey);
+			ObjectCacheKey cacheKey = new ObjectCacheKey(objectType, screenId);
+			ObjectCacheEntry cacheEntry = _objectCache.GetOrCreateCacheEntry(cacheKey);
 			// With the complete set cached, names are resolved from memory only, including
 			// array-indirect names.
 			if (cacheEntry.AllCached)
@@ -542,8 +538,8 @@ namespace Domain.Core.ValidationSystem
 		{
 			foreach (Binding binding in bindings)
 			{
-				ObjectCacheKey cacheCacheKey = new ObjectCacheKey(binding.BindingTarget.ObjectType, binding.BindingTarget.ScreenId);
-				PropertyInfoCollection? byId = _objectCache.GetCacheEntry(cacheCacheKey)?.GetById(binding.BindingTarget.ObjectId);
+				ObjectCacheKey cacheKey = new ObjectCacheKey(binding.BindingTarget.ObjectType, binding.BindingTarget.ScreenId);
+				PropertyInfoCollection? byId = _objectCache.GetCacheEntry(cacheKey)?.GetById(binding.BindingTarget.ObjectId);
 				if (byId == null)
 				{
 					continue;
@@ -715,14 +711,14 @@ namespace Domain.Core.ValidationSystem
 				});
 			}
 
-			public ObjectCacheEntry? GetCacheEntry(ObjectCacheKey cacheCacheKey)
+			public ObjectCacheEntry? GetCacheEntry(ObjectCacheKey cacheKey)
 			{
-				return LinqExtensions.GetValueOrDefault<ObjectCacheKey, ObjectCacheEntry>(_cache, cacheCacheKey);
+				return LinqExtensions.GetValueOrDefault<ObjectCacheKey, ObjectCacheEntry>(_cache, cacheKey);
 			}
 
-			public ObjectCacheEntry GetOrCreateCacheEntry(ObjectCacheKey cacheCacheKey)
+			public ObjectCacheEntry GetOrCreateCacheEntry(ObjectCacheKey cacheKey)
 			{
-				return _cache.GetOrAdd(cacheCacheKey, (ObjectCacheKey _) => new ObjectCacheEntry());
+				return _cache.GetOrAdd(cacheKey, (ObjectCacheKey _) => new ObjectCacheEntry());
 			}
 		}
 

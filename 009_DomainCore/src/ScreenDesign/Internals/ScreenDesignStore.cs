@@ -299,12 +299,11 @@ namespace Domain.Core.ScreenDesign.Internals
                     ? GetContentFolderInfo().Select(x => x.Order).ToList()
                     : GetScreenFolderInfo().Select(x => x.Order).ToList());
 
-            var availableOrders = orders;
-            if (availableOrders.Count == 0)
+            if (orders.Count == 0)
             {
                 return 0;
             }
-            return availableOrders.Max() + 1;
+            return orders.Max() + 1;
         }
 
         /// <summary>
@@ -607,7 +606,7 @@ namespace Domain.Core.ScreenDesign.Internals
             }
 
             // A requested or generated id above 19999 gives -1 instead of an id.
-            if (id > 19999)
+            if (id > Constants.MaxScreenId)
             {
                 return -1;
             }

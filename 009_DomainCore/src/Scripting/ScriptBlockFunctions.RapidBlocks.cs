@@ -49,7 +49,7 @@ namespace Domain.Core.Scripting
             // The else-if means at most one of the two operands adds this error, even when both
             // are Bool constants.
             if ((leftOperand.ScriptTypeName == "Constant" &&
-                 leftOperand.TryGetValue("DataType", out string temp) && temp.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
+                 leftOperand.TryGetValue("DataType", out string leftDataType) && leftDataType.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
             {
                 result.Add(new ErrorInfo
                 {
@@ -60,7 +60,7 @@ namespace Domain.Core.Scripting
                 });
             }
             else if ((rightOperand.ScriptTypeName == "Constant" &&
-                 rightOperand.TryGetValue("DataType", out string temp1) && temp1.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
+                 rightOperand.TryGetValue("DataType", out string rightDataType) && rightDataType.Equals("Bool", StringComparison.OrdinalIgnoreCase)))
             {
                 result.Add(new ErrorInfo
                 {
@@ -136,7 +136,7 @@ namespace Domain.Core.Scripting
         /// </summary>
         /// <param name="props">The props.</param>
         /// <returns>Task&lt;System.Object&gt;.</returns>
-        public static async Task<object> ValidateCondition_1(FunctionParameter props)
+        public static async Task<object> ValidateSearchStringOperand(FunctionParameter props)
         {
             var propertyName = props.PropertyToBeValidated.PropertyFullName;
             if (!props.PropertyValues.TryGetPropertyValue(propertyName, out ScriptBlock scriptBlock))
@@ -169,7 +169,7 @@ namespace Domain.Core.Scripting
             }
 
             // An unresolved (Void) type without a Critical error is accepted here, unlike in
-            // ValidateExpression_1.
+            // ValidateSearchStringArraySource.
             if (result.PrimitiveType == PrimitiveType.Void) return null;
 
             // For "~" only a Boolean operand is rejected, and its message asks for a Number. Any
@@ -207,7 +207,7 @@ namespace Domain.Core.Scripting
         /// </summary>
         /// <param name="props">The props.</param>
         /// <returns>Task&lt;System.Object&gt;.</returns>
-        public static async Task<object> ValidateExpression_1(FunctionParameter props)
+        public static async Task<object> ValidateSearchStringArraySource(FunctionParameter props)
         {
             var propertyName = props.PropertyToBeValidated.PropertyFullName;
             if (!props.PropertyValues.TryGetPropertyValue(propertyName, out ScriptBlock scriptBlock))
@@ -356,7 +356,7 @@ namespace Domain.Core.Scripting
         /// </summary>
         /// <param name="props">The props.</param>
         /// <returns>Task&lt;System.Object&gt;.</returns>
-        public static async Task<object> ValidateExpression_2(FunctionParameter props)
+        public static async Task<object> ValidateSearchResultType(FunctionParameter props)
         {
             // Any exception thrown during validation, including from the async type lookup, is
             // swallowed. In that case the block is reported as having no error.
