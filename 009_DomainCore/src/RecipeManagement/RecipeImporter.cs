@@ -792,7 +792,7 @@ namespace Domain.Core.RecipeManagement
         {
             var importResult = RecipeImportResultStatus.Successful;
             var availableRecipeImportDataCollection = new List<RecipeImportData>(recipeImportDataCollection.Count);
-            var ingredientCount2 = 0;
+            var recipeDataCount = 0;
             foreach (var recipeImportData in recipeImportDataCollection)
             {
                 importResult |= ValidateCounts(recipeImportData);
@@ -806,7 +806,7 @@ namespace Domain.Core.RecipeManagement
                         LogError(-1, "TXT_IMPORT_RECIPE_RECIPE_COUNT_REACHES_MAXLIMIT");
                         return (ValidationResult: importResult | RecipeImportResultStatus.MaxRecipeCountInAGroupReached, RecipeImportDataCollection: availableRecipeImportDataCollection);
                     }
-                    ingredientCount2 += recipeGroupFoundFromTargetFamily.Ingredients.Count * recipeImportData.RecipeGroup.Recipes.Count; //for supporting batch recipe data validation
+                    recipeDataCount += recipeGroupFoundFromTargetFamily.Ingredients.Count * recipeImportData.RecipeGroup.Recipes.Count; //for supporting batch recipe data validation
 
                     availableRecipeImportDataCollection.Add(recipeImportData);
                     continue;
@@ -815,7 +815,7 @@ namespace Domain.Core.RecipeManagement
                 importResult |= RecipeImportResultStatus.GroupNotExistsInProject;
             }
 
-            var canAddRecipeData = await _recipeService.CanAddRecipeDataAsync(ingredientCount2, default).ConfigureAwait(false);
+            var canAddRecipeData = await _recipeService.CanAddRecipeDataAsync(recipeDataCount, default).ConfigureAwait(false);
             if (!canAddRecipeData)
             {
                 LogError(-1, "TXT_IMPORT_RECIPE_RECIPE_DATA_COUNT_REACHES_MAXLIMIT");
@@ -845,7 +845,7 @@ namespace Domain.Core.RecipeManagement
             var importResult = RecipeImportResultStatus.Successful;
             var recipeImportReplaceInfoCollection = new List<RecipeImportReplaceInfo>(recipeImportDataCollection.Count);
 
-            var ingredientCount2 = 0;
+            var recipeDataCount = 0;
             foreach (var recipeImportData in recipeImportDataCollection)
             {
                 importResult |= ValidateCounts(recipeImportData);
@@ -890,7 +890,7 @@ namespace Domain.Core.RecipeManagement
                         LogError(-1, "TXT_IMPORT_RECIPE_RECIPE_COUNT_REACHES_MAXLIMIT");
                         return (ValidationResult: importResult | RecipeImportResultStatus.MaxRecipeCountInAGroupReached, RecipeImportReplaceInfoCollection: recipeImportReplaceInfoCollection);
                     }
-                    ingredientCount2 += recipeGroupFoundFromTargetFamily.Ingredients.Count * targetRecipeCount; //for supporting batch recipe data validation
+                    recipeDataCount += recipeGroupFoundFromTargetFamily.Ingredients.Count * targetRecipeCount; //for supporting batch recipe data validation
                     var recipeImportReplaceInfo = new RecipeImportReplaceInfo { RecipeGroup = recipeImportData.RecipeGroup };
                     recipeImportReplaceInfo.RecipesToAdd.AddRange(recipesToAdd);
                     recipeImportReplaceInfo.RecipesToReplace.AddRange(recipesToReplace);
@@ -905,7 +905,7 @@ namespace Domain.Core.RecipeManagement
             }
 
             //batch count check before proceeding 
-            var canAddRecipeData = await _recipeService.CanAddRecipeDataAsync(ingredientCount2, default).ConfigureAwait(false);
+            var canAddRecipeData = await _recipeService.CanAddRecipeDataAsync(recipeDataCount, default).ConfigureAwait(false);
             if (!canAddRecipeData)
             {
                 LogError(-1, "TXT_IMPORT_RECIPE_RECIPE_DATA_COUNT_REACHES_MAXLIMIT");
