@@ -241,9 +241,9 @@ internal class LoggingGroupRepository : RepositoryBase<LoggingGroup, LoggingGrou
         // is the last instance seen, not the one the list keeps.
         await this.FillRecordsAsync(loggingGroupsDictionary, dbContext, cancellationToken).ConfigureAwait(false);
 
-        foreach (var childTube in loggingGroupsList)
+        foreach (var loggingGroup in loggingGroupsList)
         {
-            yield return childTube;
+            yield return loggingGroup;
         }
     }
 
