@@ -295,11 +295,11 @@ namespace Domain.Core.PropertySystem
 
         private static string CreateChoiceConditions(XElement item)
         {
-            var val1 = (string)item.Attribute("Value");
-            var val2 = item.Elements().Elements("String").Attributes("StringID").FirstOrDefault()?.Value;
+            var value = (string)item.Attribute("Value");
+            var stringId = item.Elements().Elements("String").Attributes("StringID").FirstOrDefault()?.Value;
             // Packs one choice as "value|text|string id"; the id part is empty when the item has
             // no String element.
-            return val1 + "|" + item.Value + "|" + val2;
+            return value + "|" + item.Value + "|" + stringId;
         }
 
         private static void AddValidationInfoToPropertyDefinition(PropertyDefinition propertyDefinition, XElement ruleType, MultiCondition multiCondition)
