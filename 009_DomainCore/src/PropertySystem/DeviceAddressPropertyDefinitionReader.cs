@@ -305,7 +305,7 @@ namespace Domain.Core.PropertySystem
         private static void AddValidationInfoToPropertyDefinition(PropertyDefinition propertyDefinition, XElement ruleType, MultiCondition multiCondition)
         {
             var validationInfo = new ValidationInfo { Type = (string)ruleType.Attribute("Type") };
-            string[] strarr1;
+            string[] rangeParts;
             switch (validationInfo.Type)
             {
                 case AddressValidationTypes.Range:
@@ -313,10 +313,10 @@ namespace Domain.Core.PropertySystem
                     // Range and Length text is split on '.', so "0..255" gives parts "0", "" and
                     // "255": index 0 is the minimum and index 2 the maximum. Text with fewer than
                     // three parts throws IndexOutOfRangeException.
-                    strarr1 = ruleType.Value.Split('.');
+                    rangeParts = ruleType.Value.Split('.');
                     // A part that fails to parse leaves its bound at the out variable's value.
-                    strarr1[0].TryParseToInt32(out var min);
-                    strarr1[2].TryParseToInt32(out var max);
+                    rangeParts[0].TryParseToInt32(out var min);
+                    rangeParts[2].TryParseToInt32(out var max);
                     var minInfo = new ValueInfo() {Type = ValueInfoType.DefaultValue, Value = min};
                     validationInfo.Parameters.Add("Min", minInfo);
                     var maxInfo = new ValueInfo() {Type = ValueInfoType.DefaultValue, Value = max};
@@ -356,17 +356,17 @@ namespace Domain.Core.PropertySystem
                 case AddressValidationTypes.Length:
                 {
                     validationInfo.Type = Validator.StringLength.ToString();
-                    strarr1 = ruleType.Value.Split('.');
+                    rangeParts = ruleType.Value.Split('.');
                     var minInfo = new ValueInfo()
                     {
                         Type = ValueInfoType.DefaultValue,
-                        Value = strarr1[0],
+                        Value = rangeParts[0],
                     };
                     validationInfo.Parameters.Add("Min", minInfo);
                     var maxInfo = new ValueInfo()
                     {
                         Type = ValueInfoType.DefaultValue,
-                        Value = strarr1[2],
+                        Value = rangeParts[2],
                     };
                     validationInfo.Parameters.Add("Max", maxInfo);
                     break;
