@@ -42,32 +42,32 @@ namespace Domain.Core.Common
         {
             if (input == null)
                 return string.Empty;
-            var input1 = input as double?;
-            if (input1.HasValue)
+            var doubleValue = input as double?;
+            if (doubleValue.HasValue)
             {
-                return input1.Value.ToString("R", (IFormatProvider) NumberFormatInfo.InvariantInfo);
+                return doubleValue.Value.ToString("R", (IFormatProvider) NumberFormatInfo.InvariantInfo);
             }
-            var input2 = input as float?;
-            if (input2.HasValue)
+            var floatValue = input as float?;
+            if (floatValue.HasValue)
             {
-                return input2.Value.ToString("R", (IFormatProvider) NumberFormatInfo.InvariantInfo);
+                return floatValue.Value.ToString("R", (IFormatProvider) NumberFormatInfo.InvariantInfo);
             }
-            var input3 = input as bool?;
-            if (input3.HasValue)
+            var boolValue = input as bool?;
+            if (boolValue.HasValue)
             {
                 // Lower-case output, unlike bool.ToString, which gives "True" and "False".
-                return input3.Value ? "true" : "false";
+                return boolValue.Value ? "true" : "false";
             }
-            var input4 = input as DateTime?;
-            if (input4.HasValue)
+            var dateTime = input as DateTime?;
+            if (dateTime.HasValue)
             {
                 // ToUniversalTime treats a DateTime of Unspecified kind as local time.
-                return input4.Value.ToUniversalTime().ToString("O", (IFormatProvider) DateTimeFormatInfo.InvariantInfo);
+                return dateTime.Value.ToUniversalTime().ToString("O", (IFormatProvider) DateTimeFormatInfo.InvariantInfo);
             }
-            var input5 = input as DateTimeOffset?;
-            if (input5.HasValue)
+            var dateTimeOffset = input as DateTimeOffset?;
+            if (dateTimeOffset.HasValue)
             {
-                return input5.Value.ToUniversalTime().ToString("O", (IFormatProvider) DateTimeFormatInfo.InvariantInfo);
+                return dateTimeOffset.Value.ToUniversalTime().ToString("O", (IFormatProvider) DateTimeFormatInfo.InvariantInfo);
             }
             return Convert.ToString(input, (IFormatProvider) CultureInfo.InvariantCulture);
         }
