@@ -344,78 +344,78 @@ namespace Domain.Core.Common
         {
             if (input == null || IsEmpty(input))
                 return null;
-            var input1 = input as bool?;
-            if (input1.HasValue)
+            var boolValue = input as bool?;
+            if (boolValue.HasValue)
             {
-                return input1.Value;
+                return boolValue.Value;
             }
-            var input2 = input as int?;
-            if (input2.HasValue)
+            var intValue = input as int?;
+            if (intValue.HasValue)
             {
                 // Checked before the string cases because int and long are the most common
                 // non-bool inputs. The order does not affect results, since each type matches
                 // exactly one branch.
-                return input2.Value > 0;
+                return intValue.Value > 0;
             }
-            var input3 = input as long?;
-            if (input3.HasValue)
+            var longValue = input as long?;
+            if (longValue.HasValue)
             {
-                return input3.Value > 0L;
+                return longValue.Value > 0L;
             }
-            var input4 = input as string;
-            if (input4 != null)
+            var text = input as string;
+            if (text != null)
             {
-                return TryParseBoolean(input4);
+                return TryParseBoolean(text);
             }
-            var input5 = input as IStringify;
-            if (input5 != null)
+            var stringifiable = input as IStringify;
+            if (stringifiable != null)
             {
-                return TryParseBoolean(input5.ToString());
+                return TryParseBoolean(stringifiable.ToString());
             }
-            var input6 = input as sbyte?;
-            if (input6.HasValue)
+            var sbyteValue = input as sbyte?;
+            if (sbyteValue.HasValue)
             {
-                return input6.Value > 0;
+                return sbyteValue.Value > 0;
             }
-            var input7 = input as byte?;
-            if (input7.HasValue)
+            var byteValue = input as byte?;
+            if (byteValue.HasValue)
             {
-                return input7.Value > 0;
+                return byteValue.Value > 0;
             }
-            var input8 = input as short?;
-            if (input8.HasValue)
+            var shortValue = input as short?;
+            if (shortValue.HasValue)
             {
-                return input8.Value > 0;
+                return shortValue.Value > 0;
             }
-            var input9 = input as ushort?;
-            if (input9.HasValue)
+            var ushortValue = input as ushort?;
+            if (ushortValue.HasValue)
             {
-                return input9.Value > 0;
+                return ushortValue.Value > 0;
             }
-            var input10 = input as uint?;
-            if (input10.HasValue)
+            var uintValue = input as uint?;
+            if (uintValue.HasValue)
             {
-                return input10.Value > 0U;
+                return uintValue.Value > 0U;
             }
-            var input11 = input as ulong?;
-            if (input11.HasValue)
+            var ulongValue = input as ulong?;
+            if (ulongValue.HasValue)
             {
-                return input11.Value > 0UL;
+                return ulongValue.Value > 0UL;
             }
-            var input12 = input as double?;
-            if (input12.HasValue)
+            var doubleValue = input as double?;
+            if (doubleValue.HasValue)
             {
-                return input12.Value > 0.0;
+                return doubleValue.Value > 0.0;
             }
-            var input13 = input as float?;
-            if (input13.HasValue)
+            var floatValue = input as float?;
+            if (floatValue.HasValue)
             {
-                return input13.Value > 0.0;
+                return floatValue.Value > 0.0;
             }
-            var input14 = input as decimal?;
-            if (input14.HasValue)
+            var decimalValue = input as decimal?;
+            if (decimalValue.HasValue)
             {
-                return input14.Value > 0M;
+                return decimalValue.Value > 0M;
             }
 
             return null;
