@@ -50,7 +50,7 @@ namespace Domain.Core.TargetManagement
 
         private const int MaxRange = 255;
         private const int MaxConverter = 1024;
-        private const double Size = 1024d;
+        private const double BytesPerKilobyte = 1024d;
         private const int VariablesInProjectLimitForIpc = 65535;
 
         private readonly IInMemoryObjectStoreFactory _objectStoreFactory;
@@ -476,21 +476,21 @@ namespace Domain.Core.TargetManagement
 
             if (alarm.Item2 == storageValue)
             {
-                storageSize.AlarmDbSize = alarm.Item1 / Size;
+                storageSize.AlarmDbSize = alarm.Item1 / BytesPerKilobyte;
             }
 
             if (dataLogging.Item2 == storageValue)
             {
-                storageSize.DataLoggingLogDbSize = dataLogging.Item1 / Size;
+                storageSize.DataLoggingLogDbSize = dataLogging.Item1 / BytesPerKilobyte;
             }
 
             if (operationLog.Item2 == storageValue)
             {
-                storageSize.OperationLogDbSize = operationLog.Item1 / Size;
+                storageSize.OperationLogDbSize = operationLog.Item1 / BytesPerKilobyte;
             }
 
             var target = await this.GetCurrentTargetAsync().ConfigureAwait(false);
-            storageSize.VariableDbSize = variable / Size;
+            storageSize.VariableDbSize = variable / BytesPerKilobyte;
             storageSize.ApplicationSize = target.TargetDeviceInfo.ApplicationMemory;
 
             var sRam = target.TargetDeviceInfo.SRAM;
@@ -528,17 +528,17 @@ namespace Domain.Core.TargetManagement
 
             if (alarm.Item2 == storageValue)
             {
-                storageSize.AlarmDbSize = alarm.Item1 / Size;
+                storageSize.AlarmDbSize = alarm.Item1 / BytesPerKilobyte;
             }
 
             if (dataLogging.Item2 == storageValue)
             {
-                storageSize.DataLoggingLogDbSize = dataLogging.Item1 / Size;
+                storageSize.DataLoggingLogDbSize = dataLogging.Item1 / BytesPerKilobyte;
             }
 
             if (operationLog.Item2 == storageValue)
             {
-                storageSize.OperationLogDbSize = operationLog.Item1 / Size;
+                storageSize.OperationLogDbSize = operationLog.Item1 / BytesPerKilobyte;
             }
 
             storageSize.TotalMemorySize = storageSize.AlarmDbSize + storageSize.OperationLogDbSize
