@@ -8,7 +8,7 @@ namespace Domain.Core.Common
 
     internal static class PathUtils
     {
-        private const float Bytes = 1024;
+        private const float BytesPerKilobyte = 1024;
 
         /// <summary>
         /// Recursive copy; any I/O error propagates and leaves a partial copy.
@@ -106,7 +106,7 @@ namespace Domain.Core.Common
         /// </summary>
         public static double ConvertBytesToMegabytes(long bytes)
         {
-            return (bytes / Bytes) / Bytes;
+            return (bytes / BytesPerKilobyte) / BytesPerKilobyte;
         }
 
         /// <summary>
