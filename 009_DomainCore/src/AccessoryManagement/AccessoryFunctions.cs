@@ -82,13 +82,13 @@ namespace Domain.Core.AccessoryManagement
         public static object IsKeyCodeApplicable(FunctionParameter props)
         {
             // Missing arguments mean the key code is treated as not applicable.
-            if (props == null || ((object[])props.Args)?.Length < 1)
+            if (props == null || props.Args?.Length < 1)
             {
                 return false;
             }
             // Uses the first PropertyInfo argument; First throws when no argument is a
             // PropertyInfo.
-            var args = ((object[])props.Args)?.OfType<PropertyInfo>().First();
+            var args = props.Args?.OfType<PropertyInfo>().First();
             // Applicable for any non-null target except the Linux target.
             return args != null && args.Value != null && !args.Value.Equals(LinuxTarget);
         }
