@@ -235,19 +235,19 @@ namespace Domain.Core.SimulationManagement
             allAlarm.TryGetValue<bool>("EncryptDatabase", out var isAlarmEncrypted);
             // Encryption is only reported for locations other than Internal; an Internal database is
             // always written with Encryption False, even if the setting is on.
-            isAlarmEncrypted = isAlarmEncrypted && (DataLocation)alarmDataLocation != DataLocation.Internal;
+            isAlarmEncrypted = isAlarmEncrypted && alarmDataLocation != DataLocation.Internal;
             operationLog.TryGetValue<DataLocation>("DataLocation", out var operationLogDataLocation);
             var objOperationLog = GetDataLocation(operationLogDataLocation);
             operationLog.TryGetValue<bool>("EncryptDatabase", out var isOperationLogEncrypted);
-            isOperationLogEncrypted = isOperationLogEncrypted && (DataLocation)operationLogDataLocation != DataLocation.Internal;
+            isOperationLogEncrypted = isOperationLogEncrypted && operationLogDataLocation != DataLocation.Internal;
             allDataLogging.TryGetValue<DataLocation>("DataLocation", out var dataLoggingDataLocation);
             var objDataLogging = GetDataLocation(dataLoggingDataLocation);
             allDataLogging.TryGetValue<bool>("EncryptDatabase", out var isDataLoggingEncrypted);
-            isDataLoggingEncrypted = isDataLoggingEncrypted && (DataLocation)dataLoggingDataLocation != DataLocation.Internal;
+            isDataLoggingEncrypted = isDataLoggingEncrypted && dataLoggingDataLocation != DataLocation.Internal;
             recipe.TryGetValue<DataLocation>("DataLocation", out var recipeControlDataLocation);
             var objRecipe = GetDataLocation(recipeControlDataLocation);
             recipe.TryGetValue<bool>("EncryptDatabase", out var isRecipeEncrypted);
-            isRecipeEncrypted = isRecipeEncrypted && (DataLocation)recipeControlDataLocation != DataLocation.Internal;
+            isRecipeEncrypted = isRecipeEncrypted && recipeControlDataLocation != DataLocation.Internal;
             dataLocationsParent.AppendChild(CreateDataLocationValue(doc, "AlarmDB", alarmDataLocation, objAlarm, isAlarmEncrypted));
             // The alarm definition database deliberately shares the alarm location, folder and
             // encryption flag.
