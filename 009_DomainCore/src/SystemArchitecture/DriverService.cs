@@ -110,7 +110,7 @@ namespace Domain.Core.SystemArchitecture
         {
             // Only the first equipment decides the type and the parent driver. The whole batch is
             // assumed to share that internal name and parent.
-            var newlyAddedEquipment = (Equipment) equipments.OfType<Equipment>().FirstOrDefault();
+            var newlyAddedEquipment = equipments.OfType<Equipment>().FirstOrDefault();
             if (newlyAddedEquipment != null)
             {
                 var newCount = equipments.Count;
