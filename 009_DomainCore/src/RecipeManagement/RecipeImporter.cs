@@ -356,7 +356,7 @@ namespace Domain.Core.RecipeManagement
                     if (item.Status == RowItemStatus.Failed)
                     {
                         return new ImportResult(this.ImportSummary, (int)RecipeImportResultStatus.InvalidFile, false,
-                            this.HasErrors, this.HasWarnings, null, item.Message, (object[])item.MessageParams);
+                            this.HasErrors, this.HasWarnings, null, item.Message, item.MessageParams);
                     }
 
                     continue;
