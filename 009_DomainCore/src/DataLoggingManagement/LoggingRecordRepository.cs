@@ -144,7 +144,6 @@ namespace Domain.Core.DataLoggingManagement
             // fetched first and merged into each entity as it streams in.
             var recordVariableNameMap = await GetLoggingRecordVariableMapAsync(uniqueIds, cancellationToken).ConfigureAwait(false);
 
-            var alarmVariableNameMap = recordVariableNameMap;
             var entities = new Dictionary<Guid, ModelPair<LoggingRecord, LoggingRecordEntity>>();
 
             // This projection loads only identity, order and group fields. The group name comes
@@ -152,7 +151,7 @@ namespace Domain.Core.DataLoggingManagement
             await dbContext.Set<LoggingRecordEntity>().AsNoTracking()
                 .Where(e => uniqueIds.Contains(e.UniqueId)).Select(e => new LoggingRecordEntity { UniqueId = e.UniqueId, Order = e.Order, Id = e.Id, LoggingGroupId = e.LoggingGroupId, LoggingGroupName = e.LoggingGroup.Name }).ForEachAsync(e =>
                 {
-                    e.VariableName = alarmVariableNameMap.GetValueOrDefault(e.UniqueId);
+                    e.VariableName = recordVariableNameMap.GetValueOrDefault(e.UniqueId);
                     entities.Add(e.UniqueId, new ModelPair<LoggingRecord, LoggingRecordEntity>(ConvertToModel(e), e));
                 }, cancellationToken).ConfigureAwait(false);
 
