@@ -72,15 +72,14 @@ internal static class DriverFunctions
     public static object GetAllowedSerialTypes(FunctionParameter props)
     {
 #pragma warning disable IDE0019 // Use pattern matching
-        // Despite its name, this map holds serial types per port, read from the
-        // "TargetInfo.SioTypes" argument.
-        Dictionary<string, List<string>> speedTypes =
+        // Serial types per port, read from the "TargetInfo.SioTypes" argument.
+        Dictionary<string, List<string>> serialTypesByPort =
             props.Args?.OfType<PropertyInfo>()
                 .FirstOrDefault(p => p.PropertyFullName == "TargetInfo.SioTypes")?.Value as
                 Dictionary<string, List<string>>;
 #pragma warning restore IDE0019 // Use pattern matching
 
-        if (speedTypes is null)
+        if (serialTypesByPort is null)
         {
             return Array.Empty<string>();
         }
@@ -92,7 +91,7 @@ internal static class DriverFunctions
         var selectedPortName = props.PropertyValues.TryGetPropertyValue<string>("PortName", out var portNameText)
             ? portNameText
             : null;
-        if (selectedPortName is null || !speedTypes.TryGetValue(selectedPortName, out var allowedSpeedTypes))
+        if (selectedPortName is null || !serialTypesByPort.TryGetValue(selectedPortName, out var allowedSerialTypes))
         {
             return Array.Empty<string>();
         }
@@ -103,7 +102,7 @@ internal static class DriverFunctions
 
         // Only names that are both allowed for the port and defined in the property's enum are
         // offered. Order follows the allowed list.
-        return allowedSpeedTypes?.Intersect(allSerialTypeNames).ToArray() ?? Array.Empty<string>();
+        return allowedSerialTypes?.Intersect(allSerialTypeNames).ToArray() ?? Array.Empty<string>();
     }
 
     [Function(nameof(DriverFunctions), nameof(GetAllowedSpeedTypes))]
