@@ -105,9 +105,9 @@ namespace Bellero.Shared
                 // disposed; abandoning it without disposing leaves the buffer allocated.
                 bStr = Marshal.SecureStringToBSTR(secureString);
 
-                var length1 = Marshal.ReadInt32(bStr, -4);
+                var length = Marshal.ReadInt32(bStr, -4);
 
-                for (var i = 0; i < length1; i++)
+                for (var i = 0; i < length; i++)
                 {
                     yield return Marshal.ReadByte(bStr, i);
                 }
