@@ -87,9 +87,9 @@ public static class TextScriptMessageHelper
         // -1 is the sentinel for "not supplied". A caller cannot pass -1 as a real level.
         if (errorLevel == -1)
         {
-            if (metaData.TryGetValue(nameof(TextScriptValidationItemInfo.Severity), out var errorLevelOut) && PrimitiveValueConverter.TryConvert<int>(errorLevelOut, out var errorLevelOut1))
+            if (metaData.TryGetValue(nameof(TextScriptValidationItemInfo.Severity), out var errorLevelOut) && PrimitiveValueConverter.TryConvert<int>(errorLevelOut, out var parsedErrorLevel))
             {
-                errorLevel = errorLevelOut1;
+                errorLevel = parsedErrorLevel;
             }
             else
             {
