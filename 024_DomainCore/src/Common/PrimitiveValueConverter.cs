@@ -331,8 +331,8 @@ namespace Domain.Core.Common
                     numberStyles = NumberStyles.Float;
                     break;
             }
-            if (parseMethod(str, numberStyles, CultureInfo.InvariantCulture, out var result2))
-                return result2;
+            if (parseMethod(str, numberStyles, CultureInfo.InvariantCulture, out var parsedNumber))
+                return parsedNumber;
             return null;
         }
 
