@@ -108,7 +108,7 @@ namespace Domain.Core.AlarmManagement
             return r1.Name.Substring(0, r1.Name.LastIndexOf('.')).Equals(r2.Name.Substring(0, r2.Name.LastIndexOf('.')), StringComparison.Ordinal);
         }
 
-        private static (ErrorInfo level, ErrorInfo levelAgain) ValidateValue(AlarmInfo r1, AlarmInfo r2)
+        private static (ErrorInfo firstError, ErrorInfo secondError) ValidateValue(AlarmInfo r1, AlarmInfo r2)
         {
             // A pair is in order when the record with the higher AlarmType holds the larger value.
             // For example, r1 has type 1 and value 50, and r2 has type 2 and value 20.
@@ -125,9 +125,9 @@ namespace Domain.Core.AlarmManagement
                 return (null, null);
             }            
             // A record already flagged in an earlier pair is not reported again.
-            var warningError = !r1.HasValueError ? CreateValueError(r1, ErrorLevel.Warning) : null;
-            var infoError = !r2.HasValueError ? CreateValueError(r2, ErrorLevel.Warning) : null;
-            return (warningError, infoError);
+            var firstError = !r1.HasValueError ? CreateValueError(r1, ErrorLevel.Warning) : null;
+            var secondError = !r2.HasValueError ? CreateValueError(r2, ErrorLevel.Warning) : null;
+            return (firstError, secondError);
         }
 
         private static void AddDuplicateError(AlarmInfo alarmInfo, Dictionary<string, ErrorInfo> duplicates, List<ErrorInfo> errors)
