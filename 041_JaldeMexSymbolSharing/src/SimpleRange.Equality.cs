@@ -11,7 +11,7 @@ namespace JaldeMex.SymbolSharing
         {
             // Shifting by 24 keeps only the low 8 bits of the combined value hash, so the
             // descriptions' hash supplies most of the remaining bits.
-            int propHash = ((((dynamic)_Step).GetHashCode() << 16 ^ ((dynamic)_LowerValue).GetHashCode() ^ ((dynamic)_UpperValue).GetHashCode()) + (int)_RangeType) << 24;
+            int propHash = ((_Step.GetHashCode() << 16 ^ _LowerValue.GetHashCode() ^ _UpperValue.GetHashCode()) + (int)_RangeType) << 24;
             propHash ^= _LowerValueDescription.GetHashCode() + _UpperValueDescription.GetHashCode() +
                         _StepDescription.GetHashCode();
             return propHash;
@@ -30,10 +30,10 @@ namespace JaldeMex.SymbolSharing
             else
             {
                 var Right = (SimpleRange)With;
-                // Casting to dynamic makes == use the operator of the runtime types, so boxed
-                // values compare by value (an int 5 equals a long 5), where object == would
+                // The value fields are dynamic, so == uses the operator of the runtime types and
+                // boxed values compare by value (an int 5 equals a long 5), where object == would
                 // compare references.
-                bool eq = _RangeType == Right._RangeType && (dynamic)_Step == (dynamic)Right._Step && (dynamic)_LowerValue == (dynamic)Right._LowerValue && (dynamic)_UpperValue == (dynamic)Right._UpperValue;
+                bool eq = _RangeType == Right._RangeType && _Step == Right._Step && _LowerValue == Right._LowerValue && _UpperValue == Right._UpperValue;
                 // Descriptions are compared only once kind and values already match.
                 if (eq)
                 {
