@@ -228,7 +228,7 @@ namespace JaldeMex.SymbolSharing
 				// Every setter first rejects changes on a read-only link, before any value or
 				// event is touched.
 				if (_AttachedToLink.ReadOnly)
-					throw new LinkAccessException((ISymbolsLink) _AttachedToLink);
+					throw new LinkAccessException(_AttachedToLink);
 
 				if (_IsBlockMode != value)
 				{
@@ -256,7 +256,7 @@ namespace JaldeMex.SymbolSharing
 			set
 			{
 				if (_AttachedToLink.ReadOnly)
-					throw new LinkAccessException((ISymbolsLink) _AttachedToLink);
+					throw new LinkAccessException(_AttachedToLink);
 
 				if (value == DataTypeKind.NotDefined)
 					throw new SymbolsSharingException("Invalid Data Type Kind");
@@ -296,7 +296,7 @@ namespace JaldeMex.SymbolSharing
 			set
 			{
 				if (_AttachedToLink.ReadOnly)
-					throw new LinkAccessException((ISymbolsLink) _AttachedToLink);
+					throw new LinkAccessException(_AttachedToLink);
 
 				if (_AttachedType != value)
 				{
@@ -357,7 +357,7 @@ namespace JaldeMex.SymbolSharing
 			set
 			{
 				if (_AttachedToLink.ReadOnly)
-					throw new LinkAccessException((ISymbolsLink) _AttachedToLink);
+					throw new LinkAccessException(_AttachedToLink);
 
 				if (_UserVisibleTypeName != value)
 				{
@@ -399,7 +399,7 @@ namespace JaldeMex.SymbolSharing
 			set
 			{
 				if (_AttachedToLink.ReadOnly)
-					throw new LinkAccessException((ISymbolsLink) _AttachedToLink);
+					throw new LinkAccessException(_AttachedToLink);
 
 				if (_DataTypeKind > DataTypeKind.Array)
 					throw new SymbolsSharingException("Cant set a ElementUserVisibleTypeName for array based on a Complex data type");
@@ -439,7 +439,7 @@ namespace JaldeMex.SymbolSharing
 			set
 			{
 				if (_AttachedToLink.ReadOnly)
-					throw new LinkAccessException((ISymbolsLink) _AttachedToLink);
+					throw new LinkAccessException(_AttachedToLink);
 
 				if (!DataTypeKind.String.Equals(_DataTypeKind))
 				{

@@ -102,7 +102,7 @@ namespace JaldeMex.SymbolSharing
         {
             // Addition can make different ranges share a hash. The Length term can exceed the int
             // range and wrap.
-            return (_Lenght << (UInt16)24) + (_StartBit << (UInt16)16) + _EndBit;
+            return (_Lenght << 24) + (_StartBit << 16) + _EndBit;
         }
         public bool Equals(BitsManagement With)
         {

@@ -86,7 +86,7 @@ namespace JaldeMex.SymbolSharing
                 // walks the values, so this costs O(n).
                 var l = _InternalList.Values;
                 if (l.Count > 0)
-                { return (DataTypeListItem)l.ElementAt<DataTypeListItem>(0); }
+                { return l.ElementAt<DataTypeListItem>(0); }
                 return null;
             }
         }
@@ -100,7 +100,7 @@ namespace JaldeMex.SymbolSharing
             {
                 var l = _InternalList.Values;
                 if (l.Count > 0)
-                { return (DataTypeListItem)l.ElementAt<DataTypeListItem>(l.Count - 1); }
+                { return l.ElementAt<DataTypeListItem>(l.Count - 1); }
                 return null;
             }
         }
@@ -175,7 +175,7 @@ namespace JaldeMex.SymbolSharing
             // same-named item nested inside a group.
             foreach (string ID in this._InternalList.Keys)
             {
-                Item = (DataTypeListItem)this._InternalList[ID];
+                Item = this._InternalList[ID];
                 if (!Item.ManageSubElements)
                 {
                     if (Item.Name == WithTheName)

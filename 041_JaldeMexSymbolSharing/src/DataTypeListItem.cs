@@ -409,7 +409,7 @@ namespace JaldeMex.SymbolSharing
                     throw new ArgumentException("ID argument cannot be empty String", "ID");
 
                 if (_AttachedToLink.ReadOnly)
-                    throw new LinkAccessException((ISymbolsLink)_AttachedToLink);
+                    throw new LinkAccessException(_AttachedToLink);
 
                 // The check runs before the equality test, so setting the current ID again throws,
                 // because that ID is already registered.
@@ -589,7 +589,7 @@ namespace JaldeMex.SymbolSharing
             set
             {
                 if (_AttachedToLink.ReadOnly)
-                    throw new LinkAccessException((ISymbolsLink)_AttachedToLink);
+                    throw new LinkAccessException(_AttachedToLink);
 
                 // Change detection uses the stored object's Equals. Going from a value to null
                 // counts as a change; null to null does not.
@@ -636,7 +636,7 @@ namespace JaldeMex.SymbolSharing
             set
             {
                 if (_AttachedToLink.ReadOnly)
-                    throw new LinkAccessException((ISymbolsLink)_AttachedToLink);
+                    throw new LinkAccessException(_AttachedToLink);
 
                 if (_Origin != value)
                 {

@@ -45,7 +45,7 @@ namespace JaldeMex.SymbolSharing
             // distinct objects.
             foreach (Field TheField in FieldListToClone._InternalList)
             {
-                ((FieldListItem)TheField).SimpleCloneTo(this);
+                TheField.SimpleCloneTo(this);
             }
         }
 

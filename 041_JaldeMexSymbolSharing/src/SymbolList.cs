@@ -320,7 +320,7 @@ namespace JaldeMex.SymbolSharing
 
 			// The group adds itself to the owning container in its constructor, so it is not added
 			// here.
-			SymbolsGroup					TheValue = new SymbolsGroup((ISymbolsLink)_AttachedToLink, _GroupOwner);
+			SymbolsGroup					TheValue = new SymbolsGroup(_AttachedToLink, _GroupOwner);
 			return TheValue;
 		}
 

@@ -260,7 +260,7 @@ namespace JaldeMex.SymbolSharing
                 case LocatingType.UnLocated :
                     if (_UnlocatedAddress != null)
                     {
-                        aRes ^= (int) _UnlocatedAddress.GetHashCode();
+                        aRes ^= _UnlocatedAddress.GetHashCode();
                     }
                     break;
 
@@ -272,7 +272,7 @@ namespace JaldeMex.SymbolSharing
 
                     if (_UnlocatedAddress != null)
                     {
-                        aRes ^= (int) _UnlocatedAddress.GetHashCode();
+                        aRes ^= _UnlocatedAddress.GetHashCode();
                     }
                     break;
             }
@@ -857,14 +857,14 @@ namespace JaldeMex.SymbolSharing
         /// \note The ID is managed by the SSMD
         public new LinkFormat this[int index]
         {
-            get { return base[(int)index]; }
+            get { return base[index]; }
             set
             {
                 if (value == null)
                 {
                     throw new ArgumentNullException("LinkFormat value cannot be null!", "Index");
                 }
-                LinkFormat aTheOldItem = (LinkFormat)base[(int)index];
+                LinkFormat aTheOldItem = base[index];
                 RaiseOnLinkFormatRemovingEvent(aTheOldItem);
 
                 base.Remove(aTheOldItem);
@@ -925,7 +925,7 @@ namespace JaldeMex.SymbolSharing
 
         internal new void RemoveAt(int Index)
         {
-            LinkFormat aTheOldItem = (LinkFormat)base[Index];
+            LinkFormat aTheOldItem = base[Index];
             RaiseOnLinkFormatRemovingEvent(aTheOldItem);
             base.RemoveAt(Index);
         }
