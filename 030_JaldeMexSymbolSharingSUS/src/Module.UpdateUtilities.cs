@@ -190,7 +190,7 @@ namespace JaldeMex.SymbolSharing.SUS
 
             // Recursion happens only when the attached type manages its sub-elements and the
             // SubSymbols child node is present.
-            if ((TheSub.AttachedType != null) && ((TheSub.AttachedType as DataTypeListItem).ManageSubElements))
+            if ((TheSub.AttachedType != null) && (TheSub.AttachedType.ManageSubElements))
             {
                 var SubASub = TheSubSymbolNode.SelectSingleNode("SubSymbols");
                 if (SubASub != null)

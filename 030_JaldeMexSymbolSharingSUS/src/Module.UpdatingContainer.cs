@@ -314,8 +314,8 @@ namespace JaldeMex.SymbolSharing.SUS
         {
             TheGroupItem.Done = true;
 
-            String FileGroupID = (String)TheGroupItem.SourceLocation.Attributes["ID"].Value.ToString();
-            String FileGroupName = (String)TheGroupItem.SourceLocation.Attributes["Name"].Value.ToString();
+            String FileGroupID = TheGroupItem.SourceLocation.Attributes["ID"].Value.ToString();
+            String FileGroupName = TheGroupItem.SourceLocation.Attributes["Name"].Value.ToString();
 
             DataTypesGroup TheTargetGroup = _ListOfDataTypes.GetDataTypesGroupByID(FileGroupID);
             DataTypesGroup TheParentGroup = null;
@@ -378,8 +378,8 @@ namespace JaldeMex.SymbolSharing.SUS
             TheDataTypeInfo.Done = true;
 
             bool HasToBeCreated = true;
-            String FileDataTypeID = (String)TheDataTypeInfo.SourceLocation.Attributes["ID"].Value.ToString();
-            String FileDataTypeName = (String)TheDataTypeInfo.SourceLocation.Attributes["Name"].Value.ToString();
+            String FileDataTypeID = TheDataTypeInfo.SourceLocation.Attributes["ID"].Value.ToString();
+            String FileDataTypeName = TheDataTypeInfo.SourceLocation.Attributes["Name"].Value.ToString();
 
             DataTypeBase TheTargetDataType = _ListOfDataTypes.GetByID(FileDataTypeID);
             DataTypesGroup TheParentGroup = null;
@@ -401,7 +401,7 @@ namespace JaldeMex.SymbolSharing.SUS
             if (TheTargetDataType != null)
             {
                 _ExistingDataTypes[FileDataTypeID].HasBeenUpdated = true;
-                XmlAttribute SignatureAttribute = (XmlAttribute)TheDataTypeInfo.SourceLocation.Attributes["Signature"];
+                XmlAttribute SignatureAttribute = TheDataTypeInfo.SourceLocation.Attributes["Signature"];
                 // With no Signature attribute, an existing type is always rebuilt. With one, the
                 // type is rebuilt only when its current signature is non-null and differs. A type
                 // without a signature is kept as it is.
@@ -544,7 +544,7 @@ namespace JaldeMex.SymbolSharing.SUS
 
                 // ExternDataSize is applied only when the type was built. Convert.ToInt32 throws
                 // on text that is not an integer.
-                XmlAttribute ExternDataSizeAttribute = (XmlAttribute)TheDataTypeInfo.SourceLocation.Attributes["ExternDataSize"];
+                XmlAttribute ExternDataSizeAttribute = TheDataTypeInfo.SourceLocation.Attributes["ExternDataSize"];
                 if (ExternDataSizeAttribute != null)
                 {
                     TheTargetDataType.ExternDataSize = Convert.ToInt32(ExternDataSizeAttribute.Value);
@@ -562,7 +562,7 @@ namespace JaldeMex.SymbolSharing.SUS
             TheDataType.GroupOwner = FromDataTypeInfo.ParentGroup;
             if (!DontSetName)
             {
-                XmlAttribute NameAttribute = (XmlAttribute)FromDataTypeInfo.SourceLocation.Attributes["Name"];
+                XmlAttribute NameAttribute = FromDataTypeInfo.SourceLocation.Attributes["Name"];
                 if (NameAttribute != null)
                 {
                     String Value = NameAttribute.Value;
@@ -589,7 +589,7 @@ namespace JaldeMex.SymbolSharing.SUS
                     _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.InvalidItemID, TheErrorMessage);
                 }
             }
-            XmlAttribute AccessAttribute = (XmlAttribute)FromDataTypeInfo.SourceLocation.Attributes["Access"];
+            XmlAttribute AccessAttribute = FromDataTypeInfo.SourceLocation.Attributes["Access"];
             AccessMode TheAccessMode;
             // Access changes only when the attribute is present and parses as an AccessMode value.
             // Otherwise the current value stays.
@@ -600,7 +600,7 @@ namespace JaldeMex.SymbolSharing.SUS
             TheDataType.Origin = LoadXmlOrigin(FromDataTypeInfo.SourceLocation, this);
             // The Access variable is reused here to read the Signature attribute. A missing
             // Signature leaves the stored signature unchanged.
-            AccessAttribute = (XmlAttribute)FromDataTypeInfo.SourceLocation.Attributes["Signature"];
+            AccessAttribute = FromDataTypeInfo.SourceLocation.Attributes["Signature"];
             if (AccessAttribute != null)
             {
                 TheDataType.Signature = AccessAttribute.Value;

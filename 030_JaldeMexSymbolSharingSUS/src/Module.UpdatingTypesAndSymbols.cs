@@ -155,7 +155,7 @@ namespace JaldeMex.SymbolSharing.SUS
       foreach (XmlNode TheNode in DefinitionNodes)
       {
         string EnumName = TheNode.Attributes["Name"].Value;
-        dynamic  EnumValue=(dynamic)Utilities.MakeValueForType(TheNode.Attributes["Value"].Value, TheDataType.BaseOfType);
+        dynamic  EnumValue=Utilities.MakeValueForType(TheNode.Attributes["Value"].Value, TheDataType.BaseOfType);
         ValueOfEnumerationDataType TheEnumeratedValue = new ValueOfEnumerationDataType(EnumName, EnumValue);
         UpdateComment(TheNode, TheEnumeratedValue.Description, true);
         NewList.Add(TheEnumeratedValue);

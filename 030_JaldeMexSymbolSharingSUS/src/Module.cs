@@ -450,7 +450,7 @@ namespace JaldeMex.SymbolSharing.SUS
                 _ = XmlFile.AppendChild(DataContainer);
 
                 // save all container content
-                SaveContainer(DataContainer, AssociatedLink as IInternalSymbolsLink);
+                SaveContainer(DataContainer, AssociatedLink);
 
                 // Transform the output XML file by XSL if necessary
                 if (_ApplyPublishPostProcess)
