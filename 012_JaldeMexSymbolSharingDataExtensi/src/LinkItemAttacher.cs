@@ -263,7 +263,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
 
 		private void DetachFromASymbol(Symbol TheSymbol)
 		{
-			((SymbolsListItem)TheSymbol).ItemExtension = null;
+			TheSymbol.ItemExtension = null;
 			DetachFromSubSymbols(TheSymbol);
 			TheSymbol.OnManageSubElementsChanged -= new SymbolsListItemEventHandler(TheSymbol_OnManageSubElementsChanged);
 		}

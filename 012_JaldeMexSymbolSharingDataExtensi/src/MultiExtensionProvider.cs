@@ -282,10 +282,10 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _RemoteFeedBackProvider = Implementation as IRemoteFeedbackExtension;
                     break;
                 case IItemExtensionType.UserExtension:
-                    _UserProvider = Implementation as IItemExtension;
+                    _UserProvider = Implementation;
                     break;
                 case IItemExtensionType.ReservedExtension:
-                    _ReservedProvider = Implementation as IItemExtension;
+                    _ReservedProvider = Implementation;
                     break;
                 default:
                     throw new SymbolsSharingException(Implementation.SupportedExtension.ToString() + " not supported by MultiExtensionProvider");
