@@ -194,7 +194,7 @@ namespace SymbolSharing.SymbolSharingModule
                 // The link is taken out of the manager's shared list before it is disposed, so the
                 // list never holds a disposed link.
                 SymbolsSharingManager.LinkList.Remove(this._theLink);
-                ((IDisposable)this._theLink).Dispose();
+                this._theLink.Dispose();
                 this._theLink = null;
             }
 
@@ -414,7 +414,7 @@ namespace SymbolSharing.SymbolSharingModule
 
             foreach (var item in this._linkFactory.AvailableSymbolContainer)
             {
-                var symbolContainerItem = item as SymbolsContainerIdentifier;
+                var symbolContainerItem = item;
                 string fileName = symbolContainerItem?.Name;
                 // "AllPLC" is never offered as a choice.
                 if (fileName != null && !fileName.Equals("AllPLC"))
@@ -503,7 +503,7 @@ namespace SymbolSharing.SymbolSharingModule
 
                 foreach (var item in symbolsGroup.Symbols)
                 {
-                    foreach (RawData data in this.GetVariableRawData(item as IItemCommonProperties, folderName))
+                    foreach (RawData data in this.GetVariableRawData(item, folderName))
                     {
                         yield return data;
                     }
