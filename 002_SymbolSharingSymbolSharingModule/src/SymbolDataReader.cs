@@ -414,8 +414,7 @@ namespace SymbolSharing.SymbolSharingModule
 
             foreach (var item in this._linkFactory.AvailableSymbolContainer)
             {
-                var symbolContainerItem = item;
-                string fileName = symbolContainerItem?.Name;
+                string fileName = item?.Name;
                 // "AllPLC" is never offered as a choice.
                 if (fileName != null && !fileName.Equals("AllPLC"))
                 {
