@@ -566,13 +566,12 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
     private void SG_OnParentGroupChanged(SymbolsGroup TheGroup)
     {
       String ParentName = "Root";
-      SymbolsGroup CurrentSymbolsGrp = TheGroup;
-      if (CurrentSymbolsGrp.ParentGroup != null)
-        ParentName = CurrentSymbolsGrp.ParentGroup.ID + ":" + CurrentSymbolsGrp.ParentGroup.Name;
+      if (TheGroup.ParentGroup != null)
+        ParentName = TheGroup.ParentGroup.ID + ":" + TheGroup.ParentGroup.Name;
 
       _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheGroup);
 
-      _DisplayOutputForm.AddToDisplay(CurrentSymbolsGrp.ID + " SymbolsGroup Parent changed to " + ParentName);
+      _DisplayOutputForm.AddToDisplay(TheGroup.ID + " SymbolsGroup Parent changed to " + ParentName);
 
     }
 
