@@ -786,18 +786,18 @@ namespace JaldeMex.SymbolSharing.L5XFormat
 							// A plain STRING is given length 82. The STRING_16 and STRING_32 kinds
 							// are folded into STRING with lengths 16 and 32, so only one string
 							// kind is kept in the model.
-							ArrayType.StringLength = 82;
+							ArrayType.StringLength = L5XFile.DefaultStringLength;
 							break;
 
 						case DataTypeKind.StandAloneString16Char:
 							ArrayType.DataTypeKind = DataTypeKind.StandAloneString;
-							ArrayType.StringLength = 16;
+							ArrayType.StringLength = L5XFile.String16Length;
 							ArrayType.UserVisibleTypeName = "STRING";
 							break;
 					
 						case DataTypeKind.StandAloneString32Char:
 							ArrayType.DataTypeKind = DataTypeKind.StandAloneString;
-							ArrayType.StringLength = 32;
+							ArrayType.StringLength = L5XFile.String32Length;
 							ArrayType.UserVisibleTypeName = "STRING";
 							break;
 					}
@@ -891,18 +891,18 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                         switch (DataTypeKind)
 						{
 						case DataTypeKind.StandAloneString:
-							Field.StringLength = 82;
+							Field.StringLength = L5XFile.DefaultStringLength;
 							break;
 
                         case DataTypeKind.StandAloneString16Char:
 							Field.DataTypeKind = DataTypeKind.StandAloneString;
-							Field.StringLength = 16;
+							Field.StringLength = L5XFile.String16Length;
                             Field.UserVisibleTypeName = "STRING";
 							break;
 						
 						case DataTypeKind.StandAloneString32Char:
 							Field.DataTypeKind = DataTypeKind.StandAloneString;
-							Field.StringLength = 32;
+							Field.StringLength = L5XFile.String32Length;
                             Field.UserVisibleTypeName = "STRING";
 							break;
 						}
@@ -1023,18 +1023,18 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                                 switch (DataTypeKind)
                                 {
                                 case DataTypeKind.StandAloneString:
-                                    Field.StringLength = 82;
+                                    Field.StringLength = L5XFile.DefaultStringLength;
                                     break;
 
                                 case DataTypeKind.StandAloneString16Char:
                                     Field.DataTypeKind = DataTypeKind.StandAloneString;
-                                    Field.StringLength = 16;
+                                    Field.StringLength = L5XFile.String16Length;
                                     Field.UserVisibleTypeName = "STRING";
                                     break;
 
                                 case DataTypeKind.StandAloneString32Char:
                                     Field.DataTypeKind = DataTypeKind.StandAloneString;
-                                    Field.StringLength = 32;
+                                    Field.StringLength = L5XFile.String32Length;
                                     Field.UserVisibleTypeName = "STRING";
                                     break;
                                 }
@@ -1151,7 +1151,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                         Field.DataTypeKind = DataTypeKind;
                         if (DataTypeKind == DataTypeKind.StandAloneString)
                         {
-                            Field.StringLength = 82;
+                            Field.StringLength = L5XFile.DefaultStringLength;
                         }
                         Field.UserVisibleTypeName = ParameterTypeName;
                     }
@@ -1190,18 +1190,18 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                         switch (DataTypeKind)
                         {
                         case DataTypeKind.StandAloneString:
-                            Field.StringLength = 82;
+                            Field.StringLength = L5XFile.DefaultStringLength;
                             break;
 
                         case DataTypeKind.StandAloneString16Char:
                             Field.DataTypeKind = DataTypeKind.StandAloneString;
-                            Field.StringLength = 16;
+                            Field.StringLength = L5XFile.String16Length;
                             Field.UserVisibleTypeName = "STRING";
                             break;
 
                         case DataTypeKind.StandAloneString32Char:
                             Field.DataTypeKind = DataTypeKind.StandAloneString;
-                            Field.StringLength = 32;
+                            Field.StringLength = L5XFile.String32Length;
                             Field.UserVisibleTypeName = "STRING";
                             break;
                         }
@@ -1682,7 +1682,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
         /// </summary>
         private void LoadASymbol(string TheName, string TheType, SymbolsGroup TheSymbolsGroup ,
                                      Dictionary<string, string> TheDescription = null,
-                                     int TheStringLength = 82, 
+                                     int TheStringLength = L5XFile.DefaultStringLength, 
                                      AccessMode TheAccessMode = AccessMode.Default,
                                      bool IsInProgram = false)
         {
@@ -1747,7 +1747,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                     Type += "[" + Dimension.ToString() + "]";
                 }
 
-                int StringLength = 82;
+                int StringLength = L5XFile.DefaultStringLength;
 
                 if (Type == "STRING")
                 {
@@ -1758,7 +1758,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                         // A Length of 0, or one that does not parse, falls back to the default 82.
                         if (StringLength == 0)
                         {
-                            StringLength = 82;
+                            StringLength = L5XFile.DefaultStringLength;
                         }
                     }
                 }
@@ -1795,16 +1795,16 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                 {
                 case DataTypeKind.StandAloneString:
                     // Aliases always take length 82 for strings, whatever length their target has.
-                    ASymbol.StringLength = 82;
+                    ASymbol.StringLength = L5XFile.DefaultStringLength;
                     break;
 
                 case DataTypeKind.StandAloneString16Char:
-                    ASymbol.StringLength = 82;
+                    ASymbol.StringLength = L5XFile.DefaultStringLength;
                     ASymbol.UserVisibleTypeName = "STRING";
                     break;
                 
                 case DataTypeKind.StandAloneString32Char:
-                    ASymbol.StringLength = 82;
+                    ASymbol.StringLength = L5XFile.DefaultStringLength;
                     ASymbol.UserVisibleTypeName = "STRING";
                     break;
                 }
@@ -2271,7 +2271,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
 
             if (TheBaseOfType == DataTypeKind.StandAloneString)
             {
-                TheArrayOnTheFlyType.StringLength = 82;
+                TheArrayOnTheFlyType.StringLength = L5XFile.DefaultStringLength;
             }
 
             // The array is marked done and keyed by its generated ID so that later lookups reuse
@@ -3036,18 +3036,18 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                     switch (DataTypeKind)
 					{
 					case DataTypeKind.StandAloneString:
-						Field.StringLength = 82;
+						Field.StringLength = L5XFile.DefaultStringLength;
 						break;
 
 					case DataTypeKind.StandAloneString16Char:
 						Field.DataTypeKind = DataTypeKind.StandAloneString;
-						Field.StringLength = 16;
+						Field.StringLength = L5XFile.String16Length;
                         Field.UserVisibleTypeName = "STRING";
 							break;
 						
 					case DataTypeKind.StandAloneString32Char:
 						Field.DataTypeKind = DataTypeKind.StandAloneString;
-						Field.StringLength = 32;
+						Field.StringLength = L5XFile.String32Length;
                         Field.UserVisibleTypeName = "STRING";
 							break;
 					}
@@ -3144,18 +3144,18 @@ namespace JaldeMex.SymbolSharing.L5XFormat
 							switch (DataTypeKind)
 							{
 								case DataTypeKind.StandAloneString:
-									AfieldInList.StringLength = 82;
+									AfieldInList.StringLength = L5XFile.DefaultStringLength;
 									break;
 
 								case DataTypeKind.StandAloneString16Char:
 									AfieldInList.DataTypeKind = DataTypeKind.StandAloneString;
-									AfieldInList.StringLength = 16;
+									AfieldInList.StringLength = L5XFile.String16Length;
 									AfieldInList.UserVisibleTypeName = "STRING";
 									break;
 
 								case DataTypeKind.StandAloneString32Char:
 									AfieldInList.DataTypeKind = DataTypeKind.StandAloneString;
-									AfieldInList.StringLength = 32;
+									AfieldInList.StringLength = L5XFile.String32Length;
 									AfieldInList.UserVisibleTypeName = "STRING";
 									break;
 							}
@@ -3456,7 +3456,7 @@ namespace JaldeMex.SymbolSharing.L5XFormat
                         // update string size, if needed
                         if (DataTypeKind == DataTypeKind.StandAloneString)
                         {
-                            TheExistingSymbol.TheSymbol.StringLength = 82;
+                            TheExistingSymbol.TheSymbol.StringLength = L5XFile.DefaultStringLength;
                         }
                     }
                 }

@@ -637,16 +637,16 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                         switch (baseType)
                         {
                             case DataTypeKind.STRING:
-                                structureField.StringLength = 82;
+                                structureField.StringLength = L5KFile.DefaultStringLength;
                                 break;
                             case DataTypeKind.STRING_16:
                                 structureField.DataTypeKind = DataTypeKind.STRING;
-                                structureField.StringLength = 16;
+                                structureField.StringLength = L5KFile.String16Length;
                                 structureField.UserVisibleTypeName = "STRING";
                                 break;
                             case DataTypeKind.STRING_32:
                                 structureField.DataTypeKind = DataTypeKind.STRING;
-                                structureField.StringLength = 32;
+                                structureField.StringLength = L5KFile.String32Length;
                                 structureField.UserVisibleTypeName = "STRING";
                                 break;
                         }
@@ -699,16 +699,16 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                     switch (baseType)
                     {
                         case DataTypeKind.STRING:
-                            arrayDataType.StringLength = 82;
+                            arrayDataType.StringLength = L5KFile.DefaultStringLength;
                             break;
                         case DataTypeKind.STRING_16:
                             arrayDataType.DataTypeKind = DataTypeKind.STRING;
-                            arrayDataType.StringLength = 16;
+                            arrayDataType.StringLength = L5KFile.String16Length;
                             arrayDataType.UserVisibleTypeName = "STRING";
                             break;
                         case DataTypeKind.STRING_32:
                             arrayDataType.DataTypeKind = DataTypeKind.STRING;
-                            arrayDataType.StringLength = 32;
+                            arrayDataType.StringLength = L5KFile.String32Length;
                             arrayDataType.UserVisibleTypeName = "STRING";
                             break;
                     }
@@ -793,16 +793,16 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                                 switch (baseType)
                                 {
                                     case DataTypeKind.STRING:
-                                        structureField.StringLength = 82;
+                                        structureField.StringLength = L5KFile.DefaultStringLength;
                                         break;
                                     case DataTypeKind.STRING_16:
                                         structureField.DataTypeKind = DataTypeKind.STRING;
-                                        structureField.StringLength = 16;
+                                        structureField.StringLength = L5KFile.String16Length;
                                         structureField.UserVisibleTypeName = "STRING";
                                         break;
                                     case DataTypeKind.STRING_32:
                                         structureField.DataTypeKind = DataTypeKind.STRING;
-                                        structureField.StringLength = 32;
+                                        structureField.StringLength = L5KFile.String32Length;
                                         structureField.UserVisibleTypeName = "STRING";
                                         break;
                                 }
@@ -908,16 +908,16 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                             switch (baseType)
                             {
                                 case DataTypeKind.STRING:
-                                    structureField.StringLength = 82;
+                                    structureField.StringLength = L5KFile.DefaultStringLength;
                                     break;
                                 case DataTypeKind.STRING_16:
                                     structureField.DataTypeKind = DataTypeKind.STRING;
-                                    structureField.StringLength = 16;
+                                    structureField.StringLength = L5KFile.String16Length;
                                     structureField.UserVisibleTypeName = "STRING";
                                     break;
                                 case DataTypeKind.STRING_32:
                                     structureField.DataTypeKind = DataTypeKind.STRING;
-                                    structureField.StringLength = 32;
+                                    structureField.StringLength = L5KFile.String32Length;
                                     structureField.UserVisibleTypeName = "STRING";
                                     break;
                             }
@@ -956,16 +956,16 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                                 switch (baseType)
                                 {
                                     case DataTypeKind.STRING:
-                                        structureField.StringLength = 82;
+                                        structureField.StringLength = L5KFile.DefaultStringLength;
                                         break;
                                     case DataTypeKind.STRING_16:
                                         structureField.DataTypeKind = DataTypeKind.STRING;
-                                        structureField.StringLength = 16;
+                                        structureField.StringLength = L5KFile.String16Length;
                                         structureField.UserVisibleTypeName = "STRING";
                                         break;
                                     case DataTypeKind.STRING_32:
                                         structureField.DataTypeKind = DataTypeKind.STRING;
-                                        structureField.StringLength = 32;
+                                        structureField.StringLength = L5KFile.String32Length;
                                         structureField.UserVisibleTypeName = "STRING";
                                         break;
                                 }
@@ -1222,13 +1222,13 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 switch (TheBaseOfType)
                 {
                     case DataTypeKind.STRING:
-                        dataType.StringLength = 82;
+                        dataType.StringLength = L5KFile.DefaultStringLength;
                         break;
                     case DataTypeKind.STRING_16:
-                        dataType.StringLength = 16;
+                        dataType.StringLength = L5KFile.String16Length;
                         break;
                     case DataTypeKind.STRING_32:
-                        dataType.StringLength = 32;
+                        dataType.StringLength = L5KFile.String32Length;
                         break;
                 }
 
@@ -1877,7 +1877,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 string aliasFor = TheSectionMember.AliasName;
                 AccessMode accessMode = TheSectionMember.AccessMode;
 
-                int stringLength = 82;
+                int stringLength = L5KFile.DefaultStringLength;
                 switch (typeName)
                 {
                     case "STRING":
@@ -1886,7 +1886,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                         int.TryParse(value.Substring(1, _s - 1), out stringLength);
                         if (stringLength == 0)
                         {
-                            stringLength = 82;
+                            stringLength = L5KFile.DefaultStringLength;
                         }
                         break;
                     case "STRING_16":
@@ -1898,7 +1898,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                         int.TryParse(value16.Substring(1, _s16 - 1), out stringLength);
                         if (stringLength == 0)
                         {
-                            stringLength = 16;
+                            stringLength = L5KFile.String16Length;
                         }
                         break;
                     case "STRING_32":
@@ -1908,7 +1908,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                         int.TryParse(value32.Substring(1, _s32 - 1), out stringLength);
                         if (stringLength == 0)
                         {
-                            stringLength = 32;
+                            stringLength = L5KFile.String32Length;
                         }
                         break;
                 }
@@ -1934,7 +1934,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         /// not resolve, the symbol is still created, with kind Undefined, and has no address or
         /// description.
         /// </summary>
-        private void LoadASymbol(string TheName, string TheType, SymbolsGroup TheSymbolsGroup, Dictionary<string, string> TheDescription = null, int TheStringLength = 82, AccessMode TheAccessMode = AccessMode.Default)
+        private void LoadASymbol(string TheName, string TheType, SymbolsGroup TheSymbolsGroup, Dictionary<string, string> TheDescription = null, int TheStringLength = L5KFile.DefaultStringLength, AccessMode TheAccessMode = AccessMode.Default)
         {
             string symbolName = Utilities.MakeItemNameIECCompatibleName(TheName);
             Symbol symbol;
@@ -1964,10 +1964,10 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                         switch (sType)
                         {
                             case DataTypeKind.STRING_16:
-                                symbol.StringLength = 16;
+                                symbol.StringLength = L5KFile.String16Length;
                                 break;
                             case DataTypeKind.STRING_32:
-                                symbol.StringLength = 32;
+                                symbol.StringLength = L5KFile.String32Length;
                                 break;
                             default:
                                 symbol.StringLength = TheStringLength;
@@ -2016,13 +2016,13 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 switch (TheBaseOfType)
                 {
                     case DataTypeKind.STRING:
-                        symbol.StringLength = 82;
+                        symbol.StringLength = L5KFile.DefaultStringLength;
                         break;
                     case DataTypeKind.STRING_16:
-                        symbol.StringLength = 16;
+                        symbol.StringLength = L5KFile.String16Length;
                         break;
                     case DataTypeKind.STRING_32:
-                        symbol.StringLength = 32;
+                        symbol.StringLength = L5KFile.String32Length;
                         break;
                 }
 
@@ -2916,16 +2916,16 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                     switch (newFieldBaseType)
                     {
                         case DataTypeKind.STRING:
-                            newField.StringLength = 82;
+                            newField.StringLength = L5KFile.DefaultStringLength;
                             break;
                         case DataTypeKind.STRING_16:
                             newField.DataTypeKind = DataTypeKind.STRING;
-                            newField.StringLength = 16;
+                            newField.StringLength = L5KFile.String16Length;
                             newField.UserVisibleTypeName = "STRING";
                             break;
                         case DataTypeKind.STRING_32:
                             newField.DataTypeKind = DataTypeKind.STRING;
-                            newField.StringLength = 32;
+                            newField.StringLength = L5KFile.String32Length;
                             newField.UserVisibleTypeName = "STRING";
                             break;
                     }
@@ -3024,16 +3024,16 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                                 switch (newFieldBaseType)
                                 {
                                     case DataTypeKind.STRING:
-                                        field.StringLength = 82;
+                                        field.StringLength = L5KFile.DefaultStringLength;
                                         break;
                                     case DataTypeKind.STRING_16:
                                         field.DataTypeKind = DataTypeKind.STRING;
-                                        field.StringLength = 16;
+                                        field.StringLength = L5KFile.String16Length;
                                         field.UserVisibleTypeName = "STRING";
                                         break;
                                     case DataTypeKind.STRING_32:
                                         field.DataTypeKind = DataTypeKind.STRING;
-                                        field.StringLength = 32;
+                                        field.StringLength = L5KFile.String32Length;
                                         field.UserVisibleTypeName = "STRING";
                                         break;
                                 }
@@ -3360,13 +3360,13 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                     switch (newBaseType)
                     {
                         case DataTypeKind.STRING:
-                            TheExistingSymbol.TheSymbol.StringLength = 82;
+                            TheExistingSymbol.TheSymbol.StringLength = L5KFile.DefaultStringLength;
                             break;
                         case DataTypeKind.STRING_16:
-                            TheExistingSymbol.TheSymbol.StringLength = 16;
+                            TheExistingSymbol.TheSymbol.StringLength = L5KFile.String16Length;
                             break;
                         case DataTypeKind.STRING_32:
-                            TheExistingSymbol.TheSymbol.StringLength = 32;
+                            TheExistingSymbol.TheSymbol.StringLength = L5KFile.String32Length;
                             break;
                     }
                 }

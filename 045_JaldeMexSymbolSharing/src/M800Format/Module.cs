@@ -399,7 +399,7 @@ namespace JaldeMex.SymbolSharing.M800Format
                             }
                             else
                             {
-                                TheNewField.StringLength = 82;
+                                TheNewField.StringLength = M800File.DefaultStringLength;
                             }
                         }
                         TheNewField.UserVisibleTypeName = FieldType;
@@ -443,7 +443,7 @@ namespace JaldeMex.SymbolSharing.M800Format
                     {
                         // Predefined string arrays always get length 82, because the array node
                         // carries no string size.
-                        TheArrayDataType.StringLength = 82;
+                        TheArrayDataType.StringLength = M800File.DefaultStringLength;
                     }
                     TheArrayDataType.ElementUserVisibleTypeName = FieldType;
                 }
