@@ -75,13 +75,13 @@ namespace JaldeMex.SymbolSharing.L5KFormat
         {
             TheSourceDocument = null;
 
-            StreamReader _s = null;
-            _s = new StreamReader(FromStream);
+            StreamReader reader = null;
+            reader = new StreamReader(FromStream);
 
             L5KFile l5kFile;
             // The reader is disposed when this block ends. The Close and Dispose calls after it
             // act on the same reader.
-            using (_s)
+            using (reader)
             {
                 // The file model takes the current user interface culture name, so which language
                 // descriptions are picked follows the user's culture.
@@ -89,7 +89,7 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 TheSourceDocument = l5kFile;
 
                 string l5kLine;
-                while ((l5kLine = _s.ReadLine()) != null)
+                while ((l5kLine = reader.ReadLine()) != null)
                 {
                     l5kLine = l5kLine.Trim();
                     if (!string.IsNullOrWhiteSpace(l5kLine))
@@ -99,8 +99,8 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 }
             }
 
-            _s.Close();
-            _s.Dispose();
+            reader.Close();
+            reader.Dispose();
 
             return ((TheSourceDocument != null) && l5kFile.SoundsWellFormated) ? SubscribeResult.Success : SubscribeResult.SyntaxError;
         }
@@ -1882,8 +1882,8 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                 {
                     case "STRING":
                         string value = TheSectionMember.Value;
-                        int _s = value.IndexOf(",");
-                        int.TryParse(value.Substring(1, _s - 1), out stringLength);
+                        int commaIndex = value.IndexOf(",");
+                        int.TryParse(value.Substring(1, commaIndex - 1), out stringLength);
                         if (stringLength == 0)
                         {
                             stringLength = L5KFile.DefaultStringLength;
@@ -1894,8 +1894,8 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                         // typeName is the one passed on.
                         TheSectionMember.TypeName = "STRING";
                         string value16 = TheSectionMember.Value;
-                        int _s16 = value16.IndexOf(",");
-                        int.TryParse(value16.Substring(1, _s16 - 1), out stringLength);
+                        int commaIndex16 = value16.IndexOf(",");
+                        int.TryParse(value16.Substring(1, commaIndex16 - 1), out stringLength);
                         if (stringLength == 0)
                         {
                             stringLength = L5KFile.String16Length;
@@ -1904,8 +1904,8 @@ namespace JaldeMex.SymbolSharing.L5KFormat
                     case "STRING_32":
                         TheSectionMember.TypeName = "STRING";
                         string value32 = TheSectionMember.Value;
-                        int _s32 = value32.IndexOf(",");
-                        int.TryParse(value32.Substring(1, _s32 - 1), out stringLength);
+                        int commaIndex32 = value32.IndexOf(",");
+                        int.TryParse(value32.Substring(1, commaIndex32 - 1), out stringLength);
                         if (stringLength == 0)
                         {
                             stringLength = L5KFile.String32Length;
