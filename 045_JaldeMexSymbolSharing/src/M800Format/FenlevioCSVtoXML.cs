@@ -224,12 +224,12 @@ namespace M800Format
             }
         }
         //--------------------------------------------------------------------------
-        private static XmlElement FindDataType(XmlDocument doc, string v1, string v2)
+        private static XmlElement FindDataType(XmlDocument doc, string path, string name)
         {
             XmlElement retVal = null;
-            foreach (XmlNode element in doc.DocumentElement.SelectNodes(v1))
+            foreach (XmlNode element in doc.DocumentElement.SelectNodes(path))
             {
-                if (v2 == element.Attributes["Name"].Value)
+                if (name == element.Attributes["Name"].Value)
                 {
                     retVal = element as XmlElement;
                     break;
@@ -238,13 +238,13 @@ namespace M800Format
             return retVal;
         }
         //--------------------------------------------------------------------------
-        private static XmlElement FindDataType(XmlElement doc, string v1, string v2)
+        private static XmlElement FindDataType(XmlElement doc, string tagName, string name)
         {
             XmlElement retVal = null;
             // GetElementsByTagName searches all descendants, not only direct children.
-            foreach (XmlNode element in doc.GetElementsByTagName(v1))
+            foreach (XmlNode element in doc.GetElementsByTagName(tagName))
             {
-                if (v2 == element.Attributes["Name"].Value)
+                if (name == element.Attributes["Name"].Value)
                 {
                     retVal = element as XmlElement;
                     break;
