@@ -108,7 +108,7 @@ namespace JaldeMex.SymbolSharing
 			var reader = new StreamReader(FromStream);
 			// Disposing the reader also closes FromStream, so the caller's later Close in
 			// ValidateSubscriberConnection acts on a stream that is already closed.
-			using (var reader1 = reader)
+			using (reader)
 			{
 				bool lookForHeader = true;
 				int countLine = 0;
@@ -117,7 +117,7 @@ namespace JaldeMex.SymbolSharing
 				while (lookForHeader && countLine < _MaxNumberOfLineInHeader)
 				{
 					countLine++;
-					line = reader1.ReadLine();
+					line = reader.ReadLine();
 					if (line == null)
 					{
 						// End of stream: pushing the counter past the limit ends the loop while
