@@ -1315,7 +1315,7 @@ namespace JaldeMex.SymbolSharing.STEP7Format
                     }
 
 					ExistingDataType NewItem = new ExistingDataType();
-					NewItem.TheDataType = (DataTypeBase)ot;
+					NewItem.TheDataType = ot;
 					// Keys depend on the resolution mode; two items with the same name or ID make
 					// Dictionary.Add throw.
 					_ExistingDataTypes.Add(FindingKey, NewItem);
