@@ -1248,7 +1248,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 // project. The first match wins.
                 foreach (SourceDataTypeElement LoopElement in _DataTypesToProcess.Values)
                 {
-                    if (LoopElement.Name == (string)AddressType)
+                    if (LoopElement.Name == AddressType)
                     {
                         TheDataToTest = LoopElement;
                         break;
@@ -1688,7 +1688,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     // User block inputs and outputs are always Boolean. Only parameters carry a
                     // word, double or float kind.
                     LocalField.DataTypeKind = DataTypeKind.Boolean;
-                    LocalField.Address.UnlocatedAddress.Name = (string)"." + Name;
+                    LocalField.Address.UnlocatedAddress.Name = "." + Name;
                 }
                 foreach (XmlNode ListElement in TheDataType.SourceLocation.SelectNodes("UserFunctionObjects/UserFunctionObject"))
                 {
@@ -1727,7 +1727,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     UInt16 OrderValue = (UInt16)value;
                     Field LocalField = new Field(LocalControllerFB.OutputFields, OrderValue, null, Name);
                     LocalField.DataTypeKind = DataTypeKind.Boolean;
-                    LocalField.Address.UnlocatedAddress.Name = (string)"." + Name;
+                    LocalField.Address.UnlocatedAddress.Name = "." + Name;
                 }
             }
             catch (Exception LocalException)
@@ -3267,7 +3267,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 else
                     TheField.FieldOrder = Setting.Order;
                 TheField.DataTypeKind = DataTypeKind.Boolean;
-                TheField.Address.UnlocatedAddress.Name = (string)"." + Name;
+                TheField.Address.UnlocatedAddress.Name = "." + Name;
             }
         }
 
@@ -3661,7 +3661,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             else
                 XPathString = "HardwareConfiguration/Plc/Extensions/ModuleExtensionObject/AnalogOutputs/AnalogIO";
             LocalDiscreteIndex = 0;
-            LocalNodeList = RootNode.SelectNodes(XPathString) as XmlNodeList;
+            LocalNodeList = RootNode.SelectNodes(XPathString);
             foreach (XmlNode LocalIONode in LocalNodeList)
             {
                 CollectFuturAnalogIO(LocalIONode, LocalSymbolsGroup, DataTypeKind.SignedWord, LocalDiscreteIndex);
