@@ -2773,7 +2773,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             // XSY don't provide infomation at all on the localized address of element but type.kind of the type is array
             if (TheSymbol.AttachedType.Kind == ComplexDataTypeKind.Array && TheSymbol.SubSymbols.Count > 0)
             {
-                (TheSymbol.SubSymbols[0] as SubSymbol).Address.CloneFrom(TheSymbol.Address);
+                TheSymbol.SubSymbols[0].Address.CloneFrom(TheSymbol.Address);
             }
 
         }
