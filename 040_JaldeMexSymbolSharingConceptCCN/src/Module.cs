@@ -467,7 +467,7 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
             else if (CorrespondingComplexDataType != null)
             {
                 NewArray.AttachedType = CorrespondingComplexDataType;
-                ExternDataSizeForElement = (int)CorrespondingComplexDataType.ExternDataSize;
+                ExternDataSizeForElement = CorrespondingComplexDataType.ExternDataSize;
             }
 
             if (ArrayCreationData.Generated)
@@ -587,7 +587,7 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 else if (CorrespondingComplexDataType != null)
                 {
                     TargetedArrayType.AttachedType = CorrespondingComplexDataType;
-                    ExternDataSizeForElement = (int)CorrespondingComplexDataType.ExternDataSize;
+                    ExternDataSizeForElement = CorrespondingComplexDataType.ExternDataSize;
                 }
                 // Bounds and element type are rewritten in place on the existing array type, and
                 // its origin is set to user.
@@ -693,7 +693,7 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
                 {
                     FieldSetting NewField = new FieldSetting();
                     NewField.FutureFieldInfo = ReadStructureItemField;
-                    NewField.ID = (string)ReadStructureItemField.FieldName;
+                    NewField.ID = ReadStructureItemField.FieldName;
                     // Order is the field's position in the file, counting 0, 1, 2 and so on. It is
                     // not a byte offset.
                     NewField.Order = Offset;
