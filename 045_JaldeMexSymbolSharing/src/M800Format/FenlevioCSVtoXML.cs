@@ -139,7 +139,7 @@ namespace M800Format
             {
                 return;
             }
-            XmlElement newType = FindDataType(doc, "ArrayDataTypes/DataType", aType ) as XmlElement;
+            XmlElement newType = FindDataType(doc, "ArrayDataTypes/DataType", aType );
             XmlElement newMember = null;
             if (null == newType)
             {
