@@ -3778,28 +3778,28 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 }
             }
 
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.SymbolName = AnalogIOName;
-            Dans_Le_Futur.SymbolKind = LocalDataTypeKind;
-            Dans_Le_Futur.NameGenerated = AnalogIOWithNameGenerated;
-            Dans_Le_Futur.Comment = AnalogIOComment;
-            Dans_Le_Futur.FutureOwnerGroup = Group;
-            Dans_Le_Futur.TheSymbolDefinition = CurrentIO;
-            Dans_Le_Futur.IOIndex = IOIndex;
-            Dans_Le_Futur.IsInput = IsInput;
-            Dans_Le_Futur.TypeOfSymbol = FutureSymbol.SymbolType.Analog;
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.SymbolName = AnalogIOName;
+            NewFutureSymbol.SymbolKind = LocalDataTypeKind;
+            NewFutureSymbol.NameGenerated = AnalogIOWithNameGenerated;
+            NewFutureSymbol.Comment = AnalogIOComment;
+            NewFutureSymbol.FutureOwnerGroup = Group;
+            NewFutureSymbol.TheSymbolDefinition = CurrentIO;
+            NewFutureSymbol.IOIndex = IOIndex;
+            NewFutureSymbol.IsInput = IsInput;
+            NewFutureSymbol.TypeOfSymbol = FutureSymbol.SymbolType.Analog;
             // The resolving key decides how future symbols are matched to existing ones: by name
             // in name-driven mode, otherwise by raw address.
             if (this._ResolutionDrivenType == ResolutionDrivenType.NameDriven)
             {
-                Dans_Le_Futur.ResolvingKey = AnalogIOName;
+                NewFutureSymbol.ResolvingKey = AnalogIOName;
             }
             else
             {
-                Dans_Le_Futur.ResolvingKey = AnalogIOAdress;
+                NewFutureSymbol.ResolvingKey = AnalogIOAdress;
             }
             // The resolving key must be unique across all collected symbols.
-            _FutureSymbols.Add(Dans_Le_Futur.ResolvingKey, Dans_Le_Futur);
+            _FutureSymbols.Add(NewFutureSymbol.ResolvingKey, NewFutureSymbol);
         }
         private void CollectFuturDigitalIO(XmlNode CurrentIO, SymbolsGroup Group, bool IsInput, UInt32 IOIndex)
         {
@@ -3895,25 +3895,25 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 }
             }
 
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.SymbolName = LocalDigitalIOName;
-            Dans_Le_Futur.NameGenerated = BugFixDigitalName;
-            Dans_Le_Futur.Comment = LocalDigitalIOComment;
-            Dans_Le_Futur.SymbolKind = DataTypeKind.Boolean;
-            Dans_Le_Futur.FutureOwnerGroup = Group;
-            Dans_Le_Futur.TheSymbolDefinition = CurrentIO;
-            Dans_Le_Futur.IOIndex = IOIndex;
-            Dans_Le_Futur.IsInput = IsInput;
-            Dans_Le_Futur.TypeOfSymbol = FutureSymbol.SymbolType.Digital;
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.SymbolName = LocalDigitalIOName;
+            NewFutureSymbol.NameGenerated = BugFixDigitalName;
+            NewFutureSymbol.Comment = LocalDigitalIOComment;
+            NewFutureSymbol.SymbolKind = DataTypeKind.Boolean;
+            NewFutureSymbol.FutureOwnerGroup = Group;
+            NewFutureSymbol.TheSymbolDefinition = CurrentIO;
+            NewFutureSymbol.IOIndex = IOIndex;
+            NewFutureSymbol.IsInput = IsInput;
+            NewFutureSymbol.TypeOfSymbol = FutureSymbol.SymbolType.Digital;
             if (this._ResolutionDrivenType == ResolutionDrivenType.NameDriven)
             {
-                Dans_Le_Futur.ResolvingKey = LocalDigitalIOName;
+                NewFutureSymbol.ResolvingKey = LocalDigitalIOName;
             }
             else
             {
-                Dans_Le_Futur.ResolvingKey = LocalDigitalIOAdress;
+                NewFutureSymbol.ResolvingKey = LocalDigitalIOAdress;
             }
-            _FutureSymbols.Add(Dans_Le_Futur.ResolvingKey, Dans_Le_Futur);
+            _FutureSymbols.Add(NewFutureSymbol.ResolvingKey, NewFutureSymbol);
         }
         private void CollectSimpleSymbol(XmlNode CurrentNode, SymbolsGroup GroupOwner, bool LookForAccess, DataTypeKind WithKind, OriginType WishedOrigin, AccessMode WishedAccess, ValueModificationRateType WithValueModificationRateType)
         {
@@ -3934,21 +3934,21 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             // A missing key element is reported, but the next line still dereferences it and
             // throws.
             LookUpString = AddressNode.InnerText;
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.FutureOwnerGroup = GroupOwner;
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.FutureOwnerGroup = GroupOwner;
             // In address-driven mode the key is converted to IEC form, the same form used when
             // existing symbols are stored.
             if (_EnsureIECAddressCompatible && this._ResolutionDrivenType == ResolutionDrivenType.AddressDriven)
                 LookUpString = ConvertToIECStandardAddress(LookUpString);
-            Dans_Le_Futur.ResolvingKey = LookUpString;
-            Dans_Le_Futur.SymbolName = LocalNode.InnerText;
-            Dans_Le_Futur.TheSymbolDefinition = CurrentNode;
-            Dans_Le_Futur.SymbolKind = WithKind;
-            Dans_Le_Futur.LookForAccess = LookForAccess;
-            Dans_Le_Futur.WishedOrigin = WishedOrigin;
-            Dans_Le_Futur.WishedAccess = WishedAccess;
-            Dans_Le_Futur.TargetRateType = WithValueModificationRateType;
-            _FutureSymbols.Add(LookUpString, Dans_Le_Futur);
+            NewFutureSymbol.ResolvingKey = LookUpString;
+            NewFutureSymbol.SymbolName = LocalNode.InnerText;
+            NewFutureSymbol.TheSymbolDefinition = CurrentNode;
+            NewFutureSymbol.SymbolKind = WithKind;
+            NewFutureSymbol.LookForAccess = LookForAccess;
+            NewFutureSymbol.WishedOrigin = WishedOrigin;
+            NewFutureSymbol.WishedAccess = WishedAccess;
+            NewFutureSymbol.TargetRateType = WithValueModificationRateType;
+            _FutureSymbols.Add(LookUpString, NewFutureSymbol);
         }
 
         private void CollectCustomSymbol(XmlNode CurrentNode, SymbolsGroup GroupOwner, bool LookForAccess)
@@ -3984,28 +3984,28 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             if (LocalSymbolDataType == DataTypeKind.Undefined)
                 return;
 
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.FutureOwnerGroup = GroupOwner;
-            Dans_Le_Futur.TypeOfSymbol = FutureSymbol.SymbolType.Custom;
-            Dans_Le_Futur.ResolvingKey = LookUpString;
-            Dans_Le_Futur.SymbolName = Utilities.MakeItemNameIECCompatibleName(LocalNode.InnerText);
-            Dans_Le_Futur.TheSymbolDefinition = CurrentNode;
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.FutureOwnerGroup = GroupOwner;
+            NewFutureSymbol.TypeOfSymbol = FutureSymbol.SymbolType.Custom;
+            NewFutureSymbol.ResolvingKey = LookUpString;
+            NewFutureSymbol.SymbolName = Utilities.MakeItemNameIECCompatibleName(LocalNode.InnerText);
+            NewFutureSymbol.TheSymbolDefinition = CurrentNode;
             // Kinds up to and including Unknown are plain values. Anything above is a composite
             // kind whose type travels in AssociatedDataType.
             if (LocalSymbolDataType <= DataTypeKind.Unknown)
             {
-                Dans_Le_Futur.SymbolKind = LocalSymbolDataType;
+                NewFutureSymbol.SymbolKind = LocalSymbolDataType;
             }
             else
             {
-                Dans_Le_Futur.AssociatedDataType = LocalAttachedDataType;
+                NewFutureSymbol.AssociatedDataType = LocalAttachedDataType;
             }
-            Dans_Le_Futur.OffsetString = Adressestring;
-            Dans_Le_Futur.LookForAccess = LookForAccess;
-            Dans_Le_Futur.WishedOrigin = OriginType.SystemProposed;
-            Dans_Le_Futur.WishedAccess = TheAccess;
-            Dans_Le_Futur.TargetRateType = RateType;
-            _FutureSymbols.Add(LookUpString, Dans_Le_Futur);
+            NewFutureSymbol.OffsetString = Adressestring;
+            NewFutureSymbol.LookForAccess = LookForAccess;
+            NewFutureSymbol.WishedOrigin = OriginType.SystemProposed;
+            NewFutureSymbol.WishedAccess = TheAccess;
+            NewFutureSymbol.TargetRateType = RateType;
+            _FutureSymbols.Add(LookUpString, NewFutureSymbol);
         }
         private void CollectHighSpeedCounterSymbol(XmlNode CurrentNode, SymbolsGroup GroupOwner, DataTypeBase AttachedType)
         {
@@ -4033,19 +4033,19 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             }
             LookUpString = AddressNode.InnerText;
 
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.FutureOwnerGroup = GroupOwner;
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.FutureOwnerGroup = GroupOwner;
             if (_EnsureIECAddressCompatible && this._ResolutionDrivenType == ResolutionDrivenType.AddressDriven)
                 LookUpString = ConvertToIECStandardAddress(LookUpString);
-            Dans_Le_Futur.ResolvingKey = LookUpString;
-            Dans_Le_Futur.TypeOfSymbol = FutureSymbol.SymbolType.HighSpeedCounter;
-            Dans_Le_Futur.SymbolName = LocalNode.InnerText;
-            Dans_Le_Futur.TheSymbolDefinition = CurrentNode;
-            Dans_Le_Futur.SymbolKind = DataTypeKind.FunctionBlock;
-            Dans_Le_Futur.AssociatedDataType = AttachedType;
-            Dans_Le_Futur.WishedOrigin = OriginType.SystemProposed;
-            Dans_Le_Futur.WishedAccess = AccessMode.ReadWrite;
-            _FutureSymbols.Add(LookUpString, Dans_Le_Futur);
+            NewFutureSymbol.ResolvingKey = LookUpString;
+            NewFutureSymbol.TypeOfSymbol = FutureSymbol.SymbolType.HighSpeedCounter;
+            NewFutureSymbol.SymbolName = LocalNode.InnerText;
+            NewFutureSymbol.TheSymbolDefinition = CurrentNode;
+            NewFutureSymbol.SymbolKind = DataTypeKind.FunctionBlock;
+            NewFutureSymbol.AssociatedDataType = AttachedType;
+            NewFutureSymbol.WishedOrigin = OriginType.SystemProposed;
+            NewFutureSymbol.WishedAccess = AccessMode.ReadWrite;
+            _FutureSymbols.Add(LookUpString, NewFutureSymbol);
         }
         private void CollectSystemFunctionBlockSymbol(XmlNode CurrentNode, SymbolsGroup GroupOwner, bool LookForAccess, FutureSymbol.SymbolType WithSymbolType, DataTypeBase AttachedType)
         {
@@ -4067,21 +4067,21 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             }
             LookUpString = AddressNode.InnerText;
 
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.FutureOwnerGroup = GroupOwner;
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.FutureOwnerGroup = GroupOwner;
             if (_EnsureIECAddressCompatible && this._ResolutionDrivenType == ResolutionDrivenType.AddressDriven)
                 LookUpString = ConvertToIECStandardAddress(LookUpString);
-            Dans_Le_Futur.ResolvingKey = LookUpString;
-            Dans_Le_Futur.TypeOfSymbol = WithSymbolType;
-            Dans_Le_Futur.SymbolName = LocalNode.InnerText;
-            Dans_Le_Futur.TheSymbolDefinition = CurrentNode;
-            Dans_Le_Futur.SymbolKind = DataTypeKind.FunctionBlock;
-            Dans_Le_Futur.AssociatedDataType = AttachedType;
-            Dans_Le_Futur.LookForAccess = LookForAccess;
-            Dans_Le_Futur.WishedOrigin = OriginType.SystemProposed;
-            Dans_Le_Futur.WishedAccess = AccessMode.ReadWrite;
-            Dans_Le_Futur.TargetRateType = ValueModificationRateType.ShortTermFastest;
-            _FutureSymbols.Add(LookUpString, Dans_Le_Futur);
+            NewFutureSymbol.ResolvingKey = LookUpString;
+            NewFutureSymbol.TypeOfSymbol = WithSymbolType;
+            NewFutureSymbol.SymbolName = LocalNode.InnerText;
+            NewFutureSymbol.TheSymbolDefinition = CurrentNode;
+            NewFutureSymbol.SymbolKind = DataTypeKind.FunctionBlock;
+            NewFutureSymbol.AssociatedDataType = AttachedType;
+            NewFutureSymbol.LookForAccess = LookForAccess;
+            NewFutureSymbol.WishedOrigin = OriginType.SystemProposed;
+            NewFutureSymbol.WishedAccess = AccessMode.ReadWrite;
+            NewFutureSymbol.TargetRateType = ValueModificationRateType.ShortTermFastest;
+            _FutureSymbols.Add(LookUpString, NewFutureSymbol);
         }
 
         private void CollectUserFunctionBlockSymbol(XmlNode CurrentNode, SymbolsGroup GroupOwner)
@@ -4121,19 +4121,19 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 return;
             }
 
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.FutureOwnerGroup = GroupOwner;
-            Dans_Le_Futur.TypeOfSymbol = FutureSymbol.SymbolType.UserFunctionBlock;
-            Dans_Le_Futur.ResolvingKey = LookUpString;
-            Dans_Le_Futur.SymbolName = Utilities.MakeItemNameIECCompatibleName(LocalNode.InnerText);
-            Dans_Le_Futur.TheSymbolDefinition = CurrentNode;
-            Dans_Le_Futur.AssociatedDataType = LocalAttachedDataType;
-            Dans_Le_Futur.OffsetString = Adressestring;
-            Dans_Le_Futur.LookForAccess = false;
-            Dans_Le_Futur.WishedOrigin = OriginType.SystemProposed;
-            Dans_Le_Futur.WishedAccess = AccessMode.ReadWrite;
-            Dans_Le_Futur.TargetRateType = ValueModificationRateType.ShortTermFastest;
-            _FutureSymbols.Add(LookUpString, Dans_Le_Futur);
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.FutureOwnerGroup = GroupOwner;
+            NewFutureSymbol.TypeOfSymbol = FutureSymbol.SymbolType.UserFunctionBlock;
+            NewFutureSymbol.ResolvingKey = LookUpString;
+            NewFutureSymbol.SymbolName = Utilities.MakeItemNameIECCompatibleName(LocalNode.InnerText);
+            NewFutureSymbol.TheSymbolDefinition = CurrentNode;
+            NewFutureSymbol.AssociatedDataType = LocalAttachedDataType;
+            NewFutureSymbol.OffsetString = Adressestring;
+            NewFutureSymbol.LookForAccess = false;
+            NewFutureSymbol.WishedOrigin = OriginType.SystemProposed;
+            NewFutureSymbol.WishedAccess = AccessMode.ReadWrite;
+            NewFutureSymbol.TargetRateType = ValueModificationRateType.ShortTermFastest;
+            _FutureSymbols.Add(LookUpString, NewFutureSymbol);
         }
         private void CollectConstantSymbol(XmlNode CurrentNode, SymbolsGroup GroupOwner, DataTypeKind WithDataTypeKind)
         {
@@ -4169,23 +4169,23 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             if (LocalSymbolDataType == DataTypeKind.Undefined)
                 return;
 
-            FutureSymbol Dans_Le_Futur = new FutureSymbol();
-            Dans_Le_Futur.FutureOwnerGroup = GroupOwner;
-            Dans_Le_Futur.TypeOfSymbol = FutureSymbol.SymbolType.Constant;
-            Dans_Le_Futur.ResolvingKey = LookUpString;
-            Dans_Le_Futur.SymbolName = Utilities.MakeItemNameIECCompatibleName(LocalNode.InnerText);
-            Dans_Le_Futur.TheSymbolDefinition = CurrentNode;
+            FutureSymbol NewFutureSymbol = new FutureSymbol();
+            NewFutureSymbol.FutureOwnerGroup = GroupOwner;
+            NewFutureSymbol.TypeOfSymbol = FutureSymbol.SymbolType.Constant;
+            NewFutureSymbol.ResolvingKey = LookUpString;
+            NewFutureSymbol.SymbolName = Utilities.MakeItemNameIECCompatibleName(LocalNode.InnerText);
+            NewFutureSymbol.TheSymbolDefinition = CurrentNode;
             {
                 // The kind given by the caller overrides the kind resolved from the address.
                 // Resolution only filters out unsupported addresses and supplies the rate.
-                Dans_Le_Futur.SymbolKind = LocalSymbolDataType = WithDataTypeKind;
+                NewFutureSymbol.SymbolKind = LocalSymbolDataType = WithDataTypeKind;
             }
-            Dans_Le_Futur.OffsetString = Adressestring;
-            Dans_Le_Futur.LookForAccess = false;
-            Dans_Le_Futur.WishedOrigin = OriginType.SystemProposed;
-            Dans_Le_Futur.WishedAccess = AccessMode.Constant;
-            Dans_Le_Futur.TargetRateType = RateType;
-            _FutureSymbols.Add(LookUpString, Dans_Le_Futur);
+            NewFutureSymbol.OffsetString = Adressestring;
+            NewFutureSymbol.LookForAccess = false;
+            NewFutureSymbol.WishedOrigin = OriginType.SystemProposed;
+            NewFutureSymbol.WishedAccess = AccessMode.Constant;
+            NewFutureSymbol.TargetRateType = RateType;
+            _FutureSymbols.Add(LookUpString, NewFutureSymbol);
         }
 
         /// <summary>
