@@ -4206,10 +4206,10 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     // Not existing
                     if (_ResolutionDrivenType != ResolutionDrivenType.NameDriven)
                     {
-                        Symbol Nameeder = _AssociatedLink.Symbols.GetByName(LocalFuture.SymbolName) as Symbol;
-                        if (Nameeder != null)
+                        Symbol NameHolder = _AssociatedLink.Symbols.GetByName(LocalFuture.SymbolName) as Symbol;
+                        if (NameHolder != null)
                         {
-                            Nameeder.Name = Nameeder.ID + "_Duplicated_" + Nameeder.Name;
+                            NameHolder.Name = NameHolder.ID + "_Duplicated_" + NameHolder.Name;
                         }
                     }
                     // new symbol AddAsFutureSymbol
@@ -4258,11 +4258,11 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     // Existing a priori
                     if (_ResolutionDrivenType != ResolutionDrivenType.NameDriven)
                     {
-                        Symbol Nameeder = _AssociatedLink.Symbols.GetByName(LocalFuture.SymbolName) as Symbol;
+                        Symbol NameHolder = _AssociatedLink.Symbols.GetByName(LocalFuture.SymbolName) as Symbol;
                         // The clash check skips the symbol being updated itself.
-                        if (Nameeder != null && Nameeder.ID != LocalExisting.TheSymbol.ID)
+                        if (NameHolder != null && NameHolder.ID != LocalExisting.TheSymbol.ID)
                         {
-                            Nameeder.Name = Nameeder.ID + "_Duplicated_" + Nameeder.Name;
+                            NameHolder.Name = NameHolder.ID + "_Duplicated_" + NameHolder.Name;
                         }
                     }
                     switch (LocalFuture.TypeOfSymbol)
