@@ -413,7 +413,7 @@ namespace M800Format
                 // Example: type INT with start "0;0" and end "3;4" gives Type "INT[0-3,0-4]" and
                 // Dimension "[0..3;0..4]".
                 string theArrays = string.Format("{0}[", theNewType.type);
-                string theGolangArrays = string.Format("[");
+                string theDimension = string.Format("[");
 
                 string[] arrStart = theNewType.arrayStart.Split(';');
                 // Start and end must have the same number of parts, or indexing arrEnd throws.
@@ -425,13 +425,13 @@ namespace M800Format
                     if (0 < index)
                     {
                         theArrays += ",";
-                        theGolangArrays += ";";
+                        theDimension += ";";
                     }
                     theArrays += string.Format("{0}-{1}", arrStart[index], arrEnd[index]);
-                    theGolangArrays += string.Format("{0}..{1}", arrStart[index], arrEnd[index]);
+                    theDimension += string.Format("{0}..{1}", arrStart[index], arrEnd[index]);
                 }
                 theArrays += "]";
-                theGolangArrays += "]";  // golang array ends
+                theDimension += "]";  // dimension ends
 
                 if (0 < theNewType.stringSize)
                 {
@@ -442,7 +442,7 @@ namespace M800Format
                 }
 
                 foundElement.SetAttribute("Type", theArrays);
-                foundElement.SetAttribute("Dimension", theGolangArrays);
+                foundElement.SetAttribute("Dimension", theDimension);
             }
 
             // Cleared even when no member was found, so a stale array never carries into the next
