@@ -2240,7 +2240,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             string LocalDigitalIOComment = "";
             XmlNode LocalReferenceNode = CurrentIO.ParentNode.ParentNode["Reference"];
 
-            bool BugFixDigitalName = false;
+            bool DigitalIOWithNameGenerated = false;
             bool LocalCpuGeneratedIO = (CurrentIO.ParentNode.ParentNode.Name == "Cpu");
 
             string IdString = "";
@@ -2265,9 +2265,9 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     {
                         LocalDigitalIOName = "Cpu_Digital_Output_" + IdString;
                     }
-                    // BugFixDigitalName records that the name was generated. It drives the
+                    // DigitalIOWithNameGenerated records that the name was generated. It drives the
                     // "Unnamed " comment prefix and the SystemGenerated origin.
-                    BugFixDigitalName = true;
+                    DigitalIOWithNameGenerated = true;
                 }
                 else
                 {
@@ -2284,7 +2284,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                         else
                             LocalDigitalIOName = LocalReferenceNode.InnerText + "_" + LocalBusIndex + "_Digital_Output_" + IdString;
                         LocalDigitalIOName = Utilities.MakeItemNameIECCompatibleName(LocalDigitalIOName);
-                        BugFixDigitalName = true;
+                        DigitalIOWithNameGenerated = true;
                     }
                 }
             }
@@ -2309,7 +2309,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 // Generate a default Comment
                 string LocalGeneratedIONameMessage = "";
                 {
-                    if (BugFixDigitalName)
+                    if (DigitalIOWithNameGenerated)
                     {
                         LocalGeneratedIONameMessage = "Unnamed ";
                     }
@@ -2342,7 +2342,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             LocalSymbol.Address.NetworkAddress = LocalDigitalIOAdress;
             if (LocalDigitalIOComment != "")
                 LocalSymbol.Comment.AddString(LocalDigitalIOComment, _Language);
-            if (BugFixDigitalName)
+            if (DigitalIOWithNameGenerated)
                 LocalSymbol.Origin = OriginType.SystemGenerated;
             LocalSymbol.ValueModificationRate.RateType = ValueModificationRateType.ShortTermNormal;
             LocalSymbol.ValueModificationRate.TimeBase = _IOScanDefaultTime;
@@ -3808,7 +3808,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
             string LocalDigitalIOAdress = "";
             string LocalDigitalIOComment = null;
             XmlNode LocalReferenceNode = CurrentIO.ParentNode.ParentNode["Reference"];
-            bool BugFixDigitalName = false;
+            bool DigitalIOWithNameGenerated = false;
             bool LocalCpuGeneratedIO = (CurrentIO.ParentNode.ParentNode.Name == "Cpu");
 
             string IdString = "";
@@ -3849,7 +3849,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                     }
                     // Unlike the read path, every unnamed I/O counts as generated here, even an
                     // extension channel without a Reference whose name stays empty.
-                    BugFixDigitalName = true;
+                    DigitalIOWithNameGenerated = true;
                 }
             }
             else
@@ -3873,7 +3873,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 // Generate a default Comment
                 string LocalGeneratedIONameMessage = "";
                 {
-                    if (BugFixDigitalName)
+                    if (DigitalIOWithNameGenerated)
                     {
                         LocalGeneratedIONameMessage = "Unnamed ";
                     }
@@ -3897,7 +3897,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
 
             FutureSymbol NewFutureSymbol = new FutureSymbol();
             NewFutureSymbol.SymbolName = LocalDigitalIOName;
-            NewFutureSymbol.NameGenerated = BugFixDigitalName;
+            NewFutureSymbol.NameGenerated = DigitalIOWithNameGenerated;
             NewFutureSymbol.Comment = LocalDigitalIOComment;
             NewFutureSymbol.SymbolKind = DataTypeKind.Boolean;
             NewFutureSymbol.FutureOwnerGroup = Group;
@@ -4527,9 +4527,9 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
         private void UpdateDigitalIO(FutureSymbol TheFutureSymbol, ExistingSymbolListItem TheExistingSymbol)
         {
             XmlNode CurrentNode;
-            Boolean BugFixDigitalName = false;
+            Boolean DigitalIOWithNameGenerated = false;
 
-            BugFixDigitalName = TheFutureSymbol.NameGenerated;
+            DigitalIOWithNameGenerated = TheFutureSymbol.NameGenerated;
 
             TheExistingSymbol.TheSymbol.GroupOwner = TheFutureSymbol.FutureOwnerGroup;
             TheExistingSymbol.TheSymbol.DataTypeKind = TheFutureSymbol.SymbolKind;
@@ -4554,7 +4554,7 @@ namespace JaldeMex.SymbolSharing.SMBPFormat
                 TheExistingSymbol.TheSymbol.Comment.RemoveLanguage(_Language);
             }
             TheExistingSymbol.HasBeenUpdated = true;
-            if (BugFixDigitalName)
+            if (DigitalIOWithNameGenerated)
                 TheExistingSymbol.TheSymbol.Origin = OriginType.SystemGenerated;
             else
                 TheExistingSymbol.TheSymbol.Origin = OriginType.SystemProposed;
