@@ -1998,8 +1998,8 @@ namespace JaldeMex.SymbolSharing.XVMFormat
 
             AttachedType = null;
             WithStringLength = 0;
-            string ally = TheName;
-            DataTypeKind LocalKind = ConvertAsBasicKind(ref ally, TheAddress, out WithStringLength, out IsIECPOinter);
+            string TypeNameWithoutRef = TheName;
+            DataTypeKind LocalKind = ConvertAsBasicKind(ref TypeNameWithoutRef, TheAddress, out WithStringLength, out IsIECPOinter);
 
             if (LocalKind != DataTypeKind.Unknown)
             {
@@ -2007,16 +2007,16 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // Is an array ?
-            if (ally.StartsWith("ARRAY["))
+            if (TypeNameWithoutRef.StartsWith("ARRAY["))
             {
-                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(ally);
+                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(TypeNameWithoutRef);
 
                 // The lookup key must be made with the same name conversion that
                 // CreatesNonDDTArray uses, or identical inline arrays would each create a new
                 // type.
                 if (!_DataTypesToProcess.TryGetValue(constructedName, out SourceElement))
                 {
-                    AttachedType = CreatesNonDDTArray(ally);
+                    AttachedType = CreatesNonDDTArray(TypeNameWithoutRef);
                 }
                 else
                 {
@@ -2026,19 +2026,19 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // modifier are  not supported 
-            if (ally.IndexOf(" ") >= 0)
+            if (TypeNameWithoutRef.IndexOf(" ") >= 0)
             {
-                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + ally);
+                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + TypeNameWithoutRef);
                 return DataTypeKind.Unsupported;
             }
 
 
-            if (_DataTypesToProcess.TryGetValue(ally, out SourceElement))
+            if (_DataTypesToProcess.TryGetValue(TypeNameWithoutRef, out SourceElement))
             {
                 if (SourceElement.InProgress)
                 {
                     // Loop definition error
-                    string strMessage = "Definition in loop for " + ally;
+                    string strMessage = "Definition in loop for " + TypeNameWithoutRef;
                     _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.ConvertionUnsupported, strMessage);
                     RaiseError(ErrorCodes.FileIsNotSupported, strMessage + " : " + _ConnectionInfo.IdentifierName);
 
