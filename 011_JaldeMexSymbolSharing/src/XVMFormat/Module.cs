@@ -4017,9 +4017,9 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             AttachedType = null;
             WithStringLength = 0;
 
-            string ally = TheName;
+            string TypeNameWithoutRef = TheName;
 
-            DataTypeKind LocalKind = ConvertAsBasicKind(ref ally, TheAddress, out WithStringLength, out IsIECPOinter);
+            DataTypeKind LocalKind = ConvertAsBasicKind(ref TypeNameWithoutRef, TheAddress, out WithStringLength, out IsIECPOinter);
 
             if (LocalKind != DataTypeKind.Unknown)
             {
@@ -4027,14 +4027,14 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // Is an array ?
-            if (ally.StartsWith("ARRAY["))
+            if (TypeNameWithoutRef.StartsWith("ARRAY["))
             {
                 // Arrays of >= 2 dimensions are treated as being of arrays of 1 dimension internally.
                 // So their identifiers contain "#1": "ARRAY#1[0..1, 3..5] OF xyz".
                 // So in order to find them by their type name in the list of data types,
                 // we need to create the HashName in the same manner (MakeItemNameIECCompatibleName())
                 // to get the same identifier.
-                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(ally);
+                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(TypeNameWithoutRef);
 
                 // During update, an inline array may already exist from an earlier load. It is
                 // reused and marked as updated, so it is not removed as stale.
@@ -4051,7 +4051,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                     }
                     else
                     {
-                        AttachedType = CreatesNonDDTArray(ally);
+                        AttachedType = CreatesNonDDTArray(TypeNameWithoutRef);
                     }
                 }
                 else
@@ -4062,18 +4062,18 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // modifier are  not supported 
-            if (ally.IndexOf(" ") >= 0)
+            if (TypeNameWithoutRef.IndexOf(" ") >= 0)
             {
-                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + ally);
+                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + TypeNameWithoutRef);
                 return DataTypeKind.Unsupported;
             }
 
-            if (_DataTypesToProcess.TryGetValue(ally, out SourceElement))
+            if (_DataTypesToProcess.TryGetValue(TypeNameWithoutRef, out SourceElement))
             {
                 if (SourceElement.InProgress)
                 {
                     // Loop definition error
-                    string strMessage = "Definition in loop for " + ally;
+                    string strMessage = "Definition in loop for " + TypeNameWithoutRef;
                     _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.ConvertionUnsupported, strMessage);
                     RaiseError(ErrorCodes.FileIsNotSupported, strMessage + " : " + _ConnectionInfo.IdentifierName);
 
