@@ -542,10 +542,10 @@ namespace JaldeMex.SymbolSharing.M800Format
                         {
                             // An element type already in the link, for example during an update,
                             // is reused instead of loaded again from the source.
-                            DataTypeBase Elmtd = _AssociatedLink.GetDataTypeByID(TheSourceElementDataType.ResolvingKey);
-                            if(Elmtd != null)
+                            DataTypeBase LoadedElementType = _AssociatedLink.GetDataTypeByID(TheSourceElementDataType.ResolvingKey);
+                            if(LoadedElementType != null)
                             {
-                                TheSourceElementDataType.CorrespondingLoadedType = Elmtd;
+                                TheSourceElementDataType.CorrespondingLoadedType = LoadedElementType;
                                 TheSourceElementDataType.Done = true;
                             }
                             else
