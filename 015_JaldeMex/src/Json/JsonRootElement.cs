@@ -34,10 +34,9 @@ namespace JaldeMex.Json
         internal void WriteTo(Stream ToStream)
         {
             // The root is written with an empty prefix, so indentation starts at column zero.
-            string TTT = "";
             if (_Content != null)
             {
-                _Content.WriteTo(ToStream, TTT);
+                _Content.WriteTo(ToStream, "");
             }
         }
 
