@@ -462,17 +462,17 @@ namespace JaldeMex.SymbolSharing
         /// </summary>
         protected bool IsInternalException(Exception TheException)
         {
-            bool Ko = false;
+            bool isFormatException = false;
             string mod = TheException.TargetSite.Module.Name;
 
             string thisMod = Assembly.GetExecutingAssembly().ManifestModule.Name;
 
             if (_AssociatedLinkFormat!=null)
             {
-                Ko = _AssociatedLinkFormat.IsAssemblyIsThisFormat(mod);
+                isFormatException = _AssociatedLinkFormat.IsAssemblyIsThisFormat(mod);
             }
 
-            return ((mod == typeof(object).Module.Name) || (mod == "<In Memory Module>") || (mod == thisMod) || Ko);
+            return ((mod == typeof(object).Module.Name) || (mod == "<In Memory Module>") || (mod == thisMod) || isFormatException);
         }
 
         protected bool IsEngineException(Exception TheException)
