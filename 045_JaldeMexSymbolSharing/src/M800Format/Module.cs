@@ -784,8 +784,7 @@ namespace JaldeMex.SymbolSharing.M800Format
                     // For an array parent, the element address is the whole parent address.
                     if (TheSymbolBase.AttachedType.Kind == ComplexDataTypeKind.ArrayDataType)
                     {
-                        string TmpSymbolName = TheSymbolBase.Address.UnlocatedAddress.Name;
-                        AnElement.Address.UnlocatedAddress.Name = TmpSymbolName;
+                        AnElement.Address.UnlocatedAddress.Name = TheSymbolBase.Address.UnlocatedAddress.Name;
                     }
                     else
                     {
