@@ -465,23 +465,23 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
 
                     case "Subrange":
                         TheNewEntryToParse.ExtendedKind = ExtendedDataTypeKind.OnlineNamedBasicDefinition;
-                        string Temp;
+                        string SubrangeText;
                         if(TheNewEntryToParse.IsAlias)
                         {
                             TheNewEntryToParse.Name = TheNode.Attributes["iecname"].Value;
-                            Temp = TheNode.Attributes["aliasediecname"].Value;
+                            SubrangeText = TheNode.Attributes["aliasediecname"].Value;
                             TheNewEntryToParse.UserName = TheNewEntryToParse.Name;
                             TheNewEntryToParse.ExtendedTypeDefinition = new OnlineTypeDefinition();
-                            TheNewEntryToParse.ExtendedTypeDefinition.ExpectedUserTypeName = Temp;
+                            TheNewEntryToParse.ExtendedTypeDefinition.ExpectedUserTypeName = SubrangeText;
                         }
                         else
-                            Temp = TheNewEntryToParse.Name;
+                            SubrangeText = TheNewEntryToParse.Name;
 
                         // A subrange must carry its bounds in parentheses; text without '(' throws
                         // and stops the whole collect pass, because no handler here catches it.
-                        int TheIndexStart = Temp.IndexOf('(');
+                        int TheIndexStart = SubrangeText.IndexOf('(');
                         if (TheIndexStart >= 0)
-                            FirstPass = Temp.Substring(0, TheIndexStart).Trim();
+                            FirstPass = SubrangeText.Substring(0, TheIndexStart).Trim();
                         else
                             throw new InvalidOperationException();
 
