@@ -26,16 +26,16 @@ namespace JaldeMex.Json
         {
             // Set after the first element so a comma goes before every later element and never
             // before the first.
-            bool vIdle = false;
+            bool vAfterFirst = false;
             string vResult = _StartSequenceElement.ToString();
 
             foreach (JsonObject vJson in _InternalList)
             {
-                if (vIdle)
+                if (vAfterFirst)
                     vResult += ",";
                 vResult += vJson.ToString();
 
-                vIdle = true;
+                vAfterFirst = true;
             }
 
             vResult += _EndSequenceElement.ToString();

@@ -153,7 +153,7 @@ namespace JaldeMex.Json
         #region Object
         public override string ToString()
         {
-            bool vIdle = false;
+            bool vAfterFirst = false;
             string vResult = "";
             // A root list has no parent and is rendered without a key; any nested list is prefixed
             // with "name":.
@@ -165,11 +165,11 @@ namespace JaldeMex.Json
 
             foreach (JsonObject vJson in _InternalList)
             {
-                if (vIdle)
+                if (vAfterFirst)
                     vResult += ",";
                 vResult += vJson.ToString();
 
-                vIdle = true;
+                vAfterFirst = true;
             }
 
             vResult += _EndSequenceElement.ToString();
