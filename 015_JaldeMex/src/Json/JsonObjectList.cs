@@ -190,7 +190,7 @@ namespace JaldeMex.Json
         {
             // Counts elements written so far; a comma follows every element except the last, e.g.
             // with 3 items commas follow items 1 and 2.
-            int vIdleCost = 0;
+            int vWrittenCount = 0;
             string vNext = "";
             if (_OwnerDocument.GenerateIndentedJsonText)
             {
@@ -222,9 +222,9 @@ namespace JaldeMex.Json
             // Serialize internal sequential list
             foreach (JsonObject vJson in _InternalList)
             {
-                vIdleCost++;
+                vWrittenCount++;
                 vJson.WriteTo(ToStream, vNext);
-                if (vIdleCost < _InternalList.Count)
+                if (vWrittenCount < _InternalList.Count)
                 {
                     _OwnerDocument.WriteStringTo(",", ToStream);
                 }
