@@ -242,61 +242,61 @@ public class Packager : IDisposable
     private static string UpdateKernelTransferList(TargetOS osType, bool isBuilt, string sourcePath, string userTempPath, out string headerFile)
     {
         headerFile = string.Empty;
-        Dictionary<KernelFileTypes, string> kernelFilesWindows = null;
+        Dictionary<KernelFileTypes, string> kernelFiles = null;
         FileInfo fileInfo;
         string kernelListfile = Helper.GetKernelListfile(osType);
         XmlDocument xmlDocument = null;
-        List<string> strs = new List<string>();
-        int num = 0;
-        int num1 = 0;
-        XmlElement xmlElement;
-        object[] name;
-        XmlElement xmlElement1;
-        string str1;
+        List<string> lines = new List<string>();
+        int totalByteSize = 0;
+        int totalBlockSize = 0;
+        XmlElement headerElement;
+        object[] lineFields;
+        XmlElement valueElement;
+        string typeName;
         FileStream fileStream;
-        string str2;
-        string str3;
-        string str4;
-        string str5;
-        string str6;
-        string str7;
-        string str8;
+        string installCommand;
+        string updaterFile;
+        string remountLine;
+        string targetFile;
+        string md5;
+        string kernelCommandLine;
+        string sourceFile;
         int targetBlockSize = Helper.GetTargetBlockSize(osType);
         switch (osType)
         {
             case TargetOS.telrenia_kanpai:
                 {
-                    kernelFilesWindows = Packager.KernelFilesKanpai;
+                    kernelFiles = Packager.KernelFilesKanpai;
                     break;
                 }
             case TargetOS.telrenia_zenzai:
                 {
-                    kernelFilesWindows = Packager.KernelFilesZenzai;
+                    kernelFiles = Packager.KernelFilesZenzai;
                     break;
                 }
             case TargetOS.telrenia_newpuppy:
                 {
-                    kernelFilesWindows = Packager.KernelFilesNewPuppy;
+                    kernelFiles = Packager.KernelFilesNewPuppy;
                     break;
                 }
             case TargetOS.telrenia_Windows:
                 {
-                    kernelFilesWindows = Packager.KernelFilesWindows;
+                    kernelFiles = Packager.KernelFilesWindows;
                     break;
                 }
             case TargetOS.telrenia_lt4000:
                 {
-                    kernelFilesWindows = Packager.KernelFilesLT4000;
+                    kernelFiles = Packager.KernelFilesLT4000;
                     break;
                 }
             case TargetOS.telrenia_aurora:
                 {
-                    kernelFilesWindows = Packager.KernelFilesAurora;
+                    kernelFiles = Packager.KernelFilesAurora;
                     break;
                 }
             case TargetOS.telrenia_aurora22:
                 {
-                    kernelFilesWindows = Packager.KernelFilesAurora22;
+                    kernelFiles = Packager.KernelFilesAurora22;
                     break;
                 }
         }
@@ -309,51 +309,51 @@ public class Packager : IDisposable
             {
                 File.Delete(kernelListfile);
             }
-            str7 = string.Empty;
+            kernelCommandLine = string.Empty;
             // Each line has the form "source,/tmp/name,size,md5". On non-Windows targets an
             // install command line follows each file. A file that is not present in sourcePath
             // adds nothing to the totals or to the list.
-            foreach (KeyValuePair<KernelFileTypes, string> kernelFilesWindow in kernelFilesWindows)
+            foreach (KeyValuePair<KernelFileTypes, string> kernelFile in kernelFiles)
             {
-                str8 = Path.Combine(sourcePath, kernelFilesWindow.Value);
-                if (File.Exists(str8))
+                sourceFile = Path.Combine(sourcePath, kernelFile.Value);
+                if (File.Exists(sourceFile))
                 {
-                    fileInfo = new FileInfo(str8);
+                    fileInfo = new FileInfo(sourceFile);
                     // The byte and block totals count every file that exists, including ones later
                     // skipped by the list-file check below.
-                    num = num + Helper.GetFileByteSize(fileInfo);
-                    num1 = num1 + Helper.GetFileBlockSize(fileInfo, targetBlockSize);
+                    totalByteSize = totalByteSize + Helper.GetFileByteSize(fileInfo);
+                    totalBlockSize = totalBlockSize + Helper.GetFileBlockSize(fileInfo, targetBlockSize);
                     if (!fileInfo.FullName.EndsWith(kernelListfile))
                     {
                         fileStream = File.OpenRead(fileInfo.FullName);
-                        str6 = BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
+                        md5 = BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream)).Replace("-", string.Empty).ToLower();
                         fileStream.Close();
-                        if (kernelFilesWindows != null)
+                        if (kernelFiles != null)
                         {
                             // Every kernel file is staged under /tmp on the target, whatever its
                             // local folder is.
-                            str5 = Path.Combine("/tmp", fileInfo.Name).Replace("\\", "/");
-                            name = new object[] { fileInfo.FullName.Replace("\\", "/"), str5, null, null };
+                            targetFile = Path.Combine("/tmp", fileInfo.Name).Replace("\\", "/");
+                            lineFields = new object[] { fileInfo.FullName.Replace("\\", "/"), targetFile, null, null };
                             long length = fileInfo.Length;
-                            name[2] = length.ToString();
-                            name[3] = str6;
-                            strs.Add(string.Format("{0},{1},{2},{3}", name));
-                            KernelFileTypes key = kernelFilesWindow.Key;
+                            lineFields[2] = length.ToString();
+                            lineFields[3] = md5;
+                            lines.Add(string.Format("{0},{1},{2},{3}", lineFields));
+                            KernelFileTypes key = kernelFile.Key;
                             if (key != Packager.KernelFileTypes.pivot)
                             {
                                 if (key != Packager.KernelFileTypes.updater)
                                 {
                                     if (osType != TargetOS.telrenia_Windows)
                                     {
-                                        str1 = Packager.KernelFileTypeNames[kernelFilesWindow.Key];
+                                        typeName = Packager.KernelFileTypeNames[kernelFile.Key];
                                         // On non-Windows maps the updater entry is "readme". Here
                                         // it becomes the command that installs the file, as in
                                         // "/tmp/readme,/tmp/boot_data.img BOOT-DATA,".
-                                        str2 = kernelFilesWindows[Packager.KernelFileTypes.updater];
-                                        if (kernelFilesWindow.Key != Packager.KernelFileTypes.kernel)
+                                        installCommand = kernelFiles[Packager.KernelFileTypes.updater];
+                                        if (kernelFile.Key != Packager.KernelFileTypes.kernel)
                                         {
-                                            string[] strArrays = new string[] { Path.Combine("/tmp", str2).Replace("\\", "/"), string.Concat(str5, " ", str1), string.Empty };
-                                            strs.Add(string.Format("{0},{1},{2}", strArrays));
+                                            string[] installLineFields = new string[] { Path.Combine("/tmp", installCommand).Replace("\\", "/"), string.Concat(targetFile, " ", typeName), string.Empty };
+                                            lines.Add(string.Format("{0},{1},{2}", installLineFields));
                                         }
                                         else
                                         {
@@ -362,31 +362,31 @@ public class Packager : IDisposable
                                             // enumerated before kernel, which holds because each
                                             // map adds pivot before kernel. If pivot were missing
                                             // or came later, an empty line would be written here.
-                                            strs.Add(str7);
+                                            lines.Add(kernelCommandLine);
                                         }
                                     }
                                 }
                                 else if (osType == TargetOS.telrenia_Windows)
                                 {
-                                    str3 = kernelFilesWindows[Packager.KernelFileTypes.updater];
-                                    string[] strArrays1 = new string[] { str3.Replace("\\", "/"), string.Empty, "150" };
+                                    updaterFile = kernelFiles[Packager.KernelFileTypes.updater];
+                                    string[] updaterLineFields = new string[] { updaterFile.Replace("\\", "/"), string.Empty, "150" };
                                     // Only Windows gets an updater run line. Its third field is
                                     // "150", in the same position as the "240" used for the pivot
                                     // lines.
-                                    strs.Add(string.Format("{0},{1},{2}", strArrays1));
+                                    lines.Add(string.Format("{0},{1},{2}", updaterLineFields));
                                 }
                             }
                             else
                             {
                                 // The pivot script is not installed on its own. Its line is held
                                 // until the kernel entry and then written with the kernel's name.
-                                str7 = string.Format("{0},{1},{2}", str5, Packager.KernelFileTypeNames[Packager.KernelFileTypes.kernel], "240");
+                                kernelCommandLine = string.Format("{0},{1},{2}", targetFile, Packager.KernelFileTypeNames[Packager.KernelFileTypes.kernel], "240");
                                 if (osType == TargetOS.telrenia_zenzai)
                                 {
                                     // Zenzai alone gets an extra remount line, written straight
                                     // after the pivot file's own entry.
-                                    str4 = string.Format("{0},{1},{2}", str5, "remount", "240");
-                                    strs.Add(str4);
+                                    remountLine = string.Format("{0},{1},{2}", targetFile, "remount", "240");
+                                    lines.Add(remountLine);
                                 }
                             }
                         }
@@ -394,19 +394,19 @@ public class Packager : IDisposable
                 }
             }
             xmlDocument = new XmlDocument();
-            xmlElement = xmlDocument.CreateElement("header");
-            xmlElement1 = xmlDocument.CreateElement("byte");
-            int num2 = num;
-            xmlElement1.InnerText = num2.ToString();
-            xmlElement.AppendChild(xmlElement1);
-            xmlElement1 = xmlDocument.CreateElement("block");
-            num2 = num1;
-            xmlElement1.InnerText = num2.ToString();
-            xmlElement.AppendChild(xmlElement1);
-            xmlElement1 = xmlDocument.CreateElement("file");
-            xmlElement1.InnerText = kernelListfile.Replace("\\", "/");
-            xmlElement.AppendChild(xmlElement1);
-            xmlDocument.AppendChild(xmlElement);
+            headerElement = xmlDocument.CreateElement("header");
+            valueElement = xmlDocument.CreateElement("byte");
+            int num2 = totalByteSize;
+            valueElement.InnerText = num2.ToString();
+            headerElement.AppendChild(valueElement);
+            valueElement = xmlDocument.CreateElement("block");
+            num2 = totalBlockSize;
+            valueElement.InnerText = num2.ToString();
+            headerElement.AppendChild(valueElement);
+            valueElement = xmlDocument.CreateElement("file");
+            valueElement.InnerText = kernelListfile.Replace("\\", "/");
+            headerElement.AppendChild(valueElement);
+            xmlDocument.AppendChild(headerElement);
             headerFile = Path.Combine(userTempPath, "kheader.xml");
             // The temp folder is created only when no old header was found. An existing header
             // means the folder already exists.
@@ -421,7 +421,7 @@ public class Packager : IDisposable
             xmlDocument.Save(headerFile);
             // Lines are appended after the header is saved. Because the list was deleted above,
             // the list holds only this run's lines.
-            File.AppendAllLines(kernelListfile, strs);
+            File.AppendAllLines(kernelListfile, lines);
         }
         return kernelListfile;
 
