@@ -441,202 +441,202 @@ public class Packager : IDisposable
     private static string UpdateProjectTransferList(TargetOS osType, string sourcePath, string outputPath, string userTempPath, bool includeSystem, bool includeKernel, string systemList, string kernelList, string systemHeader, string kernelHeader, string addedDataPath)
     {
         FileInfo fileInfo;
-        string str;
-        string str1;
-        string[] strArrays;
-        object[] fullName;
-        string empty;
-        List<string> strs;
-        string str5;
-        int num;
-        int num1;
-        string str6;
-        string str7;
-        string str8;
-        string str9;
-        string str10;
-        string str11;
-        string str12;
-        string str13;
-        string[] strArrays1;
-        string str14;
-        string str15;
-        string str16;
-        int num2;
-        string str17;
-        string str18;
-        string str19;
-        string str20;
-        List<string> strs3;
-        List<string> strs4;
-        List<string> strs5 = new List<string>();
-        strs4 = new List<string>();
-        strs3 = new List<string>();
-        strs = new List<string>();
-        str1 = Path.Combine(outputPath, "list").Replace("\\", "/");
-        str20 = Path.Combine(sourcePath, "xfile");
-        num2 = Helper.GetTargetBlockSize(osType);
-        str11 = string.Empty;
-        str7 = string.Empty;
-        str18 = string.Empty;
-        str9 = string.Empty;
+        string fileLine;
+        string listFile;
+        string[] xfileSummaryRows;
+        object[] xfileLineFields;
+        string xfileFullPath;
+        List<string> xfileLines;
+        string xfileMd5;
+        int headerBlockSize;
+        int headerByteSize;
+        string kernelRow;
+        string sdStoragePath;
+        string sdFolder;
+        string sdRow;
+        string usbFolder;
+        string usbStoragePath;
+        string rootRow;
+        string relativePath;
+        string[] listSummaryRows;
+        string md5;
+        string folder;
+        string externalLine;
+        int blockSize;
+        string zeroRow;
+        string usbRow;
+        string systemRow;
+        string xfilePath;
+        List<string> sdLines;
+        List<string> usbLines;
+        List<string> projectLines = new List<string>();
+        usbLines = new List<string>();
+        sdLines = new List<string>();
+        xfileLines = new List<string>();
+        listFile = Path.Combine(outputPath, "list").Replace("\\", "/");
+        xfilePath = Path.Combine(sourcePath, "xfile");
+        blockSize = Helper.GetTargetBlockSize(osType);
+        usbStoragePath = string.Empty;
+        sdStoragePath = string.Empty;
+        usbRow = string.Empty;
+        sdRow = string.Empty;
         // Each "0,0,\r\n" is an empty summary row with zero bytes and zero blocks. A row stays
         // like this when the matching part is not included.
-        string str21 = str19 = str17 = "0,0,\r\n";
-        str10 = str8 = str6 = str21;
-        Helper.GetExternalStoragePath(osType, sourcePath, out str11, out str7);
-        if (File.Exists(str1))
+        string levelConfLine = systemRow = zeroRow = "0,0,\r\n";
+        usbFolder = sdFolder = kernelRow = levelConfLine;
+        Helper.GetExternalStoragePath(osType, sourcePath, out usbStoragePath, out sdStoragePath);
+        if (File.Exists(listFile))
         {
-            File.Delete(str1);
+            File.Delete(listFile);
         }
-        if (File.Exists(str20))
+        if (File.Exists(xfilePath))
         {
-            File.Delete(str20);
+            File.Delete(xfilePath);
         }
         // This root row has the form "bytes,blocks,./" and covers the whole source folder.
-        str12 = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(sourcePath), Helper.GetFolderBlockSize(sourcePath, num2), "./"), "\r\n");
-        str10 = Path.Combine(Directory.GetParent(sourcePath).ToString(), "external\\usb");
+        rootRow = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(sourcePath), Helper.GetFolderBlockSize(sourcePath, blockSize), "./"), "\r\n");
+        usbFolder = Path.Combine(Directory.GetParent(sourcePath).ToString(), "external\\usb");
         // A USB or SD summary row is written only when that folder has at least one file or
         // subfolder.
-        if (Directory.Exists(str10) && (Directory.GetFiles(str10).Length != 0 || Directory.GetDirectories(str10).Length != 0))
+        if (Directory.Exists(usbFolder) && (Directory.GetFiles(usbFolder).Length != 0 || Directory.GetDirectories(usbFolder).Length != 0))
         {
-            str18 = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(str10), Helper.GetFolderBlockSize(str10, num2), str11.Replace("\\", "/")), "\r\n");
-            strs4.Add(str11);
+            usbRow = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(usbFolder), Helper.GetFolderBlockSize(usbFolder, blockSize), usbStoragePath.Replace("\\", "/")), "\r\n");
+            usbLines.Add(usbStoragePath);
         }
-        str8 = Path.Combine(Directory.GetParent(sourcePath).ToString(), "external\\sd");
-        if (Directory.Exists(str8) && (Directory.GetFiles(str8).Length != 0 || Directory.GetDirectories(str8).Length != 0))
+        sdFolder = Path.Combine(Directory.GetParent(sourcePath).ToString(), "external\\sd");
+        if (Directory.Exists(sdFolder) && (Directory.GetFiles(sdFolder).Length != 0 || Directory.GetDirectories(sdFolder).Length != 0))
         {
-            str9 = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(str8), Helper.GetFolderBlockSize(str8, num2), str7.Replace("\\", "/")), "\r\n");
-            strs3.Add(str7);
+            sdRow = string.Concat(string.Format("{0},{1},{2}", Helper.GetFolderByteSize(sdFolder), Helper.GetFolderBlockSize(sdFolder, blockSize), sdStoragePath.Replace("\\", "/")), "\r\n");
+            sdLines.Add(sdStoragePath);
         }
         if (includeSystem)
         {
-            str19 = Helper.GetHeader(systemHeader, out num1, out num);
-            str19 = string.Concat(string.Format("{0},{1},{2}", num1, num, str19), "\r\n");
+            systemRow = Helper.GetHeader(systemHeader, out headerByteSize, out headerBlockSize);
+            systemRow = string.Concat(string.Format("{0},{1},{2}", headerByteSize, headerBlockSize, systemRow), "\r\n");
         }
         if (includeKernel)
         {
-            str6 = Helper.GetHeader(kernelHeader, out num1, out num);
-            str6 = string.Concat(string.Format("{0},{1},{2}", num1, num, str6), "\r\n");
+            kernelRow = Helper.GetHeader(kernelHeader, out headerByteSize, out headerBlockSize);
+            kernelRow = string.Concat(string.Format("{0},{1},{2}", headerByteSize, headerBlockSize, kernelRow), "\r\n");
         }
         string str22 = "./";
         string str23 = str22;
-        strs5.Add(str23);
-        str21 = string.Empty;
+        projectLines.Add(str23);
+        levelConfLine = string.Empty;
         // Every sibling folder of sourcePath is walked recursively, so the external USB and SD
         // content is picked up by the same loop.
         var dirs = Directory.GetDirectories(Directory.GetParent(sourcePath).ToString());
 
-        str15 = "";
+        folder = "";
         for (int i = 0; i < dirs.Length; i++)
         {
-            str15 = dirs[i];
-            var files = Directory.GetFiles(str15, "*.*", SearchOption.AllDirectories);
+            folder = dirs[i];
+            var files = Directory.GetFiles(folder, "*.*", SearchOption.AllDirectories);
             for (int j = 0; j < files.Length; j++)
             {
                 fileInfo = new FileInfo(files[j]);
                 // Skips the "list" file being built, so it is not hashed into itself.
-                if (!fileInfo.FullName.EndsWith(str1))
+                if (!fileInfo.FullName.EndsWith(listFile))
                 {
                     FileStream fileStream = File.OpenRead(fileInfo.FullName);
-                    str14 = (BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream)).Replace("-", string.Empty)).ToLower();
+                    md5 = (BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream)).Replace("-", string.Empty)).ToLower();
                     fileStream.Close();
                     Uri uri = new Uri(fileInfo.FullName);
-                    if (!str15.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    if (!folder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                     {
                         sourcePath = string.Concat(sourcePath, Path.DirectorySeparatorChar);
                     }
                     // The relative path is taken from the top-level folder being walked. It uses
                     // forward slashes, which is why the external prefixes below are converted
                     // before they are removed.
-                    str13 = Uri.UnescapeDataString((new Uri(str15)).MakeRelativeUri(uri).ToString());
+                    relativePath = Uri.UnescapeDataString((new Uri(folder)).MakeRelativeUri(uri).ToString());
                     // These checks use backslashes, so they match only Windows full paths.
                     if (!fileInfo.FullName.Contains("external\\usb"))
                     {
                         if (!fileInfo.FullName.Contains("external\\sd"))
                         {
-                            if (str13.StartsWith("data"))
+                            if (relativePath.StartsWith("data"))
                             {
-                                str13 = string.Concat(addedDataPath, str13.Substring("data".Length)).Replace("\\", "/");
+                                relativePath = string.Concat(addedDataPath, relativePath.Substring("data".Length)).Replace("\\", "/");
                             }
                             long length = fileInfo.Length;
-                            str = string.Format("{0},{1},{2}", str13, length.ToString(), str14);
-                            strs.Add(string.Concat(",", str));
-                            str = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", str);
+                            fileLine = string.Format("{0},{1},{2}", relativePath, length.ToString(), md5);
+                            xfileLines.Add(string.Concat(",", fileLine));
+                            fileLine = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", fileLine);
                             // level.conf is held back and added after all other project files. If
                             // none is found, an empty line takes its place.
                             if (!fileInfo.FullName.EndsWith("level.conf"))
                             {
-                                strs5.Add(str);
+                                projectLines.Add(fileLine);
                             }
                             else
                             {
-                                str21 = str;
+                                levelConfLine = fileLine;
                             }
                         }
                         else
                         {
-                            string str24 = "external\\sd";
-                            str13 = str13.Replace(str24.Replace("\\", "/"), string.Empty);
+                            string sdSubfolder = "external\\sd";
+                            relativePath = relativePath.Replace(sdSubfolder.Replace("\\", "/"), string.Empty);
                             // A leftover root is stripped so that Path.Combine keeps the storage
                             // path instead of discarding it.
-                            if (Path.IsPathRooted(str13))
+                            if (Path.IsPathRooted(relativePath))
                             {
-                                str13 = str13.Substring((Path.GetPathRoot(str13)).Length);
+                                relativePath = relativePath.Substring((Path.GetPathRoot(relativePath)).Length);
                             }
-                            str13 = Path.Combine(str7, "external", str13).Replace("\\", "/");
+                            relativePath = Path.Combine(sdStoragePath, "external", relativePath).Replace("\\", "/");
                             long num3 = fileInfo.Length;
-                            str16 = string.Format("{0},{1},{2}", str13, num3.ToString(), str14);
-                            strs.Add(string.Concat(",", str16));
-                            str16 = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", str16);
-                            strs3.Add(str16);
+                            externalLine = string.Format("{0},{1},{2}", relativePath, num3.ToString(), md5);
+                            xfileLines.Add(string.Concat(",", externalLine));
+                            externalLine = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", externalLine);
+                            sdLines.Add(externalLine);
                         }
                     }
                     else
                     {
-                        string str25 = "external\\usb";
-                        str13 = str13.Replace(str25.Replace("\\", "/"), string.Empty);
-                        if (Path.IsPathRooted(str13))
+                        string usbSubfolder = "external\\usb";
+                        relativePath = relativePath.Replace(usbSubfolder.Replace("\\", "/"), string.Empty);
+                        if (Path.IsPathRooted(relativePath))
                         {
-                            str13 = str13.Substring((Path.GetPathRoot(str13)).Length);
+                            relativePath = relativePath.Substring((Path.GetPathRoot(relativePath)).Length);
                         }
-                        str13 = Path.Combine(str11, "external", str13).Replace("\\", "/");
+                        relativePath = Path.Combine(usbStoragePath, "external", relativePath).Replace("\\", "/");
                         long length1 = fileInfo.Length;
-                        str16 = string.Format("{0},{1},{2}", str13, length1.ToString(), str14);
-                        strs.Add(string.Concat(",", str16));
-                        str16 = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", str16);
-                        strs4.Add(str16);
+                        externalLine = string.Format("{0},{1},{2}", relativePath, length1.ToString(), md5);
+                        xfileLines.Add(string.Concat(",", externalLine));
+                        externalLine = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", externalLine);
+                        usbLines.Add(externalLine);
                     }
                 }
             }
         }
-        strs5.Add(str21);
-        empty = (new DirectoryInfo(str20)).FullName.Replace("\\", "/");
+        projectLines.Add(levelConfLine);
+        xfileFullPath = (new DirectoryInfo(xfilePath)).FullName.Replace("\\", "/");
         // In xfile, the system and kernel rows are always zero. Only "list" gets the real header
         // totals.
-        strArrays = new string[] { str12, str17, str17, str18, str9 };
-        strs.Insert(0, string.Concat(strArrays));
+        xfileSummaryRows = new string[] { rootRow, zeroRow, zeroRow, usbRow, sdRow };
+        xfileLines.Insert(0, string.Concat(xfileSummaryRows));
         // xfile must be complete before it is hashed, because its size and MD5 are listed as
         // application/xfile.
-        File.WriteAllLines(empty, strs);
-        FileStream fileStream1 = File.OpenRead(empty);
-        str5 = (BitConverter.ToString(Packager.md5hasher.ComputeHash(fileStream1)).Replace("-", string.Empty)).ToLower();
-        fileStream1.Close();
-        fileInfo = new FileInfo(empty);
-        fullName = new object[] { empty, Path.Combine("application", fileInfo.Name).Replace("\\", "/"), null, null };
+        File.WriteAllLines(xfileFullPath, xfileLines);
+        FileStream xfileStream = File.OpenRead(xfileFullPath);
+        xfileMd5 = (BitConverter.ToString(Packager.md5hasher.ComputeHash(xfileStream)).Replace("-", string.Empty)).ToLower();
+        xfileStream.Close();
+        fileInfo = new FileInfo(xfileFullPath);
+        xfileLineFields = new object[] { xfileFullPath, Path.Combine("application", fileInfo.Name).Replace("\\", "/"), null, null };
         long num4 = fileInfo.Length;
-        fullName[2] = num4.ToString();
-        fullName[3] = str5;
-        strs5.Add(string.Format("{0},{1},{2},{3}", fullName));
+        xfileLineFields[2] = num4.ToString();
+        xfileLineFields[3] = xfileMd5;
+        projectLines.Add(string.Format("{0},{1},{2},{3}", xfileLineFields));
         // The order of the summary rows is root, system, kernel, USB, SD. The file lines then
         // follow in the order project, USB, SD.
-        strArrays1 = new string[] { str12, str19, str6, str18, str9 };
-        File.AppendAllText(str1, string.Concat(strArrays1));
-        File.AppendAllLines(str1, strs5);
-        File.AppendAllLines(str1, strs4);
-        File.AppendAllLines(str1, strs3);
+        listSummaryRows = new string[] { rootRow, systemRow, kernelRow, usbRow, sdRow };
+        File.AppendAllText(listFile, string.Concat(listSummaryRows));
+        File.AppendAllLines(listFile, projectLines);
+        File.AppendAllLines(listFile, usbLines);
+        File.AppendAllLines(listFile, sdLines);
 
-        return str1;
+        return listFile;
     }
 
     [HandleProcessCorruptedStateExceptions]
