@@ -216,8 +216,7 @@ public class Packager : IDisposable
 
     public static string CreateBackupFile(TargetInfo targetInfo, string tempPath, string appPath, string systemPath, string kernelPath)
     {
-        string str = string.Empty;
-        return str;
+        return string.Empty;
     }
 
     public void Dispose()
@@ -334,8 +333,7 @@ public class Packager : IDisposable
                             // local folder is.
                             targetFile = Path.Combine("/tmp", fileInfo.Name).Replace("\\", "/");
                             lineFields = new object[] { fileInfo.FullName.Replace("\\", "/"), targetFile, null, null };
-                            long length = fileInfo.Length;
-                            lineFields[2] = length.ToString();
+                            lineFields[2] = fileInfo.Length.ToString();
                             lineFields[3] = md5;
                             lines.Add(string.Format("{0},{1},{2},{3}", lineFields));
                             KernelFileTypes key = kernelFile.Key;
@@ -396,12 +394,10 @@ public class Packager : IDisposable
             xmlDocument = new XmlDocument();
             headerElement = xmlDocument.CreateElement("header");
             valueElement = xmlDocument.CreateElement("byte");
-            int num2 = totalByteSize;
-            valueElement.InnerText = num2.ToString();
+            valueElement.InnerText = totalByteSize.ToString();
             headerElement.AppendChild(valueElement);
             valueElement = xmlDocument.CreateElement("block");
-            num2 = totalBlockSize;
-            valueElement.InnerText = num2.ToString();
+            valueElement.InnerText = totalBlockSize.ToString();
             headerElement.AppendChild(valueElement);
             valueElement = xmlDocument.CreateElement("file");
             valueElement.InnerText = kernelListfile.Replace("\\", "/");
@@ -482,8 +478,7 @@ public class Packager : IDisposable
         sdRow = string.Empty;
         // Each "0,0,\r\n" is an empty summary row with zero bytes and zero blocks. A row stays
         // like this when the matching part is not included.
-        string levelConfLine = systemRow = zeroRow = "0,0,\r\n";
-        usbFolder = sdFolder = kernelRow = levelConfLine;
+        systemRow = zeroRow = kernelRow = "0,0,\r\n";
         Helper.GetExternalStoragePath(osType, sourcePath, out usbStoragePath, out sdStoragePath);
         if (File.Exists(listFile))
         {
@@ -519,10 +514,8 @@ public class Packager : IDisposable
             kernelRow = Helper.GetHeader(kernelHeader, out headerByteSize, out headerBlockSize);
             kernelRow = string.Concat(string.Format("{0},{1},{2}", headerByteSize, headerBlockSize, kernelRow), "\r\n");
         }
-        string str22 = "./";
-        string str23 = str22;
-        projectLines.Add(str23);
-        levelConfLine = string.Empty;
+        projectLines.Add("./");
+        string levelConfLine = string.Empty;
         // Every sibling folder of sourcePath is walked recursively, so the external USB and SD
         // content is picked up by the same loop.
         var dirs = Directory.GetDirectories(Directory.GetParent(sourcePath).ToString());
@@ -559,8 +552,7 @@ public class Packager : IDisposable
                             {
                                 relativePath = string.Concat(addedDataPath, relativePath.Substring("data".Length)).Replace("\\", "/");
                             }
-                            long length = fileInfo.Length;
-                            fileLine = string.Format("{0},{1},{2}", relativePath, length.ToString(), md5);
+                            fileLine = string.Format("{0},{1},{2}", relativePath, fileInfo.Length.ToString(), md5);
                             xfileLines.Add(string.Concat(",", fileLine));
                             fileLine = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", fileLine);
                             // level.conf is held back and added after all other project files. If
@@ -585,8 +577,7 @@ public class Packager : IDisposable
                                 relativePath = relativePath.Substring((Path.GetPathRoot(relativePath)).Length);
                             }
                             relativePath = Path.Combine(sdStoragePath, "external", relativePath).Replace("\\", "/");
-                            long num3 = fileInfo.Length;
-                            externalLine = string.Format("{0},{1},{2}", relativePath, num3.ToString(), md5);
+                            externalLine = string.Format("{0},{1},{2}", relativePath, fileInfo.Length.ToString(), md5);
                             xfileLines.Add(string.Concat(",", externalLine));
                             externalLine = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", externalLine);
                             sdLines.Add(externalLine);
@@ -601,8 +592,7 @@ public class Packager : IDisposable
                             relativePath = relativePath.Substring((Path.GetPathRoot(relativePath)).Length);
                         }
                         relativePath = Path.Combine(usbStoragePath, "external", relativePath).Replace("\\", "/");
-                        long length1 = fileInfo.Length;
-                        externalLine = string.Format("{0},{1},{2}", relativePath, length1.ToString(), md5);
+                        externalLine = string.Format("{0},{1},{2}", relativePath, fileInfo.Length.ToString(), md5);
                         xfileLines.Add(string.Concat(",", externalLine));
                         externalLine = string.Concat(fileInfo.FullName.Replace("\\", "/"), ",", externalLine);
                         usbLines.Add(externalLine);
@@ -624,8 +614,7 @@ public class Packager : IDisposable
         xfileStream.Close();
         fileInfo = new FileInfo(xfileFullPath);
         xfileLineFields = new object[] { xfileFullPath, Path.Combine("application", fileInfo.Name).Replace("\\", "/"), null, null };
-        long num4 = fileInfo.Length;
-        xfileLineFields[2] = num4.ToString();
+        xfileLineFields[2] = fileInfo.Length.ToString();
         xfileLineFields[3] = xfileMd5;
         projectLines.Add(string.Format("{0},{1},{2},{3}", xfileLineFields));
         // The order of the summary rows is root, system, kernel, USB, SD. The file lines then
