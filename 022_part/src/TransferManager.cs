@@ -34,13 +34,13 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _transferStartedEvent = (EventHandler<TargetEventArgs>)Delegate.Remove(_transferStartedEvent, value);
         }
     }
-    protected virtual void raise_TransferStartedEvent(object value0, TargetEventArgs value1)
+    protected virtual void raise_TransferStartedEvent(object sender, TargetEventArgs e)
     {
         // The delegate is copied to a local first, so a handler removed on another thread between
         // the null check and the call cannot cause a null dereference.
         var handler = this._transferStartedEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<DownloadProgressEventArgs> DownloadProgressEvent
     {
@@ -55,11 +55,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _downloadProgressEvent = (EventHandler<DownloadProgressEventArgs>)Delegate.Remove(_downloadProgressEvent, value);
         }
     }
-    protected virtual void raise_DownloadProgressEvent(object value0, DownloadProgressEventArgs value1)
+    protected virtual void raise_DownloadProgressEvent(object sender, DownloadProgressEventArgs e)
     {
         var handler = this._downloadProgressEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<TargetEventArgs> ConnectionLostEvent
     {
@@ -74,11 +74,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _connectionLostEvent = (EventHandler<TargetEventArgs>)Delegate.Remove(_connectionLostEvent, value);
         }
     }
-    protected virtual void raise_ConnectionLostEvent(object value0, TargetEventArgs value1)
+    protected virtual void raise_ConnectionLostEvent(object sender, TargetEventArgs e)
     {
         var handler = this._connectionLostEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<TargetEventArgs> ClientDisconnectedEvent
     {
@@ -93,11 +93,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _clientDisconnectedEvent = (EventHandler<TargetEventArgs>)Delegate.Remove(_clientDisconnectedEvent, value);
         }
     }
-    protected virtual void raise_ClientDisconnectedEvent(object value0, TargetEventArgs value1)
+    protected virtual void raise_ClientDisconnectedEvent(object sender, TargetEventArgs e)
     {
         var handler = this._clientDisconnectedEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<TargetEventArgs> TransferEndedEvent
     {
@@ -112,11 +112,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _transferEndedEvent = (EventHandler<TargetEventArgs>)Delegate.Remove(_transferEndedEvent, value);
         }
     }
-    protected virtual void raise_TransferEndedEvent(object value0, TargetEventArgs value1)
+    protected virtual void raise_TransferEndedEvent(object sender, TargetEventArgs e)
     {
         var handler = this._transferEndedEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<SocketErrorEventArgs> SocketErrorEvent
     {
@@ -131,11 +131,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _socketErrorEvent = (EventHandler<SocketErrorEventArgs>)Delegate.Remove(_socketErrorEvent, value);
         }
     }
-    protected virtual void raise_SocketErrorEvent(object value0, SocketErrorEventArgs value1)
+    protected virtual void raise_SocketErrorEvent(object sender, SocketErrorEventArgs e)
     {
         var handler = this._socketErrorEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<TransferErrorEventArgs> TransferErrorEvent
     {
@@ -150,11 +150,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _transferErrorEvent = (EventHandler<TransferErrorEventArgs>)Delegate.Remove(_transferErrorEvent, value);
         }
     }
-    protected virtual void raise_TransferErrorEvent(object value0, TransferErrorEventArgs value1)
+    protected virtual void raise_TransferErrorEvent(object sender, TransferErrorEventArgs e)
     {
         var handler = this._transferErrorEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<DeploymentStartedEventArgs> DeploymentStartedEvent
     {
@@ -169,11 +169,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _deploymentStartedEvent = (EventHandler<DeploymentStartedEventArgs>)Delegate.Remove(_deploymentStartedEvent, value);
         }
     }
-    protected virtual void raise_DeploymentStartedEvent(object value0, DeploymentStartedEventArgs value1)
+    protected virtual void raise_DeploymentStartedEvent(object sender, DeploymentStartedEventArgs e)
     {
         var handler = this._deploymentStartedEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<DeploymentEndedEventArgs> DeploymentEndedEvent
     {
@@ -188,11 +188,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _deploymentEndedEvent = (EventHandler<DeploymentEndedEventArgs>)Delegate.Remove(_deploymentEndedEvent, value);
         }
     }
-    protected virtual void raise_DeploymentEndedEvent(object value0, DeploymentEndedEventArgs value1)
+    protected virtual void raise_DeploymentEndedEvent(object sender, DeploymentEndedEventArgs e)
     {
         var handler = this._deploymentEndedEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
     public virtual event EventHandler<TargetEventArgs> RequestUpdateSystemEvent
     {
@@ -207,11 +207,11 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
             _requestUpdateSystemEvent = (EventHandler<TargetEventArgs>)Delegate.Remove(_requestUpdateSystemEvent, value);
         }
     }
-    protected virtual void raise_RequestUpdateSystemEvent(object value0, TargetEventArgs value1)
+    protected virtual void raise_RequestUpdateSystemEvent(object sender, TargetEventArgs e)
     {
         var handler = this._requestUpdateSystemEvent;
         if (handler != null)
-            handler(value0, value1);
+            handler(sender, e);
     }
 
     public unsafe ConnectionManager* _manager;
