@@ -89,10 +89,10 @@ namespace BRASANO.Core.Internals
       int floatDigits,
       VariableType variableType)
     {
-      string str = string.Empty;
-      bool flag1 = format == NumericDisplayFormat.NumericDisplayFormat_FloatAuto;
-      bool flag2 = format == NumericDisplayFormat.NumericDisplayFormat_FloatScientific;
-      // Fixed, Auto and Scientific all share the Float branch. flag1 and flag2 keep which of them
+      string text = string.Empty;
+      bool isAuto = format == NumericDisplayFormat.NumericDisplayFormat_FloatAuto;
+      bool isScientific = format == NumericDisplayFormat.NumericDisplayFormat_FloatScientific;
+      // Fixed, Auto and Scientific all share the Float branch. isAuto and isScientific keep which of them
       // was asked for.
       if (format == NumericDisplayFormat.NumericDisplayFormat_FloatFixed || format == NumericDisplayFormat.NumericDisplayFormat_FloatAuto || format == NumericDisplayFormat.NumericDisplayFormat_FloatScientific)
         format = NumericDisplayFormat.NumericDisplayFormat_Float;
@@ -100,46 +100,46 @@ namespace BRASANO.Core.Internals
       {
         case NumericDisplayFormat.NumericDisplayFormat_BCD:
           double outValue = 0.0;
-          if (!NumericPresentation.convert_to_interger(value, variableType, flag2, ref outValue))
-            return str;
+          if (!NumericPresentation.convert_to_interger(value, variableType, isScientific, ref outValue))
+            return text;
           // The digits come from hex text, so 0x1A gives "1A", which becomes "1#". Any nibble
           // above 9 shows as "#".
-          str = NumericPresentation.Utility_toString(value, NumericPresentation.get_bitlen(nBitLen, format, variableType), NumericDisplayFormat.NumericDisplayFormat_Hex, floatDigits, new bool?(), variableType);
-          str = Regex.Replace(str, "(\\D+)", "#");
+          text = NumericPresentation.Utility_toString(value, NumericPresentation.get_bitlen(nBitLen, format, variableType), NumericDisplayFormat.NumericDisplayFormat_Hex, floatDigits, new bool?(), variableType);
+          text = Regex.Replace(text, "(\\D+)", "#");
           break;
         case NumericDisplayFormat.NumericDisplayFormat_Float:
-          if (NumericPresentation.is_over_display_range(value, variableType, flag2))
-            return str;
-          if (flag2 && (variableType == VariableType.VariableType_Real || variableType == VariableType.VariableType_LReal))
+          if (NumericPresentation.is_over_display_range(value, variableType, isScientific))
+            return text;
+          if (isScientific && (variableType == VariableType.VariableType_Real || variableType == VariableType.VariableType_LReal))
           {
             // The text is cut to floatDigits + 16 characters at most.
-            int num1 = floatDigits + 16;
-            string formatted = flag1 ? value.ToString("e0", (IFormatProvider) CultureInfo.InvariantCulture) : value.ToString("e" + floatDigits.ToString(), (IFormatProvider) CultureInfo.InvariantCulture);
-            str = formatted.Substring(0, Math.Min(num1, formatted.Length));
-            int num2 = str.IndexOf('e');
-            if (num2 == -1)
-              return str;
-            // str1 runs through the 'e' and its sign. str2 holds only the exponent digits.
-            string str1 = str.Substring(0, num2 + 2);
-            string str2 = str.Substring(num2 + 2);
+            int maxLength = floatDigits + 16;
+            string formatted = isAuto ? value.ToString("e0", (IFormatProvider) CultureInfo.InvariantCulture) : value.ToString("e" + floatDigits.ToString(), (IFormatProvider) CultureInfo.InvariantCulture);
+            text = formatted.Substring(0, Math.Min(maxLength, formatted.Length));
+            int exponentIndex = text.IndexOf('e');
+            if (exponentIndex == -1)
+              return text;
+            // head runs through the 'e' and its sign. exponentDigits holds only the exponent digits.
+            string head = text.Substring(0, exponentIndex + 2);
+            string exponentDigits = text.Substring(exponentIndex + 2);
             // LReal exponents are padded to three digits, so "e+05" becomes "e+005". Real
             // exponents keep at most three.
             if (variableType == VariableType.VariableType_LReal)
             {
-              if (str2.Length <= 2)
-                str2 = "0" + str2;
+              if (exponentDigits.Length <= 2)
+                exponentDigits = "0" + exponentDigits;
             }
-            else if (str2.Length >= 3)
-              str2 = str2.Substring(0, 3);
-            return str1 + str2;
+            else if (exponentDigits.Length >= 3)
+              exponentDigits = exponentDigits.Substring(0, 3);
+            return head + exponentDigits;
           }
-          NumericDisplayFormat format1 = NumericDisplayFormat.NumericDisplayFormat_Float;
-          int floatDigits1 = floatDigits;
-          if (flag1)
+          NumericDisplayFormat displayFormat = NumericDisplayFormat.NumericDisplayFormat_Float;
+          int digits = floatDigits;
+          if (isAuto)
           {
             // In Auto mode integerDigits is the total digit budget, split between the whole part
             // and the fraction in Utility_toString.
-            floatDigits1 = integerDigits;
+            digits = integerDigits;
             switch (variableType)
             {
               case VariableType.VariableType_Real:
@@ -147,12 +147,12 @@ namespace BRASANO.Core.Internals
                 break;
               default:
                 // Integer types have no fraction, so Auto falls back to plain decimal text.
-                flag1 = false;
-                format1 = NumericDisplayFormat.NumericDisplayFormat_Decimal;
+                isAuto = false;
+                displayFormat = NumericDisplayFormat.NumericDisplayFormat_Decimal;
                 break;
             }
           }
-          return NumericPresentation.Utility_toString(value, NumericPresentation.get_bitlen(nBitLen, format, variableType), format1, floatDigits1, new bool?(flag1), variableType);
+          return NumericPresentation.Utility_toString(value, NumericPresentation.get_bitlen(nBitLen, format, variableType), displayFormat, digits, new bool?(isAuto), variableType);
         default:
           // A decimal with fraction digits, and any 64-bit or real type in a radix format, returns
           // an empty string.
@@ -166,12 +166,12 @@ namespace BRASANO.Core.Internals
             case VariableType.VariableType_LReal:
               break;
             default:
-              str = NumericPresentation.Utility_toString(value, nBitLen, format, floatDigits, new bool?(), variableType);
+              text = NumericPresentation.Utility_toString(value, nBitLen, format, floatDigits, new bool?(), variableType);
               break;
           }
           break;
       }
-      return str;
+      return text;
     }
 
     private static string Utility_toString(
@@ -192,59 +192,59 @@ namespace BRASANO.Core.Internals
         case NumericDisplayFormat.NumericDisplayFormat_Float:
           if (!pAuto.HasValue || !pAuto.GetValueOrDefault())
             return value.ToString("f" + digit.ToString(), (IFormatProvider) CultureInfo.InvariantCulture);
-          // num is the count of characters before the point plus one. For 123.456, "123.456000"
-          // gives 4.
-          int num = value.ToString("f6", (IFormatProvider) CultureInfo.InvariantCulture).IndexOf('.') + 1;
-          if (num == -1 || digit < num)
+          // charsThroughPoint is the count of characters before the point plus one. For 123.456,
+          // "123.456000" gives 4.
+          int charsThroughPoint = value.ToString("f6", (IFormatProvider) CultureInfo.InvariantCulture).IndexOf('.') + 1;
+          if (charsThroughPoint == -1 || digit < charsThroughPoint)
             digit = 0;
-          else if (num > 1)
+          else if (charsThroughPoint > 1)
           {
             // For example, with a budget of 6 and the value 123.4, 3 digits are used, so the
-            // result is "123.400". A leading '-' counts in num, so one digit is given back.
-            digit -= num - 1;
+            // result is "123.400". A leading '-' counts in charsThroughPoint, so one digit is given
+            // back.
+            digit -= charsThroughPoint - 1;
             if (value < 0.0)
               ++digit;
           }
           return value.ToString("f" + digit.ToString(), (IFormatProvider) CultureInfo.InvariantCulture);
         default:
-          ulong num1;
+          ulong rest;
           switch (nBitLen)
           {
             case 1:
               // The value is masked to its bit width, so 300 as 8 bits becomes 44 and -1 becomes 255
               // (through long: a negative double cast straight to ulong is 0).
-              num1 = (ulong) (long) value & 1UL;
+              rest = (ulong) (long) value & 1UL;
               break;
             case 8:
-              num1 = (ulong) (long) value & (ulong) byte.MaxValue;
+              rest = (ulong) (long) value & (ulong) byte.MaxValue;
               break;
             case 16:
-              num1 = (ulong) (long) value & (ulong) ushort.MaxValue;
+              rest = (ulong) (long) value & (ulong) ushort.MaxValue;
               break;
             case 32:
-              num1 = (ulong) (long) value & (ulong) uint.MaxValue;
+              rest = (ulong) (long) value & (ulong) uint.MaxValue;
               break;
             default:
-              num1 = 0UL;
+              rest = 0UL;
               break;
           }
-          ulong num2 = num1;
-          if (num2 == 0UL)
+          if (rest == 0UL)
             return "0";
           // (int)format selects the radix from this table, so only format values 0 to 3 are valid
           // here.
-          int[] numArray = new int[4]{ 10, 16, 8, 2 };
-          char[] chArray = new char[16]{ '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
-          string str = string.Empty;
+          int[] radixes = new int[4]{ 10, 16, 8, 2 };
+          char[] digitChars = new char[16]{ '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F' };
+          string text = string.Empty;
           // Digits are prepended from least significant, so 255 in hex builds "F" and then "FF".
-          while (num2 > (ulong) ((long) numArray[(int) format] - 1L))
+          while (rest > (ulong) ((long) radixes[(int) format] - 1L))
           {
-            str = chArray[(int) (num2 % (ulong) (long) numArray[(int) format])].ToString() + str;
-            num2 = (ulong) Math.Floor((double) num2 / (double) numArray[(int) format]);
+            text = digitChars[(int) (rest % (ulong) (long) radixes[(int) format])].ToString() + text;
+            rest = (ulong) Math.Floor((double) rest / (double) radixes[(int) format]);
           }
-          if (num2 > 0UL)
-            str = chArray[(int) num2].ToString() + str;
-          return str;
+          if (rest > 0UL)
+            text = digitChars[(int) rest].ToString() + text;
+          return text;
       }
     }
   }
