@@ -70,14 +70,14 @@ internal static class GeometryHelper
         var (origin, curves, curveCount) = Stroker.qt_curves_for_arc(new Rect(posx, posy, width, height), -startAngle, -adjEndAngle);
 
         uint index = 0;
-        var pointList0 = new List<PathSegment>();
+        var segments = new List<PathSegment>();
         for (var i = 0; i < curveCount; i += 3)
         {
-            pointList0.Add(new BezierSegment(new Point(curves[index].X, curves[index].Y), new Point(curves[index + 1].X, curves[index + 1].Y), new Point(curves[index + 2].X, curves[index + 2].Y), true));
+            segments.Add(new BezierSegment(new Point(curves[index].X, curves[index].Y), new Point(curves[index + 1].X, curves[index + 1].Y), new Point(curves[index + 2].X, curves[index + 2].Y), true));
             index += 3;
         }
 
-        var bezierFigure = new PathFigure(origin, pointList0, false);
+        var bezierFigure = new PathFigure(origin, segments, false);
         return new PathGeometry(new List<PathFigure> { bezierFigure });
     }
 
@@ -198,7 +198,7 @@ internal static class GeometryHelper
         // tip of the mark.
         var adjustedGeometry = AdjustedGeometry(geometry, startMark, endMark, pen);
 
-        Geometry markGeometry = null;
+        Geometry startMarkGeometry = null;
         if (IsMark(startMark))
         {
             var figure = geometry.Figures.FirstOrDefault();
@@ -209,7 +209,7 @@ internal static class GeometryHelper
                 var adjustedStartPoint = PathGeometryHelper.FirstSegmentStartPoint(adjustedFigure);
                 // The mark is built from the original end to the shortened end, so its tip stays
                 // where the line used to end.
-                markGeometry = CreateArrowGeometry(originalStartPoint, adjustedStartPoint, pen.Thickness, startMark);
+                startMarkGeometry = CreateArrowGeometry(originalStartPoint, adjustedStartPoint, pen.Thickness, startMark);
                 // The cap is set to flat under an adjusted mark, so a round or square cap cannot
                 // stick out past the mark's base.
                 if (pen.StartLineCap != PenLineCap.Flat)
@@ -221,11 +221,11 @@ internal static class GeometryHelper
                 // them a direction.
                 var p1 = PathGeometryHelper.FirstSegmentStartPoint(figure);
                 var p2 = PathGeometryHelper.FirstSegmentNextToStartPoint(figure);
-                markGeometry = CreateArrowGeometry(p1, p2, pen.Thickness, startMark);
+                startMarkGeometry = CreateArrowGeometry(p1, p2, pen.Thickness, startMark);
             }
         }
 
-        Geometry markGeometry1 = null;
+        Geometry endMarkGeometry = null;
         if (IsMark(endMark))
         {
             var figure = geometry.Figures.LastOrDefault();
@@ -234,7 +234,7 @@ internal static class GeometryHelper
                 var adjustedFigure = adjustedGeometry.Figures.LastOrDefault();
                 var originalEndPoint = PathGeometryHelper.LastSegmentEndPoint(figure);
                 var adjustedEndPoint = PathGeometryHelper.LastSegmentEndPoint(adjustedFigure);
-                markGeometry1 = CreateArrowGeometry(originalEndPoint, adjustedEndPoint, pen.Thickness, endMark);
+                endMarkGeometry = CreateArrowGeometry(originalEndPoint, adjustedEndPoint, pen.Thickness, endMark);
                 if (pen.EndLineCap != PenLineCap.Flat)
                     pen.EndLineCap = PenLineCap.Flat;
             }
@@ -242,20 +242,20 @@ internal static class GeometryHelper
             {
                 var p1 = PathGeometryHelper.LastSegmentEndPoint(figure);
                 var p2 = PathGeometryHelper.LastSegmentNextToEndPoint(figure);
-                markGeometry1 = CreateArrowGeometry(p1, p2, pen.Thickness, endMark);
+                endMarkGeometry = CreateArrowGeometry(p1, p2, pen.Thickness, endMark);
             }
         }
 
         // If both marks exist they are united. Otherwise whichever one exists is used, or none.
-        var markGeometry2 = markGeometry is not null && markGeometry1 is not null
-            ? Geometry.Combine(markGeometry, markGeometry1, GeometryCombineMode.Union, null)
-            : (markGeometry ?? markGeometry1);
+        var marksGeometry = startMarkGeometry is not null && endMarkGeometry is not null
+            ? Geometry.Combine(startMarkGeometry, endMarkGeometry, GeometryCombineMode.Union, null)
+            : (startMarkGeometry ?? endMarkGeometry);
 
         var outline = adjustedGeometry.GetWidenedPathGeometry(pen);
 
-        return markGeometry2 is null
+        return marksGeometry is null
             ? outline
-            : Geometry.Combine(markGeometry2, outline, GeometryCombineMode.Union, null);
+            : Geometry.Combine(marksGeometry, outline, GeometryCombineMode.Union, null);
     }
 
     /// <summary>
@@ -268,16 +268,16 @@ internal static class GeometryHelper
         var (origin, curves, curveCount) = Stroker.qt_curves_for_arc(rect, -startAngle, -adjEndAngle);
 
         uint index = 0;
-        var pointList0 = new PathFigure
+        var figure = new PathFigure
         {
             StartPoint = rect.Center(),
             IsClosed = false
         };
 
-        pointList0.Segments.Add(new LineSegment(origin, true));
+        figure.Segments.Add(new LineSegment(origin, true));
         for (var i = 0; i < curveCount; i += 3)
         {
-            pointList0.Segments.Add(new BezierSegment(new Point(curves[index].X, curves[index].Y), new Point(curves[index + 1].X, curves[index + 1].Y), new Point(curves[index + 2].X, curves[index + 2].Y), true));
+            figure.Segments.Add(new BezierSegment(new Point(curves[index].X, curves[index].Y), new Point(curves[index + 1].X, curves[index + 1].Y), new Point(curves[index + 2].X, curves[index + 2].Y), true));
             index += 3;
         }
 
@@ -286,12 +286,12 @@ internal static class GeometryHelper
         if (isPattern)
         {
             if (adjEndAngle > 0)
-                pointList0.Segments.Add(new LineSegment(rect.Center(), true));
+                figure.Segments.Add(new LineSegment(rect.Center(), true));
         }
         else
-            pointList0.IsClosed = adjEndAngle % 360 != 0;
+            figure.IsClosed = adjEndAngle % 360 != 0;
 
-        return new PathGeometry { Figures = { pointList0 } };
+        return new PathGeometry { Figures = { figure } };
     }
 
     public static PathGeometry CreateRectangleGeometry(int x, int y, int width, int height, int topLeft, int topRight, int bottomRight, int bottomLeft, int cornerStyle)
