@@ -413,10 +413,10 @@ namespace BRASANO.Core.Internals
             { return; }
             var fontMetrics = new FontMetrics(typeface, fontSize);
 
-            var layoutData1 = TextHelper.LayoutData(text, fontMetrics, option.LineSpacing, option.Wrap ? paddingWidth : 0, option.Direction == 1, fontSize);
-            var lines = layoutData1.Item1;
-            var widths = layoutData1.Item2;
-            var heightOfBounds = layoutData1.Item3;
+            var layoutData = TextHelper.LayoutData(text, fontMetrics, option.LineSpacing, option.Wrap ? paddingWidth : 0, option.Direction == 1, fontSize);
+            var lines = layoutData.Item1;
+            var widths = layoutData.Item2;
+            var heightOfBounds = layoutData.Item3;
             if (heightOfBounds <= 0)
             { return; }
             var alignedX = PaddingLeft(option);
@@ -480,11 +480,11 @@ namespace BRASANO.Core.Internals
                             transforms.Add(new RotateTransform(-90d));
                             transforms.Add(new TranslateTransform(alignedX + xpos + alignedX2, alignedY + topOffset + fontMetrics.Height()));
                         }
-                        var transformGroup2 = new TransformGroup()
+                        var uprightGlyphTransform = new TransformGroup()
                         {
                             Children = transforms
                         };
-                        context.PushTransform(transformGroup2);
+                        context.PushTransform(uprightGlyphTransform);
                     }
                     else
                     {
