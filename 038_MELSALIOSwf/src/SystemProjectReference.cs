@@ -56,10 +56,10 @@ namespace MELSALIO.Swf
 
             // Connection text compares case-insensitively; two null repositories count as the
             // same.
-            var isEqual1 = string.Equals(Repository?.ConnectionInfo, other.Repository?.ConnectionInfo, StringComparison.OrdinalIgnoreCase);
-            var isEqual2 = Id.Equals(other.Id);
+            var isRepositoryEqual = string.Equals(Repository?.ConnectionInfo, other.Repository?.ConnectionInfo, StringComparison.OrdinalIgnoreCase);
+            var isIdEqual = Id.Equals(other.Id);
 
-            var isSystemProjectInWorkspaceEqual = (isEqual1 && isEqual2);
+            var isSystemProjectInWorkspaceEqual = (isRepositoryEqual && isIdEqual);
 
             return isSystemProjectInWorkspaceEqual;
         }
