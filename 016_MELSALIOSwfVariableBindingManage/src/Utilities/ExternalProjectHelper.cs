@@ -89,7 +89,7 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.Utilities
                     // catch below then drops every instance, including those already built.
                     var instanceBaseType = types.First(t => t.SharedContent.Id == inst.TypeId).SharedContent;
 
-                    InstanceModel ins2 = new InstanceModel
+                    InstanceModel instanceModel = new InstanceModel
                     {
                         FlagBind = false,
                         FlagMarkResolved = false,
@@ -102,7 +102,7 @@ namespace MELSALIO.Swf.VariableBindingManagementUI.Utilities
                         InstanceBaseType = instanceBaseType
                     };
 
-                    result.Add(ins2);
+                    result.Add(instanceModel);
                 }
             }
             catch (Exception)
