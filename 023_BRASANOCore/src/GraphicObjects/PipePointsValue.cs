@@ -880,7 +880,7 @@ namespace BRASANO.Core.GraphicObjects
 
 		private static void ConvertData(object parameter, IPipePointsElement self)
 		{
-			var values = ((parameter as IDictionary<string, object>)?.Values.ToList() ?? parameter as IList<object>) as IList<object>;
+			var values = (parameter as IDictionary<string, object>)?.Values.ToList() ?? parameter as IList<object>;
 			ToPoints(values, self);
 		}
 

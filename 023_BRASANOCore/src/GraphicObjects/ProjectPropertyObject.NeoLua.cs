@@ -85,7 +85,7 @@ namespace BRASANO.Core.GraphicObjects
 
 		private IScriptTable GetFunction(string functionName, params object[] args)
 		{
-			var scriptTable = Script as IScriptTable;
+			var scriptTable = Script;
 			if (scriptTable == null)
 				return null;
 
