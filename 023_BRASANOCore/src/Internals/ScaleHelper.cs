@@ -362,7 +362,7 @@ namespace BRASANO.Core.Internals
                     {
                         // On a full 360° sweep the end indicator would coincide with the start
                         // indicator, so it is drawn only for partial sweeps.
-                        if (calc.scaleWidth != 360)
+                        if (calc.scaleWidth != DEGREE360)
                         {
                             path.LineToD(0, 0, width, height, -calc.startAngle - calc.scaleWidth);
                         }
@@ -764,8 +764,8 @@ namespace BRASANO.Core.Internals
                     // MajorLength is a percentage, clamped to 1..100, of half the shorter side.
                     // Example: 200×100 at 40 gives 50 × 40 / 100 = 20.
                     calc.majorScaleHeight = ((((width > height) ? height : width) / 2.0) * ForceToRange<double>(scale.MajorLength, 1d, HUNDRED)) / HUNDRED;
-                    calc.majorDivisions = ForceToRange(majorDivisions, 1, 360);
-                    calc.minorDivisions = ForceToRange(minordivisions, 1, 360);
+                    calc.majorDivisions = ForceToRange(majorDivisions, 1, DEGREE360);
+                    calc.minorDivisions = ForceToRange(minordivisions, 1, DEGREE360);
                     break;
 
                 default:
@@ -819,11 +819,11 @@ namespace BRASANO.Core.Internals
 
             if (endAngle < startAngle)
             {
-                width += 360;
+                width += DEGREE360;
             }
-            if ((width > 360) || (width < -360))
+            if ((width > DEGREE360) || (width < -DEGREE360))
             {
-                width = 360;
+                width = DEGREE360;
             }
             return width;
         }
