@@ -423,9 +423,9 @@ namespace BRASANO.Core.GraphicObjects
         {
             // Only bool values can target a model flag; other types always skip to the property
             // path.
-            if(value is bool tmp)
+            if(value is bool flagValue)
             {
-                if (TrySetGraphicObjectFlag(propertyName, tmp))
+                if (TrySetGraphicObjectFlag(propertyName, flagValue))
                 {
                     return;
                 }

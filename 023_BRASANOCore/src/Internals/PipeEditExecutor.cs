@@ -327,11 +327,11 @@ namespace BRASANO.Core.Internals
             double xscale = !DoubleUtil.IsZero(newWidth) ? width / newWidth : 0;
             double yscale = !DoubleUtil.IsZero(newHeight) ? height / newHeight : 0;
 
-            var temp = _value.Clone();
-            temp.Scale(xscale, yscale);
+            var scaledValue = _value.Clone();
+            scaledValue.Scale(xscale, yscale);
 
-            Element.SetValue("Path;Commands", temp.Commands);
-            Element.SetValue("Path;Data", temp);
+            Element.SetValue("Path;Commands", scaledValue.Commands);
+            Element.SetValue("Path;Data", scaledValue);
         }
     }
 }
