@@ -286,11 +286,11 @@ namespace BRASANO.Core.Internals
                 // of the whole box; for example x 10..50 gives a clip built from width 40.
                 if (useFillPosition)
                 {
-                    var ss = fillLevelHelper.FillPositonMinMax();
-                    var xMin = ss.Item1;
-                    var xMax = ss.Item2;
-                    var yMin = ss.Item3;
-                    var yMax = ss.Item4;
+                    var minMax = fillLevelHelper.FillPositonMinMax();
+                    var xMin = minMax.Item1;
+                    var xMax = minMax.Item2;
+                    var yMin = minMax.Item3;
+                    var yMax = minMax.Item4;
 
                     clipArea = fillLevelHelper.ClipRect(xMin, yMin, xMax - xMin, yMax - yMin);
                 }
