@@ -231,8 +231,8 @@ public unsafe partial class TransferManager
         if (!_isOnline)
         {
             _autoEvent = new AutoResetEvent(false);
-            _tcb = Checks;
-            _timer = new Timer(_tcb, _autoEvent, 0, 100);
+            _timerCallback = Checks;
+            _timer = new Timer(_timerCallback, _autoEvent, 0, 100);
             _isOnline = true;
         }
         return true;

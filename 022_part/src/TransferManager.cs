@@ -221,7 +221,7 @@ public unsafe partial class TransferManager : ITransferManager, IDisposable
     private unsafe QCoreApplication* _app;
     private Timer _timer;
     private AutoResetEvent _autoEvent;
-    private TimerCallback _tcb;
+    private TimerCallback _timerCallback;
     private bool _isOnline;
     private bool _isDisconnectionPending;
     private string _tempFilesPath;
