@@ -213,12 +213,12 @@ namespace BRASANO.Core.Internals
             double y = rect.Y;
             double w = rect.Width;
             double w2 = rect.Width / 2;
-            // 0.5522847498 is the usual kappa for approximating a quarter circle with one cubic
+            // KAPPA (0.5522847498) is the usual kappa for approximating a quarter circle with one cubic
             // Bezier.
-            double w22 = w2 * 0.5522847498;
+            double w22 = w2 * Global.KAPPA;
             double h = rect.Height;
             double h2 = rect.Height / 2;
-            double h22 = h2 * 0.5522847498;
+            double h22 = h2 * Global.KAPPA;
             // Points 0..12 run from the right-middle point through bottom, left and top back to
             // the right-middle point; the 3 trailing empty points make the array 16 long.
             return new Point[]
