@@ -1455,9 +1455,8 @@ namespace BRASANO.Core.GraphicObjects
 
 			var deltaX = end.Left - targetClone.Left;
 			var deltaY = end.Top - targetClone.Top;
-			var clonePoints = clone;
-			clonePoints.Commit();
-			clonePoints.MovePoint(handleId, deltaX, deltaY, normalOperation);
+			clone.Commit();
+			clone.MovePoint(handleId, deltaX, deltaY, normalOperation);
 		}
 
 		#endregion Private Methods - UpdatePoints
