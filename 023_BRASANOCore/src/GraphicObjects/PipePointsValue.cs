@@ -880,7 +880,7 @@ namespace BRASANO.Core.GraphicObjects
 
 		private static void ConvertData(object parameter, IPipePointsElement self)
 		{
-			var values = ((parameter as IDictionary<string, object>)?.Values.ToList() ?? parameter as IList<object>) as IList<object>;
+			var values = (parameter as IDictionary<string, object>)?.Values.ToList() ?? parameter as IList<object>;
 			ToPoints(values, self);
 		}
 
@@ -1455,9 +1455,8 @@ namespace BRASANO.Core.GraphicObjects
 
 			var deltaX = end.Left - targetClone.Left;
 			var deltaY = end.Top - targetClone.Top;
-			var clonePoints = clone;
-			clonePoints.Commit();
-			clonePoints.MovePoint(handleId, deltaX, deltaY, normalOperation);
+			clone.Commit();
+			clone.MovePoint(handleId, deltaX, deltaY, normalOperation);
 		}
 
 		#endregion Private Methods - UpdatePoints
