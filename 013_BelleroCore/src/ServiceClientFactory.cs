@@ -112,9 +112,8 @@ namespace Bellero.Core
         {
             var proxy = new ServiceProxy<T>(service, _taskMonitor);
 
-            // The transparent proxy implements T, so the cast succeeds and callers cannot tell it
-            // from the real service.
-            return (T)proxy.GetTransparentProxy();
+            // The transparent proxy implements T, so callers cannot tell it from the real service.
+            return proxy.GetTransparentProxy();
         }
     }
 }

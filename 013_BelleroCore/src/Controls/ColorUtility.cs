@@ -61,7 +61,7 @@ namespace Bellero.Core.Controls
         /// </summary>
         public static IEnumerable<ColorElement> GetStandardColors()
         {
-            return _standardColors ?? (_standardColors = ConvertToColorList((IDictionary<string, object>)ScriptProvider.Instance.GetGlobal("StandardColors")?.Mapping()));
+            return _standardColors ?? (_standardColors = ConvertToColorList(ScriptProvider.Instance.GetGlobal("StandardColors")?.Mapping()));
         }
 
         public static IEnumerable<ColorElement> GetCurrentColorList()

@@ -345,7 +345,7 @@ namespace Bellero.Core.PropertyInspector
         private static ColorElement CreateDefaultColorElement()
         {
             // The default stop colour is built from colour index 22 with colour ids enabled.
-            var color = (Color)DependencyProvider.BrushConverter.ConvertToColor(new Dictionary<string, object>
+            var color = DependencyProvider.BrushConverter.ConvertToColor(new Dictionary<string, object>
             {
                 {"Value", 22},
                 {"ColorIndexEnabled", true}

@@ -145,7 +145,7 @@ namespace Bellero.Core.ScreenDesign
             // Each file maps numeric keys to set tables, and all files are flattened into one
             // list. The list order, not the numeric key, is what positions 1..Count refer to.
             return EnumerateColorSetFiles()
-                .Select(f => (IDictionary<string, object>)_scriptService.Get(f, false, true).Mapping())
+                .Select(f => _scriptService.Get(f, false, true).Mapping())
                 .SelectMany(d => d)
                 .Select(ToColorSet)
                 .ToList();
