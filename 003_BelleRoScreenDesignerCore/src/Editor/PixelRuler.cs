@@ -417,8 +417,7 @@ namespace BelleRo.ScreenDesigner.Core.Editor
 
         private double PositionToScale(double point)
         {
-            var scale = Scale;
-            return point / scale - OriginPoint;
+            return point / Scale - OriginPoint;
         }
 
         private Rect SnapRect(Rect rect)
