@@ -161,19 +161,19 @@ namespace Bellero.Core.Controls
         /// </summary>
         private void OnResizeDrag(object sender, DragDeltaEventArgs e)
         {
-            var ret = _popupContainer;
+            var popupContainer = _popupContainer;
 
             // Templates without a popup container make resizing a no-op.
-            if (ret == null)
+            if (popupContainer == null)
             {
                 return;
             }
 
-            var width = Math.Min(ret.MaxWidth, Math.Max(ret.MinWidth, ret.ActualWidth + e.HorizontalChange));
-            ret.Width = width;
+            var width = Math.Min(popupContainer.MaxWidth, Math.Max(popupContainer.MinWidth, popupContainer.ActualWidth + e.HorizontalChange));
+            popupContainer.Width = width;
 
-            var height = Math.Min(ret.MaxHeight, Math.Max(ret.MinHeight, ret.ActualHeight + e.VerticalChange));
-            ret.Height = height;
+            var height = Math.Min(popupContainer.MaxHeight, Math.Max(popupContainer.MinHeight, popupContainer.ActualHeight + e.VerticalChange));
+            popupContainer.Height = height;
         }
     }
 }
