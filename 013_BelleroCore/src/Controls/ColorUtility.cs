@@ -112,10 +112,10 @@ namespace Bellero.Core.Controls
 
         private static ColorElement GetColorElement(int colorIndex, int colorValue)
         {
-            var a = BitConverter.GetBytes(colorValue);
+            var colorBytes = BitConverter.GetBytes(colorValue);
             // Alpha is forced to 255, unlike the public overload, where Color.FromRgb also gives
             // full alpha.
-            return new ColorElement(Color.FromArgb(A, a[2], a[1], a[0]), colorIndex) { UseColorId = true };
+            return new ColorElement(Color.FromArgb(A, colorBytes[2], colorBytes[1], colorBytes[0]), colorIndex) { UseColorId = true };
         }
 
         /// <summary>
