@@ -446,10 +446,10 @@ namespace BelleRo.ScreenDesigner.Core.Editor
         {
             if (!_parts.TryGetValue(nameof(IElement.Angle), out var anglePart)) return;
             var control = (DelayedIntegerUpDown) anglePart;
-            var flag = element.IsRotatable;
-            control.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
+            var isRotatable = element.IsRotatable;
+            control.Visibility = isRotatable ? Visibility.Visible : Visibility.Collapsed;
             // Visibility was already set just above; these assignments repeat it.
-            if (!flag)
+            if (!isRotatable)
             {
                 control.Visibility = Visibility.Collapsed;
                 return;
@@ -464,9 +464,8 @@ namespace BelleRo.ScreenDesigner.Core.Editor
         {
             if (!_parts.TryGetValue(propertyName, out var sizePart)) return;
             var control = (DelayedIntegerUpDown) sizePart;
-            var flag = element.IsResizable;
             // A non-resizable element keeps its size boxes visible but read-only.
-            control.IsReadOnly = !flag;
+            control.IsReadOnly = !element.IsResizable;
 
             if (nameof(IElement.Width).Equals(propertyName, StringComparison.OrdinalIgnoreCase))
             {
@@ -491,9 +490,9 @@ namespace BelleRo.ScreenDesigner.Core.Editor
             var control = (DelayedIntegerUpDown) locationPart;
             // Location boxes appear only for movable elements whose parent places children
             // absolutely; an element without a parent counts as absolute.
-            var flag = element.IsMovable ? element.GetParent()?.IsElementPositioningAbsolute ?? true : false;
-            control.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
-            if (!flag) return;
+            var showLocation = element.IsMovable ? element.GetParent()?.IsElementPositioningAbsolute ?? true : false;
+            control.Visibility = showLocation ? Visibility.Visible : Visibility.Collapsed;
+            if (!showLocation) return;
 
             int? value = nameof(IElement.Left).Equals(propertyName, StringComparison.OrdinalIgnoreCase) ? element.Left : element.Top;
             control.Value = value;
