@@ -74,12 +74,12 @@ namespace Bellero.Core.PropertyInspector
     {
       if (item == null) throw new ArgumentNullException(nameof(item));
 
-      PropertyEditorItem item2 = this[index];
+      PropertyEditorItem oldItem = this[index];
       base.SetItem(index, item);
-      item2.Parent = null;
+      oldItem.Parent = null;
       item.Parent = _owner;
 
-      _owner?.NotifyChildrenChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, item2, index));
+      _owner?.NotifyChildrenChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, oldItem, index));
     }
 
     /// <summary>
