@@ -60,9 +60,9 @@ namespace BelleRo.ScreenDesigner.Core.Contracts
         int IList.Add(object value)
         {
             // The returned index is Count before the insert, which is where Add places the item.
-            var num = Count;
+            var index = Count;
             Add((IElement) value);
-            return num;
+            return index;
         }
 
         void IList.Insert(int index, object value)
