@@ -652,8 +652,7 @@ namespace BelleRo.ScreenDesigner.Core.Contracts
 
 		protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters)
 		{
-			var r = base.HitTestCore(hitTestParameters);
-			return r;
+			return base.HitTestCore(hitTestParameters);
 		}
 		#endregion
 
