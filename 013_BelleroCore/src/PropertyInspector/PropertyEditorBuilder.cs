@@ -1119,14 +1119,12 @@ namespace Bellero.Core.PropertyInspector
 
         /// <summary> Check if the binding value holds the marker of different converters </summary>
         /// <param name="bindingValue">Binding value to check.</param>
-        /// <returns>retVal.</returns>
+        /// <returns>Whether the binding value carries that marker.</returns>
         public static bool HasDifferentConverter(BindingValue bindingValue)
         {
             // This is true only for merged binding values whose converters differed, as tagged in
             // GetIntermediateBindingValue. Null gives false.
-            var retVal = bindingValue?.ConverterId == IntermediateConverterId;
-
-            return retVal;
+            return bindingValue?.ConverterId == IntermediateConverterId;
         }
     }
 }
