@@ -1,8 +1,3 @@
-#region Juno-Hack-->Cyclops-DLLs
-
-
-#endregion
-
 namespace Bellero.Core.Controls
 {
     /// <summary>
