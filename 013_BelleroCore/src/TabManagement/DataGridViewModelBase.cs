@@ -183,7 +183,7 @@ namespace Bellero.Core.TabManagement
             // state.
             if (!SupportMultiSelectUpdate && selectedCount > 1)
                 multiSelectErrorState = MultiSelectErrorState.NotSupported;
-            else if (selectedCount > 1000)
+            else if (selectedCount > Constants.MultiSelectUpdateMaxCount)
                 multiSelectErrorState = MultiSelectErrorState.MoreThanAllowedLimit;
 
             // An empty list is the default, so a missing model or an error state still produces
