@@ -8,6 +8,7 @@ namespace Bellero.Core.PropertyInspector
     using Bellero.Shared.Extensions;
     using Domain.Core.BindingSystem;
     using Domain.Core.Common;
+    using Domain.Core.Modules.ScreenDesign;
     using Domain.Core.PropertySystem;
     using Domain.Core.ValidationSystem;
 
@@ -434,7 +435,7 @@ namespace Bellero.Core.PropertyInspector
                 // For a NumericDisplay, CurrentValue is typed by its Format. Formats below 6 are
                 // compared as Integer and the rest as Double, and a missing Format is read as 0
                 // (Integer). This type is used only for the match check with the shared editor.
-                propertyType = (format < 6 ? PrimitiveType.Integer : PrimitiveType.Double).ToString();
+                propertyType = (format < (int)NumberFormat.FloatFixed ? PrimitiveType.Integer : PrimitiveType.Double).ToString();
             }
 
             (bool isSameType, string superType) = IsSameType(propertyEditorItemContext, nextProperty, propertyType);
