@@ -18,7 +18,7 @@ namespace Bellero.Core.ExplorerManagement.Views
 		/// The second arrowhead is turned by 180 degrees so that the two triangles face each other
 		/// across the line.
 		/// </summary>
-		private const int FullRotation = 180;
+		private const int HalfTurn = 180;
 		private const double Rotation = 0;
 		private static readonly Pen Pen = new Pen(Brushes.Gray, 2);
 		private readonly AdornerLayer _adornerLayer;
@@ -88,7 +88,7 @@ namespace Bellero.Core.ExplorerManagement.Views
 			drawingContext?.DrawLine(Pen, leftPoint, rightPoint);
 
 			DrawTriangle(drawingContext, leftPoint, Rotation, Pen);
-			DrawTriangle(drawingContext, rightPoint, FullRotation + Rotation, Pen);
+			DrawTriangle(drawingContext, rightPoint, HalfTurn + Rotation, Pen);
 		}
 
 		private void DrawTriangle(DrawingContext drawingContext, Point origin, double rotation, Pen renderPen)
