@@ -215,28 +215,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = Directory.GetFiles(directory, "*.binding.dat").ToArray();
-			if (!array.Any())
+			string[] bindingFiles = Directory.GetFiles(directory, "*.binding.dat").ToArray();
+			if (!bindingFiles.Any())
 			{
 				return;
 			}
-			string[] array2 = array;
-			foreach (string item in array2)
+			foreach (string bindingFile in bindingFiles)
 			{
 				// GetFiles already returns full paths, and Path.Combine with a rooted second
 				// argument returns that argument, so this gives the same path back.
-				string text = Path.Combine(directory, item);
+				string bindingFilePath = Path.Combine(directory, bindingFile);
 				// For "panel5.binding.dat" the extension-less name is "panel5.binding", and the
 				// first part, "panel5", is the owning screen file's stem.
-				string[] array3 = Path.GetFileNameWithoutExtension(text).Split('.');
+				string[] nameParts = Path.GetFileNameWithoutExtension(bindingFilePath).Split('.');
 				// Split always returns at least one element, so this break is never reached.
-				if (array3.Length == 0)
+				if (nameParts.Length == 0)
 				{
 					break;
 				}
-				if (!File.Exists(Path.Combine(directory, array3[0] + ".dat")))
+				if (!File.Exists(Path.Combine(directory, nameParts[0] + ".dat")))
 				{
-					File.Delete(text);
+					File.Delete(bindingFilePath);
 				}
 			}
 		}
