@@ -254,19 +254,19 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			}
 			// Leaves out binding files by a substring test on the whole path, so a directory path
 			// containing "binding" would leave out every file.
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string item in array)
+			foreach (string file in files)
 			{
-				IDictionary<string, object> tokenSavedData = LegacyFileMigrator.Read(item);
-				string fileNameWithoutMultipleExtension = CompatibilityHelper.GetFileNameWithoutMultipleExtension(item);
+				IDictionary<string, object> tokenSavedData = LegacyFileMigrator.Read(file);
+				string fileNameWithoutMultipleExtension = CompatibilityHelper.GetFileNameWithoutMultipleExtension(file);
 				// The panel id is the text after the first "panel", found case-insensitively:
 				// "Panel12" gives 12. If "panel" is missing, IndexOf returns -1, the start becomes
 				// 4, and the number parse fails for most names, throwing out of the migration.
-				int num = fileNameWithoutMultipleExtension.IndexOf("panel", StringComparison.OrdinalIgnoreCase) + "panel".Length;
-				int panelId = Convert.ToInt32(fileNameWithoutMultipleExtension.Substring(num), CultureInfo.InvariantCulture);
-				string text = directory + "\\panel" + panelId + ".binding.dat";
+				int panelIdStart = fileNameWithoutMultipleExtension.IndexOf("panel", StringComparison.OrdinalIgnoreCase) + "panel".Length;
+				int panelId = Convert.ToInt32(fileNameWithoutMultipleExtension.Substring(panelIdStart), CultureInfo.InvariantCulture);
+				string bindingFilePath = directory + "\\panel" + panelId + ".binding.dat";
 				bool isModified;
 				string panelType;
 				// The source file is saved first, even when no tokens come back, so type renames
@@ -274,7 +274,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				List<TokenInfo> tokenInfo = GetTokenInfo(tokenSavedData, panelId, out panelType, out isModified);
 				if (isModified)
 				{
-					LegacyFileMigrator.Write(item, tokenSavedData, IsLastStep);
+					LegacyFileMigrator.Write(file, tokenSavedData, IsLastStep);
 				}
 				// Null means the file lacks "Type", "Name" or "ListOperations". An empty list
 				// still goes on and writes an empty binding file for a new panel.
@@ -282,10 +282,10 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				{
 					continue;
 				}
-				if (File.Exists(text))
+				if (File.Exists(bindingFilePath))
 				{
 					IDictionary<string, object> collections = null;
-					IDictionary<string, object> deserializeBindingFile = LegacyFileMigrator.Read(text);
+					IDictionary<string, object> deserializeBindingFile = LegacyFileMigrator.Read(bindingFilePath);
 					if (deserializeBindingFile != null)
 					{
 						// New entries are appended to existing "Bindings" without a duplicate
@@ -295,14 +295,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					}
 					if (collections != null)
 					{
-						LegacyFileMigrator.Write(text, collections, IsLastStep);
+						LegacyFileMigrator.Write(bindingFilePath, collections, IsLastStep);
 					}
 					continue;
 				}
-				List<object> list = new List<object>();
+				List<object> bindings = new List<object>();
 				// This is the skeleton of a new binding file. "Resource" starts as null, so the
 				// font step later finds no resource children in it.
-				Dictionary<string, object> dictionary = new Dictionary<string, object>
+				Dictionary<string, object> screen = new Dictionary<string, object>
 				{
 					{
 						"ScreenId",
@@ -313,16 +313,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 						panelType
 					},
 					{ "Resource", null },
-					{ "Bindings", list }
+					{ "Bindings", bindings }
 				};
-				IDictionary<string, object> deserializeBindingFile2 = new Dictionary<string, object>
+				IDictionary<string, object> newBindingFile = new Dictionary<string, object>
 				{
-					{ "Screen", dictionary }
+					{ "Screen", screen }
 				};
-				IDictionary<string, object> collections2 = AddBindingToCollection(tokenInfo, ref deserializeBindingFile2);
-				if (collections2 != null)
+				IDictionary<string, object> newCollections = AddBindingToCollection(tokenInfo, ref newBindingFile);
+				if (newCollections != null)
 				{
-					LegacyFileMigrator.Write(text, collections2, IsLastStep);
+					LegacyFileMigrator.Write(bindingFilePath, newCollections, IsLastStep);
 				}
 			}
 		}
@@ -334,11 +334,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IDictionary<string, object> AddBindingToCollection(IList<TokenInfo> tokenInfos, ref IDictionary<string, object> deserializeBindingFile)
 		{
-			object value;
-			if (deserializeBindingFile.TryGetValue("Screen", out value) && value is IDictionary<string, object> dictionary)
+			object screenValue;
+			if (deserializeBindingFile.TryGetValue("Screen", out screenValue) && screenValue is IDictionary<string, object> screen)
 			{
-				object value2;
-				if (dictionary.TryGetValue("Bindings", out value2) && value2 is List<object> bindings)
+				object bindingsValue;
+				if (screen.TryGetValue("Bindings", out bindingsValue) && bindingsValue is List<object> bindings)
 				{
 					foreach (TokenInfo tokenInfo in tokenInfos)
 					{
