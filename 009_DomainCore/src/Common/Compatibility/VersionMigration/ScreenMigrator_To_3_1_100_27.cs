@@ -379,7 +379,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			// The group, level and variable fields are left empty, and the ids are set to -1 as
 			// placeholders for the alarm source.
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.SourceName },
 				{
@@ -402,11 +402,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					BindingType.Channels.ToString()
 				}
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", tokenInfo.FallbackValue },
@@ -415,27 +415,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					BindingType.Channels.ToString()
 				}
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		private static void GraphicObjectBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
 		{
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.SourceType },
 				{ "PanelId", tokenInfo.SourcePanelId },
@@ -444,47 +444,47 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				{ "Name", tokenInfo.SourceName },
 				{ "Property", tokenInfo.Property }
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", tokenInfo.FallbackValue }
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		private static void OperationLogBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
 		{
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.SourceName },
 				{ "Expression", -1 },
 				{ "Property", tokenInfo.Property },
 				{ "AlarmBindObjectType", "OperationLog" }
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", tokenInfo.FallbackValue },
@@ -493,58 +493,58 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					BindingType.Channels.ToString()
 				}
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		private static void RecipeBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
 		{
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.SourceName },
 				{ "Expression", 1 },
 				{ "Property", tokenInfo.Property },
 				{ "RecipeBindingIdentifier", "RecipeControl" }
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", null }
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		/// <summary>
