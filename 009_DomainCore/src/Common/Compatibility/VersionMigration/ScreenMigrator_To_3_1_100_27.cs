@@ -555,14 +555,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(AlarmVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (tokenId != null)
 				{
 					// This cast unboxes, so it throws unless the stored TokenId is boxed as a
 					// long. The same applies in the other three helpers.
-					tokenInfos.Add(CreateAlarmToken(validationId, value?.ToString(), value2?.ToString(), (long)value3));
+					tokenInfos.Add(CreateAlarmToken(validationId, selectedObjectName?.ToString(), property?.ToString(), (long)tokenId));
 				}
 			}
 		}
@@ -571,12 +571,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(OperationLogVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value != null && value2 != null && value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (selectedObjectName != null && property != null && tokenId != null)
 				{
-					tokenInfos.Add(CreateOperationLogToken(validationId, value.ToString(), value2.ToString(), (long)value3));
+					tokenInfos.Add(CreateOperationLogToken(validationId, selectedObjectName.ToString(), property.ToString(), (long)tokenId));
 				}
 			}
 		}
@@ -585,12 +585,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(RecipeControlVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value != null && value2 != null && value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (selectedObjectName != null && property != null && tokenId != null)
 				{
-					tokenInfos.Add(CreateRecipeToken(validationId, value.ToString(), value2.ToString(), (long)value3));
+					tokenInfos.Add(CreateRecipeToken(validationId, selectedObjectName.ToString(), property.ToString(), (long)tokenId));
 				}
 			}
 		}
@@ -599,12 +599,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(ScreenObjectVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value != null && value2 != null && value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (selectedObjectName != null && property != null && tokenId != null)
 				{
-					tokenInfos.Add(CreateScreenObjectToken(validationId, panelId, screenName, value.ToString(), value2.ToString(), (long)value3));
+					tokenInfos.Add(CreateScreenObjectToken(validationId, panelId, screenName, selectedObjectName.ToString(), property.ToString(), (long)tokenId));
 				}
 			}
 		}
