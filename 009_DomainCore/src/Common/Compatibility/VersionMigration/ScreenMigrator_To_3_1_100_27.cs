@@ -611,7 +611,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private TokenInfo CreateAlarmToken(string name, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -626,12 +626,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		private TokenInfo CreateOperationLogToken(string name, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -646,12 +645,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		private TokenInfo CreateRecipeToken(string name, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -666,12 +664,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		private TokenInfo CreateScreenObjectToken(string name, int sourcePanelId, string sourcePanelName, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -688,7 +685,6 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		/// <summary>
