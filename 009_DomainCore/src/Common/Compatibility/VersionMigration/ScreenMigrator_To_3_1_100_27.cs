@@ -694,27 +694,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IDictionary<string, object> GetProperty(IList<string> properties)
 		{
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
+			Dictionary<string, object> property = new Dictionary<string, object>();
 			if (properties == null)
 			{
-				return dictionary;
+				return property;
 			}
-			for (int num = properties.Count - 1; num >= 0; num--)
+			for (int index = properties.Count - 1; index >= 0; index--)
 			{
-				string item = properties[num];
-				if (dictionary.Count == 0)
+				string segment = properties[index];
+				if (property.Count == 0)
 				{
-					dictionary.Add("Name", item);
+					property.Add("Name", segment);
 					continue;
 				}
-				Dictionary<string, object> value = dictionary;
-				dictionary = new Dictionary<string, object>
+				Dictionary<string, object> innerProperty = property;
+				property = new Dictionary<string, object>
 				{
-					{ "Name", item },
-					{ "Property", value }
+					{ "Name", segment },
+					{ "Property", innerProperty }
 				};
 			}
-			return dictionary;
+			return property;
 		}
 
 		/// <summary>
