@@ -727,40 +727,40 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			isModified = false;
 			List<TokenInfo> result = new List<TokenInfo>();
 			panelType = "";
-			if (!tokenSavedData.TryGetValue("Type", out object value))
+			if (!tokenSavedData.TryGetValue("Type", out object type))
 			{
 				return null;
 			}
 			// This throws when "Type" is present with a null value.
-			panelType = value.ToString();
-			if (!tokenSavedData.TryGetValue("Name", out object value2))
+			panelType = type.ToString();
+			if (!tokenSavedData.TryGetValue("Name", out object screenName))
 			{
 				return null;
 			}
-			if (!tokenSavedData.TryGetValue("ListOperations", out object value3))
+			if (!tokenSavedData.TryGetValue("ListOperations", out object listOperationsValue))
 			{
 				return null;
 			}
-			if (value3 is List<object> list)
+			if (listOperationsValue is List<object> listOperations)
 			{
-				foreach (object item in list)
+				foreach (object operationItem in listOperations)
 				{
-					if (item is IDictionary<string, object> dictionary && dictionary.TryGetValue("Children", out var value4) && value4 is List<object> list2)
+					if (operationItem is IDictionary<string, object> operation && operation.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 					{
-						foreach (object item2 in list2)
+						foreach (object childItem in children)
 						{
-							if (!(item2 is IDictionary<string, object> dictionary2))
+							if (!(childItem is IDictionary<string, object> child))
 							{
 								continue;
 							}
-							if (dictionary2.TryGetValue("Actions", out var value5) )
+							if (child.TryGetValue("Actions", out var actions) )
 							{
 								// A null or non-dictionary "Actions" value becomes null here, and
 								// UpdateActionsInfo would then throw on it.
-								result = UpdateActionsInfo(panelId, ref isModified, value5 as IDictionary<string, object>, result, value2.ToString());
-								if (dictionary2.TryGetValue("Trigger", out var value6))
+								result = UpdateActionsInfo(panelId, ref isModified, actions as IDictionary<string, object>, result, screenName.ToString());
+								if (child.TryGetValue("Trigger", out var trigger))
 								{
-									UpdateTriggerInfo(ref isModified, value6 as IDictionary<string, object>);
+									UpdateTriggerInfo(ref isModified, trigger as IDictionary<string, object>);
 								}
 							}
 						}
@@ -797,11 +797,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private List<TokenInfo> UpdateActionsInfo(int panelId, ref bool isModified, IDictionary<string, object> actions, List<TokenInfo> tokenInfos, string screenName)
 		{
-			if (actions.TryGetValue("Children", out object value))
+			if (actions.TryGetValue("Children", out object children))
 			{
 				// A "Children" value that is not a List<object> becomes null, and iterating it
 				// throws.
-				UpdateActionsListInfo(value as List<object>, panelId, ref isModified, tokenInfos, screenName);
+				UpdateActionsListInfo(children as List<object>, panelId, ref isModified, tokenInfos, screenName);
 			}
 			return tokenInfos;
 		}
@@ -814,9 +814,9 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				foreach (object item in from x in scriptRow
 					select x.Value)
 				{
-					if (item is List<object> scriptRows2)
+					if (item is List<object> nestedScriptRows)
 					{
-						UpdateActionsListInfo(scriptRows2, panelId, ref isModified, tokenInfos, screenName);
+						UpdateActionsListInfo(nestedScriptRows, panelId, ref isModified, tokenInfos, screenName);
 					}
 					else
 					{
