@@ -837,16 +837,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateBlockValue(int panelId, ref List<TokenInfo> tokenInfos, string screenName, IDictionary<string, object> subDictItem, ref bool isModified)
 		{
-			if (subDictItem.TryGetValue("ValidationID", out var value))
+			if (subDictItem.TryGetValue("ValidationID", out var validationIdValue))
 			{
-				string text = PrimitiveValueConverter.ConvertToString(value);
-				AddScreenObjectInfos(ref tokenInfos, panelId, text, subDictItem, screenName);
-				AddAlarmObjectInfos(ref tokenInfos, text, subDictItem);
-				AddRecipeInfos(ref tokenInfos, text, subDictItem);
-				AddOperationLogObjectInfos(ref tokenInfos, text, subDictItem);
+				string validationId = PrimitiveValueConverter.ConvertToString(validationIdValue);
+				AddScreenObjectInfos(ref tokenInfos, panelId, validationId, subDictItem, screenName);
+				AddAlarmObjectInfos(ref tokenInfos, validationId, subDictItem);
+				AddRecipeInfos(ref tokenInfos, validationId, subDictItem);
+				AddOperationLogObjectInfos(ref tokenInfos, validationId, subDictItem);
 				// The short-circuit is harmless, because a ValidationID matches at most one of the
 				// constant or logging patterns.
-				if (UpdateConstantType(text, subDictItem) || UpdateDataLoggingType(text, subDictItem))
+				if (UpdateConstantType(validationId, subDictItem) || UpdateDataLoggingType(validationId, subDictItem))
 				{
 					isModified = true;
 				}
@@ -861,16 +861,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (ConstantRegex.IsMatch(validationId) || ConstantOptionRegex.IsMatch(validationId))
 			{
-				if (destination.TryGetValue("Type", out object value) )
+				if (destination.TryGetValue("Type", out object type) )
 				{
 					// Equals on the object compares with a string, so a "Type" stored as a
 					// non-string never matches. A null value throws.
-					if (value.Equals("Int"))
+					if (type.Equals("Int"))
 					{
 						destination["Type"] = "Long";
 						return true;
 					}
-					if (value.Equals("Float"))
+					if (type.Equals("Float"))
 					{
 						destination["Type"] = "Double";
 						return true;
@@ -882,9 +882,9 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private bool UpdateDataLoggingType(string validationId, IDictionary<string, object> destination)
 		{
-			if (DataLoggingRegex.IsMatch(validationId) && destination.TryGetValue("Property", out var value) && value.ToString().Contains("OutputFileName"))
+			if (DataLoggingRegex.IsMatch(validationId) && destination.TryGetValue("Property", out var property) && property.ToString().Contains("OutputFileName"))
 			{
-				destination["Property"] = value.ToString().Replace("OutputFileName", "FileName");
+				destination["Property"] = property.ToString().Replace("OutputFileName", "FileName");
 				return true;
 			}
 			return false;
@@ -896,13 +896,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateTriggerInfo(ref bool isModified, IDictionary<string, object> trigger)
 		{
-			if (trigger.TryGetValue("ValidationID", out var value) && ConditionTriggerRegex.IsMatch(value.ToString()))
+			if (trigger.TryGetValue("ValidationID", out var validationId) && ConditionTriggerRegex.IsMatch(validationId.ToString()))
 			{
-				if (trigger.TryGetValue("LeftValue", out var value2) && value2 is IDictionary<string, object> dictionary && dictionary.TryGetValue("ValidationID", out var value3) && UpdateConstantType(value3.ToString(), dictionary))
+				if (trigger.TryGetValue("LeftValue", out var leftValue) && leftValue is IDictionary<string, object> left && left.TryGetValue("ValidationID", out var leftValidationId) && UpdateConstantType(leftValidationId.ToString(), left))
 				{
 					isModified = true;
 				}
-				if (trigger.TryGetValue("RightValue", out var value4) && value4 is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("ValidationID", out var value5) && UpdateConstantType(value5.ToString(), dictionary2))
+				if (trigger.TryGetValue("RightValue", out var rightValue) && rightValue is IDictionary<string, object> right && right.TryGetValue("ValidationID", out var rightValidationId) && UpdateConstantType(rightValidationId.ToString(), right))
 				{
 					isModified = true;
 				}
