@@ -920,36 +920,36 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = Directory.GetFiles(directory, "*.binding.dat").ToArray();
-			foreach (string text in array)
+			string[] bindingFiles = Directory.GetFiles(directory, "*.binding.dat").ToArray();
+			foreach (string file in bindingFiles)
 			{
 				bool isModified = false;
-				if (!File.Exists(text))
+				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
-				if (dictionary == null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData == null)
 				{
 					continue;
 				}
-				if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+				if (fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue) && graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 				{
-					foreach (IDictionary<string, object> item in list)
+					foreach (IDictionary<string, object> child in children)
 					{
-						IterateChannelsProperties(item, ref isModified);
+						IterateChannelsProperties(child, ref isModified);
 					}
 				}
-				else if (dictionary.TryGetValue("Screen", out var value3) && value3 is IDictionary<string, object> dictionary3 && dictionary3.TryGetValue("Bindings", out var value4) && value4 is List<object> list2)
+				else if (fileData.TryGetValue("Screen", out var screenValue) && screenValue is IDictionary<string, object> screen && screen.TryGetValue("Bindings", out var bindingsValue) && bindingsValue is List<object> bindings)
 				{
-					foreach (IDictionary<string, object> item2 in list2)
+					foreach (IDictionary<string, object> binding in bindings)
 					{
-						IterateChannelChildrenRecursive(item2, ref isModified);
+						IterateChannelChildrenRecursive(binding, ref isModified);
 					}
 				}
 				if (isModified)
 				{
-					LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, fileData, IsLastStep);
 				}
 			}
 		}
@@ -964,23 +964,23 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string text in array)
+			foreach (string file in files)
 			{
 				bool isModified = false;
-				if (!File.Exists(text))
+				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
-				if (dictionary != null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData != null)
 				{
-					IterateListOperations(dictionary, ref isModified);
+					IterateListOperations(fileData, ref isModified);
 					if (isModified)
 					{
-						LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+						LegacyFileMigrator.Write(file, fileData, IsLastStep);
 					}
 				}
 			}
@@ -996,18 +996,18 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateChannelsProperties(IDictionary<string, object> child, ref bool isModified)
 		{
-			if (!child.TryGetValue("Properties", out var value) || !(value is IList<object> list))
+			if (!child.TryGetValue("Properties", out var propertiesValue) || !(propertiesValue is IList<object> properties))
 			{
 				return;
 			}
-			foreach (IDictionary<string, object> item in list)
+			foreach (IDictionary<string, object> property in properties)
 			{
-				UpdateChannelPropertyName(item, ref isModified);
-				if (item.TryGetValue("Value", out var value2) && value2 is IList<object> propValue)
+				UpdateChannelPropertyName(property, ref isModified);
+				if (property.TryGetValue("Value", out var value) && value is IList<object> propValue)
 				{
 					UpdateValueProp(propValue, ref isModified);
 				}
-				else if (item.TryGetValue("Value", out var value3) && value3 is IDictionary<string, object> dictionary && dictionary.TryGetValue("BindingType", out var value4) && value4.Equals("GraphicObject") && dictionary.TryGetValue("Source", out var value5) && value5 is IDictionary<string, object> source)
+				else if (property.TryGetValue("Value", out var bindingValue) && bindingValue is IDictionary<string, object> binding && binding.TryGetValue("BindingType", out var bindingType) && bindingType.Equals("GraphicObject") && binding.TryGetValue("Source", out var sourceValue) && sourceValue is IDictionary<string, object> source)
 				{
 					UpdateChannelsBindingValue(source, ref isModified);
 				}
@@ -1020,12 +1020,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private static void UpdateChannelPropertyName(IDictionary<string, object> prop, ref bool isModified)
 		{
-			if (prop.TryGetValue("Name", out var value))
+			if (prop.TryGetValue("Name", out var name))
 			{
-				string[] array = value.ToString().Split('.');
-				if (array.Length >= 3 && array[0].Equals("Channels") && array[1].TryParseToInt32(out var num))
+				string[] nameParts = name.ToString().Split('.');
+				if (nameParts.Length >= 3 && nameParts[0].Equals("Channels") && nameParts[1].TryParseToInt32(out var channelNumber))
 				{
-					prop["Name"] = array[0] + "." + (num + 1) + "." + string.Join(".", array.Skip(2));
+					prop["Name"] = nameParts[0] + "." + (channelNumber + 1) + "." + string.Join(".", nameParts.Skip(2));
 					isModified = true;
 				}
 			}
@@ -1033,17 +1033,17 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateChannelChildrenRecursive(IDictionary<string, object> bindingValue, ref bool isModified)
 		{
-			if (bindingValue.TryGetValue("Children", out var value) && value is IList<object> list)
+			if (bindingValue.TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> child in children)
 				{
-					if (item.TryGetValue("Children", out var _))
+					if (child.TryGetValue("Children", out var _))
 					{
-						IterateChannelChildrenRecursive(item, ref isModified);
+						IterateChannelChildrenRecursive(child, ref isModified);
 					}
 					else
 					{
-						IterateChannelsProperties(item, ref isModified);
+						IterateChannelsProperties(child, ref isModified);
 					}
 				}
 			}
@@ -1169,13 +1169,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void UpdateValueProp(IList<object> propValue, ref bool isModified)
 		{
-			foreach (IDictionary<string, object> item in propValue.Cast<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> property in propValue.Cast<IDictionary<string, object>>())
 			{
-				if (item.TryGetValue("Value", out var value) && value is IList<object> propValue2)
+				if (property.TryGetValue("Value", out var value) && value is IList<object> nestedPropValue)
 				{
-					UpdateValueProp(propValue2, ref isModified);
+					UpdateValueProp(nestedPropValue, ref isModified);
 				}
-				else if (item.TryGetValue("Value", out var value2) && value2 is IDictionary<string, object> dictionary && dictionary.TryGetValue("BindingType", out var value3) && value3.Equals("GraphicObject") && dictionary.TryGetValue("Source", out var value4) && value4 is IDictionary<string, object> source)
+				else if (property.TryGetValue("Value", out var bindingValue) && bindingValue is IDictionary<string, object> binding && binding.TryGetValue("BindingType", out var bindingType) && bindingType.Equals("GraphicObject") && binding.TryGetValue("Source", out var sourceValue) && sourceValue is IDictionary<string, object> source)
 				{
 					UpdateChannelsBindingValue(source, ref isModified);
 				}
