@@ -1055,21 +1055,21 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateListOperations(IDictionary<string, object> deserializeBindingFile, ref bool isModified)
 		{
-			if (!deserializeBindingFile.TryGetValue("ListOperations", out var value) || !(value is IList<object> list))
+			if (!deserializeBindingFile.TryGetValue("ListOperations", out var listOperationsValue) || !(listOperationsValue is IList<object> listOperations))
 			{
 				return;
 			}
-			foreach (object item in list)
+			foreach (object operation in listOperations)
 			{
-				if (((IDictionary<string, object>)item).TryGetValue("Children", out var value2) && value2 is IList<object> list2)
+				if (((IDictionary<string, object>)operation).TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 				{
-					foreach (object item2 in list2)
+					foreach (object child in children)
 					{
-						if (((IDictionary<string, object>)item2).TryGetValue("Actions", out var value3) && value3 is IDictionary<string, object> dictionary && dictionary.TryGetValue("Children", out var value4) && value4 is IList<object> list3)
+						if (((IDictionary<string, object>)child).TryGetValue("Actions", out var actionsValue) && actionsValue is IDictionary<string, object> actions && actions.TryGetValue("Children", out var scriptRowsValue) && scriptRowsValue is IList<object> scriptRows)
 						{
-							foreach (object item3 in list3)
+							foreach (object scriptRow in scriptRows)
 							{
-								if (((IDictionary<string, object>)item3).TryGetValue("Statements", out var value5) && value5 is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Expression", out var value6) && value6 is IList<object> expression)
+								if (((IDictionary<string, object>)scriptRow).TryGetValue("Statements", out var statementsValue) && statementsValue is IDictionary<string, object> statements && statements.TryGetValue("Expression", out var expressionValue) && expressionValue is IList<object> expression)
 								{
 									UpdateChannelsBindingValueInScript(expression, ref isModified);
 								}
@@ -1087,20 +1087,20 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private static void UpdateChannelsBindingValue(IDictionary<string, object> source, ref bool isModified)
 		{
-			if (!source.TryGetValue("Property", out var value))
+			if (!source.TryGetValue("Property", out var propertyValue))
 			{
 				return;
 			}
-			if (value is IDictionary<string, object> dictionary && dictionary.TryGetValue("Name", out var value2))
+			if (propertyValue is IDictionary<string, object> property && property.TryGetValue("Name", out var nameValue))
 			{
-				string text = value2.ToString();
-				if (text.Contains('['))
+				string name = nameValue.ToString();
+				if (name.Contains('['))
 				{
-					string text2 = text.Substring(0, text.IndexOf('['));
-					if (text2.Equals("Channels") && text.Substring(text.IndexOf('[') + 1, 1).TryParseToInt32(out var num))
+					string prefix = name.Substring(0, name.IndexOf('['));
+					if (prefix.Equals("Channels") && name.Substring(name.IndexOf('[') + 1, 1).TryParseToInt32(out var channelNumber))
 					{
-						string text3 = text.Substring(text.IndexOf(']'));
-						dictionary["Name"] = text2 + "[" + (num + 1) + text3;
+						string rest = name.Substring(name.IndexOf(']'));
+						property["Name"] = prefix + "[" + (channelNumber + 1) + rest;
 						isModified = true;
 					}
 				}
@@ -1113,18 +1113,18 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateChannelsBindingValueInScript(IList<object> expression, ref bool isModified)
 		{
-			foreach (IDictionary<string, object> item in expression.Cast<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> node in expression.Cast<IDictionary<string, object>>())
 			{
-				if (item.TryGetValue("Type", out var value) && value.Equals("ElementAccessExpression"))
+				if (node.TryGetValue("Type", out var type) && type.Equals("ElementAccessExpression"))
 				{
-					if (item.TryGetValue("Expression", out var value2) && value2 is IList<object> exp)
+					if (node.TryGetValue("Expression", out var expressionValue) && expressionValue is IList<object> exp)
 					{
 						UpdateElementAccessExpressionValue(exp, ref isModified);
 					}
 				}
-				else if (item.TryGetValue("Expression", out var value3) && value3 is IList<object> expression2)
+				else if (node.TryGetValue("Expression", out var nestedExpressionValue) && nestedExpressionValue is IList<object> nestedExpression)
 				{
-					UpdateChannelsBindingValueInScript(expression2, ref isModified);
+					UpdateChannelsBindingValueInScript(nestedExpression, ref isModified);
 				}
 			}
 		}
