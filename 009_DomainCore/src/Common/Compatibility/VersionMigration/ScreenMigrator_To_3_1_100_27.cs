@@ -1136,29 +1136,29 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateElementAccessExpressionValue(IList<object> exp, ref bool isModified)
 		{
-			if (exp.Count < 2 || !(exp.FirstOrDefault() is IDictionary<string, object> dictionary) || !dictionary.TryGetValue("Type", out var value) || !value.Equals("SimpleMemberAccessExpression") || !dictionary.TryGetValue("Expression", out var value2) || !(value2 is IList<object> list))
+			if (exp.Count < 2 || !(exp.FirstOrDefault() is IDictionary<string, object> memberAccess) || !memberAccess.TryGetValue("Type", out var memberAccessType) || !memberAccessType.Equals("SimpleMemberAccessExpression") || !memberAccess.TryGetValue("Expression", out var memberAccessExpressionValue) || !(memberAccessExpressionValue is IList<object> memberAccessParts))
 			{
 				return;
 			}
-			foreach (object item in list)
+			foreach (object memberAccessPart in memberAccessParts)
 			{
-				if (!((IDictionary<string, object>)item).TryGetValue("Expression", out var value3) || !value3.Equals("Channels"))
+				if (!((IDictionary<string, object>)memberAccessPart).TryGetValue("Expression", out var partExpression) || !partExpression.Equals("Channels"))
 				{
 					continue;
 				}
-				if (!(exp.LastOrDefault() is IDictionary<string, object> dictionary2) || !dictionary2.TryGetValue("Type", out var value4) || !value4.Equals("BracketedArgumentList") || !dictionary2.TryGetValue("Expression", out var value5) || !(value5 is IList<object> list2))
+				if (!(exp.LastOrDefault() is IDictionary<string, object> argumentList) || !argumentList.TryGetValue("Type", out var argumentListType) || !argumentListType.Equals("BracketedArgumentList") || !argumentList.TryGetValue("Expression", out var argumentListExpressionValue) || !(argumentListExpressionValue is IList<object> arguments))
 				{
 					continue;
 				}
-				foreach (object item2 in list2)
+				foreach (object argument in arguments)
 				{
-					if (((IDictionary<string, object>)item2).TryGetValue("Expression", out var value6) && value6 is IList<object> list3)
+					if (((IDictionary<string, object>)argument).TryGetValue("Expression", out var argumentExpressionValue) && argumentExpressionValue is IList<object> argumentParts)
 					{
-						foreach (IDictionary<string, object> item3 in list3.Cast<IDictionary<string, object>>())
+						foreach (IDictionary<string, object> argumentPart in argumentParts.Cast<IDictionary<string, object>>())
 						{
-							if (item3.TryGetValue("Expression", out var value7) && PrimitiveValueConverter.TryConvert<int>(value7, out var result))
+							if (argumentPart.TryGetValue("Expression", out var literal) && PrimitiveValueConverter.TryConvert<int>(literal, out var result))
 							{
-								item3["Expression"] = (result + 1).ToString(CultureInfo.CurrentCulture);
+								argumentPart["Expression"] = (result + 1).ToString(CultureInfo.CurrentCulture);
 								isModified = true;
 							}
 						}
