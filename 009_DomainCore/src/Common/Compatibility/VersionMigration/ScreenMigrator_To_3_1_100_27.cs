@@ -1192,20 +1192,20 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string file in array)
+			foreach (string file in files)
 			{
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
-				if (dictionary != null && dictionary.TryGetValue("GraphicalObjects", out var value))
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData != null && fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue))
 				{
 					// UpdateBinding drives the lazy iterator. The property values are rewritten
 					// only while it enumerates, so the screen file is saved only if the binding
 					// file had resource children to enumerate against.
-					if (value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> children && UpdateBinding(CheckForEachChildrenInGraphicaObject(children), file))
+					if (graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children && UpdateBinding(CheckForEachChildrenInGraphicaObject(children), file))
 					{
-						LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+						LegacyFileMigrator.Write(file, fileData, IsLastStep);
 					}
 				}
 			}
@@ -1218,45 +1218,45 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IEnumerable<KeyValuePair<string, int>> CheckForEachChildrenInGraphicaObject(List<object> children)
 		{
-			foreach (IDictionary<string, object> item in children)
+			foreach (IDictionary<string, object> child in children)
 			{
-				if (!item.TryGetValue("Type", out var objectType) || !_fontSupportedDict.ContainsKey(objectType.ToString()) || !item.TryGetValue("Properties", out var value) || !(value is List<object> properties))
+				if (!child.TryGetValue("Type", out var objectType) || !_fontSupportedDict.ContainsKey(objectType.ToString()) || !child.TryGetValue("Properties", out var propertiesValue) || !(propertiesValue is List<object> properties))
 				{
 					continue;
 				}
-				string objectName = GetPropertyNameValue(item);
+				string objectName = GetPropertyNameValue(child);
 				if (_fontSupportedDict[objectType.ToString()].Item2 == null)
 				{
-					KeyValuePair<string, int>? keyValuePair = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties, objectName);
-					if (keyValuePair.HasValue)
+					KeyValuePair<string, int>? objectFont = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties, objectName);
+					if (objectFont.HasValue)
 					{
-						yield return keyValuePair.Value;
+						yield return objectFont.Value;
 					}
 					continue;
 				}
-				foreach (List<object> item2 in GeEachLevelProperties(_fontSupportedDict[objectType.ToString()].Item2, properties))
+				foreach (List<object> levelProperties in GeEachLevelProperties(_fontSupportedDict[objectType.ToString()].Item2, properties))
 				{
 					// A lamp's "States" value holds one entry per state, and each entry's own
 					// Value list carries the font.
 					if ((string)objectType == "N-StateLamp")
 					{
-						foreach (object item3 in item2)
+						foreach (object state in levelProperties)
 						{
-							if ((item3 as IDictionary<string, object>).TryGetValue("Value", out var value2) && value2 is List<object> properties2)
+							if ((state as IDictionary<string, object>).TryGetValue("Value", out var stateValue) && stateValue is List<object> stateProperties)
 							{
-								KeyValuePair<string, int>? keyValuePair2 = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties2, objectName);
-								if (keyValuePair2.HasValue)
+								KeyValuePair<string, int>? stateFont = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, stateProperties, objectName);
+								if (stateFont.HasValue)
 								{
-									yield return keyValuePair2.Value;
+									yield return stateFont.Value;
 								}
 							}
 						}
 						continue;
 					}
-					KeyValuePair<string, int>? keyValuePair3 = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, item2, objectName);
-					if (keyValuePair3.HasValue)
+					KeyValuePair<string, int>? levelFont = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, levelProperties, objectName);
+					if (levelFont.HasValue)
 					{
-						yield return keyValuePair3.Value;
+						yield return levelFont.Value;
 					}
 				}
 			}
@@ -1268,7 +1268,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IEnumerable<List<object>> GeEachLevelProperties(string[] stateNames, List<object> properties)
 		{
-			List<List<object>> list = new List<List<object>>();
+			List<List<object>> result = new List<List<object>>();
 			foreach (string stateName in stateNames)
 			{
 				IDictionary<string, object> stateProperty = properties.OfType<IDictionary<string, object>>().Where(delegate(IDictionary<string, object> property)
@@ -1276,12 +1276,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					string propertyName = GetPropertyNameValue(property);
 					return string.Compare(propertyName, stateName, StringComparison.OrdinalIgnoreCase) == 0;
 				}).FirstOrDefault();
-				if (stateProperty != null && stateProperty.TryGetValue("Value", out var value) && value is List<object> item)
+				if (stateProperty != null && stateProperty.TryGetValue("Value", out var value) && value is List<object> levelProperties)
 				{
-					list.Add(item);
+					result.Add(levelProperties);
 				}
 			}
-			return list;
+			return result;
 		}
 
 		/// <summary>
