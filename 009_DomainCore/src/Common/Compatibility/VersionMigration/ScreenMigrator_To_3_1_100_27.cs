@@ -1291,21 +1291,21 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private KeyValuePair<string, int>? ExtractFontTypeAndUpdate(FontTypeEnumName fontStructureType, List<object> properties, string objectName)
 		{
-			List<object> list = null;
+			List<object> searchedProperties = null;
 			if (fontStructureType == FontTypeEnumName.Type)
 			{
 				IDictionary<string, object> fontProperty = properties.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == "Font").FirstOrDefault();
-				if (fontProperty != null && fontProperty.TryGetValue("Value", out var value) && value is List<object> list2)
+				if (fontProperty != null && fontProperty.TryGetValue("Value", out var fontValue) && fontValue is List<object> fontProperties)
 				{
-					list = list2;
+					searchedProperties = fontProperties;
 				}
 			}
 			else
 			{
-				list = properties;
+				searchedProperties = properties;
 			}
-			IDictionary<string, object> fontTypeProperty = list?.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == fontStructureType.ToString()).FirstOrDefault();
-			if (fontTypeProperty != null && fontTypeProperty.TryGetValue("Value", out var value2) && value2 is long font)
+			IDictionary<string, object> fontTypeProperty = searchedProperties?.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == fontStructureType.ToString()).FirstOrDefault();
+			if (fontTypeProperty != null && fontTypeProperty.TryGetValue("Value", out var fontTypeValue) && fontTypeValue is long font)
 			{
 				Dictionary<string, object> fontValuePropertyDictionary = GetFontValuePropertyDictionary(font);
 				fontTypeProperty["Value"] = fontValuePropertyDictionary;
@@ -1324,18 +1324,18 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			file = file.Replace(".dat", ".binding.dat");
 			bool result = false;
-			IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
-			if (dictionary != null)
+			IDictionary<string, object> bindingFileData = LegacyFileMigrator.Read(file);
+			if (bindingFileData != null)
 			{
-				if (dictionary.TryGetValue("Screen", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Resource", out var value2) && value2 is IDictionary<string, object> dictionary3 && dictionary3.TryGetValue("Children", out var value3) && value3 is List<object> list)
+				if (bindingFileData.TryGetValue("Screen", out var screenValue) && screenValue is IDictionary<string, object> screen && screen.TryGetValue("Resource", out var resourceValue) && resourceValue is IDictionary<string, object> resource && resource.TryGetValue("Children", out var resourceChildrenValue) && resourceChildrenValue is List<object> resourceChildren)
 				{
 					foreach (KeyValuePair<string, int> child in objectAndFont)
 					{
 						// The result is true as soon as one font was enumerated, and it is what
 						// makes the caller save the screen file.
 						result = true;
-						IDictionary<string, object> dictionary4 = list.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault();
-						Dictionary<string, object> item = new Dictionary<string, object>
+						IDictionary<string, object> resourceChild = resourceChildren.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault();
+						Dictionary<string, object> fontProperty = new Dictionary<string, object>
 						{
 							{ "Name", "Type" },
 							{
@@ -1343,27 +1343,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 								GetFontValuePropertyDictionary(child.Value)
 							}
 						};
-						if (dictionary4 == null)
+						if (resourceChild == null)
 						{
-							Dictionary<string, object> item2 = new Dictionary<string, object>
+							Dictionary<string, object> newResourceChild = new Dictionary<string, object>
 							{
 								{ "Name", child.Key },
 								{
 									"Properties",
-									new List<object> { item }
+									new List<object> { fontProperty }
 								}
 							};
-							list.Add(item2);
+							resourceChildren.Add(newResourceChild);
 						}
-						else if (dictionary4.TryGetValue("Properties", out var value4) && value4 is List<object> list2 && list2.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault() == null)
+						else if (resourceChild.TryGetValue("Properties", out var propertiesValue) && propertiesValue is List<object> properties && properties.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault() == null)
 						{
-							list2.Add(item);
+							properties.Add(fontProperty);
 						}
 					}
 				}
 				if (result)
 				{
-					LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, bindingFileData, IsLastStep);
 				}
 			}
 			return result;
