@@ -1407,48 +1407,48 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string file in array)
+			foreach (string file in files)
 			{
 				bool isModified = false;
 				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
-				if (dictionary == null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData == null)
 				{
 					continue;
 				}
-				if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+				if (fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue) && graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 				{
-					foreach (IDictionary<string, object> item in list)
+					foreach (IDictionary<string, object> child in children)
 					{
-						IterateAlarmSummaryChildrenRecursive(item, ref isModified);
+						IterateAlarmSummaryChildrenRecursive(child, ref isModified);
 					}
 				}
 				if (isModified)
 				{
-					LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, fileData, IsLastStep);
 				}
 			}
 		}
 
 		private void IterateAlarmSummaryChildrenRecursive(IDictionary<string, object> alarmSummaryProp, ref bool isModified)
 		{
-			if (alarmSummaryProp.TryGetValue("Children", out var value) && value is IList<object> list)
+			if (alarmSummaryProp.TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> child in children)
 				{
-					if (item.TryGetValue("Children", out var _))
+					if (child.TryGetValue("Children", out var _))
 					{
-						IterateAlarmSummaryChildrenRecursive(item, ref isModified);
+						IterateAlarmSummaryChildrenRecursive(child, ref isModified);
 					}
 					else
 					{
-						IterateAlarmSummaryProperties(item, ref isModified);
+						IterateAlarmSummaryProperties(child, ref isModified);
 					}
 				}
 			}
@@ -1460,25 +1460,25 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateAlarmSummaryProperties(IDictionary<string, object> childProp, ref bool isModified)
 		{
-			if (!childProp.TryGetValue("Type", out var value) || !value.Equals("AlarmSummary") || !childProp.TryGetValue("Properties", out var value2) || !(value2 is IList<object> list))
+			if (!childProp.TryGetValue("Type", out var type) || !type.Equals("AlarmSummary") || !childProp.TryGetValue("Properties", out var propertiesValue) || !(propertiesValue is IList<object> properties))
 			{
 				return;
 			}
 			// Properties are examined in stored order. The Date renames only apply to Sort and
 			// Columns entries that come after "AlarmMode" equal to 1.
 			bool isActiveAlarmMode = false;
-			foreach (IDictionary<string, object> item in list)
+			foreach (IDictionary<string, object> property in properties)
 			{
-				if (item.TryGetValue("Name", out var value3) && value3.Equals("AlarmMode") && item.TryGetValue("Value", out var value4) && (long)value4 == 1L)
+				if (property.TryGetValue("Name", out var name) && name.Equals("AlarmMode") && property.TryGetValue("Value", out var alarmMode) && (long)alarmMode == 1L)
 				{
 					isActiveAlarmMode = true;
 				}
-				UpdateAlarmSummaryColumnWidth(item, ref isModified);
-				UpdateSortColumnName(isActiveAlarmMode, item, ref isModified);
+				UpdateAlarmSummaryColumnWidth(property, ref isModified);
+				UpdateSortColumnName(isActiveAlarmMode, property, ref isModified);
 				if (isActiveAlarmMode)
 				{
-					ChangeDateToActiveDate(item, "Columns", ref isModified);
-					ChangeDateToActiveDate(item, "ColumnsActive", ref isModified);
+					ChangeDateToActiveDate(property, "Columns", ref isModified);
+					ChangeDateToActiveDate(property, "ColumnsActive", ref isModified);
 				}
 			}
 		}
