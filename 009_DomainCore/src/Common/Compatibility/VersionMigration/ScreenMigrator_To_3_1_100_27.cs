@@ -1485,21 +1485,21 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void UpdateAlarmSummaryColumnWidth(IDictionary<string, object> property, ref bool isModified)
 		{
-			if (property.TryGetValue("Name", out var value) && value.Equals("Columns") && property.TryGetValue("Value", out var value2) && value2 is IList<object> list)
+			if (property.TryGetValue("Name", out var name) && name.Equals("Columns") && property.TryGetValue("Value", out var columnsValue) && columnsValue is IList<object> columns)
 			{
-				foreach (IDictionary<string, object> item in list.OfType<IDictionary<string, object>>())
+				foreach (IDictionary<string, object> column in columns.OfType<IDictionary<string, object>>())
 				{
-					if (!item.TryGetValue("Value", out var value3) || !(value3 is IList<object> list2))
+					if (!column.TryGetValue("Value", out var columnValue) || !(columnValue is IList<object> columnProperties))
 					{
 						continue;
 					}
-					foreach (IDictionary<string, object> item2 in list2.OfType<IDictionary<string, object>>())
+					foreach (IDictionary<string, object> columnProperty in columnProperties.OfType<IDictionary<string, object>>())
 					{
 						// Only the first Width per column is considered. Integer widths and "*"
 						// are kept; anything else, such as "Auto", becomes "*".
-						if (item2.TryGetValue("Name", out var value4) && value4.Equals("Width") && item2.TryGetValue("Value", out var value5) && !PrimitiveValueConverter.TryConvert<int>(value5, out var _) && !value5.Equals("*"))
+						if (columnProperty.TryGetValue("Name", out var columnPropertyName) && columnPropertyName.Equals("Width") && columnProperty.TryGetValue("Value", out var width) && !PrimitiveValueConverter.TryConvert<int>(width, out var _) && !width.Equals("*"))
 						{
-							item2["Value"] = "*";
+							columnProperty["Value"] = "*";
 							isModified = true;
 							break;
 						}
@@ -1510,13 +1510,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void UpdateSortColumnName(bool isActiveAlarmMode, IDictionary<string, object> property, ref bool isModified)
 		{
-			if (isActiveAlarmMode && property.TryGetValue("Name", out var value) && value.Equals("Sort") && property.TryGetValue("Value", out var value2) && value2 is IList<object> list)
+			if (isActiveAlarmMode && property.TryGetValue("Name", out var name) && name.Equals("Sort") && property.TryGetValue("Value", out var sortValue) && sortValue is IList<object> sortProperties)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> sortProperty in sortProperties)
 				{
-					if (item.TryGetValue("Name", out var value3) && value3.Equals("ColumnName") && item.TryGetValue("Value", out var value4) && value4.Equals("Date"))
+					if (sortProperty.TryGetValue("Name", out var sortPropertyName) && sortPropertyName.Equals("ColumnName") && sortProperty.TryGetValue("Value", out var columnName) && columnName.Equals("Date"))
 					{
-						item["Value"] = "Active Date";
+						sortProperty["Value"] = "Active Date";
 						isModified = true;
 					}
 				}
@@ -1525,24 +1525,24 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void ChangeDateToActiveDate(IDictionary<string, object> property, string propertyName, ref bool isModified)
 		{
-			if (!property.TryGetValue("Name", out var value) || !value.Equals(propertyName))
+			if (!property.TryGetValue("Name", out var name) || !name.Equals(propertyName))
 			{
 				return;
 			}
 			// GetValueList returns null when "Value" is missing or not a list, and OfType on null
 			// throws.
-			foreach (IDictionary<string, object> item2 in GetValueList(property).OfType<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> column in GetValueList(property).OfType<IDictionary<string, object>>())
 			{
-				foreach (IDictionary<string, object> item3 in GetValueList(item2).OfType<IDictionary<string, object>>())
+				foreach (IDictionary<string, object> columnProperty in GetValueList(column).OfType<IDictionary<string, object>>())
 				{
-					if (item3.TryGetValue("Name", out var value2) && value2.ToString() == "Name" && item3.TryGetValue("Value", out var value3) && string.Equals(value3.ToString(), "Date", StringComparison.Ordinal))
+					if (columnProperty.TryGetValue("Name", out var nameEntryName) && nameEntryName.ToString() == "Name" && columnProperty.TryGetValue("Value", out var nameEntryValue) && string.Equals(nameEntryValue.ToString(), "Date", StringComparison.Ordinal))
 					{
-						item3["Value"] = "Active Date";
+						columnProperty["Value"] = "Active Date";
 						isModified = true;
 					}
-					if (item3.TryGetValue("Name", out var value4) && value4.ToString() == "Title" && item3.TryGetValue("Value", out var value5) && string.Equals(value5.ToString(), "Date", StringComparison.Ordinal))
+					if (columnProperty.TryGetValue("Name", out var titleEntryName) && titleEntryName.ToString() == "Title" && columnProperty.TryGetValue("Value", out var titleEntryValue) && string.Equals(titleEntryValue.ToString(), "Date", StringComparison.Ordinal))
 					{
-						item3["Value"] = "Active Date";
+						columnProperty["Value"] = "Active Date";
 						isModified = true;
 					}
 				}
