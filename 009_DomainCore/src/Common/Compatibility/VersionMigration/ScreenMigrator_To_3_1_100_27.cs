@@ -1371,11 +1371,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private string GetPropertyNameValue(IDictionary<string, object> property)
 		{
-			if (!property.TryGetValue("Name", out var value))
+			if (!property.TryGetValue("Name", out var name))
 			{
 				return string.Empty;
 			}
-			return value.ToString();
+			return name.ToString();
 		}
 
 		/// <summary>
@@ -1564,13 +1564,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private static void AddFullNameToProperty(IList<object> properties, string parentName)
 		{
-			foreach (IDictionary<string, object> item3 in properties.Cast<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> property in properties.Cast<IDictionary<string, object>>())
 			{
-				string fullName = GetFullName(parentName, GetName(item3));
-				item3["FullName"] = fullName;
-				if (item3.TryGetValue("Value", out var value) && value is List<object> list && list.Count > 0)
+				string fullName = GetFullName(parentName, GetName(property));
+				property["FullName"] = fullName;
+				if (property.TryGetValue("Value", out var value) && value is List<object> nestedProperties && nestedProperties.Count > 0)
 				{
-					AddFullNameToProperty(list, fullName);
+					AddFullNameToProperty(nestedProperties, fullName);
 				}
 			}
 		}
@@ -1587,12 +1587,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private static string GetName(IDictionary<string, object> property)
 		{
-			property.TryGetValue("Name", out var value);
-			if (value == null)
+			property.TryGetValue("Name", out var name);
+			if (name == null)
 			{
 				return null;
 			}
-			return value.ToString();
+			return name.ToString();
 		}
 
 		private void AddFullNameScreenObjectProperties(string directory)
@@ -1601,32 +1601,32 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string text in array)
+			foreach (string file in files)
 			{
-				if (!File.Exists(text))
+				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
-				if (dictionary != null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData != null)
 				{
-					if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+					if (fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue) && graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 					{
 						// The GraphicalObjects container's own properties are named as well as
 						// those of every leaf object. Containers that have "Children" are recursed
 						// into, but their own properties get no FullName.
-						AddFullNameToProperties(dictionary2);
-						foreach (IDictionary<string, object> item in list)
+						AddFullNameToProperties(graphicalObjects);
+						foreach (IDictionary<string, object> child in children)
 						{
-							IterateChildrenRecursive(item);
+							IterateChildrenRecursive(child);
 						}
 					}
 					// This write happens for every readable file, whether or not anything was
 					// added.
-					LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, fileData, IsLastStep);
 				}
 			}
 		}
@@ -1641,17 +1641,17 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateChildrenRecursive(IDictionary<string, object> prop)
 		{
-			if (prop.TryGetValue("Children", out var value) && value is IList<object> list)
+			if (prop.TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> child in children)
 				{
-					if (item.TryGetValue("Children", out var _))
+					if (child.TryGetValue("Children", out var _))
 					{
-						IterateChildrenRecursive(item);
+						IterateChildrenRecursive(child);
 					}
 					else
 					{
-						AddFullNameToProperties(item);
+						AddFullNameToProperties(child);
 					}
 				}
 			}
