@@ -776,16 +776,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateActionsDictInfo(IDictionary<string, object> dictItems, int panelId, ref bool isModified, List<TokenInfo> tokenInfos, string screenName)
 		{
-			foreach (object item in from x in dictItems
+			foreach (object entryValue in from x in dictItems
 				select x.Value)
 			{
-				if (item is List<object> scriptRows)
+				if (entryValue is List<object> scriptRows)
 				{
 					UpdateActionsListInfo(scriptRows, panelId, ref isModified, tokenInfos, screenName);
 				}
 				else
 				{
-					if (!(item is IDictionary<string, object> subDictItem))
+					if (!(entryValue is IDictionary<string, object> subDictItem))
 					{
 						continue;
 					}
@@ -811,16 +811,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			// This cast throws if a row is not a dictionary.
 			foreach (IDictionary<string, object> scriptRow in scriptRows)
 			{
-				foreach (object item in from x in scriptRow
+				foreach (object entryValue in from x in scriptRow
 					select x.Value)
 				{
-					if (item is List<object> nestedScriptRows)
+					if (entryValue is List<object> nestedScriptRows)
 					{
 						UpdateActionsListInfo(nestedScriptRows, panelId, ref isModified, tokenInfos, screenName);
 					}
 					else
 					{
-						if (!(item is IDictionary<string, object> subDictItem))
+						if (!(entryValue is IDictionary<string, object> subDictItem))
 						{
 							continue;
 						}
@@ -1633,7 +1633,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void AddFullNameToProperties(IDictionary<string, object> childProp)
 		{
-			if (childProp.TryGetValue("Properties", out var value) && value is IList<object> properties)
+			if (childProp.TryGetValue("Properties", out var propertiesValue) && propertiesValue is IList<object> properties)
 			{
 				AddFullNameToProperty(properties, string.Empty);
 			}
