@@ -1998,8 +1998,8 @@ namespace JaldeMex.SymbolSharing.XVMFormat
 
             AttachedType = null;
             WithStringLength = 0;
-            string ally = TheName;
-            DataTypeKind LocalKind = ConvertAsBasicKind(ref ally, TheAddress, out WithStringLength, out IsIECPOinter);
+            string TypeNameWithoutRef = TheName;
+            DataTypeKind LocalKind = ConvertAsBasicKind(ref TypeNameWithoutRef, TheAddress, out WithStringLength, out IsIECPOinter);
 
             if (LocalKind != DataTypeKind.Unknown)
             {
@@ -2007,16 +2007,16 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // Is an array ?
-            if (ally.StartsWith("ARRAY["))
+            if (TypeNameWithoutRef.StartsWith("ARRAY["))
             {
-                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(ally);
+                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(TypeNameWithoutRef);
 
                 // The lookup key must be made with the same name conversion that
                 // CreatesNonDDTArray uses, or identical inline arrays would each create a new
                 // type.
                 if (!_DataTypesToProcess.TryGetValue(constructedName, out SourceElement))
                 {
-                    AttachedType = CreatesNonDDTArray(ally);
+                    AttachedType = CreatesNonDDTArray(TypeNameWithoutRef);
                 }
                 else
                 {
@@ -2026,19 +2026,19 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // modifier are  not supported 
-            if (ally.IndexOf(" ") >= 0)
+            if (TypeNameWithoutRef.IndexOf(" ") >= 0)
             {
-                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + ally);
+                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + TypeNameWithoutRef);
                 return DataTypeKind.Unsupported;
             }
 
 
-            if (_DataTypesToProcess.TryGetValue(ally, out SourceElement))
+            if (_DataTypesToProcess.TryGetValue(TypeNameWithoutRef, out SourceElement))
             {
                 if (SourceElement.InProgress)
                 {
                     // Loop definition error
-                    string strMessage = "Definition in loop for " + ally;
+                    string strMessage = "Definition in loop for " + TypeNameWithoutRef;
                     _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.ConvertionUnsupported, strMessage);
                     RaiseError(ErrorCodes.FileIsNotSupported, strMessage + " : " + _ConnectionInfo.IdentifierName);
 
@@ -2773,7 +2773,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             // XSY don't provide infomation at all on the localized address of element but type.kind of the type is array
             if (TheSymbol.AttachedType.Kind == ComplexDataTypeKind.Array && TheSymbol.SubSymbols.Count > 0)
             {
-                (TheSymbol.SubSymbols[0] as SubSymbol).Address.CloneFrom(TheSymbol.Address);
+                TheSymbol.SubSymbols[0].Address.CloneFrom(TheSymbol.Address);
             }
 
         }
@@ -4017,9 +4017,9 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             AttachedType = null;
             WithStringLength = 0;
 
-            string ally = TheName;
+            string TypeNameWithoutRef = TheName;
 
-            DataTypeKind LocalKind = ConvertAsBasicKind(ref ally, TheAddress, out WithStringLength, out IsIECPOinter);
+            DataTypeKind LocalKind = ConvertAsBasicKind(ref TypeNameWithoutRef, TheAddress, out WithStringLength, out IsIECPOinter);
 
             if (LocalKind != DataTypeKind.Unknown)
             {
@@ -4027,14 +4027,14 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // Is an array ?
-            if (ally.StartsWith("ARRAY["))
+            if (TypeNameWithoutRef.StartsWith("ARRAY["))
             {
                 // Arrays of >= 2 dimensions are treated as being of arrays of 1 dimension internally.
                 // So their identifiers contain "#1": "ARRAY#1[0..1, 3..5] OF xyz".
                 // So in order to find them by their type name in the list of data types,
                 // we need to create the HashName in the same manner (MakeItemNameIECCompatibleName())
                 // to get the same identifier.
-                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(ally);
+                string constructedName = JaldeMex.SymbolSharing.Utility.Utilities.MakeItemNameIECCompatibleName(TypeNameWithoutRef);
 
                 // During update, an inline array may already exist from an earlier load. It is
                 // reused and marked as updated, so it is not removed as stale.
@@ -4051,7 +4051,7 @@ namespace JaldeMex.SymbolSharing.XVMFormat
                     }
                     else
                     {
-                        AttachedType = CreatesNonDDTArray(ally);
+                        AttachedType = CreatesNonDDTArray(TypeNameWithoutRef);
                     }
                 }
                 else
@@ -4062,18 +4062,18 @@ namespace JaldeMex.SymbolSharing.XVMFormat
             }
 
             // modifier are  not supported 
-            if (ally.IndexOf(" ") >= 0)
+            if (TypeNameWithoutRef.IndexOf(" ") >= 0)
             {
-                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + ally);
+                _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.MiscellaneousFailure, "Unsupported modifier for type :" + TypeNameWithoutRef);
                 return DataTypeKind.Unsupported;
             }
 
-            if (_DataTypesToProcess.TryGetValue(ally, out SourceElement))
+            if (_DataTypesToProcess.TryGetValue(TypeNameWithoutRef, out SourceElement))
             {
                 if (SourceElement.InProgress)
                 {
                     // Loop definition error
-                    string strMessage = "Definition in loop for " + ally;
+                    string strMessage = "Definition in loop for " + TypeNameWithoutRef;
                     _AssociatedLink.AddDataErrorInfo(DataExchangeErrorCode.ConvertionUnsupported, strMessage);
                     RaiseError(ErrorCodes.FileIsNotSupported, strMessage + " : " + _ConnectionInfo.IdentifierName);
 

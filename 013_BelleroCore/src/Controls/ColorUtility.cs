@@ -61,7 +61,7 @@ namespace Bellero.Core.Controls
         /// </summary>
         public static IEnumerable<ColorElement> GetStandardColors()
         {
-            return _standardColors ?? (_standardColors = ConvertToColorList((IDictionary<string, object>)ScriptProvider.Instance.GetGlobal("StandardColors")?.Mapping()));
+            return _standardColors ?? (_standardColors = ConvertToColorList(ScriptProvider.Instance.GetGlobal("StandardColors")?.Mapping()));
         }
 
         public static IEnumerable<ColorElement> GetCurrentColorList()
@@ -112,10 +112,10 @@ namespace Bellero.Core.Controls
 
         private static ColorElement GetColorElement(int colorIndex, int colorValue)
         {
-            var a = BitConverter.GetBytes(colorValue);
+            var colorBytes = BitConverter.GetBytes(colorValue);
             // Alpha is forced to 255, unlike the public overload, where Color.FromRgb also gives
             // full alpha.
-            return new ColorElement(Color.FromArgb(A, a[2], a[1], a[0]), colorIndex) { UseColorId = true };
+            return new ColorElement(Color.FromArgb(A, colorBytes[2], colorBytes[1], colorBytes[0]), colorIndex) { UseColorId = true };
         }
 
         /// <summary>

@@ -139,7 +139,7 @@ namespace M800Format
             {
                 return;
             }
-            XmlElement newType = FindDataType(doc, "ArrayDataTypes/DataType", aType ) as XmlElement;
+            XmlElement newType = FindDataType(doc, "ArrayDataTypes/DataType", aType );
             XmlElement newMember = null;
             if (null == newType)
             {
@@ -224,12 +224,12 @@ namespace M800Format
             }
         }
         //--------------------------------------------------------------------------
-        private static XmlElement FindDataType(XmlDocument doc, string v1, string v2)
+        private static XmlElement FindDataType(XmlDocument doc, string path, string name)
         {
             XmlElement retVal = null;
-            foreach (XmlNode element in doc.DocumentElement.SelectNodes(v1))
+            foreach (XmlNode element in doc.DocumentElement.SelectNodes(path))
             {
-                if (v2 == element.Attributes["Name"].Value)
+                if (name == element.Attributes["Name"].Value)
                 {
                     retVal = element as XmlElement;
                     break;
@@ -238,13 +238,13 @@ namespace M800Format
             return retVal;
         }
         //--------------------------------------------------------------------------
-        private static XmlElement FindDataType(XmlElement doc, string v1, string v2)
+        private static XmlElement FindDataType(XmlElement doc, string tagName, string name)
         {
             XmlElement retVal = null;
             // GetElementsByTagName searches all descendants, not only direct children.
-            foreach (XmlNode element in doc.GetElementsByTagName(v1))
+            foreach (XmlNode element in doc.GetElementsByTagName(tagName))
             {
-                if (v2 == element.Attributes["Name"].Value)
+                if (name == element.Attributes["Name"].Value)
                 {
                     retVal = element as XmlElement;
                     break;
@@ -413,7 +413,7 @@ namespace M800Format
                 // Example: type INT with start "0;0" and end "3;4" gives Type "INT[0-3,0-4]" and
                 // Dimension "[0..3;0..4]".
                 string theArrays = string.Format("{0}[", theNewType.type);
-                string theGolangArrays = string.Format("[");
+                string theDimension = string.Format("[");
 
                 string[] arrStart = theNewType.arrayStart.Split(';');
                 // Start and end must have the same number of parts, or indexing arrEnd throws.
@@ -425,13 +425,13 @@ namespace M800Format
                     if (0 < index)
                     {
                         theArrays += ",";
-                        theGolangArrays += ";";
+                        theDimension += ";";
                     }
                     theArrays += string.Format("{0}-{1}", arrStart[index], arrEnd[index]);
-                    theGolangArrays += string.Format("{0}..{1}", arrStart[index], arrEnd[index]);
+                    theDimension += string.Format("{0}..{1}", arrStart[index], arrEnd[index]);
                 }
                 theArrays += "]";
-                theGolangArrays += "]";  // golang array ends
+                theDimension += "]";  // dimension ends
 
                 if (0 < theNewType.stringSize)
                 {
@@ -442,7 +442,7 @@ namespace M800Format
                 }
 
                 foundElement.SetAttribute("Type", theArrays);
-                foundElement.SetAttribute("Dimension", theGolangArrays);
+                foundElement.SetAttribute("Dimension", theDimension);
             }
 
             // Cleared even when no member was found, so a stale array never carries into the next

@@ -399,7 +399,7 @@ namespace JaldeMex.SymbolSharing.M800Format
                             }
                             else
                             {
-                                TheNewField.StringLength = 82;
+                                TheNewField.StringLength = M800File.DefaultStringLength;
                             }
                         }
                         TheNewField.UserVisibleTypeName = FieldType;
@@ -443,7 +443,7 @@ namespace JaldeMex.SymbolSharing.M800Format
                     {
                         // Predefined string arrays always get length 82, because the array node
                         // carries no string size.
-                        TheArrayDataType.StringLength = 82;
+                        TheArrayDataType.StringLength = M800File.DefaultStringLength;
                     }
                     TheArrayDataType.ElementUserVisibleTypeName = FieldType;
                 }
@@ -542,10 +542,10 @@ namespace JaldeMex.SymbolSharing.M800Format
                         {
                             // An element type already in the link, for example during an update,
                             // is reused instead of loaded again from the source.
-                            DataTypeBase Elmtd = _AssociatedLink.GetDataTypeByID(TheSourceElementDataType.ResolvingKey);
-                            if(Elmtd != null)
+                            DataTypeBase LoadedElementType = _AssociatedLink.GetDataTypeByID(TheSourceElementDataType.ResolvingKey);
+                            if(LoadedElementType != null)
                             {
-                                TheSourceElementDataType.CorrespondingLoadedType = Elmtd;
+                                TheSourceElementDataType.CorrespondingLoadedType = LoadedElementType;
                                 TheSourceElementDataType.Done = true;
                             }
                             else
@@ -784,8 +784,7 @@ namespace JaldeMex.SymbolSharing.M800Format
                     // For an array parent, the element address is the whole parent address.
                     if (TheSymbolBase.AttachedType.Kind == ComplexDataTypeKind.ArrayDataType)
                     {
-                        string TmpSymbolName = TheSymbolBase.Address.UnlocatedAddress.Name;
-                        AnElement.Address.UnlocatedAddress.Name = TmpSymbolName;
+                        AnElement.Address.UnlocatedAddress.Name = TheSymbolBase.Address.UnlocatedAddress.Name;
                     }
                     else
                     {

@@ -134,29 +134,29 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		protected override Task MigrateAsync()
 		{
-			Compatibility_HMIIMG_2444();
-			Compatibility_HMIIMG_121();
-			Compatibility_HMIIMG_1642();
-			Compatibility_HMIIMG_2333();
-			Compatibility_HMIIMG_3162();
-			Compatibility_HMIIMG_766();
+			RemoveOrphanBindingFiles();
+			WriteScriptTokenBindings();
+			WriteFontBindings();
+			UpdateAlarmSummarySortColumns();
+			AddFullNamesToScreenObjects();
+			UpdateChannelNumbers();
 			return Task.CompletedTask;
 		}
 
-		private void Compatibility_HMIIMG_2444()
+		private void RemoveOrphanBindingFiles()
 		{
 			CorrectProjectCorruptedPanelFile(GetScreenPath());
 			CorrectProjectCorruptedPanelFile(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_121()
+		private void WriteScriptTokenBindings()
 		{
-			WriteBindingInFile_HMIIMG_121(GetScreenPath());
-			WriteBindingInFile_HMIIMG_121(GetContentsPath());
-			WriteBindingInFile_HMIIMG_121(GetScriptsPath());
+			WriteScriptTokenBindingsInFolder(GetScreenPath());
+			WriteScriptTokenBindingsInFolder(GetContentsPath());
+			WriteScriptTokenBindingsInFolder(GetScriptsPath());
 		}
 
-		private void Compatibility_HMIIMG_766()
+		private void UpdateChannelNumbers()
 		{
 			// The channel renumbering stays gated here; while the gate is false, none of the four
 			// calls below run.
@@ -170,19 +170,19 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			UpdateChannelsNoInScriptBinding(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_1642()
+		private void WriteFontBindings()
 		{
-			WriteBindingInFile_HMIIMG_1642(GetScreenPath());
-			WriteBindingInFile_HMIIMG_1642(GetContentsPath());
+			WriteFontBindingsInFolder(GetScreenPath());
+			WriteFontBindingsInFolder(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_2333()
+		private void UpdateAlarmSummarySortColumns()
 		{
 			UpdateAlarmSummarySortColumnName(GetScreenPath());
 			UpdateAlarmSummarySortColumnName(GetContentsPath());
 		}
 
-		private void Compatibility_HMIIMG_3162()
+		private void AddFullNamesToScreenObjects()
 		{
 			AddFullNameScreenObjectProperties(GetScreenPath());
 			AddFullNameScreenObjectProperties(GetContentsPath());
@@ -215,28 +215,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = Directory.GetFiles(directory, "*.binding.dat").ToArray();
-			if (!array.Any())
+			string[] bindingFiles = Directory.GetFiles(directory, "*.binding.dat").ToArray();
+			if (!bindingFiles.Any())
 			{
 				return;
 			}
-			string[] array2 = array;
-			foreach (string item in array2)
+			foreach (string bindingFile in bindingFiles)
 			{
 				// GetFiles already returns full paths, and Path.Combine with a rooted second
 				// argument returns that argument, so this gives the same path back.
-				string text = Path.Combine(directory, item);
+				string bindingFilePath = Path.Combine(directory, bindingFile);
 				// For "panel5.binding.dat" the extension-less name is "panel5.binding", and the
 				// first part, "panel5", is the owning screen file's stem.
-				string[] array3 = Path.GetFileNameWithoutExtension(text).Split('.');
+				string[] nameParts = Path.GetFileNameWithoutExtension(bindingFilePath).Split('.');
 				// Split always returns at least one element, so this break is never reached.
-				if (array3.Length == 0)
+				if (nameParts.Length == 0)
 				{
 					break;
 				}
-				if (!File.Exists(Path.Combine(directory, array3[0] + ".dat")))
+				if (!File.Exists(Path.Combine(directory, nameParts[0] + ".dat")))
 				{
-					File.Delete(text);
+					File.Delete(bindingFilePath);
 				}
 			}
 		}
@@ -247,7 +246,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// missing. Constant and logging type renames, found during the same walk, are saved back
 		/// into the source file.
 		/// </summary>
-		private void WriteBindingInFile_HMIIMG_121(string directory)
+		private void WriteScriptTokenBindingsInFolder(string directory)
 		{
 			if (!Directory.Exists(directory))
 			{
@@ -255,19 +254,19 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			}
 			// Leaves out binding files by a substring test on the whole path, so a directory path
 			// containing "binding" would leave out every file.
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string item in array)
+			foreach (string file in files)
 			{
-				IDictionary<string, object> tokenSavedData = LegacyFileMigrator.Read(item);
-				string fileNameWithoutMultipleExtension = CompatibilityHelper.GetFileNameWithoutMultipleExtension(item);
+				IDictionary<string, object> tokenSavedData = LegacyFileMigrator.Read(file);
+				string fileNameWithoutMultipleExtension = CompatibilityHelper.GetFileNameWithoutMultipleExtension(file);
 				// The panel id is the text after the first "panel", found case-insensitively:
 				// "Panel12" gives 12. If "panel" is missing, IndexOf returns -1, the start becomes
 				// 4, and the number parse fails for most names, throwing out of the migration.
-				int num = fileNameWithoutMultipleExtension.IndexOf("panel", StringComparison.OrdinalIgnoreCase) + "panel".Length;
-				int panelId = Convert.ToInt32(fileNameWithoutMultipleExtension.Substring(num), CultureInfo.InvariantCulture);
-				string text = directory + "\\panel" + panelId + ".binding.dat";
+				int panelIdStart = fileNameWithoutMultipleExtension.IndexOf("panel", StringComparison.OrdinalIgnoreCase) + "panel".Length;
+				int panelId = Convert.ToInt32(fileNameWithoutMultipleExtension.Substring(panelIdStart), CultureInfo.InvariantCulture);
+				string bindingFilePath = directory + "\\panel" + panelId + ".binding.dat";
 				bool isModified;
 				string panelType;
 				// The source file is saved first, even when no tokens come back, so type renames
@@ -275,7 +274,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				List<TokenInfo> tokenInfo = GetTokenInfo(tokenSavedData, panelId, out panelType, out isModified);
 				if (isModified)
 				{
-					LegacyFileMigrator.Write(item, tokenSavedData, IsLastStep);
+					LegacyFileMigrator.Write(file, tokenSavedData, IsLastStep);
 				}
 				// Null means the file lacks "Type", "Name" or "ListOperations". An empty list
 				// still goes on and writes an empty binding file for a new panel.
@@ -283,10 +282,10 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				{
 					continue;
 				}
-				if (File.Exists(text))
+				if (File.Exists(bindingFilePath))
 				{
 					IDictionary<string, object> collections = null;
-					IDictionary<string, object> deserializeBindingFile = LegacyFileMigrator.Read(text);
+					IDictionary<string, object> deserializeBindingFile = LegacyFileMigrator.Read(bindingFilePath);
 					if (deserializeBindingFile != null)
 					{
 						// New entries are appended to existing "Bindings" without a duplicate
@@ -296,14 +295,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					}
 					if (collections != null)
 					{
-						LegacyFileMigrator.Write(text, collections, IsLastStep);
+						LegacyFileMigrator.Write(bindingFilePath, collections, IsLastStep);
 					}
 					continue;
 				}
-				List<object> list = new List<object>();
+				List<object> bindings = new List<object>();
 				// This is the skeleton of a new binding file. "Resource" starts as null, so the
 				// font step later finds no resource children in it.
-				Dictionary<string, object> dictionary = new Dictionary<string, object>
+				Dictionary<string, object> screen = new Dictionary<string, object>
 				{
 					{
 						"ScreenId",
@@ -314,16 +313,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 						panelType
 					},
 					{ "Resource", null },
-					{ "Bindings", list }
+					{ "Bindings", bindings }
 				};
-				IDictionary<string, object> deserializeBindingFile2 = new Dictionary<string, object>
+				IDictionary<string, object> newBindingFile = new Dictionary<string, object>
 				{
-					{ "Screen", dictionary }
+					{ "Screen", screen }
 				};
-				IDictionary<string, object> collections2 = AddBindingToCollection(tokenInfo, ref deserializeBindingFile2);
-				if (collections2 != null)
+				IDictionary<string, object> newCollections = AddBindingToCollection(tokenInfo, ref newBindingFile);
+				if (newCollections != null)
 				{
-					LegacyFileMigrator.Write(text, collections2, IsLastStep);
+					LegacyFileMigrator.Write(bindingFilePath, newCollections, IsLastStep);
 				}
 			}
 		}
@@ -335,11 +334,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IDictionary<string, object> AddBindingToCollection(IList<TokenInfo> tokenInfos, ref IDictionary<string, object> deserializeBindingFile)
 		{
-			object value;
-			if (deserializeBindingFile.TryGetValue("Screen", out value) && value is IDictionary<string, object> dictionary)
+			object screenValue;
+			if (deserializeBindingFile.TryGetValue("Screen", out screenValue) && screenValue is IDictionary<string, object> screen)
 			{
-				object value2;
-				if (dictionary.TryGetValue("Bindings", out value2) && value2 is List<object> bindings)
+				object bindingsValue;
+				if (screen.TryGetValue("Bindings", out bindingsValue) && bindingsValue is List<object> bindings)
 				{
 					foreach (TokenInfo tokenInfo in tokenInfos)
 					{
@@ -380,7 +379,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			// The group, level and variable fields are left empty, and the ids are set to -1 as
 			// placeholders for the alarm source.
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.SourceName },
 				{
@@ -403,11 +402,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					BindingType.Channels.ToString()
 				}
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", tokenInfo.FallbackValue },
@@ -416,27 +415,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					BindingType.Channels.ToString()
 				}
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		private static void GraphicObjectBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
 		{
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.SourceType },
 				{ "PanelId", tokenInfo.SourcePanelId },
@@ -445,47 +444,47 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				{ "Name", tokenInfo.SourceName },
 				{ "Property", tokenInfo.Property }
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", tokenInfo.FallbackValue }
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		private static void OperationLogBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
 		{
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.SourceName },
 				{ "Expression", -1 },
 				{ "Property", tokenInfo.Property },
 				{ "AlarmBindObjectType", "OperationLog" }
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", tokenInfo.FallbackValue },
@@ -494,58 +493,58 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					BindingType.Channels.ToString()
 				}
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		private static void RecipeBindingDataToAdd(TokenInfo tokenInfo, List<object> bindings)
 		{
-			Dictionary<string, object> value = new Dictionary<string, object>
+			Dictionary<string, object> source = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.SourceName },
 				{ "Expression", 1 },
 				{ "Property", tokenInfo.Property },
 				{ "RecipeBindingIdentifier", "RecipeControl" }
 			};
-			Dictionary<string, object> dictionary = new Dictionary<string, object>
+			Dictionary<string, object> bindingValue = new Dictionary<string, object>
 			{
 				{ "Type", tokenInfo.Type },
 				{ "BindingType", tokenInfo.BindingType },
-				{ "Source", value },
+				{ "Source", source },
 				{ "FallbackValue", tokenInfo.FallbackValue },
 				{ "Mode", tokenInfo.Mode },
 				{ "Converter", null }
 			};
-			Dictionary<string, object> value2 = new Dictionary<string, object>
+			Dictionary<string, object> property = new Dictionary<string, object>
 			{
-				{ "Value", dictionary },
+				{ "Value", bindingValue },
 				{ "Name", tokenInfo.SourceName },
 				{ "Script", tokenInfo.PropertyScript },
 				{ "TokenId", tokenInfo.PropertyTokenId }
 			};
-			Dictionary<string, object> item = new Dictionary<string, object>
+			Dictionary<string, object> binding = new Dictionary<string, object>
 			{
 				{ "Name", tokenInfo.Name },
 				{
 					"Properties",
-					new List<object> { value2 }
+					new List<object> { property }
 				}
 			};
-			bindings.Add(item);
+			bindings.Add(binding);
 		}
 
 		/// <summary>
@@ -556,14 +555,14 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(AlarmVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (tokenId != null)
 				{
 					// This cast unboxes, so it throws unless the stored TokenId is boxed as a
 					// long. The same applies in the other three helpers.
-					tokenInfos.Add(CreateAlarmToken(validationId, value?.ToString(), value2?.ToString(), (long)value3));
+					tokenInfos.Add(CreateAlarmToken(validationId, selectedObjectName?.ToString(), property?.ToString(), (long)tokenId));
 				}
 			}
 		}
@@ -572,12 +571,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(OperationLogVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value != null && value2 != null && value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (selectedObjectName != null && property != null && tokenId != null)
 				{
-					tokenInfos.Add(CreateOperationLogToken(validationId, value.ToString(), value2.ToString(), (long)value3));
+					tokenInfos.Add(CreateOperationLogToken(validationId, selectedObjectName.ToString(), property.ToString(), (long)tokenId));
 				}
 			}
 		}
@@ -586,12 +585,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(RecipeControlVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value != null && value2 != null && value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (selectedObjectName != null && property != null && tokenId != null)
 				{
-					tokenInfos.Add(CreateRecipeToken(validationId, value.ToString(), value2.ToString(), (long)value3));
+					tokenInfos.Add(CreateRecipeToken(validationId, selectedObjectName.ToString(), property.ToString(), (long)tokenId));
 				}
 			}
 		}
@@ -600,19 +599,19 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (Regex.IsMatch(validationId, "^(ScreenObjectVariable_)(\\d{1,})(_)(\\d{1,})"))
 			{
-				destination.TryGetValue("SelectedObjectName", out var value);
-				destination.TryGetValue("Property", out var value2);
-				destination.TryGetValue("TokenId", out var value3);
-				if (value != null && value2 != null && value3 != null)
+				destination.TryGetValue("SelectedObjectName", out var selectedObjectName);
+				destination.TryGetValue("Property", out var property);
+				destination.TryGetValue("TokenId", out var tokenId);
+				if (selectedObjectName != null && property != null && tokenId != null)
 				{
-					tokenInfos.Add(CreateScreenObjectToken(validationId, panelId, screenName, value.ToString(), value2.ToString(), (long)value3));
+					tokenInfos.Add(CreateScreenObjectToken(validationId, panelId, screenName, selectedObjectName.ToString(), property.ToString(), (long)tokenId));
 				}
 			}
 		}
 
 		private TokenInfo CreateAlarmToken(string name, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -627,12 +626,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		private TokenInfo CreateOperationLogToken(string name, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -647,12 +645,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		private TokenInfo CreateRecipeToken(string name, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -667,12 +664,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		private TokenInfo CreateScreenObjectToken(string name, int sourcePanelId, string sourcePanelName, string sourceName, string property, long propertyTokenId)
 		{
-			TokenInfo obj = new TokenInfo
+			return new TokenInfo
 			{
 				Name = name,
 				Type = "Binding",
@@ -689,7 +685,6 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 				PropertyTokenId = propertyTokenId,
 				PropertyScript = true
 			};
-			return obj;
 		}
 
 		/// <summary>
@@ -699,27 +694,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IDictionary<string, object> GetProperty(IList<string> properties)
 		{
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
+			Dictionary<string, object> property = new Dictionary<string, object>();
 			if (properties == null)
 			{
-				return dictionary;
+				return property;
 			}
-			for (int num = properties.Count - 1; num >= 0; num--)
+			for (int index = properties.Count - 1; index >= 0; index--)
 			{
-				string item = properties[num];
-				if (dictionary.Count == 0)
+				string segment = properties[index];
+				if (property.Count == 0)
 				{
-					dictionary.Add("Name", item);
+					property.Add("Name", segment);
 					continue;
 				}
-				Dictionary<string, object> value = dictionary;
-				dictionary = new Dictionary<string, object>
+				Dictionary<string, object> innerProperty = property;
+				property = new Dictionary<string, object>
 				{
-					{ "Name", item },
-					{ "Property", value }
+					{ "Name", segment },
+					{ "Property", innerProperty }
 				};
 			}
-			return dictionary;
+			return property;
 		}
 
 		/// <summary>
@@ -732,40 +727,40 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			isModified = false;
 			List<TokenInfo> result = new List<TokenInfo>();
 			panelType = "";
-			if (!tokenSavedData.TryGetValue("Type", out object value))
+			if (!tokenSavedData.TryGetValue("Type", out object type))
 			{
 				return null;
 			}
 			// This throws when "Type" is present with a null value.
-			panelType = value.ToString();
-			if (!tokenSavedData.TryGetValue("Name", out object value2))
+			panelType = type.ToString();
+			if (!tokenSavedData.TryGetValue("Name", out object screenName))
 			{
 				return null;
 			}
-			if (!tokenSavedData.TryGetValue("ListOperations", out object value3))
+			if (!tokenSavedData.TryGetValue("ListOperations", out object listOperationsValue))
 			{
 				return null;
 			}
-			if (value3 is List<object> list)
+			if (listOperationsValue is List<object> listOperations)
 			{
-				foreach (object item in list)
+				foreach (object operationItem in listOperations)
 				{
-					if (item is IDictionary<string, object> dictionary && dictionary.TryGetValue("Children", out var value4) && value4 is List<object> list2)
+					if (operationItem is IDictionary<string, object> operation && operation.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 					{
-						foreach (object item2 in list2)
+						foreach (object childItem in children)
 						{
-							if (!(item2 is IDictionary<string, object> dictionary2))
+							if (!(childItem is IDictionary<string, object> child))
 							{
 								continue;
 							}
-							if (dictionary2.TryGetValue("Actions", out var value5) )
+							if (child.TryGetValue("Actions", out var actions) )
 							{
 								// A null or non-dictionary "Actions" value becomes null here, and
 								// UpdateActionsInfo would then throw on it.
-								result = UpdateActionsInfo(panelId, ref isModified, value5 as IDictionary<string, object>, result, value2.ToString());
-								if (dictionary2.TryGetValue("Trigger", out var value6))
+								result = UpdateActionsInfo(panelId, ref isModified, actions as IDictionary<string, object>, result, screenName.ToString());
+								if (child.TryGetValue("Trigger", out var trigger))
 								{
-									UpdateTriggerInfo(ref isModified, value6 as IDictionary<string, object>);
+									UpdateTriggerInfo(ref isModified, trigger as IDictionary<string, object>);
 								}
 							}
 						}
@@ -781,16 +776,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateActionsDictInfo(IDictionary<string, object> dictItems, int panelId, ref bool isModified, List<TokenInfo> tokenInfos, string screenName)
 		{
-			foreach (object item in from x in dictItems
+			foreach (object entryValue in from x in dictItems
 				select x.Value)
 			{
-				if (item is List<object> scriptRows)
+				if (entryValue is List<object> scriptRows)
 				{
 					UpdateActionsListInfo(scriptRows, panelId, ref isModified, tokenInfos, screenName);
 				}
 				else
 				{
-					if (!(item is IDictionary<string, object> subDictItem))
+					if (!(entryValue is IDictionary<string, object> subDictItem))
 					{
 						continue;
 					}
@@ -802,11 +797,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private List<TokenInfo> UpdateActionsInfo(int panelId, ref bool isModified, IDictionary<string, object> actions, List<TokenInfo> tokenInfos, string screenName)
 		{
-			if (actions.TryGetValue("Children", out object value))
+			if (actions.TryGetValue("Children", out object children))
 			{
 				// A "Children" value that is not a List<object> becomes null, and iterating it
 				// throws.
-				UpdateActionsListInfo(value as List<object>, panelId, ref isModified, tokenInfos, screenName);
+				UpdateActionsListInfo(children as List<object>, panelId, ref isModified, tokenInfos, screenName);
 			}
 			return tokenInfos;
 		}
@@ -816,16 +811,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			// This cast throws if a row is not a dictionary.
 			foreach (IDictionary<string, object> scriptRow in scriptRows)
 			{
-				foreach (object item in from x in scriptRow
+				foreach (object entryValue in from x in scriptRow
 					select x.Value)
 				{
-					if (item is List<object> scriptRows2)
+					if (entryValue is List<object> nestedScriptRows)
 					{
-						UpdateActionsListInfo(scriptRows2, panelId, ref isModified, tokenInfos, screenName);
+						UpdateActionsListInfo(nestedScriptRows, panelId, ref isModified, tokenInfos, screenName);
 					}
 					else
 					{
-						if (!(item is IDictionary<string, object> subDictItem))
+						if (!(entryValue is IDictionary<string, object> subDictItem))
 						{
 							continue;
 						}
@@ -842,16 +837,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateBlockValue(int panelId, ref List<TokenInfo> tokenInfos, string screenName, IDictionary<string, object> subDictItem, ref bool isModified)
 		{
-			if (subDictItem.TryGetValue("ValidationID", out var value))
+			if (subDictItem.TryGetValue("ValidationID", out var validationIdValue))
 			{
-				string text = PrimitiveValueConverter.ConvertToString(value);
-				AddScreenObjectInfos(ref tokenInfos, panelId, text, subDictItem, screenName);
-				AddAlarmObjectInfos(ref tokenInfos, text, subDictItem);
-				AddRecipeInfos(ref tokenInfos, text, subDictItem);
-				AddOperationLogObjectInfos(ref tokenInfos, text, subDictItem);
+				string validationId = PrimitiveValueConverter.ConvertToString(validationIdValue);
+				AddScreenObjectInfos(ref tokenInfos, panelId, validationId, subDictItem, screenName);
+				AddAlarmObjectInfos(ref tokenInfos, validationId, subDictItem);
+				AddRecipeInfos(ref tokenInfos, validationId, subDictItem);
+				AddOperationLogObjectInfos(ref tokenInfos, validationId, subDictItem);
 				// The short-circuit is harmless, because a ValidationID matches at most one of the
 				// constant or logging patterns.
-				if (UpdateConstantType(text, subDictItem) || UpdateDataLoggingType(text, subDictItem))
+				if (UpdateConstantType(validationId, subDictItem) || UpdateDataLoggingType(validationId, subDictItem))
 				{
 					isModified = true;
 				}
@@ -866,16 +861,16 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			if (ConstantRegex.IsMatch(validationId) || ConstantOptionRegex.IsMatch(validationId))
 			{
-				if (destination.TryGetValue("Type", out object value) )
+				if (destination.TryGetValue("Type", out object type) )
 				{
 					// Equals on the object compares with a string, so a "Type" stored as a
 					// non-string never matches. A null value throws.
-					if (value.Equals("Int"))
+					if (type.Equals("Int"))
 					{
 						destination["Type"] = "Long";
 						return true;
 					}
-					if (value.Equals("Float"))
+					if (type.Equals("Float"))
 					{
 						destination["Type"] = "Double";
 						return true;
@@ -887,9 +882,9 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private bool UpdateDataLoggingType(string validationId, IDictionary<string, object> destination)
 		{
-			if (DataLoggingRegex.IsMatch(validationId) && destination.TryGetValue("Property", out var value) && value.ToString().Contains("OutputFileName"))
+			if (DataLoggingRegex.IsMatch(validationId) && destination.TryGetValue("Property", out var property) && property.ToString().Contains("OutputFileName"))
 			{
-				destination["Property"] = value.ToString().Replace("OutputFileName", "FileName");
+				destination["Property"] = property.ToString().Replace("OutputFileName", "FileName");
 				return true;
 			}
 			return false;
@@ -901,13 +896,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateTriggerInfo(ref bool isModified, IDictionary<string, object> trigger)
 		{
-			if (trigger.TryGetValue("ValidationID", out var value) && ConditionTriggerRegex.IsMatch(value.ToString()))
+			if (trigger.TryGetValue("ValidationID", out var validationId) && ConditionTriggerRegex.IsMatch(validationId.ToString()))
 			{
-				if (trigger.TryGetValue("LeftValue", out var value2) && value2 is IDictionary<string, object> dictionary && dictionary.TryGetValue("ValidationID", out var value3) && UpdateConstantType(value3.ToString(), dictionary))
+				if (trigger.TryGetValue("LeftValue", out var leftValue) && leftValue is IDictionary<string, object> left && left.TryGetValue("ValidationID", out var leftValidationId) && UpdateConstantType(leftValidationId.ToString(), left))
 				{
 					isModified = true;
 				}
-				if (trigger.TryGetValue("RightValue", out var value4) && value4 is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("ValidationID", out var value5) && UpdateConstantType(value5.ToString(), dictionary2))
+				if (trigger.TryGetValue("RightValue", out var rightValue) && rightValue is IDictionary<string, object> right && right.TryGetValue("ValidationID", out var rightValidationId) && UpdateConstantType(rightValidationId.ToString(), right))
 				{
 					isModified = true;
 				}
@@ -925,36 +920,36 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = Directory.GetFiles(directory, "*.binding.dat").ToArray();
-			foreach (string text in array)
+			string[] bindingFiles = Directory.GetFiles(directory, "*.binding.dat").ToArray();
+			foreach (string file in bindingFiles)
 			{
 				bool isModified = false;
-				if (!File.Exists(text))
+				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
-				if (dictionary == null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData == null)
 				{
 					continue;
 				}
-				if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+				if (fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue) && graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 				{
-					foreach (IDictionary<string, object> item in list)
+					foreach (IDictionary<string, object> child in children)
 					{
-						IterateChannelsProperties(item, ref isModified);
+						IterateChannelsProperties(child, ref isModified);
 					}
 				}
-				else if (dictionary.TryGetValue("Screen", out var value3) && value3 is IDictionary<string, object> dictionary3 && dictionary3.TryGetValue("Bindings", out var value4) && value4 is List<object> list2)
+				else if (fileData.TryGetValue("Screen", out var screenValue) && screenValue is IDictionary<string, object> screen && screen.TryGetValue("Bindings", out var bindingsValue) && bindingsValue is List<object> bindings)
 				{
-					foreach (IDictionary<string, object> item2 in list2)
+					foreach (IDictionary<string, object> binding in bindings)
 					{
-						IterateChannelChildrenRecursive(item2, ref isModified);
+						IterateChannelChildrenRecursive(binding, ref isModified);
 					}
 				}
 				if (isModified)
 				{
-					LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, fileData, IsLastStep);
 				}
 			}
 		}
@@ -969,23 +964,23 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string text in array)
+			foreach (string file in files)
 			{
 				bool isModified = false;
-				if (!File.Exists(text))
+				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
-				if (dictionary != null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData != null)
 				{
-					IterateListOperations(dictionary, ref isModified);
+					IterateListOperations(fileData, ref isModified);
 					if (isModified)
 					{
-						LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+						LegacyFileMigrator.Write(file, fileData, IsLastStep);
 					}
 				}
 			}
@@ -1001,18 +996,18 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateChannelsProperties(IDictionary<string, object> child, ref bool isModified)
 		{
-			if (!child.TryGetValue("Properties", out var value) || !(value is IList<object> list))
+			if (!child.TryGetValue("Properties", out var propertiesValue) || !(propertiesValue is IList<object> properties))
 			{
 				return;
 			}
-			foreach (IDictionary<string, object> item in list)
+			foreach (IDictionary<string, object> property in properties)
 			{
-				UpdateChannelPropertyName(item, ref isModified);
-				if (item.TryGetValue("Value", out var value2) && value2 is IList<object> propValue)
+				UpdateChannelPropertyName(property, ref isModified);
+				if (property.TryGetValue("Value", out var value) && value is IList<object> propValue)
 				{
 					UpdateValueProp(propValue, ref isModified);
 				}
-				else if (item.TryGetValue("Value", out var value3) && value3 is IDictionary<string, object> dictionary && dictionary.TryGetValue("BindingType", out var value4) && value4.Equals("GraphicObject") && dictionary.TryGetValue("Source", out var value5) && value5 is IDictionary<string, object> source)
+				else if (property.TryGetValue("Value", out var bindingValue) && bindingValue is IDictionary<string, object> binding && binding.TryGetValue("BindingType", out var bindingType) && bindingType.Equals("GraphicObject") && binding.TryGetValue("Source", out var sourceValue) && sourceValue is IDictionary<string, object> source)
 				{
 					UpdateChannelsBindingValue(source, ref isModified);
 				}
@@ -1025,12 +1020,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private static void UpdateChannelPropertyName(IDictionary<string, object> prop, ref bool isModified)
 		{
-			if (prop.TryGetValue("Name", out var value))
+			if (prop.TryGetValue("Name", out var name))
 			{
-				string[] array = value.ToString().Split('.');
-				if (array.Length >= 3 && array[0].Equals("Channels") && array[1].TryParseToInt32(out var num))
+				string[] nameParts = name.ToString().Split('.');
+				if (nameParts.Length >= 3 && nameParts[0].Equals("Channels") && nameParts[1].TryParseToInt32(out var channelNumber))
 				{
-					prop["Name"] = array[0] + "." + (num + 1) + "." + string.Join(".", array.Skip(2));
+					prop["Name"] = nameParts[0] + "." + (channelNumber + 1) + "." + string.Join(".", nameParts.Skip(2));
 					isModified = true;
 				}
 			}
@@ -1038,17 +1033,17 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateChannelChildrenRecursive(IDictionary<string, object> bindingValue, ref bool isModified)
 		{
-			if (bindingValue.TryGetValue("Children", out var value) && value is IList<object> list)
+			if (bindingValue.TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> child in children)
 				{
-					if (item.TryGetValue("Children", out var _))
+					if (child.TryGetValue("Children", out var _))
 					{
-						IterateChannelChildrenRecursive(item, ref isModified);
+						IterateChannelChildrenRecursive(child, ref isModified);
 					}
 					else
 					{
-						IterateChannelsProperties(item, ref isModified);
+						IterateChannelsProperties(child, ref isModified);
 					}
 				}
 			}
@@ -1060,21 +1055,21 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateListOperations(IDictionary<string, object> deserializeBindingFile, ref bool isModified)
 		{
-			if (!deserializeBindingFile.TryGetValue("ListOperations", out var value) || !(value is IList<object> list))
+			if (!deserializeBindingFile.TryGetValue("ListOperations", out var listOperationsValue) || !(listOperationsValue is IList<object> listOperations))
 			{
 				return;
 			}
-			foreach (object item in list)
+			foreach (object operation in listOperations)
 			{
-				if (((IDictionary<string, object>)item).TryGetValue("Children", out var value2) && value2 is IList<object> list2)
+				if (((IDictionary<string, object>)operation).TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 				{
-					foreach (object item2 in list2)
+					foreach (object child in children)
 					{
-						if (((IDictionary<string, object>)item2).TryGetValue("Actions", out var value3) && value3 is IDictionary<string, object> dictionary && dictionary.TryGetValue("Children", out var value4) && value4 is IList<object> list3)
+						if (((IDictionary<string, object>)child).TryGetValue("Actions", out var actionsValue) && actionsValue is IDictionary<string, object> actions && actions.TryGetValue("Children", out var scriptRowsValue) && scriptRowsValue is IList<object> scriptRows)
 						{
-							foreach (object item3 in list3)
+							foreach (object scriptRow in scriptRows)
 							{
-								if (((IDictionary<string, object>)item3).TryGetValue("Statements", out var value5) && value5 is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Expression", out var value6) && value6 is IList<object> expression)
+								if (((IDictionary<string, object>)scriptRow).TryGetValue("Statements", out var statementsValue) && statementsValue is IDictionary<string, object> statements && statements.TryGetValue("Expression", out var expressionValue) && expressionValue is IList<object> expression)
 								{
 									UpdateChannelsBindingValueInScript(expression, ref isModified);
 								}
@@ -1092,20 +1087,20 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private static void UpdateChannelsBindingValue(IDictionary<string, object> source, ref bool isModified)
 		{
-			if (!source.TryGetValue("Property", out var value))
+			if (!source.TryGetValue("Property", out var propertyValue))
 			{
 				return;
 			}
-			if (value is IDictionary<string, object> dictionary && dictionary.TryGetValue("Name", out var value2))
+			if (propertyValue is IDictionary<string, object> property && property.TryGetValue("Name", out var nameValue))
 			{
-				string text = value2.ToString();
-				if (text.Contains('['))
+				string name = nameValue.ToString();
+				if (name.Contains('['))
 				{
-					string text2 = text.Substring(0, text.IndexOf('['));
-					if (text2.Equals("Channels") && text.Substring(text.IndexOf('[') + 1, 1).TryParseToInt32(out var num))
+					string prefix = name.Substring(0, name.IndexOf('['));
+					if (prefix.Equals("Channels") && name.Substring(name.IndexOf('[') + 1, 1).TryParseToInt32(out var channelNumber))
 					{
-						string text3 = text.Substring(text.IndexOf(']'));
-						dictionary["Name"] = text2 + "[" + (num + 1) + text3;
+						string rest = name.Substring(name.IndexOf(']'));
+						property["Name"] = prefix + "[" + (channelNumber + 1) + rest;
 						isModified = true;
 					}
 				}
@@ -1118,18 +1113,18 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateChannelsBindingValueInScript(IList<object> expression, ref bool isModified)
 		{
-			foreach (IDictionary<string, object> item in expression.Cast<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> node in expression.Cast<IDictionary<string, object>>())
 			{
-				if (item.TryGetValue("Type", out var value) && value.Equals("ElementAccessExpression"))
+				if (node.TryGetValue("Type", out var type) && type.Equals("ElementAccessExpression"))
 				{
-					if (item.TryGetValue("Expression", out var value2) && value2 is IList<object> exp)
+					if (node.TryGetValue("Expression", out var expressionValue) && expressionValue is IList<object> exp)
 					{
 						UpdateElementAccessExpressionValue(exp, ref isModified);
 					}
 				}
-				else if (item.TryGetValue("Expression", out var value3) && value3 is IList<object> expression2)
+				else if (node.TryGetValue("Expression", out var nestedExpressionValue) && nestedExpressionValue is IList<object> nestedExpression)
 				{
-					UpdateChannelsBindingValueInScript(expression2, ref isModified);
+					UpdateChannelsBindingValueInScript(nestedExpression, ref isModified);
 				}
 			}
 		}
@@ -1141,29 +1136,29 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private void UpdateElementAccessExpressionValue(IList<object> exp, ref bool isModified)
 		{
-			if (exp.Count < 2 || !(exp.FirstOrDefault() is IDictionary<string, object> dictionary) || !dictionary.TryGetValue("Type", out var value) || !value.Equals("SimpleMemberAccessExpression") || !dictionary.TryGetValue("Expression", out var value2) || !(value2 is IList<object> list))
+			if (exp.Count < 2 || !(exp.FirstOrDefault() is IDictionary<string, object> memberAccess) || !memberAccess.TryGetValue("Type", out var memberAccessType) || !memberAccessType.Equals("SimpleMemberAccessExpression") || !memberAccess.TryGetValue("Expression", out var memberAccessExpressionValue) || !(memberAccessExpressionValue is IList<object> memberAccessParts))
 			{
 				return;
 			}
-			foreach (object item in list)
+			foreach (object memberAccessPart in memberAccessParts)
 			{
-				if (!((IDictionary<string, object>)item).TryGetValue("Expression", out var value3) || !value3.Equals("Channels"))
+				if (!((IDictionary<string, object>)memberAccessPart).TryGetValue("Expression", out var partExpression) || !partExpression.Equals("Channels"))
 				{
 					continue;
 				}
-				if (!(exp.LastOrDefault() is IDictionary<string, object> dictionary2) || !dictionary2.TryGetValue("Type", out var value4) || !value4.Equals("BracketedArgumentList") || !dictionary2.TryGetValue("Expression", out var value5) || !(value5 is IList<object> list2))
+				if (!(exp.LastOrDefault() is IDictionary<string, object> argumentList) || !argumentList.TryGetValue("Type", out var argumentListType) || !argumentListType.Equals("BracketedArgumentList") || !argumentList.TryGetValue("Expression", out var argumentListExpressionValue) || !(argumentListExpressionValue is IList<object> arguments))
 				{
 					continue;
 				}
-				foreach (object item2 in list2)
+				foreach (object argument in arguments)
 				{
-					if (((IDictionary<string, object>)item2).TryGetValue("Expression", out var value6) && value6 is IList<object> list3)
+					if (((IDictionary<string, object>)argument).TryGetValue("Expression", out var argumentExpressionValue) && argumentExpressionValue is IList<object> argumentParts)
 					{
-						foreach (IDictionary<string, object> item3 in list3.Cast<IDictionary<string, object>>())
+						foreach (IDictionary<string, object> argumentPart in argumentParts.Cast<IDictionary<string, object>>())
 						{
-							if (item3.TryGetValue("Expression", out var value7) && PrimitiveValueConverter.TryConvert<int>(value7, out var result))
+							if (argumentPart.TryGetValue("Expression", out var literal) && PrimitiveValueConverter.TryConvert<int>(literal, out var result))
 							{
-								item3["Expression"] = (result + 1).ToString(CultureInfo.CurrentCulture);
+								argumentPart["Expression"] = (result + 1).ToString(CultureInfo.CurrentCulture);
 								isModified = true;
 							}
 						}
@@ -1174,13 +1169,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void UpdateValueProp(IList<object> propValue, ref bool isModified)
 		{
-			foreach (IDictionary<string, object> item in propValue.Cast<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> property in propValue.Cast<IDictionary<string, object>>())
 			{
-				if (item.TryGetValue("Value", out var value) && value is IList<object> propValue2)
+				if (property.TryGetValue("Value", out var value) && value is IList<object> nestedPropValue)
 				{
-					UpdateValueProp(propValue2, ref isModified);
+					UpdateValueProp(nestedPropValue, ref isModified);
 				}
-				else if (item.TryGetValue("Value", out var value2) && value2 is IDictionary<string, object> dictionary && dictionary.TryGetValue("BindingType", out var value3) && value3.Equals("GraphicObject") && dictionary.TryGetValue("Source", out var value4) && value4 is IDictionary<string, object> source)
+				else if (property.TryGetValue("Value", out var bindingValue) && bindingValue is IDictionary<string, object> binding && binding.TryGetValue("BindingType", out var bindingType) && bindingType.Equals("GraphicObject") && binding.TryGetValue("Source", out var sourceValue) && sourceValue is IDictionary<string, object> source)
 				{
 					UpdateChannelsBindingValue(source, ref isModified);
 				}
@@ -1191,26 +1186,26 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// Replaces raw font numbers on supported controls with font resource references, and
 		/// records each font in the matching binding file's resources.
 		/// </summary>
-		public void WriteBindingInFile_HMIIMG_1642(string directory)
+		public void WriteFontBindingsInFolder(string directory)
 		{
 			if (!Directory.Exists(directory))
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string file in array)
+			foreach (string file in files)
 			{
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
-				if (dictionary != null && dictionary.TryGetValue("GraphicalObjects", out var value))
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData != null && fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue))
 				{
 					// UpdateBinding drives the lazy iterator. The property values are rewritten
 					// only while it enumerates, so the screen file is saved only if the binding
 					// file had resource children to enumerate against.
-					if (value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> children && UpdateBinding(CheckForEachChildrenInGraphicaObject(children), file))
+					if (graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children && UpdateBinding(CheckForEachChildrenInGraphicaObject(children), file))
 					{
-						LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+						LegacyFileMigrator.Write(file, fileData, IsLastStep);
 					}
 				}
 			}
@@ -1223,45 +1218,45 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IEnumerable<KeyValuePair<string, int>> CheckForEachChildrenInGraphicaObject(List<object> children)
 		{
-			foreach (IDictionary<string, object> item in children)
+			foreach (IDictionary<string, object> child in children)
 			{
-				if (!item.TryGetValue("Type", out var objectType) || !_fontSupportedDict.ContainsKey(objectType.ToString()) || !item.TryGetValue("Properties", out var value) || !(value is List<object> properties))
+				if (!child.TryGetValue("Type", out var objectType) || !_fontSupportedDict.ContainsKey(objectType.ToString()) || !child.TryGetValue("Properties", out var propertiesValue) || !(propertiesValue is List<object> properties))
 				{
 					continue;
 				}
-				string objectName = GetPropertyNameValue(item);
+				string objectName = GetPropertyNameValue(child);
 				if (_fontSupportedDict[objectType.ToString()].Item2 == null)
 				{
-					KeyValuePair<string, int>? keyValuePair = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties, objectName);
-					if (keyValuePair.HasValue)
+					KeyValuePair<string, int>? objectFont = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties, objectName);
+					if (objectFont.HasValue)
 					{
-						yield return keyValuePair.Value;
+						yield return objectFont.Value;
 					}
 					continue;
 				}
-				foreach (List<object> item2 in GeEachLevelProperties(_fontSupportedDict[objectType.ToString()].Item2, properties))
+				foreach (List<object> levelProperties in GeEachLevelProperties(_fontSupportedDict[objectType.ToString()].Item2, properties))
 				{
 					// A lamp's "States" value holds one entry per state, and each entry's own
 					// Value list carries the font.
 					if ((string)objectType == "N-StateLamp")
 					{
-						foreach (object item3 in item2)
+						foreach (object state in levelProperties)
 						{
-							if ((item3 as IDictionary<string, object>).TryGetValue("Value", out var value2) && value2 is List<object> properties2)
+							if ((state as IDictionary<string, object>).TryGetValue("Value", out var stateValue) && stateValue is List<object> stateProperties)
 							{
-								KeyValuePair<string, int>? keyValuePair2 = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, properties2, objectName);
-								if (keyValuePair2.HasValue)
+								KeyValuePair<string, int>? stateFont = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, stateProperties, objectName);
+								if (stateFont.HasValue)
 								{
-									yield return keyValuePair2.Value;
+									yield return stateFont.Value;
 								}
 							}
 						}
 						continue;
 					}
-					KeyValuePair<string, int>? keyValuePair3 = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, item2, objectName);
-					if (keyValuePair3.HasValue)
+					KeyValuePair<string, int>? levelFont = ExtractFontTypeAndUpdate(_fontSupportedDict[objectType.ToString()].Item1, levelProperties, objectName);
+					if (levelFont.HasValue)
 					{
-						yield return keyValuePair3.Value;
+						yield return levelFont.Value;
 					}
 				}
 			}
@@ -1273,7 +1268,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private IEnumerable<List<object>> GeEachLevelProperties(string[] stateNames, List<object> properties)
 		{
-			List<List<object>> list = new List<List<object>>();
+			List<List<object>> result = new List<List<object>>();
 			foreach (string stateName in stateNames)
 			{
 				IDictionary<string, object> stateProperty = properties.OfType<IDictionary<string, object>>().Where(delegate(IDictionary<string, object> property)
@@ -1281,12 +1276,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 					string propertyName = GetPropertyNameValue(property);
 					return string.Compare(propertyName, stateName, StringComparison.OrdinalIgnoreCase) == 0;
 				}).FirstOrDefault();
-				if (stateProperty != null && stateProperty.TryGetValue("Value", out var value) && value is List<object> item)
+				if (stateProperty != null && stateProperty.TryGetValue("Value", out var value) && value is List<object> levelProperties)
 				{
-					list.Add(item);
+					result.Add(levelProperties);
 				}
 			}
-			return list;
+			return result;
 		}
 
 		/// <summary>
@@ -1296,21 +1291,21 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private KeyValuePair<string, int>? ExtractFontTypeAndUpdate(FontTypeEnumName fontStructureType, List<object> properties, string objectName)
 		{
-			List<object> list = null;
+			List<object> searchedProperties = null;
 			if (fontStructureType == FontTypeEnumName.Type)
 			{
 				IDictionary<string, object> fontProperty = properties.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == "Font").FirstOrDefault();
-				if (fontProperty != null && fontProperty.TryGetValue("Value", out var value) && value is List<object> list2)
+				if (fontProperty != null && fontProperty.TryGetValue("Value", out var fontValue) && fontValue is List<object> fontProperties)
 				{
-					list = list2;
+					searchedProperties = fontProperties;
 				}
 			}
 			else
 			{
-				list = properties;
+				searchedProperties = properties;
 			}
-			IDictionary<string, object> fontTypeProperty = list?.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == fontStructureType.ToString()).FirstOrDefault();
-			if (fontTypeProperty != null && fontTypeProperty.TryGetValue("Value", out var value2) && value2 is long font)
+			IDictionary<string, object> fontTypeProperty = searchedProperties?.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == fontStructureType.ToString()).FirstOrDefault();
+			if (fontTypeProperty != null && fontTypeProperty.TryGetValue("Value", out var fontTypeValue) && fontTypeValue is long font)
 			{
 				Dictionary<string, object> fontValuePropertyDictionary = GetFontValuePropertyDictionary(font);
 				fontTypeProperty["Value"] = fontValuePropertyDictionary;
@@ -1329,18 +1324,18 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		{
 			file = file.Replace(".dat", ".binding.dat");
 			bool result = false;
-			IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
-			if (dictionary != null)
+			IDictionary<string, object> bindingFileData = LegacyFileMigrator.Read(file);
+			if (bindingFileData != null)
 			{
-				if (dictionary.TryGetValue("Screen", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Resource", out var value2) && value2 is IDictionary<string, object> dictionary3 && dictionary3.TryGetValue("Children", out var value3) && value3 is List<object> list)
+				if (bindingFileData.TryGetValue("Screen", out var screenValue) && screenValue is IDictionary<string, object> screen && screen.TryGetValue("Resource", out var resourceValue) && resourceValue is IDictionary<string, object> resource && resource.TryGetValue("Children", out var resourceChildrenValue) && resourceChildrenValue is List<object> resourceChildren)
 				{
 					foreach (KeyValuePair<string, int> child in objectAndFont)
 					{
 						// The result is true as soon as one font was enumerated, and it is what
 						// makes the caller save the screen file.
 						result = true;
-						IDictionary<string, object> dictionary4 = list.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault();
-						Dictionary<string, object> item = new Dictionary<string, object>
+						IDictionary<string, object> resourceChild = resourceChildren.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault();
+						Dictionary<string, object> fontProperty = new Dictionary<string, object>
 						{
 							{ "Name", "Type" },
 							{
@@ -1348,27 +1343,27 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 								GetFontValuePropertyDictionary(child.Value)
 							}
 						};
-						if (dictionary4 == null)
+						if (resourceChild == null)
 						{
-							Dictionary<string, object> item2 = new Dictionary<string, object>
+							Dictionary<string, object> newResourceChild = new Dictionary<string, object>
 							{
 								{ "Name", child.Key },
 								{
 									"Properties",
-									new List<object> { item }
+									new List<object> { fontProperty }
 								}
 							};
-							list.Add(item2);
+							resourceChildren.Add(newResourceChild);
 						}
-						else if (dictionary4.TryGetValue("Properties", out var value4) && value4 is List<object> list2 && list2.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault() == null)
+						else if (resourceChild.TryGetValue("Properties", out var propertiesValue) && propertiesValue is List<object> properties && properties.OfType<IDictionary<string, object>>().Where((IDictionary<string, object> property) => GetPropertyNameValue(property) == child.Key).FirstOrDefault() == null)
 						{
-							list2.Add(item);
+							properties.Add(fontProperty);
 						}
 					}
 				}
 				if (result)
 				{
-					LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, bindingFileData, IsLastStep);
 				}
 			}
 			return result;
@@ -1376,11 +1371,11 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private string GetPropertyNameValue(IDictionary<string, object> property)
 		{
-			if (!property.TryGetValue("Name", out var value))
+			if (!property.TryGetValue("Name", out var name))
 			{
 				return string.Empty;
 			}
-			return value.ToString();
+			return name.ToString();
 		}
 
 		/// <summary>
@@ -1412,48 +1407,48 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string file in array)
+			foreach (string file in files)
 			{
 				bool isModified = false;
 				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(file);
-				if (dictionary == null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData == null)
 				{
 					continue;
 				}
-				if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+				if (fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue) && graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 				{
-					foreach (IDictionary<string, object> item in list)
+					foreach (IDictionary<string, object> child in children)
 					{
-						IterateAlarmSummaryChildrenRecursive(item, ref isModified);
+						IterateAlarmSummaryChildrenRecursive(child, ref isModified);
 					}
 				}
 				if (isModified)
 				{
-					LegacyFileMigrator.Write(file, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, fileData, IsLastStep);
 				}
 			}
 		}
 
 		private void IterateAlarmSummaryChildrenRecursive(IDictionary<string, object> alarmSummaryProp, ref bool isModified)
 		{
-			if (alarmSummaryProp.TryGetValue("Children", out var value) && value is IList<object> list)
+			if (alarmSummaryProp.TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> child in children)
 				{
-					if (item.TryGetValue("Children", out var _))
+					if (child.TryGetValue("Children", out var _))
 					{
-						IterateAlarmSummaryChildrenRecursive(item, ref isModified);
+						IterateAlarmSummaryChildrenRecursive(child, ref isModified);
 					}
 					else
 					{
-						IterateAlarmSummaryProperties(item, ref isModified);
+						IterateAlarmSummaryProperties(child, ref isModified);
 					}
 				}
 			}
@@ -1465,46 +1460,46 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateAlarmSummaryProperties(IDictionary<string, object> childProp, ref bool isModified)
 		{
-			if (!childProp.TryGetValue("Type", out var value) || !value.Equals("AlarmSummary") || !childProp.TryGetValue("Properties", out var value2) || !(value2 is IList<object> list))
+			if (!childProp.TryGetValue("Type", out var type) || !type.Equals("AlarmSummary") || !childProp.TryGetValue("Properties", out var propertiesValue) || !(propertiesValue is IList<object> properties))
 			{
 				return;
 			}
 			// Properties are examined in stored order. The Date renames only apply to Sort and
 			// Columns entries that come after "AlarmMode" equal to 1.
 			bool isActiveAlarmMode = false;
-			foreach (IDictionary<string, object> item in list)
+			foreach (IDictionary<string, object> property in properties)
 			{
-				if (item.TryGetValue("Name", out var value3) && value3.Equals("AlarmMode") && item.TryGetValue("Value", out var value4) && (long)value4 == 1L)
+				if (property.TryGetValue("Name", out var name) && name.Equals("AlarmMode") && property.TryGetValue("Value", out var alarmMode) && (long)alarmMode == 1L)
 				{
 					isActiveAlarmMode = true;
 				}
-				UpdateAlarmSummaryColumnWidth(item, ref isModified);
-				UpdateSortColumnName(isActiveAlarmMode, item, ref isModified);
+				UpdateAlarmSummaryColumnWidth(property, ref isModified);
+				UpdateSortColumnName(isActiveAlarmMode, property, ref isModified);
 				if (isActiveAlarmMode)
 				{
-					ChangeDateToActiveDate(item, "Columns", ref isModified);
-					ChangeDateToActiveDate(item, "ColumnsActive", ref isModified);
+					ChangeDateToActiveDate(property, "Columns", ref isModified);
+					ChangeDateToActiveDate(property, "ColumnsActive", ref isModified);
 				}
 			}
 		}
 
 		private void UpdateAlarmSummaryColumnWidth(IDictionary<string, object> property, ref bool isModified)
 		{
-			if (property.TryGetValue("Name", out var value) && value.Equals("Columns") && property.TryGetValue("Value", out var value2) && value2 is IList<object> list)
+			if (property.TryGetValue("Name", out var name) && name.Equals("Columns") && property.TryGetValue("Value", out var columnsValue) && columnsValue is IList<object> columns)
 			{
-				foreach (IDictionary<string, object> item in list.OfType<IDictionary<string, object>>())
+				foreach (IDictionary<string, object> column in columns.OfType<IDictionary<string, object>>())
 				{
-					if (!item.TryGetValue("Value", out var value3) || !(value3 is IList<object> list2))
+					if (!column.TryGetValue("Value", out var columnValue) || !(columnValue is IList<object> columnProperties))
 					{
 						continue;
 					}
-					foreach (IDictionary<string, object> item2 in list2.OfType<IDictionary<string, object>>())
+					foreach (IDictionary<string, object> columnProperty in columnProperties.OfType<IDictionary<string, object>>())
 					{
 						// Only the first Width per column is considered. Integer widths and "*"
 						// are kept; anything else, such as "Auto", becomes "*".
-						if (item2.TryGetValue("Name", out var value4) && value4.Equals("Width") && item2.TryGetValue("Value", out var value5) && !PrimitiveValueConverter.TryConvert<int>(value5, out var _) && !value5.Equals("*"))
+						if (columnProperty.TryGetValue("Name", out var columnPropertyName) && columnPropertyName.Equals("Width") && columnProperty.TryGetValue("Value", out var width) && !PrimitiveValueConverter.TryConvert<int>(width, out var _) && !width.Equals("*"))
 						{
-							item2["Value"] = "*";
+							columnProperty["Value"] = "*";
 							isModified = true;
 							break;
 						}
@@ -1515,13 +1510,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void UpdateSortColumnName(bool isActiveAlarmMode, IDictionary<string, object> property, ref bool isModified)
 		{
-			if (isActiveAlarmMode && property.TryGetValue("Name", out var value) && value.Equals("Sort") && property.TryGetValue("Value", out var value2) && value2 is IList<object> list)
+			if (isActiveAlarmMode && property.TryGetValue("Name", out var name) && name.Equals("Sort") && property.TryGetValue("Value", out var sortValue) && sortValue is IList<object> sortProperties)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> sortProperty in sortProperties)
 				{
-					if (item.TryGetValue("Name", out var value3) && value3.Equals("ColumnName") && item.TryGetValue("Value", out var value4) && value4.Equals("Date"))
+					if (sortProperty.TryGetValue("Name", out var sortPropertyName) && sortPropertyName.Equals("ColumnName") && sortProperty.TryGetValue("Value", out var columnName) && columnName.Equals("Date"))
 					{
-						item["Value"] = "Active Date";
+						sortProperty["Value"] = "Active Date";
 						isModified = true;
 					}
 				}
@@ -1530,24 +1525,24 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void ChangeDateToActiveDate(IDictionary<string, object> property, string propertyName, ref bool isModified)
 		{
-			if (!property.TryGetValue("Name", out var value) || !value.Equals(propertyName))
+			if (!property.TryGetValue("Name", out var name) || !name.Equals(propertyName))
 			{
 				return;
 			}
 			// GetValueList returns null when "Value" is missing or not a list, and OfType on null
 			// throws.
-			foreach (IDictionary<string, object> item2 in GetValueList(property).OfType<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> column in GetValueList(property).OfType<IDictionary<string, object>>())
 			{
-				foreach (IDictionary<string, object> item3 in GetValueList(item2).OfType<IDictionary<string, object>>())
+				foreach (IDictionary<string, object> columnProperty in GetValueList(column).OfType<IDictionary<string, object>>())
 				{
-					if (item3.TryGetValue("Name", out var value2) && value2.ToString() == "Name" && item3.TryGetValue("Value", out var value3) && string.Equals(value3.ToString(), "Date", StringComparison.Ordinal))
+					if (columnProperty.TryGetValue("Name", out var nameEntryName) && nameEntryName.ToString() == "Name" && columnProperty.TryGetValue("Value", out var nameEntryValue) && string.Equals(nameEntryValue.ToString(), "Date", StringComparison.Ordinal))
 					{
-						item3["Value"] = "Active Date";
+						columnProperty["Value"] = "Active Date";
 						isModified = true;
 					}
-					if (item3.TryGetValue("Name", out var value4) && value4.ToString() == "Title" && item3.TryGetValue("Value", out var value5) && string.Equals(value5.ToString(), "Date", StringComparison.Ordinal))
+					if (columnProperty.TryGetValue("Name", out var titleEntryName) && titleEntryName.ToString() == "Title" && columnProperty.TryGetValue("Value", out var titleEntryValue) && string.Equals(titleEntryValue.ToString(), "Date", StringComparison.Ordinal))
 					{
-						item3["Value"] = "Active Date";
+						columnProperty["Value"] = "Active Date";
 						isModified = true;
 					}
 				}
@@ -1569,13 +1564,13 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 		/// </summary>
 		private static void AddFullNameToProperty(IList<object> properties, string parentName)
 		{
-			foreach (IDictionary<string, object> item3 in properties.Cast<IDictionary<string, object>>())
+			foreach (IDictionary<string, object> property in properties.Cast<IDictionary<string, object>>())
 			{
-				string fullName = GetFullName(parentName, GetName(item3));
-				item3["FullName"] = fullName;
-				if (item3.TryGetValue("Value", out var value) && value is List<object> list && list.Count > 0)
+				string fullName = GetFullName(parentName, GetName(property));
+				property["FullName"] = fullName;
+				if (property.TryGetValue("Value", out var value) && value is List<object> nestedProperties && nestedProperties.Count > 0)
 				{
-					AddFullNameToProperty(list, fullName);
+					AddFullNameToProperty(nestedProperties, fullName);
 				}
 			}
 		}
@@ -1592,12 +1587,12 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private static string GetName(IDictionary<string, object> property)
 		{
-			property.TryGetValue("Name", out var value);
-			if (value == null)
+			property.TryGetValue("Name", out var name);
+			if (name == null)
 			{
 				return null;
 			}
-			return value.ToString();
+			return name.ToString();
 		}
 
 		private void AddFullNameScreenObjectProperties(string directory)
@@ -1606,39 +1601,39 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 			{
 				return;
 			}
-			string[] array = (from f in Directory.GetFiles(directory, "*.dat")
+			string[] files = (from f in Directory.GetFiles(directory, "*.dat")
 				where !f.Contains("binding")
 				select f).ToArray();
-			foreach (string text in array)
+			foreach (string file in files)
 			{
-				if (!File.Exists(text))
+				if (!File.Exists(file))
 				{
 					continue;
 				}
-				IDictionary<string, object> dictionary = LegacyFileMigrator.Read(text);
-				if (dictionary != null)
+				IDictionary<string, object> fileData = LegacyFileMigrator.Read(file);
+				if (fileData != null)
 				{
-					if (dictionary.TryGetValue("GraphicalObjects", out var value) && value is IDictionary<string, object> dictionary2 && dictionary2.TryGetValue("Children", out var value2) && value2 is List<object> list)
+					if (fileData.TryGetValue("GraphicalObjects", out var graphicalObjectsValue) && graphicalObjectsValue is IDictionary<string, object> graphicalObjects && graphicalObjects.TryGetValue("Children", out var childrenValue) && childrenValue is List<object> children)
 					{
 						// The GraphicalObjects container's own properties are named as well as
 						// those of every leaf object. Containers that have "Children" are recursed
 						// into, but their own properties get no FullName.
-						AddFullNameToProperties(dictionary2);
-						foreach (IDictionary<string, object> item in list)
+						AddFullNameToProperties(graphicalObjects);
+						foreach (IDictionary<string, object> child in children)
 						{
-							IterateChildrenRecursive(item);
+							IterateChildrenRecursive(child);
 						}
 					}
 					// This write happens for every readable file, whether or not anything was
 					// added.
-					LegacyFileMigrator.Write(text, dictionary, IsLastStep);
+					LegacyFileMigrator.Write(file, fileData, IsLastStep);
 				}
 			}
 		}
 
 		private void AddFullNameToProperties(IDictionary<string, object> childProp)
 		{
-			if (childProp.TryGetValue("Properties", out var value) && value is IList<object> properties)
+			if (childProp.TryGetValue("Properties", out var propertiesValue) && propertiesValue is IList<object> properties)
 			{
 				AddFullNameToProperty(properties, string.Empty);
 			}
@@ -1646,17 +1641,17 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
 
 		private void IterateChildrenRecursive(IDictionary<string, object> prop)
 		{
-			if (prop.TryGetValue("Children", out var value) && value is IList<object> list)
+			if (prop.TryGetValue("Children", out var childrenValue) && childrenValue is IList<object> children)
 			{
-				foreach (IDictionary<string, object> item in list)
+				foreach (IDictionary<string, object> child in children)
 				{
-					if (item.TryGetValue("Children", out var _))
+					if (child.TryGetValue("Children", out var _))
 					{
-						IterateChildrenRecursive(item);
+						IterateChildrenRecursive(child);
 					}
 					else
 					{
-						AddFullNameToProperties(item);
+						AddFullNameToProperties(child);
 					}
 				}
 			}
