@@ -31,7 +31,8 @@ namespace Domain.Core.Tests
     /// and data logging: code generation, the simulation build and the download build. Each generates its Lua scripts
     /// (the screens' too) and SQLite databases, then stops where the Lua compiler's signature check refuses the unsigned compiler; the
     /// compile itself is run behind that check. The download also stands behind its licence check, which no licence
-    /// passes. The Lua writer writes a negative integer with the ASCII minus whatever its culture.
+    /// passes. The Lua writer writes a negative integer with the ASCII minus whatever its culture, and leaves out a default only
+    /// where the property says never.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class BuildJobTests
@@ -158,6 +159,19 @@ namespace Domain.Core.Tests
             }
 
             Assert.EndsWith("-5", text.ToString());
+        }
+
+        [Fact]
+        public void ADefaultIsLeftOutWhereThePropertySaysNeverAndWrittenWhereItInheritsTheWriters()
+        {
+            var text = new StringWriter();
+            using (var writer = new LuaWriter(text))
+            {
+                writer.WriteObject(new BindingInfoItem { Mode = "OneWay" });
+            }
+
+            Assert.DoesNotContain("Mode", text.ToString());
+            Assert.Contains("Target = nil", text.ToString());
         }
 
         /// <summary>

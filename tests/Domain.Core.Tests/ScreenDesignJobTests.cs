@@ -201,10 +201,10 @@ namespace Domain.Core.Tests
                 .GenerateAsync(GenerationType.Code, Store, outDir, new ProgressReporter(_ => { })));
             var lua = Regex.Replace(File.ReadAllText(Path.Combine(outDir, "application", "Screens", "Panel62.lua")), @"\s", "");
             Assert.Contains("Objects={{Name=\"Rectangle1\",Type=\"Rectangle\",Location={Left=10,Top=20}", lua);
-            Assert.Contains("Bindings={{Target={Object={\"Container\",\"Rectangle1\"},Property={\"Fill\",\"Color\",\"Value\"},Mode=nil},"
-                + "Source={Object={\"Variables\",\"Shade\"},Property={\"Value\"},Mode=nil},Mode=\"OneWay\"},"
-                + "{Target={Object={\"Container\",\"Rectangle1\"},Property={\"Border\",\"Color\",\"Value\"},Mode=nil},"
-                + "Source={Object={\"Expressions\",\"Expression1\"},Property={\"ResultValue\"},Mode=nil},Mode=\"OneWay\"}}", lua);
+            Assert.Contains("Bindings={{Target={Object={\"Container\",\"Rectangle1\"},Property={\"Fill\",\"Color\",\"Value\"}},"
+                + "Source={Object={\"Variables\",\"Shade\"},Property={\"Value\"}}},"
+                + "{Target={Object={\"Container\",\"Rectangle1\"},Property={\"Border\",\"Color\",\"Value\"}},"
+                + "Source={Object={\"Expressions\",\"Expression1\"},Property={\"ResultValue\"}}}}", lua);
             Assert.Contains("Expressions={{Type=\"ExpressionConverter\",Values={{Object={\"Variables\",\"Shade\"},Property={\"Value\"}}},Name=\"Expression1\","
                 + "ExpressionConverter={Formula=\"Values[1]*2\"", lua);
             foreach (var layout in layouts)

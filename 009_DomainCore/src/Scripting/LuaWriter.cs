@@ -658,7 +658,7 @@ namespace Domain.Core.Scripting
                 .Select(p => (LuaPropertyInfo: p, value: propertyAccessor.GetValue(value, p.PropertyName, true)))
                 .Where(p =>
                     !Equals(p.value, p.LuaPropertyInfo.DefaultValue) || p.LuaPropertyInfo.EmitDefaultOptions == EmitDefaultOptions.Always ||
-                    p.LuaPropertyInfo.EmitDefaultOptions == EmitDefaultOptions.Never && !_options.IgnoreDefault)
+                    p.LuaPropertyInfo.EmitDefaultOptions == EmitDefaultOptions.Inherit && !_options.IgnoreDefault)
                 .Select(p => (propertyName: p.LuaPropertyInfo.OutputPropertyName ?? p.LuaPropertyInfo.PropertyName,
                     p.value));
             WriteKeyValuePairs(properties, true, false);
