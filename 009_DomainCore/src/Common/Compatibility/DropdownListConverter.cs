@@ -61,11 +61,11 @@ namespace Domain.Core.Common.Compatibility
                                             ScreenModelSchemaConverter.UpdateValue(propertyObject, moreInnerValue, charmChildStructProperty);
                                         }
                                     }
-                                    // The index moves on for every inner dictionary, not only for
-                                    // Item ones, so an entry with several inner values takes up
-                                    // several slots.
-                                    index++;
                                 }
+
+                                // The index moves on once per entry, so an entry with several
+                                // inner values still takes up one slot.
+                                index++;
                             }
                         }
                     }
