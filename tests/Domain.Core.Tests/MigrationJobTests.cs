@@ -31,7 +31,8 @@ namespace Domain.Core.Tests
     /// backs the project file up, converts the working copy and opens the result. A project older than 3.4 takes the
     /// legacy steps; a 3.5.0 project takes the 3.5.100 step, which rewrites values in its databases and its files. A
     /// legacy step is also run by itself on a working folder: the 3.0.20.400 screen step clears the ClickTrigger
-    /// converters of every panel binding file, also when the numbering has a gap (a screen was deleted).
+    /// converters of every panel binding file, also when the numbering has a gap (a screen was deleted). A legacy
+    /// conversion is run by itself as well: a slide content display's content list, one slot per legacy entry.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class MigrationJobTests
@@ -182,6 +183,32 @@ namespace Domain.Core.Tests
             foreach (var panel in new[] { "panel1", "panel3" })
             {
                 Assert.Contains("\"Converter\":null", Regex.Replace(File.ReadAllText(Path.Combine(screens, panel + ".binding.dat")), @"\s", string.Empty));
+            }
+        }
+
+        [Fact]
+        public async Task ALegacySlideContentEntryWithoutAValueKeepsTheNextContentInItsOwnSlot()
+        {
+            await Projects.CreateProjectAsync(Projects.GetProjectTemplates("en-US").First());
+            try
+            {
+                var context = new Common.Compatibility.VersionMigration._3_4.MigrationContext(WorkingCopy, _fixture.Get<IServiceDependencies>(), null, new Version(3, 3, 0, 0));
+                var slide = _fixture.Get<PropertySystem.IPropertyObjectFactory>().CreatePropertyObject(ObjectType.GraphicObject, "SlideContentDisplay", "Slide1");
+                // The first legacy entry holds no content id; the second holds 7.
+                var entries = new List<object>
+                {
+                    new Dictionary<string, object> { ["Value"] = new List<object>() },
+                    new Dictionary<string, object> { ["Value"] = new List<object> { new Dictionary<string, object> { ["Name"] = "ContentId", ["Value"] = 7 } } }
+                };
+
+                new SlideContentDisplayConverter(context, new ScreenModelSchemaConverter(context, null))
+                    .TrySetPropertyValue(slide, "ContentIdList", new Dictionary<string, object> { ["Value"] = entries });
+
+                Assert.Equal(7, Convert.ToInt32(slide.GetValue("ContentIdList[1]")));
+            }
+            finally
+            {
+                await Projects.CloseProjectAsync();
             }
         }
 

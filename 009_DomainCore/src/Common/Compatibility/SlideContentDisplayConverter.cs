@@ -51,12 +51,13 @@ namespace Domain.Core.Common.Compatibility
                                 // Update value
                                 var item = (SingleValueProperty) listProperty[index];
                                 ((IPropertyInternal) item).SetValueInternal(tagname);
-                                // The index moves on only when a value was written. An inner entry
-                                // without a Value shares its slot with the next entry.
-                                index++;
                             }
                         }
                     }
+
+                    // Every legacy entry takes up one list slot, whatever it holds, so the later
+                    // entries stay in their own slots.
+                    index++;
                 }
                 return SetValueResult.Ignore;
             }
