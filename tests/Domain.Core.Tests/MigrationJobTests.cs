@@ -31,8 +31,9 @@ namespace Domain.Core.Tests
     /// backs the project file up, converts the working copy and opens the result. A project older than 3.4 takes the
     /// legacy steps; a 3.5.0 project takes the 3.5.100 step, which rewrites values in its databases and its files. A
     /// legacy step is also run by itself on a working folder: the 3.0.20.400 screen step clears the ClickTrigger
-    /// converters of every panel binding file, also when the numbering has a gap (a screen was deleted). A legacy
-    /// conversion is run by itself as well: a slide content display's content list, one slot per legacy entry.
+    /// converters of every panel binding file, also when the numbering has a gap (a screen was deleted). Two legacy
+    /// conversions are run by themselves as well: a slide content display's content list, one slot per legacy entry,
+    /// and the legacy numbers of enum values.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class MigrationJobTests
@@ -210,6 +211,13 @@ namespace Domain.Core.Tests
             {
                 await Projects.CloseProjectAsync();
             }
+        }
+
+        [Fact]
+        public void ALegacyTalvizaPortNumberBecomesItsEthernetPort()
+        {
+            Assert.Equal(("Ethernet1", "Ethernet2"),
+                (LegacyToEnumValueConverter.GetMatchingEnumNameOrDefault("PortType", 0L), LegacyToEnumValueConverter.GetMatchingEnumNameOrDefault("PortType", 1L)));
         }
 
         /// <summary>

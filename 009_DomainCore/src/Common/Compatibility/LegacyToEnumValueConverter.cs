@@ -136,6 +136,12 @@ namespace Domain.Core.Common.Compatibility
             {1, "Restore"}
         };
 
+        private static readonly IDictionary<int, string> PortTypes = new Dictionary<int, string>
+        {
+            {0, "Ethernet1"},
+            {1, "Ethernet2"}
+        };
+
         private static readonly IDictionary<int, string> SecurityOperationType = new Dictionary<int, string>
         {
             { 0, "Login" },
@@ -231,7 +237,7 @@ namespace Domain.Core.Common.Compatibility
             {
                 return driverTalvizaName;
             }
-            else if (enumName == "PortType" && value.TryConvert<int>(out var portType) && DriverTalviza.TryGetValue(portType, out var portTypeName))
+            else if (enumName == "PortType" && value.TryConvert<int>(out var portType) && PortTypes.TryGetValue(portType, out var portTypeName))
             {
                 return portTypeName;
             }
