@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Domain.Core.AccessoryManagement;
 using Domain.Core.AlarmManagement;
@@ -97,6 +99,13 @@ namespace Domain.Core.Tests
             Assert.True(result.Imported);
             Assert.Equal(new[] { "Trend.Level", "Trend.Speed" },
                 await logging.GetByFilterAsync<LoggingRecord>().Select(r => r.FullName).OrderBy(n => n).ToListAsync());
+        }
+
+        [Fact]
+        public async Task AStoreCallCancelledBeforeItGetsTheLockEndsCancelledInsteadOfReleasingTheLock()
+        {
+            var store = Fixture.Get<IInMemoryObjectStoreFactory>().GetStore(Store);
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => store.MarkAsDirtyAsync(ObjectType.LoggingGroup, new CancellationToken(true)));
         }
 
         [Fact]

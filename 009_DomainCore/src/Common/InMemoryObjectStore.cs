@@ -55,10 +55,9 @@ namespace Domain.Core.Common
             where TObject : class
         {
             CacheEntry cacheEntry;
+            await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 // The cache holds one entry per object type, so a second call for the same type
                 // returns the cached object even if a different file path or factory is passed.
                 if (_objectCache.TryGetValue(objectType, out cacheEntry))
@@ -118,10 +117,9 @@ namespace Domain.Core.Common
 
         public async Task SaveAsync(CancellationToken cancellationToken = default)
         {
+            await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 // Entries with an empty file path are kept in memory but never written. Each entry
                 // is marked clean only after its own write succeeds, so if one write fails, the
                 // unwritten entries stay dirty.
@@ -137,10 +135,9 @@ namespace Domain.Core.Common
 
         public async Task MarkAsDirtyAsync(ObjectType objectType, CancellationToken cancellationToken = default)
         {
+            await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 if (_objectCache.TryGetValue(objectType, out var cacheEntry))
                 {
                     cacheEntry.IsDirty = true;
@@ -176,10 +173,9 @@ namespace Domain.Core.Common
         private async Task UpdateBindingsCoreAsync(BindingChanges bindingChanges,
             CancellationToken cancellationToken = default)
         {
+            await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                await _semaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
-
                 var unset = bindingChanges.ChangeType == BindingChangeType.Remove;
                 // Every cached object type is visited. Types with no bindings in the change
                 // presumably get an empty collection, since the result is passed on without a null
