@@ -27,13 +27,11 @@ namespace Domain.Core.CrossReferenceManagement
             var list = new List<PropertyObject>();
             foreach (var kv in navigationObjects)
             {
-                // For a screen folder, the casts to UniqueObjectInfoBase fetch it by the same
-                // UniqueId and ObjectType as the next line, so that folder appears in the list
-                // twice.
+                // A screen folder is fetched once, by its own UniqueId and ObjectType.
                 if (kv.Value is ScreenFolderInfo screenFolder)
                     list.Add(await screenDesignService.GetPropertyObjectAsync(((UniqueObjectInfoBase)screenFolder).UniqueId, ((UniqueObjectInfoBase)screenFolder).ObjectType, cancellationToken).ConfigureAwait(false));
-
-                list.Add(await screenDesignService.GetPropertyObjectAsync(kv.Value.UniqueId, kv.Value.ObjectType, cancellationToken).ConfigureAwait(false));
+                else
+                    list.Add(await screenDesignService.GetPropertyObjectAsync(kv.Value.UniqueId, kv.Value.ObjectType, cancellationToken).ConfigureAwait(false));
             }
 
             // Items are only yielded after every property object has loaded; an empty contents
