@@ -102,5 +102,21 @@ namespace Domain.Core.Tests
                 Assert.Equal(new[] { name + "Part" }, (await RecipeValuesAsync(name + "Recipe")).Keys);
             }
         }
+
+        [Fact]
+        public async Task AnAddedIngredientHasItsGroupsIngredientCountChecked()
+        {
+            var family = Create<RecipeFamily>(ObjectType.RecipeFamily, null, "Mix");
+            await Recipes.AddAsync(family);
+            var group = Create<RecipeGroup>(ObjectType.RecipeGroup, null, "Dough");
+            group.FamilyId = family.UniqueId;
+            await Recipes.AddAsync(group);
+            var ingredient = Create<Ingredient>(ObjectType.Ingredient, null, "Flour");
+            ingredient.GroupId = group.UniqueId;
+
+            await Recipes.AddAsync(ingredient);
+
+            Assert.Contains(await ErrorsAsync(group.UniqueId), e => e.StartsWith("ERROR_MESSAGE_VALIDATE_MAXCOUNT_INGREDIENTS@"));
+        }
     }
 }

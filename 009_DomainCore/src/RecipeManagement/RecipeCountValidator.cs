@@ -28,9 +28,9 @@ namespace Domain.Core.RecipeManagement
 
         public Task<ICollection<ErrorInfo>> ValidateCountAsync(ICollection<Guid> parentIds)
         {
-            // RecipeGroup parents are checked for ingredient counts and Recipe parents for recipe
-            // counts; Ingredient and BaseUnit only check the total, and any other type yields an
-            // empty result.
+            // RecipeGroup and Ingredient parents are checked for ingredient counts and Recipe
+            // parents for recipe counts; BaseUnit only checks the total, and any other type yields
+            // an empty result.
             switch (_objectType)
             {
                 case ObjectType.RecipeGroup:
@@ -38,7 +38,7 @@ namespace Domain.Core.RecipeManagement
                 case ObjectType.Recipe:
                     return ValidateIngredientOrRecipeCountsAsync(parentIds, false);
                 case ObjectType.Ingredient:
-                    return ValidateTotalDataCountAsync();
+                    return ValidateIngredientOrRecipeCountsAsync(parentIds, true);
                 case ObjectType.BaseUnit:
                     return ValidateTotalDataCountAsync();
                 default:
