@@ -3,7 +3,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Domain.Core.AlarmManagement;
 using Domain.Core.Common;
+using Domain.Core.DataLoggingManagement;
 using Domain.Core.ProjectManagement;
+using Domain.Core.PropertySystem;
 using Domain.Core.SystemArchitecture;
 using Domain.Core.TargetManagement;
 using Xunit;
@@ -72,6 +74,30 @@ namespace Domain.Core.Tests
                 Assert.Equal(sram.AlarmDbSize + sram.DataLoggingLogDbSize + sram.OperationLogDbSize + sram.VariableDbSize + sram.ApplicationSize,
                     sram.TotalMemorySize);
                 Assert.Equal(0, after[1].TotalMemorySize);
+            }
+            finally
+            {
+                await _projectService.CloseProjectAsync();
+            }
+        }
+
+        [Fact]
+        public async Task TheStorageInfoCountsALoggingGroupWithoutAName()
+        {
+            var store = await CreateProjectAsync();
+            try
+            {
+                var loggingService = _fixture.Get<IServiceFactory>().GetService<ILoggingService>(store);
+                var group = _fixture.Get<IPropertyObjectFactory>().CreatePropertyObject<LoggingGroup>(ObjectType.LoggingGroup, null, "Group1", store);
+                await loggingService.AddAsync(group);
+                var patch = _fixture.Get<IPatchFactory>().CreatePatch<LoggingGroup>(group.UniqueId);
+                patch.Replace("Name", "");
+                await loggingService.ApplyPatchAsync(patch);
+
+                var sram = (await _fixture.Get<ITargetService>().GetTargetStorageInfoAsync())[0];
+
+                // The database header, the group header and a 43-byte header for each record.
+                Assert.Equal((2048 + 2048 + 43 * group.MaxRecord) / 1024d, sram.DataLoggingLogDbSize);
             }
             finally
             {

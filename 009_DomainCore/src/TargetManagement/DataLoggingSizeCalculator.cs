@@ -38,17 +38,16 @@ namespace Domain.Core.TargetManagement
             var variableService = _serviceFactory.GetService<IVariableService>(storeInfo);
             var loggingService = _serviceFactory.GetService<ILoggingService>(storeInfo);
 
-            // Only named groups decide whether anything is counted; with none, the result is 0 and
-            // no database header is added.
-            var loggingGroupCount = await loggingService.GetCountAsync<LoggingGroup>(x => !string.IsNullOrEmpty(x.Name), cancellationToken)
+            // With no groups, the result is 0 and no database header is added.
+            var loggingGroupCount = await loggingService.GetAllCountAsync<LoggingGroup>(cancellationToken)
                 .ConfigureAwait(false);
             if (loggingGroupCount == 0)
                 return totalSize;
 
             totalSize += LoggingDbHeaderSize;
 
-            // All groups are summed here, including unnamed ones, once at least one named group
-            // exists.
+            // All groups are summed here, including unnamed ones, as the logging database holds them
+            // all.
             var loggingGroups =
                 await loggingService.GetByFilterAsync<LoggingGroup>(cancellationToken: cancellationToken).ToListAsync(cancellationToken)
                     .ConfigureAwait(false);
