@@ -143,9 +143,9 @@ namespace BRASANO.Core.Internals
             }
         };
 
-        private static readonly int markerSize = 7;
+        private const int markerSize = 7;
 
-        private static readonly int markerStrokeSize = 2;
+        private const int markerStrokeSize = 2;
 
         /// <summary>
         /// The spade path is a closed four-point outline drawn as "MLLLz", one point per coordinate
