@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Bellero.ScriptServices;
+using BRASANO.Core.Internals;
 using BRASANO.Core.Rendering;
 using Xunit;
 
@@ -84,6 +85,18 @@ namespace BRASANO.Core.Tests
             Assert.Equal(new object[] { "border", 2 }, calls[0].ToList().Select(a => a.ToValue()));
             Assert.Equal(new object[] { "fill" }, calls[1].ToList().Select(a => a.ToValue()));
             Assert.Equal(new object[] { 0, 0, 120, 40, "corners", "level" }, calls[2].ToList().Select(a => a.ToValue()));
+        }
+
+        [Theory]
+        [InlineData((ushort)0xA960, true)]
+        [InlineData((ushort)0xAC00, true)]
+        [InlineData((ushort)0xF900, true)]
+        [InlineData((ushort)0xFE49, false)]
+        public void HangulAndCompatibilityIdeographsStayUprightInVerticalText(ushort c, bool upright)
+        {
+            var isCommonUpright = typeof(TextHelper).GetMethod("IsCommonUpright", BindingFlags.Static | BindingFlags.NonPublic);
+
+            Assert.Equal(upright, isCommonUpright.Invoke(null, new object[] { c }));
         }
 
         private static GraphicRenderer Renderer(IGraphic2D graphic)

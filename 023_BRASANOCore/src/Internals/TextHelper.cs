@@ -329,11 +329,11 @@ namespace BRASANO.Core.Internals
 
         private static readonly Tuple<ushort, ushort>[] CommonUprightType13Ranges = new[]
         {
-            new Tuple<ushort, ushort>(0x3020, 0x302F),
-            new Tuple<ushort, ushort>(0x3031, 0x309F),
-            new Tuple<ushort, ushort>(0x30A1, 0x30FB),
-            new Tuple<ushort, ushort>(0x30FD, 0x3126),
-            new Tuple<ushort, ushort>(0x3128, 0xA4CF)
+            new Tuple<ushort, ushort>(0xA960, 0xA97F),
+            new Tuple<ushort, ushort>(0xAC00, 0xD7FF),
+            new Tuple<ushort, ushort>(0xE000, 0xFAFF),
+            new Tuple<ushort, ushort>(0xFE10, 0xFE1F),
+            new Tuple<ushort, ushort>(0xFE30, 0xFE48)
         };
 
         private static readonly Tuple<ushort, ushort>[] CommonUprightType14Ranges = new[]
