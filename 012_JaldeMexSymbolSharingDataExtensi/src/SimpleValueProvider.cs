@@ -177,16 +177,15 @@ namespace JaldeMex.SymbolSharing.DataExtension
 				// treated the same as having no quality part.
 				if (pos > 0)
 				{
-					// The value text is taken as starting at index 6, which skips a leading
-					// "{Value" of six characters, and ends 7 characters before the quality marker;
-					// for "{Value:12,Quality:\"good\"}" this yields ":12" and not "12", so the
-					// start and length must be kept in step with the layout written by
-					// ToSerializer.
-					sdata = Data.Substring(6, Data.Length - pos - 7);
+					// The value text starts after the leading "{Value:" of seven characters and ends
+					// at the comma before the quality marker; for "{Value:12,Quality:\"Good\"}" this
+					// yields "12", so the start and length must be kept in step with the layout
+					// written by ToSerializer.
+					sdata = Data.Substring(7, pos - 8);
 					String s = Data.Substring(pos + 8);
-					// Drops the closing brace, so the quality text still holds its quotes; if
+					// Drops the closing brace and the quotes around the quality text; if
 					// Enum.TryParse fails, dq stays at none.
-					s = s.Substring(0,s.Length - 1);
+					s = s.Substring(0,s.Length - 1).Trim('"');
 					Enum.TryParse(s, out dq);
 				}
 				else

@@ -21,5 +21,21 @@ namespace SymbolSharing.Tests
             Assert.Equal(("Unit", "mm"), (read[0].Name, read[0].Value));
             Assert.Equal(("Scale", "10"), (read[1].Name, read[1].Value));
         }
+
+        [Fact]
+        public void ValueSerializedWithItsQualityReadsBackIntoTheSameValueAndQuality()
+        {
+            EngineTests.WithLink(link =>
+            {
+                var written = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed"));
+                written.Value = (short)12;
+                written.DataQuality = DataQuality.Good;
+
+                var read = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed2"));
+                read.FromSerializer(written.ToSerializer(IItemExtensionType.Value), IItemExtensionType.Value);
+
+                Assert.Equal(((object)(short)12, DataQuality.Good), (read.Value, read.DataQuality));
+            });
+        }
     }
 }

@@ -58,7 +58,7 @@ namespace SymbolSharing.Tests
         /// <summary>
         /// Runs Body over a new writable link (of the program's own content) of no module, then disposes the link as the engine does.
         /// </summary>
-        private static void WithLink(Action<InternalSymbolsLink> Body)
+        internal static void WithLink(Action<InternalSymbolsLink> Body)
         {
             var link = new InternalSymbolsLink(null, null, new LinkFormat { FormatAccess = SymbolsFormatAccess.Subscriber }, true);
             try
