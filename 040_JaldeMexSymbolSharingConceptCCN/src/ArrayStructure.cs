@@ -30,8 +30,8 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
         }
 
         /// <summary>
-        /// Raises this index toward NewIndexer, but only the first dimension that is larger is
-        /// taken per call. For example, 2,5 with 3,7 gives 3,5.
+        /// Raises each dimension of this index that NewIndexer exceeds. For example, 2,5 with 3,7
+        /// gives 3,7.
         /// </summary>
         public void GetMaxIndexWith(string NewIndexer)
         {
@@ -42,17 +42,14 @@ namespace JaldeMex.SymbolSharing.ConceptCCN
             if (NewElementIndexer.DimensionIndex[0] > DimensionIndex[0])
             {
                 DimensionIndex[0] = NewElementIndexer.DimensionIndex[0];
-                return;
             }
             if (NewElementIndexer.DimensionIndex[1] > DimensionIndex[1])
             {
                 DimensionIndex[1] = NewElementIndexer.DimensionIndex[1];
-                return;
             }
             if (NewElementIndexer.DimensionIndex[2] > DimensionIndex[2])
             {
                 DimensionIndex[2] = NewElementIndexer.DimensionIndex[2];
-                return;
             }
         }
         //The Array index expression must have the following form

@@ -108,5 +108,17 @@ namespace SymbolSharing.Modules2.Tests
                 Assert.Contains((ErrorCodes.ReadFileError, " Format : invalid data"), read.Errors);
             }
         }
+
+        [Fact]
+        public void ArrayIndexTakesTheLargerValueOfEveryDimension()
+        {
+            var type = typeof(ConceptModule).Assembly.GetType("JaldeMex.SymbolSharing.ConceptCCN.ArrayElementIndex");
+            object index = System.Activator.CreateInstance(type);
+            type.GetProperty("Form").SetValue(index, "2,5");
+
+            type.GetMethod("GetMaxIndexWith").Invoke(index, new object[] { "3,7" });
+
+            Assert.Equal(new[] { 3, 7, 0 }, (int[])type.GetField("DimensionIndex").GetValue(index));
+        }
     }
 }
