@@ -801,7 +801,7 @@ namespace JaldeMex.SymbolSharing
     /// <param name="DestinationLink">The destination link to clone to.</param>
     public void SimpleCloneTo (ISymbolsLink DestinationLink)
     {
-      SimpleCloneTo (DestinationLink as InternalSymbolsLink);
+      _OwnerList.Owner.SimpleCloneTo (DestinationLink);
     }
 
     #region Events

@@ -124,6 +124,21 @@ namespace SymbolSharing.Tests
         }
 
         [Fact]
+        public void FieldClonedToAnotherLinkBringsItsDataTypeAlong()
+        {
+            WithLink(source => WithLink(destination =>
+            {
+                var motor = new StructureDataType(source, null, "T_Motor", "MOTOR");
+                var speed = new Field(motor.Fields, "F_Speed", "Speed") { DataTypeKind = DataTypeKind.SInt16 };
+
+                speed.SimpleCloneTo(destination);
+
+                var copy = Assert.IsType<StructureDataType>(destination.DataTypes.GetByID("T_Motor"));
+                Assert.Equal(("Speed", DataTypeKind.SInt16), (copy.Fields[0].Name, copy.Fields[0].DataTypeKind));
+            }));
+        }
+
+        [Fact]
         public void TextReadForANeutralLanguageItDoesNotHoldIsEmpty()
         {
             var comment = new MultiLanguageString("Start button", "en");
