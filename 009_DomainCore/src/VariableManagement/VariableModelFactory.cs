@@ -404,13 +404,13 @@ namespace Domain.Core.VariableManagement
                 entity.InitialValue = VariableHelper.GetDefaultInitialValue(model.DataType);
             }
 
-            // Here the default size is written to the model, not the entity, so the entity keeps
-            // whatever Size it got above; variable-length strings are left without a size.
+            // A fixed-length string without a size is stored with the type's default size; the
+            // model is left as it is, and variable-length strings are left without a size.
             if (model.DataType is PropertyTypeMapper.String or PropertyTypeMapper.WString &&
                     !model.Size.HasValue &&
                     !entity.EnableVariableLength)
             {
-                model.Size = VariableHelper.GetDefaultSize(model.DataType);
+                entity.Size = VariableHelper.GetDefaultSize(model.DataType);
             }
         }
 
