@@ -88,9 +88,9 @@ namespace Bellero.Core
 
             if (parameters.Length == 0)
             {
-                // Parameterless lookup by name alone throws AmbiguousMatchException if the type
-                // has several parameterless overloads of that name.
-                fetchedMethod = _type.GetMethod(method.Name);
+                // Looked up by name and an empty parameter list, so overloads with parameters do
+                // not make the match ambiguous.
+                fetchedMethod = _type.GetMethod(method.Name, Type.EmptyTypes);
                 if (fetchedMethod != null && fetchedMethod.IsGenericMethod)
                 {
                     fetchedMethod = fetchedMethod.MakeGenericMethod(method.GetGenericArguments());
