@@ -51,15 +51,37 @@ namespace TextScriptAgent.Tests
             Assert.Equal("EDITOR_GENERIC_ERROR", errors[1].Single().ErrorKey);
         }
 
+        // The store's shared validation context is kept until the page has answered for every script, so the
+        // validation its answer leads to reads the one cache.
+        [Fact]
+        public async Task TheSharedValidationContextLastsUntilThePageHasAnswered()
+        {
+            await Domain.GetService<IScriptBlockServiceFactory>().GetService(ScreenId, Store).AddOrUpdateTextScriptSectionsAsync(
+                new AddOrUpdateTextScriptSectionsInfo(new List<Dictionary<string, object>>
+                {
+                    new() { ["SectionIndex"] = 0, ["TextInfo"] = new Dictionary<string, object> { ["TextScript"] = "a = 1" } }
+                }, false));
+            var answer = new TaskCompletionSource();
+            var page = new ValidatingPage(new SaveDataMessageHandler(Domain, Services, new ScriptViewManager(Ui))) { Answer = answer.Task };
+
+            var validation = CreateHelper(page).ValidateAllTextScriptsAsync(
+                new List<ScriptMessageManager.ScriptInfo> { new(ScriptMessageManager.ScriptCategory.Global, ScreenId, 0) }, Store);
+
+            Assert.NotNull(ContextFactoryType.GetMethod("GetShared").Invoke(Domain.GetService(ContextFactoryType), new object[] { Store }));
+            answer.SetResult();
+            await validation;
+        }
+
+        private static readonly Type ContextFactoryType = typeof(IValidationServiceFactory).Assembly.GetType("Domain.Core.ValidationSystem.IValidationContextFactory", true);
+
         /// <summary>
         /// IValidationContextFactory is internal to Domain.Core, which shows it to the agent, not to its tests: the
         /// helper gets the domain's instance as the agent's script message manager gives it.
         /// </summary>
         private ScriptValidationHelper CreateHelper(ICommunicationManager page)
         {
-            var contextFactoryType = typeof(IValidationServiceFactory).Assembly.GetType("Domain.Core.ValidationSystem.IValidationContextFactory", true);
             return (ScriptValidationHelper)Activator.CreateInstance(typeof(ScriptValidationHelper),
-                Services, Domain.GetService<IValidationServiceFactory>(), Domain.GetService(contextFactoryType), page);
+                Services, Domain.GetService<IValidationServiceFactory>(), Domain.GetService(ContextFactoryType), page);
         }
 
         /// <summary>
@@ -74,11 +96,14 @@ namespace TextScriptAgent.Tests
 
             public List<TextScriptMessage> Requests { get; } = new List<TextScriptMessage>();
 
+            public Task Answer { get; set; } = Task.CompletedTask;
+
             public Task<bool> PostMessageAsync(TextScriptMessage message) => throw new NotSupportedException();
 
             public async Task<TextScriptMessage<T>> InvokeAsync<T>(TextScriptMessage message) where T : class
             {
                 Requests.Add(message);
+                await Answer;
                 var data = JArray.Parse((string)message.Payload).Select(section => new
                 {
                     SectionIndex = (int)section["SectionIndex"],

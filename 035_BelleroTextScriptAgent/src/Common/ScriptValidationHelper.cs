@@ -97,21 +97,21 @@ namespace Bellero.TextScriptAgent.Common
 #endif
         }
 
-        internal Task ValidateAllTextScriptsAsync(IList<ScriptMessageManager.ScriptInfo> scriptInfos, StoreInfo storeInfo, CancellationToken cancellationToken = default)
+        internal async Task ValidateAllTextScriptsAsync(IList<ScriptMessageManager.ScriptInfo> scriptInfos, StoreInfo storeInfo, CancellationToken cancellationToken = default)
         {
-            // The context is disposed as soon as the tasks are created, not when they finish,
-            // because the task is returned without awaiting.
+            // The tasks are awaited inside the using, so the context is disposed only when they
+            // finish.
             using (_validationContextFactory.CreateShared(storeInfo))
             {
-                return Task.WhenAll(scriptInfos.Select(s => ValidateScreenAsync(s.UniqueId, null, storeInfo, cancellationToken)));
+                await Task.WhenAll(scriptInfos.Select(s => ValidateScreenAsync(s.UniqueId, null, storeInfo, cancellationToken))).ConfigureAwait(false);
             }
         }
 
-        internal Task ValidateSectionsAsync(SectionIndices sectionIndices, StoreInfo storeInfo, CancellationToken cancellationToken = default)
+        internal async Task ValidateSectionsAsync(SectionIndices sectionIndices, StoreInfo storeInfo, CancellationToken cancellationToken = default)
         {
             using (_validationContextFactory.CreateShared(storeInfo))
             {
-                return Task.WhenAll(sectionIndices.Select(s => ValidateScreenAsync(s.screenId, s.sectionIndices, storeInfo, cancellationToken)));
+                await Task.WhenAll(sectionIndices.Select(s => ValidateScreenAsync(s.screenId, s.sectionIndices, storeInfo, cancellationToken))).ConfigureAwait(false);
             }
         }
 
