@@ -12,7 +12,7 @@ namespace Domain.Core.Tests
     /// Property objects built by the property object factory from the shipped definitions: the screen-design types as
     /// their own classes, a grid's list of rows with its default elements, copies and a change of subtype, and an
     /// unknown subtype refused; and the patches from the patch factory that change models: an indexed element's path,
-    /// and a clone that keeps every operation.
+    /// a clone that keeps every operation, and a move from one path to another.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class PropertyObjectJobTests
@@ -85,6 +85,18 @@ namespace Domain.Core.Tests
             var model = new Model();
             patch.Clone().ApplyTo(model);
             Assert.Equal(new[] { "b" }, model.Items);
+        }
+
+        [Fact]
+        public void AMoveByPathsTakesTheItemFromItsFromPathToItsToPathAsTheListMoveDoes()
+        {
+            var patches = _fixture.Get<IPatchFactory>();
+            foreach (var patch in new IPatch[] { patches.CreatePatch<Model>(Guid.NewGuid()).Move("Items.0", "Items.2"), patches.CreatePatch<Model>(Guid.NewGuid()).Move(x => x.Items, 0, 2) })
+            {
+                var model = new Model { Items = new List<string> { "a", "b", "c" } };
+                patch.ApplyTo(model);
+                Assert.Equal(new[] { "b", "c", "a" }, model.Items);
+            }
         }
 
         [Fact]

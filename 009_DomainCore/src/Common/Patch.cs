@@ -206,7 +206,7 @@ namespace Domain.Core.Common
             var targetPath = GetPath(from, indexTo.ToString(NumberFormatInfo.InvariantInfo));
             var fromPath = GetPath(from, indexFrom.ToString(NumberFormatInfo.InvariantInfo));
 
-            _operations.Add(PatchOperation.CreateMove(targetPath, fromPath));
+            _operations.Add(PatchOperation.CreateMove(fromPath, targetPath));
 
             return this;
         }

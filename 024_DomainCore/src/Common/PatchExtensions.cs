@@ -62,7 +62,7 @@ namespace Domain.Core.Common
         }
 
         /// <summary>
-        /// Both paths must be non-null; fromPath becomes the operation's Path and toPath its From.
+        /// Both paths must be non-null; toPath becomes the operation's Path and fromPath its From.
         /// </summary>
         public static IPatch Move(this IPatch patch, string fromPath, string toPath)
         {

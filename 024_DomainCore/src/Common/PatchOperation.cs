@@ -58,12 +58,11 @@ namespace Domain.Core.Common
         }
 
         /// <summary>
-        /// The source path goes into Path and the destination into From, the reverse of what the
-        /// property names suggest.
+        /// The destination path goes into Path and the source into From, as the Patcher reads them.
         /// </summary>
         public static PatchOperation CreateMove(string fromPath, string toPath)
         {
-            return new PatchOperation(PatchOperationType.Move, fromPath, null, toPath);
+            return new PatchOperation(PatchOperationType.Move, toPath, null, fromPath);
         }
 
         /// <summary>
