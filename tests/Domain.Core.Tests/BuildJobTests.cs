@@ -147,6 +147,50 @@ namespace Domain.Core.Tests
             }
         }
 
+        /// <summary>
+        /// A logging group with two records bound to no variable: DataLoggingDB.lua is written with their value column
+        /// once in the group's fields and once in its view's query.
+        /// </summary>
+        [Fact]
+        public async Task ALoggingGroupsTwoUnboundRecordsGiveTheirColumnOnce()
+        {
+            var projectService = _fixture.Get<IProjectService>();
+            try
+            {
+                await projectService.CreateProjectAsync(projectService.GetProjectTemplates("en-US").First());
+                var store = new StoreInfo { StoreType = StoreType.Project, StoreId = _fixture.Get<IAppEnvService>().CurrentProjectId.Value };
+                var factory = _fixture.Get<IPropertyObjectFactory>();
+                var logging = _fixture.Get<IServiceFactory>().GetService<ILoggingService>(store);
+                var pair = factory.CreatePropertyObject<LoggingGroup>(ObjectType.LoggingGroup, null, "Pair");
+                await logging.AddAsync(pair);
+                for (var i = 0; i < 2; i++)
+                {
+                    var record = factory.CreatePropertyObject<LoggingRecord>(ObjectType.LoggingRecord, null, null);
+                    record.LoggingGroupId = pair.UniqueId;
+                    await logging.AddAsync(record);
+                }
+
+                var outDir = Path.Combine(_fixture.Folder, "PairOut");
+                using var shared = _fixture.Get<IValidationContextFactory>().CreateShared(store);
+                var context = new CodeGenerationContext
+                {
+                    StoreInfo = store, OutputPath = outDir, SourceRootPath = outDir, TemplatePath = outDir,
+                    PropertyValueCache = shared.Current.Cache, ProgressReporter = new ProgressReporter(_ => { })
+                };
+                var generators = await _fixture.Get<IComponentCodeGeneratorFactory>().GetCodeGeneratorsAsync(ObjectType.DataLogging, context, default);
+                await generators.OfType<DataLoggingDbLuaGenerator>().Single().GenerateAsync(default);
+
+                var lua = File.ReadAllText(Path.Combine(outDir, "application", "DataLoggingDB.lua"));
+                // The group's table and its view share one set of fields.
+                Assert.Equal(2, Regex.Matches(lua, @"\[""ID-1_value""\]").Count);
+                Assert.Single(Regex.Matches(lua, @"ID-1_value,"));
+            }
+            finally
+            {
+                await projectService.CloseProjectAsync();
+            }
+        }
+
         [Fact]
         public void ANegativeIntegerIsWrittenWithTheAsciiMinusWhateverTheWritersCulture()
         {

@@ -113,9 +113,15 @@ namespace Domain.Core.CodeGeneration
             foreach (var loggingRecord in loggingRecords)
             {
                 // An unbound record yields -1, giving columns ID-1_value and ID-1_quality; a
-                // second such record in the same group maps to the same keys.
+                // second such record, or a second record of one variable, maps to the same keys and
+                // adds no columns of its own.
                 var variableId = await GetVariableIdFromBindingAsync(loggingRecord).ConfigureAwait(false);
                 var mId = $"ID{variableId}";
+                if (fieldTable.ContainsKey($"{mId}_value"))
+                {
+                    continue;
+                }
+
                 fieldTable.AddRange(new Dictionary<LuaKey, object>
                 {
                     [FormattableString.Invariant($"{mId}_value")] = new LuaString("DBModel.DBTypeUnknown{DataType=\"DINT\"}"),
