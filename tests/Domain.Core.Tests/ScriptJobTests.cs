@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Domain.Core.BindingSystem;
 using Domain.Core.Common;
+using Domain.Core.PropertySystem;
 using Domain.Core.Scripting;
 using Domain.Core.ValidationSystem;
+using Domain.Core.VariableManagement;
 using Xunit;
 
 namespace Domain.Core.Tests
@@ -13,7 +17,8 @@ namespace Domain.Core.Tests
     /// Visual script blocks of a screen, through the script service the factory gives for the screen: blocks are
     /// added and connected under the connection rules, an unconnected operation is reported, the script is saved to
     /// the screen's Scripts.dat and backed up and restored into another screen. A section whose block clashes with
-    /// another section's is refused and leaves that block in the sections' lookup.
+    /// another section's is refused and leaves that block in the sections' lookup. A type check rates a mismatch from
+    /// the validated source block to its target.
     /// </summary>
     [Collection(DomainCollection.Name)]
     public class ScriptJobTests : ScreenJobTestBase
@@ -77,6 +82,42 @@ namespace Domain.Core.Tests
             Assert.DoesNotContain(restored, b => b.UniqueId == trigger.UniqueId || b.UniqueId == operation.UniqueId || b.UniqueId == constant.UniqueId);
             var restoredTrigger = restored.Single(b => b.SubType == "Trigger.Touch");
             Assert.Equal(restored.Single(b => b.SubType == "Operation.ChangeValue").UniqueId, restoredTrigger.GetValue("Actions"));
+        }
+
+        /// <summary>
+        /// The type checks read the validated property's block as the source and the one its argument names as the
+        /// target: an INT variable set to a BOOL variable is warned, a BOOL variable set to an INT one is not.
+        /// </summary>
+        [Fact]
+        public async Task ATypeMismatchIsRatedFromTheValidatedSourceToItsTarget()
+        {
+            var screen = await AddScreenAsync(1);
+            var scripts = ScriptsOf(screen);
+            await scripts.AddAsync(Factory.CreateScriptObject(ScriptBlockType.Trigger, "Touch"));
+            var blocks = new Dictionary<string, ScriptBlock>();
+            foreach (var (name, dataType) in new[] { ("Speed", "INT"), ("MixerOn", "BOOL") })
+            {
+                var variable = Factory.CreatePropertyObject<Variable>(ObjectType.Variable, null, name);
+                variable.DataType = dataType;
+                await Service<IVariableService>().AddAsync(variable);
+                blocks[name] = Factory.CreateScriptObject(ScriptBlockType.Value, "Variable");
+                await scripts.AddAsync(blocks[name], new BlockAddOptions { SectionIndex = 0 });
+                await Service<IBindingService>().SetBindingAsync(new BindingValue(BindingType.Variable, name, BindingMode.OneWay, null)
+                    .CreateBindingInfo(ObjectType.Block, blocks[name].SubType, blocks[name].UniqueId, blocks[name].GetDisplayName(), "Value", new[] { screen }, screen));
+            }
+
+            using var shared = Fixture.Get<IValidationContextFactory>().CreateShared(Store);
+            foreach (var (source, target, warned) in new[] { ("Speed", "MixerOn", true), ("MixerOn", "Speed", false) })
+            {
+                var values = new PropertyInfoCollection();
+                values["Value"] = new PropertyInfo("Value", blocks[source], "ScriptBlock");
+                values["Target"] = new PropertyInfo("Target", blocks[target], "ScriptBlock");
+                values["ScreenId"] = new PropertyInfo("ScreenId", screen, "Guid");
+                values["SubType"] = new PropertyInfo("SubType", "ChangeValue", "String");
+                FunctionParameter Parameter() => new FunctionParameter(shared.Current, values, values["Value"], new object[] { "Target" });
+                Assert.Equal(warned, await ScriptBlockFunctions.ValidateTypeMismatchAsync(Parameter()) is ErrorInfo { ErrorLevel: ErrorLevel.Warning });
+                Assert.Equal(warned, await ScriptBlockFunctions.ValidateSourceTargetTypeMatch(Parameter()) is ErrorInfo { ErrorLevel: ErrorLevel.Warning });
+            }
         }
 
         [Fact]

@@ -467,11 +467,11 @@ namespace Domain.Core.Scripting
             if (props.Args == null || props.Args.Length == 0)
                 return null;
 
-            // Args[0] names the property that holds the source block. The validated property
-            // itself holds the target block.
+            // Args[0] names the property that holds the target block. The validated property
+            // itself holds the source block, as its callers name it.
             string propName = props.Args[0].ToString(), propertyName = props.PropertyToBeValidated.PropertyFullName;
-            if (!props.PropertyValues.TryGetPropertyValue(propertyName, out ScriptBlock targetScriptBlock)
-                || !props.PropertyValues.TryGetPropertyValue(propName, out ScriptBlock sourceScriptBlock))
+            if (!props.PropertyValues.TryGetPropertyValue(propertyName, out ScriptBlock sourceScriptBlock)
+                || !props.PropertyValues.TryGetPropertyValue(propName, out ScriptBlock targetScriptBlock))
                 return null;
 
             if (!props.PropertyValues.TryGetPropertyValue(PropertyNames.ScreenId, out Guid screenId))
@@ -481,8 +481,9 @@ namespace Domain.Core.Scripting
         }
 
         /// <summary>
-        /// Same lookups as ValidateTypeMismatchInternalAsync, but the blocks are compared with the
-        /// UDT-aware check, so two differing UDTs of one primitive type are reported as well.
+        /// Same lookups as ValidateTypeMismatchInternalAsync, but the validated property's block is
+        /// the target of the UDT-aware check, so two differing UDTs of one primitive type are
+        /// reported as well.
         /// </summary>
         /// <param name="props"></param>
         /// <returns></returns>

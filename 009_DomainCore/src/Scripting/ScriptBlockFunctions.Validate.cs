@@ -11,7 +11,7 @@ namespace Domain.Core.Scripting
         [CustomFunction(customErrorHandlingRequired: true)]
         public static async Task<object> ValidateSourceTargetTypeMatch(FunctionParameter props)
         {
-            // The first argument names the source property, so a call with no arguments is
+            // The first argument names the target property, so a call with no arguments is
             // reported as a block that is not connected.
             if (props.Args == null || props.Args.Length == 0)
             {
@@ -21,21 +21,21 @@ namespace Domain.Core.Scripting
             var propertyFullName = props.PropertyToBeValidated.PropertyFullName;
             var propertyName = props.Args[0].ToString();
 
-            if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var targetScriptBlock) ||
-                !props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyName, out var sourceScriptBlock))
+            if (!props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyFullName, out var sourceScriptBlock) ||
+                !props.PropertyValues.TryGetPropertyValue<ScriptBlock>(propertyName, out var targetScriptBlock))
             {
                 return new ErrorInfo { ErrorLevel = ErrorLevel.WarningAsError, ErrorMessageKey = LocalizationTexts.ChildBlockNotConnectedError };
             }
 
-            // The target must pass both the connected check and the read-only source check before
-            // any types are compared.
-            var connectedScriptBlockError = ValidateObjectProperty(targetScriptBlock);
+            // The validated source must pass both the connected check and the read-only source
+            // check before any types are compared.
+            var connectedScriptBlockError = ValidateObjectProperty(sourceScriptBlock);
             if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
             {
                 return connectedScriptBlockError;
             }
 
-            connectedScriptBlockError = ValidateReadOnlyPropertyForSource(targetScriptBlock);
+            connectedScriptBlockError = ValidateReadOnlyPropertyForSource(sourceScriptBlock);
             if (connectedScriptBlockError?.ErrorLevel == ErrorLevel.WarningAsError)
             {
                 return connectedScriptBlockError;
