@@ -170,17 +170,7 @@ namespace Domain.Core.Tests
                     await logging.AddAsync(record);
                 }
 
-                var outDir = Path.Combine(_fixture.Folder, "PairOut");
-                using var shared = _fixture.Get<IValidationContextFactory>().CreateShared(store);
-                var context = new CodeGenerationContext
-                {
-                    StoreInfo = store, OutputPath = outDir, SourceRootPath = outDir, TemplatePath = outDir,
-                    PropertyValueCache = shared.Current.Cache, ProgressReporter = new ProgressReporter(_ => { })
-                };
-                var generators = await _fixture.Get<IComponentCodeGeneratorFactory>().GetCodeGeneratorsAsync(ObjectType.DataLogging, context, default);
-                await generators.OfType<DataLoggingDbLuaGenerator>().Single().GenerateAsync(default);
-
-                var lua = File.ReadAllText(Path.Combine(outDir, "application", "DataLoggingDB.lua"));
+                var lua = await GenerateDataLoggingLuaAsync<DataLoggingDbLuaGenerator>(store, Path.Combine(_fixture.Folder, "PairOut"), "DataLoggingDB.lua");
                 // The group's table and its view share one set of fields.
                 Assert.Equal(2, Regex.Matches(lua, @"\[""ID-1_value""\]").Count);
                 Assert.Single(Regex.Matches(lua, @"ID-1_value,"));
@@ -427,23 +417,31 @@ namespace Domain.Core.Tests
         {
             var logging = _fixture.Get<IServiceFactory>().GetService<ILoggingService>(store);
             var trend = (await logging.GetByFilterAsync<LoggingGroup>().ToListAsync()).Single();
+            foreach (var (kind, trigger) in new[] { (ConditionType.Periodic, "Type = \"PeriodicTrigger\""), (ConditionType.Script, null) })
+            {
+                trend.ConditionType = kind;
+                await logging.UpdateAsync(trend);
+                var lua = await GenerateDataLoggingLuaAsync<DataLoggingLuaGenerator>(store, outDir, "DataLogging.lua");
+                Assert.Equal(trigger != null, lua.Contains("Argument = \"Trend\""));
+                Assert.True(trigger == null || lua.Contains(trigger), lua);
+            }
+        }
+
+        /// <summary>
+        /// Runs the store's data-logging generator TGenerator into outDir and returns the Lua file it writes there.
+        /// </summary>
+        private async Task<string> GenerateDataLoggingLuaAsync<TGenerator>(StoreInfo store, string outDir, string fileName)
+            where TGenerator : IComponentCodeGenerator
+        {
             using var shared = _fixture.Get<IValidationContextFactory>().CreateShared(store);
             var context = new CodeGenerationContext
             {
                 StoreInfo = store, OutputPath = outDir, SourceRootPath = outDir, TemplatePath = outDir,
                 PropertyValueCache = shared.Current.Cache, ProgressReporter = new ProgressReporter(_ => { })
             };
-            foreach (var (kind, trigger) in new[] { (ConditionType.Periodic, "Type = \"PeriodicTrigger\""), (ConditionType.Script, null) })
-            {
-                trend.ConditionType = kind;
-                await logging.UpdateAsync(trend);
-                var generators = await _fixture.Get<IComponentCodeGeneratorFactory>().GetCodeGeneratorsAsync(ObjectType.DataLogging, context, default);
-                await generators.OfType<DataLoggingLuaGenerator>().Single().GenerateAsync(default);
-
-                var lua = File.ReadAllText(Path.Combine(outDir, "application", "DataLogging.lua"));
-                Assert.Equal(trigger != null, lua.Contains("Argument = \"Trend\""));
-                Assert.True(trigger == null || lua.Contains(trigger), lua);
-            }
+            var generators = await _fixture.Get<IComponentCodeGeneratorFactory>().GetCodeGeneratorsAsync(ObjectType.DataLogging, context, default);
+            await generators.OfType<TGenerator>().Single().GenerateAsync(default);
+            return File.ReadAllText(Path.Combine(outDir, "application", fileName));
         }
 
         private static string[] Column(string database, string sql, string name = null)
