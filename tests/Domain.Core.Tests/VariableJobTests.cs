@@ -158,6 +158,23 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
+        public async Task AnArrayAndAScalarFetchedByIdsOrAllWithChildrenComeWithTheArraysElements()
+        {
+            var values = Create<Variable>(ObjectType.Variable, null, "Values");
+            values.DataType = "INT";
+            values.IsArray = true;
+            values.Dimension = "0..2";
+            await Variables.AddAsync(values);
+            var level = await AddVariableAsync("Level", "INT");
+            var expected = new[] { "Level", "Values", "Values[0]", "Values[1]", "Values[2]" };
+            var withChildren = new GetOptions { IncludeChildren = true };
+
+            Assert.Equal(expected, await Variables.GetByIdsAsync<Variable>(new[] { values.UniqueId, level.UniqueId }, withChildren)
+                .Select(v => v.FullName).OrderBy(n => n).ToListAsync());
+            Assert.Equal(expected, await Variables.GetByIdsAsync<Variable>(null, withChildren).Select(v => v.FullName).OrderBy(n => n).ToListAsync());
+        }
+
+        [Fact]
         public async Task RenamingATypeRetargetsTheTypesAndVariablesThatUseIt()
         {
             var motor = await AddStructureAsync("Motor");

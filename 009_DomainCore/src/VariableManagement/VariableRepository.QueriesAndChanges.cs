@@ -52,8 +52,8 @@ namespace Domain.Core.VariableManagement
 
             result ??= query.AsAsyncEnumerable().Select(ConvertToModelWithBindings, cancellationToken);
 
-            // With null ids there is no count to compare against, so 0 is passed;
-            // FillChildrenAsync then stops at the first variable whose NoOfElements is positive.
+            // With null ids there is no count to compare against, so 0 is passed and
+            // FillChildrenAsync does not limit the stream.
             return options.IncludeChildren ? FillChildrenAsync(result, dbContext, ids?.Count ?? 0, cancellationToken) : result;
         }
 
@@ -65,13 +65,10 @@ namespace Domain.Core.VariableManagement
             var received = 0;
             await foreach (var variable in variables.WithCancellation(cancellationToken))
             {
-                // The running total counts elements (NoOfElements), not variables, and a null
-                // count adds nothing. Once it passes expectedCount the whole stream ends, and that
-                // variable is not yielded.
-                received += variable.NoOfElements ?? 0;
-                // Example: expectedCount 3 and variables with 2 and 2 elements give totals 2 and
-                // 4, so only the first variable and its children are returned.
-                if (received > expectedCount)
+                // The running total counts the variables read, not their elements. Once it passes
+                // a positive expectedCount the whole stream ends, and that variable is not yielded.
+                received++;
+                if (expectedCount > 0 && received > expectedCount)
                 {
                     break;
                 }
