@@ -278,8 +278,8 @@ namespace Domain.Core.VariableManagement
 
                 // Otherwise a row is kept only when one of its folder parents was already output,
                 // or its root parent was a direct match. All other rows are skipped.
-                if (entity.FolderParentIds == null || !CreateIds(null, null, Utils.ConvertStringToIds(entity.FolderParentIds)?.ToList(), null)
-                                                                          .Intersect(outputVariables).Any() &&
+                if ((entity.FolderParentIds == null || !CreateIds(null, null, Utils.ConvertStringToIds(entity.FolderParentIds)?.ToList(), null)
+                                                                          .Intersect(outputVariables).Any()) &&
                                                       !(entity.RootParentId != null &&
                                                         idsToProcess.Contains(entity.RootParentId.Value)))
                 {
