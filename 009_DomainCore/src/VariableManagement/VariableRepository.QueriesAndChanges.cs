@@ -557,7 +557,7 @@ namespace Domain.Core.VariableManagement
 
             foreach (Variable model in models)
             {
-                Guid folderId = model.FolderId ?? VariableFolder.RootFolderId;
+                Guid folderId = model.FolderId ?? Guid.Empty;
                 // There is one name generator per folder, built once, so names stay unique across
                 // all the models added to that folder in this batch.
                 if (!nameGeneratorByFolderId.ContainsKey(folderId))
