@@ -175,6 +175,19 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
+        public async Task AnArrayAndOneOfItsElementsFetchedByNamesComeOnceEach()
+        {
+            var values = Create<Variable>(ObjectType.Variable, null, "Values");
+            values.DataType = "INT";
+            values.IsArray = true;
+            values.Dimension = "0..2";
+            await Variables.AddAsync(values);
+
+            Assert.Equal(new[] { "Values", "Values[0]", "Values[1]", "Values[2]" },
+                await Variables.GetByNamesAsync<Variable>(new[] { "Values", "Values[1]" }).Select(v => v.FullName).OrderBy(n => n).ToListAsync());
+        }
+
+        [Fact]
         public async Task RenamingATypeRetargetsTheTypesAndVariablesThatUseIt()
         {
             var motor = await AddStructureAsync("Motor");

@@ -135,16 +135,15 @@ namespace Domain.Core.VariableManagement
                 yield return variable;
             }
 
-            // Named variables that never came out of the hierarchy pass are fetched again by name.
-            // That second query returns every named row, so a name that also came out of the
-            // hierarchy pass can appear twice.
+            // Named variables that never came out of the hierarchy pass are fetched again by id,
+            // so a name that also came out of the hierarchy pass is not returned twice.
             var ids = rootVariableIds.Except(outputVariables).ToList();
             if (ids.Count <= 0)
             {
                 yield break;
             }
 
-            IAsyncEnumerable<VariableEntity> query = dbContext.Set<VariableEntity>().AsNoTracking().Where(x => fullNames.Contains(x.FullName))
+            IAsyncEnumerable<VariableEntity> query = dbContext.Set<VariableEntity>().AsNoTracking().Where(x => ids.Contains(x.UniqueId))
                                                               .AsAsyncEnumerable();
             IAsyncEnumerable<Variable> rootVariables = CreateModelAndFillBindings(query, cancellationToken);
             await foreach (Variable variable in rootVariables.WithCancellation(cancellationToken))
