@@ -653,8 +653,8 @@ namespace Domain.Core.VariableManagement
                 entities.Add(entity);
 
                 operationOptions.ReportProgress(progress, totalCount, "PREPARING_DATA");
-                // NoOfElements stores the total count of nested children. The fetch path later
-                // uses this count to limit how many variables it returns.
+                // NoOfElements on the model holds the total count of nested children. The table
+                // has no such column: reads take it from VariableView, which counts the element rows.
                 var childrenCount = VariableHelper.GetAllChildrenCount(model);
                 model.NoOfElements = childrenCount;
                 if (operationOptions.IgnoreLimits)
