@@ -88,6 +88,19 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
+        public void ALocalVariableBindingTextWithoutTheLocalKeywordNamesTheWholeLocalVariable()
+        {
+            foreach (var text in new[] { "Cnt", "Counter.Value", "$Local.Cnt" })
+            {
+                var result = Fixture.Get<IBindingTextParser>().TryParseBindingText(BindingType.LocalVariable, text, Guid.NewGuid());
+
+                Assert.True(result.IsValid, text);
+                var source = Assert.Single(result.BindingSources);
+                Assert.Equal((ObjectType.LocalVariable, text == "Counter.Value" ? "Counter" : "Cnt"), (source.ObjectType, source.ObjectFullName));
+            }
+        }
+
+        [Fact]
         public async Task ConvertersOfEachKindAreAddedAndABindingsConverterIsReplacedByOneAndFollowsItsRename()
         {
             var converters = Service<IConverterService>();

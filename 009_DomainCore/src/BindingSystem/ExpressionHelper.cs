@@ -606,11 +606,11 @@ namespace Domain.Core.BindingSystem
                 return GetVariableObjectInfo(expression);
             }
 
-            // Alarm bindings without a keyword are read as local variables with a single-level
-            // property.
-            if (bindingType == BindingType.LocalVariable)
+            // Local-variable bindings without a keyword are read as local variables with a
+            // single-level property; with the keyword they are read by the check below.
+            if (bindingType == BindingType.LocalVariable && !expression.StartsWith(BindingConstants.LocalVariableKey, StringComparison.Ordinal))
             {
-                return GetObjectInfo(expression, BindingConstants.LocalVariableKey, singleLevelProperty: true);
+                return GetObjectInfoFromExpressionWithNoKeyword(expression, ObjectType.LocalVariable, true, null);
             }
 
             if (expression.StartsWith(BindingConstants.LocalVariableKey, StringComparison.Ordinal))
