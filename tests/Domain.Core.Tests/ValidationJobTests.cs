@@ -44,6 +44,19 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
+        public async Task ASearchTextSetOnTheFiltersOfOneRequestWithoutFiltersDoesNotNarrowAnother()
+        {
+            var screen = await AddScreenAsync(1);
+            await SetScreenValueAsync(screen, "Name", "bad name");
+
+            // As a paged list sets its search text on the filters of the request it is given.
+            new PageRequest(0, 10, null, (IEnumerable<PageFilterItem>)null).Filters.SearchText = "NO_SUCH_ERROR";
+
+            var page = await Errors.GetByPageAsync(new PageRequest(0, 10, null, (IEnumerable<PageFilterItem>)null)).ToListAsync();
+            Assert.Contains(page, e => e.ObjectUniqueId == screen);
+        }
+
+        [Fact]
         public async Task ASetOfChangesIsValidatedAndItsErrorsRemovedByObjectType()
         {
             var screen = await AddScreenAsync(1);

@@ -32,9 +32,9 @@ namespace Domain.Core.Common
             // A copy of the given sort descriptions is taken, so later changes by the caller are
             // not seen.
             this.SortDescriptions = sortDescriptions?.ToList() ?? EmptySortDescriptions;
-            // Without filters the frozen PageFilters.Empty is used; otherwise a new unfrozen
-            // collection is built.
-            this.Filters = filters == null ? PageFilters.Empty : new PageFilters(filters);
+            // A new unfrozen collection is built, an empty one without filters, so setting the
+            // search text or UseOr on it changes this request only.
+            this.Filters = filters == null ? new PageFilters() : new PageFilters(filters);
         }
 
         public PageRequest(int offset, int pageSize, IEnumerable<SortDescription> sortDescriptions = null, PageFilters filters = null)
@@ -54,7 +54,7 @@ namespace Domain.Core.Common
             this.SortDescriptions = sortDescriptions?.ToList() ?? EmptySortDescriptions;
             // The PageFilters copy carries search text, child ids and UseOr, unlike the
             // IEnumerable overload.
-            this.Filters = filters == null ? PageFilters.Empty : new PageFilters(filters);
+            this.Filters = filters == null ? new PageFilters() : new PageFilters(filters);
         }
 
         public int Offset { get; }
