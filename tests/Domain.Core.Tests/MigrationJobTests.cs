@@ -188,6 +188,20 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
+        public async Task The3_1_100_27StepKeepsAResolutionThatTheResolutionListDoesNotHold()
+        {
+            var project = NewFolder("Resolution");
+            Write(project, "Target.dat", "{'Type':'Target','Name':'Target01','TargetId':{'Series':'PS5000','Model':'PS5000'},'Properties':[{'Name':'TargetInfo','Type':'Struct','Value':["
+                + "{'Name':'RuntimeSeries','Type':'String','Value':'PS5000'},{'Name':'Resolution','Type':'String','Value':'1024 x 768'}]}]}");
+
+            await new TargetMigrator_To_3_1_100_27(new LegacyStepDependency(project), new Common.Compatibility.VersionMigration._3_4.LegacyMigrationContext()).PerformMigrationAsync();
+
+            var target = Regex.Replace(File.ReadAllText(Path.Combine(project, "Target.dat")), @"\s", string.Empty);
+            Assert.Contains("\"Name\":\"Resolution\",\"Type\":\"String\",\"Value\":\"1024x768\"", target);
+            Assert.Contains("\"Name\":\"Orientation\",\"Type\":\"Int\",\"Value\":0", target);
+        }
+
+        [Fact]
         public async Task ALegacySlideContentEntryWithoutAValueKeepsTheNextContentInItsOwnSlot()
         {
             await Projects.CreateProjectAsync(Projects.GetProjectTemplates("en-US").First());

@@ -237,15 +237,15 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
                 if(resolution==null)
                 {
                     // If no landscape match exists, width and height are swapped and retried, and
-                    // portrait is set to 1 even when the swapped lookup also finds nothing. For
-                    // example, "600x800" with only an 800x600 entry returns that entry's display
-                    // value and portrait 1.
+                    // portrait is set to 1 when the swapped lookup finds an entry. For example,
+                    // "600x800" with only an 800x600 entry returns that entry's display value and
+                    // portrait 1.
                     resolution = Resolutions.FirstOrDefault(x => x.ResolutionY == width && x.ResolutionX == height);
-                    portrait = 1;
+                    portrait = resolution == null ? 0 : 1;
                 }        
-                // Returns null, not empty, when no entry matches in either orientation, so the
-                // stored Resolution value can become null.
-                return resolution?.DisplayValue;
+                // When no entry matches in either orientation (or the list file is missing), the
+                // stored value is kept, in landscape.
+                return resolution?.DisplayValue ?? resolutionValue;
             }
             return string.Empty;
         }
@@ -257,7 +257,7 @@ namespace Domain.Core.Common.Compatibility.VersionMigration
             // Appends the file name with a literal "//" instead of passing it to Path.Combine.
             rootPath += "//IPC-PCAT-Resolutions.xml";
             // A missing file or missing root element leaves Resolutions empty, and every lookup
-            // then returns null.
+            // then finds nothing.
             if (!File.Exists(rootPath)) return;
             var element = XDocument.Load(rootPath).Element("Resolutions");
             if (element == null) return;
