@@ -202,6 +202,27 @@ namespace Domain.Core.Tests
         }
 
         [Fact]
+        public async Task ALegacyLoggingGroupWithoutAGroupIdOrChildrenIsMigrated()
+        {
+            await Projects.CreateProjectAsync(Projects.GetProjectTemplates("en-US").First());
+            try
+            {
+                var folder = NewFolder("Logging");
+                Write(folder, "logging.dat", "[{'Name':'Pump','Properties':[]}]");
+                var context = new Common.Compatibility.VersionMigration._3_4.MigrationContext(WorkingCopy, _fixture.Get<IServiceDependencies>(),
+                    new Common.Compatibility.VersionMigration._3_4.LegacyMigrationContext(), new Version(3, 3, 0, 0));
+
+                var result = await new LoggingDbMigrator(Path.Combine(folder, "logging.dat"), Path.Combine(folder, "Logging.db"), context).MigrateAsync();
+
+                Assert.Equal(1, result.Single(r => r.ObjectType == ObjectType.LoggingGroup).Count);
+            }
+            finally
+            {
+                await Projects.CloseProjectAsync();
+            }
+        }
+
+        [Fact]
         public async Task ALegacySlideContentEntryWithoutAValueKeepsTheNextContentInItsOwnSlot()
         {
             await Projects.CreateProjectAsync(Projects.GetProjectTemplates("en-US").First());

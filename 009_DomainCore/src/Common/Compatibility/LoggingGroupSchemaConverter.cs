@@ -48,9 +48,8 @@ namespace Domain.Core.Common.Compatibility
                 }
                 else
                 {
-                    // The indexer throws KeyNotFoundException when the Children entry is absent,
-                    // so a group without "GroupId" must still carry a children entry.
-                    if (properties[Constants.Children] is IList<object> children && children.FirstOrDefault() is IDictionary<string, object> childDictionary && childDictionary.TryGetValue("LoggingGroupId", out value))
+                    // A group without "GroupId" and without a children entry keeps its id.
+                    if (properties.TryGetValue(Constants.Children, out var childrenValue) && childrenValue is IList<object> children && children.FirstOrDefault() is IDictionary<string, object> childDictionary && childDictionary.TryGetValue("LoggingGroupId", out value))
                     {
                         loggingGroup.Id = Convert.ToInt64(value, CultureInfo.InvariantCulture);
                     }

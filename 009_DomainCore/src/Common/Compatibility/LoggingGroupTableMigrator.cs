@@ -71,9 +71,12 @@ internal class LoggingGroupTableMigrator :
             entities.Add(entity);
             var legacyId = GetLegacyId(properties);
             // Cached under the legacy id so later migrators can resolve references to this group;
-            // the id may be null.
-            MigrationContext.Cache.AddItem(GetObjectType(), legacyId,
-                CreateMigratedItem(loggingGroup, entity));
+            // a group with neither a group id nor records has no legacy id and is not cached.
+            if (legacyId != null)
+            {
+                MigrationContext.Cache.AddItem(GetObjectType(), legacyId,
+                    CreateMigratedItem(loggingGroup, entity));
+            }
         }
 
         // Bindings are added once after all groups, from the shared converter's accumulated
