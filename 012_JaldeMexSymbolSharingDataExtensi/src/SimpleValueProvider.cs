@@ -189,14 +189,18 @@ namespace JaldeMex.SymbolSharing.DataExtension
 					Enum.TryParse(s, out dq);
 				}
 				else
-					sdata = Data;
+					// Without a quality part the value text runs from after "{Value:" to the closing brace.
+					sdata = Data.Substring(7, Data.Length - 8);
 
 				SymbolBase sym = Owner as SymbolBase;
 				if (sym != null)
 				{
 					// Kinds ordered before the complex kinds are converted to a typed value; struct and
 					// string kinds keep the full serialized text, quality part included.
-					if (sym.DataTypeKind < DataTypeKind.ComplexDataType)
+					// The unquoted text undefined is what ToSerializer writes for no value.
+					if (sdata == "undefined")
+						Value = null;
+					else if (sym.DataTypeKind < DataTypeKind.ComplexDataType)
 					{
 						try
 						{

@@ -37,5 +37,36 @@ namespace SymbolSharing.Tests
                 Assert.Equal(((object)(short)12, DataQuality.Good), (read.Value, read.DataQuality));
             });
         }
+
+        [Fact]
+        public void ValueSerializedWithoutAQualityReadsBackIntoTheSameValue()
+        {
+            EngineTests.WithLink(link =>
+            {
+                var written = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed"));
+                written.Value = (short)12;
+
+                var read = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed2"));
+                read.FromSerializer(written.ToSerializer(IItemExtensionType.Value), IItemExtensionType.Value);
+
+                Assert.Equal(((object)(short)12, DataQuality.none), (read.Value, read.DataQuality));
+            });
+        }
+
+        [Fact]
+        public void UndefinedValueSerializedReadsBackAsNoValueWithItsQuality()
+        {
+            EngineTests.WithLink(link =>
+            {
+                var written = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed"));
+                written.DataQuality = DataQuality.NoAnswer;
+
+                var read = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed2"));
+                read.Value = (short)5;
+                read.FromSerializer(written.ToSerializer(IItemExtensionType.Value), IItemExtensionType.Value);
+
+                Assert.Equal((null, DataQuality.NoAnswer), (read.Value, read.DataQuality));
+            });
+        }
     }
 }
