@@ -191,14 +191,18 @@ namespace JaldeMex.SymbolSharing.DataExtension
 				else
 					// Without a quality part the value text runs from after "{Value:" to the closing brace.
 					sdata = Data.Substring(7, Data.Length - 8);
+				// ToSerializer writes a string value between quotes, which are not part of it.
+				bool quoted = sdata.Length > 1 && sdata[0] == '"' && sdata[sdata.Length - 1] == '"';
+				if (quoted)
+					sdata = sdata.Substring(1, sdata.Length - 2);
 
 				SymbolBase sym = Owner as SymbolBase;
 				if (sym != null)
 				{
 					// Kinds ordered before the complex kinds are converted to a typed value; struct and
-					// string kinds keep the full serialized text, quality part included.
+					// other complex kinds keep the value text.
 					// The unquoted text undefined is what ToSerializer writes for no value.
-					if (sdata == "undefined")
+					if (!quoted && sdata == "undefined")
 						Value = null;
 					else if (sym.DataTypeKind < DataTypeKind.ComplexDataType)
 					{
@@ -216,7 +220,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
 						}
 					}
 					else  // must be struct or string
-						Value = Data;
+						Value = sdata;
 				}
 				// This is reached only when the owner is a SymbolBase or not; for any other owner
 				// the value is left unchanged and only the quality is updated.

@@ -68,5 +68,27 @@ namespace SymbolSharing.Tests
                 Assert.Equal((null, DataQuality.NoAnswer), (read.Value, read.DataQuality));
             });
         }
+
+        [Fact]
+        public void TextValuesSerializedReadBackWithoutTheirQuotes()
+        {
+            EngineTests.WithLink(link =>
+            {
+                var motor = new StructureDataType(link, null, "T_Motor", "MOTOR");
+                foreach ((Symbol writtenSymbol, Symbol readSymbol) in new[] {
+                    (new Symbol(link, DataTypeKind.String, "Label"), new Symbol(link, DataTypeKind.String, "Label2")),
+                    (new Symbol(link, motor, "Pump"), new Symbol(link, motor, "Pump2")) })
+                {
+                    var written = new SimpleValueProvider(writtenSymbol);
+                    written.Value = "Line 1";
+                    written.DataQuality = DataQuality.Good;
+
+                    var read = new SimpleValueProvider(readSymbol);
+                    read.FromSerializer(written.ToSerializer(IItemExtensionType.Value), IItemExtensionType.Value);
+
+                    Assert.Equal(("Line 1", DataQuality.Good), (read.Value, read.DataQuality));
+                }
+            });
+        }
     }
 }
