@@ -80,7 +80,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
             }
             // Each flag in the source mask is handled on its own. The slot is created through the
             // factory with this Owner only when it is empty, and an existing slot is reused and
-            // overwritten by the clone.
+            // overwritten by the clone. The kind is then added to this provider's supported mask.
             if ((Source.SupportedExtension & IItemExtensionType.ValueExtension) > 0)
             {
                 if (_ValueProvider == null)
@@ -88,6 +88,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _ValueProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.ValueExtension, Owner) as IValueProvider;
                 }
                 _ValueProvider.CloneFrom(Source.GetExtensionFor(IItemExtensionType.ValueExtension));
+                _SupportedExtension |= IItemExtensionType.ValueExtension;
             }
             if ((Source.SupportedExtension & IItemExtensionType.ObjectPropertiesExtension) > 0)
             {
@@ -96,6 +97,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _ObjectPropertiesExtensionProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.ObjectPropertiesExtension, Owner) as IObjectPropertiesExtension;
                 }
                 _ObjectPropertiesExtensionProvider.CloneFrom(Source.GetExtensionFor(IItemExtensionType.ObjectPropertiesExtension));
+                _SupportedExtension |= IItemExtensionType.ObjectPropertiesExtension;
             }
             if ((Source.SupportedExtension & IItemExtensionType.RemoteControlExtension) > 0)
             {
@@ -104,6 +106,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _RemoteControleProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.RemoteControlExtension, Owner) as IRemoteControlExtension;
                 }
                 _RemoteControleProvider.CloneFrom(Source.GetExtensionFor(IItemExtensionType.RemoteControlExtension));
+                _SupportedExtension |= IItemExtensionType.RemoteControlExtension;
             }
             if ((Source.SupportedExtension & IItemExtensionType.RemoteFeedbackExtension) > 0)
             {
@@ -112,6 +115,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _RemoteFeedBackProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.RemoteFeedbackExtension, Owner) as IRemoteFeedbackExtension;
                 }
                 _RemoteFeedBackProvider.CloneFrom(Source.GetExtensionFor(IItemExtensionType.RemoteFeedbackExtension));
+                _SupportedExtension |= IItemExtensionType.RemoteFeedbackExtension;
             }
             if ((Source.SupportedExtension & IItemExtensionType.MappingReferenceExtension) > 0)
             {
@@ -120,6 +124,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _MappingReferenceProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.MappingReferenceExtension, Owner) as IMappingReferenceExtension;
                 }
                 _MappingReferenceProvider.CloneFrom(Source.GetExtensionFor(IItemExtensionType.MappingReferenceExtension));
+                _SupportedExtension |= IItemExtensionType.MappingReferenceExtension;
             }
             // User and Reserved slots are stored as plain IItemExtension, with no narrower
             // interface required.
@@ -130,6 +135,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _UserProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.UserExtension, Owner);
                 }
                 _UserProvider.CloneFrom(Source.GetExtensionFor(IItemExtensionType.UserExtension));
+                _SupportedExtension |= IItemExtensionType.UserExtension;
             }
             if ((Source.SupportedExtension & IItemExtensionType.ReservedExtension) > 0)
             {
@@ -138,6 +144,7 @@ namespace JaldeMex.SymbolSharing.DataExtension
                     _ReservedProvider = ItemExtensionProvider.CreatesIItemExtension(IItemExtensionType.ReservedExtension, Owner);
                 }
                 _ReservedProvider.CloneFrom(Source.GetExtensionFor(IItemExtensionType.ReservedExtension));
+                _SupportedExtension |= IItemExtensionType.ReservedExtension;
             }
         }
 

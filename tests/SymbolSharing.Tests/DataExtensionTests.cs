@@ -90,5 +90,31 @@ namespace SymbolSharing.Tests
                 }
             });
         }
+
+        [Fact]
+        public void ExtensionReplacedByAMultiExtensionProviderIsAdvertisedByIt()
+        {
+            // The extensions come from the application's factory, as for a provider made without an owner.
+            ItemExtensionProviderEventhandler factory = kind => kind == IItemExtensionType.Properties ? new DefaultObjectExtensionProperties() : null;
+            ItemExtensionProvider.OnItemExtensionProviderRequested += factory;
+            try
+            {
+                EngineTests.WithLink(link =>
+                {
+                    var speed = new Symbol(link, DataTypeKind.SInt16, "Speed");
+                    new DefaultObjectExtensionProperties(speed).Add(new ExtensionNameValue("Unit", "mm"));
+
+                    speed.ItemExtension = new MultiExtensionProvider();
+
+                    Assert.Equal(IItemExtensionType.Properties, speed.ItemExtension.SupportedExtension);
+                    var properties = (IObjectPropertiesExtension)speed.ItemExtension.GetExtensionFor(IItemExtensionType.Properties);
+                    Assert.Equal("mm", properties[0].Value);
+                });
+            }
+            finally
+            {
+                ItemExtensionProvider.OnItemExtensionProviderRequested -= factory;
+            }
+        }
     }
 }
