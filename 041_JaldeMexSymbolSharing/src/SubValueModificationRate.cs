@@ -45,6 +45,8 @@ namespace JaldeMex.SymbolSharing
             {
                 if (!TopOwnerOnly)
                 {
+                    // Assigning a RateType switches the instance to local values, as setting a TimeBase does.
+                    _LocalSetting = true;
                     if (_RateType != value)
                     {
                         _RateType = value;

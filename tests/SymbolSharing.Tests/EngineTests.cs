@@ -139,6 +139,23 @@ namespace SymbolSharing.Tests
         }
 
         [Fact]
+        public void RateTypeSetOnAMemberOfASymbolIsKept()
+        {
+            WithLink(link =>
+            {
+                var motor = new StructureDataType(link, null, "T_Motor", "MOTOR");
+                new Field(motor.Fields, "F_Speed", "Speed") { DataTypeKind = DataTypeKind.SInt16 };
+                var pump = new Symbol(link, motor, "Pump");
+                pump.ValueModificationRate.RateType = ValueModificationRateType.OnEvent;
+
+                ValueModificationRate speedRate = pump.SubSymbols[0].ValueModificationRate;
+                speedRate.RateType = ValueModificationRateType.IOScan;
+
+                Assert.Equal(ValueModificationRateType.IOScan, speedRate.RateType);
+            });
+        }
+
+        [Fact]
         public void TextReadForANeutralLanguageItDoesNotHoldIsEmpty()
         {
             var comment = new MultiLanguageString("Start button", "en");
