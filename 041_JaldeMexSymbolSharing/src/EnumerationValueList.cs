@@ -288,7 +288,7 @@ namespace JaldeMex.SymbolSharing
             Clear();
             foreach (ValueOfEnumerationDataType item in TheOwner.Values)
             {
-                ValueOfEnumerationDataType newValue = item.Clone(TheOwner);
+                ValueOfEnumerationDataType newValue = item.Clone(_Owner);
                 // Each clone goes through Add, so the range, duplicate and ordering rules apply to
                 // the copied values as well.
                 Add(newValue);
