@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using JaldeMex.SymbolSharing;
@@ -83,6 +84,35 @@ namespace SymbolSharing.Modules2.Tests
 
                 var start = (Symbol)read.Link.Symbols.GetSymbolsGroupByID("GVL").Symbols.GetByName("Start");
                 Assert.Equal("Start & stop", start.Comment.ToString());
+            }
+        }
+
+        [Fact]
+        public void UpdatesAStructureThatBecameAnAliasIntoANamedBasicType()
+        {
+            File.WriteAllText(PathOf("symbols.xml"), Content);
+            // The update keeps the comments in the language of the program's UI culture (the invariant culture has none).
+            CultureInfo culture = CultureInfo.CurrentUICulture;
+            CultureInfo.CurrentUICulture = new CultureInfo("en-GB");
+            try
+            {
+                using (var read = new ModuleLink(new SoMachineModule(), PathOf("symbols.xml"), Parameters))
+                {
+                    Assert.Equal(SubscribeResult.Success, read.Read(((SoMachineModule)read.Module).ReadContent));
+
+                    int start = Content.IndexOf("    <TypeUserDef"), end = Content.IndexOf("    <TypeArray");
+                    File.WriteAllText(PathOf("cached.xml"), Content.Remove(start, end - start).Insert(start,
+                        "    <TypeSimple name=\"T_MOTOR\" size=\"2\" typeclass=\"Int\" iecname=\"MOTOR\" aliasedtype=\"T_INT\" aliasediecname=\"INT\" />\r\n"));
+                    read.Link.DoUpdate(PathOf("cached.xml"));
+
+                    Assert.Empty(read.Errors);
+                    var pump = (Symbol)read.Link.Symbols.GetSymbolsGroupByID("GVL").Symbols.GetByName("Pump");
+                    Assert.Equal(DataTypeKind.SInt16, Assert.IsType<NamedBasicDataType>(pump.AttachedType).OverridenType);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = culture;
             }
         }
 

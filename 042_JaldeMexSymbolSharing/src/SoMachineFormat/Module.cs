@@ -2710,7 +2710,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
         {
 
             if (TheDataTypeNewDefinition.Kind != DataTypeBase.ConvertAsDataTypeKind(TheExistingDataType.TheDataType.Kind))
-                TheExistingDataType.TheDataType = TheExistingDataType.TheDataType.ReplaceThisTypeByNewKind(ComplexDataTypeKind.Enumeration) as EnumerationDataType;
+                TheExistingDataType.TheDataType = TheExistingDataType.TheDataType.ReplaceThisTypeByNewKind(ComplexDataTypeKind.NamedBasicType) as NamedBasicDataType;
 
             NamedBasicDataType TheNamedBasicType = TheExistingDataType.TheDataType as NamedBasicDataType;
 
