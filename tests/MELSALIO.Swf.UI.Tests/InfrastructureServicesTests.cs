@@ -49,5 +49,27 @@ namespace MELSALIO.Swf.UI.Tests
             Assert.Contains("Exception Message: no target", text);
             Assert.Contains("User: operator", text);
         }
+
+        [Fact]
+        public void WarningPassesAWarnThreshold()
+        {
+            var logging = new LoggingServiceLog4Net();
+            var repository = log4net.LogManager.GetRepository(typeof(LoggingServiceLog4Net).Assembly);
+            repository.Threshold = log4net.Core.Level.Warn;
+            try
+            {
+                logging.Warning("cable loose", "Panel", "Transfer", "Download");
+            }
+            finally
+            {
+                repository.Threshold = log4net.Core.Level.All;
+            }
+
+            using (var stream = new FileStream(Path.Combine(AppData, "T2T", "Logs", "T2T.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var reader = new StreamReader(stream))
+            {
+                Assert.Contains("Message: cable loose", reader.ReadToEnd());
+            }
+        }
     }
 }

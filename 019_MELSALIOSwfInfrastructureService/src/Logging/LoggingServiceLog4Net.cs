@@ -90,9 +90,7 @@ namespace MELSALIO.Swf.Infrastructure.Services.Logging
         {
             try
             {
-                // Warnings are sent at log4net Info level, so only the Severity line marks them as
-                // warnings; level filters treat them as Info.
-                _logger.Info(LogFormat(message, source, service, method, user, correlationId, System.Diagnostics.TraceEventType.Warning.ToString()));
+                _logger.Warn(LogFormat(message, source, service, method, user, correlationId, System.Diagnostics.TraceEventType.Warning.ToString()));
             }
             catch
             {
