@@ -81,7 +81,7 @@ namespace Bellero.Core
                 return tableDataTypes;
             }
 
-            connection.exec(dbCommands, new Sqlite3CipherIF.Callback((values, names) =>
+            var result = connection.exec(dbCommands, new Sqlite3CipherIF.Callback((values, names) =>
             {
                 for (var index = 0; index < values.Length; index++)
                 {
@@ -107,7 +107,14 @@ namespace Bellero.Core
                 }
 
                 return true;
-            }), out _);
+            }), out var errorMessage);
+            // A failed statement (the table list, a CREATE or an INSERT) stops the copy with its
+            // message, so a copy missing tables or rows is not taken for the encrypted database.
+            if (result != 0)
+            {
+                throw new InvalidOperationException(errorMessage);
+            }
+
             return tableDataTypes;
         }
 

@@ -102,5 +102,24 @@ namespace Bellero.Core.Tests
             command.CommandText = "select Comment from Texts where Id = 1";
             Assert.Equal("", command.ExecuteScalar());
         }
+
+        // A target left over as some other file fails every statement of the copy: the call throws instead of
+        // returning as if the database had been encrypted (its caller then replaces the source with the target).
+        [Fact]
+        public void EncryptedCopyThrowsWhenItsStatementsFail()
+        {
+            var dbPath = Path.Combine(_folder, "Plain.db");
+            using (var source = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath))
+            {
+                source.Open();
+                using var create = source.CreateCommand();
+                create.CommandText = "create table Texts (Id INTEGER); insert into Texts values (1);";
+                create.ExecuteNonQuery();
+            }
+
+            var copyPath = Path.Combine(_folder, "Plain.dbe");
+            File.WriteAllText(copyPath, "not a database file, but long enough to have an SQLite header's size");
+            Assert.Throws<InvalidOperationException>(() => new DbCryptoService().EncryptDb(dbPath, copyPath));
+        }
     }
 }
