@@ -175,13 +175,19 @@ namespace Bellero.Core
                 _taskMonitor.AddTask(realTask);
 
                 // The returned continuation rethrows the base exception so callers see the
-                // original error rather than an AggregateException.
+                // original error rather than an AggregateException, and a cancelled call as a
+                // TaskCanceledException.
                 return realTask.ContinueWith(t =>
                 {
                     _taskMonitor.Remove(realTask);
                     if (t.Exception != null)
                     {
                         throw t.Exception.GetBaseException();
+                    }
+
+                    if (t.IsCanceled)
+                    {
+                        throw new TaskCanceledException(t);
                     }
                 });
             }
