@@ -270,6 +270,7 @@ namespace Bellero.Core.ScreenDesign
                 case BrushType.RadialGradient:
                     return CreateRadialGradientBrush(props);
                 case BrushType.Pattern:
+                case BrushType.BlinkingPattern:
                     return CreatePatternBrush(props);
                 case BrushType.Blink:
                     return CreateBlinkBrush(props);
