@@ -103,6 +103,30 @@ namespace Bellero.Core.Tests
             Assert.Equal("", command.ExecuteScalar());
         }
 
+        // As in the alarm template, a table may reference one created after it: its rows are copied too.
+        [Fact]
+        public void EncryptedCopyKeepsTheRowsOfATableReferencingALaterOne()
+        {
+            var dbPath = Path.Combine(_folder, "Alarms.db");
+            using (var source = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath))
+            {
+                source.Open();
+                using var create = source.CreateCommand();
+                create.CommandText = "create table Definitions (Id INTEGER, TypeId INTEGER, FOREIGN KEY(TypeId) REFERENCES Types); " +
+                    "create table Types (TypeId INTEGER PRIMARY KEY); insert into Types values (1); insert into Definitions values (7, 1);";
+                create.ExecuteNonQuery();
+            }
+
+            var copyPath = Path.Combine(_folder, "AlarmsCopy.db");
+            new DbCryptoService().EncryptDb(dbPath, copyPath);
+
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + copyPath);
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "select Id from Definitions where TypeId = 1";
+            Assert.Equal(7L, command.ExecuteScalar());
+        }
+
         // A target left over as some other file fails every statement of the copy: the call throws instead of
         // returning as if the database had been encrypted (its caller then replaces the source with the target).
         [Fact]

@@ -21,12 +21,12 @@ namespace Sqlite3CipherIF
         private SqliteConnection _connection;
 
         /// <summary>
-        /// Opens the file, creating it when it does not exist.
+        /// Opens the file, creating it when it does not exist, with foreign-key checks off, SQLite's own default.
         /// </summary>
         public void open(string path)
         {
             close();
-            _connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Mode = SqliteOpenMode.ReadWriteCreate }.ToString());
+            _connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = path, Mode = SqliteOpenMode.ReadWriteCreate, ForeignKeys = false }.ToString());
             _connection.Open();
         }
 
