@@ -39,6 +39,16 @@ namespace Domain.Core.Tests
             return variable;
         }
 
+        private async Task<Variable> AddIntArrayAsync(string name)
+        {
+            var array = Create<Variable>(ObjectType.Variable, null, name);
+            array.DataType = "INT";
+            array.IsArray = true;
+            array.Dimension = "0..2";
+            await Variables.AddAsync(array);
+            return array;
+        }
+
         private async Task<VariableType> AddStructureAsync(string name)
         {
             var type = Create<VariableType>(ObjectType.VariableType, null, name);
@@ -160,11 +170,7 @@ namespace Domain.Core.Tests
         [Fact]
         public async Task AnArrayAndAScalarFetchedByIdsOrAllWithChildrenComeWithTheArraysElements()
         {
-            var values = Create<Variable>(ObjectType.Variable, null, "Values");
-            values.DataType = "INT";
-            values.IsArray = true;
-            values.Dimension = "0..2";
-            await Variables.AddAsync(values);
+            var values = await AddIntArrayAsync("Values");
             var level = await AddVariableAsync("Level", "INT");
             var expected = new[] { "Level", "Values", "Values[0]", "Values[1]", "Values[2]" };
             var withChildren = new GetOptions { IncludeChildren = true };
@@ -177,11 +183,7 @@ namespace Domain.Core.Tests
         [Fact]
         public async Task AnArrayAndOneOfItsElementsFetchedByNamesComeOnceEach()
         {
-            var values = Create<Variable>(ObjectType.Variable, null, "Values");
-            values.DataType = "INT";
-            values.IsArray = true;
-            values.Dimension = "0..2";
-            await Variables.AddAsync(values);
+            await AddIntArrayAsync("Values");
 
             Assert.Equal(new[] { "Values", "Values[0]", "Values[1]", "Values[2]" },
                 await Variables.GetByNamesAsync<Variable>(new[] { "Values", "Values[1]" }).Select(v => v.FullName).OrderBy(n => n).ToListAsync());
