@@ -16,6 +16,27 @@ namespace Bellero.Core.Tests
 
         public void Dispose() => Directory.Delete(_folder, true);
 
+        // A plain SQLite database in the test folder, made by the given statements.
+        private string CreateDatabase(string fileName, string statements)
+        {
+            var dbPath = Path.Combine(_folder, fileName);
+            using var source = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath);
+            source.Open();
+            using var create = source.CreateCommand();
+            create.CommandText = statements;
+            create.ExecuteNonQuery();
+            return dbPath;
+        }
+
+        private static object QueryScalar(string dbPath, string query)
+        {
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath);
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = query;
+            return command.ExecuteScalar();
+        }
+
         [Fact]
         public async Task ExportedFilesOfAFolderAreReadBackFileByFile()
         {
@@ -84,47 +105,25 @@ namespace Bellero.Core.Tests
         [Fact]
         public void EncryptedCopyKeepsARowWhoseTextIsEmpty()
         {
-            var dbPath = Path.Combine(_folder, "Labels.db");
-            using (var source = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath))
-            {
-                source.Open();
-                using var create = source.CreateCommand();
-                create.CommandText = "create table Texts (Id INTEGER, Comment TEXT NOT NULL); insert into Texts values (1, '');";
-                create.ExecuteNonQuery();
-            }
+            var dbPath = CreateDatabase("Labels.db", "create table Texts (Id INTEGER, Comment TEXT NOT NULL); insert into Texts values (1, '');");
 
             var copyPath = Path.Combine(_folder, "LabelsCopy.db");
             new DbCryptoService().EncryptDb(dbPath, copyPath);
 
-            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + copyPath);
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = "select Comment from Texts where Id = 1";
-            Assert.Equal("", command.ExecuteScalar());
+            Assert.Equal("", QueryScalar(copyPath, "select Comment from Texts where Id = 1"));
         }
 
         // As in the alarm template, a table may reference one created after it: its rows are copied too.
         [Fact]
         public void EncryptedCopyKeepsTheRowsOfATableReferencingALaterOne()
         {
-            var dbPath = Path.Combine(_folder, "Alarms.db");
-            using (var source = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath))
-            {
-                source.Open();
-                using var create = source.CreateCommand();
-                create.CommandText = "create table Definitions (Id INTEGER, TypeId INTEGER, FOREIGN KEY(TypeId) REFERENCES Types); " +
-                    "create table Types (TypeId INTEGER PRIMARY KEY); insert into Types values (1); insert into Definitions values (7, 1);";
-                create.ExecuteNonQuery();
-            }
+            var dbPath = CreateDatabase("Alarms.db", "create table Definitions (Id INTEGER, TypeId INTEGER, FOREIGN KEY(TypeId) REFERENCES Types); " +
+                "create table Types (TypeId INTEGER PRIMARY KEY); insert into Types values (1); insert into Definitions values (7, 1);");
 
             var copyPath = Path.Combine(_folder, "AlarmsCopy.db");
             new DbCryptoService().EncryptDb(dbPath, copyPath);
 
-            using var connection = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + copyPath);
-            connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = "select Id from Definitions where TypeId = 1";
-            Assert.Equal(7L, command.ExecuteScalar());
+            Assert.Equal(7L, QueryScalar(copyPath, "select Id from Definitions where TypeId = 1"));
         }
 
         // A target left over as some other file fails every statement of the copy: the call throws instead of
@@ -132,14 +131,7 @@ namespace Bellero.Core.Tests
         [Fact]
         public void EncryptedCopyThrowsWhenItsStatementsFail()
         {
-            var dbPath = Path.Combine(_folder, "Plain.db");
-            using (var source = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + dbPath))
-            {
-                source.Open();
-                using var create = source.CreateCommand();
-                create.CommandText = "create table Texts (Id INTEGER); insert into Texts values (1);";
-                create.ExecuteNonQuery();
-            }
+            var dbPath = CreateDatabase("Plain.db", "create table Texts (Id INTEGER); insert into Texts values (1);");
 
             var copyPath = Path.Combine(_folder, "Plain.dbe");
             File.WriteAllText(copyPath, "not a database file, but long enough to have an SQLite header's size");

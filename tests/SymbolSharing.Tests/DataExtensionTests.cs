@@ -22,34 +22,22 @@ namespace SymbolSharing.Tests
             Assert.Equal(("Scale", "10"), (read[1].Name, read[1].Value));
         }
 
-        [Fact]
-        public void ValueSerializedWithItsQualityReadsBackIntoTheSameValueAndQuality()
+        // With a quality the text is written as {Value:12,Quality:"Good"}, without one (none) as {Value:12}.
+        [Theory]
+        [InlineData(DataQuality.Good)]
+        [InlineData(DataQuality.none)]
+        public void ValueSerializedWithOrWithoutAQualityReadsBackIntoTheSameValueAndQuality(DataQuality quality)
         {
             EngineTests.WithLink(link =>
             {
                 var written = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed"));
                 written.Value = (short)12;
-                written.DataQuality = DataQuality.Good;
+                written.DataQuality = quality;
 
                 var read = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed2"));
                 read.FromSerializer(written.ToSerializer(IItemExtensionType.Value), IItemExtensionType.Value);
 
-                Assert.Equal(((object)(short)12, DataQuality.Good), (read.Value, read.DataQuality));
-            });
-        }
-
-        [Fact]
-        public void ValueSerializedWithoutAQualityReadsBackIntoTheSameValue()
-        {
-            EngineTests.WithLink(link =>
-            {
-                var written = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed"));
-                written.Value = (short)12;
-
-                var read = new SimpleValueProvider(new Symbol(link, DataTypeKind.SInt16, "Speed2"));
-                read.FromSerializer(written.ToSerializer(IItemExtensionType.Value), IItemExtensionType.Value);
-
-                Assert.Equal(((object)(short)12, DataQuality.none), (read.Value, read.DataQuality));
+                Assert.Equal(((object)(short)12, quality), (read.Value, read.DataQuality));
             });
         }
 
