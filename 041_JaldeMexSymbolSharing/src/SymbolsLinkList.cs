@@ -59,7 +59,7 @@ namespace JaldeMex.SymbolSharing
                 ((TheSymbolsLink as InternalSymbolsLink)).Dispose();
                 SymbolsSharingManager.AllowLinkDispose = false;
                 RaiseOnLinkRemovedEvent(TheSymbolsLink);
-                _InternalList[Index] = value;               
+                lock (SyncRoot) _InternalList[Index] = value;
                 // The new link is subscribed and reported as added, like Add and Insert.
                 SubscribeToSymbolLinkModifiedEvents(value);
                 RaiseOnLinkAddedEvent(value);
@@ -86,7 +86,7 @@ namespace JaldeMex.SymbolSharing
             // Subscribing before the add event lets handlers that react to OnLinkAdded already
             // receive modified events for the new link.
             SubscribeToSymbolLinkModifiedEvents(TheLink);
-            _InternalList.Add(TheLink);
+            lock (SyncRoot) _InternalList.Add(TheLink);
             RaiseOnLinkAddedEvent(TheLink);
         }
 
@@ -120,7 +120,7 @@ namespace JaldeMex.SymbolSharing
                 LogHelper.Error(e.Message);
             }
             SymbolsSharingManager.AllowLinkDispose = false;
-            _InternalList.Remove(TheLink);
+            lock (SyncRoot) _InternalList.Remove(TheLink);
             RaiseOnLinkRemovedEvent(TheLink);
         }
 
@@ -142,7 +142,7 @@ namespace JaldeMex.SymbolSharing
             // and the link still in the list.
             Link.Dispose();
             SymbolsSharingManager.AllowLinkDispose = false;
-            _InternalList.RemoveAt(TheIndex);
+            lock (SyncRoot) _InternalList.RemoveAt(TheIndex);
             RaiseOnLinkRemovedEvent(Link);
         }
 
@@ -251,7 +251,7 @@ namespace JaldeMex.SymbolSharing
 
             CheckWhetherItemIsOfInternalSymbolsLinkType(TheLink);
             
-            _InternalList.Insert(TheIndex, TheLink);
+            lock (SyncRoot) _InternalList.Insert(TheIndex, TheLink);
             RaiseOnLinkAddedEvent(TheLink);
             SubscribeToSymbolLinkModifiedEvents(TheLink);
         }
@@ -290,7 +290,7 @@ namespace JaldeMex.SymbolSharing
                 SymbolsSharingManager.AllowLinkDispose = false;
                 // Items are dropped only after all links have been disposed. An exception inside the
                 // loop leaves the list still filled, while both flags are always reset.
-                _InternalList.Clear();
+                lock (SyncRoot) _InternalList.Clear();
             }
             finally
             {

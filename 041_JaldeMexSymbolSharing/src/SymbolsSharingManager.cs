@@ -1255,8 +1255,12 @@ namespace JaldeMex.SymbolSharing
             get { return _EventsAreSuspended; }
         }
 
+        // Each thread opens and closes its own add and dispose windows, so a background restore and
+        // the main thread creating or clearing links do not close each other's.
+        [field: ThreadStatic]
         internal static bool AllowLinkAdd { get; set; }
 
+        [field: ThreadStatic]
         internal static bool AllowLinkDispose { get; set; }
 
         /// <summary>

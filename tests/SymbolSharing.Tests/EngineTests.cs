@@ -74,6 +74,44 @@ namespace SymbolSharing.Tests
         }
 
         [Fact]
+        public void ALinkAddedOnTheMainThreadLeavesABackgroundRestoreAbleToAddItsLinks()
+        {
+            var list = new SymbolsLinkList();
+            var format = new LinkFormat { FormatAccess = SymbolsFormatAccess.Subscriber };
+            var restored = new InternalSymbolsLink(null, null, format, true);
+            var created = new InternalSymbolsLink(null, null, format, true);
+            Exception failure = null;
+            using (var opened = new ManualResetEventSlim())
+            using (var added = new ManualResetEventSlim())
+            {
+                // The restore thread opens its add window for the whole restore, as DoRestoreSharingContent does.
+                var restore = new Thread(() =>
+                {
+                    SymbolsSharingManager.AllowLinkAdd = true;
+                    opened.Set();
+                    added.Wait();
+                    try { list.Add(restored); } catch (Exception e) { failure = e; }
+                    SymbolsSharingManager.AllowLinkAdd = false;
+                });
+                restore.Start();
+                opened.Wait();
+                // The main thread adds a link the way the engine does, opening and closing its own window.
+                SymbolsSharingManager.AllowLinkAdd = true;
+                list.Add(created);
+                SymbolsSharingManager.AllowLinkAdd = false;
+                added.Set();
+                restore.Join();
+            }
+            int count = list.Count;
+            SymbolsSharingManager.AllowLinkDispose = true;
+            list.Dispose();
+            SymbolsSharingManager.AllowLinkDispose = false;
+
+            Assert.Null(failure);
+            Assert.Equal(2, count);
+        }
+
+        [Fact]
         public void SymbolOfADataTypeMadeInAGroupLandsInThatGroup()
         {
             WithLink(link =>
