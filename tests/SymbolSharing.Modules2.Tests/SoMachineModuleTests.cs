@@ -75,6 +75,19 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void ReadsAProjectWhenTheCompatibilityNodeGivesNoMinimum()
+        {
+            // Without its MinVersion the module falls back to a minimum that a 3.5.16 project is above.
+            File.WriteAllText(PathOf("symbols.xml"), Content);
+            using (var read = new ModuleLink(new SoMachineModule(), PathOf("symbols.xml"), "<Parameters><Compatibility MaxVersion=\"40000\" /></Parameters>"))
+            {
+                Assert.Equal(SubscribeResult.Success, read.Read(((SoMachineModule)read.Module).ReadContent));
+
+                Assert.Empty(read.Errors);
+            }
+        }
+
+        [Fact]
         public void ReadsACommentWithAnAmpersand()
         {
             File.WriteAllText(PathOf("symbols.xml"), Content.Replace("Start button", "Start &amp; stop"));

@@ -156,14 +156,14 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 if (TheAttribute != null)
                 {
                     // When Compatibility is present but MinVersion is missing or not an integer,
-                    // the minimum falls back to 305003; MaxVersion falls back to Int32.MaxValue,
+                    // the minimum falls back to 30503 (3.5.3); MaxVersion falls back to Int32.MaxValue,
                     // which lets any newer level through. Without a Compatibility node neither
                     // field is set here and both keep their previous value, 0 on a fresh instance.
                     if (!int.TryParse(TheAttribute.Value, out _MinimunCODESYSVersionSupported))
-                        _MinimunCODESYSVersionSupported = 305003;
+                        _MinimunCODESYSVersionSupported = 30503;
                 }
                 else
-                    _MinimunCODESYSVersionSupported = 305003;
+                    _MinimunCODESYSVersionSupported = 30503;
 
                 TheAttribute = Settings.Attributes["MaxVersion"];
                 if (TheAttribute != null)
