@@ -21,13 +21,9 @@ namespace JaldeMex.Json
         /// </summary>
         private string _Representation;
 
-        /// <summary>
-        /// This constructor skips the conversion, leaving the representation null until Value is
-        /// set.
-        /// </summary>
         public JsonValue(JsonDocument ForOwnerDocument) : base(ForOwnerDocument)
         {
-
+            ConvertValueToRepresentation();
         }
 
         public JsonValue(JsonDocument ForOwnerDocument, string WithName) : base(ForOwnerDocument)
