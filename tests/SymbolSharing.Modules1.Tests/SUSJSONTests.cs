@@ -63,5 +63,18 @@ namespace SymbolSharing.Modules1.Tests
             JsonElement start = Assert.Single(symbols.EnumerateArray());
             Assert.Equal("Discret Inputs.Start", start.GetProperty("Name").GetString());
         }
+
+        [Fact]
+        public void ACharacterValueIsWrittenAsAString()
+        {
+            // The range bounds of a CHAR symbol reach the document as chars.
+            var document = new JaldeMex.Json.JsonDocument("Link", JaldeMex.Json.JsonDocument.StartElementType.Object);
+            document.DocumentElement.Add(document.CreatesValue("Value", '"'));
+            using var stream = new MemoryStream();
+            document.Save(stream);
+
+            using var json = JsonDocument.Parse(stream.ToArray());
+            Assert.Equal("\"", json.RootElement.GetProperty("Value").GetString());
+        }
     }
 }

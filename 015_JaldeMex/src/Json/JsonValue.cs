@@ -112,9 +112,9 @@ namespace JaldeMex.Json
                 // Turns True and False into the lowercase true and false.
                 _Representation = _Representation.ToLower();
             }
-            if (_Value is string)
+            if (_Value is string || _Value is char)
             {
-                // Strings are quoted and their content is escaped.
+                // Strings and characters are quoted and their content is escaped.
                 _Representation = "\"" + EscapeString(_Representation) + "\"";
             }
         }
