@@ -983,8 +983,14 @@ namespace JaldeMex.SymbolSharing
             else
             {
                 InternalSuspendEvents();
-                DoRestoreSharingContent(FromStream, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
-                InternalResumeEvents();
+                try
+                {
+                    DoRestoreSharingContent(FromStream, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
+                }
+                finally
+                {
+                    InternalResumeEvents();
+                }
             }
         }
 
@@ -1008,8 +1014,14 @@ namespace JaldeMex.SymbolSharing
             else
             {
                 InternalSuspendEvents();
-                DoRestoreSharingContent(FromXmlNode, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
-                InternalResumeEvents();
+                try
+                {
+                    DoRestoreSharingContent(FromXmlNode, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
+                }
+                finally
+                {
+                    InternalResumeEvents();
+                }
             }
         }
 
@@ -1068,10 +1080,16 @@ namespace JaldeMex.SymbolSharing
             else
             {
                 InternalSuspendEvents();
-                // restore the settings for The given group
-                DoRestoreSharingContent(FromStream, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
-                CheckForNewVersion();
-                InternalResumeEvents();
+                try
+                {
+                    // restore the settings for The given group
+                    DoRestoreSharingContent(FromStream, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
+                    CheckForNewVersion();
+                }
+                finally
+                {
+                    InternalResumeEvents();
+                }
             }
         }
 
@@ -1096,10 +1114,16 @@ namespace JaldeMex.SymbolSharing
             else
             {
                 InternalSuspendEvents();
-                // restore the settings for The given group
-                DoRestoreSharingContent(FromXmlNode, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
-                CheckForNewVersion();
-                InternalResumeEvents();
+                try
+                {
+                    // restore the settings for The given group
+                    DoRestoreSharingContent(FromXmlNode, InGroup, ForGroup, ReferenceLocation, RaiseExceptionOnFail);
+                    CheckForNewVersion();
+                }
+                finally
+                {
+                    InternalResumeEvents();
+                }
             }
         }
         /// <summary>
@@ -2082,7 +2106,7 @@ namespace JaldeMex.SymbolSharing
                 // The file's directory becomes the reference location for relative connections.
                 // This overload passes RaiseExceptionOnFail on, so stream-level failures are
                 // rethrown here when the caller asked for it.
-                fileStream = new FileStream(FileName, FileMode.Open);
+                fileStream = new FileStream(FileName, FileMode.Open, FileAccess.Read);
                 DoRestoreSharingContent(fileStream, InGroup, ForGroup, Path.GetDirectoryName(FileName), RaiseExceptionOnFail);
             }
             catch (Exception exp)

@@ -112,6 +112,15 @@ namespace SymbolSharing.Tests
         }
 
         [Fact]
+        public void ARestoreFromAStreamThatFailsAndIsRethrownResumesTheEngineEvents()
+        {
+            // No restore module is loaded here, so the restore fails, and the caller asked for the exception.
+            Assert.ThrowsAny<Exception>(() => SymbolsSharingManager.RestoreSharingContent(new MemoryStream(), null, null, _Folder, RaiseExceptionOnFail: true));
+
+            Assert.False((bool)typeof(SymbolsSharingManager).GetField("_InternalSuspendEvents", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+        }
+
+        [Fact]
         public void SymbolOfADataTypeMadeInAGroupLandsInThatGroup()
         {
             WithLink(link =>
