@@ -88,6 +88,32 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
+        public void ReadsAWideStringAndAFunctionBlockOfMoreThan32KB()
+        {
+            File.WriteAllText(PathOf("symbols.xml"), Content
+                .Replace("    <TypeUserDef name=\"T_MOTOR\"",
+                    "    <TypeSimple name=\"T_WSTRING_80_\" size=\"162\" typeclass=\"WString\" iecname=\"WSTRING(80)\" />\r\n" +
+                    "    <TypeUserDef name=\"T_LOGGER\" size=\"40000\" nativesize=\"40000\" typeclass=\"Userdef\" pouclass=\"FUNCTION_BLOCK\" iecname=\"LOGGER\">\r\n" +
+                    "      <UserDefElement iecname=\"Count\" type=\"T_INT\" byteoffset=\"0\" vartype=\"VAR_INPUT\" />\r\n" +
+                    "    </TypeUserDef>\r\n" +
+                    "    <TypeUserDef name=\"T_MOTOR\"")
+                .Replace("        <Node name=\"Pump\"",
+                    "        <Node name=\"Text\" type=\"T_WSTRING_80_\" access=\"ReadWrite\" />\r\n" +
+                    "        <Node name=\"Log\" type=\"T_LOGGER\" access=\"ReadWrite\" />\r\n" +
+                    "        <Node name=\"Pump\""));
+            using (var read = new ModuleLink(new SoMachineModule(), PathOf("symbols.xml"), Parameters))
+            {
+                Assert.Equal(SubscribeResult.Success, read.Read(((SoMachineModule)read.Module).ReadContent));
+
+                SymbolsGroup gvl = read.Link.Symbols.GetSymbolsGroupByID("GVL");
+                var text = (Symbol)gvl.Symbols.GetByName("Text");
+                Assert.Equal((DataTypeKind.UnicodeString, 80), (text.DataTypeKind, text.StringLength));
+                var logger = Assert.IsType<FunctionBlockDataType>(((Symbol)gvl.Symbols.GetByName("Log")).AttachedType);
+                Assert.Equal(40000, logger.ExternDataSize);
+            }
+        }
+
+        [Fact]
         public void ReadsACommentWithAnAmpersand()
         {
             File.WriteAllText(PathOf("symbols.xml"), Content.Replace("Start button", "Start &amp; stop"));
@@ -101,7 +127,7 @@ namespace SymbolSharing.Modules2.Tests
         }
 
         [Fact]
-        public void UpdatesAStructureThatBecameAnAliasIntoANamedBasicType()
+        public void UpdatesAStructureThatBecameAnAliasIntoANamedBasicTypeAndAddsANewVariable()
         {
             File.WriteAllText(PathOf("symbols.xml"), Content);
             // The update keeps the comments in the language of the program's UI culture (the invariant culture has none).
@@ -115,12 +141,16 @@ namespace SymbolSharing.Modules2.Tests
 
                     int start = Content.IndexOf("    <TypeUserDef"), end = Content.IndexOf("    <TypeArray");
                     File.WriteAllText(PathOf("cached.xml"), Content.Remove(start, end - start).Insert(start,
-                        "    <TypeSimple name=\"T_MOTOR\" size=\"2\" typeclass=\"Int\" iecname=\"MOTOR\" aliasedtype=\"T_INT\" aliasediecname=\"INT\" />\r\n"));
+                        "    <TypeSimple name=\"T_MOTOR\" size=\"2\" typeclass=\"Int\" iecname=\"MOTOR\" aliasedtype=\"T_INT\" aliasediecname=\"INT\" />\r\n")
+                        .Replace("        <Node name=\"Pump\"", "        <Node name=\"Stop\" type=\"T_BOOL\" access=\"ReadWrite\" />\r\n        <Node name=\"Pump\""));
                     read.Link.DoUpdate(PathOf("cached.xml"));
 
                     Assert.Empty(read.Errors);
                     var pump = (Symbol)read.Link.Symbols.GetSymbolsGroupByID("GVL").Symbols.GetByName("Pump");
                     Assert.Equal(DataTypeKind.SInt16, Assert.IsType<NamedBasicDataType>(pump.AttachedType).OverridenType);
+                    // A variable new in the file is added with its address under its list.
+                    var stop = (Symbol)read.Link.Symbols.GetSymbolsGroupByID("GVL").Symbols.GetByName("Stop");
+                    Assert.Equal("Application.GVL.Stop", stop.Address.UnlocatedAddress.Name);
                 }
             }
             finally

@@ -532,7 +532,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                             // 80.
                             TheNewEntryToParse.StringLength = Convert.ToInt32(TheNode.Attributes["size"].Value) - 1;
                         }
-                        if (TheNewEntryToParse.Kind == DataTypeKind.String16)
+                        if (TheNewEntryToParse.Kind == DataTypeKind.UnicodeString)
                         {
                             TheNewEntryToParse.StringLength = Convert.ToInt32(TheNode.Attributes["size"].Value) / 2 - 1;
                         }
@@ -649,7 +649,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                         {
                             TheNewEntryToParse.StringLength = Convert.ToInt32(TheNode.Attributes["size"].Value) - 1;
                         }
-                        if (TheNewEntryToParse.Kind == DataTypeKind.String16)
+                        if (TheNewEntryToParse.Kind == DataTypeKind.UnicodeString)
                         {
                             TheNewEntryToParse.StringLength = Convert.ToInt32(TheNode.Attributes["size"].Value) / 2 - 1;
                         }
@@ -977,7 +977,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                             }
                             else
                             {
-                                TheIntermediateEntry.Kind = DataTypeKind.String16;
+                                TheIntermediateEntry.Kind = DataTypeKind.UnicodeString;
                                 TheCurrentLevelEntry.StringLength = Convert.ToInt32(ArrayMemberIECName.Substring(7, ArrayMemberIECName.Length - 8));
                             }
                         }
@@ -1160,7 +1160,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                     break;
 
                 case "WString":
-                    TheType = DataTypeKind.String16;
+                    TheType = DataTypeKind.UnicodeString;
                     break;
 
                 case "Time":
@@ -1437,9 +1437,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
         {
             TheEntry.Processed = true;
             FunctionBlockDataType NewFunctionBlock = new FunctionBlockDataType(_AssociatedLink, null, TheEntry.ID, TheEntry.Name);
-            // The function block size goes through Int16, so a native size above 32767 throws
-            // here.
-            NewFunctionBlock.ExternDataSize = Convert.ToInt16(TheEntry.SourceLocation.Attributes["nativesize"].Value);
+            NewFunctionBlock.ExternDataSize = Convert.ToInt32(TheEntry.SourceLocation.Attributes["nativesize"].Value);
             bool SizeIsCompat = true;
             // Inputs, outputs and VAR members are read by three separate queries, so elements of
             // any other vartype are not loaded. All three share one SizeIsCompat, but that result
@@ -1484,7 +1482,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                     if (FieldType.Kind <= DataTypeKind.ExtendedDataType)
                     {
                         NewField.DataTypeKind = FieldType.Kind;
-                        if (FieldType.Kind == DataTypeKind.String8 || FieldType.Kind == DataTypeKind.String16)
+                        if (FieldType.Kind == DataTypeKind.String8 || FieldType.Kind == DataTypeKind.UnicodeString)
                         {
                             NewField.StringLength = FieldType.StringLength;
                             if(FieldType.Kind == DataTypeKind.String8)
@@ -1578,7 +1576,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 if (TheBaseType.Kind <= DataTypeKind.ExtendedDataType)
                 {
                     NewArray.DataTypeKind = TheBaseType.Kind;
-                    if (TheBaseType.Kind == DataTypeKind.String8 || TheBaseType.Kind == DataTypeKind.String16)
+                    if (TheBaseType.Kind == DataTypeKind.String8 || TheBaseType.Kind == DataTypeKind.UnicodeString)
                     {
                         NewArray.StringLength = TheBaseType.StringLength;
                     }
@@ -1641,7 +1639,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 if (TheBaseType.Kind <= DataTypeKind.ExtendedDataType)
                 {
                     NewArray.DataTypeKind = TheBaseType.Kind;
-                    if (TheBaseType.Kind == DataTypeKind.String8 || TheBaseType.Kind == DataTypeKind.String16)
+                    if (TheBaseType.Kind == DataTypeKind.String8 || TheBaseType.Kind == DataTypeKind.UnicodeString)
                     {
                         NewArray.StringLength = TheBaseType.StringLength;
                     }
@@ -1893,7 +1891,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                     NewNamedBasicType.StringLength = Convert.ToInt32(TheEntry.SourceLocation.Attributes["size"].Value);
                     NewNamedBasicType.ExternDataSize = NewNamedBasicType.StringLength;
                 }
-                else if (NewNamedBasicType.OverridenType == DataTypeKind.String16)
+                else if (NewNamedBasicType.OverridenType == DataTypeKind.UnicodeString)
                 {
                     NewNamedBasicType.StringLength = Convert.ToInt32(TheEntry.SourceLocation.Attributes["size"].Value) / 2;
                     NewNamedBasicType.ExternDataSize = NewNamedBasicType.StringLength * 2;
@@ -2126,7 +2124,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 {
                     TheSymbol = new Symbol(_AssociatedLink, GroupOwner, TheType.Kind, TheTrueSymbolName);
                     TheSymbol.UserVisibleTypeName = TheType.UserName;
-                    if (TheType.Kind == DataTypeKind.String8 || TheType.Kind == DataTypeKind.String16)
+                    if (TheType.Kind == DataTypeKind.String8 || TheType.Kind == DataTypeKind.UnicodeString)
                     {
                         TheSymbol.StringLength = TheType.StringLength;
                     }
@@ -2499,7 +2497,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                     if (FieldType.Kind <= DataTypeKind.ExtendedDataType)
                     {
                         TheTargetField.DataTypeKind = FieldType.Kind;
-                        if (FieldType.Kind == DataTypeKind.String8 || FieldType.Kind == DataTypeKind.String16)
+                        if (FieldType.Kind == DataTypeKind.String8 || FieldType.Kind == DataTypeKind.UnicodeString)
                         {
                             TheTargetField.StringLength = FieldType.StringLength;
                             if( FieldType.Kind == DataTypeKind.String8 )
@@ -2577,7 +2575,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 if (TheBaseType.Kind <= DataTypeKind.ExtendedDataType)
                 {
                     TheArray.DataTypeKind = TheBaseType.Kind;
-                    if (TheBaseType.Kind == DataTypeKind.String8 || TheBaseType.Kind == DataTypeKind.String16)
+                    if (TheBaseType.Kind == DataTypeKind.String8 || TheBaseType.Kind == DataTypeKind.UnicodeString)
                     {
                         TheArray.StringLength = TheBaseType.StringLength;
                     }
@@ -2724,7 +2722,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 {
                     TheNamedBasicType.StringLength = Convert.ToInt32(TheDataTypeNewDefinition.SourceLocation.Attributes["size"].Value);
                 }
-                if (TheNamedBasicType.OverridenType == DataTypeKind.String16)
+                if (TheNamedBasicType.OverridenType == DataTypeKind.UnicodeString)
                 {
                     TheNamedBasicType.StringLength = Convert.ToInt32(TheDataTypeNewDefinition.SourceLocation.Attributes["size"].Value) / 2;
                 }
@@ -3022,7 +3020,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 {
                     // Groups unknown to the previous import are loaded as new under the current
                     // owner.
-                    LoadANode(TheBaseNode, GroupOwner, AddressRootPath);
+                    LoadANode(TheBaseNode, GroupOwner, String.IsNullOrEmpty(AddressRootPath) ? "" : AddressRootPath + ".");
                 }
             }
             else
@@ -3048,7 +3046,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                 // references to them stay valid.
                 if (!_ExistingSymbols.TryGetValue(TheSymbolNameRaw, out TheExistingSymbolListItem))
                 {
-                    LoadASymbol(TheNode, GroupOwner, AddressRootPath);
+                    LoadASymbol(TheNode, GroupOwner, String.IsNullOrEmpty(AddressRootPath) ? "" : AddressRootPath + ".");
                 }
                 else
                 {
@@ -3064,7 +3062,7 @@ namespace JaldeMex.SymbolSharing.SoMachineFormat
                             {
                                 TheExistingSymbol.DataTypeKind = TheType.Kind;
                                 TheExistingSymbol.UserVisibleTypeName = TheType.UserName;
-                                if (TheType.Kind == DataTypeKind.String8 || TheType.Kind == DataTypeKind.String16)
+                                if (TheType.Kind == DataTypeKind.String8 || TheType.Kind == DataTypeKind.UnicodeString)
                                 {
                                     TheExistingSymbol.StringLength = TheType.StringLength;
                                 }
