@@ -754,7 +754,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
       if (_AutoSignature)
         (TheItem as Symbol).Signature = TheItem.GetHashCode();
       _AssociatedLink.ResetSymbolsListItemModifiedFlag(TheItem);
-      _DisplayOutputForm.AddToDisplay(TheItem.ID + " ItemExtension Modified : " + TheItem.ItemExtension.ToString()  + " - " + (TheItem as Symbol).Signature);
+      _DisplayOutputForm.AddToDisplay(TheItem.ID + " ItemExtension Modified : " + TheItem.ItemExtension?.ToString()  + " - " + (TheItem as Symbol).Signature);
     }
 
     #endregion
@@ -1122,7 +1122,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void Field_OnBitsDefinitionModified(Field TheItem)
     {
-      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Field BitsDefinition Modified : " + TheItem.BitsDefinition.ToString());
+      _DisplayOutputForm.AddToDisplay(TheItem.ID + " Field BitsDefinition Modified : " + TheItem.BitsDefinition?.ToString());
     }
 
     private void Field_OnStringLengthModified(Field TheItem)
@@ -1159,7 +1159,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
     }
     private void Enumeration_OnBitsDefinitionChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BitsDefinition Modified : " + (TheDataType as EnumerationDataType).BitsDefinition.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BitsDefinition Modified : " + (TheDataType as EnumerationDataType).BitsDefinition?.ToString());
     }
     /// <summary>
     /// The line carries only the ID: the enumeration values are not written out.
@@ -1171,7 +1171,7 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void NamedBasic_OnBitsDefinitionChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BitsDefinition Modified : " + (TheDataType as NamedBasicDataType).BitsDefinition.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BitsDefinition Modified : " + (TheDataType as NamedBasicDataType).BitsDefinition?.ToString());
     }
     private void NamedBasic_OnOverridenTypeChanged(DataTypeBase TheDataType)
     {
@@ -1199,11 +1199,11 @@ namespace JaldeMex.SymbolSharing.TextEventPublisher
 
     private void Array_OnAttachedTypeChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " AttachedType Modified : " + (TheDataType as ArrayDataType).AttachedType.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " AttachedType Modified : " + (TheDataType as ArrayDataType).AttachedType?.ToString());
     }
     private void Array_OnBitsDefinitionChanged(DataTypeBase TheDataType)
     {
-      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BitsDefinition Modified : " + (TheDataType as ArrayDataType).BitsDefinition.ToString());
+      this._DisplayOutputForm.AddToDisplay(TheDataType.ID + " BitsDefinition Modified : " + (TheDataType as ArrayDataType).BitsDefinition?.ToString());
     }
 
     private void Array_OnBlockModeChanged(DataTypeBase TheDataType)
